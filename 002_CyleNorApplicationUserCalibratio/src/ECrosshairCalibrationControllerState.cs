@@ -1,0 +1,10 @@
+namespace CyleNor.Application.UserCalibration
+{
+    internal enum ECrosshairCalibrationControllerState
+    {
+        Ready,
+        WaitingForPointWithLaser,
+        WaitingForNewCrosshairPosition,
+        Completing
+    };
+}

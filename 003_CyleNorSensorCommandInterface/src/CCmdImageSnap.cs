@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using CyleNor.Sensor.HardwareInterface;
+
+namespace CyleNor.Sensor.CommandInterface
+{
+    public abstract class CCmdImageSnap : CCmd
+    {
+        /// <summary>
+        /// image resolution
+        /// </summary>
+        private EImageResolution _ImageResolution;
+
+        public EImageResolution ImageResolution
+        {
+            get
+            {
+                return _ImageResolution;
+            }
+        }
+
+        public CCmdImageSnap(string p_CommandStr, ECommand p_Command, List<CToken> p_Params)
+            : base(p_CommandStr, p_Command, p_Params)
+        {
+            if ((p_Command != ECommand.ImagingSnapVideo) &&
+                (p_Command != ECommand.ImagingSnapImage))
+            {
+                // Raise exception
+                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.CMDWRONG, p_CommandStr);
+            }
+
+            // check number of params
+            if (p_Params.Count != 1)
+            {
+                // Raise exception
+                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_COUNT, p_Params.ToString());
+            }
+
+            // image resolution
+            CToken l_Token = p_Params[0];
+            if (l_Token.Kind != ETokenKind.@string)
+            {
+                // Raise exception
+                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_TYPE, p_Params.ToString());
+            }
+
+            if (l_Token.GetStringValue().Equals("V"))
+            {
+                _ImageResolution = EImageResolution.Variable;
+            }
+            else
+            {
+                if (l_Token.GetStringValue().Equals("L"))
+                {
+                    _ImageResolution = EImageResolution.Low;
+                }
+                else
+                {
+                    if (l_Token.GetStringValue().Equals("N"))
+                    {
+                        _ImageResolution = EImageResolution.Normal;
+                    }
+                    else
+                    {
+                        if (l_Token.GetStringValue().Equals("H"))
+                        {
+                            _ImageResolution = EImageResolution.High;
+                        }
+                        else
+                        {
+                            if (l_Token.GetStringValue().Equals("M"))
+                            {
+                                _ImageResolution = EImageResolution.Maximum;
+                            }
+                            else
+                            {
+                                // Raise exception
+                                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_VALUE, p_Params.ToString());
+                            }
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+
+using CyleNor.Core.Communication;
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Sensor.HardwareInterface;
+
+namespace CyleNor.Sensor.CommandInterface
+{
+    public abstract class CCmdPosition
+        : CCmd
+    {
+        private double _HzAngle;
+        protected double _VAngle;
+        private EPositionAngle _AngleType;
+
+        public double Angle(EPositionAxis p_Axis)
+        {
+            double l_Angle;
+            switch (p_Axis)
+            {
+                case EPositionAxis.HorizontalAxis:
+                    l_Angle = _HzAngle;
+                    break;
+                case EPositionAxis.VerticalAxis:
+                    l_Angle = _VAngle;
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException("p_Axis", p_Axis, "must be either " + Enum.GetName(typeof(EPositionAxis), EPositionAxis.HorizontalAxis) + " or " + Enum.GetName(typeof(EPositionAxis), EPositionAxis.VerticalAxis));
+            }
+            return l_Angle;
+        }
+        public List<EPositionAxis> AxesToMove
+        {
+            get
+            {
+                List<EPositionAxis> l_AxesToMove = new List<EPositionAxis>();
+                if (!double.IsNaN(_HzAngle))
+                {
+                    l_AxesToMove.Add(EPositionAxis.HorizontalAxis);
+                }
+                if (!double.IsNaN(_VAngle))
+                {
+                    l_AxesToMove.Add(EPositionAxis.VerticalAxis);
+                }
+                return l_AxesToMove;
+            }
+        }
+        public EPositionAngle AngleType
+        {
+            get { return _AngleType; }
+        }
+
+        public CCmdPosition(string p_CommandStr, ECommand p_Command, Dictionary<EDataIdentifier, CToken> p_Params)
+            : base(p_CommandStr, p_Command, p_Params)
+        {
+            _HzAngle = double.NaN;
+            _VAngle = double.NaN;
+
+            if (p_Params.Count > 2 || p_Params.Count < 1)
+            {
+                throw new CExceptionCommandInterface(10306u, p_Params.ToString(), 0);
+            }
+
+            if (!p_Params.ContainsKey(EDataIdentifier.AngleHz)
+                && !p_Params.ContainsKey(EDataIdentifier.AngleV)
+                && !p_Params.ContainsKey(EDataIdentifier.AngleHzRaw)
+                && !p_Params.ContainsKey(EDataIdentifier.AngleVRaw)
+                )
+            {
+                throw new CExceptionCommandInterface(10308u, p_Params.ToString(), 0);
+            }
+
+            //type of angle
+            if (p_Params.ContainsKey(EDataIdentifier.AngleHz))
+            {
+                _HzAngle = p_Params[EDataIdentifier.AngleHz].GetDoubleValue();
+                _AngleType = EPositionAngle.AngleStd;
+            }
+            else if (p_Params.ContainsKey(EDataIdentifier.AngleHzRaw))
+            {
+                _HzAngle = p_Params[EDataIdentifier.AngleHzRaw].GetDoubleValue();
+                _AngleType = EPositionAngle.AngleRaw;
+            }
+
+            if (p_Params.ContainsKey(EDataIdentifier.AngleV))
+            {
+                _VAngle = p_Params[EDataIdentifier.AngleV].GetDoubleValue();
+                _AngleType = EPositionAngle.AngleStd;
+            }
+            else if (p_Params.ContainsKey(EDataIdentifier.AngleVRaw))
+            {
+                _VAngle = p_Params[EDataIdentifier.AngleVRaw].GetDoubleValue();
+                _AngleType = EPositionAngle.AngleRaw;
+            }
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Drawing;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Sensor.HardwareInterface;
+
+namespace CyleNor.Sensor.CommandInterface
+{
+	internal class CImageBuilder : IResultBuilder
+	{
+		private Point _Crosshair;
+
+		private byte[] _JpgData;
+
+		public CImageBuilder()
+		{
+			_Crosshair = new Point(-1, -1);
+		}
+
+		public object GetResult()
+		{
+			byte[] jpgData = _JpgData;
+			_JpgData = null;
+			return new CSnapImage(jpgData, _Crosshair);
+		}
+
+		public void Consolidate(EDataIdentifier p_Id, CToken p_Token)
+		{
+			switch (p_Id)
+			{
+				case EDataIdentifier.imgWidth:
+					{
+						_Crosshair.X = p_Token.GetIntValue();
+						break;
+					}
+				case EDataIdentifier.imgHeight:
+					{
+						_Crosshair.Y = p_Token.GetIntValue();
+						break;
+					}
+				case EDataIdentifier.jpg128:
+				case EDataIdentifier.jpg256:
+				case EDataIdentifier.jpg512:
+				case EDataIdentifier.jpgFull:
+					{
+						string jpgString = p_Token.GetStringValue();
+						_JpgData = Convert.FromBase64String(jpgString);
+						break;
+					}
+				default:
+					throw new CExceptionCommandInterface(ID.IdeInvalidDataId, Enum.GetName(typeof(EDataIdentifier), p_Id), 0);
+			}
+		}
+	}
+}

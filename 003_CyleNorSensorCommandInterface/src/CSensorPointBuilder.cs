@@ -1,0 +1,81 @@
+using System;
+using CyleNor.Sensor.HardwareInterface;
+using CyleNor.Core.GeoMath;
+namespace CyleNor.Sensor.CommandInterface
+{
+    /// <summary>
+    /// Builds a CSensorPoint from the received tokens.
+    /// </summary>
+    class CSensorPointBuilder : IResultBuilder
+    {
+        private CSensorPoint _SensorPoint;
+        /// <summary>
+        /// Constructs the builder for CSensorPoint.
+        /// Sets refence to a new value object
+        /// </summary>
+        public CSensorPointBuilder()
+        {
+            _SensorPoint = new CSensorPoint();
+        }
+        /// <summary>
+        /// Implements IResultBuilder
+        /// </summary>
+        public object GetResult()
+        {
+            CSensorPoint temp = _SensorPoint;
+            _SensorPoint = null;
+            return temp; 
+        }
+        /// <summary>
+        /// Implements IResultBuilder
+        /// </summary>
+        public void Consolidate(EDataIdentifier p_Id, CToken p_Token)
+        {
+            switch (p_Id)
+            {
+                case EDataIdentifier.EDM_SER_DIST_SLOPE:
+                    _SensorPoint.Hz = GetValue(p_Token);
+                    break;
+                case EDataIdentifier.EDM_SER_DIST_HOR:
+                    _SensorPoint.V = GetValue(p_Token);
+                    break;
+                case EDataIdentifier.EDM_SER_DISTANCE:
+                    _SensorPoint.Dist = GetValue(p_Token);
+                    break;
+                case EDataIdentifier.EDM_SER_INCLIN_CROSS:
+                    _SensorPoint.NiHz = GetValue(p_Token);
+                    break;
+                case EDataIdentifier.EDM_SER_INCLIN_LENGTH:
+                    _SensorPoint.NiV = GetValue(p_Token);
+                    break;
+                case EDataIdentifier.COMPENSATOR_STATE_INCLINE_CROSS_LENGTH :
+                     int result = p_Token.GetIntValue();
+                    _SensorPoint.CompensatorState = result;
+                    break;
+                default:
+                    throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_MISSING, Enum.GetName(typeof(EDataIdentifier), p_Id));
+            }
+        }
+
+        #region Private methods
+        private double GetValue(CToken p_Token)
+        {
+            double result;
+            if (p_Token.Kind == ETokenKind.real)
+            {
+                result = p_Token.GetDoubleValue();
+            }
+            else if (p_Token.Kind == ETokenKind.integer)
+            {
+                result =  p_Token.GetIntValue();
+            }
+            else
+            {
+                throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_TYPE_ERROR, Enum.GetName(typeof(ETokenKind), p_Token.Kind));
+            }
+            return result;
+        }
+        #endregion
+
+    }
+}

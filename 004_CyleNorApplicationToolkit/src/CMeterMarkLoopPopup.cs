@@ -1,0 +1,21 @@
+using CyleNor.Core.Messaging;
+
+namespace CyleNor.Application.Toolkit
+{
+	public class CMeterMarkLoopPopup : CPopupMenu
+	{
+		public const string _PopupBase = "popups.4765.";
+		public const string ContinueLoop = "popups.4765.list_metermark_loop_continue";
+		public const string NewLoop = "popups.4765.list_metermark_loop_new";
+		public const string Cancel = "popups.4765.list_metermark_loop_cancel";
+
+		public CMeterMarkLoopPopup(object p_Sender, string p_MessageText) :
+			base(p_Sender, p_MessageText)
+		{
+			Menu = new CMenu("popups.4765.list_metermark_loop");
+			Menu.MenuItems.Add(new CMenuCommand(ContinueLoop));
+			Menu.MenuItems.Add(new CMenuCommand(NewLoop));
+			Menu.MenuItems.Add(new CMenuCommand(Cancel));
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace CyleNor.Core.GeoMath
+{
+    public enum EImportFileType
+    {
+        Dxf,
+        Csv,
+        Invalid
+    }
+}

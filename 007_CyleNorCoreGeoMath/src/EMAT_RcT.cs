@@ -1,0 +1,31 @@
+namespace CyleNor.Core.GeoMath
+{
+    public enum EMAT_RcT
+    {
+        MAT_RC_OK,	
+        MAT_TooManyIterations,
+        MAT_SingularMatrix,
+        MAT_NoProvisionalValues,
+        MAT_IdenticalTiePoints,
+        MAT_SetupEqualsTiePoint,
+        MAT_NoSolution,
+        MAT_OneSolution,
+        MAT_TwoSolutions,
+        MAT_HeightSolution,
+        MAT_2DSolution,
+        MAT_3DSolution,
+        MAT_TooFewObservations,
+        MAT_PlausibilityError,
+        MAT_IdenticalPoints,
+        MAT_DifferentPoints,
+        MAT_NotComparable,
+        MAT_NoCoordSys,
+        MAT_PrjPointOutside,
+        MAT_GeoidPointOutside,
+        MAT_CscsPointOutside,
+        MAT_ConversionFailed,
+        MAT_AzimuthNotDefined,
+        MAT_DistanceTooLarge,
+        MAT_BadHeightQuality
+    }
+}

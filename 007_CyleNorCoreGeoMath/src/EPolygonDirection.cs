@@ -1,0 +1,8 @@
+namespace CyleNor.Core.GeoMath
+{
+    public enum EPolygonDirection{
+        Unknown,
+        Clockwise,
+        CounterClockwise
+    }
+}

@@ -1,0 +1,8 @@
+namespace CyleNor.Core.GeoMath
+{
+    public enum EPolygonType{
+        Unknown,
+        Convex,
+        Concave
+    }
+}

@@ -1,0 +1,11 @@
+namespace CyleNor.Core.GeoMath
+{
+    public enum EScrollDirection
+    {
+        Up,
+        Down,
+        Left,
+        Right,
+        Undefined
+    }
+}

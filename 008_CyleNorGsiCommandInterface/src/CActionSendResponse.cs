@@ -1,0 +1,28 @@
+using System;
+using CyleNor.Core.AsyncSubsystem;
+
+namespace CyleNor.Gsi.CommandInterface
+{
+    internal class CActionSendResponse : Action 
+    {
+        public new const uint ActionID = 1;
+        private CGsiResponse _gsiResponse;
+
+        public CGsiResponse GsiResponse
+        {
+            get { return _gsiResponse;}
+            set { _gsiResponse = value;}
+        }
+
+        public CActionSendResponse(StateMachineContext context)
+            : base(ActionID, context)
+        {  
+        }
+
+        protected override SyncObject ExecuteAction()
+        {
+            var context = (CImplementation) Context;
+            return context.SendResponse(_gsiResponse);
+        }
+    }
+}

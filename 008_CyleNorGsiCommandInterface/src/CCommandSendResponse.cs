@@ -1,0 +1,23 @@
+using CyleNor.Core.AsyncSubsystem;
+
+namespace CyleNor.Gsi.CommandInterface
+{
+    internal class CCommandSendResponse : CCommand 
+    {
+        private readonly CGsiResponse _gsiResponse;
+
+        public CCommandSendResponse(StateMachineContext context, CGsiResponse gsiResponse)
+            :base(context)
+        {
+            _gsiResponse = gsiResponse;
+        }
+
+        public override bool Execute(SubsystemState currentState)
+        {
+            CState state = (CState) currentState;
+            var context = (CImplementation) Context;
+            state.SendResponse(context, _gsiResponse);
+            return true;
+        }
+    }
+}

@@ -1,0 +1,163 @@
+using System;
+using EGsi = CyleNor.Gsi.CommandInterface.EGsiCommandToken;
+
+namespace CyleNor.Gsi.CommandInterface
+{
+    internal class CGsiToken
+    {
+        #region member fields
+
+        private readonly EGsi _kind;
+        private readonly int _position;
+        private readonly object _value;
+
+        #endregion
+
+        #region properties
+
+        public EGsi Kind
+        {
+            get { return _kind; }
+        }
+
+        public int Length
+        {
+            get { return _position; }
+        }
+
+        #endregion
+
+        #region construction
+
+        public CGsiToken(EGsi kind, object value, int position)
+        {
+            _kind = kind;
+            _value = value;
+            _position = position;
+        }
+
+        #endregion
+
+        #region public methods
+
+        public Double GetDoubleValue()
+        {
+            return Convert.ToDouble(_value);
+        }
+
+        public int GetIntValue()
+        {
+            return Convert.ToInt32(_value);
+        }
+
+        public EGsiWordIndex GetWordIndexValue(String input)
+        {
+            var intValue = GetIntValue();
+            try
+            {
+                return (EGsiWordIndex) intValue;
+            }
+            catch
+            {
+                throw new CExceptionGsiCommandInterface(11510u, input, _position);
+            }
+        }
+
+        public EGsiUnit GetUnitValue(String input)
+        {
+            var intValue = GetIntValue();
+            try
+            {
+                return (EGsiUnit) intValue;
+            }
+            catch
+            {
+                throw new CExceptionGsiCommandInterface(11511u, input, _position);
+            }
+        }
+
+        public EGsiFunctionKind GetFunctionValue(String input)
+        {
+            var function = EGsiFunctionKind.Immediate;
+            var found = false;
+            try
+            {
+                var doubleValue = Convert.ToChar(_value);
+                var values = (EGsiFunctionKind[]) Enum.GetValues(typeof (EGsiFunctionKind));
+                for (var i = 0; (i < values.Length) && (!found); i++)
+                {
+                    var fuct = (char) values[i];
+                    if (fuct == doubleValue)
+                    {
+                        function = values[i];
+                        found = true;
+                    }
+                }
+            }
+            catch
+            {
+                throw new CExceptionGsiCommandInterface(11512u, input, _position);
+            }
+            if (!found)
+            {
+                throw new CExceptionGsiCommandInterface(11512u, input, _position);
+            }
+            return function;
+        }
+
+        public int GetErrorValue()
+        {
+            return Convert.ToInt32(_value);
+        }
+
+
+        public EGsiCommand GetCommandValue()
+        {
+            EGsiCommand gsiCommand;
+            var intValue = Convert.ToString(_value);
+            if (intValue == "a")
+            {
+                gsiCommand = EGsiCommand.PowerOn;
+            }
+            else if (intValue == "x")
+            {
+                gsiCommand = EGsiCommand.PowerOnSilent;
+            }
+            else if (intValue == "b")
+            {
+                gsiCommand = EGsiCommand.PowerOff;
+            }
+            else if (intValue == "SET")
+            {
+                gsiCommand = EGsiCommand.Set;
+            }
+            else if (intValue == "CONF")
+            {
+                gsiCommand = EGsiCommand.Conf;
+            }
+            else if (intValue == "PUT")
+            {
+                gsiCommand = EGsiCommand.Put;
+            }
+            else if (intValue == "GET")
+            {
+                gsiCommand = EGsiCommand.Get;
+            }
+            else if (intValue == "POSIT")
+            {
+                gsiCommand = EGsiCommand.Posit;
+            }
+            else if (intValue == "CFACE")
+            {
+                gsiCommand = EGsiCommand.Cface;
+            }
+            else
+            {
+                throw new CExceptionGsiCommandInterface(11502u, intValue, intValue.Length);
+            }
+            return gsiCommand;
+        }
+
+        #endregion
+    }
+}

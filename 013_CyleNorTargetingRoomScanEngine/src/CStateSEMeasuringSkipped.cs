@@ -1,0 +1,77 @@
+using System;
+
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.ExceptionManagement;
+
+using Action = CyleNor.Core.AsyncSubsystem.Action;
+
+namespace CyleNor.Targeting.RoomScanEngine
+{
+	/// <summary>
+	/// CStateSEMeasuringSkipped is the state used when the current measurement
+	/// has been skipped during the measurement.
+	/// </summary>
+	internal class CStateSEMeasuringSkipped : CStateSearchingEdge
+	{
+		/// <exclude/>
+		/// <summary>
+		/// The singleton instance
+		/// </summary>
+		private static CStateSEMeasuringSkipped _Instance = null;
+
+		/// <summary>
+		/// Accessor for the singleton instance
+		/// </summary>
+		public static CStateSEMeasuringSkipped Instance
+		{
+			get
+			{
+				return _Instance;
+			}
+		}
+
+
+		/// <summary>
+		/// Create
+		/// </summary>
+		public static void Create()
+		{
+			_Instance = new CStateSEMeasuringSkipped();
+		}
+
+
+		/// <summary>
+		/// Delete
+		/// </summary>
+		public static void Delete()
+		{
+			_Instance = null;
+		}
+
+
+		/// <summary>
+		/// Do
+		/// </summary>
+		public override void Do(StateMachineContext p_Context,
+			object[] p_Parameters)
+		{
+			CRoomScanEngineImplementation l_Context =
+				(CRoomScanEngineImplementation)p_Context;
+
+			Action l_Action = p_Context.GetAction(1);
+			SyncObj l_ServerSyncObj = l_Action.GetServerSyncObj();
+			EInterruptReason l_Reason = p_Context.WaitOnActionDone(l_ServerSyncObj);
+
+			if (l_Reason == EInterruptReason.None)
+			{
+				l_Action.Done();
+				l_Context.SignalPointSkipped();
+
+				l_Context.PrepareContext(l_Context.DesiredDistance, false,1);
+
+				p_Context.ChangeState(CStateSLMoving.Instance,
+					p_Context.GetAction(0));
+			}
+		}
+	}
+}

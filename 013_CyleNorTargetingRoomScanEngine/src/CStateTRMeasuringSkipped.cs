@@ -1,0 +1,59 @@
+#region USING
+
+using CyleNor.Core.AsyncSubsystem;
+
+#endregion
+
+
+namespace CyleNor.Targeting.RoomScanEngine {
+
+    /// <summary>
+    /// Summary description for CStateTRMeasuringSkipped.
+    /// </summary>
+    internal class CStateTRMeasuringSkipped : CStateTrackingRoom
+    {
+        private static CStateTRMeasuringSkipped _Instance;
+        public static CStateTRMeasuringSkipped Instance
+        {
+            get { return _Instance; }
+        }
+
+
+        public static void Create()
+        {
+            _Instance = new CStateTRMeasuringSkipped();
+        }
+
+
+        public static void Delete()
+        {
+            _Instance = null;
+        }
+
+
+        public override void Do(Core.AsyncSubsystem.StateMachineContext p_Context, object[] p_Parameters)
+        {
+            CRoomScanEngineImplementation mySuper = (CRoomScanEngineImplementation)p_Context;
+            Action action = p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar);
+    
+            SyncObject actionSyncObj = action.GetServerSyncObj();
+            EInterruptReason interruptReason = p_Context.WaitOnActionDone(actionSyncObj);
+
+            if (interruptReason == EInterruptReason.ER_SIGNAL_RAISED)
+            {
+                action.Done();
+                mySuper.SignalPointSkipped();
+    			
+                int skipCount = mySuper.SkipCount + 1;
+                mySuper.PrepareContext(mySuper.DesiredDistance * (skipCount + 1), mySuper.TrackedPlane != null, skipCount);
+                p_Context.ChangeState(CStateTRPreparingMeasurement.Instance);
+            }
+        }
+
+
+        public override void SkipPoint(Core.AsyncSubsystem.StateMachineContext p_Context)
+        {
+            p_Context.ChangeState(this);
+	    }
+    }
+}

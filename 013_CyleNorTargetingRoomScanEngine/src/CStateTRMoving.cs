@@ -1,0 +1,77 @@
+#region USING
+
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Sensor.CommandInterface;
+
+#endregion
+
+
+namespace CyleNor.Targeting.RoomScanEngine {
+
+    /// <summary>
+    /// Summary description for CStateTRMoving.
+    /// </summary>
+    internal class CStateTRMoving : CStateTrackingRoom
+    {
+        private static CStateTRMoving _Instance;
+        public static CStateTRMoving Instance
+        {
+            get { return _Instance; }
+        }
+
+
+        public static void Create()
+        {
+            _Instance = new CStateTRMoving();
+        }
+
+
+        public static void Delete()
+        {
+            _Instance = null;
+        }
+
+
+        public override void Do(Core.AsyncSubsystem.StateMachineContext p_Context, object[] p_Parameters)
+        {
+            CRoomScanEngineImplementation mySuper = (CRoomScanEngineImplementation)p_Context;
+		    Action action = p_Context.GetAction((uint)EActionIdentifiers.PositionSensor);
+    
+    		SyncObject actionSyncObj = action.GetServerSyncObj();
+		    EInterruptReason interruptReason = p_Context.WaitOnActionDone(actionSyncObj);
+
+		    if (interruptReason == EInterruptReason.ER_SIGNAL_RAISED)
+		    {
+                CResponse resp = (CResponse) actionSyncObj.Result;
+			    action.Done();
+    			
+                if (resp.IsError == false)
+			    {
+                    p_Context.ChangeState(CStateTRMeasuring.Instance, p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar));
+			    }
+			    else if (mySuper.HasErrorSinceLastValidPoint)
+			    {		
+				    p_Context.ChangeState(CStateTRIgnoringError.Instance);
+			    }
+			    else 
+			    {		
+                    p_Context.ChangeState(CStateTRRecordingError.Instance, 
+                                          p_Context.GetAction((uint)EActionIdentifiers.ImageSnap), 
+                                          resp.ErrorCode);			
+			    }
+		    }
+	    }
+
+
+        public override void StopScan(Core.AsyncSubsystem.StateMachineContext p_Context)
+        {
+            p_Context.ChangeState(CStateMovingStopped.Instance);
+	    }
+
+
+        public override void SkipPoint(Core.AsyncSubsystem.StateMachineContext p_Context)
+        {
+            p_Context.ChangeState(CStateTRMovingSkipped.Instance);
+	    }
+    }
+}

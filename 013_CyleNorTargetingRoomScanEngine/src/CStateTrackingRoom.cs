@@ -1,0 +1,9 @@
+namespace CyleNor.Targeting.RoomScanEngine {
+
+    /// <summary>
+    /// Summary description for CStateTrackingRoom.
+    /// </summary>
+    internal abstract class CStateTrackingRoom : CStateProcessing
+    {
+    }
+}

@@ -1,0 +1,182 @@
+using System.Windows.Forms;
+using System.Drawing;
+using CyleNor.Application.MainController;
+using CyleNor.Application.Viewfinder.UserInterface;
+using CyleNor.Application.Viewfinder;
+using CyleNor.UserInterface.Controls;
+using CyleNor.Core.Configuration;
+using CyleNor.Application.Common;
+using CyleNor.UserInterface.Common;
+
+using CyleNor.Core.Messaging;
+using Timer = System.Threading.Timer;
+
+namespace CyleNor.UserInterface.View
+{
+    //*****************************************************
+    /// <summary>
+    /// class for the main user interface framework
+    /// </summary>
+    //*****************************************************
+    internal class CPnlMainWVGAlandscapeND : CPnlMain
+    {
+        #region Constants
+
+        // panel sizes
+        private const int _PanelWidth = 800;
+        private const int _PanelHeight = 480;
+
+        private const int _MainOperationBarWidth = 111;
+        private const int _ToolboxWidth = 85;
+        private const int _HeadlineHeight = 50;
+        private const int _StatusbarHeight = 46; 
+        private const int _BaseLineHeight = 4;
+        private const int _ResWindowHeight = 35;
+        private const int _EnvStatusBarWidth = 170;
+        private const int _ResultSelectionWindowCount = 16;
+
+        #endregion
+
+        #region Inherited Methods
+
+        //******************************************************
+        /// <summary>
+        /// constructor of the main panel (800x480)
+        /// </summary>
+        //******************************************************
+        public CPnlMainWVGAlandscapeND()
+        {
+            // panel size
+            Top = 0;
+            Left = 0;
+            Width = _PanelWidth;
+            Height = _PanelHeight;
+            BackColor = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.MAINPANEL);
+
+            // main operation bar
+            MainOperationBar = new CMainOperationBar();
+            MainOperationBar.Top = 0;
+            MainOperationBar.Left = 0;
+            MainOperationBar.Width = 111;
+
+            // operation headline
+            HeadlineND = new CHeadlineND();
+            HeadlineND.Top = 0;
+            HeadlineND.Left = 111;
+            HeadlineND.Width = this.Width - HeadlineND.Left;
+            HeadlineND.Height = _HeadlineHeight;
+            HeadlineND.ResultWindow.IconBtnWidth = _HeadlineHeight;
+
+            // create result windows
+            ResWindows = new CResultWindowSelection[_ResultSelectionWindowCount];
+            for (int i = 0; i < _ResultSelectionWindowCount; i++)
+            {
+                ResWindows[i] = new CResultWindowSelection();
+                ResWindows[i].Location = GetResWindowGeometry(i).Location;
+                ResWindows[i].Size = GetResWindowGeometry(i).Size;
+                ResWindows[i].BorderStyle = BorderStyle.FixedSingle;
+                ResWindows[i].IconBtnWidth = _HeadlineHeight;
+                Controls.Add(ResWindows[i]);
+            }
+
+            // environment status bar
+            EnvStatusBar = new CEnvStatusBar();
+            System.Drawing.Size statusBarSize = new System.Drawing.Size(170, 46);
+            EnvStatusBar.Size = statusBarSize;
+            EnvStatusBar.Top = Height - EnvStatusBar.Height;  // move status bar to the bottom
+            EnvStatusBar.Left = Width - EnvStatusBar.Width - _ToolboxWidth;
+
+            // application status bar
+            AppStatusBar = new CAppStatusBar();
+            AppStatusBar.Width = this.Width - EnvStatusBar.Width - MainOperationBar.Width;
+            AppStatusBar.Height = 46;
+            AppStatusBar.Top = this.Height - EnvStatusBar.Height;
+            AppStatusBar.Left = MainOperationBar.Width;
+            Font menuFont = CConfiguration.Instance.SystemSettings.MenuFont;
+            Font menuFontActive = CConfiguration.Instance.SystemSettings.MenuFontActive;
+            // menu panel
+            PnlMenu = new CPnlMenu(menuFont, new SimpleCommandDelegate(CloseMenu));
+            PnlMenu.Visible = false;
+            PnlMenu.Left = 111;
+            PnlMenu.Top = 50;
+            PnlMenu.Height = Height - _HeadlineHeight - _StatusbarHeight - _BaseLineHeight;
+            PnlMenu.Width = this.Width - _MainOperationBarWidth;
+            
+            
+            // right application toolbox
+            AppToolbox = new CAppToolBox();
+            AppToolbox.Location = GetToolboxGeometry().Location;
+            AppToolbox.Size = GetToolboxGeometry().Size;
+
+            // alternative toolbox purely for alignment purposes
+            AlternativeToolbox = new CPnlAlternativeToolbox();
+            AlternativeToolbox.Location = GetToolboxGeometry().Location;
+            AlternativeToolbox.Size = GetToolboxGeometry().Size;
+            AlternativeToolbox.Enabled = false;
+            AlternativeToolbox.Visible = false;
+
+            // base line gradient
+            BaseLine = new CPnlGradient();
+            BaseLine.Vertical = false;
+            BaseLine.Color1 = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.APP_BAR_BOTTOM_FIRST);
+            BaseLine.Color2 = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.APP_BAR_BOTTOM_SECOND);
+            BaseLine.Left = 111;
+            BaseLine.Top = this.Height - EnvStatusBar.Height - 4;
+            BaseLine.Height = 4;
+            BaseLine.Width = this.Width - _MainOperationBarWidth - _ToolboxWidth;
+
+            // setup panel
+            SetupPanel = new CPnlSetup();
+            SetupPanel.Width = this.Width;
+            SetupPanel.Height = this.Height;
+            SetupPanel.UpperPnl.Height = this.Height - EnvStatusBar.Height;
+            SetupPanel.BringToFront();
+            EnvStatusBar.BringToFront(); 
+        }
+
+        //*******************************************************
+        /// <summary>
+        /// returns the geometry of the application box
+        /// </summary>
+        /// <returns></returns>
+        //*******************************************************
+        internal override Rectangle GetAppBoxGeometry()
+        {
+            return new Rectangle(_MainOperationBarWidth, _HeadlineHeight, _PanelWidth - _MainOperationBarWidth - _ToolboxWidth, _PanelHeight - _HeadlineHeight - _StatusbarHeight - _BaseLineHeight);
+        }
+
+        //*******************************************************
+        /// <summary>
+        /// returns the geometry of the toolbox
+        /// </summary>
+        /// <returns></returns>
+        //*******************************************************
+        internal override Rectangle GetToolboxGeometry()
+        {
+            return new Rectangle(_PanelWidth - _ToolboxWidth, _HeadlineHeight, _ToolboxWidth, _PanelHeight - _HeadlineHeight);
+        }
+
+        //*******************************************************
+        /// <summary>
+        /// returns the geometry of a result window
+        /// </summary>
+        /// <param name="p_Index"></param>
+        /// <returns></returns>
+        //*******************************************************
+        internal override Rectangle GetResWindowGeometry(int p_Index)
+        {
+            int ww = (HeadlineND != null) ? HeadlineND.Width * 3 / 7 : 294;
+
+            if (p_Index < 10)
+            {
+                return new Rectangle(_MainOperationBarWidth, (_HeadlineHeight + p_Index * _ResWindowHeight), ww, _ResWindowHeight);
+            }
+            else
+            {
+                return new Rectangle((_MainOperationBarWidth + ww), (_HeadlineHeight + (p_Index - 10) * _ResWindowHeight), ww, _ResWindowHeight);
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,21 @@
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Sensor.HardwareInterface;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+	internal class CActionGetMotorStatus : CActionPosition
+	{
+		public const uint ActionID = 20u;
+
+		public CActionGetMotorStatus(StateMachineContext p_Context)
+			: base(20u, p_Context)
+		{
+		}
+
+		protected override SyncObject ExecuteAction()
+		{
+			CSensorImplementation cSensorImplementation = (CSensorImplementation)_Context;
+			return cSensorImplementation.CommandInterpreter.GetMotorStatus(base.Axis);
+		}
+	}
+}

@@ -1,0 +1,35 @@
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Sensor.HardwareInterface;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+	internal class CActionImageSnap : Action
+	{
+		public const uint ActionID = 13u;
+
+		private EImageResolution _ImageResolution;
+
+		public EImageResolution ImageResolution
+		{
+			get
+			{
+				return _ImageResolution;
+			}
+			set
+			{
+				_ImageResolution = value;
+			}
+		}
+
+		public CActionImageSnap(StateMachineContext p_Context)
+			: base(13u, p_Context)
+		{
+		}
+
+		protected override SyncObject ExecuteAction()
+		{
+			CSensorImplementation cSensorImplementation = (CSensorImplementation)_Context;
+			return cSensorImplementation.CommandInterpreter.ImageSnap(_ImageResolution);
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using CyleNor.Core.AsyncSubsystem;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+	internal class CActionMeasureIncline : Action
+	{
+		public const uint ActionID = 2u;
+
+		public CActionMeasureIncline(StateMachineContext p_Context)
+			: base(2u, p_Context)
+		{
+		}
+
+		protected override SyncObject ExecuteAction()
+		{
+			CSensorImplementation cSensorImplementation = (CSensorImplementation)_Context;
+			return cSensorImplementation.CommandInterpreter.MeasureIncline();
+		}
+	}
+}

@@ -1,0 +1,56 @@
+using System;
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Sensor.CommandInterface;
+using CyleNor.Sensor.HardwareInterface;
+using log4net;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+    #region class definition
+    /// <summary>
+    /// Action that executes a <see cref="EKey.PING"/> sensor command.
+    /// </summary>
+    internal class CActionPing : Action
+    {
+        #region constants
+
+        /// <summary>
+        /// Action identifier of action class.
+        /// </summary>
+        public const uint ActionID = 27;
+
+        #endregion
+
+
+        #region constructor
+        /// <summary>
+        /// Constructor of <see cref="CActionPing"/> class.
+        /// </summary>
+        /// <param name="p_Context">Interface to state machine engine.</param>
+        public CActionPing(StateMachineContext p_Context)
+            : base(ActionID, p_Context)
+        {
+        } // end of constructor CActionPing
+        #endregion
+
+
+        #region methods
+        /// <summary>
+        /// Executes action that executes a <see cref="EKey.PING"/> sensor command.
+        /// </summary>
+        /// <returns>
+        /// Synchronisation object that is used to asynchronously receive the command execution result.
+        /// </returns>
+        protected override SyncObject ExecuteAction()
+        {
+            // - cast to Sensor-specific communication interface
+            CSensorImplementation commIfc = (CSensorImplementation)_Context;
+            // - execute sensor command
+            return commIfc.CommandInterpreter.Ping();
+        } // end of method ExecuteAction
+
+        #endregion
+
+    } // end of class CActionPing
+    #endregion
+} // end of namespace CyleNor.Sensor.SystemInterface

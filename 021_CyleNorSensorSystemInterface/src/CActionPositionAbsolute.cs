@@ -1,0 +1,67 @@
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Core.Messaging;
+using CyleNor.Sensor.CommandInterface;
+using CyleNor.Sensor.HardwareInterface;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+	internal class CActionPositionAbsolute : CActionPosition
+	{
+		public const uint ActionID = 17u;
+
+		private double _HzAngle;
+
+		private double _VAngle;
+
+		public double HzAngle
+		{
+			get
+			{
+				return _HzAngle;
+			}
+			set
+			{
+				_HzAngle = value;
+			}
+		}
+
+		public double VAngle
+		{
+			get
+			{
+				return _VAngle;
+			}
+			set
+			{
+				_VAngle = value;
+			}
+		}
+
+		public CActionPositionAbsolute(StateMachineContext p_Context)
+			: base(17u, p_Context)
+		{
+		}
+
+		protected override SyncObject ExecuteAction()
+		{
+			CSensorImplementation cSensorImplementation = (CSensorImplementation)_Context;
+			try
+			{
+				if (base.Axis == EPositionAxis.Hz)
+				{
+					return cSensorImplementation.CommandInterpreter.PositionAbsolute(base.Axis, _HzAngle, base.AngleType);
+				}
+				if (base.Axis == EPositionAxis.V)
+				{
+					return cSensorImplementation.CommandInterpreter.PositionAbsolute(base.Axis, _VAngle, base.AngleType);
+				}
+				return cSensorImplementation.CommandInterpreter.PositionAbsolute(_HzAngle, _VAngle, base.AngleType);
+			}
+			catch (CExceptionCommandInterface e)
+			{
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10411u, e);
+			}
+		}
+	}
+}

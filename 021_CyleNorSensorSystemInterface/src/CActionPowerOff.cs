@@ -1,0 +1,20 @@
+using CyleNor.Core.AsyncSubsystem;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+	internal class CActionPowerOff : Action
+	{
+		public const uint ActionID = 21u;
+
+		public CActionPowerOff(StateMachineContext p_Context)
+			: base(21u, p_Context)
+		{
+		}
+
+		protected override SyncObject ExecuteAction()
+		{
+			CSensorImplementation cSensorImplementation = (CSensorImplementation)_Context;
+			return cSensorImplementation.CommandInterpreter.PowerOff();
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using CyleNor.Core.ExceptionManagement;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+    public class CExceptionSensorInterface : ExceptionError
+    {
+        public CExceptionSensorInterface (uint exceptionID)
+            : base ("CyleNor.Sensor.SystemInterface", exceptionID)
+        {
+        }
+    }
+}

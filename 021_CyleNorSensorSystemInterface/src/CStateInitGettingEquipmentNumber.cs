@@ -1,0 +1,87 @@
+using System;
+using CyleNor.Sensor.HardwareInterface;
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.Communication;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Sensor.CommandInterface;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+	///'CStateInitGettingEquipmentNumber' is transient! Don't reference it outside of a State Handler!
+	internal class CStateInitGettingEquipmentNumber : CStateInitializing
+	{
+		static CStateInitGettingEquipmentNumber _Instance = null;
+
+		public static CStateInitGettingEquipmentNumber Instance
+		{
+			get { return _Instance; }
+		}
+
+		public static void Create()
+		{
+			_Instance = new CStateInitGettingEquipmentNumber();
+		}
+		
+		public static void Delete()
+		{
+			_Instance = null;
+		}
+
+		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
+		{
+			CSensorImplementation implementation = (CSensorImplementation)p_Context;
+			CActionGetValue action = (CActionGetValue)p_Context.GetAction((uint)EState.C_ST_GETTING_VALUE);
+			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
+
+			try
+			{
+				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, CSensorSubsystem.C_SE_COMMAND_ERROR, implementation.TcpTimeout);
+				if (interrupt == EInterruptReason.C_NO_INTERRUPT)
+				{
+					CResponse response = implementation.CommandInterpreter.Translate(syncObj);
+					if (!response.IsError)
+					{
+						CSensorInterface sensor = (CSensorInterface)implementation.GetInterface();
+						switch (action.ID)
+						{
+							case EDataIdentifier.C__DATA_SYSTEM_EQUIPMENT_NO:
+								sensor.AccessibleSensorData.EquipmentNumber = (int)response.Result;
+								break;
+							default:
+								break;
+						}
+					}
+					else
+					{
+						implementation.Logger.Warn(string.Format("get value {0} failed with error @E{1:0000}", action.ID.ToString(), response.ErrorCode));
+					}
+					//Let the action die
+					action.Done();
+					
+					//And go on with created command context, no response is needed
+					action.ID = EDataIdentifier.C__DATA_WLAN_CH_NO;
+					p_Context.ChangeState(CStateInitGettingWlanChannelNumber.Instance, action);
+				}
+				else if (interrupt == EInterruptReason.C_TIMED_OUT)
+				{
+					implementation.Logger.Error(string.Format("get value {0} timed out after {1}ms", action.ID.ToString(), implementation.TcpTimeout));
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);
+				}
+			}
+			catch (CExceptionCommandInterface e)
+			{
+				action.Done();
+
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10424u, e /*p_ExceptionContext*/);
+			}
+			catch (Exception e)
+			{
+				implementation.Logger.Error(string.Format("get value {0} failed", action.ID.ToString()), e);
+				action.Done();
+				implementation.CommandInterpreter.Abort();
+
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10424u, e /*p_ExceptionContext*/);
+			}
+		}
+	}
+}

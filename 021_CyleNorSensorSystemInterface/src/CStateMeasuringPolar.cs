@@ -1,0 +1,112 @@
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.Communication;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Core.GeoMath;
+using CyleNor.Sensor.CommandInterface;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+	/// <summary>
+	/// processing state.
+	/// entered while waiting for a response to the polar measuring command
+	/// </summary>
+	internal class CStateMeasuringPolar : CStateMeasuring
+	{
+		#region instance
+		private static CStateMeasuringPolar _Instance;
+
+		public static CStateMeasuringPolar Instance
+		{
+			get { return _Instance; }
+		}
+
+		public static void Create()
+		{
+			_Instance = new CStateMeasuringPolar();
+		}
+
+		public static void Delete()
+		{
+			_Instance = null;
+		}
+		#endregion
+
+		#region implementation
+
+		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
+		{
+			CSensorImplementation iImplementation =
+				(CSensorImplementation)p_Context;
+
+			CSensorInterface iInterface =
+				(CSensorInterface)iImplementation.GetInterface();
+
+			CActionMeasurePolar aMeasurePolar =
+				(CActionMeasurePolar)p_Context.GetAction((uint)EAction.MEASURE_POLAR);
+
+			SyncObject<CMessage> iSyncObject =
+				(SyncObject<CMessage>)(aMeasurePolar.GetServerSyncObj());
+
+			CCommandSensor iCommand =
+				(CCommandSensor)p_Context.GetCurrentCommandContext();
+
+			try
+			{
+				EInterruptReason iInterrupt = p_Context.WaitOnActionDone(iSyncObject,
+					(uint)EEvent.SYSTEM_SHUTDOWN, iImplementation.TcpTimeout);
+
+				if (iInterrupt == EInterruptReason.ACTION_DONE)
+				{
+					CResponse rResponse = iImplementation.CommandInterpreter.Translate(iSyncObject);
+
+					CSensorPoint iPoint = (rResponse.Result as CSensorPoint);
+					if (iPoint != null)
+					{
+						iPoint.SensorSerialNumber = iInterface.AccessibleSensorData.SerialNumber;
+					}
+					iCommand.AssembleResult(rResponse);
+
+					if (rResponse.IsError == true)
+					{
+						iImplementation.Logger.Warn(string.Format(
+							"measure polar failed with error @E{0:0000}",
+							rResponse.ErrorCode));
+					}
+
+					aMeasurePolar.Done();
+
+					p_Context.ChangeState(
+						CStateReady.Instance);
+				}
+				else if (iInterrupt == EInterruptReason.ACTION_TIMEOUT)
+				{
+					iImplementation.Logger.Error(string.Format(
+						"measure polar timed out after {0}ms", iImplementation.TcpTimeout));
+
+					throw new ExceptionTimeout(CLibrary.ClassName, (uint)EException.TIMEOUT);
+				}
+			}
+			catch (CExceptionCommandInterface iException)
+			{
+				aMeasurePolar.Done();
+
+				throw new ExceptionCleanupStop(CLibrary.ClassName,
+					(uint)EException.MEASURE_POLAR,
+					iException);
+			}
+			catch (System.Exception iException)
+			{
+				iImplementation.Logger.Error("measure polar failed", iException);
+
+				aMeasurePolar.Done();
+
+				iImplementation.CommandInterpreter.Abort();
+
+				throw new ExceptionCleanupInitialize(CLibrary.ClassName,
+					(uint)EException.MEASURE_POLAR,
+					iException);
+			}
+		}
+		#endregion
+	}
+}

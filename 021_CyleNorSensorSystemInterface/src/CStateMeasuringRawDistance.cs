@@ -1,0 +1,73 @@
+namespace CyleNor.Sensor.SystemInterface
+{
+    using System;
+    using CyleNor.Core.AsyncSubsystem;
+    using CyleNor.Core.Communication;
+    using CyleNor.Core.ExceptionManagement;
+    using CyleNor.Sensor.CommandInterface;
+    using CyleNor.Sensor.EventInterface;
+    using CyleNor.Sensor.HardwareInterface;
+    
+    
+    
+    internal class CStateMeasuringRawDistance : CStateMeasuring
+    {
+        private static CStateMeasuringRawDistance _Instance;
+
+		public static CStateMeasuringRawDistance Instance
+		{
+            get { return _Instance; }
+		}
+
+        public static void Create()
+        {
+            _Instance = new CStateMeasuringRawDistance();
+        }
+        
+        public static void Delete()
+        {
+            _Instance = null;
+        }
+        
+        public override void Do(StateMachineContext p_Context, System.Object[] p_Parameters)
+        {
+			CSensorImplementation impl = (CSensorImplementation)p_Context;
+			CActionMeasureRawDistance action = (CActionMeasureRawDistance)p_Context.GetAction(7);
+			SyncObject<CMessage> responseSyncObj = action.GetServerSyncObj();
+			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
+			
+			try
+			{
+				EInterruptReason reason = p_Context.WaitOnActionDone(responseSyncObj, 67u, impl.TcpTimeout);
+				if (reason == EInterruptReason.IR_None)
+				{
+					CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);
+					command.AssembleResult(response);
+					if (response.IsError)
+					{
+						impl.Logger.Warn(string.Format("measure raw distance failed with error @E{0:0000}", response.ErrorCode));
+					}
+					action.Done();
+					p_Context.ChangeState(CStateReady.Instance);
+				}
+				else if (reason == EInterruptReason.IR_Timeout)
+				{
+					impl.Logger.Error(string.Format("measure raw distance timed out after {0}ms", impl.TcpTimeout));
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_Implementation);	
+				}
+			}
+			catch (CExceptionCommandInterface exc)
+			{
+				action.Done();
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationMeasureRawDistance, exc);					
+			}
+			catch (Exception exc)
+			{
+				impl.Logger.Error("measure raw distance failed", exc);
+				action.Done();
+				impl.CommandInterpreter.Abort();
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationMeasureRawDistance, exc);					
+			}
+        }
+    }
+}

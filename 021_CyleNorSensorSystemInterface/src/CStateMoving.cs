@@ -1,0 +1,94 @@
+namespace CyleNor.Sensor.SystemInterface
+{
+    using CyleNor.Core.AsyncSubsystem;
+    using CyleNor.Core.GeoMath;
+    using CyleNor.Core.Tools;
+    using CyleNor.Sensor.EventInterface;
+    using CyleNor.Sensor.HardwareInterface;
+    using CyleNor.Sensor.CommandInterface;
+    
+    
+    
+    internal class CStateMoving : CStatePositioning
+    {
+        private static CStateMoving _Instance;
+
+		public static CStateMoving Instance
+		{
+            get { return _Instance; }
+		}
+
+        public static void Create()
+        {
+            _Instance = new CStateMoving();
+        }
+        
+        public static void Delete()
+        {
+            _Instance = null;
+        }
+        
+        public override void Do(StateMachineContext p_Context, object[] p_Parameters)
+        {
+			CSensorImplementation impl = (CSensorImplementation)p_Context;
+			if (impl.IsAxisInState(EAxisState.AS_Moving))
+			{
+				impl.StartTimer(20000d);	// drives have the next command to process which results in return message
+			}
+			else
+			{
+				impl.StartTimer(2000d);	// wait for the return message from stop command
+			}
+		}
+		
+        public override bool MotorStopped(StateMachineContext p_Context, CSensorEventMotorStopped p_Event)
+        {
+        	CSensorImplementation impl = (CSensorImplementation)p_Context;
+        	CSensorStateMachineEngine engine = (CSensorStateMachineEngine)p_Context.GetStateMachineEngine();
+        	CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
+        	
+			impl.StopTimer();
+			impl.Logger.Debug(string.Format("CStateMoving::MotorStopped: axis={0} errorcode={1}", p_Event.Axis.ToString(), p_Event.ErrorCode));
+			bool ret;
+			
+			// test whether stop command was given
+    		bool stopCmd = engine.StopBSyncObj != null;
+
+			// test whether this axis was stopped
+    		bool axisStopped = impl.IsAxisInState(p_Event.Axis, EAxisState.AS_Stopping);
+    		impl.UpdateAxisState(p_Event.Axis, EAxisState.AS_Idle);
+
+			// and does another axis still run
+			if (impl.IsAxisInState(EAxisState.AS_Moving) || impl.IsAxisInState(EAxisState.AS_Stopping))
+			{
+				ret = axisStopped && !stopCmd;
+				if (ret)
+				{
+					command.AssembleResult(new CResponse(ECommand.C_SensorPositionStop, p_Event.ErrorCode));
+				}
+				else
+				{
+					impl.SaveLastError(p_Event.ErrorCode);
+				}
+				p_Context.ChangeState(this);
+			}
+			else // no other axis is running
+			{
+				ret = true;
+				impl.SaveLastError(p_Event.ErrorCode);			
+				command.AssembleResult(new CResponse(ECommand.C_SensorPositionStop, impl.GetLastError())); //from sensor
+				p_Context.ChangeState(CStateMeasuringAngle.Instance, impl.GetAction(4));
+			}    		
+			return ret;
+       	}
+
+
+		// get state seen from outside
+		public override ESensorState GetExternalState()
+		{
+			return ESensorState.SS_Positioning;
+		}      	
+
+    }
+    
+}

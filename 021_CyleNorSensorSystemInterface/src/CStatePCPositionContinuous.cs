@@ -1,0 +1,9 @@
+namespace CyleNor.Sensor.SystemInterface
+{
+    internal abstract class CStatePCPositionContinuous : CStatePositioning
+    {
+        protected CStatePCPositionContinuous()
+        {
+        }
+    }
+}

@@ -1,0 +1,87 @@
+namespace CyleNor.Sensor.SystemInterface
+{
+    using System;
+    using CyleNor.Core.AsyncSubsystem;
+    using CyleNor.Core.Communication;
+    using CyleNor.Core.ExceptionManagement;
+    using CyleNor.Sensor.CommandInterface;
+    using CyleNor.Sensor.HardwareInterface;
+    
+    
+    
+    internal class CStatePCSettingDirection : CStatePCPositionContinuous
+    {
+        private static CStatePCSettingDirection _Instance;
+
+		public static CStatePCSettingDirection Instance
+		{
+            get { return _Instance; }
+		}
+
+        public static void Create()
+        {
+            _Instance = new CStatePCSettingDirection();
+        }
+        
+        public static void Delete()
+        {
+            _Instance = null;
+        }
+        
+        public override void Do(StateMachineContext p_Context, System.Object[] p_Parameters)
+        {
+        	bool accel = (bool) p_Parameters[0];
+        	
+        	CSensorImplementation impl = (CSensorImplementation) p_Context;
+        	
+			CActionSetPositionDirection setDirAction = (CActionSetPositionDirection)impl.GetAction(EAction.SetPositionDirection);
+			
+			SyncObject<CMessage> responseSyncObj = setDirAction.GetServerSyncObj();
+			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
+			
+			if (p_Context.WaitOnActionDone(responseSyncObj) == EInterruptReason.IR_None)
+			{
+				CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);
+				command.AssembleResult(response);
+
+				if (!response.IsError)
+				{
+					// update the managment data
+					impl.UpdateAxisDirection(setDirAction.Axis, setDirAction.Direction);
+					
+					// done with action
+					setDirAction.Done();
+					
+					if (accel)
+					{
+						// Setting of velocities data
+						CActionSetPositionVelocity setVelAction = (CActionSetPositionVelocity)impl.GetAction(EAction.SetPositionVelocity);
+						setVelAction.Axis = ((CCommandPositionAccelerate) impl.GetCurrentCommandContext()).Axis;
+						setVelAction.Velocity = ((CCommandPositionAccelerate) impl.GetCurrentCommandContext()).Velocity;						
+						p_Context.ChangeState(CStatePCSettingVelocity.Instance, setVelAction, accel);
+					}
+					else
+					{
+						p_Context.ChangeState(CStatePCMoving.Instance);
+					}
+				}
+				else
+				{
+					// error during directio setting
+					impl.Logger.Warn(string.Format("position direction of axis {0} to {1} failed with error @E{2:0000}", setDirAction.Axis.ToString(), setDirAction.Direction.ToString(), response.ErrorCode));
+					setDirAction.Done();
+
+					// has one axis been set moving
+					if (impl.IsAxisInState(EAxisState.AS_Moving) || impl.IsAxisInState(EAxisState.AS_Stopping))
+					{
+						p_Context.ChangeState(CStatePCMoving.Instance);
+					}
+					else
+					{
+						p_Context.ChangeState(CStateReady.Instance);
+					}
+				}
+			}
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using log4net;
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.Communication;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Sensor.CommandInterface;
+using CyleNor.Sensor.EventInterface;
+using CyleNor.Sensor.HardwareInterface;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+  internal class CStateSecurityCheckingPuk : CStateConfiguringSecurity
+  {
+    private static CStateSecurityCheckingPuk _Instance;
+    /// <summary>
+    /// provide reference to an singleton object representing this state
+    /// </summary>
+    public static CStateSecurityCheckingPuk Instance
+    {
+      get { return _Instance; }
+    }
+
+    /// <summary>
+    /// initialize tyhe singleton object
+    /// </summary>
+    public static void Create()
+    {
+      _Instance = new CStateSecurityCheckingPuk();
+    }
+
+    /// <summary>
+    /// dispose the singleton object
+    /// </summary>
+    public static void Delete()
+    {
+      _Instance = null;
+    }
+
+    /// <see cref="IState.Do(StateMachineContext, object[])"/>
+    public override void Do(StateMachineContext p_Context, object[] p_Parameters)
+    {
+      var Context = (CSensorImplementation)p_Context;
+      var Action = (CActionPuk)p_Context.GetAction(29u);
+      var Response = (SyncObject<CMessage>)Action.GetServerSyncObj();
+      try
+      {
+        var Result = p_Context.WaitOnActionDone(Response, 67u,
+          Context.TcpTimeout);
+        if (Result == EInterruptReason.Ok)
+        {
+          var Reply = Context.CommandInterpreter.Translate(Response);
+          Action.Done();
+          if (Reply.IsError)
+          {
+            Context.Logger.Warn(
+              $"\"puk {(char) Action.PukAction} ********\" failed with error @E{Reply.ErrorCode:0000}");
+          }
+          var PinAction = (CActionPin)p_Context.GetAction(28u);
+          PinAction.Pin = -1;
+          PinAction.PinAction = EPinAction.None;
+          p_Context.ChangeState(CStateSecurityGettingPinStatus.Instance, PinAction);
+        }
+        else if (Result == EInterruptReason.Timeout)
+        {
+          Context.Logger.Error(
+            $"\"puk {(char) Action.PukAction} ********\" timed out after {Context.TcpTimeout}ms");
+          throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
+        }
+      }
+      catch (CExceptionCommandInterface Error)
+      {
+        Context.Logger.Error("puk check failed due to bad reply", Error);
+        Action.Done();
+        throw new ExceptionCleanupStop(ID.Id, ID.IdePuk, Error);
+      }
+      catch (Exception Error)
+      {
+        Context.Logger.Error("puk check failed", Error);
+        Action.Done();
+        Context.CommandInterpreter.Abort();
+        throw new ExceptionCleanupInitialize(ID.Id, ID.IdePuk, Error);
+      }
+    }
+  }
+}

@@ -1,0 +1,80 @@
+using System;
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.Communication;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Core.Tools;
+using CyleNor.Sensor.CommandInterface;
+
+namespace CyleNor.Sensor.SystemInterface
+{
+    /// <summary>
+    /// CStateTerminatingProcessing
+    /// </summary>
+    internal class CStateTerminatingProcessing : CStateProcessing
+    {
+        static CStateTerminatingProcessing _Instance = null;
+        public static CStateTerminatingProcessing Instance
+        {
+            get
+            {
+                return CStateTerminatingProcessing._Instance;
+            }
+        }
+
+        public static void Create()
+        {
+            _Instance = new CStateTerminatingProcessing();
+        }
+
+        public static void Delete()
+        {
+            _Instance = null;
+        }
+
+        /// <summary>
+        /// Process action setting image mode to BLANK.
+        /// </summary>
+        public override void Do(StateMachineContext p_Context, object[] p_Parameters)
+        {
+            CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
+            CActionSetImageMode l_ActionSetImageMode = (CActionSetImageMode)p_Context.GetAction((uint)EActions.eAC_SetImageMode);
+            SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetImageMode.GetServerSyncObj();
+            try
+            {
+                EInterruptReason l_EInterruptReason = p_Context.WaitOnActionDone(l_SyncObj, 
+                    (uint)EStates.eST_WaitingForResponse | (uint)EStates.eST_Ready | (uint)EStates.eST_IdleFromActionPending, l_SensorImplementation.TcpTimeout);
+                if (l_EInterruptReason == EInterruptReason.eIR_ActionComplete)
+                {
+                    CResponse l_Response = l_SensorImplementation.CommandInterpreter.Translate(l_SyncObj);
+                    if (l_Response.IsError == false)
+                    {
+                        l_SensorImplementation.UpdateImageMode(CyleNor.Sensor.HardwareInterface.EImageMode.eEN_Blank);
+                    }
+                    else
+                    {
+                        l_SensorImplementation.Logger.Warn(String.Format("image mode {0} failed with error @E{1:0000}", l_ActionSetImageMode.ImageMode.ToString(), l_Response.ErrorCode));
+                    }
+                    l_ActionSetImageMode.Done();
+                    p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction((uint)EActions.eAC_DisconnectCommandChannel));
+                }
+                else if (l_EInterruptReason == EInterruptReason.eIR_InterruptConditionRaised)
+                {
+                    l_SensorImplementation.Logger.Error(String.Format("image mode {0} timed out after {1}ms", l_ActionSetImageMode.ImageMode.ToString(), l_SensorImplementation.TcpTimeout));
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eTimeout);
+                }
+            }
+            catch (CExceptionCommandInterface l_EInterface)
+            {
+                l_ActionSetImageMode.Done();
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_ImageModeFailed, l_EInterface);
+            }
+            catch (Exception l_Exception)
+            {
+                l_SensorImplementation.Logger.Error(String.Format("image mode {0} failed", l_ActionSetImageMode.ImageMode.ToString()), l_Exception);
+                l_ActionSetImageMode.Done();
+                l_SensorImplementation.CommandInterpreter.Abort();
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_ImageModeFailed, l_Exception);
+            }
+        }
+    }
+} /* NameSpace */

@@ -1,0 +1,9 @@
+namespace CyleNor.Targeting.PointFinder
+{
+	/// <summary>
+	/// User cancelled PointFinder
+	/// </summary>
+	public class CResultUserCancel : object
+	{
+	}
+}

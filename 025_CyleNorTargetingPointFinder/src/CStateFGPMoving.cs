@@ -1,0 +1,101 @@
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Sensor.CommandInterface;
+
+
+namespace CyleNor.Targeting.PointFinder
+{
+    // Find projection point: move to calculated target
+    internal class CStateFGPMoving : StateFindingProjectionPoint
+    {
+        #region Static
+
+        //------ public attributes -------
+
+        /// <summary>
+        /// instance
+        /// </summary>
+        public static CStateFGPMoving Instance
+        {
+            get { return _Instance; }
+        }
+
+        //------ public methods -------
+
+        /// <summary>
+        /// create instance
+        /// </summary>
+        public static new void Create()
+        {
+            _Instance = new CStateFGPMoving();
+        }
+
+        /// <summary>
+        /// delete instance
+        /// </summary>
+        public static new void Delete()
+        {
+            _Instance = null;
+        }
+
+        //------ private: instance -------
+
+        private static CStateFGPMoving _Instance = null;
+
+        #endregion
+
+        #region Instance: State interface implementation
+
+        //------ public methods -------
+
+        /// <summary>
+        /// do state
+        /// </summary>
+        /// <param name="p_Context">point finder context</param>
+        /// <param name="p_Parameters">optional parameters</param>
+        public override void Do(StateMachineContext p_Context, object[] p_Parameters)
+        {
+            CPointFinderImplementation lPointFinder = (CPointFinderImplementation)p_Context;
+
+            // wait for move action
+            Action lMoveAction = p_Context.GetAction(CPointFinderImplementation.SymMoveActionId);
+            SyncObject lMoveSyncObj = lMoveAction.GetServerSyncObj();
+            SyncObject lClientSyncObj = p_Context.GetCurrentCommandContext().GetClientSyncObj();
+            EInterruptReason lWaitResult = p_Context.WaitOnActionDone(lMoveSyncObj);
+
+            // if it was not interrupted
+            if (EInterruptReason.ENINone == lWaitResult)
+            {
+                CResponse lMoveResult = (CResponse)lMoveSyncObj.Result;
+                lMoveAction.Done();
+                // and the position call succeeded, change state to measure polar
+                if (!lMoveResult.IsError)
+                {
+                    p_Context.ChangeState(CStateFGPMeasuring.Instance, p_Context.GetAction(CPointFinderImplementation.SymMeasureActionId));
+                }
+                // else change state to stop for reporting the error
+                else
+                {
+                    lPointFinder.Logger.Error(string.Format("Failed to position sensor: {0} subsystem: {1}", lMoveResult.ErrorCode, lMoveResult.ErrorSubsystem));
+                    throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev, CPointFinderErrorCodes.SymPositionHorError);
+                }
+            }
+            // else if it was cancelled by user
+            else
+            {
+                lClientSyncObj.SetResult(new CResultUserCancel());
+                p_Context.ChangeState(CStateReady.Instance);
+            }
+        }
+
+        /// <summary>
+        /// stop target point finder
+        /// </summary>
+        /// <param name="p_Context">point finder context</param>
+        public override void StopFind(StateMachineContext p_Context)
+        {
+            p_Context.ChangeState(CStateMovingStopped.Instance);
+        }
+        #endregion
+    }
+}

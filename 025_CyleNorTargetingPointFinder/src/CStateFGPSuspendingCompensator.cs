@@ -1,0 +1,89 @@
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Sensor.CommandInterface;
+
+
+namespace CyleNor.Targeting.PointFinder
+{
+    // Find projection point: suspending compensator
+    internal class CStateFGPSuspendingCompensator : StateFindingProjectionPoint
+    {
+        #region Static
+
+        //------ public attributes -------
+
+        /// <summary>
+        /// instance
+        /// </summary>
+        public static CStateFGPSuspendingCompensator Instance
+        {
+            get { return _Instance; }
+        }
+
+        //------ public methods -------
+
+        /// <summary>
+        /// create instance
+        /// </summary>
+        public static new void Create()
+        {
+            _Instance = new CStateFGPSuspendingCompensator();
+        }
+
+        /// <summary>
+        /// delete instance
+        /// </summary>
+        public static new void Delete()
+        {
+            _Instance = null;
+        }
+
+        //------ private: instance -------
+
+        private static CStateFGPSuspendingCompensator _Instance = null;
+
+        #endregion
+
+        #region Instance: State interface override
+
+        //------ public methods -------
+
+        /// <summary>
+        /// do state
+        /// </summary>
+        /// <param name="p_Context">point finder context</param>
+        /// <param name="p_Parameters">optional parameters</param>
+        public override void Do(StateMachineContext p_Context, object[] p_Parameters)
+        {
+            CPointFinderImplementation lPointFinder = (CPointFinderImplementation)p_Context;
+
+            // wait for suspend compensator action
+            Action lSuspendCompensatorAction = p_Context.GetAction(CPointFinderImplementation.SymLevelModeActionId);
+            SyncObject lSuspendCompensatorSyncObj = lSuspendCompensatorAction.GetServerSyncObj();
+            EInterruptReason lWaitResult = p_Context.WaitOnActionDone(lSuspendCompensatorSyncObj);
+
+            // if it was not interrupted
+            if (EInterruptReason.ENINone == lWaitResult)
+            {
+                CResponse lSuspendCompensatorResult = (CResponse)lSuspendCompensatorSyncObj.Result;
+                lSuspendCompensatorAction.Done();
+                // and the suspending compensator call succeeded, change state to calculating target point
+                if (!lSuspendCompensatorResult.IsError)
+                {
+                    p_Context.ChangeState((State)CStateFGPCalculateTarget.Instance);
+                }
+                // else change state to stop for reporting the error
+                else
+                {
+                    lPointFinder.Logger.Error(string.Format("failed to suspend compensator: error={0} subsystem={1}",
+                                                            lSuspendCompensatorResult.ErrorCode,
+                                                            lSuspendCompensatorResult.ErrorSubsystem));
+                    throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev,
+                                                   CPointFinderErrorCodes.SymPositionHorError);
+                }
+            }
+        }
+
+        #endregion
+    }
+}

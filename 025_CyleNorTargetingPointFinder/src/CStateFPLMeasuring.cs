@@ -1,0 +1,93 @@
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Core.GeoMath;
+using CyleNor.Sensor.CommandInterface;
+
+
+namespace CyleNor.Targeting.PointFinder
+{
+    // Find point to line: measuring
+    internal class CStateFPLMeasuring : StateFindingPointToLine
+    {
+        #region Static
+
+        //------ public attributes -------
+
+        public static CStateFPLMeasuring Instance
+        {
+            get { return _Instance; }
+        }
+
+        //------ public methods -------
+
+        public static new void Create()
+        {
+            _Instance = new CStateFPLMeasuring();
+        }
+
+        public static new void Delete()
+        {
+            _Instance = null;
+        }
+
+        //------ private: instance -------
+
+        private static CStateFPLMeasuring _Instance = null;
+
+        #endregion
+
+        #region Instance: State interface implementation
+
+        //------ public methods -------
+
+        public override void Do(StateMachineContext p_Context, object[] p_Parameters)
+        {
+            CPointFinderImplementation lPointFinder = (CPointFinderImplementation) p_Context;
+
+            // wait for measure action
+            Action lMeasureAction = p_Context.GetAction(CPointFinderImplementation.SymMeasureActionId);
+            SyncObject lMeasureSyncObj = lMeasureAction.GetServerSyncObj();
+            SyncObject lClientSyncObj = p_Context.GetCurrentCommandContext().GetClientSyncObj();
+            EInterruptReason lWaitResult = p_Context.WaitOnActionDone(lMeasureSyncObj);
+
+            // if it was not interrupted
+            if (EInterruptReason.ENINone == lWaitResult)
+            {
+                CResponse lMeasureResult = (CResponse) lMeasureSyncObj.Result;
+                lMeasureAction.Done();
+                // and the polar measurement call succeeded, store measurement and change state to compare measurment
+                if (!lMeasureResult.IsError)
+                {
+                    lPointFinder.AddSamplePoint((CSensorPoint) lMeasureResult.Result);
+                    p_Context.ChangeState((State) CStateFPLCompareMeasurement.Instance);
+                }
+                // else change state to stop for reporting the error
+                else
+                {
+                    lPointFinder.Logger.Error(string.Format("failed to measure polar: error={0} subsystem={1}",
+                                                            lMeasureResult.ErrorCode,
+                                                            lMeasureResult.ErrorSubsystem));
+                    throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev,
+                                                   CPointFinderErrorCodes.SymMeasurePolarIssue);
+                }
+            }
+            // else if it was cancelled by user
+            else
+            {
+                lClientSyncObj.SetResult(new CResultUserCancel());
+            }
+        }
+
+        /// <summary>
+        /// stop target point finder
+        /// </summary>
+        /// <param name="p_Context">point finder context</param>
+        public override void StopFind(StateMachineContext p_Context)
+        {
+            p_Context.ChangeState(CStateMeasuringStopped.Instance);
+        }
+
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+using CyleNor.Core.AsyncSubsystem;
+
+
+namespace CyleNor.Targeting.PointFinder
+{
+    internal abstract class StateFindingProjectionPoint : CStateProcessing
+    {
+    }
+}

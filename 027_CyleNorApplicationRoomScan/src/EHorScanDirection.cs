@@ -1,0 +1,10 @@
+namespace CyleNor.Application.RoomScan
+{
+	internal enum EHorScanDirection
+	{
+		None,
+		Left,
+		Between,
+		Right
+	}
+}

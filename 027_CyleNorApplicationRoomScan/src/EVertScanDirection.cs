@@ -1,0 +1,10 @@
+namespace CyleNor.Application.RoomScan
+{
+  internal enum EVertScanDirection
+  {
+    None,
+    Up,
+    Between,
+    Down
+  }
+}

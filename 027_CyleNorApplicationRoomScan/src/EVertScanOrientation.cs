@@ -1,0 +1,9 @@
+namespace CyleNor.Application.RoomScan
+{
+	internal enum EVertScanOrientation
+	{
+		None,
+		WallRectangular,
+		Free
+	}
+}

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace CyleNor.Core.Messaging
+{
+	public class CMenu : CMenuItem
+	{
+		private List<CMenuItem> _MenuItems;
+
+		public List<CMenuItem> MenuItems
+		{
+			get
+			{
+				return _MenuItems;
+			}
+			set
+			{
+				_MenuItems = value;
+			}
+		}
+
+		public CMenu(string p_Text, bool p_Enabled)
+			: this(p_Text, (string[])null, p_Enabled)
+		{
+		}
+
+		public CMenu(string p_Text, string[] p_Substitutions, bool p_Enabled)
+			: base(p_Text, p_Substitutions, p_Enabled)
+		{
+			_MenuItems = new List<CMenuItem>();
+		}
+
+		public override int GetDepth(int p_CurrentDepth)
+		{
+			p_CurrentDepth++;
+			int item = p_CurrentDepth;
+
+			foreach (CMenuItem menuItem in _MenuItems)
+			{
+				int depth = menuItem.GetDepth(p_CurrentDepth);
+				item = depth > item ? depth : item;
+			}
+
+			return item;
+		}
+
+		public int GetMaxMenuLenght()
+		{
+			int num = MenuItems.Count;
+
+			foreach (CMenuItem menuItem in MenuItems)
+			{
+				if (menuItem is CMenu)
+				{
+					int maxMenuLenght = ((CMenu)menuItem).GetMaxMenuLenght();
+					num = num <= maxMenuLenght ? maxMenuLenght : num;
+				}
+				else if (menuItem is CMenuOptionGroup)
+				{
+					int count = ((CMenuOptionGroup)menuItem).Options.Count;
+					num = num <= count ? count : num;
+				}
+			}
+
+			return num;
+		}
+	}
+}

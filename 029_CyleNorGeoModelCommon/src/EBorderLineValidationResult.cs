@@ -1,0 +1,11 @@
+namespace CyleNor.GeoModel.Common
+{
+    public enum EBorderLineValidationResult
+    {
+        Invalid,
+        ValidFirstLine,
+        ValidConnected,
+        ValidDisconnected,
+        ValidClosingLine
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyleNor.GeoModel.Common
+{
+    public enum EHiddenPointBuilderState
+    {
+        NotStarted,
+        MeasureFirstPoint,
+        MeasureSecondPoint,
+        Completed
+    }
+}

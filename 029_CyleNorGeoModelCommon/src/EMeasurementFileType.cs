@@ -1,0 +1,10 @@
+namespace CyleNor.GeoModel.Common
+{
+    public enum EMeasurementFileType
+    {
+        None,
+        Basic,
+        Area,
+        Volume
+    }
+}

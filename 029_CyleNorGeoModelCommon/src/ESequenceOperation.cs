@@ -1,0 +1,9 @@
+namespace CyleNor.GeoModel.Common
+{
+    public enum ESequenceOperation
+    {
+        eNone,
+        eAdd,
+        eSubtract
+    }
+}

@@ -1,0 +1,8 @@
+namespace CyleNor.GeoModel.Common
+{
+    public enum EStationingType
+    {
+        StationCheck,
+        RelocateStation
+    }
+}

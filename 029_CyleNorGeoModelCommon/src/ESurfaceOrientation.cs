@@ -1,0 +1,10 @@
+namespace CyleNor.GeoModel.Common
+{
+    public enum ESurfaceOrientation
+    {
+        None,
+        Slope,
+        Horizontal,
+        Vertical
+    }
+}

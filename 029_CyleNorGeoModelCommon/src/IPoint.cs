@@ -1,0 +1,9 @@
+using CyleNor.Core.GeoMath;
+
+namespace CyleNor.GeoModel.Common
+{
+    public interface IPoint
+    {
+        CModelPoint ModelPoint { get; }
+    }
+}

@@ -1,0 +1,53 @@
+using CyleNor.Core.ExceptionManagement;
+
+namespace CyleNor.Application.Common {
+    /// <summary>
+    /// this class defines the table of possible error messages.
+    /// </summary>
+    public class CInternalErrorMessageTable : CErrorMessageTable {
+
+        static CInternalErrorMessageTable _Instance;
+
+        /// <summary>
+        /// instance interface.
+        /// </summary>
+        public static CInternalErrorMessageTable Instance {
+
+            get {
+                lock (typeof(CInternalErrorMessageTable)) //lock instance creation
+                {
+                    if (_Instance == null) {
+                        _Instance = new CInternalErrorMessageTable();
+                    }
+                }
+                return _Instance;
+            }
+        }
+
+        public override CErrorMessage[] GetErrorMessages() {
+
+            CErrorMessage[] m_ErrorMessages = new CErrorMessage[]{
+                    new CErrorMessage((uint)ID.IdeUnexpected,InternalErrorMessages.Unexpected),
+                    new CErrorMessage((uint)ID.IdeNativeException,InternalErrorMessages.Native),
+                    new CErrorMessage((uint)ID.IdeTimeout,InternalErrorMessages.Timeout),
+                    new CErrorMessage((uint)ID.IdeSystemStartupFailed,InternalErrorMessages.SystemStartupFailed),
+                    new CErrorMessage((uint)ID.IdeConnectFailed,InternalErrorMessages.ConnectFailed),
+                    new CErrorMessage((uint)ID.IdeBadBase,InternalErrorMessages.BadBase),
+                    new CErrorMessage((uint)ID.IdeSensorCommandFailed,InternalErrorMessages.SensorCommandFailed),
+                    new CErrorMessage((uint)ID.IdeNotImplemented,InternalErrorMessages.NotImplemented)
+                };
+            return m_ErrorMessages;
+        }
+
+        public override EPackages GetPackageId() {
+            return EPackages.ApplicationStarter;
+        }
+
+        public override string GetUnitId() {
+            return ID.Id;
+        }
+
+        private CInternalErrorMessageTable() {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyleNor.GeoModel.Persistence
+{
+    public enum EPersistingState
+    {
+        UpToDate,
+        Missing,
+        Modified
+    }
+}

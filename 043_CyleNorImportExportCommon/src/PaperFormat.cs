@@ -1,0 +1,14 @@
+namespace CyleNor.ImportExport.Common
+{
+    public enum EPaperFormat
+    {
+        A3,
+        UsTabloid
+    }
+
+    public enum EPaperOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.AsyncSubsystem.Factory;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Sensor.CommandInterface;
+using CyleNor.Sensor.HardwareInterface;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
+
+namespace CyleNor.Sensor.Simulator
+{
+    /// <summary>
+    /// Waiting event occurrence to return to state pending
+    /// </summary>
+    public class CSimStateExecutingCommandActionPending : CSimStateProcessing
+    {
+        private static CSimStateExecutingCommandActionPending _instance = null;
+        // --------------------------------------------------------------------
+        /// <summary>
+        /// Instance pointer, singleton pattern
+        /// </summary>
+        // --------------------------------------------------------------------
+        public static CSimStateExecutingCommandActionPending Instance
+        {
+            get
+            {
+                return _instance;
+            }
+        }
+        // --------------------------------------------------------------------
+        /// <summary>
+        /// Creation of instance, this function is called once by the framwework
+        /// </summary>
+        // --------------------------------------------------------------------
+        public static void Create()
+        {
+            _instance = new CSimStateExecutingCommandActionPending();
+        }
+        // --------------------------------------------------------------------
+        /// <summary>
+        /// Deletion of instance, this function is called once by the framwework
+        /// </summary>
+        // --------------------------------------------------------------------
+        public static void Delete()
+        {
+            _instance = null;
+        }
+        // --------------------------------------------------------------------
+        /// <summary>
+        /// Waiting completion of Action to controller
+        /// </summary>
+        /// <param name="machineContext">
+        ///      State machine context
+        /// </param>
+        /// <param name="parameters">
+        ///      Description
+        /// </param>
+        // -------------------------------------------------------------------- 
+        public override void Do(StateMachineContext machineContext, Object[] parameters)
+        {
+            CSimSensorImplementation l_Context = (CSimSensorImplementation)machineContext;
+            // wait for execution of task sending event
+            Action l_ExecutingAction = (Action)machineContext.GetAction(0);
+            if (machineContext.WaitOnActionDone(l_ExecutingAction.GetServerSyncObj()) == EInterruptReason.Done)
+            {
+                // cancel current complete command
+                l_ExecutingAction.Done();
+                if (l_Context.Events.Count > 0)
+                {
+                    // get delay for next event
+                    double l_Delay = l_Context.GetNextEventDelay();
+                    if (false == CSimSensorFactory.DelayMotion)
+                    {
+                        // no delay -> event sending will occur within 1 millisecond
+                        l_Delay = 1.0;
+                    }
+                    // delay based on next event
+                    l_Context.StartTimer(Math.Max(1.0, l_Delay));
+                    // request event pending, timer will send it
+                    machineContext.ChangeState(CSimStateEventPending.Instance);
+                }
+                else
+                {
+                    // no Event remaining
+                    machineContext.ChangeState(CSimStateReady.Instance);
+                }
+            }
+        }
+        // --------------------------------------------------------------------
+        /// <summary>
+        /// Set the correct state external value
+        /// </summary>
+        /// <returns>
+        ///     converted sensor state to external interface
+        /// </returns>
+        // --------------------------------------------------------------------
+        public override ESensorState GetExternalState()
+        {
+            return ESensorState.Executing;
+        }
+    };
+};
