@@ -69,7 +69,7 @@ namespace CyleNor.Core.Communication
       : base(p_ThreadName)
     {
       _Connector = p_Connector;
-      _Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.CommunicationPackageId));
+      _Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.Communication));
       CreateInternalServerChannel(IPAddress.Parse("127.0.0.1"), _GetInternalPort());
       _MonitoredConnections = new List<Socket>();
     }

@@ -38,7 +38,7 @@ namespace CyleNor.Core.Communication
 		/// <summary>
 		/// the logger instance this class writes information to
 		/// </summary>
-		private readonly ILog _Logger = LogManager.GetLogger( Enum.GetName( typeof( EPackages ), EPackages.NetCommunication ) );
+		private readonly ILog _Logger = LogManager.GetLogger( Enum.GetName( typeof( EPackages ), EPackages.Communication ) );
 
 		/// <summary>
 		/// the object to sync connect or disconnect

@@ -59,7 +59,7 @@ namespace CyleNor.Core.Communication
 
     public override EPackages GetPackageId()
     {
-      return ( EPackages.CommunicationPackageId );
+      return ( EPackages.Communication );
     }
 
     public override String GetUnitId()

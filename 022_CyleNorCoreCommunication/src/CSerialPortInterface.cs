@@ -18,7 +18,7 @@ namespace CyleNor.Core.Communication
         /// <summary>
         /// the logger instance this class writes information to
         /// </summary>
-        private static readonly ILog _Logger = LogManager.GetLogger( Enum.GetName( typeof( EPackages ), EPackages.NetCommunication ) );
+        private static readonly ILog _Logger = LogManager.GetLogger( Enum.GetName( typeof( EPackages ), EPackages.Communication ) );
 	    #endregion
 		
 		#region events

@@ -116,7 +116,7 @@ namespace CyleNor.Core.Communication
 
       if (hostAddresses.Length <= 0)
       {
-        throw new CExceptionCommunication((uint)CommunicationResult.ErrorGetHostAddresses);
+        throw new CExceptionCommunication(ID.IdeNoNetworkInterface);
       }
 
       // Internal use for shutdown

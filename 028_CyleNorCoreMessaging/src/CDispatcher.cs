@@ -21,14 +21,14 @@ namespace CyleNor.Core.Messaging {
         public SyncObject<CMessageResult> SendMessageAsync(CDispatcherMessage p_Message) {
             SyncObject<CMessageResult> syncObject;
             if (MessageSend != null) {
-                syncObject = new SyncObject<CMessageResult>(p_IsFinished: false);
+                syncObject = new SyncObject<CMessageResult>(p_Signalled: false);
                 try {
                     MessageSend(p_Message, syncObject);
                 } catch (Exception fault) {
                     syncObject.AttachException(fault);
                 }
             } else {
-                syncObject = new SyncObject<CMessageResult>(p_IsFinished: true);
+                syncObject = new SyncObject<CMessageResult>(p_Signalled: true);
             }
             return syncObject;
         }

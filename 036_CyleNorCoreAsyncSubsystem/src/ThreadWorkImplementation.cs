@@ -19,7 +19,7 @@ namespace CyleNor.Core.AsyncSubsystem
 	{
 		#region definitions
 
-		private static readonly ILog _Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.ASUB));
+		private static readonly ILog _Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.AsyncSubsystem));
 
 		private bool _TimerStopped = false;
 		private System.Timers.Timer _Timer;
@@ -60,8 +60,8 @@ namespace CyleNor.Core.AsyncSubsystem
 
 			// Creates one queue per EAsyncCallQueue value, stored at the index equal to that
 			// value, so casting a queue enum to int selects its queue.
-			_CommandQueues = new CommandQueue[(int)EAsyncCallQueue.QueueNumberOfQueues];
-			for(int i = 0; i < (int)EAsyncCallQueue.QueueNumberOfQueues; i++)
+			_CommandQueues = new CommandQueue[(int)EAsyncCallQueue.QueueLastItem];
+			for(int i = 0; i < (int)EAsyncCallQueue.QueueLastItem; i++)
 			{
 				_CommandQueues[i] = new CommandQueue((EAsyncCallQueue)i);
 			}
@@ -263,7 +263,7 @@ namespace CyleNor.Core.AsyncSubsystem
 			handles[0] = this._TerminationEvent;
 
 			// command event
-			for(int i = 0; i < (int)EAsyncCallQueue.QueueNumberOfQueues; i++)
+			for(int i = 0; i < (int)EAsyncCallQueue.QueueLastItem; i++)
 			{
 				// Queue i's event sits at index i + 1, which WaitForEvent relies on when it maps
 				// an index back to a queue.
