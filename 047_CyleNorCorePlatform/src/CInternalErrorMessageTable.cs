@@ -74,7 +74,7 @@ namespace CyleNor.Core.Platform
 
         public override EPackages GetPackageId()
         {
-            return EPackages.IdeSystemInterfaceBase;
+            return EPackages.Platform;
         }
 
         public override string GetUnitId()

@@ -65,7 +65,7 @@ namespace CyleNor.Core.Platform
 
         private static void ShowBusy()
         {
-            _Progress = new CObservedProgress(EProgressType.ShowHasFinished);
+            _Progress = new CObservedProgress(EProgressType.Busy);
             var busyMsg = new CPopupProgress(null, string.Empty, string.Empty, _Progress);
             _ProgressSyncObj = CDispatcher.Instance.SendMessageAsync(busyMsg);
         }

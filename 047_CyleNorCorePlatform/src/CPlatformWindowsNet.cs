@@ -18,6 +18,7 @@ using System.Windows.Forms;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.Platform.Windows;
 using Wlan = CyleNor.Core.Platform.Windows.Wlan;
+using CRegistryAccess = Skywalker.Core.Windows.CRegistryAccess;
 
 namespace CyleNor.Core.Platform
 {
@@ -262,9 +263,6 @@ namespace CyleNor.Core.Platform
         break;
 
       case EFileLocation.SharedFolder:
-        break;
-
-      case EFileLocation.Camera:
         break;
 
       case EFileLocation.MemoryStick:
@@ -1042,7 +1040,7 @@ namespace CyleNor.Core.Platform
     public DateTime GetLaunchTime()
     {
       string times = DateTime.UtcNow.ToString(DateTimeFormatInfo.InvariantInfo);
-      string line = CRegistryAccess.GetStringRegistryValue(REG_KEY_STARTSTATE, times);
+      string line = CRegistryAccess.GetStringRegistryValue(REGVALUE_PB_LAUNCH, times);
       return DateTime.Parse(line, DateTimeFormatInfo.InvariantInfo);
     }
 

@@ -21,7 +21,7 @@ namespace CyleNor.Core.Platform.Windows
     /// </summary>
     class TcpConfig
     {
-        protected static readonly ILog Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.IdeSystemInterfaceBase));
+        protected static readonly ILog Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.Platform));
 
         public const string IpAddressFormat = "{0}.{1}.{2}.{3}";
         public const string SubnetMask = "255.255.255.0";
