@@ -7,6 +7,8 @@ using CyleNor.Core.Messaging;
 using Xunit;
 using Action = CyleNor.Core.AsyncSubsystem.Action;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CyleNor.Tests
 {
     public class ExceptionManagerTests

@@ -57,16 +57,16 @@ namespace CyleNor.Sensor.CommandInterface
     {
       switch (p_Id)
       {
-        case EDataIdentifier.BatteryLevel:
+        case EDataIdentifier.BatS:
           _BatteryState.ChargingLevel = p_Token.GetIntValue();
           break;
-        case EDataIdentifier.BatteryVoltage:
+        case EDataIdentifier.BatV:
           _BatteryState.Voltage = p_Token.GetDoubleValue();
           break;
         default:
           throw new CExceptionCommandInterface(
-            (UInt32)ED3ddMessageID.SensorQueryUnknownIdentifier,
-            Enum.GetName(typeof(EDataIdentifier), p_Id)); ;
+            ID.IdeInvalidDataId,
+            Enum.GetName(typeof(EDataIdentifier), p_Id), 0); ;
       }
     } // Consolidate
     #endregion

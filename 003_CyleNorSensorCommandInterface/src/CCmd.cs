@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 using CyleNor.Core.Communication;
 using CyleNor.Core.AsyncSubsystem;
@@ -67,5 +68,13 @@ namespace CyleNor.Sensor.CommandInterface
         #endregion constructors
 
         public abstract CMessage Execute(StateMachineContext p_Context);
+
+        /// <summary>
+        /// Formats a number of a response the way the protocol writes it.
+        /// </summary>
+        protected static string Str(int p_Value)
+        {
+            return p_Value.ToString(CultureInfo.InvariantCulture);
+        }
     }
 }

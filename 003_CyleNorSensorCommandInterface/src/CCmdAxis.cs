@@ -41,36 +41,36 @@ namespace CyleNor.Sensor.CommandInterface
             if (p_Params.Count < 1 || p_Params.Count > 2)
             {
                 // Raise exception
-                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_COUNT, p_Params.ToString());
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterCount, p_Params.ToString(), 0);
             }
             // check params
             CToken l_Token = p_Params[0];
-            if (l_Token.Kind != ETokenKind.@string)
+            if (l_Token.Kind != ETokenKind.cmd)
             {
                 // Raise exception
-                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_TYPE, p_Params.ToString());
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterType, p_Params.ToString(), 0);
             }
             // Axis?
             if (l_Token.GetStringValue().Equals("H"))
             {
-                _Axis = EPositionAxis.H;
+                _Axis = EPositionAxis.Horizontal;
             }
             else
             {
                 if (l_Token.GetStringValue().Equals("V"))
                 {
-                    _Axis = EPositionAxis.V;
+                    _Axis = EPositionAxis.Vertical;
                 }
                 else
                 {
                     if (l_Token.GetStringValue().Equals("B"))
                     {
-                        _Axis = EPositionAxis.B;
+                        _Axis = EPositionAxis.Both;
                     }
                     else
                     {
                         // Raise exception
-                        throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_VALUE, p_Params.ToString());
+                        throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, p_Params.ToString(), 0);
                     }
                 }
             }

@@ -22,31 +22,31 @@ namespace CyleNor.Sensor.CommandInterface
         public CCmdImageSnap(string p_CommandStr, ECommand p_Command, List<CToken> p_Params)
             : base(p_CommandStr, p_Command, p_Params)
         {
-            if ((p_Command != ECommand.ImagingSnapVideo) &&
-                (p_Command != ECommand.ImagingSnapImage))
+            if ((p_Command != ECommand.ImageLevel) &&
+                (p_Command != ECommand.ImageSnap))
             {
                 // Raise exception
-                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.CMDWRONG, p_CommandStr);
+                throw new CExceptionCommandInterface(ID.IdeInvalidCommand, p_CommandStr, 0);
             }
 
             // check number of params
             if (p_Params.Count != 1)
             {
                 // Raise exception
-                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_COUNT, p_Params.ToString());
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterCount, p_Params.ToString(), 0);
             }
 
             // image resolution
             CToken l_Token = p_Params[0];
-            if (l_Token.Kind != ETokenKind.@string)
+            if (l_Token.Kind != ETokenKind.cmd)
             {
                 // Raise exception
-                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_TYPE, p_Params.ToString());
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterType, p_Params.ToString(), 0);
             }
 
             if (l_Token.GetStringValue().Equals("V"))
             {
-                _ImageResolution = EImageResolution.Variable;
+                _ImageResolution = EImageResolution.ViewFinder;
             }
             else
             {
@@ -70,12 +70,12 @@ namespace CyleNor.Sensor.CommandInterface
                         {
                             if (l_Token.GetStringValue().Equals("M"))
                             {
-                                _ImageResolution = EImageResolution.Maximum;
+                                _ImageResolution = EImageResolution.Mega;
                             }
                             else
                             {
                                 // Raise exception
-                                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_VALUE, p_Params.ToString());
+                                throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, p_Params.ToString(), 0);
                             }
                         }
                     }

@@ -19,14 +19,14 @@ namespace CyleNor.Sensor.CommandInterface
             double l_Angle;
             switch (p_Axis)
             {
-                case EPositionAxis.HorizontalAxis:
+                case EPositionAxis.Horizontal:
                     l_Angle = _HzAngle;
                     break;
-                case EPositionAxis.VerticalAxis:
+                case EPositionAxis.Vertical:
                     l_Angle = _VAngle;
                     break;
                 default:
-                    throw new ArgumentOutOfRangeException("p_Axis", p_Axis, "must be either " + Enum.GetName(typeof(EPositionAxis), EPositionAxis.HorizontalAxis) + " or " + Enum.GetName(typeof(EPositionAxis), EPositionAxis.VerticalAxis));
+                    throw new ArgumentOutOfRangeException("p_Axis", p_Axis, "must be either " + Enum.GetName(typeof(EPositionAxis), EPositionAxis.Horizontal) + " or " + Enum.GetName(typeof(EPositionAxis), EPositionAxis.Vertical));
             }
             return l_Angle;
         }
@@ -37,11 +37,11 @@ namespace CyleNor.Sensor.CommandInterface
                 List<EPositionAxis> l_AxesToMove = new List<EPositionAxis>();
                 if (!double.IsNaN(_HzAngle))
                 {
-                    l_AxesToMove.Add(EPositionAxis.HorizontalAxis);
+                    l_AxesToMove.Add(EPositionAxis.Horizontal);
                 }
                 if (!double.IsNaN(_VAngle))
                 {
-                    l_AxesToMove.Add(EPositionAxis.VerticalAxis);
+                    l_AxesToMove.Add(EPositionAxis.Vertical);
                 }
                 return l_AxesToMove;
             }
@@ -62,36 +62,36 @@ namespace CyleNor.Sensor.CommandInterface
                 throw new CExceptionCommandInterface(10306u, p_Params.ToString(), 0);
             }
 
-            if (!p_Params.ContainsKey(EDataIdentifier.AngleHz)
-                && !p_Params.ContainsKey(EDataIdentifier.AngleV)
-                && !p_Params.ContainsKey(EDataIdentifier.AngleHzRaw)
-                && !p_Params.ContainsKey(EDataIdentifier.AngleVRaw)
+            if (!p_Params.ContainsKey(EDataIdentifier.Hz)
+                && !p_Params.ContainsKey(EDataIdentifier.V)
+                && !p_Params.ContainsKey(EDataIdentifier.NiHz)
+                && !p_Params.ContainsKey(EDataIdentifier.NiV)
                 )
             {
                 throw new CExceptionCommandInterface(10308u, p_Params.ToString(), 0);
             }
 
             //type of angle
-            if (p_Params.ContainsKey(EDataIdentifier.AngleHz))
+            if (p_Params.ContainsKey(EDataIdentifier.Hz))
             {
-                _HzAngle = p_Params[EDataIdentifier.AngleHz].GetDoubleValue();
-                _AngleType = EPositionAngle.AngleStd;
+                _HzAngle = p_Params[EDataIdentifier.Hz].GetDoubleValue();
+                _AngleType = EPositionAngle.Corrected;
             }
-            else if (p_Params.ContainsKey(EDataIdentifier.AngleHzRaw))
+            else if (p_Params.ContainsKey(EDataIdentifier.NiHz))
             {
-                _HzAngle = p_Params[EDataIdentifier.AngleHzRaw].GetDoubleValue();
-                _AngleType = EPositionAngle.AngleRaw;
+                _HzAngle = p_Params[EDataIdentifier.NiHz].GetDoubleValue();
+                _AngleType = EPositionAngle.NotCorrected;
             }
 
-            if (p_Params.ContainsKey(EDataIdentifier.AngleV))
+            if (p_Params.ContainsKey(EDataIdentifier.V))
             {
-                _VAngle = p_Params[EDataIdentifier.AngleV].GetDoubleValue();
-                _AngleType = EPositionAngle.AngleStd;
+                _VAngle = p_Params[EDataIdentifier.V].GetDoubleValue();
+                _AngleType = EPositionAngle.Corrected;
             }
-            else if (p_Params.ContainsKey(EDataIdentifier.AngleVRaw))
+            else if (p_Params.ContainsKey(EDataIdentifier.NiV))
             {
-                _VAngle = p_Params[EDataIdentifier.AngleVRaw].GetDoubleValue();
-                _AngleType = EPositionAngle.AngleRaw;
+                _VAngle = p_Params[EDataIdentifier.NiV].GetDoubleValue();
+                _AngleType = EPositionAngle.NotCorrected;
             }
         }
     }

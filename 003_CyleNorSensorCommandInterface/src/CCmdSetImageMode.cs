@@ -23,18 +23,18 @@ namespace CyleNor.Sensor.CommandInterface
 
             CToken l_Token = p_Params[0];
 
-            if (l_Token.Kind != ETokenKind.String)
+            if (l_Token.Kind != ETokenKind.cmd)
             {
                 throw new CExceptionCommandInterface(10307u, p_Params.ToString(), 0);
             }
 
             if (l_Token.GetStringValue().Equals("S"))
             {
-                _ImageMode = EImageMode.Standard;
+                _ImageMode = EImageMode.LiveImageDisabled;
             }
             else if (l_Token.GetStringValue().Equals("R"))
             {
-                _ImageMode = EImageMode.Robust;
+                _ImageMode = EImageMode.LiveImageEnabled;
             }
             else
             {

@@ -38,7 +38,7 @@ namespace CyleNor.Sensor.CommandInterface
             if (p_Params.Count != 2)
             {
                 // Raise exception
-                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_COUNT, p_Params.ToString());
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterCount, p_Params.ToString(), 0);
             }
 
             //     _Axis               _Velocity
@@ -50,7 +50,7 @@ namespace CyleNor.Sensor.CommandInterface
             if (l_Token.Kind != ETokenKind.integer)
             {
                 // Raise exception
-                throw new CExceptionCommandInterface((uint)CExceptionCommandInterface.ECodeCommandInterface.PARAM_TYPE, p_Params.ToString());
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterType, p_Params.ToString(), 0);
             }
             _Velocity = l_Token.GetIntValue();
         }

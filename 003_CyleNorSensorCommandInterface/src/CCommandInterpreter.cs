@@ -172,7 +172,7 @@ namespace CyleNor.Sensor.CommandInterface
             if (double.IsNaN(p_Value))
             {
                 string errorMsg = p_sb.ToString();
-                throw new CExceptionCommandInterface((uint)ECommandInterfaceErrors.INVALID_COMMAND_OR_PARAMETER, errorMsg, errorMsg.Length);
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, errorMsg, errorMsg.Length);
             }
             if (p_AppendSpace)
             {
@@ -185,10 +185,10 @@ namespace CyleNor.Sensor.CommandInterface
         public SyncObject<CMessage> CalcCollimation(double p_RawHz, double p_RawV, double p_RawHz2, double p_CollTk)
         {
             StringBuilder stb = new StringBuilder("cc ");
-            Marshal(stb, p_RawHz, EDataIdentifier.RAW_HZ_FACE_ONE, true);
-            Marshal(stb, p_RawV, EDataIdentifier.RAW_V_FACE_ONE, true);
-            Marshal(stb, p_RawHz2, EDataIdentifier.RAW_HZ_FACE_TWO, true);
-            Marshal(stb, p_CollTk, EDataIdentifier.COLLIMATION_CONST, false);
+            Marshal(stb, p_RawHz, EDataIdentifier.HzRaw, true);
+            Marshal(stb, p_RawV, EDataIdentifier.VRaw, true);
+            Marshal(stb, p_RawHz2, EDataIdentifier.HzRaw2, true);
+            Marshal(stb, p_CollTk, EDataIdentifier.CollTk, false);
             CMessage command = new CMessage(stb.ToString(), _ConnectionName);
             return Exec(command);
         }
@@ -199,9 +199,9 @@ namespace CyleNor.Sensor.CommandInterface
         public SyncObject<CMessage> CalcHeightIndex(double p_RawV, double p_RawV2, double p_VIndTk)
         {
             StringBuilder stb = new StringBuilder("ci ");
-            Marshal(stb, p_RawV, EDataIdentifier.RAW_V_FACE_ONE, true);
-            Marshal(stb, p_RawV2, EDataIdentifier.RAW_V_FACE_TWO, true);
-            Marshal(stb, p_VIndTk, EDataIdentifier.VERT_INDEX_CONST_FACE_ONE, false);
+            Marshal(stb, p_RawV, EDataIdentifier.VRaw, true);
+            Marshal(stb, p_RawV2, EDataIdentifier.VRaw2, true);
+            Marshal(stb, p_VIndTk, EDataIdentifier.VIndTk, false);
             CMessage command = new CMessage(stb.ToString(), _ConnectionName);
             return Exec(command);
         }
@@ -212,12 +212,12 @@ namespace CyleNor.Sensor.CommandInterface
         public SyncObject<CMessage> CalcTiltAxis(double p_RawHz, double p_V, double p_RawHz2, double p_V2, double p_Coll20, double p_CollTk)
         {
             StringBuilder stb = new StringBuilder("ct ");
-            Marshal(stb, p_RawHz, EDataIdentifier.RAW_HZ_FACE_ONE, true);
-            Marshal(stb, p_V, EDataIdentifier.CLIP_V_FACE_ONE, true);
-            Marshal(stb, p_RawHz2, EDataIdentifier.RAW_HZ_FACE_TWO, true);
-            Marshal(stb, p_V2, EDataIdentifier.CLIP_V_FACE_TWO, true);
-            Marshal(stb, p_Coll20, EDataIdentifier.COLLIMATION_ERROR, true);
-            Marshal(stb, p_CollTk, EDataIdentifier.COLLIMATION_CONST, false);
+            Marshal(stb, p_RawHz, EDataIdentifier.HzRaw, true);
+            Marshal(stb, p_V, EDataIdentifier.V, true);
+            Marshal(stb, p_RawHz2, EDataIdentifier.HzRaw2, true);
+            Marshal(stb, p_V2, EDataIdentifier.V2, true);
+            Marshal(stb, p_Coll20, EDataIdentifier.Coll20, true);
+            Marshal(stb, p_CollTk, EDataIdentifier.CollTk, false);
             CMessage command = new CMessage(stb.ToString(), _ConnectionName);
             return Exec(command);
         }
@@ -636,7 +636,7 @@ namespace CyleNor.Sensor.CommandInterface
             StringBuilder stb = new StringBuilder("pin ");
             stb.Append((char)p_Action);
 
-            if ((p_Action == EPinAction.Create) || (p_Action == EPinAction.SetSearch))
+            if ((p_Action == EPinAction.Set) || (p_Action == EPinAction.Check))
             {
                 stb.Append(" ");
                 stb.Append(string.Format("{0:0000}", p_Pin));
@@ -654,7 +654,7 @@ namespace CyleNor.Sensor.CommandInterface
             StringBuilder stb = new StringBuilder("puk ");
             stb.Append((char)p_Action);
 
-            if ((p_Action == EPukAction.Create) || (p_Action == EPukAction.SetSearch))
+            if ((p_Action == EPukAction.Set) || (p_Action == EPukAction.Check))
             {
                 stb.Append(" ");
                 stb.Append(string.Format("{0:00000000}", p_Puk));
@@ -803,7 +803,7 @@ namespace CyleNor.Sensor.CommandInterface
             {
                 stb.Append("NaN");
                 string errorMsg = stb.ToString();
-                throw new CExceptionCommandInterface((uint)ECommandInterfaceErrors.INVALID_COMMAND_OR_PARAMETER, errorMsg, errorMsg.Length);
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, errorMsg, errorMsg.Length);
             }
             stb.Append(p_Angle.ToString("e"));
 
@@ -817,25 +817,25 @@ namespace CyleNor.Sensor.CommandInterface
         {
             switch (p_Axis)
             {
-                case EPositionAxis.Hz:
-                    if (p_AngleType == EPositionAngle.Adjusted)
+                case EPositionAxis.Horizontal:
+                    if (p_AngleType == EPositionAngle.Corrected)
                     {
-                        p_StringBuilder.Append(((int)EDataIdentifier.ADJ_HZ_FACE_ONE).ToString());
+                        p_StringBuilder.Append(((int)EDataIdentifier.Hz).ToString());
                     }
                     else
                     {
-                        p_StringBuilder.Append(((int)EDataIdentifier.CLIP_HZ_FACE_ONE).ToString());
+                        p_StringBuilder.Append(((int)EDataIdentifier.NiHz).ToString());
                     }
                     break;
 
-                case EPositionAxis.V:
-                    if (p_AngleType == EPositionAngle.Adjusted)
+                case EPositionAxis.Vertical:
+                    if (p_AngleType == EPositionAngle.Corrected)
                     {
-                        p_StringBuilder.Append(((int)EDataIdentifier.ADJ_V_FACE_ONE).ToString());
+                        p_StringBuilder.Append(((int)EDataIdentifier.V).ToString());
                     }
                     else
                     {
-                        p_StringBuilder.Append(((int)EDataIdentifier.CLIP_V_FACE_ONE).ToString());
+                        p_StringBuilder.Append(((int)EDataIdentifier.NiV).ToString());
                     }
                     break;
             }
@@ -850,26 +850,26 @@ namespace CyleNor.Sensor.CommandInterface
             StringBuilder stb = new StringBuilder(p_CmdPrefix);
             stb.Append(" ");
 
-            _AppendAngleId(EPositionAxis.Hz, p_AngleType, stb);
+            _AppendAngleId(EPositionAxis.Horizontal, p_AngleType, stb);
             stb.Append(":");
 
             if (double.IsNaN(p_HzAngle))
             {
                 stb.Append("NaN");
                 string errorMsg = stb.ToString();
-                throw new CExceptionCommandInterface((uint)ECommandInterfaceErrors.INVALID_COMMAND_OR_PARAMETER, errorMsg, errorMsg.Length);
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, errorMsg, errorMsg.Length);
             }
             stb.Append(p_HzAngle.ToString("e"));
             stb.Append(" ");
 
-            _AppendAngleId(EPositionAxis.V, p_AngleType, stb);
+            _AppendAngleId(EPositionAxis.Vertical, p_AngleType, stb);
             stb.Append(":");
 
             if (double.IsNaN(p_VAngle))
             {
                 stb.Append("NaN");
                 string errorMsg = stb.ToString();
-                throw new CExceptionCommandInterface((uint)ECommandInterfaceErrors.INVALID_COMMAND_OR_PARAMETER, errorMsg, errorMsg.Length);
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, errorMsg, errorMsg.Length);
             }
             stb.Append(p_VAngle.ToString("e"));
 
@@ -908,7 +908,7 @@ namespace CyleNor.Sensor.CommandInterface
                 if (double.IsNaN(digit))
                 {
                     string errorMsg = p_Builder.ToString();
-                    throw new CExceptionCommandInterface((uint)ECommandInterfaceErrors.INVALID_COMMAND_OR_PARAMETER, errorMsg, errorMsg.Length);
+                    throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, errorMsg, errorMsg.Length);
                 }
                 p_Builder.Append(digit.ToString("e"));
             }

@@ -31,24 +31,24 @@ namespace CyleNor.Sensor.CommandInterface
         {
             switch (p_Id)
             {
-                case EDataIdentifier.EDM_SER_DIST_SLOPE:
+                case EDataIdentifier.Hz:
                     _Direction.Hz = GetValue(p_Token);
                     break;
-                case EDataIdentifier.EDM_SER_DIST_HOR:
+                case EDataIdentifier.V:
                     _Direction.V = GetValue(p_Token);
                     break;
-                case EDataIdentifier.EDM_SER_INCLIN_CROSS:
+                case EDataIdentifier.NiHz:
                     _Direction.NiHz = GetValue(p_Token);
                     break;
-                case EDataIdentifier.EDM_SER_INCLIN_LENGTH:
+                case EDataIdentifier.NiV:
                     _Direction.NiV = GetValue(p_Token);
                     break;
-                case EDataIdentifier.COMPENSATOR_STATE_INCLINE_CROSS_LENGTH:
+                case EDataIdentifier.IState:
                     int result = p_Token.GetIntValue();
                     _Direction.CompensatorState = result;
                     break;
                 default:
-                    throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_MISSING, Enum.GetName(typeof(EDataIdentifier), p_Id));
+                    throw new CExceptionCommandInterface(ID.IdeInvalidDataId, Enum.GetName(typeof(EDataIdentifier), p_Id), 0);
             }
         }
 
@@ -66,7 +66,7 @@ namespace CyleNor.Sensor.CommandInterface
             }
             else
             {
-                throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_TYPE_ERROR, Enum.GetName(typeof(ETokenKind), p_Token.Kind));
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterType, Enum.GetName(typeof(ETokenKind), p_Token.Kind), 0);
             }
             return result;
         }

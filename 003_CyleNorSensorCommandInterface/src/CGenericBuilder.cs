@@ -46,79 +46,82 @@ namespace CyleNor.Sensor.CommandInterface
     {
       switch (p_Id)
       {
-        case EDataIdentifier.MeasuredPrismType:
-        case EDataIdentifier.ReflectorType:
-        case EDataIdentifier.ReflectorTypeM50:
-        case EDataIdentifier.RawCompensatorRhoCorrection:
-        case EDataIdentifier.RawCompensatorRhoCorrectionRot:
-        case EDataIdentifier.EdmMaxSignal:
-        case EDataIdentifier.EdmMinSignal:
-        case EDataIdentifier.EdmModeCommand:
+        case EDataIdentifier.TcpCmdPort:
+        case EDataIdentifier.TcpEvtPort:
+        case EDataIdentifier.UdpCmdPort:
+        case EDataIdentifier.SN:
+        case EDataIdentifier.Equipment:
+        case EDataIdentifier.WlanChn:
+        case EDataIdentifier.WlanChannel:
+        case EDataIdentifier.TiltSensitivityMode:
           _Value = p_Token.GetIntValue();
           break;
-        case EDataIdentifier.InternalEdmLaserPower:
+        case EDataIdentifier.Pin:
+        case EDataIdentifier.Puk:
+        case EDataIdentifier.PinState:
           _Value = p_Token.GetIntValue();
           break;
-        case EDataIdentifier.ExternalPowerStatus:
-        case EDataIdentifier.ScreenTrackingStatus:
-        case EDataIdentifier.ScreenTrackingModel:
-        case EDataIdentifier.SoftwareVersion:
-        case EDataIdentifier.OutputStatus:
-        case EDataIdentifier.InputStatus:
-        case EDataIdentifier.SensorDeviceType:
+        case EDataIdentifier.IpAddr:
+        case EDataIdentifier.Device:
+        case EDataIdentifier.Rev:
+        case EDataIdentifier.SwName:
+        case EDataIdentifier.SwVers:
+        case EDataIdentifier.PDate:
+        case EDataIdentifier.EdmVersion:
           _Value = p_Token.GetStringValue();
           break;
 
-        case EDataIdentifier.WeatherPressure:
-        case EDataIdentifier.WeatherHum:
-        case EDataIdentifier.CoordRefractionIndex:
-        case EDataIdentifier.CoordRefractionScale:
-        case EDataIdentifier.Tilt_Hz:
-        case EDataIdentifier.Tilt_L:
-        case EDataIdentifier.TempMin:
-        case EDataIdentifier.TempMax:
-        case EDataIdentifier.TempCrit:
-        case EDataIdentifier.AtrXmin:
-        case EDataIdentifier.AtrXmax:
-        case EDataIdentifier.DiagnosticTemperature:
-        case EDataIdentifier.PowerBatteryVoltage:
-        case EDataIdentifier.LightBatteryVoltage:
-        case EDataIdentifier.FaceDetectionForwardReverse:
-        case EDataIdentifier.FaceDetectionLeftRight:
-        case EDataIdentifier.DeltaAngle:
-        case EDataIdentifier.CentrDist:
-        case EDataIdentifier.RefCentrDist:
-        case EDataIdentifier.BlinkIntensity:
-        case EDataIdentifier.ExposureTime:
-        case EDataIdentifier.ZeroDriftCorrection:
-        case EDataIdentifier.ZeroDriftCorrectionRot:
-        case EDataIdentifier.BatteryCurrent:
-        case EDataIdentifier.BatteryCapacityDesign:
-        case EDataIdentifier.BatteryCapacityFull:
-        case EDataIdentifier.BatteryCapacityWarning:
-        case EDataIdentifier.BatteryTemperature:
-        case EDataIdentifier.BatteryCycleCount:
-        case EDataIdentifier.EdmLaserPowerOK:
-        case EDataIdentifier.EdmLaserPower:
-        case EDataIdentifier.SartAlpha:
-        case EDataIdentifier.StartBeta:
-        case EDataIdentifier.ReflectorXSize:
-        case EDataIdentifier.ReflectorYSize:
-        case EDataIdentifier.ReflectorWSize:
-        case EDataIdentifier.Diagnostic_1:
-        case EDataIdentifier.Diagnostic_2:
-        case EDataIdentifier.Diagnostic_3:
-        case EDataIdentifier.Diagnostic_4:
+        case EDataIdentifier.HTime:
+        case EDataIdentifier.Hz:
+        case EDataIdentifier.V:
+        case EDataIdentifier.NiHz:
+        case EDataIdentifier.NiV:
+        case EDataIdentifier.HzRaw:
+        case EDataIdentifier.VRaw:
+        case EDataIdentifier.Dist:
+        case EDataIdentifier.HzTemp:
+        case EDataIdentifier.VTemp:
+        case EDataIdentifier.EdmTemp:
+        case EDataIdentifier.BatV:
+        case EDataIdentifier.IHz:
+        case EDataIdentifier.ILen:
+        case EDataIdentifier.ICross:
+        case EDataIdentifier.ILRaw:
+        case EDataIdentifier.ICRaw:
+        case EDataIdentifier.Hz2:
+        case EDataIdentifier.V2:
+        case EDataIdentifier.HzRaw2:
+        case EDataIdentifier.VRaw2:
+        case EDataIdentifier.VIndTk:
+        case EDataIdentifier.CollTk:
+        case EDataIdentifier.RefT:
+        case EDataIdentifier.VInd:
+        case EDataIdentifier.VRange:
+        case EDataIdentifier.Coll20:
+        case EDataIdentifier.TiltAxis:
+        case EDataIdentifier.HzOffset:
+        case EDataIdentifier.PpmA:
+        case EDataIdentifier.PpmU:
+        case EDataIdentifier.AOffset:
+        case EDataIdentifier.DOffset:
+        case EDataIdentifier.AddConst:
+        case EDataIdentifier.UsrVInd:
+        case EDataIdentifier.UsrColl:
+        case EDataIdentifier.UsrTiltAxis:
+        case EDataIdentifier.CamLasX:
+        case EDataIdentifier.CamLasY:
+        case EDataIdentifier.UsrCamLasX:
+        case EDataIdentifier.UsrCamLasY:
 
           _Value = p_Token.GetDoubleValue();
           break;
-        case EDataIdentifier.SensorFace:
+        case EDataIdentifier.Face:
           _Value = (EPositionFace)p_Token.GetIntValue();
           break;
       default:
           throw new CExceptionCommandInterface(
-            (UInt32)ED3ddMessageID.SensorQueryUnknownIdentifier,
-            Enum.GetName(typeof(EDataIdentifier), p_Id));
+            ID.IdeInvalidDataId,
+            Enum.GetName(typeof(EDataIdentifier), p_Id), 0);
       }
     } // Consolidate
 

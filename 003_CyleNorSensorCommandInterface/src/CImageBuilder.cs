@@ -27,20 +27,20 @@ namespace CyleNor.Sensor.CommandInterface
 		{
 			switch (p_Id)
 			{
-				case EDataIdentifier.imgWidth:
+				case EDataIdentifier.XCh:
 					{
 						_Crosshair.X = p_Token.GetIntValue();
 						break;
 					}
-				case EDataIdentifier.imgHeight:
+				case EDataIdentifier.YCh:
 					{
 						_Crosshair.Y = p_Token.GetIntValue();
 						break;
 					}
-				case EDataIdentifier.jpg128:
-				case EDataIdentifier.jpg256:
-				case EDataIdentifier.jpg512:
-				case EDataIdentifier.jpgFull:
+				case EDataIdentifier.ImgLow:
+				case EDataIdentifier.ImgNorm:
+				case EDataIdentifier.ImgHigh:
+				case EDataIdentifier.ImgMega:
 					{
 						string jpgString = p_Token.GetStringValue();
 						_JpgData = Convert.FromBase64String(jpgString);

@@ -30,23 +30,23 @@ namespace CyleNor.Sensor.CommandInterface
         {
             switch (p_Id)
             {
-                case EDataIdentifier.COMI_SER_INCLINATION_ANGLE:
+                case EDataIdentifier.IHz:
                     _Incline.IHz = GetValue(p_Token);
                     break;
-                case EDataIdentifier.COMI_SER_INCLINATION_LENGTH:
-                case EDataIdentifier.COMI_SER_INCLINATION_LENGTH_RAW:
+                case EDataIdentifier.ILen:
+                case EDataIdentifier.ILRaw:
                     _Incline.ILen = GetValue(p_Token);
                     break;
-                case EDataIdentifier.COMI_SER_INCLINATION_CROSS:
-                case EDataIdentifier.COMI_SER_INCLINATION_CROSS_RAW:
+                case EDataIdentifier.ICross:
+                case EDataIdentifier.ICRaw:
                     _Incline.ICross = GetValue(p_Token);
                     break;
-                case EDataIdentifier.COMPENSATOR_STATE_INCLINE_CROSS_LENGTH:
+                case EDataIdentifier.IState:
                     int result = p_Token.GetIntValue();
                     _Incline.CompensatorState = result;
                     break;
                 default:
-                    throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_MISSING, Enum.GetName(typeof(EDataIdentifier), p_Id));
+                    throw new CExceptionCommandInterface(ID.IdeInvalidDataId, Enum.GetName(typeof(EDataIdentifier), p_Id), 0);
             }
         }
 
@@ -64,7 +64,7 @@ namespace CyleNor.Sensor.CommandInterface
             }
             else
             {
-                throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_TYPE_ERROR, Enum.GetName(typeof(ETokenKind), p_Token.Kind));
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterType, Enum.GetName(typeof(ETokenKind), p_Token.Kind), 0);
             }
             return result;
         }

@@ -57,15 +57,15 @@ namespace CyleNor.Sensor.CommandInterface
       EAxisState lState;
       switch (p_Id)
       {
-        case EDataIdentifier.HzMotor:
-        case EDataIdentifier.VMotor:
+        case EDataIdentifier.HzMotStat:
+        case EDataIdentifier.VMotStat:
           lState = (EAxisState)p_Token.GetIntValue();
           _States.Add(lState);
           break;
         default:
           throw new CExceptionCommandInterface(
-            (UInt32)ED3ddMessageID.SensorQueryUnknownIdentifier,
-            Enum.GetName(typeof(EDataIdentifier), p_Id)); ;
+            ID.IdeInvalidDataId,
+            Enum.GetName(typeof(EDataIdentifier), p_Id), 0); ;
       }
     } // Consolidate
     #endregion

@@ -38,9 +38,9 @@ namespace CyleNor.Sensor.CommandInterface
 			}
 			if (_Lexer.NextToken.Kind == ETokenKind.sep)
 			{
-				if (token.GetCommandValue() == ECommand.srv)
+				if (token.GetCommandValue() == ECommand.SrvExec)
                 {
-                    return new CResponse(ECommand.srv, p_Input);
+                    return new CResponse(ECommand.SrvExec, p_Input);
                 }
                 _Lexer.GetToken(p_Input);
 				_Lexer.GetToken(p_Input);
@@ -84,7 +84,7 @@ namespace CyleNor.Sensor.CommandInterface
 			CToken token = _Lexer.CurrToken;
 			if (token.Kind == ETokenKind.ok)
 			{
-				result = new CResponse(p_Command, token.GetCharValue());
+				result = new CResponse(p_Command, (object)token.GetCharValue());
 			}
 			else if (token.Kind == ETokenKind.error)
 			{
@@ -140,46 +140,46 @@ namespace CyleNor.Sensor.CommandInterface
 			IResultBuilder result;
 			switch (p_Command)
 			{
-				case ECommand.pin:
-				case ECommand.puk:
-				case ECommand.mrd:
-				case ECommand.gf:
-				case ECommand.gpar:
-				case ECommand.cc:
-				case ECommand.ci:
-				case ECommand.ct:
+				case ECommand.Pin:
+				case ECommand.Puk:
+				case ECommand.MeasureRawDistance:
+				case ECommand.GetFace:
+				case ECommand.GetValue:
+				case ECommand.CalcCollimation:
+				case ECommand.CalcHeightIndex:
+				case ECommand.CalcTiltAxis:
 					result = new CGenericBuilder();
 					break;
-				case ECommand.mi:
+				case ECommand.MeasureIncline:
 					result = new CInclineBuilder(false);
 					break;
-				case ECommand.mri:
+				case ECommand.MeasureRawIncline:
 					result = new CInclineBuilder(true);
 					break;
-				case ECommand.ma:
+				case ECommand.MeasureAngle:
 					result = new CDirectionBuilder();
 					break;
-				case ECommand.mra:
+				case ECommand.MeasureRawAngle:
 					result = new CRawDirectionBuilder();
 					break;
-				case ECommand.mp:
+				case ECommand.MeasurePolar:
 					result = new CSensorPointBuilder();
 					break;
-				case ECommand.snap_stream:
-				case ECommand.snap_lowres:
+				case ECommand.ImageSnap:
+				case ECommand.ImageLevel:
 					result = new CImageBuilder();
 					break;
-				case ECommand.snap_best_crosshaired:
-				case ECommand.aci:
+				case ECommand.ImageCenter:
+				case ECommand.AnalyseCameraImage:
 					result = new CPointBuilder();
 					break;
-				case ECommand.gms:
+				case ECommand.GetMotorStatus:
 					result = new CMotorStatusBuilder();
 					break;
-				case ECommand.gt:
+				case ECommand.GetTemperature:
 					result = new CSensorTemperaturesBuilder();
 					break;
-				case ECommand.gb:
+				case ECommand.GetBattery:
 					result = new CBatteryStateBuilder();
 					break;
 				default:

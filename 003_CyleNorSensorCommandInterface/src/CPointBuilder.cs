@@ -18,16 +18,16 @@ namespace CyleNor.Sensor.CommandInterface
         {
             switch (p_Id)
             {
-              case EDataIdentifier.TMC_POS_SCREEN:
-              case EDataIdentifier.TMC_POS_CENTERED :
+              case EDataIdentifier.XSpot:
+              case EDataIdentifier.XICenter :
                 _Position.X = GetValue(p_Token);
                     break;
-              case EDataIdentifier.TMC_POS_SCREEN_Y:
-              case EDataIdentifier.TMC_POS_CENTERED_Y :
+              case EDataIdentifier.YSpot:
+              case EDataIdentifier.YICenter :
                     _Position.Y = GetValue(p_Token);
                     break;
                 default:
-                    throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_MISSING, Enum.GetName(typeof(EDataIdentifier), p_Id));
+                    throw new CExceptionCommandInterface(ID.IdeInvalidDataId, Enum.GetName(typeof(EDataIdentifier), p_Id), 0);
             }
         }
 
@@ -45,7 +45,7 @@ namespace CyleNor.Sensor.CommandInterface
             }
             else
             {
-                throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_TYPE_ERROR, Enum.GetName(typeof(ETokenKind), p_Token.Kind));
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterType, Enum.GetName(typeof(ETokenKind), p_Token.Kind), 0);
             }
             return result;
         }

@@ -57,7 +57,7 @@ namespace CyleNor.Sensor.CommandInterface
     {
       switch (p_Id)
       {
-        case EDataIdentifier.RawDirectionHz:
+        case EDataIdentifier.HzRaw:
           if (p_Token.Kind == ETokenKind.real)
           {
             _RawDirection.RawHz = p_Token.GetDoubleValue();
@@ -69,12 +69,12 @@ namespace CyleNor.Sensor.CommandInterface
           else
           {
             throw new CExceptionCommandInterface(
-              (UInt32)ED3ddMessageID.SensorUnexpectedTokenType,
-              Enum.GetName(typeof(ETokenKind), p_Token.Kind));
+              ID.IdeInvalidParameterType,
+              Enum.GetName(typeof(ETokenKind), p_Token.Kind), 0);
           }
 
           break;
-        case EDataIdentifier.RawDirectionV:
+        case EDataIdentifier.VRaw:
           if (p_Token.Kind == ETokenKind.real)
           {
             _RawDirection.RawV = p_Token.GetDoubleValue();
@@ -86,15 +86,15 @@ namespace CyleNor.Sensor.CommandInterface
           else
           {
             throw new CExceptionCommandInterface(
-              (UInt32)ED3ddMessageID.SensorUnexpectedTokenType,
-              Enum.GetName(typeof(ETokenKind), p_Token.Kind));
+              ID.IdeInvalidParameterType,
+              Enum.GetName(typeof(ETokenKind), p_Token.Kind), 0);
           }
 
           break;
         default:
           throw new CExceptionCommandInterface(
-            (UInt32)ED3ddMessageID.SensorQueryUnknownIdentifier,
-            Enum.GetName(typeof(EDataIdentifier), p_Id)); ;
+            ID.IdeInvalidDataId,
+            Enum.GetName(typeof(EDataIdentifier), p_Id), 0); ;
       }
     } // Consolidate
     #endregion

@@ -33,27 +33,27 @@ namespace CyleNor.Sensor.CommandInterface
         {
             switch (p_Id)
             {
-                case EDataIdentifier.EDM_SER_DIST_SLOPE:
+                case EDataIdentifier.Hz:
                     _SensorPoint.Hz = GetValue(p_Token);
                     break;
-                case EDataIdentifier.EDM_SER_DIST_HOR:
+                case EDataIdentifier.V:
                     _SensorPoint.V = GetValue(p_Token);
                     break;
-                case EDataIdentifier.EDM_SER_DISTANCE:
+                case EDataIdentifier.Dist:
                     _SensorPoint.Dist = GetValue(p_Token);
                     break;
-                case EDataIdentifier.EDM_SER_INCLIN_CROSS:
+                case EDataIdentifier.NiHz:
                     _SensorPoint.NiHz = GetValue(p_Token);
                     break;
-                case EDataIdentifier.EDM_SER_INCLIN_LENGTH:
+                case EDataIdentifier.NiV:
                     _SensorPoint.NiV = GetValue(p_Token);
                     break;
-                case EDataIdentifier.COMPENSATOR_STATE_INCLINE_CROSS_LENGTH :
+                case EDataIdentifier.IState :
                      int result = p_Token.GetIntValue();
                     _SensorPoint.CompensatorState = result;
                     break;
                 default:
-                    throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_MISSING, Enum.GetName(typeof(EDataIdentifier), p_Id));
+                    throw new CExceptionCommandInterface(ID.IdeInvalidDataId, Enum.GetName(typeof(EDataIdentifier), p_Id), 0);
             }
         }
 
@@ -71,7 +71,7 @@ namespace CyleNor.Sensor.CommandInterface
             }
             else
             {
-                throw new CExceptionCommandInterface((uint)SSSensorHost.EResult.HOST_PARAMETER_TYPE_ERROR, Enum.GetName(typeof(ETokenKind), p_Token.Kind));
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterType, Enum.GetName(typeof(ETokenKind), p_Token.Kind), 0);
             }
             return result;
         }

@@ -57,19 +57,19 @@ namespace CyleNor.Sensor.CommandInterface
     {
       switch (p_Id)
       {
-        case EDataIdentifier.SensorTempHz:
+        case EDataIdentifier.HzTemp:
           _Temperatures.HzSensor = p_Token.GetDoubleValue();
           break;
-        case EDataIdentifier.SensorTempV:
+        case EDataIdentifier.VTemp:
           _Temperatures.VSensor = p_Token.GetDoubleValue();
           break;
-        case EDataIdentifier.SensorTempEdm:
+        case EDataIdentifier.EdmTemp:
           _Temperatures.EdmSensor = p_Token.GetDoubleValue();
           break;
         default:
           throw new CExceptionCommandInterface(
-            (UInt32)ED3ddMessageID.SensorQueryUnknownIdentifier,
-            Enum.GetName(typeof(EDataIdentifier), p_Id)); ;
+            ID.IdeInvalidDataId,
+            Enum.GetName(typeof(EDataIdentifier), p_Id), 0); ;
       }
     } // Consolidate
     #endregion

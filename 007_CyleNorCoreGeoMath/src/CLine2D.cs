@@ -18,10 +18,10 @@ namespace CyleNor.Core.GeoMath {
         #region ConstructionDestruction
 
         private void Initialize(double p_Angle, CPoint2D p_Point) {
-            if(p_Angle > Const.TWO_PI) {
+            if(p_Angle > CMathConstants.Pi2) {
                 throw new ExceptionInvalidParameter("CyleNor.Core.GeoMath", 10503u);
             }
-            if(Math.Abs(p_Angle - Const.PI_2) < 1E-5) {
+            if(Math.Abs(p_Angle - CMathConstants.PiHalf) < 1E-5) {
                 _A = 1;
                 _B = 0;
                 _C = -p_Point.X;
@@ -41,7 +41,7 @@ namespace CyleNor.Core.GeoMath {
                 throw new ExceptionInvalidParameter("CyleNor.Core.GeoMath", 10503u);
             }
             if(Math.Abs(p_Point1.X - p_Point2.X) < 1E-5) {
-                Initialize(Const.PI_2, p_Point1);
+                Initialize(CMathConstants.PiHalf, p_Point1);
             } else if(Math.Abs(p_Point1.Y - p_Point2.Y) < 1E-5) {
                 Initialize(0, p_Point1);
             } else {
@@ -74,7 +74,7 @@ namespace CyleNor.Core.GeoMath {
                 double b = (x2 * y - x * xy) / devider;
                 return new CLine2D(Math.Atan(a), new CPoint2D(0, b));
             } else {
-                return new CLine2D(Const.PI_2, new CPoint2D(p_Points[0].East, p_Points[0].North));
+                return new CLine2D(CMathConstants.PiHalf, new CPoint2D(p_Points[0].East, p_Points[0].North));
             }
         }
 
@@ -154,7 +154,7 @@ namespace CyleNor.Core.GeoMath {
 
 		public double GetLineAngle() {
             if(Math.Abs(_B) < 1E-5) {
-                return Const.PI_2;
+                return CMathConstants.PiHalf;
             } else if(Math.Abs(_A) < 1E-5) {
                 return 0;
             } else {
@@ -183,7 +183,7 @@ namespace CyleNor.Core.GeoMath {
         }
 
         public CLine2D GetOrthogonal(CPoint2D p_P) {
-            CLine2D rslt = new CLine2D(GetLineAngle() + Const.PI_2, p_P);
+            CLine2D rslt = new CLine2D(GetLineAngle() + CMathConstants.PiHalf, p_P);
             return rslt;
         }
 

@@ -83,8 +83,8 @@ namespace CyleNor.Core.GeoMath {
 			double deltaz = sy/_Fv;
 
 			var direction = deltax * _H + deltaz * _V + Math.Sqrt(1 - deltax * deltax - deltaz * deltaz) * _SnsOpticalAxis;
-			double v = Math.Atan2(Math.Sqrt(direction.V1 * direction.V1 + direction.V2 * direction.V2), direction.V3);
-			double hz = Math.Atan2(direction.V1, direction.V2);
+			double v = Math.Atan2(Math.Sqrt(direction.DeltaEast * direction.DeltaEast + direction.DeltaNorth * direction.DeltaNorth), direction.DeltaH);
+			double hz = Math.Atan2(direction.DeltaEast, direction.DeltaNorth);
 
 			return new CSensorDirection(Double.NaN, Double.NaN, hz, v, 5);
 		}

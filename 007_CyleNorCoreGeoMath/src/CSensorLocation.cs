@@ -163,7 +163,7 @@ namespace CyleNor.Core.GeoMath
 		}
 		public virtual CDimension3D GetDimension()
 		{
-			return new CDimension3D(_Location.East, _Location.North, _Location.North, 0, 0, 0);
+			return new CDimension3D(_Location.East, _Location.North, _Location.H, 0, 0, 0);
 		}
 
 		public virtual CVector GetSensorDirectionVector(CSensorDirection p_SensorDirection)

@@ -104,7 +104,7 @@ namespace CyleNor.Core.GeoMath
       double.NaN,
       double.NaN,
       double.NaN,
-      (int) eCsCompensatorState.csOff,
+      (int) CSensorDirection.EInclinedMode.Off,
       -1)
     {}
     
@@ -121,7 +121,7 @@ namespace CyleNor.Core.GeoMath
       p_Dist,
       double.NaN,
       double.NaN,
-      (int) eCsCompensatorState.csOff,
+      (int) CSensorDirection.EInclinedMode.Off,
       -1)
     {
     }
@@ -189,7 +189,7 @@ namespace CyleNor.Core.GeoMath
       _CompensatorState = p_SamplePoint.CompensatorState;
       _SensorSerialNumber = p_SamplePoint.SensorSerialNumber;
 
-      if (p_SamplePoint.CompensatorState == (int) eCsCompensatorState.csOff)
+      if (p_SamplePoint.CompensatorState == (int) CSensorDirection.EInclinedMode.Off)
       {
         _NiHz = _Hz;
         _NiV = _V;
@@ -247,7 +247,7 @@ namespace CyleNor.Core.GeoMath
       _V = CAngle.NormalAbsolute(Math.Atan2(projectedDistance, distanceVector.DeltaH));
       _Dist = distanceVector.Length;
 
-      if (p_SamplePoint.CompensatorState == (int)eCsCompensatorState.csOff)
+      if (p_SamplePoint.CompensatorState == (int)CSensorDirection.EInclinedMode.Off)
       {
         _NiHz = _Hz;
         _NiV = _V;
@@ -353,8 +353,8 @@ namespace CyleNor.Core.GeoMath
       }
       CVector NullVector = GetDirectionVector();
       CVector NiVector = GetNiDirectionVector();
-      CModelPoint InclinationVert = new CModelPoint(NullVector.V1, NullVector.V2, NullVector.V3);
-      CModelPoint InclinationRotated = new CModelPoint(NiVector.V1, NiVector.V2, NiVector.V3);
+      CModelPoint InclinationVert = new CModelPoint(NullVector.DeltaEast, NullVector.DeltaNorth, NullVector.DeltaH);
+      CModelPoint InclinationRotated = new CModelPoint(NiVector.DeltaEast, NiVector.DeltaNorth, NiVector.DeltaH);
 
       p_Angle = p_Axis.GetAngle(
         CModelPoint.Origin,

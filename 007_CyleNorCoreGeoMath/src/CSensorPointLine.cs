@@ -200,8 +200,8 @@ namespace CyleNor.Core.GeoMath
 			double vertDist = this.SignedVertDist;
 			double horDist = this.SignedHorDist;
 			List<CResult> results = new List<CResult>();
-			results.Add(new CResult("DISTVERT", EResultValueType.IdentifiedLength, vertDist));
-			results.Add(new CResult("DISTHOR", EResultValueType.IdentifiedLength, horDist));
+			results.Add(new CResult("DISTVERT", EResultValueType.eDistance, vertDist));
+			results.Add(new CResult("DISTHOR", EResultValueType.eDistance, horDist));
 			return results;
 		}
 		public bool IsInSnapPolygon(CPoint2D p_Point, double p_SnapRadius)

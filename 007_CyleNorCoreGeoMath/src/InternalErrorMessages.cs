@@ -48,7 +48,7 @@ namespace CyleNor.Core.GeoMath
 		
 		public override EPackages GetPackageId ()
 		{
-			return EPackages.Ide_GeoMath_Base;
+			return EPackages.GeoMath;
 		}
 		
 		

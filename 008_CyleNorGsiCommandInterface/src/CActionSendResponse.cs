@@ -1,5 +1,6 @@
 using System;
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 
 namespace CyleNor.Gsi.CommandInterface
 {
@@ -21,7 +22,7 @@ namespace CyleNor.Gsi.CommandInterface
 
         protected override SyncObject ExecuteAction()
         {
-            var context = (CImplementation) Context;
+            var context = (CImplementation) _Context;
             return context.SendResponse(_gsiResponse);
         }
     }

@@ -15,7 +15,7 @@ namespace CyleNor.Gsi.CommandInterface
         public override bool Execute(SubsystemState currentState)
         {
             CState state = (CState) currentState;
-            var context = (CImplementation) Context;
+            var context = (CImplementation) _Context;
             state.SendResponse(context, _gsiResponse);
             return true;
         }

@@ -59,7 +59,7 @@ namespace CyleNor.Gsi.CommandInterface
 
     public SyncObject SendResponse(CGsiResponse response)
     {
-      return Execute(new CCommandSendResponse(Implementation, response));
+      return Execute(new CCommandSendResponse(_Implementation, response));
     }
 
     public CGsiCommand GetCommand(string commandStr)
@@ -79,7 +79,7 @@ namespace CyleNor.Gsi.CommandInterface
     {
       CExceptionManager.Instance.RegisterTable(CInternalErrorMessageTable.Instance);
 
-      Implementation = new CImplementation(this, _serverPort, _baudRate, _parity);
+      _Implementation = new CImplementation(this, _serverPort, _baudRate, _parity);
       base.InitInstance();
     }
 
@@ -121,7 +121,7 @@ namespace CyleNor.Gsi.CommandInterface
 
     private void InvokeHandler(CGsiCommand command, GsiCommandReceivedHandler handler)
     {
-      var implementation = (CImplementation)Implementation;
+      var implementation = (CImplementation)_Implementation;
 
       if (handler != null)
       {

@@ -79,7 +79,7 @@ namespace CyleNor.Gsi.CommandInterface
 
         #region internal fields
 
-        private static readonly ILog Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.Gsi));
+        private static readonly ILog Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.GsiInterface));
 
         #endregion
     }

@@ -146,7 +146,7 @@ namespace CyleNor.Gsi.CommandInterface
                     case EGsiWordIndex.VerticalAngle:
                     {
                         double gsiValueSource            = (Double)_values[i].First;
-                        EGsiAutoIndexInfo autoIndexInfo  = _compensatorEnabled ? EGsiAutoIndexInfo.InclinationScreen : EGsiAutoIndexInfo.Edm;
+                        EGsiAutoIndexInfo autoIndexInfo  = _compensatorEnabled ? EGsiAutoIndexInfo.Operating : EGsiAutoIndexInfo.Off;
                         EGsiInputMode     inputMode      = _values[i].Second;
                         int               unit           = GetGsiAngleUnit();
                         int               gsiValueTarget = ConvertAngle(gsiValueSource);
@@ -234,13 +234,9 @@ namespace CyleNor.Gsi.CommandInterface
             switch (unit)
             {
                 case EUnitDistance.Foot:
-                case EUnitDistance.FootInch:
-                case EUnitDistance.FootInchFraction16:
-                case EUnitDistance.FootDecimal:
+                case EUnitDistance.FeetIn:
                     gsiDistanceUnit = CUnitConverter.MeterToFt(distanceM);
                     break;
-                case EUnitDistance.InternationalFoot:
-                case EUnitDistance.USSurveyFoot:
                 case EUnitDistance.Meter:
                 default:
                     gsiDistanceUnit = distanceM;
@@ -258,13 +254,9 @@ namespace CyleNor.Gsi.CommandInterface
             switch (selectedUnit)
             {
                 case EUnitDistance.Foot:
-                case EUnitDistance.FootInch:
-                case EUnitDistance.FootInchFraction16:
-                case EUnitDistance.FootDecimal:
+                case EUnitDistance.FeetIn:
                     unit = 1;
                     break;
-                case EUnitDistance.InternationalFoot:
-                case EUnitDistance.USSurveyFoot:
                 case EUnitDistance.Meter:
                 default:
                     unit = 0;
@@ -288,10 +280,10 @@ namespace CyleNor.Gsi.CommandInterface
             var unit = CConfiguration.Instance.UserSettings.UnitAngle;
             switch (unit)
             {
-                case EUnitAngle.GON:
+                case EUnitAngle.GRADIAN:
                     convertedAngle = CUnitConverter.RadToGon(p_Angle);
                     break;
-                case EUnitAngle.DECIMAL:
+                case EUnitAngle.BACON:
                 case EUnitAngle.DMS:
                 default:
                     convertedAngle = CUnitConverter.RadToGrad(p_Angle);
@@ -308,10 +300,10 @@ namespace CyleNor.Gsi.CommandInterface
             var selectedUnit = CConfiguration.Instance.UserSettings.UnitAngle;
             switch (selectedUnit)
             {
-                case EUnitAngle.GON:
+                case EUnitAngle.GRADIAN:
                     unit = 2;
                     break;
-                case EUnitAngle.DECIMAL:
+                case EUnitAngle.BACON:
                 case EUnitAngle.DMS:
                 default:
                     unit = 3;

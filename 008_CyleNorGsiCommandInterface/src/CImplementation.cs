@@ -10,7 +10,7 @@ namespace CyleNor.Gsi.CommandInterface
 {
   public class CImplementation : SubsystemImplementation
   {
-    private readonly ILog _logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.NID_PACKAGE_GSIINTERFACE));
+    private readonly ILog _logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.GsiInterface));
     private readonly string _serverPort;
     private readonly int _baudRate;
     private readonly Parity _parity;
@@ -53,7 +53,7 @@ namespace CyleNor.Gsi.CommandInterface
 
     public override void InitInstance()
     {
-      StateMachineEngine = new CStateMachineEngine(this);
+      _StateMachineEngine = new CStateMachineEngine(this);
 
       var dataBits = CConfiguration.Instance.SystemSettings.GsiDataBits;
       var stopBits = CConfiguration.Instance.SystemSettings.GsiStopBits;
@@ -113,7 +113,7 @@ namespace CyleNor.Gsi.CommandInterface
 
     internal void Reset()
     {
-      FlushCommandQueue(EAsyncCallQueue.INTERNAL);
+      FlushCommandQueue(EAsyncCallQueue.QueueAboveNormal);
 
       _eventQueue.Flush();
       _serialPortInterface.Reset();
@@ -328,13 +328,13 @@ namespace CyleNor.Gsi.CommandInterface
 
       var response = new CGsiResponse(code, type, command);
 
-      AddCommand(new CCommandSendResponse(this, response), EAsyncCallQueue.INTERNAL);
+      AddCommand(new CCommandSendResponse(this, response), EAsyncCallQueue.QueueAboveNormal);
     }
 
     private void OnGsiCommandReceived(CGsiReceiver sender, CGsiCommand command)
     {
       _logger.Debug(string.Format("adding command {0} to queue", command));
-      AddCommand(new CCommandReceived(this, command), EAsyncCallQueue.INTERNAL);
+      AddCommand(new CCommandReceived(this, command), EAsyncCallQueue.QueueAboveNormal);
     }
 
     private void OnPowerOn(object gsiCommand)

@@ -44,14 +44,14 @@ namespace CyleNor.Gsi.CommandInterface
             var gsiCommandInterface = (CGsiCommandInterface) context.GetInterface();
             if (context.IsInternal(command))
             {
-                context.ChangeState(CStateExecutingCommandInternal.Instance, command);
+                context.ChangeState(CStateExecutingCommandInternal.Instance, new object[] { command });
             }
             else if (((command.Kind == EGsiCommand.PowerOn) || (command.Kind == EGsiCommand.PowerOnSilent)) &&
                      gsiCommandInterface.IsPowerOnEventSubscribed() ||
                      (command.Kind == EGsiCommand.PowerOff) && gsiCommandInterface.IsPowerOffEventSubscribed() ||
                      (gsiCommandInterface.IsCommandReceivedEventSubscribed()))
             {
-                    context.ChangeState(CStateDelegatingCommand.Instance, command);
+                    context.ChangeState(CStateDelegatingCommand.Instance, new object[] { command });
             }
             else
             {

@@ -38,8 +38,8 @@ namespace CyleNor.Gsi.CommandInterface
       CStateDelegatingCommand.Delete();
       CStateExpectingCommand.Delete();
 
-      StepSyncObj.SignalCompletion();
-      StepSyncObj.Synchronize();
+      _StepSyncObj.SignalCompletion();
+      _StepSyncObj.Synchronize();
     }
 
     protected override void OnStateChange(State state, object[] parameters)

@@ -45,7 +45,7 @@ namespace CyleNor.Gsi.CommandInterface
             {
                 var interruptReason =
                     machineContext.WaitOnActionDone(actionSendResponse.GetServerSyncObj());
-                if (interruptReason.Equals(EInterruptReason.Notification))
+                if (interruptReason.Equals(EInterruptReason.ActionsDone))
                 {
                     csubImpl.Logger.Debug(String.Format("sent response {0} upon command {1}", actionSendResponse.GsiResponse,
                         actionSendResponse.GsiResponse.Command));

@@ -8,7 +8,7 @@ namespace CyleNor.Gsi.CommandInterface
 {
   public abstract class CGsiCommand
   {
-    protected static readonly ILog Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.NID_PACKAGE_GSIINTERFACE));
+    protected static readonly ILog Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.GsiInterface));
     private static int _counter;
 
     private readonly string _cmd;
@@ -251,8 +251,7 @@ namespace CyleNor.Gsi.CommandInterface
             break;
 
           case EUnitDistance.Foot:
-          case EUnitDistance.InternationalFoot:
-          case EUnitDistance.USSurveyFoot:
+          case EUnitDistance.FeetIn:
             _firstValue = CUnitConverter.FtToMeter(firstValue);
             _secondValue = CUnitConverter.FtToMeter(secondValue);
             break;
@@ -274,7 +273,7 @@ namespace CyleNor.Gsi.CommandInterface
 
         switch (aUnit)
         {
-          case EUnitAngle.Gon:
+          case EUnitAngle.GRADIAN:
             _firstValue = CUnitConverter.GonToRad(firstValue);
             _secondValue = CUnitConverter.GonToRad(secondValue);
             break;

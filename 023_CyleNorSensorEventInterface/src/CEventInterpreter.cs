@@ -248,11 +248,11 @@ namespace CyleNor.Sensor.EventInterface
 
         if (sequence[2] == "u")
         {
-          p_KeyAction = ERemoteControlKeyAction.KeyPressUp;
+          p_KeyAction = ERemoteControlKeyAction.Up;
         }
         else if (sequence[2] == "d")
         {
-          p_KeyAction = ERemoteControlKeyAction.KeyPressDown;
+          p_KeyAction = ERemoteControlKeyAction.Down;
         }
         else
         {
@@ -286,6 +286,23 @@ namespace CyleNor.Sensor.EventInterface
         throw new CExceptionEventInterface(ID.IdeSyntaxError, p_Event, p_Event.Length - 4);
       }
       return powerLevel;
+    }
+
+    private void _GetPositionEventParams(String p_Event, out EPositionAxis p_Axis, out Int32 p_ErrorCode)
+    {
+      Regex rxPosition = new Regex(@"^EvPos:\s+(\S)\s+(\S+)$");
+      //EvPos: H !
+      if (rxPosition.IsMatch(p_Event))
+      {
+        string[] sequence = rxPosition.Split(p_Event);
+
+        p_Axis = GetAxis(p_Event, sequence[1]);
+        p_ErrorCode = _GetReturnCode(sequence[2]);
+      }
+      else
+      {
+        throw new CExceptionEventInterface(ID.IdeSyntaxError, p_Event, p_Event.Length);
+      }
     }
 
     private void _GetCalibrationEventArgs(String p_Event, out Int32 p_ErrorCode)
@@ -322,15 +339,15 @@ namespace CyleNor.Sensor.EventInterface
 
       if (p_AxisStr.Equals(Convert.ToString('B')))
       {
-        axis = EPositionAxis.Beta;
+        axis = EPositionAxis.Both;
       }
       else if (p_AxisStr.Equals(Convert.ToString('H')))
       {
-        axis = EPositionAxis.Hz;
+        axis = EPositionAxis.Horizontal;
       }
       else if (p_AxisStr.Equals(Convert.ToString('V')))
       {
-        axis = EPositionAxis.V25;
+        axis = EPositionAxis.Vertical;
       }
       else
       {

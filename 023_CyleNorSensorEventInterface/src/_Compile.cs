@@ -54,7 +54,7 @@ namespace CyleNor.Sensor.EventInterface
 
 
     public CSensorEventMotorStopped(Int32 p_ErrorCode, EPositionAxis p_Axis)
-      : base(EEvent.MotorStopped, p_ErrorCode, ESensorState.Idle)
+      : base(EEvent.MotorStopped, p_ErrorCode, ESensorState.Ready)
     {
       _Axis = p_Axis;
     }
@@ -72,7 +72,7 @@ namespace CyleNor.Sensor.EventInterface
 
 
     public CSensorEventBatteryStateChanged(Int32 p_Level) 
-      : base(EEvent.PowerConnectionStateChanged, 0, ESensorState.Idle)
+      : base(EEvent.BatteryStateChanged, 0, ESensorState.Ready)
     {
       _Level = p_Level;
     }
@@ -99,7 +99,7 @@ namespace CyleNor.Sensor.EventInterface
 
 
     public CSensorEventRemoteControlKeyPressed(CRemoteControlKey p_Key, ERemoteControlKeyAction p_Action) 
-      : base(EEvent.RemoteControlKeyAction, 0, ESensorState.Idle)
+      : base(EEvent.RemoteControlKeyPressed, 0, ESensorState.Ready)
     {
       _Key    = p_Key;
       _Action = p_Action;
@@ -119,7 +119,7 @@ namespace CyleNor.Sensor.EventInterface
 
 
     public CSensorEventInclinationPlaneChanged(EInclinationPlaneState p_State)
-      : base(EEvent.InclinationPlaneStateChanged, 0, ESensorState.Idle)
+      : base(EEvent.InclinationPlaneChanged, 0, ESensorState.Ready)
     {
       _State = p_State;
     }
@@ -130,7 +130,7 @@ namespace CyleNor.Sensor.EventInterface
   public class CSensorEventCalibration : CSensorEvent
   {
     public CSensorEventCalibration(Int32 p_ErrorCode) 
-      : base(EEvent.HardwareConfigurationCompleted, p_ErrorCode, ESensorState.Idle)
+      : base(EEvent.Calibration, p_ErrorCode, ESensorState.Ready)
     {
     }
   }
@@ -140,6 +140,13 @@ namespace CyleNor.Sensor.EventInterface
   { 
     Error   = 0,   // 'F'
     Warning = 1   // 'W'
+  }
+
+  // power line state of an EvLine event (battery level 0 of an EvBat event is an empty battery)
+  public enum ePowerLevels
+  {
+    Disconnected = 1,  // 'dis'
+    Connected    = 2   // 'con'
   }
 
   // event: system message
@@ -165,7 +172,7 @@ namespace CyleNor.Sensor.EventInterface
 
 
     public CSensorEventSystemMessage(ESystemMessage p_MessageType, Int32 p_BitNumber, Boolean p_MessageSet) 
-      : this(p_MessageType, p_BitNumber, p_MessageSet, ESensorState.Idle)
+      : this(p_MessageType, p_BitNumber, p_MessageSet, ESensorState.Ready)
     {
     }
 

@@ -26,14 +26,14 @@ namespace CyleNor.Core.Imaging
             var l_ResizeFactor = p_SensorImage.Width / 640.0;   // Bezugsbreite 640 Pixel
             var l_PointDiameterPx = (int)(CConfiguration.Instance.SystemSettings.ViewfinderPointDia * l_ResizeFactor);
             var l_ActiveDiameterPx = CConfiguration.Instance.SystemSettings.ViewfinderActivePointDia;
-            var l_PointColor = CConfiguration.Instance.GetColor(EDisplayColors.Mark);
+            var l_PointColor = CConfiguration.Instance.GetColor(CColorID.Mark);
             var l_Font = (float)(CConfiguration.Instance.SystemSettings.ViewfinderFontSize * l_ResizeFactor);
             var l_TextOffsetPt = CConfiguration.Instance.SystemSettings.ViewfinderTextOffset;
             var l_TextOffsetPx = new Point((int)(l_TextOffsetPt.X * l_ResizeFactor), (int)(l_TextOffsetPt.Y * l_ResizeFactor));
             var l_FontFamily = CConfiguration.Instance.SystemSettings.FontFamily;
             var l_FootFont = (float)(CConfiguration.Instance.SystemSettings.SnapshotFootFontSize * l_ResizeFactor);
-            var l_FootFontColor = CConfiguration.Instance.GetColor(EDisplayColors.Reference);
-            var l_FootBackColor = CConfiguration.Instance.GetColor(EDisplayColors.RefBackground);
+            var l_FootFontColor = CConfiguration.Instance.GetColor(CColorID.Reference);
+            var l_FootBackColor = CConfiguration.Instance.GetColor(CColorID.RefBackground);
 
             var l_Result = new Bitmap(p_SensorImage);
             using (var l_RightGraphics = Graphics.FromImage(l_Result))

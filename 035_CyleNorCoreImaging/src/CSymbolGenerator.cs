@@ -98,7 +98,7 @@ namespace CyleNor.Core.Imaging
 
             using (var l_Graphics = Graphics.FromImage(l_Image))
             {
-                using (var l_Pen = new Pen(CConfiguration.Instance.GetColor(EDisplayColors.Mark), 2))
+                using (var l_Pen = new Pen(CConfiguration.Instance.GetColor(CColorID.Mark), 2))
                 {
                     l_Graphics.DrawLine(l_Pen, 0, 0, l_Image.Width - 1, l_Image.Height - 1);    // Diagonale links oben nach rechts unten
                     l_Graphics.DrawLine(l_Pen, 0, l_Image.Height - 1, l_Image.Width - 1, 0);    // Diagonale links unten nach rechts oben

@@ -37,11 +37,11 @@ namespace CyleNor.Core.Imaging
 
             using (Graphics grx = Graphics.FromImage(result))
             {
-                Color colorbackground = CConfiguration.Instance.GetColor(CConfiguration.EConfigParameter.COLOR_IMAGEANALYZER_BACKGROUND);
+                Color colorbackground = CConfiguration.Instance.GetColor(CColorID.COLOR_IMAGEANALYZER_BACKGROUND);
 
-                Pen linepen = new Pen(new SolidBrush(CConfiguration.Instance.GetColor(CConfiguration.EConfigParameter.COLOR_IMAGEANALYZER_LINE)));
+                Pen linepen = new Pen(new SolidBrush(CConfiguration.Instance.GetColor(CColorID.COLOR_IMAGEANALYZER_LINE)));
                 Pen linepenred = new Pen(new SolidBrush(Color.Red));
-                Brush textbrush = new SolidBrush(CConfiguration.Instance.GetColor(CConfiguration.EConfigParameter.COLOR_IMAGEANALYZER_TEXT));
+                Brush textbrush = new SolidBrush(CConfiguration.Instance.GetColor(CColorID.COLOR_IMAGEANALYZER_TEXT));
                 Brush textbrushred = new SolidBrush(Color.Red);
 
                 grx.Clear(colorbackground);

@@ -187,7 +187,7 @@ namespace CyleNor.Core.LicenseManager
                 CConfiguration.Instance.SystemSettings.Licenses.Clear();
                 CConfiguration.Instance.SystemSettings.Save();
                 SetLicenses();
-                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.eNewLicense);
+                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.LicenseAdded);
                 return true;
             }
 
@@ -196,7 +196,7 @@ namespace CyleNor.Core.LicenseManager
                 CConfiguration.Instance.SystemSettings.Licenses.Add(p_LicenseKey);
                 CConfiguration.Instance.SystemSettings.Save();
                 SetLicenses();
-                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.eNewLicense);
+                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.LicenseAdded);
                 return true;
             }
 
@@ -447,7 +447,7 @@ namespace CyleNor.Core.LicenseManager
         public void OnSensorDataChanged(object p_Sender)
         {
             ISensorData data = (ISensorData)p_Sender;
-            if (data.EquipmentNumber != EquipmentNumber  && data.State == ESensorState.SENSOR_STATE_ONLINE)
+            if (data.EquipmentNumber != EquipmentNumber  && data.State == ESensorState.Ready)
             {
                 EquipmentNumber = data.EquipmentNumber;
 
@@ -458,12 +458,12 @@ namespace CyleNor.Core.LicenseManager
                     SetLicenses();
                     SetDemoLicenses();
                 }
-                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.eNewSensor);
+                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.SensorConnected);
             }
-            if (data.State == ESensorState.SENSOR_STATE_OFFLINE)
+            if (data.State == ESensorState.Disconnected)
             {
                 EquipmentNumber = -1;
-                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.eNewSensor);
+                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.SensorConnected);
             }
             if (!Double.IsNaN(data.OperatingHours))
             {
@@ -492,7 +492,7 @@ namespace CyleNor.Core.LicenseManager
             {
                 _NewWarningLevel = 8;
                 _WarningLevel = _NewWarningLevel;
-                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.eDemoTimeEnded);
+                NotifyLicensingChanged(CMessageLicensingChanged.EChangedReason.DemoEnded);
                 _DemoActive = false;
             }
             else

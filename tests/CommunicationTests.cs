@@ -1,0 +1,63 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using CyleNor.Core.Communication;
+using log4net;
+using Xunit;
+
+namespace CyleNor.Tests
+{
+    public class CommunicationTests
+    {
+        private static readonly ILog _Logger = LogManager.GetLogger("CommunicationTests");
+
+        [Fact]
+        public void AMessageSentByTheClientReachesTheListenerAndTheAnswerComesBack()
+        {
+            int port = FreePort();
+            // the listener keeps 127.0.0.1 for its own shutdown channel; clients come in on the host's address
+            string host = Dns.GetHostAddresses(string.Empty)
+                .First(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)).ToString();
+
+            CTcpListener listener = new CTcpListener("test listener", new[] { port }, _Logger);
+            CTcpReceiver serverReceiver = new CTcpReceiver(_Logger, "cmd", listener);
+            CTcpForwarder serverForwarder = new CTcpForwarder(_Logger, listener);
+            string client = null;
+            CMessage received = null;
+            ManualResetEvent gotMessage = new ManualResetEvent(false);
+            listener.ConnectionAccept += (p_Listener, p_Socket) => { client = CTcpListener.Key(p_Socket); return true; };
+            serverReceiver.MessageReceived += (p_Sender, p_Message) => { received = p_Message; gotMessage.Set(); };
+            listener.Start();
+
+            CConnector connector = new CConnector();
+            try
+            {
+                connector.CreateConnection("sensor", AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, host, port).Synchronize(2000);
+                new CTcpForwarder(_Logger, connector).SendMsg("sensor", new CMessage("get 12", "sensor"));
+
+                Assert.True(gotMessage.WaitOne(2000));
+                Assert.Equal("get 12", received.Payload);
+
+                serverForwarder.SendMsg(client, new CMessage("get: 12:4711", "cmd"));
+                CMessage answer = new CTcpReceiver(_Logger, "sensor", connector).ReceiveMsg();
+                Assert.Equal("get: 12:4711", answer.Payload);
+            }
+            finally
+            {
+                connector.Dispose();
+                listener.Terminate();
+            }
+        }
+
+        private static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+}
