@@ -121,7 +121,7 @@ namespace CyleNor.Core.Localization
                                   ESignedInput p_AllowNegNumbers)
         {
             var allowNegNumber = p_AllowNegNumbers == ESignedInput.SignedInput;
-            if (p_DistanceUnit == EUnitDistance.Feet || p_DistanceUnit == EUnitDistance.Inch)
+            if (p_DistanceUnit == EUnitDistance.FeetIn || p_DistanceUnit == EUnitDistance.Inch)
             {
                 _Validator = new CImperialUnitValidator(p_DistanceUnit, allowNegNumber);
             }
@@ -171,7 +171,7 @@ namespace CyleNor.Core.Localization
         public double GetDelocalizedDistance(string p_UserInput)
         {
             var inputValue = p_UserInput.Replace(" ", "");
-            return CLocalization.Instance.Units.GetDelocalizedValue(inputValue, EResultValueType.Distance_Unit_Only);
+            return CLocalization.Instance.Units.GetDelocalizedValue(inputValue, EResultValueType.eDistance);
         }
 
         #endregion

@@ -33,7 +33,7 @@ namespace CyleNor.Core.Localization
                 if (value <= _MinValueInMeter)
                 {
                     string[] fillLocTxt =
-                        {CLocalization.Instance.Units.GetFormattedValue(_MinValueInMeter, EResultValueType.Distance_Unit_Only),
+                        {CLocalization.Instance.Units.GetFormattedValue(_MinValueInMeter, EResultValueType.eDistance),
                         string.Empty};
                     ErrorMessage = CLocalization.Instance.GetLocalizedText("popups.2352.advice", fillLocTxt);
                     return false;
@@ -42,7 +42,7 @@ namespace CyleNor.Core.Localization
                 string[] fillLocTxt2 =
                     {
                         CLocalization.Instance.Units.GetFormattedValue(_MaxValueInMeter,
-                                                                       EResultValueType.Distance_Unit_Only),
+                                                                       EResultValueType.eDistance),
                         string.Empty
                     };
                 ErrorMessage = CLocalization.Instance.GetLocalizedText("popups.2354.advice", fillLocTxt2);

@@ -166,12 +166,12 @@ namespace CyleNor.Core.Localization
             if (p_ValidatorUsage == CDistanceValidator.EValidatorUsage.CadKit)
             {
                 convertedValue = CLocalization.Instance.GetLocalizedCadDistance(p_Value,
-                                                                                EResultValueType.Distance_Unit_Only);
+                                                                                EResultValueType.eDistance);
             }
             else
             {
                 convertedValue = CLocalization.Instance.GetLocalizedCalculatorValue(p_Value,
-                                                                                    EResultValueType.Distance_Unit_Only);
+                                                                                    EResultValueType.eDistance);
             }
             if (_Base == 32)
             {

@@ -282,7 +282,7 @@ namespace CyleNor.Core.Localization
         /// <returns></returns>
         public string GetLocalizedRulerValue(double p_RulerValue)
         {
-            string unit = _Instance.Units.GetLocalizedUnit(EResultValueType.Distance, true, false);
+            string unit = _Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false);
 
             // ruler value with unit sign e.g. 1.000 m
             string formattedValue = p_RulerValue.ToString(GetCultureInfo()) + " " + unit;
@@ -298,7 +298,7 @@ namespace CyleNor.Core.Localization
         public string GetLocalizedReferenceHeight(double p_Height, bool p_AsciiOnly)
         {
             // ruler value with unit sign e.g. 1.000 m
-            string formattedValue = _Units.GetFormattedValue(p_Height, EResultValueType.Distance, p_AsciiOnly);
+            string formattedValue = _Units.GetFormattedValue(p_Height, EResultValueType.eDistance, p_AsciiOnly);
 
             if (p_Height > 0)
             {   // add + sign
@@ -350,15 +350,15 @@ namespace CyleNor.Core.Localization
             {
                 switch (CConfiguration.Instance.UserSettings.UnitAngle)
                 {
-                    case EUnitAngle.SEXAGESIMAL:
+                    case EUnitAngle.BACON:
                         value = _Units.SignlessZero(string.Format(GetCultureInfo(), @"{0:0.000;−0.000;0.000}",
                             CUnitConverter.RadToGrad(p_HzAngle)), "−");
                         break;
-                    case EUnitAngle.Centessimal:
+                    case EUnitAngle.GRADIAN:
                         value = _Units.SignlessZero(string.Format(GetCultureInfo(), @"{0:0.000;−0.000;0.000}",
                             CUnitConverter.RadToGon(p_HzAngle)), "−");
                         break;
-                    case EUnitAngle.Sexagesimal:
+                    case EUnitAngle.DMS:
                         value = _Units.FormatGradMinSec(CUnitConverter.RadToGrad(p_HzAngle), false);
                         break;
                     default:
@@ -394,26 +394,26 @@ namespace CyleNor.Core.Localization
 
                 switch (CConfiguration.Instance.UserSettings.UnitSlope)
                 {
-                    case EUnitSlope.Percent:
+                    case EUnitSlope.PERCENT:
                         value = _Units.SignlessZero(String.Format(GetCultureInfo(), @"{0:0.00;−0.00;0.00}",
                                 CUnitConverter.RadToSlopePercent(p_VAngle)), "−");
                         break;
-                    case EUnitSlope.Sexagesimal:
+                    case EUnitSlope.DEG_MIN_SEC:
                         value = _Units.SignlessZero(String.Format(GetCultureInfo(), @"{0:0.000;−0.000;0.000}",
                             CUnitConverter.RadToGrad(p_VAngle)), "−");
                         break;
-                    case EUnitSlope.SexagesimalHMS:
+                    case EUnitSlope.BACON:
                         value = _Units.FormatGradMinSec(CUnitConverter.RadToGrad(p_VAngle), false);
                         break;
-                    case EUnitSlope.Centessimal:
+                    case EUnitSlope.GRADIAN:
                         value = _Units.SignlessZero(String.Format(GetCultureInfo(), @"{0:0.000;−0.000;0.000}",
                             CUnitConverter.RadToGon(p_VAngle)), "−");
                         break;
-                    case EUnitSlope.InToFt:
+                    case EUnitSlope.INCH_FEET:
                         value = _Units.SignlessZero(String.Format(GetCultureInfo(), @"{0:0.00;−0.00;0.00}",
                             CUnitConverter.RadToSlopeInToFt(p_VAngle)), "−");
                         break;
-                    case EUnitSlope.OneToN:
+                    case EUnitSlope.ONE_TO_N:
                         value = _Units.SignlessZero(String.Format(GetCultureInfo(), @"{0:0.00;−0.00;0.00}",
                             CUnitConverter.RadToSlope1toN(p_VAngle)), "−");
                         break;
@@ -443,13 +443,13 @@ namespace CyleNor.Core.Localization
                 switch (CConfiguration.Instance.UserSettings.UnitDistance)
                 {
                     case EUnitDistance.Meter:
-                    case EUnitDistance.International_ft:
-                    case EUnitDistance.US_Survey_ft:
+                    case EUnitDistance.Centimeter:
+                    case EUnitDistance.Millimeter:
                         gridSpacing = 1.0; // [m]
                         break;
+                    case EUnitDistance.Foot:
                     case EUnitDistance.Inch:
-                    case EUnitDistance.Inch_1_16:
-                    case EUnitDistance.Feet_and_Inch:
+                    case EUnitDistance.FeetIn:
                         gridSpacing = CUnitConverter.InToMeter(40.0);
                         break;
                     case EUnitDistance.Yard:
@@ -461,7 +461,7 @@ namespace CyleNor.Core.Localization
             }
 
             // Don't use unit sign to be available as stringified double (eg TPSM at sending to cad)
-            return _Units.GetLocalizedValue(gridSpacing, EResultValueType.Distance);
+            return _Units.GetLocalizedValue(gridSpacing, EResultValueType.eDistance);
         }
 
         /// <summary>
@@ -478,52 +478,52 @@ namespace CyleNor.Core.Localization
             int decimals = 3;
             switch (p_Type)
             {
-                case EResultValueType.Distance:
+                case EResultValueType.eDistance:
                     switch (CConfiguration.Instance.UserSettings.UnitDistance)
                     {
                         case EUnitDistance.Meter: decimals = 3; break; // 0.001 m
-                        case EUnitDistance.International_ft: decimals = 1; break; // 0.1 feet
-                        case EUnitDistance.US_Survey_ft: decimals = 0; break; // 1.0 feet
-                        case EUnitDistance.Inch: decimals = 3; break; // 0.001 in
-                        case EUnitDistance.Inch_1_16: decimals = 2; break; // 0.01 in
-                        case EUnitDistance.Feet_and_Inch: decimals = 3; break; // 0.001 in
+                        case EUnitDistance.Centimeter: decimals = 1; break; // 0.1 cm
+                        case EUnitDistance.Millimeter: decimals = 0; break; // 1 mm
+                        case EUnitDistance.Foot: decimals = 3; break; // 0.001 ft
+                        case EUnitDistance.Inch: decimals = 2; break; // 0.01 in
+                        case EUnitDistance.FeetIn: decimals = 3; break; // 0.001 ft
                         case EUnitDistance.Yard: decimals = 3; break; // 0.001 yd
                     }
                     break;
 
-                case EResultValueType.Hz:
-                case EResultValueType.Height:
+                case EResultValueType.eAngle:
+                case EResultValueType.eSlope:
                     decimals = 4;
                     break;
 
-                case EResultValueType.Area:
+                case EResultValueType.eArea:
                     switch (CConfiguration.Instance.UserSettings.UnitDistance)
                     {
                         case EUnitDistance.Meter: decimals = 3; break; // 0.001 m
-                        case EUnitDistance.International_ft: decimals = 3; break; // 0.001 feet
-                        case EUnitDistance.US_Survey_ft: decimals = 4; break; // 0.0001 feet
-                        case EUnitDistance.Inch: decimals = 2; break; // 0.01 in
-                        case EUnitDistance.Inch_1_16: decimals = 3; break; // 0.001 in
-                        case EUnitDistance.Feet_and_Inch: decimals = 2; break; // 0.01 in
+                        case EUnitDistance.Centimeter: decimals = 3; break; // 0.001 m²
+                        case EUnitDistance.Millimeter: decimals = 4; break; // 0.0001 m²
+                        case EUnitDistance.Foot: decimals = 2; break; // 0.01 ft²
+                        case EUnitDistance.Inch: decimals = 3; break; // 0.001 ft²
+                        case EUnitDistance.FeetIn: decimals = 2; break; // 0.01 ft²
                         case EUnitDistance.Yard: decimals = 3; break; // 0.001 yd
                     }
                     break;
 
-                case EResultValueType.Volume:
+                case EResultValueType.eVolume:
                     switch (CConfiguration.Instance.UserSettings.UnitDistance)
                     {
                         case EUnitDistance.Meter:
-                        case EUnitDistance.International_ft:
+                        case EUnitDistance.Centimeter:
                             decimals = 3;
                             break;
-                        case EUnitDistance.US_Survey_ft:
+                        case EUnitDistance.Millimeter:
                             decimals = 3;
                             break;
-                        case EUnitDistance.Inch:
-                        case EUnitDistance.Feet_and_Inch:
+                        case EUnitDistance.Foot:
+                        case EUnitDistance.FeetIn:
                             decimals = 2;
                             break;
-                        case EUnitDistance.Inch_1_16:
+                        case EUnitDistance.Inch:
                             decimals = 4;
                             break;
                         case EUnitDistance.Yard:
@@ -555,26 +555,26 @@ namespace CyleNor.Core.Localization
             int decimals = 3;
             switch (p_Type)
             {
-                case EResultValueType.Distance:
+                case EResultValueType.eDistance:
                     switch (CConfiguration.Instance.UserSettings.UnitDistance)
                     {
                         case EUnitDistance.Meter:
                             decimals = 6; // 1e-06 m
                             break;
-                        case EUnitDistance.International_ft:
-                            decimals = 4; // 1e-04 feet
+                        case EUnitDistance.Centimeter:
+                            decimals = 4; // 1e-04 cm
                             break;
-                        case EUnitDistance.US_Survey_ft:
-                            decimals = 3; // 0.001 feet
+                        case EUnitDistance.Millimeter:
+                            decimals = 3; // 0.001 mm
+                            break;
+                        case EUnitDistance.Foot:
+                            decimals = 6; // 1e-06 ft
                             break;
                         case EUnitDistance.Inch:
-                            decimals = 6; // 1e-06 in
-                            break;
-                        case EUnitDistance.Inch_1_16:
                             decimals = 5; // 1e-05 in
                             break;
-                        case EUnitDistance.Feet_and_Inch:
-                            decimals = 6; // 1e-06 in
+                        case EUnitDistance.FeetIn:
+                            decimals = 6; // 1e-06 ft
                             break;
                         case EUnitDistance.Yard:
                             decimals = 6; // 1e-06 yd
@@ -582,7 +582,7 @@ namespace CyleNor.Core.Localization
                     }
                     break;
 
-                case EResultValueType.Hz:
+                case EResultValueType.eAngle:
                     decimals = 6;
                     break;
             }
@@ -613,18 +613,18 @@ namespace CyleNor.Core.Localization
         private string AddUnit(string p_FormattedValue, bool p_IsV)
         {
             string oldValue = p_FormattedValue;
-            EResultValueType angleUnit = p_IsV ? EResultValueType.Height : EResultValueType.Hz;
+            EResultValueType angleUnit = p_IsV ? EResultValueType.eSlope : EResultValueType.eAngle;
 
             if (oldValue == "NaN") //The value to format is not valid
             {
                 oldValue = "−−−";
             }
             
-            if (angleUnit == EResultValueType.Height && CConfiguration.Instance.UserSettings.UnitSlope == EUnitSlope.OneToN)
+            if (angleUnit == EResultValueType.eSlope && CConfiguration.Instance.UserSettings.UnitSlope == EUnitSlope.ONE_TO_N)
             {
                 if (oldValue.StartsWith("−") && !oldValue.EndsWith("−"))
                 {   //"−σ" -> "−xx,x%", "−σ" -> "−1σ:999"
-                    oldValue = "−" + _Units.GetLocalizedUnit(EResultValueType.Height, false) + oldValue.Remove(0, 1);
+                    oldValue = "−" + _Units.GetLocalizedUnit(EResultValueType.eSlope, false) + oldValue.Remove(0, 1);
                 }
                 else
                 {
@@ -633,7 +633,7 @@ namespace CyleNor.Core.Localization
             }
             else
             {
-                oldValue = oldValue + _Units.GetLocalizedUnit(angleUnit, false);
+                oldValue = oldValue + _Units.GetLocalizedUnit(angleUnit, false, false);
             }
 
             return oldValue;
@@ -642,7 +642,7 @@ namespace CyleNor.Core.Localization
         public CultureInfo GetCultureInfo()
         {
             _CultureInfo.NumberFormat.NumberDecimalSeparator = CConfiguration.Instance.UserSettings.DecimalSeparator ==
-                EDecimalSeparator.COMMA ? "," : ".";
+                EDecimalSeparator.Comma ? "," : ".";
             return _CultureInfo;
         }
         #endregion
@@ -656,7 +656,7 @@ namespace CyleNor.Core.Localization
         public string GetLocalizedTurnAngle(double p_Angle)
         {
             string unit = GetLocalizedTurnAngleUnit();
-            return _Units.GetLocalizedValue(p_Angle, EResultValueType.Hz).ToString(GetCultureInfo()) + unit;
+            return _Units.GetLocalizedValue(p_Angle, EResultValueType.eAngle).ToString(GetCultureInfo()) + unit;
         }
 
         /// <summary>
@@ -665,10 +665,10 @@ namespace CyleNor.Core.Localization
         /// <returns>the localized turn angle unit.</returns>
         public string GetLocalizedTurnAngleUnit()
         {
-            string oldUnit = _Units.GetLocalizedUnit(EResultValueType.Hz, false);
-            if (CConfiguration.Instance.UserSettings.UnitAngle == EUnitAngle.Sexagesimal)
+            string oldUnit = _Units.GetLocalizedUnit(EResultValueType.eAngle, false);
+            if (CConfiguration.Instance.UserSettings.UnitAngle == EUnitAngle.DMS)
             {
-                oldUnit = _Units.GetLocalizedUnit(EUnitAngle.SEXAGESIMAL, false);
+                oldUnit = _Units.GetLocalizedUnit(EUnitAngle.BACON, false);
             }
 
             return oldUnit;

@@ -164,7 +164,7 @@ namespace CyleNor.Core.Localization
         public static bool CheckLocalizationFile()
         {
             long calculated;
-            return CheckLocalizationFile(EFileLocation.PC_FLASH, TextsFileLocation, out calculated);
+            return CheckLocalizationFile(EFileLocation.Local, TextsFileLocation, out calculated);
         }
         
         /// <summary>
@@ -175,7 +175,7 @@ namespace CyleNor.Core.Localization
             bool valid = false;
             p_CalcualtedHash = 0;
 
-            if (p_FileLocation == EFileLocation.SD_CARD)
+            if (p_FileLocation == EFileLocation.MemoryStick)
             {
                 CConfiguration.Instance.Platform.MountMemoryStick();
             }
@@ -209,7 +209,7 @@ namespace CyleNor.Core.Localization
 
             finally
             {
-                if (p_FileLocation == EFileLocation.SD_CARD)
+                if (p_FileLocation == EFileLocation.MemoryStick)
                 {
                     CConfiguration.Instance.Platform.UnmountMemoryStick();
                 }

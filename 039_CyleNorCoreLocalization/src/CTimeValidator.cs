@@ -28,7 +28,7 @@ namespace CyleNor.Core.Localization
         {
             get
             {
-                if (CConfiguration.Instance.UserSettings.TimeFormat == ETimeFormat.FormatAMPM)
+                if (CConfiguration.Instance.UserSettings.TimeFormat == ETimeFormat.Format12hh)
                 {
                     return _Mask12H;
                 }
@@ -58,7 +58,7 @@ namespace CyleNor.Core.Localization
             }
             catch
             {
-                if (CConfiguration.Instance.UserSettings.TimeFormat == ETimeFormat.FormatAMPM)
+                if (CConfiguration.Instance.UserSettings.TimeFormat == ETimeFormat.Format12hh)
                 {
                     _ErrorMessage = CLocalization.Instance.GetLocalizedText("popups.data.invalid_time_ampm");
                 }

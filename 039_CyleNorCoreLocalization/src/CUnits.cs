@@ -35,7 +35,7 @@ namespace CyleNor.Core.Localization
         public static CultureInfo GetFormatProvider()
         {
             // culture neutral format with the decimal separator taken from the user settings
-            char sep = (CConfiguration.Instance.UserSettings.DecimalSeparator == EDecimalSeparator.DOT) ?
+            char sep = (CConfiguration.Instance.UserSettings.DecimalSeparator == EDecimalSeparator.Point) ?
                 '.' : ',';
             CultureInfo fp = (CultureInfo)CultureInfo.InvariantCulture.Clone();
             fp.NumberFormat.NumberDecimalSeparator = string.Empty + sep;
@@ -181,15 +181,15 @@ namespace CyleNor.Core.Localization
         {
             switch (p_ValueType)
             {
-                case EResultValueType.ANGLE:
+                case EResultValueType.eAngle:
                     return GetLocalizedValue(p_Value, CConfiguration.Instance.UserSettings.UnitAngle);
-                case EResultValueType.DISTANCE:
+                case EResultValueType.eDistance:
                     return GetLocalizedValue(p_Value, CConfiguration.Instance.UserSettings.UnitDistance);
-                case EResultValueType.GRADIENT:
+                case EResultValueType.eSlope:
                     return GetLocalizedValue(p_Value, CConfiguration.Instance.UserSettings.UnitSlope);
-                case EResultValueType.AREA:
+                case EResultValueType.eArea:
                     return GetLocalizedAreaValue(p_Value, CConfiguration.Instance.UserSettings.UnitDistance);
-                case EResultValueType.VOLUME:
+                case EResultValueType.eVolume:
                     return GetLocalizedVolumeValue(p_Value, CConfiguration.Instance.UserSettings.UnitDistance);
                 default:
                     return double.NaN;
@@ -223,7 +223,7 @@ namespace CyleNor.Core.Localization
             }
 
 
-            if (p_ValueType.Equals(EResultValueType.GRADIENT) && CConfiguration.Instance.UserSettings.UnitSlope.Equals(EUnitSlope.ONE_TO_N))
+            if (p_ValueType.Equals(EResultValueType.eSlope) && CConfiguration.Instance.UserSettings.UnitSlope.Equals(EUnitSlope.ONE_TO_N))
             {
                 if (formattedValue.StartsWith(minus) && !(formattedValue.EndsWith(minus)))
                 {
@@ -236,7 +236,7 @@ namespace CyleNor.Core.Localization
             }
             else
             {
-                formattedValue += GetLocalizedUnit(p_ValueType, p_AsciiOnly);
+                formattedValue += GetLocalizedUnit(p_ValueType, false, p_AsciiOnly);
             }
 
             return formattedValue;
@@ -336,7 +336,7 @@ namespace CyleNor.Core.Localization
             }
             if (formatString == string.Empty)
             { // do not continue with a badly formatted distance, use the default formatting
-                return GetFormattedValue(p_Value, EResultValueType.DISTANCE);
+                return GetFormattedValue(p_Value, EResultValueType.eDistance);
             }
             return localizedValue.ToString(formatString, GetFormatProvider());
         }
@@ -354,7 +354,7 @@ namespace CyleNor.Core.Localization
 
             switch (p_ValueType)
             {
-                case EResultValueType.ANGLE:
+                case EResultValueType.eAngle:
                     switch (CConfiguration.Instance.UserSettings.UnitAngle)
                     {
                         case EUnitAngle.BACON:
@@ -370,7 +370,7 @@ namespace CyleNor.Core.Localization
                             break;
                     }
                     break;
-                case EResultValueType.DISTANCE:
+                case EResultValueType.eDistance:
                     switch (CConfiguration.Instance.UserSettings.UnitDistance)
                     {
                         case EUnitDistance.Meter:
@@ -401,7 +401,7 @@ namespace CyleNor.Core.Localization
                             break;
                     }
                     break;
-                case EResultValueType.GRADIENT:
+                case EResultValueType.eSlope:
                     // Slope values must always be based on degrees and are based on their output value as well when calculated
                     // So no recalculation must take place.
                     break;
@@ -738,7 +738,7 @@ namespace CyleNor.Core.Localization
 
             switch (p_ValueType)
             {
-                case EResultValueType.ANGLE:
+                case EResultValueType.eAngle:
                     switch (CConfiguration.Instance.UserSettings.UnitAngle)
                     {
                         case EUnitAngle.BACON:
@@ -753,7 +753,7 @@ namespace CyleNor.Core.Localization
                     }
                     break;
 
-                case EResultValueType.DISTANCE:
+                case EResultValueType.eDistance:
                     switch (CConfiguration.Instance.UserSettings.UnitDistance)
                     {
                         case EUnitDistance.Meter:
@@ -780,7 +780,7 @@ namespace CyleNor.Core.Localization
                     }
                     break;
 
-                case EResultValueType.GRADIENT:
+                case EResultValueType.eSlope:
                     // Slope values must always be based on degrees and are based on their output value as well when calculated
                     // So no recalculation must take place.
                     break;
@@ -840,7 +840,7 @@ namespace CyleNor.Core.Localization
 
             switch (p_ValueType)
             {
-                case EResultValueType.ANGLE:
+                case EResultValueType.eAngle:
                     EUnitAngle angleUnit = CConfiguration.Instance.UserSettings.UnitAngle;
                     switch (angleUnit)
                     {
@@ -858,7 +858,7 @@ namespace CyleNor.Core.Localization
                     }
                     break;
 
-                case EResultValueType.DISTANCE:
+                case EResultValueType.eDistance:
                     EUnitDistance distanceUnit = CConfiguration.Instance.UserSettings.UnitDistance;
                     switch (distanceUnit)
                     {
@@ -894,7 +894,7 @@ namespace CyleNor.Core.Localization
                     }
                     break;
 
-                case EResultValueType.GRADIENT:
+                case EResultValueType.eSlope:
                     EHorizon horizon = CConfiguration.Instance.UserSettings.Horizon;
                     if (horizon == EHorizon.STANDARD)
                     {
@@ -937,7 +937,7 @@ namespace CyleNor.Core.Localization
                     }
                     break;
 
-                case EResultValueType.AREA:
+                case EResultValueType.eArea:
                     EUnitDistance unitDistance = CConfiguration.Instance.UserSettings.UnitDistance;
                     switch (unitDistance)
                     {
@@ -969,7 +969,7 @@ namespace CyleNor.Core.Localization
                     }
                     break;
 
-                case EResultValueType.VOLUME:
+                case EResultValueType.eVolume:
                     EUnitDistance u = CConfiguration.Instance.UserSettings.UnitDistance;
                     switch (u)
                     {
@@ -1195,7 +1195,7 @@ namespace CyleNor.Core.Localization
             string ret = string.Empty;
             switch (p_ValueType)
             {
-                case EResultValueType.ANGLE:
+                case EResultValueType.eAngle:
                     if (p_Simplified && ((CConfiguration.Instance.UserSettings.UnitAngle) == (EUnitAngle.DMS)))
                     {
                         ret = p_AsciiOnly ? "deg" : "°";
@@ -1205,7 +1205,7 @@ namespace CyleNor.Core.Localization
                         ret = this.GetLocalizedUnit(CConfiguration.Instance.UserSettings.UnitAngle, p_AsciiOnly);
                     }
                     break;
-                case EResultValueType.DISTANCE:
+                case EResultValueType.eDistance:
                     if (p_Simplified && ((CConfiguration.Instance.UserSettings.UnitDistance) == (EUnitDistance.FeetIn)))
                     {
                         ret = "ft";
@@ -1219,13 +1219,13 @@ namespace CyleNor.Core.Localization
                         ret = this.GetLocalizedUnit(CConfiguration.Instance.UserSettings.UnitDistance);
                     }
                     break;
-                case EResultValueType.GRADIENT:
+                case EResultValueType.eSlope:
                     ret = this.GetLocalizedUnit(CConfiguration.Instance.UserSettings.UnitSlope, p_AsciiOnly);
                     break;
-                case EResultValueType.AREA:
+                case EResultValueType.eArea:
                     ret = this.GetLocalizedAreaUnit(CConfiguration.Instance.UserSettings.UnitDistance, p_AsciiOnly);
                     break;
-                case EResultValueType.VOLUME:
+                case EResultValueType.eVolume:
                     ret = this.GetLocalizedVolumeUnit(CConfiguration.Instance.UserSettings.UnitDistance, p_AsciiOnly);
                     break;
             }
