@@ -13,7 +13,7 @@ namespace CyleNor.Tests
 
         #region unit conversion
         [Fact]
-        public void Units_InchFootYardAreExactInternationalUnits()
+        public void Units_LengthsAnglesSlopesAreasAndVolumesConvertExactly()
         {
             Assert.Equal(0.3048, CUnitConverter.InToMeter(12.0), 12);
             Assert.Equal(0.3048, CUnitConverter.FtToMeter(1.0), 12);
@@ -21,30 +21,18 @@ namespace CyleNor.Tests
             Assert.Equal(3.0, CUnitConverter.MeterToFt(0.9144), 12);
             Assert.Equal(100.0, CUnitConverter.MeterToIn(2.54), 12);
             Assert.Equal(1.0, CUnitConverter.MmToIn(25.4), 12);
-        }
 
-        [Fact]
-        public void Units_GradIsDegreeAndGonIsGradian()
-        {
             Assert.Equal(Math.PI, CUnitConverter.GradToRad(180.0), 12);
             Assert.Equal(Math.PI, CUnitConverter.GonToRad(200.0), 12);
             Assert.Equal(100.0, CUnitConverter.RadToGon(Math.PI / 2), 12);
             Assert.Equal(90.0, CUnitConverter.RadToGrad(Math.PI / 2), 12);
-        }
 
-        [Fact]
-        public void Units_SlopeFromAngleAboveHorizon()
-        {
             // 45 degrees: rise = run
             Assert.Equal(100.0, CUnitConverter.RadToSlopePercent(Math.PI / 4), 9);
             Assert.Equal(12.0, CUnitConverter.RadToSlopeInToFt(Math.PI / 4), 9);
             // rise 1 over run 4
             Assert.Equal(4.0, CUnitConverter.RadToSlope1toN(Math.Atan(0.25)), 9);
-        }
 
-        [Fact]
-        public void Units_AreasAndVolumes()
-        {
             // 1 m2 = 1 / 0.3048^2 sq ft = 10.7639104...
             Assert.Equal(10.763910416709722, CUnitConverter.SqMeterToSqFt(1.0), 9);
             // 0.9144^3 m3 is one cubic yard
