@@ -1,5 +1,6 @@
 using System;
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 
 namespace CyleNor.Targeting.PointFinder
 {

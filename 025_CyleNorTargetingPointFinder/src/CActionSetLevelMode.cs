@@ -1,5 +1,6 @@
 using System;
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 using CyleNor.Sensor.HardwareInterface;
 
 namespace CyleNor.Targeting.PointFinder

@@ -13,7 +13,7 @@ namespace CyleNor.Targeting.PointFinder
 {
     internal class CPointFinderImplementation : SubsystemImplementation
     {                    
-        private static readonly ILog _Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.POINTFINDER));
+        private static readonly ILog _Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.PointFinder));
 
         private readonly double ANGLE_TOLERANCE = CUnitConverter.GradToRad(50/9000.0);
 

@@ -299,7 +299,7 @@ namespace CyleNor.Targeting.PointFinder
         /// <returns>Synchronization Object</returns>
         public SyncObject StopFind()
         {
-            return Execute(new CyleNor.Targeting.PointFinder.CCommandStop(_Implementation), EAsyncCallQueue.ECQHigh);
+            return Execute(new CyleNor.Targeting.PointFinder.CCommandStop(_Implementation), EAsyncCallQueue.QueueHigh);
         }
 
         internal void NotifyFindFinished()

@@ -57,7 +57,7 @@ namespace CyleNor.Targeting.PointFinder
             CPointFinderImplementation lPointFinder = (CPointFinderImplementation)p_Context;
 
             lPointFinder.CalculateProjectionTarget();
-            p_Context.ChangeState((State)CStateFGPMoving.Instance, p_Context.GetAction(CPointFinderImplementation.SymMoveActionId));
+            p_Context.ChangeState((State)CStateFGPMoving.Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
         }
 
         #endregion

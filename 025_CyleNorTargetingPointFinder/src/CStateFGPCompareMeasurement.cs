@@ -66,11 +66,11 @@ namespace CyleNor.Targeting.PointFinder
                 lPointFinder.AssignProjectionPoint();
 
                 // check compensator
-                if (lPointFinder.Sensor.SensorData.LevelMode != ELevelMode.ELMNoCompensation)
+                if (lPointFinder.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
                 {
                     // resume level mode compensator action
-                    CActionSetLevelMode lResumeCompensation = (CActionSetLevelMode)p_Context.GetAction(CPointFinderImplementation.SymLevelModeActionId);
-                    lResumeCompensation.LevelMode = ELevelMode.ELMDynamicCompensation;
+                    CActionSetLevelMode lResumeCompensation = (CActionSetLevelMode)p_Context.GetAction((uint)EActionIdentifiers.LevelMode);
+                    lResumeCompensation.LevelMode = ELevelMode.Resume;
                     p_Context.ChangeState(CStateResumingCompensator.Instance, lResumeCompensation);
                     return;
                 }
@@ -81,8 +81,8 @@ namespace CyleNor.Targeting.PointFinder
             // else check if maximum number of iterations reached
             else if (lPointFinder.IterationCount >= lPointFinder.MaxIterations)
             {
-                throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev,
-                                               CPointFinderErrorCodes.SymIterationTargetPointFailed);
+                throw new ExceptionCleanupStop(ID.Id,
+                                               ID.IdePointNotFound);
             }
             // else continue finding target point with new input point in iteration step
             else

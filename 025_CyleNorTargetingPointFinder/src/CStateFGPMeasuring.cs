@@ -59,13 +59,13 @@ namespace CyleNor.Targeting.PointFinder
             CPointFinderImplementation lPointFinder = (CPointFinderImplementation)p_Context;
 
             // wait for measure action
-            Action lMeasureAction = p_Context.GetAction(CPointFinderImplementation.SymMeasureActionId);
+            Action lMeasureAction = p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar);
             SyncObject lMeasureSyncObj = lMeasureAction.GetServerSyncObj();
             SyncObject lClientSyncObj = p_Context.GetCurrentCommandContext().GetClientSyncObj();
             EInterruptReason lWaitResult = p_Context.WaitOnActionDone(lMeasureSyncObj);
 
             // if it was not interrupted
-            if (EInterruptReason.ENINone == lWaitResult)
+            if (EInterruptReason.ActionsDone == lWaitResult)
             {
                 CResponse lMeasureResult = (CResponse)lMeasureSyncObj.Result;
                 lMeasureAction.Done();
@@ -81,8 +81,8 @@ namespace CyleNor.Targeting.PointFinder
                     lPointFinder.Logger.Error(string.Format("failed to measure polar: error={0} subsystem={1}",
                                                             lMeasureResult.ErrorCode,
                                                             lMeasureResult.ErrorSubsystem));
-                    throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev,
-                                                   CPointFinderErrorCodes.SymMeasurePolarIssue);
+                    throw new ExceptionCleanupStop(ID.Id,
+                                                   ID.IdeMeasurePolar);
                 }
             }
             // else if it was cancelled by user

@@ -64,11 +64,11 @@ namespace CyleNor.Targeting.PointFinder
             lPointFinder.Logger.Info("Find projection point started");
 
             // check level mode of sensor and suspend level compensator if it is on
-            if (lPointFinder.Sensor.SensorData.LevelMode != ELevelMode.ELMNoCompensation)
+            if (lPointFinder.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
             {
                 // suspend level mode compensator action
-                CActionSetLevelMode lSuspendCompensation = (CActionSetLevelMode)p_Context.GetAction(CPointFinderImplementation.SymLevelModeActionId);
-                lSuspendCompensation.LevelMode = ELevelMode.ELMLevelingCompensated;
+                CActionSetLevelMode lSuspendCompensation = (CActionSetLevelMode)p_Context.GetAction((uint)EActionIdentifiers.LevelMode);
+                lSuspendCompensation.LevelMode = ELevelMode.Suspend;
                 p_Context.ChangeState(CStateFGPSuspendingCompensator.Instance, lSuspendCompensation);
                 return;
             }

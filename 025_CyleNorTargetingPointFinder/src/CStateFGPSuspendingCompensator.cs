@@ -58,12 +58,12 @@ namespace CyleNor.Targeting.PointFinder
             CPointFinderImplementation lPointFinder = (CPointFinderImplementation)p_Context;
 
             // wait for suspend compensator action
-            Action lSuspendCompensatorAction = p_Context.GetAction(CPointFinderImplementation.SymLevelModeActionId);
+            Action lSuspendCompensatorAction = p_Context.GetAction((uint)EActionIdentifiers.LevelMode);
             SyncObject lSuspendCompensatorSyncObj = lSuspendCompensatorAction.GetServerSyncObj();
             EInterruptReason lWaitResult = p_Context.WaitOnActionDone(lSuspendCompensatorSyncObj);
 
             // if it was not interrupted
-            if (EInterruptReason.ENINone == lWaitResult)
+            if (EInterruptReason.ActionsDone == lWaitResult)
             {
                 CResponse lSuspendCompensatorResult = (CResponse)lSuspendCompensatorSyncObj.Result;
                 lSuspendCompensatorAction.Done();
@@ -78,8 +78,8 @@ namespace CyleNor.Targeting.PointFinder
                     lPointFinder.Logger.Error(string.Format("failed to suspend compensator: error={0} subsystem={1}",
                                                             lSuspendCompensatorResult.ErrorCode,
                                                             lSuspendCompensatorResult.ErrorSubsystem));
-                    throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev,
-                                                   CPointFinderErrorCodes.SymPositionHorError);
+                    throw new ExceptionCleanupStop(ID.Id,
+                                                   ID.IdePositionSensor);
                 }
             }
         }

@@ -45,7 +45,7 @@ namespace CyleNor.Targeting.PointFinder
             CPointFinderImplementation lPointFinder = (CPointFinderImplementation) p_Context;
 
             lPointFinder.CalculateTargetPointToLine();
-            p_Context.ChangeState((State) CStateFPLMoving.Instance, p_Context.GetAction(CPointFinderImplementation.SymMoveActionId));
+            p_Context.ChangeState((State) CStateFPLMoving.Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
         }
 
         #endregion
@@ -95,19 +95,19 @@ namespace CyleNor.Targeting.PointFinder
                 CPointFinderImplementation lPointFinder = (CPointFinderImplementation)p_Context;
 
                 // wait for move action
-                Action lMoveAction = p_Context.GetAction(CPointFinderImplementation.SymMoveActionId);
+                Action lMoveAction = p_Context.GetAction((uint)EActionIdentifiers.PositionSensor);
                 SyncObject lMoveSyncObj = lMoveAction.GetServerSyncObj();
                 EInterruptReason lWaitResult = p_Context.WaitOnActionDone(lMoveSyncObj);
 
                 // if it was not interrupted
-                if (EInterruptReason.ENINone == lWaitResult)
+                if (EInterruptReason.ActionsDone == lWaitResult)
                 {
                     CResponse lMoveResult = (CResponse)lMoveSyncObj.Result;
                     lMoveAction.Done();
                     // and the position call succeeded, change state to measure polar
                     if (!lMoveResult.IsError)
                     {
-                        p_Context.ChangeState((State)CStateFTPMeasuringHor.Instance, p_Context.GetAction(CPointFinderImplementation.SymMeasureActionId));
+                        p_Context.ChangeState((State)CStateFTPMeasuringHor.Instance, p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar));
                     }
                     // else change state to stop for reporting the error
                     else
@@ -115,8 +115,8 @@ namespace CyleNor.Targeting.PointFinder
                         lPointFinder.Logger.Error(string.Format("failed to position sensor: error={0} subsystem={1}",
                                                                 lMoveResult.ErrorCode,
                                                                 lMoveResult.ErrorSubsystem));
-                        throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev,
-                                                       CPointFinderErrorCodes.SymPositionHorError);
+                        throw new ExceptionCleanupStop(ID.Id,
+                                                       ID.IdePositionSensor);
                     }
                 }
             }

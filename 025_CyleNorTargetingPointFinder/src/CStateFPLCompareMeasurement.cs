@@ -53,11 +53,11 @@ namespace CyleNor.Targeting.PointFinder
                     lPointFinder.AssignTargetPoint();
 
                     // check compensator
-                    if (lPointFinder.Sensor.SensorData.LevelMode != ELevelMode.ELMNoCompensation)
+                    if (lPointFinder.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
                     {
                         // resume level mode compensator action
-                        CActionSetLevelMode lResumeCompensation = (CActionSetLevelMode)p_Context.GetAction(CPointFinderImplementation.SymLevelModeActionId);
-                        lResumeCompensation.LevelMode = ELevelMode.ELMDynamicCompensation;
+                        CActionSetLevelMode lResumeCompensation = (CActionSetLevelMode)p_Context.GetAction((uint)EActionIdentifiers.LevelMode);
+                        lResumeCompensation.LevelMode = ELevelMode.Resume;
                         p_Context.ChangeState(CStateResumingCompensator.Instance, lResumeCompensation);
                         return;
                     }
@@ -72,8 +72,8 @@ namespace CyleNor.Targeting.PointFinder
                                                            lPointFinder.IterationCount));
                     lPointFinder.Logger.Info(string.Format("reference: {0}", lPointFinder.P1));
                     lPointFinder.Logger.Info(string.Format("last targeted point: {0}", lPointFinder.P));
-                    throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev,
-                                                   CPointFinderErrorCodes.SymIterationTargetPointFailed);
+                    throw new ExceptionCleanupStop(ID.Id,
+                                                   ID.IdePointNotFound);
                 }
             }
             // else continue finding target point with new target point in iteration step

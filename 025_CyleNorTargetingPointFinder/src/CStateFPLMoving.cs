@@ -58,20 +58,20 @@ namespace CyleNor.Targeting.PointFinder
             CPointFinderImplementation lPointFinder = (CPointFinderImplementation)p_Context;
 
             // wait for move action
-            Action lMoveAction = p_Context.GetAction(CPointFinderImplementation.SymMoveActionId);
+            Action lMoveAction = p_Context.GetAction((uint)EActionIdentifiers.PositionSensor);
             SyncObject lMoveSyncObj = lMoveAction.GetServerSyncObj();
             SyncObject lClientSyncObj = p_Context.GetCurrentCommandContext().GetClientSyncObj();
             EInterruptReason lWaitResult = p_Context.WaitOnActionDone(lMoveSyncObj);
 
             // if it was not interrupted
-            if (EInterruptReason.ENINone == lWaitResult)
+            if (EInterruptReason.ActionsDone == lWaitResult)
             {
                 CResponse lMoveResult = (CResponse)lMoveSyncObj.Result;
                 lMoveAction.Done();
                 // and the position call succeeded, change state to measure polar
                 if (!lMoveResult.IsError)
                 {
-                    p_Context.ChangeState((State)CStateFPLMeasuring.Instance, p_Context.GetAction(CPointFinderImplementation.SymMeasureActionId));
+                    p_Context.ChangeState((State)CStateFPLMeasuring.Instance, p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar));
                 }
                 // else change state to stop for reporting the error
                 else
@@ -79,8 +79,8 @@ namespace CyleNor.Targeting.PointFinder
                     lPointFinder.Logger.Error(string.Format("failed to position sensor: error={0} subsystem={1}",
                                                             lMoveResult.ErrorCode,
                                                             lMoveResult.ErrorSubsystem));
-                    throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev,
-                                                   CPointFinderErrorCodes.SymPositionHorError);
+                    throw new ExceptionCleanupStop(ID.Id,
+                                                   ID.IdePositionSensor);
                 }
             }
             // else if it was cancelled by user

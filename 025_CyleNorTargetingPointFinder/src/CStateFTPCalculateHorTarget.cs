@@ -57,7 +57,7 @@ namespace CyleNor.Targeting.PointFinder
             CPointFinderImplementation lPointFinder = (CPointFinderImplementation) p_Context;
 
             lPointFinder.CalculateHorTargetPoint();
-            p_Context.ChangeState((State) CStateFTPMovingHor.Instance, p_Context.GetAction(CPointFinderImplementation.SymMoveActionId));
+            p_Context.ChangeState((State) CStateFTPMovingHor.Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
         }
 
         #endregion

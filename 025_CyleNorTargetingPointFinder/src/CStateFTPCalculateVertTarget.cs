@@ -59,7 +59,7 @@ namespace CyleNor.Targeting.PointFinder
             if (!lPointFinder.IsVertIterationFinished())
             {
                 lPointFinder.CalculateVertTargetPoint();
-                p_Context.ChangeState(CStateFTPMovingVert.Instance, p_Context.GetAction(CPointFinderImplementation.SymMoveActionId));
+                p_Context.ChangeState(CStateFTPMovingVert.Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
             }
             else
             {

@@ -57,20 +57,20 @@ namespace CyleNor.Targeting.PointFinder
             CPointFinderImplementation lPointFinder = (CPointFinderImplementation)p_Context;
 
             // wait for move action
-            Action lMoveAction = p_Context.GetAction(CPointFinderImplementation.SymMoveActionId);
+            Action lMoveAction = p_Context.GetAction((uint)EActionIdentifiers.PositionSensor);
             SyncObject lMoveSyncObj = lMoveAction.GetServerSyncObj();
             SyncObject lClientSyncObj = p_Context.GetCurrentCommandContext().GetClientSyncObj();
             EInterruptReason lWaitResult = p_Context.WaitOnActionDone(lMoveSyncObj);
 
             // if it was not interrupted
-            if (EInterruptReason.ENINone == lWaitResult)
+            if (EInterruptReason.ActionsDone == lWaitResult)
             {
                 CResponse lMoveResult = (CResponse)lMoveSyncObj.Result;
                 lMoveAction.Done();
                 // and the position call succeeded, change state to measure polar
                 if (!lMoveResult.IsError)
                 {
-                    p_Context.ChangeState((State)CStateFTPMeasuringVert.Instance, p_Context.GetAction(CPointFinderImplementation.SymMeasureActionId));
+                    p_Context.ChangeState((State)CStateFTPMeasuringVert.Instance, p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar));
                 }
                 // else handle error
                 else
@@ -82,12 +82,12 @@ namespace CyleNor.Targeting.PointFinder
                     if (lMoveResult.ErrorCode == 3153)
                     {
                         lPointFinder.CalculateLowestVertTargetPoint();
-                        p_Context.ChangeState(Instance, p_Context.GetAction(CPointFinderImplementation.SymMoveActionId));
+                        p_Context.ChangeState(Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
                     }
                     else
                     {
-                        throw new ExceptionCleanupStop(CPointFinderImplementation.SymModuleAbbrev,
-                                                   CPointFinderErrorCodes.SymPositionHorError);
+                        throw new ExceptionCleanupStop(ID.Id,
+                                                   ID.IdePositionSensor);
                     }
                 }
             }

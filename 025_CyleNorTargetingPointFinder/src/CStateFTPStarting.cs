@@ -73,11 +73,11 @@ namespace CyleNor.Targeting.PointFinder
             lPointFinder.Logger.Debug(String.Format("  deltas: hor={0:e} vert={1:e}", lPointFinder.HorDelta, lPointFinder.VertDelta));
 
             // check level mode of sensor and suspend level compensator if it is on
-            if (lPointFinder.Sensor.SensorData.LevelMode != ELevelMode.ELMNoCompensation)
+            if (lPointFinder.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
             {
                 // suspend level mode compensator action
-                CActionSetLevelMode lSuspendCompensation = (CActionSetLevelMode)p_Context.GetAction(CPointFinderImplementation.SymLevelModeActionId);
-                lSuspendCompensation.LevelMode = ELevelMode.ELMLevelingCompensated;
+                CActionSetLevelMode lSuspendCompensation = (CActionSetLevelMode)p_Context.GetAction((uint)EActionIdentifiers.LevelMode);
+                lSuspendCompensation.LevelMode = ELevelMode.Suspend;
                 p_Context.ChangeState(CStateFTPSuspendingCompensator.Instance, lSuspendCompensation);
                 return;
             }

@@ -68,14 +68,14 @@ namespace CyleNor.Targeting.PointFinder
             CPointFinderInterface iface = (CPointFinderInterface)impl.GetInterface();
             try
             {
-                if (impl.Sensor.SensorData.LevelMode != ELevelMode.Off)
+                if (impl.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
                 {
                     if (p_ExceptionContext == null || p_ExceptionContext.ExceptionID != 10403u)
                     {
                         // restore the original level mode
                         try
                         {
-                            impl.Sensor.SetLevelMode(ELevelMode.Unchanged).Synchronize();
+                            impl.Sensor.SetLevelMode(ELevelMode.Resume).Synchronize();
                         }
                         catch (Exception e)
                         {
@@ -126,10 +126,10 @@ namespace CyleNor.Targeting.PointFinder
             impl.ClearFindPlumbingPoint();
             impl.Logger.Info("Find plumbing point started");
 
-            if (impl.Sensor.SensorData.LevelMode != ELevelMode.Off)
+            if (impl.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
             {
-                CActionSetLevelMode setAction = (CActionSetLevelMode)p_Context.GetAction((uint)EActionId.SetLevelMode);
-                setAction.LevelMode = ELevelMode.Suspended;
+                CActionSetLevelMode setAction = (CActionSetLevelMode)p_Context.GetAction((uint)EActionIdentifiers.LevelMode);
+                setAction.LevelMode = ELevelMode.Suspend;
 
                 p_Context.ChangeState(CStateFPPSuspendingCompensator.Instance, setAction);
             }
@@ -167,7 +167,7 @@ namespace CyleNor.Targeting.PointFinder
             CPointFinderImplementation impl = (CPointFinderImplementation)p_Context;
             impl.CalculatePlumbingTarget();
 
-            p_Context.ChangeState(CStateFPPMoving.Instance, p_Context.GetAction((uint)EActionId.PositionSensor));
+            p_Context.ChangeState(CStateFPPMoving.Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
         }
     }
 
@@ -196,18 +196,18 @@ namespace CyleNor.Targeting.PointFinder
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CPointFinderImplementation impl = (CPointFinderImplementation)p_Context;
-            Action actPosition = p_Context.GetAction((uint)EActionId.PositionSensor);
+            Action actPosition = p_Context.GetAction((uint)EActionIdentifiers.PositionSensor);
             SyncObject SensorSyncObj = actPosition.GetServerSyncObj();
             SyncObject ClientSyncObj = p_Context.GetCurrentCommandContext().GetClientSyncObj();
             EInterruptReason Intr = p_Context.WaitOnActionDone(SensorSyncObj);
-            if (Intr == EInterruptReason.ExpectedOperation)
+            if (Intr == EInterruptReason.ActionsDone)
             {
                 // check if command successful:
                 CResponse resp = (CResponse)SensorSyncObj.Result;
                 actPosition.Done();
                 if (!resp.IsError)
                 {
-                    p_Context.ChangeState(CStateFPPMeasuring.Instance, p_Context.GetAction((uint)EActionId.MeasurePolar));
+                    p_Context.ChangeState(CStateFPPMeasuring.Instance, p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar));
                 }
                 else
                 {
@@ -253,11 +253,11 @@ namespace CyleNor.Targeting.PointFinder
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CPointFinderImplementation impl = (CPointFinderImplementation)p_Context;
-            Action aMP = p_Context.GetAction((uint)EActionId.MeasurePolar);
+            Action aMP = p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar);
             SyncObject SensorSyncObj = aMP.GetServerSyncObj();
             SyncObject ClientSyncObj = p_Context.GetCurrentCommandContext().GetClientSyncObj();
             EInterruptReason Intr = p_Context.WaitOnActionDone(SensorSyncObj);
-            if (Intr == EInterruptReason.ExpectedOperation)
+            if (Intr == EInterruptReason.ActionsDone)
             {
                 // check if command successful:
                 CResponse resp = (CResponse)SensorSyncObj.Result;
@@ -317,10 +317,10 @@ namespace CyleNor.Targeting.PointFinder
                 {
                     impl.AssignPlumbingPoint();
 
-                    if (impl.Sensor.SensorData.LevelMode != ELevelMode.Off)
+                    if (impl.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
                     {
-                        CActionSetLevelMode setAction = (CActionSetLevelMode)p_Context.GetAction((uint)EActionId.SetLevelMode);
-                        setAction.LevelMode = ELevelMode.Unchanged;
+                        CActionSetLevelMode setAction = (CActionSetLevelMode)p_Context.GetAction((uint)EActionIdentifiers.LevelMode);
+                        setAction.LevelMode = ELevelMode.Resume;
                         p_Context.ChangeState(CStateResumingCompensator.Instance, setAction);
                     }
                     else
@@ -368,10 +368,10 @@ namespace CyleNor.Targeting.PointFinder
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CPointFinderImplementation impl = (CPointFinderImplementation)p_Context;
-            Action actSetLevel = p_Context.GetAction((uint)EActionId.SetLevelMode);
+            Action actSetLevel = p_Context.GetAction((uint)EActionIdentifiers.LevelMode);
             SyncObject SensorSyncObj = actSetLevel.GetServerSyncObj();
             EInterruptReason Intr = p_Context.WaitOnActionDone(SensorSyncObj);
-            if (Intr == EInterruptReason.ExpectedOperation)
+            if (Intr == EInterruptReason.ActionsDone)
             {
                 // check if command successful:
                 CResponse resp = (CResponse)SensorSyncObj.Result;
@@ -429,10 +429,10 @@ namespace CyleNor.Targeting.PointFinder
 
             impl.ClearFindPointToLine();
 
-            if (impl.Sensor.SensorData.LevelMode != ELevelMode.Off)
+            if (impl.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
             {
-                CActionSetLevelMode setAction = (CActionSetLevelMode)p_Context.GetAction((uint)EActionId.SetLevelMode);
-                setAction.LevelMode = ELevelMode.Suspended;
+                CActionSetLevelMode setAction = (CActionSetLevelMode)p_Context.GetAction((uint)EActionIdentifiers.LevelMode);
+                setAction.LevelMode = ELevelMode.Suspend;
 
                 p_Context.ChangeState(CStateFPLSuspendingCompensator.Instance, setAction);
             }

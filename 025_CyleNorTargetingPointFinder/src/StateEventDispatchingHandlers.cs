@@ -57,12 +57,12 @@ namespace CyleNor.Targeting.PointFinder
             else
             {
                 // check current level-mode
-                if (pfImpl.Sensor.SensorData.LevelMode != ELevelMode.OFF)
+                if (pfImpl.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
                 {
                     CActionSetLevelMode action = (CActionSetLevelMode)p_Context.GetAction(
                         (uint)EActionIdentifiers.LevelMode);
 
-                    action.LevelMode = ELevelMode.ON;
+                    action.LevelMode = ELevelMode.Resume;
                     p_Context.ChangeState(CStateResumingCompensator.Instance, action);
                 }
                 else
@@ -142,7 +142,7 @@ namespace CyleNor.Targeting.PointFinder
 
             // waiting for the level-mode to be set...
             EInterruptReason reason = p_Context.WaitOnActionDone(syncObj);
-            if (reason == EInterruptReason.NONE)
+            if (reason == EInterruptReason.ActionsDone)
             {
                 CResponse rsp = (CResponse)syncObj.Result;
                 action.Done();
@@ -194,17 +194,17 @@ namespace CyleNor.Targeting.PointFinder
 
             // waiting for the positioning to be done...
             EInterruptReason reason = p_Context.WaitOnActionDone(syncObj);
-            if (reason == EInterruptReason.NONE)
+            if (reason == EInterruptReason.ActionsDone)
             {
                 action.Done();
 
                 // check current level-mode
-                if (pfImpl.Sensor.SensorData.LevelMode != ELevelMode.OFF)
+                if (pfImpl.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
                 {                    
                     CActionSetLevelMode clmAction = (CActionSetLevelMode)p_Context.GetAction(
                         (uint)EActionIdentifiers.LevelMode);
 
-                    clmAction.LevelMode = ELevelMode.ON;
+                    clmAction.LevelMode = ELevelMode.Resume;
                     p_Context.ChangeState(CStateResumingCompensator.Instance, clmAction);
                 }
                 else
@@ -254,17 +254,17 @@ namespace CyleNor.Targeting.PointFinder
 
             // waiting for the measurement to be done...
             EInterruptReason reason = p_Context.WaitOnActionDone(syncObj);
-            if (reason == EInterruptReason.NONE)
+            if (reason == EInterruptReason.ActionsDone)
             {
                 action.Done();
 
                 // check current level-mode
-                if (pfImpl.Sensor.SensorData.LevelMode != ELevelMode.OFF)
+                if (pfImpl.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
                 {
                     CActionSetLevelMode clmAction = (CActionSetLevelMode)p_Context.GetAction(
                         (uint)EActionIdentifiers.LevelMode);
 
-                    clmAction.LevelMode = ELevelMode.ON;
+                    clmAction.LevelMode = ELevelMode.Resume;
                     p_Context.ChangeState(CStateResumingCompensator.Instance, clmAction);
                 }
                 else
@@ -312,8 +312,8 @@ namespace CyleNor.Targeting.PointFinder
 
 		public override void FindTargetPoint(StateMachineContext p_Context, CyleNor.Core.GeoMath.CSensorPoint p_SecondPoint, bool p_RetainActualHz)
 		{
-			p_Context.ChangeState(CStateFTPStarting.Instance, p_SecondPoint,
-                p_RetainActualHz);
+			p_Context.ChangeState(CStateFTPStarting.Instance, new object[] { p_SecondPoint,
+                p_RetainActualHz });
 		}
 
         public override void FindTargetPointToLine(StateMachineContext p_Context)

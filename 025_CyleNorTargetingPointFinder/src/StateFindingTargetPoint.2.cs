@@ -40,7 +40,7 @@ namespace CyleNor.Targeting.PointFinder
 
             // waiting for the measurement to be done...
             EInterruptReason reason = p_Context.WaitOnActionDone(syncObj);
-            if (reason == EInterruptReason.NONE)
+            if (reason == EInterruptReason.ActionsDone)
             {
                 CResponse rsp = (CResponse)syncObj.Result;
                 action.Done();
@@ -167,12 +167,12 @@ namespace CyleNor.Targeting.PointFinder
                     pfImpl.AssignTargetPoint();
 
                     // check current level-mode
-                    if (pfImpl.Sensor.SensorData.LevelMode != ELevelMode.OFF)
+                    if (pfImpl.Sensor.SensorData.LevelMode != ELevelMode.Disabled)
                     {                        
                         CActionSetLevelMode action = (CActionSetLevelMode)p_Context.GetAction(
                             (uint) EActionIdentifiers.LevelMode);
                     
-                        action.LevelMode = ELevelMode.ON;
+                        action.LevelMode = ELevelMode.Resume;
                         p_Context.ChangeState(CStateResumingCompensator.Instance, action);
                     }
                     else
@@ -234,7 +234,7 @@ namespace CyleNor.Targeting.PointFinder
 
             // waiting for the level-mode to be set...
             EInterruptReason reason = p_Context.WaitOnActionDone(syncObj);
-            if (reason == EInterruptReason.NONE)
+            if (reason == EInterruptReason.ActionsDone)
             {
                 CResponse rsp = (CResponse)syncObj.Result;
                 action.Done();

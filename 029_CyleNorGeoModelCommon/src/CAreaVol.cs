@@ -174,16 +174,16 @@ namespace CyleNor.GeoModel.Common
         {
             List<CResult> l_ReturnValue = new List<CResult>
                                               {
-                                                  new CResult("OUTLINESLOPE", EResultValueType.eDouble, GetSlopeOutline()),
-                                                  new CResult("OUTLINEHOR", EResultValueType.eDouble, GetHorizontalOutline()),
+                                                  new CResult("OUTLINESLOPE", EResultValueType.eDistance, GetSlopeOutline()),
+                                                  new CResult("OUTLINEHOR", EResultValueType.eDistance, GetHorizontalOutline()),
                                                   new CResult("HORAREA", EResultValueType.eArea, GetHorizontalArea()),
                                                   new CResult("SLOPEAREA", EResultValueType.eArea, GetSlopeArea()),
-                                                  new CResult("SLOPE", EResultValueType.ePercent, GetPlaneSlope()),
+                                                  new CResult("SLOPE", EResultValueType.eSlope, GetPlaneSlope()),
                                                   new CResult("SLOPEORIENTATION", EResultValueType.eAngle, GetSlopeOrientation()),
                                                   new CResult("VOLUME", EResultValueType.eVolume, GetVolume()),
-                                                  new CResult("VOLHEIGHT", EResultValueType.eDouble, _Height),
+                                                  new CResult("VOLHEIGHT", EResultValueType.eDistance, _Height),
                                                   new CResult("SLOPEVOL", EResultValueType.eVolume, GetSlopeVolume()),
-                                                  new CResult("SLOPEHEIGHT", EResultValueType.eDouble, _SlopeHeight)
+                                                  new CResult("SLOPEHEIGHT", EResultValueType.eDistance, _SlopeHeight)
                                               };
 
             return l_ReturnValue;

@@ -155,10 +155,10 @@ namespace CyleNor.GeoModel.Common
 		public override List<CResult> GetResults(CMeasurementCollection p_Context, ITransformation3DTo2D p_Projection)
 		{
 			return new List<CResult>{
-				new CResult("DIAMETER", EResultValueType.Length, Diameter),
-				new CResult("CIRCLEAREA", EResultValueType.Area, GetArea()),
-				new CResult("CIRCUMFERENCE", EResultValueType.Length, GetCircumference()),
-				new CResult("HEIGHT", EResultValueType.Length, _Center.ModelPoint.H)
+				new CResult("DIAMETER", EResultValueType.eDistance, Diameter),
+				new CResult("CIRCLEAREA", EResultValueType.eArea, GetArea()),
+				new CResult("CIRCUMFERENCE", EResultValueType.eDistance, GetCircumference()),
+				new CResult("HEIGHT", EResultValueType.eDistance, _Center.ModelPoint.H)
 			};
 		}
 

@@ -285,7 +285,7 @@ namespace CyleNor.GeoModel.Common
 
             resultList.Add(new CResult(
                                "DISTHOR",
-                               EResultValueType.Length,
+                               EResultValueType.eDistance,
                                deviation));
            
             return resultList;

@@ -65,7 +65,7 @@ namespace CyleNor.GeoModel.Common
 		/// <param name="p_RulerOffset"></param>
 		/// <param name="p_Vertical"></param>
 		public CHiddenPointBuilder(double p_RulerOffset, bool p_Vertical) : base(DateTime.UtcNow) {
-			MeasurementKind = p_Vertical ? EMeasurementKind.VerticalRuler : EMeasurementKind.CustomRuler;
+			MeasurementKind = p_Vertical ? EMeasurementKind.OffsetVerticalRuler : EMeasurementKind.OffsetCustomRuler;
 			_SensorLocation = new CSensorLocation(new CModelPoint(0,0,0),0); // definition of zero point
 			_RulerOffset = p_RulerOffset;
 			_Vertical = p_Vertical;

@@ -128,19 +128,19 @@ namespace CyleNor.GeoModel.Common
 					CLine rightLine;					
 					
 					GetNeighbourLinesAndAngles(p_Context, p_Projection, out leftLine, out angleLeft, out rightLine, out angleRight);
-					resultList.Add(new CResult(@"ANGLELEFT", EResultValueType.Degrees, Math.Abs(angleLeft)));												
-					resultList.Add(new CResult(@"ANGLERIGHT", EResultValueType.Degrees, Math.Abs(angleRight)));												
+					resultList.Add(new CResult(@"ANGLELEFT", EResultValueType.eAngle, Math.Abs(angleLeft)));												
+					resultList.Add(new CResult(@"ANGLERIGHT", EResultValueType.eAngle, Math.Abs(angleRight)));												
 				}	
 				
-				resultList.Add(new CResult(@"DISTSLOPE", EResultValueType.Meters, GetSlopeDist()));
-				resultList.Add(new CResult(@"DISTHOR", EResultValueType.Meters, GetHorDist()));
-				resultList.Add(new CResult(@"DISTVERT", EResultValueType.Meters, GetVertDist()));
-				resultList.Add(new CResult(@"SLOPE", EResultValueType.Radians, GetSlopeAngle()));				
+				resultList.Add(new CResult(@"DISTSLOPE", EResultValueType.eDistance, GetSlopeDist()));
+				resultList.Add(new CResult(@"DISTHOR", EResultValueType.eDistance, GetHorDist()));
+				resultList.Add(new CResult(@"DISTVERT", EResultValueType.eDistance, GetVertDist()));
+				resultList.Add(new CResult(@"SLOPE", EResultValueType.eSlope, GetSlopeAngle()));				
 				
 				CReferenceHeight referenceHeight = (CReferenceHeight) (p_Context.GetFirstMeasurement(typeof(CReferenceHeight)));
 				if (referenceHeight != null)
 				{
-					resultList.Add(new CResult(@"HEIGHT", EResultValueType.Meters, _EndPoint.ModelPoint.H));
+					resultList.Add(new CResult(@"HEIGHT", EResultValueType.eDistance, _EndPoint.ModelPoint.H));
 				}
 				
 			}

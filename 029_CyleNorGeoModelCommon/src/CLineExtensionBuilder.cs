@@ -118,14 +118,14 @@ namespace CyleNor.GeoModel.Common
             {
                 resultList.Add(new CResult(
                                    "DISTSLOPE", 
-                                   EResultValueType.Length,
+                                   EResultValueType.eDistance,
                                    double.PositiveInfinity));
             }
             else
             {
                 resultList.Add(new CResult(
                                    "DISTSLOPE", 
-                                   EResultValueType.Length, 
+                                   EResultValueType.eDistance, 
                                    _Length));
             }
             

@@ -159,7 +159,7 @@ namespace CyleNor.GeoModel.Common
 				    distHor = distH;
 				}
         	}
-		    results.Add(new CResult("DISTHOR", EResultValueType.VTDouble, distHor));
+		    results.Add(new CResult("DISTHOR", EResultValueType.eDistance, distHor));
 			return results;
 		}
 

@@ -333,7 +333,7 @@ namespace CyleNor.GeoModel.Common {
                             Measurements.Add(line);
                         }
                     }
-                    CSensorLocation sensorLocation = new CSensorLocation(firstPoint.SensorPoint, p_SensorPoint, firstPoint.ModelPoint, CConstant.HalfPI, p_SensorSerialNumber);
+                    CSensorLocation sensorLocation = new CSensorLocation(firstPoint.SensorPoint, p_SensorPoint, firstPoint.ModelPoint, CMathConstants.PiHalf, p_SensorSerialNumber);
                     SetCurrentSensorLocation(sensorLocation, firstPoint, point);
                 }
             }
@@ -775,12 +775,12 @@ namespace CyleNor.GeoModel.Common {
 
         public virtual void SetCurrentSensorLocation(CSensorPoint p_SensorPoint) {
             CModelPoint modelPoint = GetFirstModelPoint(p_SensorPoint);
-            CSensorLocation sensorLocation = new CSensorLocation(p_SensorPoint, modelPoint, CConstant.HalfPI, p_SensorPoint.SensorSerialNumber);
+            CSensorLocation sensorLocation = new CSensorLocation(p_SensorPoint, modelPoint, CMathConstants.PiHalf, p_SensorPoint.SensorSerialNumber);
             SetCurrentSensorLocation(sensorLocation, null, null);
         }
 
         public virtual void SetCurrentSensorLocation(CPoint p_Point, int p_SensorSerialNumber) {
-            CSensorLocation sensorLocation = new CSensorLocation(p_Point.SensorPoint, p_Point.ModelPoint, CConstant.HalfPI, p_SensorSerialNumber);
+            CSensorLocation sensorLocation = new CSensorLocation(p_Point.SensorPoint, p_Point.ModelPoint, CMathConstants.PiHalf, p_SensorSerialNumber);
             SetCurrentSensorLocation(sensorLocation, p_Point, null);
         }
 

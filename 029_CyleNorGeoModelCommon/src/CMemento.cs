@@ -148,7 +148,7 @@ namespace CyleNor.GeoModel.Common
             this._Projection = CTransformationToGroundView.Default;
             this._LastSelectiveMeasurement = null;
             this._Measurements = new CMeasurementCollection();
-            this._Logger = LogManager.GetLogger(EPackages.GEOMODEL.ToString());
+            this._Logger = LogManager.GetLogger(EPackages.GeoModel.ToString());
         }
 
         #endregion Constructor / Destructor

@@ -209,7 +209,7 @@ namespace CyleNor.GeoModel.Common
 			CReferenceHeight referenceHeight = (CReferenceHeight) (p_Context.GetFirstMeasurement(typeof(CReferenceHeight)));
 			if (referenceHeight != null)
 			{
-				p_Results.Add(new CResult(@"HEIGHT", EResultValueType.Meters, _ModelPoint.H));
+				p_Results.Add(new CResult(@"HEIGHT", EResultValueType.eDistance, _ModelPoint.H));
 			}
 		}
 		
@@ -239,7 +239,7 @@ namespace CyleNor.GeoModel.Common
 			{
 				double normal,c;
 				projectionSetOutItem.GetDeviation(alignment, p_Context, out c, out normal);
-				p_Results.Add(new CResult(@"DISTNORMAL", EResultValueType.Meters, normal));
+				p_Results.Add(new CResult(@"DISTNORMAL", EResultValueType.eDistance, normal));
 			}
 		}
 		

@@ -126,6 +126,11 @@ namespace CyleNor.GeoModel.Common
             return dim;
         }
 
+        public override bool Contains(CMeasurement p_Measurement)
+        {
+            return _StartLine != null && _StartLine.Equals(p_Measurement);
+        }
+
         public override void AdjustNestedMeasurements(CMeasurementCollection p_Measurements)
         {
             _StartLine = (CLine)FindInList(_StartLine.Id, p_Measurements);
@@ -218,16 +223,16 @@ namespace CyleNor.GeoModel.Common
                     }
                 }
             }
-            results.Add(new CResult("DISTHOR", EResultValueType.Distance, distHor));
+            results.Add(new CResult("DISTHOR", EResultValueType.eDistance, distHor));
             if (!double.IsNaN(_Angle))
             {
                 if (_Angle > 0.00001)
                 {
-                    results.Add(new CResult("ANGLERIGHT", EResultValueType.Angle, Math.Abs(_Angle)));
+                    results.Add(new CResult("ANGLERIGHT", EResultValueType.eAngle, Math.Abs(_Angle)));
                 }
                 else
                 {
-                    results.Add(new CResult("ANGLELEFT", EResultValueType.Angle, Math.Abs(_Angle)));
+                    results.Add(new CResult("ANGLELEFT", EResultValueType.eAngle, Math.Abs(_Angle)));
                 }
             }
             return results;

@@ -142,10 +142,10 @@ namespace CyleNor.GeoModel.Common
             var projectionSurface = _Alignment.ProjectionSurface;
             var resultList = new List<CResult>
                 {
-                    new CResult("SCANOUTLINE", EResultValueType.Length, projectionSurface.GetScanOutline()),
-                    new CResult("SCANAREA", EResultValueType.Area, projectionSurface.GetScanArea()),
-                    new CResult("SLOPE", EResultValueType.Angle, projectionSurface.GetScanSlope()),
-                    new CResult("SCANVOLUME", EResultValueType.Volume, GetScanVolume(p_Context))
+                    new CResult("SCANOUTLINE", EResultValueType.eDistance, projectionSurface.GetScanOutline()),
+                    new CResult("SCANAREA", EResultValueType.eArea, projectionSurface.GetScanArea()),
+                    new CResult("SLOPE", EResultValueType.eSlope, projectionSurface.GetScanSlope()),
+                    new CResult("SCANVOLUME", EResultValueType.eVolume, GetScanVolume(p_Context))
                 };
             return resultList;
         }

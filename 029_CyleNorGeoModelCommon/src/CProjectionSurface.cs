@@ -274,10 +274,10 @@ namespace CyleNor.GeoModel.Common
 		{
 			List<CResult> results = new List<CResult>()
 				{
-					new CResult("SLOPE", EResultValueType.Radian, GetPlaneSlope()),
-					new CResult("SLOPEORIENTATION", EResultValueType.Orientation, GetSlopeOrientation()),
-					new CResult("OUTLINESLOPE", EResultValueType.UnknownLength, GetSlopeOutline()),
-					new CResult("SLOPEAREA", EResultValueType.UnknownArea, GetSlopeArea())
+					new CResult("SLOPE", EResultValueType.eSlope, GetPlaneSlope()),
+					new CResult("SLOPEORIENTATION", EResultValueType.eAngle, GetSlopeOrientation()),
+					new CResult("OUTLINESLOPE", EResultValueType.eDistance, GetSlopeOutline()),
+					new CResult("SLOPEAREA", EResultValueType.eArea, GetSlopeArea())
 				};
 			return results;
 		}

@@ -139,8 +139,8 @@ namespace CyleNor.GeoModel.Common
         public override List<CResult> GetResults(CMeasurementCollection p_Context, ITransformation3DTo2D p_Projection)
         {
             List<CResult> results = new List<CResult>();
-            results.Add(new CResult("SCANOUTLINE", EResultValueType.Distance, GetOutline()));
-            results.Add(new CResult("SCANAREA", EResultValueType.Area, GetArea()));
+            results.Add(new CResult("SCANOUTLINE", EResultValueType.eDistance, GetOutline()));
+            results.Add(new CResult("SCANAREA", EResultValueType.eArea, GetArea()));
             return results;
         }
 

@@ -15,7 +15,7 @@ namespace CyleNor.GeoModel.Common
         /// <summary>
         /// The singleton's logger
         /// </summary>
-        private readonly ILog _Logger = LogManager.GetLogger(EPackages.MEASUREMENT.ToString());
+        private readonly ILog _Logger = LogManager.GetLogger(EPackages.GeoModel.ToString());
 
 
 		private static int _ScanBuilderCounter;

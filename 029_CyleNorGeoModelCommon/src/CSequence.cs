@@ -169,9 +169,9 @@ namespace CyleNor.GeoModel.Common
 		{
 			return new List<CResult>() 
 			{
-				new CResult("DISTSLOPE", EResultValueType.VTDouble, this.GetSlopeDist(p_Context)),
-				new CResult("DISTHOR", EResultValueType.VTDouble, this.GetHorDist(p_Context)),
-				new CResult("DISTVERT", EResultValueType.VTDouble, this.GetVertDist(p_Context))
+				new CResult("DISTSLOPE", EResultValueType.eDistance, this.GetSlopeDist(p_Context)),
+				new CResult("DISTHOR", EResultValueType.eDistance, this.GetHorDist(p_Context)),
+				new CResult("DISTVERT", EResultValueType.eDistance, this.GetVertDist(p_Context))
 			};
 		}
 

@@ -16,7 +16,7 @@ namespace CyleNor.GeoModel.Common
             Menu = new CMenu("popups.4060.list_snap", true);
             foreach (CPair<CPoint, double> temp in p_SnappedPoints)
             {
-                string formattedValue = CLocalization.Instance.Units.GetFormattedValue(temp.Second, EResultValueType.Distance);
+                string formattedValue = CLocalization.Instance.Units.GetFormattedValue(temp.Second, EResultValueType.eDistance);
                 string itemId = temp.First.GetShortId() + " (" + formattedValue + ")";
                 Menu.MenuItems.Add(new CMenuCommand(itemId, null, true));
             }
