@@ -57,11 +57,11 @@ namespace CyleNor.GeoModel.Persistence
 
 			switch (_FileType)
 			{
-				case EImportFileType.eDxf:
+				case EImportFileType.Dxf:
 					_IconImage = CIconImageFactory.Instance.GetIcon("filedxf.png");
 					break;
 
-				case EImportFileType.eCsv:
+				case EImportFileType.Csv:
 					_IconImage = CIconImageFactory.Instance.GetIcon("filecsv.png");
 					break;
 

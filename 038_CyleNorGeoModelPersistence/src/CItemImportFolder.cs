@@ -103,7 +103,7 @@ namespace CyleNor.GeoModel.Persistence
 			foreach (FileInfo file in t_Files)
 			{
 				EImportFileType t_FileType = GetImportFileType(file.Extension);
-				if (t_FileType != EImportFileType.eUnknown)
+				if (t_FileType != EImportFileType.Invalid)
 				{
 					if (file.Length <= _MaxImportFileSize)
 					{
@@ -143,16 +143,16 @@ namespace CyleNor.GeoModel.Persistence
 		/// <returns>An EImportFileType type value specifying the type (e.g. dxf, csv).</returns>
 		public static EImportFileType GetImportFileType(string p_Extension)
 		{
-			EImportFileType t_ImportFileType = EImportFileType.eUnknown;
+			EImportFileType t_ImportFileType = EImportFileType.Invalid;
             string t_LowerExtension = p_Extension.ToLower();
 
 			if (t_LowerExtension == _FileExtensionDxf)
 			{
-				t_ImportFileType = EImportFileType.eDxf;
+				t_ImportFileType = EImportFileType.Dxf;
 			}
 			else if (t_LowerExtension == _FileExtensionCsv)
 			{
-				t_ImportFileType = EImportFileType.eCsv;
+				t_ImportFileType = EImportFileType.Csv;
 			}
 
 			return t_ImportFileType;

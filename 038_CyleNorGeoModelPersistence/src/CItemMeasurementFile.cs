@@ -141,7 +141,7 @@ namespace CyleNor.GeoModel.Persistence
                 case "DISTO":
                     switch (_Type)
                     {
-                        case EMeasurementFileType.Line:
+                        case EMeasurementFileType.Basic:
                             fileName = "fileline.png";
                             break;
                         case EMeasurementFileType.Area:

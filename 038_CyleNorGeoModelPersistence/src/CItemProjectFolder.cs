@@ -24,7 +24,7 @@ namespace CyleNor.GeoModel.Persistence
         protected CItemSnapshotFolder                            _SnapshotFolder;
         protected CItemSecurePointFolder                         _SecurePointsFolder;
         protected List<CItemBase>                                _Items;
-        protected log4net.ILog _Logger = log4net.LogManager.GetLogger(Core.ExceptionManagement.EPackages.ePersistence.ToString());
+        protected log4net.ILog _Logger = log4net.LogManager.GetLogger(Core.ExceptionManagement.EPackages.GeoModel.ToString());
 
         private String   _Path;
         private CGeoProject _GeoProject;
@@ -134,11 +134,11 @@ namespace CyleNor.GeoModel.Persistence
             _NewMeasurementFileItem.ApplicationID = p_ApplicationId;
             if (p_ApplicationId == "DISTO")
             {
-                _NewMeasurementFileItem.Type = EMeasurementFileType.eWork;
+                _NewMeasurementFileItem.Type = EMeasurementFileType.Basic;
             }
             else
             {
-                _NewMeasurementFileItem.Type = EMeasurementFileType.eTemporary;
+                _NewMeasurementFileItem.Type = EMeasurementFileType.None;
             }
             UpdateItems();
 
@@ -286,10 +286,10 @@ namespace CyleNor.GeoModel.Persistence
 
         public string GetNextMeasurementFileName(bool p_Persist)
         {
-            string lastName = Configuration.CConfiguration.Instance.SystemSettings.LastMeasurementFileName;
-            string prefix = Configuration.CConfiguration.Instance.SystemSettings.MeasurementFilePrefix;
-            string timeStampFormat = Configuration.CConfiguration.Instance.SystemSettings.TimeStampFormat;
-            string indexFormat = Configuration.CConfiguration.Instance.SystemSettings.FileIndexFormat;
+            string lastName = CConfiguration.Instance.SystemSettings.LastMeasurementFileName;
+            string prefix = CConfiguration.Instance.SystemSettings.MeasurementFilePrefix;
+            string timeStampFormat = CConfiguration.Instance.SystemSettings.TimeStampFormat;
+            string indexFormat = CConfiguration.Instance.SystemSettings.FileIndexFormat;
             string timeStamp = DateTime.UtcNow.ToString(timeStampFormat);
             int nextIndex = 1;
             if (!string.IsNullOrEmpty(lastName))
@@ -307,8 +307,8 @@ namespace CyleNor.GeoModel.Persistence
             if (p_Persist)
             {
                 _Logger.Debug(string.Format("Persist last measurement file name {0}", nextName));
-                Configuration.CConfiguration.Instance.SystemSettings.LastMeasurementFileName = nextName;
-                Configuration.CConfiguration.Instance.SystemSettings.Save();
+                CConfiguration.Instance.SystemSettings.LastMeasurementFileName = nextName;
+                CConfiguration.Instance.SystemSettings.Save();
             }
 
             return nextName;
@@ -375,7 +375,7 @@ namespace CyleNor.GeoModel.Persistence
                     spCollection = new List<CMeasurement>();
                     foreach (CMeasurement m in (List<CMeasurement>)measurementFile.Measurements)
                     {
-                        if (m is CSnapshot)
+                        if (m is CSecurePoint)
                         {
                             spCollection.Add(m);
                         }
@@ -479,10 +479,10 @@ namespace CyleNor.GeoModel.Persistence
             CMeasurementBuilder measurementBuilder;
             if (p_MeasurementFile.CheckForOtherBuilders(out measPointBuilder, out measurementBuilder) == false)
             {
-                if(p_MeasurementFile.LastSecurePointNumber > Configuration.CConfiguration.Instance.SystemSettings.LastSPNumber)
+                if(p_MeasurementFile.LastSecurePointNumber > CConfiguration.Instance.SystemSettings.LastSPNumber)
                 {
-                    Configuration.CConfiguration.Instance.SystemSettings.LastSPNumber = p_MeasurementFile.LastSecurePointNumber;
-                    Configuration.CConfiguration.Instance.SystemSettings.Save();
+                    CConfiguration.Instance.SystemSettings.LastSPNumber = p_MeasurementFile.LastSecurePointNumber;
+                    CConfiguration.Instance.SystemSettings.Save();
                 }
 
                 lock (p_MeasurementFile.Measurements)
@@ -508,7 +508,7 @@ namespace CyleNor.GeoModel.Persistence
                     _Session = null;
                 }
 
-                string dotExt = Configuration.CConfiguration.Instance.SystemSettings.DatabaseFileExtension;
+                string dotExt = CConfiguration.Instance.SystemSettings.DatabaseFileExtension;
 
                 string oldDBName = Path.Combine(_Path, Name + dotExt);
                 string newDBName = p_NewName + dotExt;
@@ -572,7 +572,7 @@ namespace CyleNor.GeoModel.Persistence
 
         private void Initialize()
         {
-            String dotExt = Configuration.CConfiguration.Instance.SystemSettings.DatabaseFileExtension;
+            String dotExt = CConfiguration.Instance.SystemSettings.DatabaseFileExtension;
             _FullFileName = Path.Combine(_Path, Name + dotExt);
 
             if (IsVirtual)

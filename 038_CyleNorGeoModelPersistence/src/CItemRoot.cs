@@ -8,7 +8,6 @@ using CyleNor.Core.Localization;
 using CyleNor.Core.Messaging;
 using CyleNor.Core.Imaging;
 using CyleNor.GeoModel.Common;
-using CyleNor.GeoModel.Common.ProxyEntities;
 
 using log4net;
 using CyleNor.Core.ExceptionManagement;
@@ -43,7 +42,7 @@ namespace CyleNor.GeoModel.Persistence
                 Directory.CreateDirectory(_Path);
             }
 
-            _DBExt = Configuration.CConfiguration.Instance.SystemSettings.DatabaseFileExtension;
+            _DBExt = CConfiguration.Instance.SystemSettings.DatabaseFileExtension;
             _DirectoryComparer = new CTimeComparer(false);
             UpdateItems();
             CurrentItemIndex = 0; //set it to the first project (is the newly created one or the first found existing one)
@@ -95,7 +94,7 @@ namespace CyleNor.GeoModel.Persistence
 
         public string GetNextProjectName()
         {
-            string timeStamp = DateTime.UtcNow.ToString(Configuration.CConfiguration.Instance.SystemSettings.TimeStampFormat) + "_";
+            string timeStamp = DateTime.UtcNow.ToString(CConfiguration.Instance.SystemSettings.TimeStampFormat) + "_";
             int lastNumber = 1;
             string name = timeStamp + lastNumber.ToString("000");
 

@@ -87,7 +87,7 @@ namespace CyleNor.GeoModel.Persistence
                                 _CurrentMeasurementFile.IsUnsaved = true;
 
                                 // if file loaded is not pertinent for openning dont load it
-                                if ( _CurrentMeasurementFile.Measurements.RealMeasurementCount == 0 || CLicenseManager.Instance.IsLicensedApplication(_CurrentMeasurementFile.ApplicationId) == ELicenseType.None)
+                                if ( _CurrentMeasurementFile.Measurements.RealMeasurementCount == 0 || CLicenseManager.Instance.IsLicensedApplication(_CurrentMeasurementFile.ApplicationId) == ELicenseType.eNotLicensed)
                                 {
                                     _CurrentMeasurementFile = null;
                                 }

@@ -117,7 +117,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE Measurement SET TimeStamp=@p1, Deleted=@p2, ApplicationID=@p3, IsAutomaticMeasurement=@p4, MeasurementFileID=@p5, MeasurementOrder=@p6 WHERE ID=@key";
             }
 
-            if (persistingState != EPersistingState.Unchanged)
+            if (persistingState != EPersistingState.UpToDate)
             {
                 using (SQLiteCommand com = new SQLiteCommand(newCommand, p_Connection))
                 {
@@ -442,7 +442,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE Point SET ModelPoint=@p1, SensorPoint=@p2, SensorLocation=@p3, Offset=@p4 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 if (p_Measurement.ModelPoint != null)
                 {
@@ -505,7 +505,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE Line SET StartPointId=@p1, EndPointId=@p2 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 using (SQLiteCommand com = new SQLiteCommand(newCommand, p_Connection))
                 {
@@ -563,7 +563,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE MeasurementError SET ErrorId=@p1, SensorErrorId=@p2, Image=@p3, Angle=@p4 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 if (p_Measurement.PersistentImage != null)
                 {
@@ -598,6 +598,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     SetProperty(measType, meas, "ReferenceHeight", GetDoubleValue(reader["ReferenceHeight"]));
                     SetProperty(measType, meas, "Offset", GetDoubleValue(reader["Offset"]));
                     string mPointId = reader["ModelPoint"] as string;
@@ -629,7 +630,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE ReferenceHeight SET ReferenceHeight=@p1, ModelPoint=@p2, SensorPoint=@p3, Offset=@p4 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 if (p_Measurement.ModelPoint != null)
                 {
@@ -664,6 +665,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     string imageId = reader["Image"] as string;
                     if (!string.IsNullOrEmpty(imageId))
                     {
@@ -693,7 +695,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE Snapshot SET Image=@p1, AssociatedPointId=@p2, Angle=@p3 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 Save(p_Measurement.PersistentImage, p_Connection, p_Context);
                 Save(p_Measurement.Angle, p_Connection, p_Context);
@@ -721,6 +723,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     string mPointId = reader["ModelPoint"] as string;
                     if (!string.IsNullOrEmpty(mPointId))
                     {
@@ -761,7 +764,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE SecurePoint SET ModelPoint=@p1, SensorPoint=@p2, Offset=@p3, IsValid=@p4, ImageRaw=@p5, ImageReworked=@p6 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 if (p_Measurement.ModelPoint != null)
                 {
@@ -867,7 +870,7 @@ namespace CyleNor.GeoModel.Persistence
                 }
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 for (int i = 0; i < p_Measurement.Items.Count; ++i)
                 {
@@ -923,6 +926,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     string planeId = reader["PlaneId"] as string; // With the Version >= 2.0 Plane can be null.
                     if (!string.IsNullOrEmpty(planeId))
                     {
@@ -966,7 +970,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE Scan SET PlaneId=@p1 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 if (p_Measurement.Plane != null)
                 {
@@ -1014,6 +1018,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     double radius = GetDoubleValue(reader["Radius"]);
                     SetProperty(measType, meas, "Radius", radius);
                     string centerId = reader["CenterId"] as string;
@@ -1038,7 +1043,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE Circle SET Radius=@p1, CenterId=@p2 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 using (SQLiteCommand com = new SQLiteCommand(newCommand, p_Connection))
                 {
@@ -1063,6 +1068,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     string oldSensorLocationId = reader["OldSensorLocation"] as string;
                     CSensorLocation oldSensorLocation;
                     if (!string.IsNullOrEmpty(oldSensorLocationId))
@@ -1135,7 +1141,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE Stationing SET OldSensorLocation=@p1, NewSensorLocation=@p2, StationingType=@p3, Tolerance=@p4, Passed=@p5 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 if (p_Measurement.OldSensorLocation != null)
                 {
@@ -1216,6 +1222,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     double height = GetDoubleValue(reader["Height"]);
                     double slopeHeight = GetDoubleValue(reader["SlopeHeight"]);
                     string sequenceId = reader["SequenceId"] as string;
@@ -1263,7 +1270,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE Area SET Height=@p1, SlopeHeight=@p2, SequenceId=@p3 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 using (SQLiteCommand com = new SQLiteCommand(newCommand, p_Connection))
                 {
@@ -1310,6 +1317,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     string sensorLocationId = reader["SensorLocation"] as string;
                     CModelPoint sensorLocation = CreateModelPoint(sensorLocationId, p_Connection, p_Context);
                     SetProperty(measType, prSurface, "SensorLocation", sensorLocation);
@@ -1355,7 +1363,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE ProjectionSurface SET SensorLocation=@p1 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 using (SQLiteCommand com = new SQLiteCommand(newCommand, p_Connection))
                 {
@@ -1401,6 +1409,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     string alignmentId = reader["AlignmentID"] as string;
                     CAlignment alignment = null;
                     if (!string.IsNullOrEmpty(alignmentId))
@@ -1443,7 +1452,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE ProjectionSetOut SET AlignmentID=@p1 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 using (SQLiteCommand com = new SQLiteCommand(newCommand, p_Connection))
                 {
@@ -1536,6 +1545,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     string prSurfaceId = reader["ProjectionSurfaceId"] as string;
                     string basePointId = reader["BasePoint"] as string;
                     double orientation = GetDoubleValue(reader["Orientation"]);
@@ -1571,7 +1581,7 @@ namespace CyleNor.GeoModel.Persistence
                 newCommand = "UPDATE Alignement SET PointCloud=@p1, ProjectionSurfaceId=@p2, BasePoint=@p3, Orientation=@p4 WHERE ID=@key";
             }
 
-            if (p_State != EPersistingState.Unchanged)
+            if (p_State != EPersistingState.UpToDate)
             {
                 if (p_Measurement.PointCloud != null)
                 {
@@ -1685,6 +1695,7 @@ namespace CyleNor.GeoModel.Persistence
                 com.Parameters.Add(new SQLiteParameter("@key", p_Id));
                 using (SQLiteDataReader reader = com.ExecuteReader())
                 {
+                    reader.Read();
                     string fileName = reader["FileName"] as string;
                     string origin = reader["Point2DId"] as string;
                     CPoint2D point = CreatePoint2D(origin, p_Connection, p_Context);

@@ -212,6 +212,16 @@ namespace CyleNor.GeoModel.Persistence
             }
         }
 
+        protected override void _DeleteErrorSnapshot(String p_MeasurementId)
+        {
+            // the error measurement stays, only its snapshot image is dropped
+            using (SQLiteCommand command = new SQLiteCommand("UPDATE MeasurementError SET Image=NULL WHERE ID=@key", _Connection))
+            {
+                command.Parameters.Add(new SQLiteParameter("@key", p_MeasurementId));
+                command.ExecuteNonQuery();
+            }
+        }
+
         private void _DeleteMeasurement(String p_MeasurementId)
         {
             String statement;

@@ -33,6 +33,8 @@ namespace CyleNor.GeoModel.Persistence {
 
         protected abstract void _DeleteSnapshotOrSecurePoints(string p_MeasurementId);
 
+        protected abstract void _DeleteErrorSnapshot(string p_MeasurementId);
+
         protected abstract CMeasurement _LoadMeasurement(string p_Id);
 
         protected abstract CMeasurementFile _LoadMeasurementFile(string p_Name, CObservedProgress p_Progress, float p_ProgressPortion);
@@ -62,7 +64,7 @@ namespace CyleNor.GeoModel.Persistence {
         #region Constructors
 
         protected CSessionBase(String p_FullFileName) {
-            Logger = LogManager.GetLogger(EPackages.Lanrefen3ddModeler.ToString());
+            Logger = LogManager.GetLogger(EPackages.GeoModel.ToString());
             DbFileName = p_FullFileName;
         }
 
@@ -88,7 +90,7 @@ namespace CyleNor.GeoModel.Persistence {
             lock (this) {
                 _OpenSession(true);
                 try {
-                    measurementFile = _LoadMeasurementFile(p_Name, new CObservedProgress(EProgressType.Count), 100);
+                    measurementFile = _LoadMeasurementFile(p_Name, new CObservedProgress(EProgressType.CompletedPercentage), 100);
                 } catch (Exception ex) {
                     Logger.Error("failed to save or update measurement file", ex);
                 } finally {
@@ -185,6 +187,19 @@ namespace CyleNor.GeoModel.Persistence {
                     _DeleteSnapshotOrSecurePoints(p_MeasurementId);
                 } catch (Exception ex) {
                     Logger.Error("error deleting snapshot or secure point", ex);
+                } finally {
+                    _CloseSession();
+                }
+            }
+        }
+
+        public void DeleteErrorSnapshot(string p_MeasurementId) {
+            lock (this) {
+                _OpenSession(true);
+                try {
+                    _DeleteErrorSnapshot(p_MeasurementId);
+                } catch (Exception ex) {
+                    Logger.Error("error deleting error snapshot", ex);
                 } finally {
                     _CloseSession();
                 }

@@ -48,7 +48,7 @@ namespace CyleNor.ImportExport.Common
 
                     var measurementFile = projectFolder.FastLoadMeasurementFile(measurementFileItem.Name);
 
-                    transformer.TransformMeasurementFile(snapshotIdAndPoint, measurementFileItem, measurementFile, outputPath, new CObservedProgress(EProgressType.WORKING), 100, isCancelled);
+                    transformer.TransformMeasurementFile(snapshotIdAndPoint, measurementFileItem, measurementFile, outputPath, new CObservedProgress(EProgressType.Busy), 100, isCancelled);
                 }
                 catch (Exception excep)
                 {

@@ -52,7 +52,7 @@ namespace CyleNor.ImportExport.Common
         {
             Logger = logger;
             var diameter = CConfiguration.Instance.SystemSettings.PlotPointDia;
-            BmpPoint = CSymbolGenerator.CreatePoint(diameter, CConfiguration.Instance.GetColor(EColorId.CCOL_Dot_Dot), EPointType.Circle, Color.White);
+            BmpPoint = CSymbolGenerator.CreatePoint(diameter, CConfiguration.Instance.GetColor(CColorID.Mark), 1, Color.White);
             Pen = new Pen(Color.Gray);
         }
 
@@ -95,8 +95,8 @@ namespace CyleNor.ImportExport.Common
         /// <returns>Point with delocalized values</returns>
         protected CPoint2D GetDelocalizedPoint(double localizedX, double localizedY)
         {
-            var x = CLocalization.Instance.Units.GetDelocalizedValue(localizedX, EResultValueType.TDC_RESULT_VALUE_DISTANCE);
-            var y = CLocalization.Instance.Units.GetDelocalizedValue(localizedY, EResultValueType.TDC_RESULT_VALUE_DISTANCE);
+            var x = CLocalization.Instance.Units.GetDelocalizedValue(localizedX, EResultValueType.eDistance);
+            var y = CLocalization.Instance.Units.GetDelocalizedValue(localizedY, EResultValueType.eDistance);
             return new CPoint2D(x, y);
         }
 

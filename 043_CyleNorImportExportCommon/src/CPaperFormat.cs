@@ -50,10 +50,9 @@ namespace CyleNor.ImportExport.Common
             CPaperFormat format;
             switch (CConfiguration.Instance.UserSettings.UnitDistance)
             {
-                case EUnitDistance.InchDecimal:
-                case EUnitDistance.InchFraction:
-                case EUnitDistance.FeetDecimal:
-                case EUnitDistance.FeetDecimalInches:
+                case EUnitDistance.Inch:
+                case EUnitDistance.Foot:
+                case EUnitDistance.FeetIn:
                     format = GetFormat(EPaperFormat.UsTabloid, orientation);
                     break;
                 default:
