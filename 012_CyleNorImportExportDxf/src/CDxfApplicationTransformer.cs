@@ -18,6 +18,7 @@ using netDxf.Blocks;
 using netDxf.Entities;
 using netDxf.Header;
 using netDxf.Tables;
+using Point = netDxf.Entities.Point;
 
 namespace CyleNor.ImportExport.Dxf
 {
@@ -47,7 +48,7 @@ namespace CyleNor.ImportExport.Dxf
         #region Application specific overrides
 
         protected override void Transform(CItemMeasurementFile p_Item, CMeasurementFile p_MeasurementFile, Dictionary<string, string> p_SnapshotIdsAndPoints,
-                                          String p_OutputPath, CObservedProgress p_Progress, float p_TransformerPortion, IsCancelledDelegate p_IsCancelled)
+                                          String p_OutputPath, CObservedProgress p_Progress, float p_TransformerPortion, CDataTransformer.IsCancelledDelegate p_IsCancelled)
         {
             if (p_MeasurementFile.Measurements.GetDimension() == null ||
                 p_MeasurementFile.CurrentSensorLocation == null)
@@ -88,9 +89,9 @@ namespace CyleNor.ImportExport.Dxf
         #endregion
 
 
-        private void CreatePaperDxf(CItemMeasurementFile p_Item, CMeasurementFile p_MeasurementFile, string p_OutputPath, CObservedProgress p_Progress, float p_TransformerPortion, IsCancelledDelegate p_IsCancelled)
+        private void CreatePaperDxf(CItemMeasurementFile p_Item, CMeasurementFile p_MeasurementFile, string p_OutputPath, CObservedProgress p_Progress, float p_TransformerPortion, CDataTransformer.IsCancelledDelegate p_IsCancelled)
         {
-            CPaperFormat paperFormat = CPaperFormat.GetFormat(EPaperOrientation.Landscape);
+            CPaperFormat paperFormat = CPaperFormat.GetFormat(EPaperOrientation.Horizontal);
 
             // use template for paper orientation
             String templateDxf = CPaperFormat.GetDxfTemplateName(paperFormat);
@@ -109,8 +110,8 @@ namespace CyleNor.ImportExport.Dxf
             SubstituteScale(ref dxf, scale);
 
             // write dxf file
-            float paperWidth = paperFormat.GetMeasure(paperFormat.PaperSize.Width);
-            float paperHeight = paperFormat.GetMeasure(paperFormat.PaperSize.Height);
+            float paperWidth = paperFormat.PaperSize.Width;
+            float paperHeight = paperFormat.PaperSize.Height;
             Vector2f paper = new Vector2f(paperWidth, paperHeight);
             Vector2f extMin = new Vector2f(paper.X / 2, paper.Y / 2);
 
@@ -149,7 +150,7 @@ namespace CyleNor.ImportExport.Dxf
             return ret;
         }
 
-        private void Create2DModels(ref DxfDocument p_DxfDocument, CMeasurementFile p_MeasurementFile, CPaperFormat p_PaperFormat, CObservedProgress p_Progress, float p_TransformerPortion, IsCancelledDelegate p_IsCancelled, out float p_Scale)
+        private void Create2DModels(ref DxfDocument p_DxfDocument, CMeasurementFile p_MeasurementFile, CPaperFormat p_PaperFormat, CObservedProgress p_Progress, float p_TransformerPortion, CDataTransformer.IsCancelledDelegate p_IsCancelled, out float p_Scale)
         {
             _PaperFormat = p_PaperFormat;
             float margin = p_PaperFormat.GetMeasure(INNER_MARGIN);
@@ -357,10 +358,10 @@ namespace CyleNor.ImportExport.Dxf
             float ret = 1;
             switch (p_PaperFormat)
             {
-                case EPaperFormat.A4:
+                case EPaperFormat.A3:
                     ret = 1000.0f;
                     break;
-                case EPaperFormat.Ansi_b:
+                case EPaperFormat.UsTabloid:
                     ret = (float)CUnitConverter.MeterToIn(1);
                     break;
             }
@@ -545,12 +546,12 @@ namespace CyleNor.ImportExport.Dxf
                 {
                     continue;
                 }
-                float east = (float)CLocalization.Instance.Units.GetLocalizedValue(sp.ModelPoint.East, EResultValueType.Length);
-                float north = (float)CLocalization.Instance.Units.GetLocalizedValue(sp.ModelPoint.North, EResultValueType.Length);
+                float east = (float)CLocalization.Instance.Units.GetLocalizedValue(sp.ModelPoint.East, EResultValueType.eDistance);
+                float north = (float)CLocalization.Instance.Units.GetLocalizedValue(sp.ModelPoint.North, EResultValueType.eDistance);
                 float height = 0;
                 if (EModelType.Model3d == p_Type)
                 {
-                    height = (float)CLocalization.Instance.Units.GetLocalizedValue(sp.ModelPoint.H, EResultValueType.Length);
+                    height = (float)CLocalization.Instance.Units.GetLocalizedValue(sp.ModelPoint.H, EResultValueType.eDistance);
                 }
 
                 Vector3f loc = new Vector3f(east, north, height);
@@ -616,7 +617,7 @@ namespace CyleNor.ImportExport.Dxf
 
         private Block GetSecurePoint(Layer p_Layer, float p_Scale, out float p_IconWidth)
         {
-            p_IconWidth = (float)CLocalization.Instance.Units.GetLocalizedValue(SECURE_POINT_MARK_SIZE_3D, EResultValueType.Length);
+            p_IconWidth = (float)CLocalization.Instance.Units.GetLocalizedValue(SECURE_POINT_MARK_SIZE_3D, EResultValueType.eDistance);
             float width = p_IconWidth;
             float height = width * 3 / 4;
             float diameter = height / 4;
@@ -725,7 +726,7 @@ namespace CyleNor.ImportExport.Dxf
         {
             float height = _PaperFormat.GetMeasure(TEXT_HEIGHT_MM);
             double value = p_Line.GetProjectedDist(p_Projection);
-            string strDist = CLocalization.Instance.Units.GetFormattedTextValue(value, EResultValueType.Length);
+            string strDist = CLocalization.Instance.Units.GetFormattedTextValue(value, EResultValueType.eDistance);
 
             CPoint2D spStartProj = p_Line.StartPoint.ModelPoint.ToPoint2D(p_Projection);
             CPoint2D spEndProj = p_Line.EndPoint.ModelPoint.ToPoint2D(p_Projection);
@@ -888,13 +889,13 @@ namespace CyleNor.ImportExport.Dxf
 
         protected Vector3f GetVector3f(CModelPoint p_Point, EModelType p_ModelType)
         {
-            float east = (float)CLocalization.Instance.Units.GetLocalizedValue(p_Point.East, EResultValueType.Length);
-            float north = (float)CLocalization.Instance.Units.GetLocalizedValue(p_Point.North, EResultValueType.Length);
+            float east = (float)CLocalization.Instance.Units.GetLocalizedValue(p_Point.East, EResultValueType.eDistance);
+            float north = (float)CLocalization.Instance.Units.GetLocalizedValue(p_Point.North, EResultValueType.eDistance);
 
             float height = 0.0f;
             if (EModelType.Model3d == p_ModelType)
             {
-                height = (float)CLocalization.Instance.Units.GetLocalizedValue(p_Point.H, EResultValueType.Length);
+                height = (float)CLocalization.Instance.Units.GetLocalizedValue(p_Point.H, EResultValueType.eDistance);
             }
             return new Vector3f(east, north, height);
         }
@@ -902,7 +903,7 @@ namespace CyleNor.ImportExport.Dxf
         private Insert Paint3DCrossmark(Layer p_Layer, CPoint p_Point, EModelType p_ModelType)
         {
             Vector3f loc = GetVector3f(p_Point, p_ModelType);
-            float diameter = (float)CLocalization.Instance.Units.GetLocalizedValue(SECURE_POINT_MARK_SIZE_3D, EResultValueType.Length);
+            float diameter = (float)CLocalization.Instance.Units.GetLocalizedValue(SECURE_POINT_MARK_SIZE_3D, EResultValueType.eDistance);
             var ins = new Insert(Get3DCrossMark(p_Layer, diameter)) { Layer = p_Layer, InsertionPoint = loc, Scale = new Vector3f(1, 1, 1) };
             return ins;
         }
@@ -911,7 +912,7 @@ namespace CyleNor.ImportExport.Dxf
         {
             Vector3f loc = GetVector3f(p_Point, p_Type);
             string strVal = p_Point.GetTypeSpecificIndexString();
-            float size = (float)CLocalization.Instance.Units.GetLocalizedValue(SECURE_POINT_MARK_SIZE_3D, EResultValueType.Length);
+            float size = (float)CLocalization.Instance.Units.GetLocalizedValue(SECURE_POINT_MARK_SIZE_3D, EResultValueType.eDistance);
             return new Text(strVal, loc, size) { Layer = p_Layer };
         }
 

@@ -4,6 +4,7 @@ using System.Globalization;
 
 using netDxf;
 using netDxf.Entities;
+using Point = System.Drawing.Point;
 
 using log4net;
 
@@ -19,6 +20,11 @@ namespace CyleNor.ImportExport.Dxf
         {
         }
 
+        public override EImportFileType FileType
+        {
+            get { return EImportFileType.Dxf; }
+        }
+
         public override CImportedPointCloud Import(string p_FullFileName)
         {
             CImportedPointCloud importedPointCloud = null;
@@ -28,8 +34,8 @@ namespace CyleNor.ImportExport.Dxf
 
             int dxfPointCount = dxfFile.Points.Count;
             int dxfLineCount = dxfFile.Lines.Count;
-            _Logger.Debug("Dxf points: " + dxfPointCount.ToString(CultureInfo.InvariantCulture));
-            _Logger.Debug("Dxf lines: " + dxfLineCount.ToString(CultureInfo.InvariantCulture));
+            Logger.Debug("Dxf points: " + dxfPointCount.ToString(CultureInfo.InvariantCulture));
+            Logger.Debug("Dxf lines: " + dxfLineCount.ToString(CultureInfo.InvariantCulture));
 
             List<CPoint2D> importedPoints = new List<CPoint2D>();
             List<CImportedLine> importedLines = new List<CImportedLine>();
@@ -70,8 +76,8 @@ namespace CyleNor.ImportExport.Dxf
                 }
 
                 CUnits formatUnits = CLocalization.Instance.Units;
-                p_Substs[1] = formatUnits.GetFormattedValue(dimension.Width, CyleNor.Core.Messaging.EResultValueType.NEU_Dx);
-                p_Substs[2] = formatUnits.GetFormattedValue(dimension.Height, CyleNor.Core.Messaging.EResultValueType.NEU_Dx);
+                p_Substs[1] = formatUnits.GetFormattedValue(dimension.Width, CyleNor.Core.Messaging.EResultValueType.eDistance);
+                p_Substs[2] = formatUnits.GetFormattedValue(dimension.Height, CyleNor.Core.Messaging.EResultValueType.eDistance);
                 p_Substs[3] = importedPoints.Count.ToString(CultureInfo.InvariantCulture);
             }
             catch
@@ -175,7 +181,7 @@ namespace CyleNor.ImportExport.Dxf
             foreach (Circle dxfCircle in p_DxfCircles)
             {
                 center = AddPoint(dxfCircle.Center, ref p_ImportedPoints);
-                radius = CLocalization.Instance.Units.GetDelocalizedValue((double)dxfCircle.Radius, CyleNor.Core.Messaging.EResultValueType.NEU_Dx);
+                radius = CLocalization.Instance.Units.GetDelocalizedValue((double)dxfCircle.Radius, CyleNor.Core.Messaging.EResultValueType.eDistance);
                 AddCircle(new CImportedCircle(center, radius), ref p_ImportedCircles);
             }
         }
@@ -246,7 +252,7 @@ namespace CyleNor.ImportExport.Dxf
                 delocalizedEndPoint = GetDelocalizedPoint(dxfLine.EndPoint.X, dxfLine.EndPoint.Y);
                 screenEndPoint = ScreenCoordintes(delocalizedEndPoint, p_Dimension, p_ZoomFactor, p_Size);
 
-                p_Graphics.DrawLine(_Pen, screenStartPoint, screenEndPoint);
+                p_Graphics.DrawLine(Pen, screenStartPoint, screenEndPoint);
             }
         }
 
@@ -272,7 +278,7 @@ namespace CyleNor.ImportExport.Dxf
                             previousScreenPoint = ScreenCoordintes(previousPoint, p_Dimension, p_ZoomFactor, p_Size);
                             vertexScreenPoint = ScreenCoordintes(vertexPoint, p_Dimension, p_ZoomFactor, p_Size);
 
-                            p_Graphics.DrawLine(_Pen, previousScreenPoint, vertexScreenPoint);
+                            p_Graphics.DrawLine(Pen, previousScreenPoint, vertexScreenPoint);
                         }
                         previousPoint = vertexPoint;
                     }
@@ -281,7 +287,7 @@ namespace CyleNor.ImportExport.Dxf
                         lastScreenPoint = ScreenCoordintes(firstPoint, p_Dimension, p_ZoomFactor, p_Size);
                         firstScreenPoint = ScreenCoordintes(vertexPoint, p_Dimension, p_ZoomFactor, p_Size);
 
-                        p_Graphics.DrawLine(_Pen, lastScreenPoint, firstScreenPoint);
+                        p_Graphics.DrawLine(Pen, lastScreenPoint, firstScreenPoint);
                     }
                 }
                 else if (dxfPolyline is Polyline3d)
@@ -295,7 +301,7 @@ namespace CyleNor.ImportExport.Dxf
                             previousScreenPoint = ScreenCoordintes(previousPoint, p_Dimension, p_ZoomFactor, p_Size);
                             vertexScreenPoint = ScreenCoordintes(vertexPoint, p_Dimension, p_ZoomFactor, p_Size);
 
-                            p_Graphics.DrawLine(_Pen, previousScreenPoint, vertexScreenPoint);
+                            p_Graphics.DrawLine(Pen, previousScreenPoint, vertexScreenPoint);
                         }
                         previousPoint = vertexPoint;
                     }
@@ -312,7 +318,7 @@ namespace CyleNor.ImportExport.Dxf
                             previousScreenPoint = ScreenCoordintes(previousPoint, p_Dimension, p_ZoomFactor, p_Size);
                             vertexScreenPoint = ScreenCoordintes(vertexPoint, p_Dimension, p_ZoomFactor, p_Size);
 
-                            p_Graphics.DrawLine(_Pen, previousScreenPoint, vertexScreenPoint);
+                            p_Graphics.DrawLine(Pen, previousScreenPoint, vertexScreenPoint);
                         }
                         previousPoint = vertexPoint;
                     }
@@ -321,7 +327,7 @@ namespace CyleNor.ImportExport.Dxf
                         lastScreenPoint = ScreenCoordintes(firstPoint, p_Dimension, p_ZoomFactor, p_Size);
                         firstScreenPoint = ScreenCoordintes(vertexPoint, p_Dimension, p_ZoomFactor, p_Size);
 
-                        p_Graphics.DrawLine(_Pen, lastScreenPoint, firstScreenPoint);
+                        p_Graphics.DrawLine(Pen, lastScreenPoint, firstScreenPoint);
                     }
                 }
             }
@@ -337,10 +343,10 @@ namespace CyleNor.ImportExport.Dxf
             {
                 center = GetDelocalizedPoint(dxfCircle.Center.X, dxfCircle.Center.Y);
 
-                radius = CLocalization.Instance.Units.GetDelocalizedValue((double)dxfCircle.Radius, CyleNor.Core.Messaging.EResultValueType.NEU_Dx) / p_ZoomFactor;
+                radius = CLocalization.Instance.Units.GetDelocalizedValue((double)dxfCircle.Radius, CyleNor.Core.Messaging.EResultValueType.eDistance) / p_ZoomFactor;
                 screenCenter = ScreenCoordintes(center, p_Dimension, p_ZoomFactor, p_Size);
                 DrawPoint(p_Graphics, screenCenter);
-                p_Graphics.DrawEllipse(_Pen, screenCenter.X - (int)radius, screenCenter.Y - (int)radius, (int)radius * 2, (int)radius * 2);
+                p_Graphics.DrawEllipse(Pen, screenCenter.X - (int)radius, screenCenter.Y - (int)radius, (int)radius * 2, (int)radius * 2);
             }
         }
     }

@@ -97,7 +97,7 @@ namespace CyleNor.ImportExport.Dxf
 			Vector3f studyPoint = new Vector3f((float)circlePoint2D.X, (float)circlePoint2D.Y, 0);
 			Vector3f dimensionPoint = studyPoint + new Vector3f((float)(p_Circle.Radius / Math.Sqrt(2)), (float)(p_Circle.Radius / Math.Sqrt(2)), 0);
 
-            string sValue = CLocalization.Instance.Units.GetFormattedTextValue(p_Circle.Diameter, EResultValueType.GeneralTolerance);
+            string sValue = CLocalization.Instance.Units.GetFormattedTextValue(p_Circle.Diameter, EResultValueType.eDistance);
 			Text text = new Text(string.Format("d={0}", sValue), dimensionPoint, _PaperFormat.GetMeasure(TEXT_HEIGHT_MM) * p_Scale)
 			{
 				Layer = p_Layer,
@@ -110,7 +110,7 @@ namespace CyleNor.ImportExport.Dxf
         private Circle Paint(Layer p_Layer, CCircle p_Circle, EModelType p_ModelType)
         {
             Vector3f studyPoint = GetVector3f(p_Circle.Center, p_ModelType);
-            float nRadius = (float)CLocalization.Instance.Units.GetLocalizedValue(p_Circle.Radius, EResultValueType.GeneralTolerance);
+            float nRadius = (float)CLocalization.Instance.Units.GetLocalizedValue(p_Circle.Radius, EResultValueType.eDistance);
 
             Circle circle = new Circle(studyPoint, nRadius)
             {
@@ -185,16 +185,16 @@ namespace CyleNor.ImportExport.Dxf
         {
             if (p_ReferenceHeight.ModelPoint != null)
             {
-                float fEast = (float)CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.East, EResultValueType.GeneralTolerance);
-                float fNorth = (float)CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.North, EResultValueType.GeneralTolerance);
+                float fEast = (float)CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.East, EResultValueType.eDistance);
+                float fNorth = (float)CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.North, EResultValueType.eDistance);
                 float fH = 0;
-                if (p_Type == EModelType.Complete)
+                if (p_Type == EModelType.Model3d)
 				{
-                    fH = (float)CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.H, EResultValueType.GeneralTolerance);
+                    fH = (float)CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.H, EResultValueType.eDistance);
 				}
                 Vector3f vCenter = new Vector3f(fEast, fNorth, fH);
 
-                float fRadius = (float)CLocalization.Instance.Units.GetLocalizedValue(0.1, EResultValueType.GeneralTolerance);
+                float fRadius = (float)CLocalization.Instance.Units.GetLocalizedValue(0.1, EResultValueType.eDistance);
                 Block block = GetReferenceHeight(p_Layer, fRadius, p_Scale);
 
                 Insert insert = new Insert(block, vCenter)
