@@ -48,8 +48,7 @@ namespace CyleNor.ImportExport.Csv
 
 			switch (p_ValueType)
 			{
-				case EResultValueType.Speed:
-				case EResultValueType.Slope:
+				case EResultValueType.eSlope:
 					return txtFormat ? "F4" : "F12";
 
 				default:
@@ -58,7 +57,7 @@ namespace CyleNor.ImportExport.Csv
 		}
 
 		protected override void Transform(CItemMeasurementFile p_Item, CMeasurementFile p_MeasurementFile, Dictionary<String, String> p_SnapshotIdsAndPoints, String p_OutputPath,
-		                                  CObservedProgress p_Progress, Single p_TransformerPortion, IsCancelledDelegate p_IsCancelled)
+		                                  CObservedProgress p_Progress, Single p_TransformerPortion, CDataTransformer.IsCancelledDelegate p_IsCancelled)
 		{
 			if (p_MeasurementFile.Measurements.GetDimension() == null)
 				return;
@@ -76,7 +75,7 @@ namespace CyleNor.ImportExport.Csv
 		}
 
 		protected abstract void WriteMeasurements(CCsvWriter p_Writer, CMeasurementFile p_MeasurementFile, Dictionary<String, String> p_SnapshotIdsAndPoints, CObservedProgress p_Progress,
-		                                          Single p_TransformerPortion, IsCancelledDelegate p_IsCancelled);
+		                                          Single p_TransformerPortion, CDataTransformer.IsCancelledDelegate p_IsCancelled);
 
 		protected abstract bool IsExportMeasurement(CMeasurement p_Measurement);
 
@@ -167,7 +166,7 @@ namespace CyleNor.ImportExport.Csv
 
         protected void WriteSingleResult(CCsvWriter p_Writer, CModelPoint p_ModelPoint)
         {
-            String formatString = GetDoubleFormatter(EResultValueType.Normal);
+            String formatString = GetDoubleFormatter(EResultValueType.eDistance);
             CultureInfo formatProvider = GetFormatProvider();
 
             if (p_ModelPoint == null)
@@ -178,9 +177,9 @@ namespace CyleNor.ImportExport.Csv
                 return;
             }
 
-            p_Writer.Write(CLocalization.Instance.Units.GetLocalizedValue(p_ModelPoint.East, EResultValueType.Normal).ToString(formatString, formatProvider));
-            p_Writer.Write(CLocalization.Instance.Units.GetLocalizedValue(p_ModelPoint.North, EResultValueType.Normal).ToString(formatString, formatProvider));
-            p_Writer.Write(CLocalization.Instance.Units.GetLocalizedValue(p_ModelPoint.H, EResultValueType.Normal).ToString(formatString, formatProvider));
+            p_Writer.Write(CLocalization.Instance.Units.GetLocalizedValue(p_ModelPoint.East, EResultValueType.eDistance).ToString(formatString, formatProvider));
+            p_Writer.Write(CLocalization.Instance.Units.GetLocalizedValue(p_ModelPoint.North, EResultValueType.eDistance).ToString(formatString, formatProvider));
+            p_Writer.Write(CLocalization.Instance.Units.GetLocalizedValue(p_ModelPoint.H, EResultValueType.eDistance).ToString(formatString, formatProvider));
         }
 
 		protected void WritePhoto(CCsvWriter p_Writer, CPoint p_Point, Dictionary<String, String> p_SnapshotIdsAndPoints)
@@ -229,7 +228,7 @@ namespace CyleNor.ImportExport.Csv
 			if (p_SensorPoint != null)
 			{
 			    EInclinationPlaneState state = (EInclinationPlaneState) p_SensorPoint.CompensatorState;
-                Boolean isOn = state != EInclinationPlaneState.CompensatorsInFailureState;
+                Boolean isOn = state != EInclinationPlaneState.Disabled;
 				WriteCompensatorState(p_Writer, isOn);
 			}
 			else
@@ -252,7 +251,7 @@ namespace CyleNor.ImportExport.Csv
 				Double localizedValue = CLocalization.Instance.Units.GetLocalizedValue(result.Value, p_UnitSlope);
                 if (!Double.IsNaN(localizedValue))
                 {
-                    String formatString = GetDoubleFormatter(EResultValueType.Slope);
+                    String formatString = GetDoubleFormatter(EResultValueType.eSlope);
                     CultureInfo formatProvider = GetFormatProvider();
                     p_Writer.Write(localizedValue.ToString(formatString, formatProvider));
                 }
@@ -290,9 +289,9 @@ namespace CyleNor.ImportExport.Csv
 			p_Writer.WriteLine(String.Empty, CLocalization.Instance.GetLocalizedText("export.text.sensor_position"));
 			p_Writer.WriteLine(String.Empty,
 				String.Empty,
-				GetLocalizedHeaderItem("export.text.sensor_position.east", EResultValueType.Normal),
-				GetLocalizedHeaderItem("export.text.sensor_position.north", EResultValueType.Normal),
-				GetLocalizedHeaderItem("export.text.sensor_position.height", EResultValueType.Normal));
+				GetLocalizedHeaderItem("export.text.sensor_position.east", EResultValueType.eDistance),
+				GetLocalizedHeaderItem("export.text.sensor_position.north", EResultValueType.eDistance),
+				GetLocalizedHeaderItem("export.text.sensor_position.height", EResultValueType.eDistance));
 		}
 
 		private void WriteSensorPositionValues(CCsvWriter p_Writer, CSensorLocation p_SensorLocation, String p_TimeId)
@@ -314,9 +313,9 @@ namespace CyleNor.ImportExport.Csv
 				Double shiftNorth = p_NewSensorLocation.Location.North - p_OldSensorLocation.Location.North;
 				Double shiftHeight = p_NewSensorLocation.Location.H - p_OldSensorLocation.Location.H;
 
-				WriteSingleResult(p_Writer, shiftEast, EResultValueType.Normal);
-				WriteSingleResult(p_Writer, shiftNorth, EResultValueType.Normal);
-				WriteSingleResult(p_Writer, shiftHeight, EResultValueType.Normal);
+				WriteSingleResult(p_Writer, shiftEast, EResultValueType.eDistance);
+				WriteSingleResult(p_Writer, shiftNorth, EResultValueType.eDistance);
+				WriteSingleResult(p_Writer, shiftHeight, EResultValueType.eDistance);
 
 				p_Writer.WriteLine(String.Empty);
 			}
@@ -369,7 +368,7 @@ namespace CyleNor.ImportExport.Csv
 		private static void WriteStationingTitle(CCsvWriter p_Writer, CStationing p_StationCheck)
 		{
 			p_Writer.WriteLine(String.Empty);
-			if (p_StationCheck.StationingType == EStationingType.Relocate)
+			if (p_StationCheck.StationingType == EStationingType.RelocateStation)
 			{
 				p_Writer.WriteLine(String.Empty, CLocalization.Instance.GetLocalizedText("export.text.stationing.relocate"));
 			}
@@ -394,7 +393,7 @@ namespace CyleNor.ImportExport.Csv
 		{
 			p_Writer.Write(String.Empty, String.Empty, CLocalization.Instance.GetLocalizedText("export.text.stationing.setting"));
 		    
-            WriteSingleResult(p_Writer, p_StationCheck.Tolerance, EResultValueType.Normal);
+            WriteSingleResult(p_Writer, p_StationCheck.Tolerance, EResultValueType.eDistance);
 			
             p_Writer.WriteLine(String.Empty);
 		}
@@ -411,10 +410,10 @@ namespace CyleNor.ImportExport.Csv
 			p_Writer.WriteLine(String.Empty, 
                                CLocalization.Instance.GetLocalizedText("export.text.stationing.point_id"),
                                CLocalization.Instance.GetLocalizedText("export.text.stationing.point_type"),
-							   GetLocalizedHeaderItem("export.text.stationing.tolerance", EResultValueType.Normal),
-							   GetLocalizedHeaderItem("export.text.stationing.sp_east", EResultValueType.Normal),
-							   GetLocalizedHeaderItem("export.text.stationing.sp_north", EResultValueType.Normal),
-							   GetLocalizedHeaderItem("export.text.stationing.sp_height", EResultValueType.Normal),
+							   GetLocalizedHeaderItem("export.text.stationing.tolerance", EResultValueType.eDistance),
+							   GetLocalizedHeaderItem("export.text.stationing.sp_east", EResultValueType.eDistance),
+							   GetLocalizedHeaderItem("export.text.stationing.sp_north", EResultValueType.eDistance),
+							   GetLocalizedHeaderItem("export.text.stationing.sp_height", EResultValueType.eDistance),
                                CLocalization.Instance.GetLocalizedText("export.text.stationing.offset"),
 							   CLocalization.Instance.GetLocalizedText("export.text.stationing.photo"),							   
 							   CLocalization.Instance.GetLocalizedText("export.text.stationing.tilt_sensor"));
@@ -435,9 +434,9 @@ namespace CyleNor.ImportExport.Csv
 			if(p_ExcludeKinds.Contains(p_MeasurementKind)) return String.Empty;
 
 			CultureInfo formatProvider = GetFormatProvider();
-			Double localizedValue = CLocalization.Instance.Units.GetLocalizedValue(p_Offset, EResultValueType.Normal);
+			Double localizedValue = CLocalization.Instance.Units.GetLocalizedValue(p_Offset, EResultValueType.eDistance);
 			String localizedString = localizedValue.ToString("F3", formatProvider);
-            String localizedUnit = CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Normal, true);
+            String localizedUnit = CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true);
 		    String offset = String.Format("{0}{1}", localizedString, localizedUnit );
 
 			switch (p_MeasurementKind)
@@ -448,16 +447,16 @@ namespace CyleNor.ImportExport.Csv
 				case EMeasurementKind.Automatic:
 					return CLocalization.Instance.GetLocalizedText("export.text.room_scan.targeting.auto");
 
-				case EMeasurementKind.CAD:
+				case EMeasurementKind.Cad:
 					return CLocalization.Instance.GetLocalizedText("export.text.room_measurement.targeting.cad");
 
-				case EMeasurementKind.PSM:
+				case EMeasurementKind.OffsetRuler:
 					return CLocalization.Instance.GetLocalizedText("export.text.room_measurement.targeting.ruler");
 
-				case EMeasurementKind.PSMOffset:
+				case EMeasurementKind.OffsetCustomRuler:
 					return CLocalization.Instance.GetLocalizedText("export.text.room_measurement.targeting.offset", offset);
 
-				case EMeasurementKind.ManualOffset:
+				case EMeasurementKind.OffsetVerticalRuler:
 					return CLocalization.Instance.GetLocalizedText("export.text.room_measurement.targeting.offset", offset);						
 
 				default:

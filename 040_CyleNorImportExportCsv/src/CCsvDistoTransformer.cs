@@ -5,6 +5,7 @@ using CyleNor.Core.GeoMath;
 using CyleNor.Core.Localization;
 using CyleNor.Core.Messaging;
 using CyleNor.GeoModel.Common;
+using CyleNor.ImportExport.Common;
 using System.Text;
 
 namespace CyleNor.ImportExport.Csv
@@ -27,7 +28,7 @@ namespace CyleNor.ImportExport.Csv
 		protected override void WriteMeasurements( CCsvWriter p_Writer, CMeasurementFile p_MeasurementFile,
 		                                           Dictionary<string, string> p_SnapshotIdsAndPoints,
 		                                           CObservedProgress p_Progress, float p_TransformerPortion,
-		                                           IsCancelledDelegate p_IsCancelled )
+		                                           CDataTransformer.IsCancelledDelegate p_IsCancelled )
 		{
 		    Type oldObjectType = null;
 		    var measurements = p_MeasurementFile.Measurements;
@@ -107,20 +108,20 @@ namespace CyleNor.ImportExport.Csv
             var results = p_AreaVol.GetResults(p_Measurements, CTransformationToGroundView.Default);
             p_Writer.Write( string.Empty, string.Empty, string.Empty, string.Empty, string.Empty );
 
-            WriteSingleResult(p_Writer, results, "OUTLINEHOR", EResultValueType.Distance);
-            WriteSingleResult(p_Writer, results, "OUTLINESLOPE", EResultValueType.Distance);
-            WriteSingleResult(p_Writer, p_HeighDifference, EResultValueType.Distance);
+            WriteSingleResult(p_Writer, results, "OUTLINEHOR", EResultValueType.eDistance);
+            WriteSingleResult(p_Writer, results, "OUTLINESLOPE", EResultValueType.eDistance);
+            WriteSingleResult(p_Writer, p_HeighDifference, EResultValueType.eDistance);
 
             p_Writer.Write( string.Empty, string.Empty, string.Empty );
-            WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Slope);
-            WriteSingleResult(p_Writer, results, "HORAREA", EResultValueType.Area);
-            WriteSingleResult(p_Writer, results, "SLOPEAREA", EResultValueType.Area);
+            WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.PERCENT);
+            WriteSingleResult(p_Writer, results, "HORAREA", EResultValueType.eArea);
+            WriteSingleResult(p_Writer, results, "SLOPEAREA", EResultValueType.eArea);
             if ( !p_IsArea )
             {
-                WriteSingleResult(p_Writer, results, "VOLHEIGHT", EResultValueType.Distance);
-                WriteSingleResult(p_Writer, results, "VOLUME", EResultValueType.Volume);
-                WriteSingleResult(p_Writer, results, "SLOPEHEIGHT", EResultValueType.Distance);
-                WriteSingleResult(p_Writer, results, "SLOPEVOL", EResultValueType.Volume);
+                WriteSingleResult(p_Writer, results, "VOLHEIGHT", EResultValueType.eDistance);
+                WriteSingleResult(p_Writer, results, "VOLUME", EResultValueType.eVolume);
+                WriteSingleResult(p_Writer, results, "SLOPEHEIGHT", EResultValueType.eDistance);
+                WriteSingleResult(p_Writer, results, "SLOPEVOL", EResultValueType.eVolume);
             }
             else
             {
@@ -134,13 +135,13 @@ namespace CyleNor.ImportExport.Csv
 	    {
 	        p_Writer.WriteLine( string.Empty, p_IsArea ? CLocalization.Instance.GetLocalizedText( "export.text.area" ) : CLocalization.Instance.GetLocalizedText( "export.text.volume" ) );
 	        WriteStandardMeasurementHeaderLine( p_Writer, true );
-            p_Writer.WriteLine(GetLocalizedHeaderItem("export.text.areavol_measurement.area_slope", EUnitSlope.Slope),
-                               GetLocalizedHeaderItem("export.text.areavol_measurement.area", EResultValueType.Area),
-                               GetLocalizedHeaderItem("export.text.areavol_measurement.slope_area", EResultValueType.Area),
-                               GetLocalizedHeaderItem("export.text.areavol_measurement.height", EResultValueType.Distance),
-                               GetLocalizedHeaderItem("export.text.areavol_measurement.volume", EResultValueType.Volume),
-                               GetLocalizedHeaderItem("export.text.areavol_measurement.slope_height", EResultValueType.Distance),
-                               GetLocalizedHeaderItem("export.text.areavol_measurement.slope_volume", EResultValueType.Volume),
+            p_Writer.WriteLine(GetLocalizedHeaderItem("export.text.areavol_measurement.area_slope", EUnitSlope.PERCENT),
+                               GetLocalizedHeaderItem("export.text.areavol_measurement.area", EResultValueType.eArea),
+                               GetLocalizedHeaderItem("export.text.areavol_measurement.slope_area", EResultValueType.eArea),
+                               GetLocalizedHeaderItem("export.text.areavol_measurement.height", EResultValueType.eDistance),
+                               GetLocalizedHeaderItem("export.text.areavol_measurement.volume", EResultValueType.eVolume),
+                               GetLocalizedHeaderItem("export.text.areavol_measurement.slope_height", EResultValueType.eDistance),
+                               GetLocalizedHeaderItem("export.text.areavol_measurement.slope_volume", EResultValueType.eVolume),
                                p_IsArea ? CLocalization.Instance.GetLocalizedText("export.text.areavol_measurement.area_id")
                                         : CLocalization.Instance.GetLocalizedText("export.text.areavol_measurement.volume_id"),
                                CLocalization.Instance.GetLocalizedText("export.text.room_scan.targeting"),
@@ -158,16 +159,16 @@ namespace CyleNor.ImportExport.Csv
 
 	        foreach ( var sequenceItem in p_Sequence.Items )
 	        {
-	            var lead = ( sequenceItem.SequenceOperation == ESequenceOperation.Subtract ) ? "-" : "+";
+	            var lead = ( sequenceItem.SequenceOperation == ESequenceOperation.eSubtract ) ? "-" : "+";
 	            WriteStandardMeasurement(p_Writer, sequenceItem.LineId, p_Measurements, p_SnapshotIdsAndPoints, 0, lead);
 	        }
 	        p_Writer.Write( "=" );
 
 	        p_Writer.Write( string.Empty, string.Empty, string.Empty, string.Empty );
             var results = p_Sequence.GetResults(p_Measurements, CTransformationToGroundView.Default);
-            WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.Distance);
-            WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.Distance);
-            WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.Distance);
+            WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.eDistance);
+            WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.eDistance);
+            WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.eDistance);
 	        p_Writer.WriteLine(string.Empty, string.Empty, string.Empty, p_Sequence.GetTypeSpecificIndex());
 
 	    }
@@ -177,14 +178,14 @@ namespace CyleNor.ImportExport.Csv
 	        p_Writer.Write( string.Empty,
 	                        CLocalization.Instance.GetLocalizedText( "export.text.standard_measurement.line_start" ),
 	                        CLocalization.Instance.GetLocalizedText( "export.text.standard_measurement.line_end" ),
-	                        GetLocalizedHeaderItem( "export.text.standard_measurement.angle_left", EResultValueType.Angle ),
-	                        GetLocalizedHeaderItem( "export.text.standard_measurement.angle_right", EResultValueType.Angle ),
-	                        GetLocalizedHeaderItem( "export.text.standard_measurement.d_hor", EResultValueType.Distance ),
-	                        GetLocalizedHeaderItem( "export.text.standard_measurement.d_slope", EResultValueType.Distance ),
-	                        GetLocalizedHeaderItem( "export.text.standard_measurement.h_diff", EResultValueType.Distance ),
-	                        GetLocalizedHeaderItem( "export.text.standard_measurement.slope", EUnitSlope.Slope ),
-	                        GetLocalizedHeaderItem( "export.text.standard_measurement.slope", EUnitSlope.Grad ),
-	                        GetLocalizedHeaderItem( "export.text.standard_measurement.slope", EUnitSlope.Promille )
+	                        GetLocalizedHeaderItem( "export.text.standard_measurement.angle_left", EResultValueType.eAngle ),
+	                        GetLocalizedHeaderItem( "export.text.standard_measurement.angle_right", EResultValueType.eAngle ),
+	                        GetLocalizedHeaderItem( "export.text.standard_measurement.d_hor", EResultValueType.eDistance ),
+	                        GetLocalizedHeaderItem( "export.text.standard_measurement.d_slope", EResultValueType.eDistance ),
+	                        GetLocalizedHeaderItem( "export.text.standard_measurement.h_diff", EResultValueType.eDistance ),
+	                        GetLocalizedHeaderItem( "export.text.standard_measurement.slope", EUnitSlope.PERCENT ),
+	                        GetLocalizedHeaderItem( "export.text.standard_measurement.slope", EUnitSlope.DEG_MIN_SEC ),
+	                        GetLocalizedHeaderItem( "export.text.standard_measurement.slope", EUnitSlope.INCH_FEET )
 	            );
 	        if ( !p_AppendMore )
 	        {
@@ -222,14 +223,14 @@ namespace CyleNor.ImportExport.Csv
             p_Writer.Write(p_LeadItem);
             p_Writer.Write(line.StartPoint.GetShortId());
             p_Writer.Write(line.EndPoint.GetShortId());
-            WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.Angle);
-            WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.Angle);
-            WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.Distance);
-            WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.Distance);
-            WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.Distance);
-            WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Slope);
-            WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Grad);
-            WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Promille);
+            WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.eAngle);
+            WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.eAngle);
+            WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.eDistance);
+            WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.eDistance);
+            WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.eDistance);
+            WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.PERCENT);
+            WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.DEG_MIN_SEC);
+            WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.INCH_FEET);
 
 	        p_Writer.Write( string.Empty );
 	        for ( int i = 0; i < p_FieldsToPad; ++i )
@@ -237,7 +238,7 @@ namespace CyleNor.ImportExport.Csv
 	            p_Writer.Write( string.Empty );
 	        }
 
-            WriteMeasurementKind(p_Writer, line.EndPoint.MeasurementKind, line.EndPoint.Offset, new List<EMeasurementKind> { EMeasurementKind.Keyboard });
+            WriteMeasurementKind(p_Writer, line.EndPoint.MeasurementKind, line.EndPoint.Offset);
 	        WritePhoto( p_Writer, line.EndPoint, p_SnapshotIdsAndPoints );
 	        WriteCompensator( p_Writer, line );
 	    }

@@ -26,6 +26,13 @@ namespace CyleNor.ImportExport.Csv {
     public CCsvImporter(ILog p_Logger) : base(p_Logger) {
     }
 
+    /// <summary>
+    /// The type of the imported files
+    /// </summary>
+    public override EImportFileType FileType {
+      get { return EImportFileType.Csv; }
+    }
+
     /// <returns>A file import</returns>
     public override CImportedPointCloud Import(string p_FullFileName) {
       CImportedPointCloud result = null;
@@ -56,8 +63,8 @@ namespace CyleNor.ImportExport.Csv {
           Plot(gr, points, dimension, p_ImageSize);
         }
         CUnits units = CLocalization.Instance.Units;
-        p_Substs[1] = units.GetFormattedValue(dimension.Width, EResultValueType.PositionalValue);
-        p_Substs[2] = units.GetFormattedValue(dimension.Height, EResultValueType.PositionalValue);
+        p_Substs[1] = units.GetFormattedValue(dimension.Width, EResultValueType.eDistance);
+        p_Substs[2] = units.GetFormattedValue(dimension.Height, EResultValueType.eDistance);
         p_Substs[3] = points.Count.ToString(CultureInfo.InvariantCulture);
       } catch {
         p_Sketch = null;
@@ -89,7 +96,7 @@ namespace CyleNor.ImportExport.Csv {
     /// <param name="p_Field">The field</param>
     /// <returns>A corrected local value</returns>
     private double GetValue(string p_Field) {
-      return CLocalization.Instance.Units.GetDelocalizedValue(p_Field, EResultValueType.PositionalValue);
+      return CLocalization.Instance.Units.GetDelocalizedValue(p_Field, EResultValueType.eDistance);
     }
 
     /// <summary>

@@ -133,10 +133,10 @@ namespace CyleNor.ImportExport.Csv {
       p_Writer.WriteLine(string.Empty);
       p_Writer.WriteLine(string.Empty, CLocalization.Instance.GetLocalizedText("export.text.projection_set_out"));
       p_Writer.WriteLine(string.Empty, CLocalization.Instance.GetLocalizedText("export.text.projection_set_out.ref_point"), CLocalization.Instance.GetLocalizedText("export.text.projection_set_out.measured_point"),
-        GetLocalizedHeaderItem("export.text.projection_set_out.column_distance", EResultValueType.PositionalValue),
-        GetLocalizedHeaderItem("export.text.projection_set_out.row_distance", EResultValueType.PositionalValue),
-        GetLocalizedHeaderItem("export.text.projection_set_out.deviation_on_plane", EResultValueType.PositionalValue),
-        GetLocalizedHeaderItem("export.text.projection_set_out.deviation_from_plane", EResultValueType.PositionalValue),
+        GetLocalizedHeaderItem("export.text.projection_set_out.column_distance", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.projection_set_out.row_distance", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.projection_set_out.deviation_on_plane", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.projection_set_out.deviation_from_plane", EResultValueType.eDistance),
         CLocalization.Instance.GetLocalizedText("export.text.room_scan.targeting"),
         CLocalization.Instance.GetLocalizedText("export.text.projector_measurement.photo"),
         CLocalization.Instance.GetLocalizedText("export.text.projector_measurement.compensator"));
@@ -164,17 +164,17 @@ namespace CyleNor.ImportExport.Csv {
         p_Item.GetDeviation(p_ProjectionSetOut.Alignment, p_Measurements, out devOnPlane, out devFromPlane);
 
         p_Writer.Write(measuredPoint.GetShortId());
-        WriteSingleResult(p_Writer, refPlaneVector.X, EResultValueType.PositionalValue);
-        WriteSingleResult(p_Writer, refPlaneVector.Y, EResultValueType.PositionalValue);
-        WriteSingleResult(p_Writer, devOnPlane, EResultValueType.PositionalValue);
-        WriteSingleResult(p_Writer, devFromPlane, EResultValueType.PositionalValue);
+        WriteSingleResult(p_Writer, refPlaneVector.X, EResultValueType.eDistance);
+        WriteSingleResult(p_Writer, refPlaneVector.Y, EResultValueType.eDistance);
+        WriteSingleResult(p_Writer, devOnPlane, EResultValueType.eDistance);
+        WriteSingleResult(p_Writer, devFromPlane, EResultValueType.eDistance);
         WriteMeasurementKind(p_Writer, measuredPoint.MeasurementKind, measuredPoint.Offset);
         WritePhoto(p_Writer, measuredPoint, p_SnapshotIdsAndPoints);
         WriteCompensator(p_Writer, measuredPoint);
       } else {
         p_Writer.Write("-");
-        WriteSingleResult(p_Writer, refPlaneVector.X, EResultValueType.PositionalValue);
-        WriteSingleResult(p_Writer, refPlaneVector.Y, EResultValueType.PositionalValue);
+        WriteSingleResult(p_Writer, refPlaneVector.X, EResultValueType.eDistance);
+        WriteSingleResult(p_Writer, refPlaneVector.Y, EResultValueType.eDistance);
         p_Writer.WriteLine(string.Empty, string.Empty, string.Empty, string.Empty);
       }
     }
@@ -197,16 +197,16 @@ namespace CyleNor.ImportExport.Csv {
     private void WriteProjectorMeasurementHeader(CCsvWriter p_Writer) {
       p_Writer.WriteLine(string.Empty, CLocalization.Instance.GetLocalizedText("export.text.projector_measurement.line_start_pt"),
         CLocalization.Instance.GetLocalizedText("export.text.projector_measurement.line_end_pt"),
-        GetLocalizedHeaderItem("export.text.projector_measurement.angle_left", EResultValueType.AngleValue),
-        GetLocalizedHeaderItem("export.text.projector_measurement.angle_right", EResultValueType.AngleValue),
-        GetLocalizedHeaderItem("export.text.projector_measurement.d_hor", EResultValueType.PositionalValue),
-        GetLocalizedHeaderItem("export.text.projector_measurement.d_slope", EResultValueType.PositionalValue),
-        GetLocalizedHeaderItem("export.text.projector_measurement.h_diff", EResultValueType.PositionalValue),
-        GetLocalizedHeaderItem("export.text.projector_measurement.slope", EUnitSlope.Horizisontal),
-        GetLocalizedHeaderItem("export.text.projector_measurement.slope", EUnitSlope.Gradient),
-        GetLocalizedHeaderItem("export.text.projector_measurement.slope", EUnitSlope.Fractional),
+        GetLocalizedHeaderItem("export.text.projector_measurement.angle_left", EResultValueType.eAngle),
+        GetLocalizedHeaderItem("export.text.projector_measurement.angle_right", EResultValueType.eAngle),
+        GetLocalizedHeaderItem("export.text.projector_measurement.d_hor", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.projector_measurement.d_slope", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.projector_measurement.h_diff", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.projector_measurement.slope", EUnitSlope.DEG_MIN_SEC),
+        GetLocalizedHeaderItem("export.text.projector_measurement.slope", EUnitSlope.PERCENT),
+        GetLocalizedHeaderItem("export.text.projector_measurement.slope", EUnitSlope.ONE_TO_N),
         CLocalization.Instance.GetLocalizedText("export.text.projection_surface.surface_id"),
-        GetLocalizedHeaderItem("export.text.projection_surface.surface_slope", EResultValueType.SlopeAngleValue),
+        GetLocalizedHeaderItem("export.text.projection_surface.surface_slope", EResultValueType.eSlope),
         CLocalization.Instance.GetLocalizedText("export.text.room_scan.targeting"),
         CLocalization.Instance.GetLocalizedText("export.text.projector_measurement.photo"),
         CLocalization.Instance.GetLocalizedText("export.text.projector_measurement.compensator"));
@@ -222,7 +222,7 @@ namespace CyleNor.ImportExport.Csv {
     private void WriteProjectionSurfaceSummary(CCsvWriter p_Writer, CProjectionSurface p_ProjectionSurface) {
       p_Writer.Write(string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty,
         string.Empty, string.Empty, string.Empty, string.Empty, p_ProjectionSurface.GetTypeSpecificIndex());
-      WriteSingleResult(p_Writer, p_ProjectionSurface.GetPlaneSlope(), EResultValueType.SlopeAngleValue);
+      WriteSingleResult(p_Writer, p_ProjectionSurface.GetPlaneSlope(), EResultValueType.eSlope);
       p_Writer.WriteLine(string.Empty, string.Empty);
     }
     #endregion
@@ -244,8 +244,8 @@ namespace CyleNor.ImportExport.Csv {
 
     private void WriteDxfFileImportValues(CCsvWriter p_Writer, CImportedPointCloud p_ImportedPointCloud, CDimension2D p_Dimension) {
       p_Writer.Write(string.Empty, Path.GetFileName(p_ImportedPointCloud.FileName));
-      WriteSingleResult(p_Writer, p_Dimension.Width, EResultValueType.PositionalValue);
-      WriteSingleResult(p_Writer, p_Dimension.Height, EResultValueType.PositionalValue);
+      WriteSingleResult(p_Writer, p_Dimension.Width, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Dimension.Height, EResultValueType.eDistance);
       p_Writer.WriteLine(p_ImportedPointCloud.GetCloudPoints().Count);
     }
     #endregion
@@ -266,10 +266,10 @@ namespace CyleNor.ImportExport.Csv {
 
     private void WriteGridDefinitionValues(CCsvWriter p_Writer, CGrid p_Grid) {
       p_Writer.Write(string.Empty);
-      WriteSingleResult(p_Writer, p_Grid.Dy, EResultValueType.PositionalValue);
-      WriteSingleResult(p_Writer, p_Grid.Dx, EResultValueType.PositionalValue);
-      WriteSingleResult(p_Writer, p_Grid.Shifty, EResultValueType.PositionalValue);
-      WriteSingleResult(p_Writer, p_Grid.Shiftx, EResultValueType.PositionalValue);
+      WriteSingleResult(p_Writer, p_Grid.Dy, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Dx, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Shifty, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Shiftx, EResultValueType.eDistance);
       p_Writer.WriteLine(string.Empty);
     }
     #endregion
@@ -307,16 +307,16 @@ namespace CyleNor.ImportExport.Csv {
 
       p_Writer.Write(startPoint.GetShortId());
       p_Writer.Write(endPoint.GetShortId());
-      WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.AngleValue);
-      WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.AngleValue);
-      WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.PositionalValue);
-      WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.PositionalValue);
-      WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.PositionalValue);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Horizisontal);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Gradient);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Fractional);
+      WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.eAngle);
+      WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.eAngle);
+      WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.DEG_MIN_SEC);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.PERCENT);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.ONE_TO_N);
       PadFields(p_Writer, p_FieldsToPad);
-      WriteMeasurementKind(p_Writer, endPoint.MeasurementKind, endPoint.Offset, new List<EMeasurementKind> { EMeasurementKind.Targeted });
+      WriteMeasurementKind(p_Writer, endPoint.MeasurementKind, endPoint.Offset);
       WritePhoto(p_Writer, p_Line.EndPoint, p_SnapshotIdsAndPoints);
       WriteCompensator(p_Writer, p_Line);
     }
@@ -331,7 +331,7 @@ namespace CyleNor.ImportExport.Csv {
       IList<CMeasurement> p_Measurements, Dictionary<string, string> p_SnapshotIdsAndPoints, int p_FieldsToPad) {
       p_Writer.Write(string.Empty, string.Empty, p_Point.GetShortId());
       PadFields(p_Writer, p_FieldsToPad);
-      WriteMeasurementKind(p_Writer, p_Point.MeasurementKind, p_Point.Offset, new List<EMeasurementKind> { EMeasurementKind.Targeted });
+      WriteMeasurementKind(p_Writer, p_Point.MeasurementKind, p_Point.Offset);
       WritePhoto(p_Writer, p_Point, p_SnapshotIdsAndPoints);
       WriteCompensator(p_Writer, p_Point);
     }

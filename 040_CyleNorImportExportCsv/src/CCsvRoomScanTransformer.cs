@@ -169,20 +169,20 @@ namespace CyleNor.ImportExport.Csv
       p_Writer.WriteLine(String.Empty,
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.line_start_pt"),
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.line_end_pt"),
-        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_east", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_north", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_height", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.angle_left", EResultValueType.Angle),
-        GetLocalizedHeaderItem("export.text.room_measurement.angle_right", EResultValueType.Angle),
-        GetLocalizedHeaderItem("export.text.room_measurement.d_hor", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.d_slope", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.h_diff", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.Percent),
-        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.Ratio),
-        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.UnitsPerMeter),
-        GetLocalizedHeaderItem("export.text.room_measurement.diameter", EResultValueType.Distance),
+        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_east", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_north", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_height", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.angle_left", EResultValueType.eAngle),
+        GetLocalizedHeaderItem("export.text.room_measurement.angle_right", EResultValueType.eAngle),
+        GetLocalizedHeaderItem("export.text.room_measurement.d_hor", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.d_slope", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.h_diff", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.PERCENT),
+        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.ONE_TO_N),
+        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.INCH_FEET),
+        GetLocalizedHeaderItem("export.text.room_measurement.diameter", EResultValueType.eDistance),
         CLocalization.Instance.GetLocalizedText("export.text.room_scan.id"),
-        GetLocalizedHeaderItem("export.text.room_scan.surface.area_size", EResultValueType.Area), GetLocalizedHeaderItem("export.text.room_scan.surface.slope", EResultValueType.Slope),
+        GetLocalizedHeaderItem("export.text.room_scan.surface.area_size", EResultValueType.eArea), GetLocalizedHeaderItem("export.text.room_scan.surface.slope", EResultValueType.eSlope),
         CLocalization.Instance.GetLocalizedText("export.text.room_scan.targeting"),
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.photo"),
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.tilt_sensor")
@@ -211,14 +211,14 @@ namespace CyleNor.ImportExport.Csv
     {
       p_Writer.Write(String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty); /* offset for the line values */
 
-      WriteSingleResult(p_Writer, p_DistHor, EResultValueType.Distance);
-      WriteSingleResult(p_Writer, p_DistSlop, EResultValueType.Distance);
+      WriteSingleResult(p_Writer, p_DistHor, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_DistSlop, EResultValueType.eDistance);
 
       p_Writer.Write(String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, p_ProjectionSurface.GetTypeSpecificIndex());
 
-      WriteSingleResult(p_Writer, p_ProjectionSurface.GetScanArea(), EResultValueType.Area);
+      WriteSingleResult(p_Writer, p_ProjectionSurface.GetScanArea(), EResultValueType.eArea);
 
-      WriteSingleResult(p_Writer, p_ProjectionSurface.GetScanSlope(), EResultValueType.Slope);
+      WriteSingleResult(p_Writer, p_ProjectionSurface.GetScanSlope(), EResultValueType.eSlope);
 
       p_Writer.WriteLine(String.Empty, String.Empty);
     }
@@ -231,14 +231,14 @@ namespace CyleNor.ImportExport.Csv
       p_Writer.Write(String.Empty, p_Line.StartPoint.GetShortId(), endPoint.GetShortId()); /* offset and shortid for start and end point */
 
       WriteSingleResult(p_Writer, p_Line.EndPoint.ModelPoint);
-      WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.Angle);
-      WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.Angle);
-      WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Percent);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Ratio);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.UnitsPerMeter);
+      WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.eAngle);
+      WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.eAngle);
+      WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.PERCENT);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.ONE_TO_N);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.INCH_FEET);
 
       WriteCircleDiameter(p_Writer, endPoint, p_Context);
       p_Writer.Write(String.Empty);
@@ -278,10 +278,10 @@ namespace CyleNor.ImportExport.Csv
     {
       p_Writer.Write(String.Empty);
 
-      WriteSingleResult(p_Writer, p_Grid.Dy, EResultValueType.Distance);
-      WriteSingleResult(p_Writer, p_Grid.Dx, EResultValueType.Distance);
-      WriteSingleResult(p_Writer, p_Grid.Shifty, EResultValueType.Distance);
-      WriteSingleResult(p_Writer, p_Grid.Shiftx, EResultValueType.Distance);
+      WriteSingleResult(p_Writer, p_Grid.Dy, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Dx, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Shifty, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Shiftx, EResultValueType.eDistance);
 
       p_Writer.WriteLine(String.Empty);
     }
@@ -305,21 +305,21 @@ namespace CyleNor.ImportExport.Csv
       p_Writer.WriteLine(String.Empty,
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.line_start_pt"),
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.line_end_pt"),
-        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_east", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_north", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_height", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.angle_left", EResultValueType.Angle),
-        GetLocalizedHeaderItem("export.text.room_measurement.angle_right", EResultValueType.Angle),
-        GetLocalizedHeaderItem("export.text.room_measurement.d_hor", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.d_slope", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.h_diff", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.Percent),
-        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.Ratio),
-        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.UnitsPerMeter),
-        GetLocalizedHeaderItem("export.text.room_measurement.diameter", EResultValueType.Distance),
+        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_east", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_north", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_height", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.angle_left", EResultValueType.eAngle),
+        GetLocalizedHeaderItem("export.text.room_measurement.angle_right", EResultValueType.eAngle),
+        GetLocalizedHeaderItem("export.text.room_measurement.d_hor", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.d_slope", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.h_diff", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.PERCENT),
+        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.ONE_TO_N),
+        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.INCH_FEET),
+        GetLocalizedHeaderItem("export.text.room_measurement.diameter", EResultValueType.eDistance),
         CLocalization.Instance.GetLocalizedText("export.text.room_scan.id"),
-        GetLocalizedHeaderItem("export.text.room_scan.surface.deviation_from_plane", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_scan.surface.volume", EResultValueType.Volume),
+        GetLocalizedHeaderItem("export.text.room_scan.surface.deviation_from_plane", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_scan.surface.volume", EResultValueType.eVolume),
         CLocalization.Instance.GetLocalizedText("export.text.room_scan.targeting"),
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.photo"),
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.tilt_sensor")
@@ -348,7 +348,7 @@ namespace CyleNor.ImportExport.Csv
      p_Writer.Write(String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, 
        String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty); /* offset for the line values */
 
-      WriteSingleResult(p_Writer, p_ProjectionSetOut.GetScanVolume(p_Measurements), EResultValueType.Volume);
+      WriteSingleResult(p_Writer, p_ProjectionSetOut.GetScanVolume(p_Measurements), EResultValueType.eVolume);
 
       p_Writer.WriteLine(String.Empty, String.Empty, String.Empty);
     }
@@ -394,14 +394,14 @@ namespace CyleNor.ImportExport.Csv
       p_Writer.Write(String.Empty, p_Line.StartPoint.GetShortId(), endPoint.GetShortId());
 
       WriteSingleResult(p_Writer, endPoint.ModelPoint);
-      WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.Angle);
-      WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.Angle);
-      WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Percent);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Ratio);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.UnitsPerMeter);
+      WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.eAngle);
+      WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.eAngle);
+      WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.PERCENT);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.ONE_TO_N);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.INCH_FEET);
 
       WriteCircleDiameter(p_Writer, p_Line.EndPoint, p_Context);
       p_Writer.Write(String.Empty);
@@ -418,12 +418,12 @@ namespace CyleNor.ImportExport.Csv
 
       p_Writer.Write(String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty); /* offset for the line values */
 
-      WriteSingleResult(p_Writer, p_DistHor, EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "SCANOUTLINE", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, p_DistVert, EResultValueType.Distance);
+      WriteSingleResult(p_Writer, p_DistHor, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "SCANOUTLINE", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_DistVert, EResultValueType.eDistance);
       p_Writer.Write(String.Empty, String.Empty, String.Empty, String.Empty, p_Scan.GetMeasurementNumber());
 
-      WriteSingleResult(p_Writer, results, "SCANAREA", EResultValueType.Area);
+      WriteSingleResult(p_Writer, results, "SCANAREA", EResultValueType.eArea);
 
       p_Writer.Write(String.Empty);
       p_Writer.WriteLine(String.Empty, String.Empty);
@@ -436,18 +436,18 @@ namespace CyleNor.ImportExport.Csv
       WriteHeightReferenceHeader(p_Writer);
 
       /* Fill with measurement values */
-      String formatString = GetDoubleFormatter(EResultValueType.Distance);
+      String formatString = GetDoubleFormatter(EResultValueType.eDistance);
       IFormatProvider provider = GetFormatProvider();
 
       String localizedEast = "-";
       String localizedNorth = "-";
-      String localizedHeight = CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ReferenceHeight, EResultValueType.Distance).ToString(formatString, provider);
+      String localizedHeight = CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ReferenceHeight, EResultValueType.eDistance).ToString(formatString, provider);
       if (p_ReferenceHeight.ModelPoint != null)
       {
-        localizedEast = CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.East, EResultValueType.Distance).ToString(formatString, provider);
-        localizedNorth = CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.North, EResultValueType.Distance).ToString(formatString, provider);
+        localizedEast = CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.East, EResultValueType.eDistance).ToString(formatString, provider);
+        localizedNorth = CLocalization.Instance.Units.GetLocalizedValue(p_ReferenceHeight.ModelPoint.North, EResultValueType.eDistance).ToString(formatString, provider);
       }
-      String measurementKind = GetMeasurementKindField(p_ReferenceHeight.MeasurementKind, p_ReferenceHeight.Offset, new EMeasurementKind[] { EMeasurementKind.BackSight });
+      String measurementKind = GetMeasurementKindField(p_ReferenceHeight.MeasurementKind, p_ReferenceHeight.Offset, new EMeasurementKind[0]);
       p_Writer.WriteLine(String.Empty, p_ReferenceHeight.GetShortId(), localizedEast, localizedNorth, localizedHeight, measurementKind);
     }
 
@@ -455,9 +455,9 @@ namespace CyleNor.ImportExport.Csv
     {
       p_Writer.WriteLine(String.Empty,
                  CLocalization.Instance.GetLocalizedText("export.text.height_reference.point_id"),
-                 GetLocalizedHeaderItem("export.text.height_reference.east", EResultValueType.Distance),
-                 GetLocalizedHeaderItem("export.text.height_reference.north", EResultValueType.Distance),
-                 GetLocalizedHeaderItem("export.text.height_reference.height", EResultValueType.Distance),
+                 GetLocalizedHeaderItem("export.text.height_reference.east", EResultValueType.eDistance),
+                 GetLocalizedHeaderItem("export.text.height_reference.north", EResultValueType.eDistance),
+                 GetLocalizedHeaderItem("export.text.height_reference.height", EResultValueType.eDistance),
                  CLocalization.Instance.GetLocalizedText("export.text.height_reference.offset")
        );
     }
@@ -480,20 +480,20 @@ namespace CyleNor.ImportExport.Csv
       p_Writer.WriteLine(String.Empty,
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.line_start_pt"),
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.line_end_pt"),
-        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_east", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_north", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_height", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.angle_left", EResultValueType.Angle),
-        GetLocalizedHeaderItem("export.text.room_measurement.angle_right", EResultValueType.Angle),
-        GetLocalizedHeaderItem("export.text.room_measurement.d_hor", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.d_slope", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.h_diff", EResultValueType.Distance),
-        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.Percent),
-        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.Ratio),
-        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.UnitsPerMeter),
-        GetLocalizedHeaderItem("export.text.room_measurement.diameter", EResultValueType.Distance),
+        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_east", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_north", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.end_pt_height", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.angle_left", EResultValueType.eAngle),
+        GetLocalizedHeaderItem("export.text.room_measurement.angle_right", EResultValueType.eAngle),
+        GetLocalizedHeaderItem("export.text.room_measurement.d_hor", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.d_slope", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.h_diff", EResultValueType.eDistance),
+        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.PERCENT),
+        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.ONE_TO_N),
+        GetLocalizedHeaderItem("export.text.room_measurement.slope", EUnitSlope.INCH_FEET),
+        GetLocalizedHeaderItem("export.text.room_measurement.diameter", EResultValueType.eDistance),
         CLocalization.Instance.GetLocalizedText("export.text.room_scan.id"),
-        GetLocalizedHeaderItem("export.text.room_scan.area", EResultValueType.Area),
+        GetLocalizedHeaderItem("export.text.room_scan.area", EResultValueType.eArea),
         CLocalization.Instance.GetLocalizedText("export.text.room_scan.targeting"),
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.photo"),
         CLocalization.Instance.GetLocalizedText("export.text.room_measurement.tilt_sensor")
@@ -516,7 +516,7 @@ namespace CyleNor.ImportExport.Csv
       WriteCircleDiameter(p_Writer, p_Point, p_Measurements);
       p_Writer.Write(String.Empty, String.Empty);
 
-      WriteMeasurementKind(p_Writer, p_Point.MeasurementKind, p_Point.Offset, new EMeasurementKind[] { EMeasurementKind.BackSight });
+      WriteMeasurementKind(p_Writer, p_Point.MeasurementKind, p_Point.Offset);
       WritePhoto(p_Writer, p_Point, p_SnapshotIdsAndPoints);
       WriteCompensator(p_Writer, p_Point);      
     }
@@ -535,7 +535,7 @@ namespace CyleNor.ImportExport.Csv
 
       double hDeviation, vDeviation;
       p_Item.GetDeviation(p_ProjectionSetOut.Alignment, p_Measurements, out hDeviation, out vDeviation);
-      WriteSingleResult(p_Writer, vDeviation, EResultValueType.Distance);
+      WriteSingleResult(p_Writer, vDeviation, EResultValueType.eDistance);
       
       p_Writer.Write(String.Empty);
       WriteMeasurementKind(p_Writer, p_Point.MeasurementKind, p_Point.Offset);
@@ -550,18 +550,18 @@ namespace CyleNor.ImportExport.Csv
       p_Writer.Write(String.Empty, p_Line.StartPoint.GetShortId(), p_Line.EndPoint.GetShortId()); /* offset and shortid for start and end point */
 
       WriteSingleResult(p_Writer, p_Line.EndPoint.ModelPoint);
-      WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.Angle);
-      WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.Angle);
-      WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.Distance);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Percent);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.Ratio);
-      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.UnitsPerMeter);
+      WriteSingleResult(p_Writer, results, "ANGLELEFT", EResultValueType.eAngle);
+      WriteSingleResult(p_Writer, results, "ANGLERIGHT", EResultValueType.eAngle);
+      WriteSingleResult(p_Writer, results, "DISTHOR", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "DISTSLOPE", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "DISTVERT", EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.PERCENT);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.ONE_TO_N);
+      WriteSingleResult(p_Writer, results, "SLOPE", EUnitSlope.INCH_FEET);
 
       WriteCircleDiameter(p_Writer, p_Line.EndPoint, p_Context);
       p_Writer.Write(String.Empty, String.Empty);
-      WriteMeasurementKind(p_Writer, p_Line.EndPoint.MeasurementKind, p_Line.EndPoint.Offset, new List<EMeasurementKind>{EMeasurementKind.BackSight});
+      WriteMeasurementKind(p_Writer, p_Line.EndPoint.MeasurementKind, p_Line.EndPoint.Offset);
       WritePhoto(p_Writer, p_Line.EndPoint, p_SnapshotIdsAndPoints);
       WriteCompensator(p_Writer, p_Line);
     }
@@ -583,7 +583,7 @@ namespace CyleNor.ImportExport.Csv
       }
       if (!double.IsNaN(diameter))
       {
-        WriteSingleResult(p_Writer, diameter, EResultValueType.Distance);
+        WriteSingleResult(p_Writer, diameter, EResultValueType.eDistance);
       } else
       {
         p_Writer.Write(String.Empty);

@@ -13,13 +13,14 @@ using CyleNor.ImportExport.Txt;
 using CyleNor.Core.Messaging;
 using log4net;
 using CyleNor.ImportExport.Snapshots;
+using CInternalErrorMessageTable = CyleNor.ImportExport.Common.CInternalErrorMessageTable;
 
 namespace CyleNor.ImportExport.Interface
 {
 	public class CExportInterface
 	{
 		private static readonly Object _Lock = new Object();
-		private static readonly ILog _Logger = log4net.LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.E11400_EXPORT_MODULE));
+		private static readonly ILog _Logger = log4net.LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.ImportExport));
 
 		private static bool _IsCancelled = false;
 

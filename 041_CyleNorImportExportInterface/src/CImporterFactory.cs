@@ -22,10 +22,10 @@ namespace CyleNor.ImportExport.Interface
 			CImporter result = null;
 			switch (p_FileType)
 			{
-				case EImportFileType.eFT_DXF:
+				case EImportFileType.Dxf:
 					result = new CDxfImporter(p_Logger);
 					break;
-				case EImportFileType.eFT_CSV:
+				case EImportFileType.Csv:
 					result = new CCsvImporter(p_Logger);
 					break;
 				default:
