@@ -54,6 +54,8 @@ namespace CyleNor.Sensor.CommandInterface
         case EDataIdentifier.WlanChn:
         case EDataIdentifier.WlanChannel:
         case EDataIdentifier.TiltSensitivityMode:
+        case EDataIdentifier.SysErr:
+        case EDataIdentifier.SysWarn:
           _Value = p_Token.GetIntValue();
           break;
         case EDataIdentifier.Pin:

@@ -419,6 +419,8 @@ namespace CyleNor.Sensor.HardwareInterface
     TcpEvtPort    =    3,
     UdpCmdPort    =    4,
     SetIp         =    5,
+    SysErr        =    6,
+    SysWarn       =    7,
     HTime         =    8,
     RTime         =    9,
     Text1         =   10,

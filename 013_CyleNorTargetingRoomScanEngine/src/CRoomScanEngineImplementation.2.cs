@@ -1,7 +1,5 @@
 namespace CyleNor.Targeting.RoomScanEngine {
 
-    public delegate void ScanCompletingHandler(CRoomScanEngineInterface p_Sender);
-    
     internal enum EActionIdentifiers
     {
         PositionSensor = 0,

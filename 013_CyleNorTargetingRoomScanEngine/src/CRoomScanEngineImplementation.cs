@@ -384,7 +384,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 			get 
 			{
 				// Find the plane is FindingFirstPlane or CornerScan.FindingCornerPlane.
-				return (_SkipCount > 0 || (_CornerType == ECornerType.RightCorner) || (_CornerType == ECornerType.LeftCorner)); 
+				return (_SkipCount > 0 || (_CornerType == ECornerType.Outer) || (_CornerType == ECornerType.Inner)); 
 			}
 		}
 
@@ -470,7 +470,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 		/// 
 		internal ECornerType GetCornerFromIterations()
 		{
-			ECornerType result = ECornerType.NoCorner;
+			ECornerType result = ECornerType.None;
 
 			if (_IterationPoints.Count > 0)
 			{
@@ -480,7 +480,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 				{
 					if (Math.Abs(_IterationPoints[i].DistanceFromPlane) < Math.Abs(iteration_point.DistanceFromPlane))
 					{
-						if (_IterationPoints[i].Corner != ECornerType.NoCorner) 
+						if (_IterationPoints[i].Corner != ECornerType.None) 
 						{ 
 							iteration_point = _IterationPoints[i]; 
 						}
@@ -497,7 +497,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 		/// 
 		internal ECornerType GetCornerType (CVector p_NewWallNormal, CModelPoint p_Last) 
 		{
-			ECornerType result = ECornerType.NoCorner;
+			ECornerType result = ECornerType.None;
 
 			if (TrackedPlane != null) 
 			{					
@@ -593,7 +593,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 			if (temporary_line != null)
 			{
 				CLine line = new CLine(temporary_line);
-				((CMeasurement)line).MeasurementKind = EMeasurementKind.AutomaticMeasurement;
+				((CMeasurement)line).MeasurementKind = EMeasurementKind.Automatic;
 				_MeasurementFile.AddMeasurement(line, /*p_IsActive*/false, /*p_FireEvent*/false);
 				_ScanBuilder.AddMeasurement(_MeasurementFile.FindInCurrentMemento(line));
 			}
@@ -672,7 +672,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 		{
 			_SkipCount++;
 			_IterationPoints.Clear();
-			_CornerType = ECornerType.NoCorner;
+			_CornerType = ECornerType.None;
 		}
 
 		/// Get the vector which is normal to the _LastPoint.
@@ -796,14 +796,14 @@ namespace CyleNor.Targeting.RoomScanEngine
 				// last line and point
 				point = _EndPoint;
 				CLine temp_line = new CLine(_LastValidPoint, point);
-				((CMeasurement)temp_line).MeasurementKind = EMeasurementKind.AutomaticMeasurement;
+				((CMeasurement)temp_line).MeasurementKind = EMeasurementKind.Automatic;
 				line = temp_line;
 			}
 			else 
 			{
 				point = p_IterationPoint.ToGeoPoint();
 				CLine temp_line = new CLine(_LastValidPoint, point);
-				((CMeasurement)temp_line).MeasurementKind = EMeasurementKind.AutomaticMeasurement;
+				((CMeasurement)temp_line).MeasurementKind = EMeasurementKind.Automatic;
 				line = temp_line;
 				measurement_list.Add(point);
 			}
@@ -839,7 +839,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 		internal void StoreSurfaceMeasurement(CIterationPoint p_IterationPoint)
 		{
 			CPoint point = p_IterationPoint.ToGeoPoint();
-			((CMeasurement)point).MeasurementKind = EMeasurementKind.AutomaticMeasurement;
+			((CMeasurement)point).MeasurementKind = EMeasurementKind.Automatic;
 
 			_MeasurementFile.AddMeasurement(point, /*p_IsActive*/false, /*p_FireEvent*/true);
 
@@ -916,7 +916,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 			int iter_number = _IterationPoints.Count;
 
 			// no tracked plane for a corner point neccessary
-			if (iter_number >= 1 && CornerType == ECornerType.NoCorner)
+			if (iter_number >= 1 && CornerType == ECornerType.None)
 			{
 				CVector surface_normal = _Plane.Normal;
 				CVector normal = new CVector(p_BasePoint, _IterationPoints[iter_number - 1].ModelPoint);
@@ -956,11 +956,11 @@ namespace CyleNor.Targeting.RoomScanEngine
 				{
 					CSensorDirection sensor_directions = new CSensorDirection
 						(
-							Sensor.SensorData.AxisData(EPositionAxis.PositionAxisHz).Angle,
-							Sensor.SensorData.AxisData(EPositionAxis.PositionAxisV).Angle,
-							Sensor.SensorData.AxisData(EPositionAxis.PositionAxisHz).NiAngle,
-							Sensor.SensorData.AxisData(EPositionAxis.PositionAxisV).NiAngle,
-							Sensor.SensorData.LevelMode == ELevelMode.ELevelModeInclinedCompensator ? 5 : 0
+							Sensor.SensorData.AxisData(EPositionAxis.Horizontal).Angle,
+							Sensor.SensorData.AxisData(EPositionAxis.Vertical).Angle,
+							Sensor.SensorData.AxisData(EPositionAxis.Horizontal).NiAngle,
+							Sensor.SensorData.AxisData(EPositionAxis.Vertical).NiAngle,
+							Sensor.SensorData.LevelMode == ELevelMode.Enabled ? 5 : 0
 						);
 
 					measurement_error = new CMeasurementError(900u, (uint)p_LastError, dummy_image, sensor_directions);
@@ -980,7 +980,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 			IterationPoints.Clear();
 			TemporaryAcceptedIteration = null;
 			_TrackedPlane = null;
-			CornerType = ECornerType.NoCorner;
+			CornerType = ECornerType.None;
 		}
 	}
 }

@@ -109,7 +109,7 @@ namespace CyleNor.Targeting.RoomScanEngine
             implementation.IsNotActivable = p_IsNotActivable;
             implementation.ScanBuilder = null;
             implementation.SurfaceScanBuilder = p_SurfaceScanBuilder;
-            implementation.DesiredDistance = p_SurfaceScanBuilder.Alignement.PointCloud.Dx;
+            implementation.DesiredDistance = ((CGrid)p_SurfaceScanBuilder.Alignement.PointCloud).Dx;
             implementation.PointFinder = p_PointFinder;
             implementation.SurfaceSpeedScan = p_SpeedScan;
 
@@ -121,7 +121,7 @@ namespace CyleNor.Targeting.RoomScanEngine
         /// </summary>
         public SyncObject StopScan()
         {
-            return base.Execute(new CCommandStopScan(_Implementation), EAsyncCallQueue.Urgent);
+            return base.Execute(new CCommandStopScan(_Implementation), EAsyncCallQueue.QueueHigh);
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace CyleNor.Targeting.RoomScanEngine
         /// </summary>
         public SyncObject SkipPoint()
         {
-            return base.Execute(new CCommandSkipPoint(_Implementation), EAsyncCallQueue.Urgent);
+            return base.Execute(new CCommandSkipPoint(_Implementation), EAsyncCallQueue.QueueHigh);
         }
 
         /// <summary>

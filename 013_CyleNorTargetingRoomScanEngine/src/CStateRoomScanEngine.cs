@@ -145,7 +145,7 @@ namespace CyleNor.Targeting.RoomScanEngine
             {
                 // wait for the action
                 EInterruptReason interruptReason = p_Context.WaitOnActionDone(lSyncFindPoint);
-                if (interruptReason == EInterruptReason.Nothing)
+                if (interruptReason == EInterruptReason.ActionsDone)
                 {
                     CSensorPoint point = (CSensorPoint)lSyncFindPoint.GetResult();
 
@@ -160,7 +160,7 @@ namespace CyleNor.Targeting.RoomScanEngine
             }
             catch (ExceptionCore)
             {
-                if (implementation.Sensor.SensorData.State == CyleNor.Sensor.HardwareInterface.ESensorState.ConnectionLost)
+                if (implementation.Sensor.SensorData.State == CyleNor.Sensor.HardwareInterface.ESensorState.Disconnected)
                 {
                     Exception innerException = new ExceptionDeviceConnectionLost("CyleNor.Targeting.RoomScanEngine", 10903);
                     throw new ExceptionCleanupStop("CyleNor.Targeting.RoomScanEngine", 10903, innerException);
@@ -220,7 +220,7 @@ namespace CyleNor.Targeting.RoomScanEngine
                 // wait for the action
                 EInterruptReason interruptReason = p_Context.WaitOnActionDone(waitArray);
 
-                if (interruptReason == EInterruptReason.Nothing)
+                if (interruptReason == EInterruptReason.ActionsDone)
                 {
                     actionStop.Done();
                     actionMeasure.Done();
@@ -433,7 +433,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 
             // wait for the action
             EInterruptReason lInterruptReason = p_Context.WaitOnActionDone(lSyncMove);
-            if (lInterruptReason == EInterruptReason.Nothing)
+            if (lInterruptReason == EInterruptReason.ActionsDone)
             {
                 lActionPositionSensor.Done();
                 p_Context.ChangeState(CStateStoppingScan.Instance);
@@ -467,7 +467,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 
             // wait for the action
             EInterruptReason lInterruptReason = p_Context.WaitOnActionDone(lSyncMeasure);
-            if (lInterruptReason == EInterruptReason.Nothing)
+            if (lInterruptReason == EInterruptReason.ActionsDone)
             {
                 lActionMeasurePolar.Done();
                 p_Context.ChangeState(CStateStoppingScan.Instance);
@@ -509,7 +509,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 
             // wait for the action
             EInterruptReason lInterruptReason = p_Context.WaitOnActionDone(lWaitArray);
-            if (lInterruptReason == EInterruptReason.Nothing)
+            if (lInterruptReason == EInterruptReason.ActionsDone)
             {
                 lActionFindPoint.Done();
                 lActionStopFindPoint.Done();
@@ -554,7 +554,7 @@ namespace CyleNor.Targeting.RoomScanEngine
             EInterruptReason lInterruptReason = p_Context.WaitOnActionDone(lSyncMeasure);
             try
             {
-                if (lInterruptReason == EInterruptReason.Nothing)
+                if (lInterruptReason == EInterruptReason.ActionsDone)
                 {
                     CResponse lExternalResponse = (CResponse)lSyncMeasure.Result;
                     lActionMeasurePolar.Done();

@@ -98,7 +98,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 				CVector l_ComponentDeviatedFromWall = CVector.CrossProduct(l_Context.Plane.Normal,l_VectorOfLastMovement);
 				//Check if we come closer to the previous measured corner
 				ECornerType l_CornerType = l_Context.GetCornerType(l_ComponentDeviatedFromWall, l_LastAcceptedPointInModelSpace);
-				if(l_CornerType==ECornerType.Unknown)
+				if(l_CornerType==ECornerType.None)
 				{
 					l_Context.TemporaryAcceptedIteration = l_Context.IterationPoints[l_SizeIterationPoints-1];
 					l_Recovery = (l_Context.TargetedDistance <= 0.005);
@@ -110,7 +110,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 					l_RecomputeTarget = true;
 				}
 			}
-			else if((Math.Abs(l_DistanceToPlane)<=l_TargetPrecisionInM)||(l_Context.CornerType==ECornerType.LeftOutside&&l_SizeIterationPoints>3)||(l_Context.CornerType==ECornerType.RightOutside&&l_SizeIterationPoints>3))
+			else if((Math.Abs(l_DistanceToPlane)<=l_TargetPrecisionInM)||(l_Context.CornerType==ECornerType.InnerShadow&&l_SizeIterationPoints>3)||(l_Context.CornerType==ECornerType.OuterShadow&&l_SizeIterationPoints>3))
 			{
 				l_RecomputeTarget = true;
 			}
@@ -139,7 +139,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 				{
 					p_Context.ChangeState(CStateSERecordingError.Instance,
 						p_Context.GetAction(2),
-						0
+						new object[] { 0 }
 						);
 				}
 				else
@@ -155,7 +155,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 				{
 					p_Context.ChangeState(CStateSERecordingError.Instance,
 						p_Context.GetAction(2),
-						0
+						new object[] { 0 }
 						);
 				}
 				else

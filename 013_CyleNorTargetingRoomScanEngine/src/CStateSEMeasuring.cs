@@ -68,10 +68,10 @@ namespace CyleNor.Targeting.RoomScanEngine
 			CRoomScanEngineImplementation l_Context = (CRoomScanEngineImplementation)p_Context;
 
 			Action l_Action = p_Context.GetAction(1);
-			SyncObj l_ServerSyncObj = l_Action.GetServerSyncObj();
+			SyncObject l_ServerSyncObj = l_Action.GetServerSyncObj();
 			EInterruptReason l_Reason = p_Context.WaitOnActionDone(l_ServerSyncObj);
 
-			if (l_Reason == EInterruptReason.None)
+			if (l_Reason == EInterruptReason.ActionsDone)
 			{
 				CResponse l_Response = (CResponse)l_ServerSyncObj.Result;
 				l_Action.Done();
@@ -90,7 +90,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 				{
 					p_Context.ChangeState(CStateSERecordingError.Instance,
 						p_Context.GetAction(2),
-						l_Response.ErrorCode
+						new object[] { l_Response.ErrorCode }
 						);
 				}
 			} //wait action done

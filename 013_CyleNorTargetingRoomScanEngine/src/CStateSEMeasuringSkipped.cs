@@ -59,10 +59,10 @@ namespace CyleNor.Targeting.RoomScanEngine
 				(CRoomScanEngineImplementation)p_Context;
 
 			Action l_Action = p_Context.GetAction(1);
-			SyncObj l_ServerSyncObj = l_Action.GetServerSyncObj();
+			SyncObject l_ServerSyncObj = l_Action.GetServerSyncObj();
 			EInterruptReason l_Reason = p_Context.WaitOnActionDone(l_ServerSyncObj);
 
-			if (l_Reason == EInterruptReason.None)
+			if (l_Reason == EInterruptReason.ActionsDone)
 			{
 				l_Action.Done();
 				l_Context.SignalPointSkipped();

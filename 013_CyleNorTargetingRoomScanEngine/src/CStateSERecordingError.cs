@@ -74,12 +74,12 @@ namespace CyleNor.Targeting.RoomScanEngine
 			int l_ErrorCode = (int)p_Parameters[0];
 
 			Action l_Action = l_Context.GetAction(2);
-			SyncObj l_ServerSyncObj = l_Action.GetServerSyncObj();
+			SyncObject l_ServerSyncObj = l_Action.GetServerSyncObj();
 
 			try
 			{
 				EInterruptReason ir = l_Context.WaitOnActionDone(l_ServerSyncObj);
-				if ( ir == EInterruptReason.None )
+				if ( ir == EInterruptReason.ActionsDone )
 				{
 					CResponse l_Response = (CResponse)l_ServerSyncObj.Result;
 
@@ -92,11 +92,11 @@ namespace CyleNor.Targeting.RoomScanEngine
 						using (Bitmap l_Image = CConfiguration.Instance.Platform.JpgDecode(l_SnapImage.Data, l_SnapImage.Data.Length))
 						{
 							CSensorDirection l_SensorDirection = new CSensorDirection(
-								l_Context.Sensor.SensorData.AxisData(EPositionAxis.HzAxis).Angle,
-								l_Context.Sensor.SensorData.AxisData(EPositionAxis.VAxis).Angle,
-								l_Context.Sensor.SensorData.AxisData(EPositionAxis.HzAxis).NiAngle,
-								l_Context.Sensor.SensorData.AxisData(EPositionAxis.VAxis).NiAngle,
-								l_Context.Sensor.SensorData.LevelMode == ELevelMode.DifferentialLevel?5:0);
+								l_Context.Sensor.SensorData.AxisData(EPositionAxis.Horizontal).Angle,
+								l_Context.Sensor.SensorData.AxisData(EPositionAxis.Vertical).Angle,
+								l_Context.Sensor.SensorData.AxisData(EPositionAxis.Horizontal).NiAngle,
+								l_Context.Sensor.SensorData.AxisData(EPositionAxis.Vertical).NiAngle,
+								l_Context.Sensor.SensorData.LevelMode == ELevelMode.Enabled?5:0);
 
 							l_MeasurmentError = new CMeasurementError(
 								900,

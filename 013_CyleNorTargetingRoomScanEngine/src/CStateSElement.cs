@@ -94,7 +94,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 			{
 				var newIterationPoint = rsContext.TemporaryAcceptedIteration;
 				CPoint modelPoint = null;
-				if (rsContext.CornerType == ECornerType.CLUTTERED_WITHOUT_REFLECTION)
+				if (rsContext.CornerType == ECornerType.OuterShadow)
 				{
 					var e0 = 0.005;//minimun
 					if (newIterationPoint.SensorPoint != null)
@@ -117,11 +117,11 @@ namespace CyleNor.Targeting.RoomScanEngine
 					modelPoint = newIterationPoint.ToGeoPoint();
 				}
 				//Indicate that this is an automatic scan
-				modelPoint.IsAutomaticMeasurement = true;
+				modelPoint.MeasurementKind = EMeasurementKind.Automatic;
 
 				var modelLine = new CLine(rsContext.LastValidPoint, modelPoint);
 				//Indicate that this is an automatic scan
-				modelLine.IsAutomaticMeasurement = true;
+				modelLine.MeasurementKind = EMeasurementKind.Automatic;
 
 				var modelMeasurements = new System.Collections.Generic.List<CMeasurement>();
 				modelMeasurements.Add(modelPoint);
@@ -137,10 +137,10 @@ namespace CyleNor.Targeting.RoomScanEngine
 				rsContext.PointCounter++;
 				rsContext.LastValidPoint = modelPoint;
 				rsContext.AngleCompleted = angle;
-				if (rsContext.CornerType == ECornerType.CORNER || rsContext.CornerType == ECornerType.CLUTTERED_WITHOUT_REFLECTION)
+				if (rsContext.CornerType == ECornerType.Outer || rsContext.CornerType == ECornerType.OuterShadow)
 				{
 					rsContext.PrepareContext(RECOVERY_SAMPLE_DISTANCE, false, 0);
-					p_Context.ChangeState(CStateSLMoving.Instance, p_Context.GetAction(SubAction.MOVING));
+					p_Context.ChangeState(CStateSLMoving.Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
 				}
 				else
 				{

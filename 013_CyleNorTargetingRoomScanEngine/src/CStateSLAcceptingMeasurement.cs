@@ -47,11 +47,11 @@ namespace CyleNor.Targeting.RoomScanEngine
 				var modelPoint = newIterationPoint.ToGeoPoint();
 				rsContext.SecondLastValidPoint = rsContext.LastValidPoint;
 				//Indicate that this is an automatic scan
-				modelPoint.IsAutomaticMeasurement = true;
+				modelPoint.MeasurementKind = EMeasurementKind.Automatic;
 
 				var modelLine = new CLine(rsContext.LastValidPoint, modelPoint);
 				//Indicate that this is an automatic scan
-				modelLine.IsAutomaticMeasurement = true;
+				modelLine.MeasurementKind = EMeasurementKind.Automatic;
 
 				var modelMeasurements = new System.Collections.Generic.List<CMeasurement>();
 				modelMeasurements.Add(modelPoint);

@@ -79,7 +79,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 			}
 
 			//In all cases head to the moving sub-state
-			p_Context.ChangeState(CStateSLMoving.Instance, p_Context.GetAction(SubAction.MOVING));
+			p_Context.ChangeState(CStateSLMoving.Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
 		}
 	}
 }

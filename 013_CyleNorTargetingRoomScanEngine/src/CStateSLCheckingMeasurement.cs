@@ -54,7 +54,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 			}
 			else if (iterationIndex > rsContext.MaxIterations * 2) // There is no valid point
 			{
-				p_Context.ChangeState(CStateSLRecordingError.Instance, p_Context.GetAction(SubAction.RECORDING_ERROR), 0); // Point failure distance deviation
+				p_Context.ChangeState(CStateSLRecordingError.Instance, p_Context.GetAction((uint)EActionIdentifiers.ImageSnap), new object[] { 0 }); // Point failure distance deviation
 			}
 			else
 			{

@@ -38,12 +38,12 @@ namespace CyleNor.Targeting.RoomScanEngine
 		public override void Do(CyleNor.Core.AsyncSubsystem.StateMachineContext p_Context, object[] p_Parameters)
 		{
 			var rsContext = (CRoomScanEngineImplementation)p_Context;
-			var currentAction = p_Context.GetAction(SubAction.MEASURING);
+			var currentAction = p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar);
 			var currentSyncObj = currentAction.GetServerSyncObj();
 
 			var interruptReason = p_Context.WaitOnActionDone(currentSyncObj);
 
-			if (interruptReason == EInterruptReason.None)
+			if (interruptReason == EInterruptReason.ActionsDone)
 			{
 				var response = (CResponse)currentSyncObj.Result;
 				currentAction.Done();
@@ -56,7 +56,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 				}
 				else
 				{
-					p_Context.ChangeState(CStateSLRecordingError.Instance, p_Context.GetAction(SubAction.RECORDING_ERROR), response.ErrorCode);
+					p_Context.ChangeState(CStateSLRecordingError.Instance, p_Context.GetAction((uint)EActionIdentifiers.ImageSnap), new object[] { response.ErrorCode });
 				}
 			}
 		}

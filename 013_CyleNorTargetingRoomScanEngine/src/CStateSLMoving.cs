@@ -36,23 +36,23 @@ namespace CyleNor.Targeting.RoomScanEngine
 		{
 			var rsContext = (CRoomScanEngineImplementation)p_Context;
 
-			var currentAction = p_Context.GetAction(SubAction.MOVING);
+			var currentAction = p_Context.GetAction((uint)EActionIdentifiers.PositionSensor);
 			var currentSyncObj = currentAction.GetServerSyncObj();
 
 			var interruptReason = p_Context.WaitOnActionDone(currentSyncObj);
 
-			if (interruptReason == EInterruptReason.None)
+			if (interruptReason == EInterruptReason.ActionsDone)
 			{
 				var response = (CResponse)currentSyncObj.Result;
 				currentAction.Done();
 
 				if (!response.IsError)
 				{
-					p_Context.ChangeState(CStateSLMeasuring.Instance, p_Context.GetAction(SubAction.MEASURING));
+					p_Context.ChangeState(CStateSLMeasuring.Instance, p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar));
 				}
 				else
 				{
-					p_Context.ChangeState(CStateSLRecordingError.Instance, p_Context.GetAction(SubAction.RECORDING_ERROR), response.ErrorCode);
+					p_Context.ChangeState(CStateSLRecordingError.Instance, p_Context.GetAction((uint)EActionIdentifiers.ImageSnap), new object[] { response.ErrorCode });
 				}
 			}
 		}

@@ -35,11 +35,11 @@ namespace CyleNor.Targeting.RoomScanEngine
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			var rsContext = (CRoomScanEngineImplementation)p_Context;
-			var currentAction = p_Context.GetAction(SubAction.MOVING);
+			var currentAction = p_Context.GetAction((uint)EActionIdentifiers.PositionSensor);
 			var syncObj = currentAction.GetServerSyncObj();
 			var interruptReason = p_Context.WaitOnActionDone(syncObj);
 
-			if (interruptReason == EInterruptReason.None)
+			if (interruptReason == EInterruptReason.ActionsDone)
 			{
 				currentAction.Done();
 
@@ -53,7 +53,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 				rsContext.PrepareContext(rsContext.DesiredDistance * skipCount, false, skipCount);
 
 				//cand change to moving state because we are no longer waiting for input
-				p_Context.ChangeState(CStateSLMoving.Instance, p_Context.GetAction(SubAction.MOVING));
+				p_Context.ChangeState(CStateSLMoving.Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
 			}
 		}
 	}

@@ -38,12 +38,12 @@ namespace CyleNor.Targeting.RoomScanEngine
 
 			int errorCode = (int)p_Parameters[0];
 
-			var currentAction = p_Context.GetAction(SubAction.RECORDING_ERROR);
+			var currentAction = p_Context.GetAction((uint)EActionIdentifiers.ImageSnap);
 
 			var currentSyncObj = currentAction.GetServerSyncObj();
 
 			var interruptReason = p_Context.WaitOnActionDone(currentSyncObj);
-			if (interruptReason == EInterruptReason.None)
+			if (interruptReason == EInterruptReason.ActionsDone)
 			{
 				var response = (CResponse)currentSyncObj.Result;
 				currentAction.Done();

@@ -74,20 +74,20 @@ namespace CyleNor.Targeting.RoomScanEngine
 			else
 			{
 				rsContext.CornerType = rsContext.IterationPoints[iterationIndex - 1].Corner;
-				accepted = (rsContext.CornerType == ECornerType.DIRECT) && (Math.Abs(distance2TrackPlaneError) <= maxDeviation) && (Math.Abs(distance2PointError) <= maxDeviation);
+				accepted = (rsContext.CornerType == ECornerType.None) && (Math.Abs(distance2TrackPlaneError) <= maxDeviation) && (Math.Abs(distance2PointError) <= maxDeviation);
 			}
 
 			if (accepted)
 			{
 				p_Context.ChangeState(CStateTPAcceptingMeasurement.Instance);
 			}
-			else if (rsContext.CornerType != ECornerType.DIRECT)
+			else if (rsContext.CornerType != ECornerType.None)
 			{
 				p_Context.ChangeState(CStateSEPreparingMeasurement.Instance);
 			}
 			else if (iterationIndex > rsContext.MaxIterations)
 			{
-				p_Context.ChangeState(CStateTPRecordingError.Instance, p_Context.GetAction(SubAction.RECORDING_ERROR), 0); // Point failure distance deviation
+				p_Context.ChangeState(CStateTPRecordingError.Instance, p_Context.GetAction((uint)EActionIdentifiers.ImageSnap), new object[] { 0 }); // Point failure distance deviation
 			}
 			else
 			{

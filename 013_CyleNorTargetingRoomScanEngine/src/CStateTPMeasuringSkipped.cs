@@ -37,11 +37,11 @@ namespace CyleNor.Targeting.RoomScanEngine
 		{
 			var rsContext = (CRoomScanEngineImplementation)p_Context;
 
-			var currentAction = p_Context.GetAction(SubAction.MEASURING);
+			var currentAction = p_Context.GetAction((uint)EActionIdentifiers.MeasurePolar);
 			var syncObj = currentAction.GetServerSyncObj();
 			var interruptReason = p_Context.WaitOnActionDone(syncObj);
 
-			if (interruptReason == EInterruptReason.None)
+			if (interruptReason == EInterruptReason.ActionsDone)
 			{
 				currentAction.Done();
 
@@ -55,7 +55,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 				rsContext.PrepareContext(rsContext.DesiredDistance * skipCount, true, skipCount);
 
 				//cand change to moving state because we are no longer waiting for input
-				p_Context.ChangeState(CStateSLMoving.Instance, p_Context.GetAction(SubAction.MOVING));
+				p_Context.ChangeState(CStateSLMoving.Instance, p_Context.GetAction((uint)EActionIdentifiers.PositionSensor));
 			}
 		}
 	}

@@ -64,16 +64,16 @@ namespace CyleNor.Targeting.RoomScanEngine {
                 mySuper.CornerType = lastIterationPoint.Corner;
                 accepted = lastIterationPoint.IsValidDirection  &&  // direction of projecting the plane was valid
                            (System.Math.Abs(distanceError) <= maximumDeviation  ||  // distance error is within range
-                            mySuper.CornerType != ECornerType.ECT_NO_CORNER  ||  // corner
+                            mySuper.CornerType != ECornerType.None  ||  // corner
                             count > 2                                        ||  // after more than two iterations anyway
                             mySuper.SkipCount > 0);							     // or there was a skip
         
                 if (accepted)
                 {
-                    if(mySuper.CornerType != ECornerType.ECT_NO_CORNER)
+                    if(mySuper.CornerType != ECornerType.None)
                     {
                         mySuper.ClearTrackedPlane();
-                        mySuper.CornerType = ECornerType.ECT_NO_CORNER;
+                        mySuper.CornerType = ECornerType.None;
                     }
                     else
                     {
@@ -96,7 +96,7 @@ namespace CyleNor.Targeting.RoomScanEngine {
                 {
                     p_Context.ChangeState(CStateTRRecordingError.Instance, 
                                           p_Context.GetAction((uint)EActionIdentifiers.ImageSnap),  
-                                          (int)0);
+                                          new object[] { (int)0 });
                 }
             }
             else

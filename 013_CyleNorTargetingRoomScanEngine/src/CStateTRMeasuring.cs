@@ -42,7 +42,7 @@ namespace CyleNor.Targeting.RoomScanEngine {
             SyncObject actionSyncObj = action.GetServerSyncObj();
             EInterruptReason interruptReason = p_Context.WaitOnActionDone(actionSyncObj);
 
-            if (interruptReason == EInterruptReason.ER_SIGNAL_RAISED)
+            if (interruptReason == EInterruptReason.ActionsDone)
             {
                 CResponse resp = (CResponse) actionSyncObj.Result;
                 action.Done();
@@ -60,7 +60,7 @@ namespace CyleNor.Targeting.RoomScanEngine {
 			    {		
                     p_Context.ChangeState(CStateTRRecordingError.Instance, 
                                           p_Context.GetAction((uint)EActionIdentifiers.ImageSnap),  
-                                          resp.ErrorCode);			
+                                          new object[] { resp.ErrorCode });			
 			    }
 		    }
 	    }

@@ -39,7 +39,7 @@ namespace CyleNor.Targeting.RoomScanEngine {
             SyncObject actionSyncObj = action.GetServerSyncObj();
             EInterruptReason interruptReason = p_Context.WaitOnActionDone(actionSyncObj);
 
-            if (interruptReason == EInterruptReason.ER_SIGNAL_RAISED)
+            if (interruptReason == EInterruptReason.ActionsDone)
             {
                 action.Done();
                 mySuper.SignalPointSkipped();

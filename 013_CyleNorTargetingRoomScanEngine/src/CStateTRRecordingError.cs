@@ -42,7 +42,7 @@ namespace CyleNor.Targeting.RoomScanEngine {
             SyncObject actionSyncObj = action.GetServerSyncObj();
             EInterruptReason interruptReason = ((StateMachineContext)mySuper).WaitOnActionDone(actionSyncObj);
 
-            if (interruptReason == EInterruptReason.ER_SIGNAL_RAISED)
+            if (interruptReason == EInterruptReason.ActionsDone)
             {
                 action.Done();
                 mySuper.PrepareForSkip();

@@ -43,7 +43,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 
             context.TargetedDistance = 0.01;
             context.ClearTrackedPlane();
-            context.CornerType = ECornerType.Undefined;
+            context.CornerType = ECornerType.None;
             context.IterationPoints.Clear();
 
             if (scanFinished)
@@ -129,10 +129,10 @@ namespace CyleNor.Targeting.RoomScanEngine
             int errorCode = (int)p_Parameters[0];
             Action moveAction = context.GetAction(2);
 
-            SyncObj move = moveAction.GetServerSyncObj();
+            SyncObject move = moveAction.GetServerSyncObj();
             EInterruptReason move_status = p_Context.WaitOnActionDone(move);
 
-            if (move_status == EInterruptReason.S_None)
+            if (move_status == EInterruptReason.ActionsDone)
             {
                 CResponse move_resp = (CResponse)move.Result;
                 moveAction.Done();
@@ -257,10 +257,10 @@ namespace CyleNor.Targeting.RoomScanEngine
             
             Action moveAction = p_Context.GetAction(0);
             
-            SyncObj move = moveAction.GetServerSyncObj();
+            SyncObject move = moveAction.GetServerSyncObj();
             EInterruptReason move_status = p_Context.WaitOnActionDone(move);
 
-            if (move_status == EInterruptReason.S_None)
+            if (move_status == EInterruptReason.ActionsDone)
             {
                 CResponse move_resp = (CResponse)move.Result;
                 moveAction.Done();
@@ -270,7 +270,7 @@ namespace CyleNor.Targeting.RoomScanEngine
                     p_Context.ChangeState(CStateSPMeasuring.Instance, p_Context.GetAction(1));
                 }
 
-                else p_Context.ChangeState(CStateSPRecordingError.Instance, p_Context.GetAction(2), move_resp.ErrorCode);
+                else p_Context.ChangeState(CStateSPRecordingError.Instance, p_Context.GetAction(2), new object[] { move_resp.ErrorCode });
             }
         }
 
@@ -311,10 +311,10 @@ namespace CyleNor.Targeting.RoomScanEngine
             CRoomScanEngineImplementation context = (CRoomScanEngineImplementation)p_Context;
             Action measureAction = p_Context.GetAction(1);
 
-            SyncObj measure = measureAction.GetServerSyncObj();
+            SyncObject measure = measureAction.GetServerSyncObj();
             EInterruptReason measure_status = p_Context.WaitOnActionDone(measure);
 
-            if (measure_status == EInterruptReason.S_None)
+            if (measure_status == EInterruptReason.ActionsDone)
             {
                 CResponse measure_resp = (CResponse)measure.Result;
                 measureAction.Done();
@@ -326,7 +326,7 @@ namespace CyleNor.Targeting.RoomScanEngine
                     p_Context.ChangeState(CStateSPCheckingMeasurement.Instance);
                 }
 
-                else p_Context.ChangeState(CStateSPRecordingError.Instance, p_Context.GetAction(2), measure_resp.ErrorCode);
+                else p_Context.ChangeState(CStateSPRecordingError.Instance, p_Context.GetAction(2), new object[] { measure_resp.ErrorCode });
             }
         }
 
@@ -419,7 +419,7 @@ namespace CyleNor.Targeting.RoomScanEngine
                 context.CornerType = context.GetCornerType(orto, tempAccepted);
 
                 // accept point?
-                if (context.CornerType == ECornerType.Undefined && Math.Abs(deviationPlane) <= tolerance && Math.Abs(deviation) <= tolerance)
+                if (context.CornerType == ECornerType.None && Math.Abs(deviationPlane) <= tolerance && Math.Abs(deviation) <= tolerance)
                 {
                     context.TemporaryAcceptedIteration = context.IterationPoints[iterations - 1];
                     pointAccepted = true;
@@ -439,7 +439,7 @@ namespace CyleNor.Targeting.RoomScanEngine
                     p_Context.ChangeState(CStateSPCalculatingTarget.Instance);
                 }
             }
-            else if (context.CornerType != ECornerType.Undefined)
+            else if (context.CornerType != ECornerType.None)
                 p_Context.ChangeState(CStateSEPreparingMeasurement.Instance);
             else
             {
@@ -481,10 +481,10 @@ namespace CyleNor.Targeting.RoomScanEngine
             CRoomScanEngineImplementation context = (CRoomScanEngineImplementation)p_Context;
 
             Action measureAction = p_Context.GetAction(0);
-            SyncObj measure = measureAction.GetServerSyncObj();
+            SyncObject measure = measureAction.GetServerSyncObj();
             EInterruptReason measure_status = p_Context.WaitOnActionDone(measure);
 
-            if (measure_status == EInterruptReason.S_None)
+            if (measure_status == EInterruptReason.ActionsDone)
             {
                 measureAction.Done();
 
@@ -519,10 +519,10 @@ namespace CyleNor.Targeting.RoomScanEngine
             CRoomScanEngineImplementation context = (CRoomScanEngineImplementation)p_Context;
 
             Action measureAction = p_Context.GetAction(1);
-            SyncObj measure = measureAction.GetServerSyncObj();
+            SyncObject measure = measureAction.GetServerSyncObj();
             EInterruptReason measure_status = p_Context.WaitOnActionDone(measure);
 
-            if (measure_status == EInterruptReason.S_None)
+            if (measure_status == EInterruptReason.ActionsDone)
             {
                 measureAction.Done();
 

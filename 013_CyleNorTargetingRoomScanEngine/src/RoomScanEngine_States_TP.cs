@@ -123,11 +123,11 @@ namespace CyleNor.Targeting.RoomScanEngine
             // get parameters
             int errorCode = (int)p_Parameters[0];
             Action moveAction = context.GetAction(2);
-            SyncObj move = moveAction.GetServerSyncObj();
+            SyncObject move = moveAction.GetServerSyncObj();
 
             try
             {
-                if (p_Context.WaitOnActionDone(move) == EInterruptReason.S_None)
+                if (p_Context.WaitOnActionDone(move) == EInterruptReason.ActionsDone)
                 {
                     CResponse move_resp = (CResponse)move.Result;
                     moveAction.Done();
@@ -250,10 +250,10 @@ namespace CyleNor.Targeting.RoomScanEngine
             
             Action moveAction = p_Context.GetAction(0);
             
-            SyncObj move = moveAction.GetServerSyncObj();
+            SyncObject move = moveAction.GetServerSyncObj();
             EInterruptReason move_status = p_Context.WaitOnActionDone(move);
 
-            if (move_status == EInterruptReason.S_None)
+            if (move_status == EInterruptReason.ActionsDone)
             {
                 CResponse move_resp = (CResponse)move.Result;
                 moveAction.Done();
@@ -263,7 +263,7 @@ namespace CyleNor.Targeting.RoomScanEngine
                     p_Context.ChangeState(CStateTPMeasuring.Instance, p_Context.GetAction(1));
                 }
 
-                else p_Context.ChangeState(CStateTPRecordingError.Instance, p_Context.GetAction(2), move_resp.ErrorCode);
+                else p_Context.ChangeState(CStateTPRecordingError.Instance, p_Context.GetAction(2), new object[] { move_resp.ErrorCode });
             }
         }
 
@@ -305,10 +305,10 @@ namespace CyleNor.Targeting.RoomScanEngine
             CRoomScanEngineImplementation context = (CRoomScanEngineImplementation)p_Context;
 
             Action measureAction = p_Context.GetAction(0);
-            SyncObj measure = measureAction.GetServerSyncObj();
+            SyncObject measure = measureAction.GetServerSyncObj();
             EInterruptReason measure_status = p_Context.WaitOnActionDone(measure);
 
-            if (measure_status == EInterruptReason.S_None)
+            if (measure_status == EInterruptReason.ActionsDone)
             {
                 measureAction.Done();
 

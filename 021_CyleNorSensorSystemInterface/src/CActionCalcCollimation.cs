@@ -1,5 +1,6 @@
 using System;
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 using CyleNor.Core.Communication;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Sensor.CommandInterface;

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 using CyleNor.Core.Communication;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.ExceptionManagement;
@@ -72,7 +73,7 @@ namespace CyleNor.Sensor.SystemInterface
         {
             // - cast to Sensor-specific communication interface
             CSensorImplementation commIfc = (CSensorImplementation)_Context;
-            string ipAddress = (this.NetworkAccess == ENetworkAccess.ViaEtherport) ? CConfiguration.Instance.SystemSettings.IPAddrEther : CConfiguration.Instance.SystemSettings.IPAddrRNDIS;
+            string ipAddress = (this.NetworkAccess == ENetworkAccess.Wlan) ? CConfiguration.Instance.SystemSettings.IPAddrEther : CConfiguration.Instance.SystemSettings.IPAddrRNDIS;
             int tcpEventPort = CConfiguration.Instance.SystemSettings.TcpEvtPort;
             commIfc.Logger.Info(String.Format("connecting {0} to {1} port {2} ...", commIfc.EventChannel, ipAddress, tcpEventPort));
             // - we want to obtain feed-back from the connection establishment attempt ...

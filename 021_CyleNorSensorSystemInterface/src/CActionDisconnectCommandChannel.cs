@@ -1,5 +1,6 @@
 using System;
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 using CyleNor.Core.Communication;
 using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;

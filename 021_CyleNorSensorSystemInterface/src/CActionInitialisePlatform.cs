@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Sensor.CommandInterface;
@@ -76,7 +77,7 @@ namespace CyleNor.Sensor.SystemInterface
             CSensorInterface sensorIFC = (CSensorInterface)implIfc.GetInterface();
             SyncObject resultSyncObj = new SyncObject(true);
 
-            if (_NetworkAccess == ENetworkAccess.ViaRndisDevice)
+            if (_NetworkAccess == ENetworkAccess.Usb)
             {
                 bool detectionResult = true;
 

@@ -36,7 +36,7 @@ namespace CyleNor.Sensor.SystemInterface
 		protected CActionPosition(uint p_ActionID, StateMachineContext p_Context)
 			: base(p_ActionID, p_Context)
 		{
-			_AngleType = EPositionAngle.Hz;
+			_AngleType = EPositionAngle.Corrected;
 		}
 	}
 }

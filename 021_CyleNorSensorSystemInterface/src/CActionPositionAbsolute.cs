@@ -48,11 +48,11 @@ namespace CyleNor.Sensor.SystemInterface
 			CSensorImplementation cSensorImplementation = (CSensorImplementation)_Context;
 			try
 			{
-				if (base.Axis == EPositionAxis.Hz)
+				if (base.Axis == EPositionAxis.Horizontal)
 				{
 					return cSensorImplementation.CommandInterpreter.PositionAbsolute(base.Axis, _HzAngle, base.AngleType);
 				}
-				if (base.Axis == EPositionAxis.V)
+				if (base.Axis == EPositionAxis.Vertical)
 				{
 					return cSensorImplementation.CommandInterpreter.PositionAbsolute(base.Axis, _VAngle, base.AngleType);
 				}

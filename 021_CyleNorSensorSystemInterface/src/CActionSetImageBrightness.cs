@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 using CyleNor.Core.Communication;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.ExceptionManagement;

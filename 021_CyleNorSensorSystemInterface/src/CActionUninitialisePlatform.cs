@@ -1,5 +1,6 @@
 using System;
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Sensor.CommandInterface;
@@ -50,7 +51,7 @@ namespace CyleNor.Sensor.SystemInterface
 
             SyncObject resultSyncObj = new SyncObject(true);
 
-            if (sensorIFC.SensorData.NetworkAccess == ENetworkAccess.ViaRndisDevice)
+            if (sensorIFC.SensorData.NetworkAccess == ENetworkAccess.Usb)
             {
                 resultSyncObj.Result = CConfiguration.Instance.Platform.DisableUsbNet();
             }

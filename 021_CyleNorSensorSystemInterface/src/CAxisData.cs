@@ -82,7 +82,7 @@ namespace CyleNor.Sensor.SystemInterface
 			_NiAngle		= _Angle;
 			_Direction		= p_Direction;
 			_Velocity		= p_Velocity;
-			_State			= EAxisState.NotExecuted;
+			_State			= EAxisState.Stopped;
 		}
 
 	}

@@ -19,7 +19,7 @@ namespace CyleNor.Sensor.SystemInterface
 			// get SyncObjects to unlock all other threads
 			CSensorStateMachineEngine _StatMach = (CSensorStateMachineEngine) _Impl.GetStateMachineEngine();
 			_StatMach.AddLevelChangedSyncObjToSignal(ref _SyncObjArray);
-			_StatMach.AddStopSyncObjsToSignal(EPositionAxis.HV, ref _SyncObjArray);
+			_StatMach.AddStopSyncObjsToSignal(EPositionAxis.Both, ref _SyncObjArray);
 
 			throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10403);
 		}

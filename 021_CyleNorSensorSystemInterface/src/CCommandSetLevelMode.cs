@@ -49,14 +49,14 @@ namespace CyleNor.Sensor.SystemInterface
             CSensorImplementation sensorSubsystem = (CSensorImplementation)_Context;
             CStateSensor stateSensor = (CStateSensor)p_CurrentState;
 
-            if (this._LevelMode == ELevelMode.Compensation1)
+            if (this._LevelMode == ELevelMode.Calibrate)
             {
                 sensorSubsystem.RetainCalibrationSyncObj(this);
             }
             else if (
-                this._LevelMode == ELevelMode.CompensationSensor1 ||
-                this._LevelMode == ELevelMode.CompensationSensor2 ||
-                this._LevelMode == ELevelMode.Off
+                this._LevelMode == ELevelMode.Enabled ||
+                this._LevelMode == ELevelMode.Immediate ||
+                this._LevelMode == ELevelMode.Disabled
                 )
             {
                 sensorSubsystem.RetainLevelChangedSyncObj(this);

@@ -77,7 +77,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 		public override EPackages GetPackageId()
 		{
-			return EPackages.SensorSystemInterface;
+			return EPackages.SystemInterface;
 		}
 
 		public override string GetUnitId()

@@ -105,7 +105,7 @@ namespace CyleNor.Sensor.SystemInterface
 			
 		public EPositionFace Face
 		{
-			get { return Definitions.GetFace(AxisData(EPositionAxis.V).Angle); }
+			get { return Definitions.GetFace(AxisData(EPositionAxis.Vertical).Angle); }
 		}
 
 		public ENetworkAccess NetworkAccess
@@ -196,7 +196,7 @@ namespace CyleNor.Sensor.SystemInterface
 					_VAxisData.Angle,
 					_HAxisData.NiAngle,
 					_VAxisData.NiAngle,
-					LevelMode == ELevelMode.Dual ? 5 : 1);
+					LevelMode == ELevelMode.Enabled ? 5 : 1);
 			}
 		}
 
@@ -211,10 +211,10 @@ namespace CyleNor.Sensor.SystemInterface
 		{
 			switch (p_Axis)
 			{
-				case EPositionAxis.H:
+				case EPositionAxis.Horizontal:
 					return _HAxisData;
 
-				case EPositionAxis.V:
+				case EPositionAxis.Vertical:
 					return _VAxisData;
 			}
 
@@ -223,16 +223,16 @@ namespace CyleNor.Sensor.SystemInterface
 
 		public void Reset()
 		{
-			_State					= ESensorState.Invalid;
+			_State					= ESensorState.Undefined;
 			_PinState				= 0;
-			_ImageZoom				= EImageZoom.One;
-			_ImageBrightness		= EImageBrightness.One;
-			_ImageMode				= EImageMode.Silvertip;
+			_ImageZoom				= EImageZoom.Wide;
+			_ImageBrightness		= EImageBrightness.Normal;
+			_ImageMode				= EImageMode.LiveImageDisabled;
 			_LaserMode				= ELaserMode.Off;
-			_LevelMode				= ELevelMode.Dual;
-			_LevelSensitivity		= ETiltSensorMode.Fine;
-			_InclinationPlaneState	= EInclinationPlaneState.Off;
-			_NetworkAccess			= ENetworkAccess.NONE;
+			_LevelMode				= ELevelMode.Enabled;
+			_LevelSensitivity		= ETiltSensorMode.Sensitive;
+			_InclinationPlaneState	= EInclinationPlaneState.Disabled;
+			_NetworkAccess			= ENetworkAccess.Wlan;
 			_BatteryState			= new CSensorBatteryState(0.0, Int32.MinValue);
 			_SerialNumber			= -1;
 			_EquipmentNumber			= -1;
@@ -240,15 +240,15 @@ namespace CyleNor.Sensor.SystemInterface
 
 			_HAxisData = new CAxisData(
 				this,
-				EPositionAxis.H,
+				EPositionAxis.Horizontal,
 				Double.NaN,
-				EPositionDirection.Stable,
+				EPositionDirection.Positive,
 				-1);
 			_VAxisData = new CAxisData(
 				this,
-				EPositionAxis.V,
+				EPositionAxis.Vertical,
 				Double.NaN,
-				EPositionDirection.Stable,
+				EPositionDirection.Positive,
 				-1);
 
 			SetErrors(0);
@@ -331,7 +331,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 		internal void Notify()
 		{
-			Notify(ESensorState.None);
+			Notify(ESensorState.Undefined);
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace CyleNor.Sensor.SystemInterface
             catch (Exception e)
             {
                _Logger.Error("error in OnEventReceived callback!", e);
-              AddCommand(new CCommandCleanupStop(this, e), EAsyncCallQueue.eSynchronous);
+              AddCommand(new CCommandCleanupStop(this, e), EAsyncCallQueue.QueueNormal);
             }
             return handledOK;
         }
@@ -44,12 +44,12 @@ namespace CyleNor.Sensor.SystemInterface
             {
                 _Logger.Warn("connection " + p_Connection + " has been closed!");
 
-                AddCommand(new CCommandDeviceConnectionLost(this), EAsyncCallQueue.eSynchronous);
+                AddCommand(new CCommandDeviceConnectionLost(this), EAsyncCallQueue.QueueNormal);
             }
             catch (Exception e)
             {
               _Logger.Error("error in OnConnectionClosed callback!", e);
-              AddCommand(new CCommandCleanupStop(this, e), EAsyncCallQueue.eSynchronous);
+              AddCommand(new CCommandCleanupStop(this, e), EAsyncCallQueue.QueueNormal);
             }
             return false;
         }
@@ -57,7 +57,7 @@ namespace CyleNor.Sensor.SystemInterface
         private void OnUnexpectedTerminate(CUdpSender p_Sender, Exception p_Exception)
         {
             _Logger.Warn("UDP live image client terminated unexpectedly!", p_Exception);
-            AddCommand(new CCommandCleanupStop(this, p_Exception), EAsyncCallQueue.eSynchronous);
+            AddCommand(new CCommandCleanupStop(this, p_Exception), EAsyncCallQueue.QueueNormal);
         }
 
         private void ExecuteEvent(ISensorEvent p_Event)
@@ -67,23 +67,23 @@ namespace CyleNor.Sensor.SystemInterface
                 _Logger.Debug(string.Format("passing event: {0} to async interface of {1} subsystem", p_Event.EventType, GetContextID()));
                 switch (p_Event.EventType)
                 {
-                    case EEvent.eEvtMotorStop:
-                        AddCommand(new CCommandMotorStopped(this, (CSensorEventMotorStopped)p_Event), EAsyncCallQueue.eSynchronous);
+                    case EEvent.MotorStopped:
+                        AddCommand(new CCommandMotorStopped(this, (CSensorEventMotorStopped)p_Event), EAsyncCallQueue.QueueNormal);
                         break;
-                    case EEvent.eEvtPowerStateChange:
-                        AddCommand(new CCommandBatteryStateChanged(this, (CSensorEventBatteryStateChanged)p_Event), EAsyncCallQueue.eSynchronous);
+                    case EEvent.BatteryStateChanged:
+                        AddCommand(new CCommandBatteryStateChanged(this, (CSensorEventBatteryStateChanged)p_Event), EAsyncCallQueue.QueueNormal);
                         break;
-                    case EEvent.eEvtReflectorlessKeyPress:
+                    case EEvent.RemoteControlKeyPressed:
                         _EventQueue.QueueWorkItem("RemoteControlKeyPressed", OnExecuteRemoteControlKeyPressedEvent, p_Event);
                         break;
-                    case EEvent.eEvtAngleTiltReadingChange:
-                        AddCommand(new CCommandInclinationPlaneChanged(this, (CSensorEventInclinationPlaneChanged)p_Event), EAsyncCallQueue.eSynchronous);
+                    case EEvent.InclinationPlaneChanged:
+                        AddCommand(new CCommandInclinationPlaneChanged(this, (CSensorEventInclinationPlaneChanged)p_Event), EAsyncCallQueue.QueueNormal);
                         break;
-                    case EEvent.eEvtCalibrationFinished:
-                        AddCommand(new CCommandCalibrationFinished(this, (CSensorEventCalibration)p_Event), EAsyncCallQueue.eSynchronous);
+                    case EEvent.Calibration:
+                        AddCommand(new CCommandCalibrationFinished(this, (CSensorEventCalibration)p_Event), EAsyncCallQueue.QueueNormal);
                         break;
-                    case EEvent.eEvtSysError:
-                        AddCommand(new CCommandSystemMessageReceived(this, (CSensorEventSystemMessage)p_Event), EAsyncCallQueue.eSynchronous);
+                    case EEvent.SystemMessage:
+                        AddCommand(new CCommandSystemMessageReceived(this, (CSensorEventSystemMessage)p_Event), EAsyncCallQueue.QueueNormal);
                         break;
                     default:
                         _Logger.Warn(string.Format("unprocessed event: {0}", p_Event.EventType));
@@ -145,7 +145,7 @@ namespace CyleNor.Sensor.SystemInterface
         private IWorkItemQueue _EventQueue;
         private SensorDataMonitor _DataMonitor;
         private int _LastError;
-        private static readonly ILog _Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.eSensorSystemInterface));
+        private static readonly ILog _Logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), EPackages.SystemInterface));
         #endregion
 
         #region Properties
@@ -225,7 +225,7 @@ namespace CyleNor.Sensor.SystemInterface
 
             StopUdpClient();
 
-          UpdateImageMode(EImageMode.eOff);
+          UpdateImageMode(EImageMode.LiveImageDisabled);
 
           _Connector.Dispose();
 
@@ -239,8 +239,8 @@ namespace CyleNor.Sensor.SystemInterface
             if (_UdpClient == null)
             {
                 CSensorInterface isif = (CSensorInterface) GetInterface();
-                CActionConnectCommandChannel action = (CActionConnectCommandChannel)GetAction(ESensorAction.eConnectCommandChannel);
-                string udpAddress = action.NetworkAccess == ENetworkAccess.eNAEthernet ? CConfiguration.Instance.SystemSettings.IPAddrEther : CConfiguration.Instance.SystemSettings.IPAddrRNDIS;
+                CActionConnectCommandChannel action = (CActionConnectCommandChannel)GetAction(CActionConnectCommandChannel.ActionID);
+                string udpAddress = action.NetworkAccess == ENetworkAccess.Wlan ? CConfiguration.Instance.SystemSettings.IPAddrEther : CConfiguration.Instance.SystemSettings.IPAddrRNDIS;
                 int udpPort = CConfiguration.Instance.SystemSettings.UdpCmdPort;
                 int udpTimeout = CConfiguration.Instance.SystemSettings.UdpTimeout;
 
@@ -286,13 +286,13 @@ namespace CyleNor.Sensor.SystemInterface
             SyncObject syncObj = p_Command.GetClientSyncObj();
             switch (p_Axis)
             {
-                case EPositionAxis.eAxisH:
+                case EPositionAxis.Horizontal:
                     engine.StopHSyncObj = syncObj;
                     break;
-                case EPositionAxis.eAxisV:
+                case EPositionAxis.Vertical:
                     engine.StopVSyncObj = syncObj;
                     break;
-                case EPositionAxis.eAxisB:
+                case EPositionAxis.Both:
                     engine.StopBSyncObj = syncObj;
                     break;
                 default:
@@ -308,7 +308,7 @@ namespace CyleNor.Sensor.SystemInterface
         internal bool IsAxisInState(EAxisState p_State)
         {
           CSensorInterface isif = (CSensorInterface)GetInterface();
-          return (isif.SensorData.AxisData(EPositionAxis.eAxisH).State == p_State) || (isif.SensorData.AxisData(EPositionAxis.eAxisV).State == p_State);
+          return (isif.SensorData.AxisData(EPositionAxis.Horizontal).State == p_State) || (isif.SensorData.AxisData(EPositionAxis.Vertical).State == p_State);
         }
 
         internal bool IsAxisInState(EPositionAxis p_Axis, EAxisState p_State)
@@ -317,13 +317,13 @@ namespace CyleNor.Sensor.SystemInterface
           bool axisInState = false;
           switch (p_Axis)
           {
-            case EPositionAxis.eAxisH:
-            case EPositionAxis.eAxisV:
+            case EPositionAxis.Horizontal:
+            case EPositionAxis.Vertical:
               axisInState = isif.SensorData.AxisData(p_Axis).State == p_State;
               break;
-            case EPositionAxis.eAxisB:
-              axisInState = (isif.SensorData.AxisData(EPositionAxis.eAxisH).State == p_State) &&
-                            (isif.SensorData.AxisData(EPositionAxis.eAxisV).State == p_State);
+            case EPositionAxis.Both:
+              axisInState = (isif.SensorData.AxisData(EPositionAxis.Horizontal).State == p_State) &&
+                            (isif.SensorData.AxisData(EPositionAxis.Vertical).State == p_State);
               break;
           }
           return axisInState;
@@ -334,11 +334,11 @@ namespace CyleNor.Sensor.SystemInterface
           CSensorInterface isif = (CSensorInterface)GetInterface();
           int axesInState = 0;
 
-         if (isif.SensorData.AxisData(EPositionAxis.eAxisH).State == p_State)
+         if (isif.SensorData.AxisData(EPositionAxis.Horizontal).State == p_State)
           {
             axesInState++;
           }
-          if (isif.SensorData.AxisData(EPositionAxis.eAxisV).State == p_State)
+          if (isif.SensorData.AxisData(EPositionAxis.Vertical).State == p_State)
           {
             axesInState++;
           }
@@ -388,17 +388,17 @@ namespace CyleNor.Sensor.SystemInterface
       internal void UpdateAngles(CSensorDirection p_Direction)
         {
             CSensorInterface isif = (CSensorInterface) GetInterface();
-          isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisH).Angle = p_Direction.Hz;
-          isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisH).NiAngle = p_Direction.NiHz;
-          isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisV).Angle = p_Direction.V;
-          isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisV).NiAngle = p_Direction.NiV;
-          if ((EInclinationPlaneState)p_Direction.CompensatorState == EInclinationPlaneState.eTILT_V2_AND_CROSS_LEVEL_RANGE)
+          isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).Angle = p_Direction.Hz;
+          isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).NiAngle = p_Direction.NiHz;
+          isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).Angle = p_Direction.V;
+          isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).NiAngle = p_Direction.NiV;
+          if (p_Direction.CompensatorState == (int)CSensorDirection.EInclinedMode.Off)
           {
-            UpdateLevelMode(ELevelMode.eOff);
+            UpdateLevelMode(ELevelMode.Disabled);
           }
           else
           {
-            UpdateLevelMode(ELevelMode.eOn);
+            UpdateLevelMode(ELevelMode.Enabled);
           }
       }
       internal void UpdateImageMode(EImageMode p_ImageMode)
@@ -450,7 +450,7 @@ namespace CyleNor.Sensor.SystemInterface
             CSensorInterface sif = (CSensorInterface) GetInterface();
             if (p_Event.MessageSet)
             {
-                if (p_Event.MessageType == ESystemMessage.eThrowException)
+                if (p_Event.MessageType == ESystemMessage.Error)
                 {
                     sif.AccessibleSensorData.Set(p_Event.GetSystemError());
                 }
@@ -461,7 +461,7 @@ namespace CyleNor.Sensor.SystemInterface
             }
             else
             {
-                if (p_Event.MessageType == ESystemMessage.eThrowException)
+                if (p_Event.MessageType == ESystemMessage.Error)
                 {
                     sif.AccessibleSensorData.Clear(p_Event.GetSystemError());
                 }
@@ -484,7 +484,7 @@ namespace CyleNor.Sensor.SystemInterface
                 ushort currentWarning = (ushort)(1 << i);
                 if ((p_Warnings & currentWarning) == currentWarning)
                 {
-                    CSensorEventSystemMessage warningEvent = new CSensorEventSystemMessage(ESystemMessage.eShowWarning, i, true, isif.SensorData.State);
+                    CSensorEventSystemMessage warningEvent = new CSensorEventSystemMessage(ESystemMessage.Warning, i, true, isif.SensorData.State);
                     _EventQueue.QueueWorkItem("SystemMessageReceived", OnExecuteSystemMessageEvent, warningEvent);
                 }
             }
@@ -516,13 +516,13 @@ namespace CyleNor.Sensor.SystemInterface
             _Logger.DebugFormat("set state of {0} axis to {1}", p_Axis.ToString(), p_State.ToString());
             switch (p_Axis)
           {
-            case EPositionAxis.eAxisH:
-            case EPositionAxis.eAxisV:
+            case EPositionAxis.Horizontal:
+            case EPositionAxis.Vertical:
               isif.AccessibleSensorData.AccessibleAxisData(p_Axis).State = p_State;
               break;
-            case EPositionAxis.eAxisB:
-              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisH).State = p_State;
-              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisV).State = p_State;
+            case EPositionAxis.Both:
+              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).State = p_State;
+              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).State = p_State;
               break;
           }
         }
@@ -533,13 +533,13 @@ namespace CyleNor.Sensor.SystemInterface
           _Logger.DebugFormat("set velocity of {0} axis to {1}", p_Axis.ToString(), p_Velocity);
           switch (p_Axis)
           {
-            case EPositionAxis.eAxisH:
-            case EPositionAxis.eAxisV:
+            case EPositionAxis.Horizontal:
+            case EPositionAxis.Vertical:
               isif.AccessibleSensorData.AccessibleAxisData(p_Axis).Velocity = p_Velocity;
               break;
-            case EPositionAxis.eAxisB:
-              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisH).Velocity = p_Velocity;
-              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisV).Velocity = p_Velocity;
+            case EPositionAxis.Both:
+              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).Velocity = p_Velocity;
+              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).Velocity = p_Velocity;
               break;
           }
         }
@@ -550,13 +550,13 @@ namespace CyleNor.Sensor.SystemInterface
             _Logger.DebugFormat("set direction of {0} axis to {1}", p_Axis.ToString(), p_Direction);
             switch (p_Axis)
           {
-            case EPositionAxis.eAxisH:
-            case EPositionAxis.eAxisV:
+            case EPositionAxis.Horizontal:
+            case EPositionAxis.Vertical:
               isif.AccessibleSensorData.AccessibleAxisData(p_Axis).Direction = p_Direction;
               break;
-            case EPositionAxis.eAxisB:
-              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisH).Direction = p_Direction;
-              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.eAxisV).Direction = p_Direction;
+            case EPositionAxis.Both:
+              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).Direction = p_Direction;
+              isif.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).Direction = p_Direction;
               break;
           }
         }

@@ -12,32 +12,32 @@ namespace CyleNor.Sensor.SystemInterface
 	{
 		#region Suchbare Events fuer SystemInterface
 		#region Events
-		private EventReceivedHandler m_BatteryStateChanged;
-		private EventReceivedHandler m_RemoteControlKeyPressed;
-		private EventReceivedHandler m_InclinationPlaneChanged;
-		private EventReceivedHandler m_SystemMessageReceived;
+		private HardwareInterface.EventReceivedHandler m_BatteryStateChanged;
+		private HardwareInterface.EventReceivedHandler m_RemoteControlKeyPressed;
+		private HardwareInterface.EventReceivedHandler m_InclinationPlaneChanged;
+		private HardwareInterface.EventReceivedHandler m_SystemMessageReceived;
 		#endregion Events
 
 		#region Add Event Accessors
-		public event EventReceivedHandler BatteryStateChanged
+		public event HardwareInterface.EventReceivedHandler BatteryStateChanged
 		{
 			add	{ m_BatteryStateChanged += value; }
 			remove { m_BatteryStateChanged -= value; }
 		}
 
-		public event EventReceivedHandler RemoteControlKeyPressed
+		public event HardwareInterface.EventReceivedHandler RemoteControlKeyPressed
 		{
 			add	{ m_RemoteControlKeyPressed += value;	}
 			remove { m_RemoteControlKeyPressed -= value; }
 		}
 
-		public event EventReceivedHandler InclinationPlaneChanged
+		public event HardwareInterface.EventReceivedHandler InclinationPlaneChanged
 		{
 			add	{ m_InclinationPlaneChanged += value;	}
 			remove { m_InclinationPlaneChanged -= value; }
 		}
 
-		public event EventReceivedHandler SystemMessageReceived
+		public event HardwareInterface.EventReceivedHandler SystemMessageReceived
 		{
 			add	{ m_SystemMessageReceived += value; }
 			remove { m_SystemMessageReceived -= value; }
@@ -229,50 +229,50 @@ namespace CyleNor.Sensor.SystemInterface
 		{
 			return ExecuteSensorCommand(new CCommandPositionAbsolute(_Implementation, p_Axis,
 																															 p_Angle,
-																															 EPositionAngle.AnglePosition));
+																															 EPositionAngle.Corrected));
 		}
 
 		public SyncObject<IResponse> PositionAbsoluteNi(EPositionAxis p_Axis, double p_NiAngle)
 		{
 			return ExecuteSensorCommand(new CCommandPositionAbsolute(_Implementation, p_Axis,
 																															 p_NiAngle,
-																															 EPositionAngle.AngleNi));
+																															 EPositionAngle.NotCorrected));
 		}
 
 		public SyncObject<IResponse> PositionAbsolute(double p_Hz, double p_V)
 		{
 			return ExecuteSensorCommand(new CCommandPositionAbsoluteHzV(_Implementation, p_Hz, p_V,
-																															 EPositionAngle.AnglePosition));
+																															 EPositionAngle.Corrected));
 		}
 
 		public SyncObject<IResponse> PositionAbsoluteNi(double p_NiHz, double p_NiV)
 		{
 			return ExecuteSensorCommand(new CCommandPositionAbsoluteHzV(_Implementation, p_NiHz, p_NiV,
-																															 EPositionAngle.AngleNi));
+																															 EPositionAngle.NotCorrected));
 		}
 
 		public SyncObject<IResponse> PositionRelative(EPositionAxis p_Axis, double p_Angle)
 		{
 			return ExecuteSensorCommand(new CCommandPositionRelative(_Implementation, p_Axis, p_Angle,
-															EPositionAngle.AnglePosition));
+															EPositionAngle.Corrected));
 		}
 
 		public SyncObject<IResponse> PositionRelativeNi(EPositionAxis p_Axis, double p_NiAngle)
 		{
 			return ExecuteSensorCommand(new CCommandPositionRelative(_Implementation, p_Axis, p_NiAngle,
-																											  EPositionAngle.AngleNi));
+																											  EPositionAngle.NotCorrected));
 		}
 
 		public SyncObject<IResponse> PositionRelative(double p_Hz, double p_V)
 		{
 			return ExecuteSensorCommand(new CCommandPositionRelativeHzV(_Implementation, p_Hz, p_V,
-															EPositionAngle.AnglePosition));
+															EPositionAngle.Corrected));
 		}
 
 		public SyncObject<IResponse> PositionRelativeNi(double p_NiHz, double p_NiV)
 		{
 			return ExecuteSensorCommand(new CCommandPositionRelativeHzV(_Implementation, p_NiHz, p_NiV,
-																											  EPositionAngle.AngleNi));
+																											  EPositionAngle.NotCorrected));
 		}
 
 
@@ -410,7 +410,7 @@ namespace CyleNor.Sensor.SystemInterface
 		private SyncObject<IResponse> ExecuteSensorCommand(CCommandSensor p_Command)
 		{
 				SyncObject<IResponse> l_SyncObject = p_Command.GetResultSyncObject();
-				_Implementation.AddCommand(p_Command, EAsyncCallQueue.Connect);
+				_Implementation.AddCommand(p_Command, EAsyncCallQueue.QueueNormal);
 				return l_SyncObject;
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
 
 using CyleNor.Core.AsyncSubsystem;
+using Action = CyleNor.Core.AsyncSubsystem.Action;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.Messaging;
 using CyleNor.Sensor.CommandInterface;
@@ -34,7 +35,7 @@ namespace CyleNor.Sensor.SystemInterface
                 {
                     if(this._LevelChangedSyncObj != null)
                     {
-                        this._LevelChangedSyncObj.AttachException(new CExceptionSensorInterface(EResultCode.RmyCrashOnExit));
+                        this._LevelChangedSyncObj.AttachException(new CExceptionSensorInterface(ID.IdeCommandCancelled));
                         this._LevelChangedSyncObj = null;
                     }
                     this._LevelChangedSyncObj = value;
@@ -261,9 +262,9 @@ namespace CyleNor.Sensor.SystemInterface
                     new CActionPowerOff(this._Context),
                     new CActionSrvExec(this._Context),
                     new CActionGetValue(this._Context),
-                    new CActionSetValue<Int32>(EMsgId.SETVALUEINT32, this._Context),
-                    new CActionSetValue<Double>(EMsgId.SETVALUEDOUBLE, this._Context),
-                    new CActionSetValue<String>(EMsgId.SETVALUESTRING, this._Context),
+                    new CActionSetValue<Int32>((uint)EActionIdentifiers.SetIntegerValue, this._Context),
+                    new CActionSetValue<Double>((uint)EActionIdentifiers.SetDoubleValue, this._Context),
+                    new CActionSetValue<String>((uint)EActionIdentifiers.SetStringValue, this._Context),
                     new CActionSaveValues(this._Context),
                     new CActionSaveUserCalibration(this._Context),
                     new CActionResetUserCalibration(this._Context),
@@ -450,9 +451,9 @@ namespace CyleNor.Sensor.SystemInterface
             lock(this)
             {
                 bool setClientSyncObj = 
-                    (p_Axis == EPositionAxis.BOTH) ||
-                    ((p_Axis == EPositionAxis.VERTICAL) && (impl.IsAxisInState(EPositionAxis.HORIZONTAL, EAxisState.MOVING))) ||
-                    ((p_Axis == EPositionAxis.HORIZONTAL) && (impl.IsAxisInState(EPositionAxis.VERTICAL, EAxisState.MOVING)));
+                    (p_Axis == EPositionAxis.Both) ||
+                    ((p_Axis == EPositionAxis.Vertical) && (impl.IsAxisInState(EPositionAxis.Horizontal, EAxisState.Stopped))) ||
+                    ((p_Axis == EPositionAxis.Horizontal) && (impl.IsAxisInState(EPositionAxis.Vertical, EAxisState.Stopped)));
 
                 if(setClientSyncObj)
                 {
@@ -461,7 +462,7 @@ namespace CyleNor.Sensor.SystemInterface
 
                 switch (p_Axis)
                 {
-                    case EPositionAxis.HORIZONTAL:
+                    case EPositionAxis.Horizontal:
                         if(this._StopHSyncObj != null)
                         {
                             p_SyncObjArray.Add(this._StopHSyncObj);
@@ -475,7 +476,7 @@ namespace CyleNor.Sensor.SystemInterface
                         }
                         break;
 
-                    case EPositionAxis.VERTICAL:
+                    case EPositionAxis.Vertical:
                         if(this._StopVSyncObj != null)
                         {
                             p_SyncObjArray.Add(this._StopVSyncObj);
@@ -489,7 +490,7 @@ namespace CyleNor.Sensor.SystemInterface
                         }
                         break;
 
-                    case EPositionAxis.BOTH:
+                    case EPositionAxis.Both:
                         if(this._StopBSyncObj != null)
                         {
                             p_SyncObjArray.Add(this._StopBSyncObj);

@@ -36,14 +36,14 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, params object[] p_Parameters)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionAnalyseCameraImage action = (CActionAnalyseCameraImage)sensor.GetAction(ActionId.ANALYSECAMERAIMAGE);
+            CActionAnalyseCameraImage action = (CActionAnalyseCameraImage)sensor.GetAction(CActionAnalyseCameraImage.ActionID);
             SyncObject<CMessage> serverSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 
             CCommandSensor activeSensorCommandPrimer = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
-            if(p_Context.WaitOnActionDone(serverSyncObj) == EInterruptReason.NONE)
+            if(p_Context.WaitOnActionDone(serverSyncObj) == EInterruptReason.ActionsDone)
             {
-                CResponse interpreterResponse = sensor.CommandInterpreter.Translate<CResponse>(serverSyncObj);
+                CResponse interpreterResponse = sensor.CommandInterpreter.Translate(serverSyncObj);
 
                 if(interpreterResponse.IsError)
                 {

@@ -36,14 +36,14 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, params object[] p_Parameters)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionCalcCollimation action = (CActionCalcCollimation)p_Context.GetAction(ActionId.CALCCOLLIMATION);
+            CActionCalcCollimation action = (CActionCalcCollimation)p_Context.GetAction(CActionCalcCollimation.ActionID);
             SyncObject<CMessage> serverSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 
             CCommandSensor activeSensorCommandPrimer = (CCommandSensor)sensor.GetCurrentCommandContext();
 
-            if (p_Context.WaitOnActionDone(serverSyncObj) == EInterruptReason.NONE)
+            if (p_Context.WaitOnActionDone(serverSyncObj) == EInterruptReason.ActionsDone)
             {
-                CResponse interpreterResponse = sensor.CommandInterpreter.Translate<CResponse>(serverSyncObj);
+                CResponse interpreterResponse = sensor.CommandInterpreter.Translate(serverSyncObj);
 
                 if (interpreterResponse.IsError)
                 {

@@ -52,7 +52,7 @@ namespace CyleNor.Sensor.SystemInterface
     /// <see cref="ISensor.GetExternalState()"/>
     public override ESensorState GetExternalState()
     {
-      return ESensorState.Connected;
+      return ESensorState.Disconnected;
     }
 
     /// <summary>

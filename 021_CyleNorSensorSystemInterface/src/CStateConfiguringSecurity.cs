@@ -43,7 +43,7 @@ namespace CyleNor.Sensor.SystemInterface
       if (Context.SensorInitEnabled)
       {
         var Action = (CActionSetValue<int>)p_Context.GetAction(32u);
-        Action.DataID = EDataIdentifier.MotorEnableRemoteControl;
+        Action.DataID = EDataIdentifier.MotWhile;
         Action.Value = 0;
         p_Context.ChangeState(CStateInitSettingMotorPolling.Instance, Action);
       }

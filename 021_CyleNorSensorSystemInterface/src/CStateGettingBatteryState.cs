@@ -32,15 +32,15 @@ namespace CyleNor.Sensor.SystemInterface
 		{
 			CSensorEventBatteryStateChanged changeEvent = (p_Parameters != null ? ((CSensorEventBatteryStateChanged)p_Parameters[0]) : null);
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CyleNor.Core.AsyncSubsystem.Action action = p_Context.GetAction((uint)EState.C_ST_GETTING_BATTERY_STATE);
+			CyleNor.Core.AsyncSubsystem.Action action = p_Context.GetAction((uint)CActionGetBatteryState.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			//this is the CommandContext for the Request that led us into the current state (GetBatteryState)
 			CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
 			try
 			{
-				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, CSensorSubsystem.C_SE_COMMAND_ERROR, implementation.TcpTimeout);
-				if (interrupt == EInterruptReason.C_NO_INTERRUPT)
+				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, implementation.TcpTimeout);
+				if (interrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse response = implementation.CommandInterpreter.Translate(syncObj);
 					if (!response.IsError)
@@ -57,7 +57,7 @@ namespace CyleNor.Sensor.SystemInterface
 					
 					p_Context.RestoreHistory();
 				}
-				else if (interrupt == EInterruptReason.C_TIMED_OUT)
+				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get battery timed out after {0}ms!", implementation.TcpTimeout));
 					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);

@@ -33,7 +33,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void SetLaserMode(StateMachineContext p_Context, ELaserMode p_LaserMode)
 		{
 			CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
-			command.AssembleResult(new CResponse(ECommand.C__CMD_SET_LASER_MODE, 0));
+			command.AssembleResult(new CResponse(ECommand.LaserMode, 0));
 			p_Context.ChangeState(this);
 		}
 
@@ -45,7 +45,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public override bool PositionStop(StateMachineContext p_Context, EPositionAxis p_Axis)
 		{
 			CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
-			command.AssembleResult(new CResponse(ECommand.C__CMD_MOTOR_STOP, 0));
+			command.AssembleResult(new CResponse(ECommand.PositionStop, 0));
 			p_Context.ChangeState(this);
 			return true;
 		}
@@ -60,19 +60,19 @@ namespace CyleNor.Sensor.SystemInterface
 
 			implementation.UpdateInclinationPlaneState(p_Event);
 
-			if (sensor.SensorData.LevelMode == ELevelMode.C__LEVEL_MODE_ON
-			    || sensor.SensorData.LevelMode == ELevelMode.C__LEVEL_MODE_OFF_GETTING_POSITION)
+			if (sensor.SensorData.LevelMode == ELevelMode.Enabled
+			    || sensor.SensorData.LevelMode == ELevelMode.Immediate)
 			{
-				if (p_Event.State == EInclinationPlaneState.C__INCLINATION_PLANE_STATE_INSIDE_ALARM_RANGE)
+				if (p_Event.State == EInclinationPlaneState.Identical)
 				{	// continue measuring angles in live mode
 					retVal = true;
-					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)EState.C_ST_MEASURING_ANGLE));
+					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
 				}
-				else if (p_Event.State == EInclinationPlaneState.C__INCLINATION_PLANE_STATE_OUTSIDE_ALARM_RANGE)
+				else if (p_Event.State == EInclinationPlaneState.Disabled)
 				{	// stop measuring angles in live mode
-					implementation.UpdateLevelMode(ELevelMode.C__LEVEL_MODE_OFF);
+					implementation.UpdateLevelMode(ELevelMode.Disabled);
 					retVal = true;
-					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)EState.C_ST_MEASURING_ANGLE));
+					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
 				}
 				else
 				{
@@ -80,24 +80,24 @@ namespace CyleNor.Sensor.SystemInterface
 					p_Context.ChangeState(this);
 				}
 			}
-			else if (sensor.SensorData.LevelMode == ELevelMode.C__LEVEL_MODE_OFF)
+			else if (sensor.SensorData.LevelMode == ELevelMode.Disabled)
 			{
-				if (p_Event.State == EInclinationPlaneState.C__INCLINATION_PLANE_STATE_OUTSIDE_ALARM_RANGE)
+				if (p_Event.State == EInclinationPlaneState.Disabled)
 				{	// continue measuring angles in live mode
 					retVal = true;
-					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)EState.C_ST_MEASURING_ANGLE));
+					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
 				}
 				else
 				{
 					throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10443u);
 				}
 			}
-			else if (sensor.SensorData.LevelMode == ELevelMode.C__LEVEL_MODE_ON_WAIT_FOR_POSITION)
+			else if (sensor.SensorData.LevelMode == ELevelMode.Suspend)
 			{
-				if (p_Event.State == EInclinationPlaneState.C__INCLINATION_PLANE_STATE_INSIDE_ALARM_RANGE)
+				if (p_Event.State == EInclinationPlaneState.Identical)
 				{	// inside alarm range -> completed wait for position level
 					retVal = true;
-					command.AssembleResult(new CResponse(ECommand.C__CMD_GET_LEVELSTATUS, p_Event.ErrorCode));
+					command.AssembleResult(new CResponse(ECommand.LevelMode, p_Event.ErrorCode));
 					p_Context.ChangeState(CStateReady.Instance);
 				}
 				else
@@ -124,9 +124,9 @@ namespace CyleNor.Sensor.SystemInterface
 
 			implementation.UpdateSystemMessage(p_Event);
 
-			if (p_Event.MessageType == ESystemMessage.C__MESSAGE_STATE_WARNING)
+			if (p_Event.MessageType == ESystemMessage.Warning)
 			{
-				if (p_Event.GetSystemWarning() == ESystemWarning.C__WARN_WARNING_LEVEL_OUT_OF_BORDER)
+				if (p_Event.GetSystemWarning() == ESystemWarning.OffLevel)
 				{
 					retVal = restorePersistedPreviousCommand;
 					if (p_Event.MessageSet)
@@ -134,21 +134,21 @@ namespace CyleNor.Sensor.SystemInterface
 						if (restorePersistedPreviousCommand)//the current state was entered because of a new level-changed sensor event
 						{
 							//there's a persistent cmd-context to which we must respond on the UI callback
-							command.AssembleResult(new CResponse(ECommand.C__CMD_GET_LEVELSTATUS, p_Event.ErrorCode));
+							command.AssembleResult(new CResponse(ECommand.LevelMode, p_Event.ErrorCode));
 						}
 						p_Context.ChangeState(CStateOffLevel.Instance);
 					}
 					else
 					{
-						p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)EState.C_ST_MEASURING_ANGLE));
+						p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
 					}
 				}
-				else if (p_Event.GetSystemWarning() == ESystemWarning.C__WARN_WARNING_LEVEL_TOO_BIG)
+				else if (p_Event.GetSystemWarning() == ESystemWarning.LevelSensorInitializing)
 				{
 					retVal = false;
 					p_Context.ChangeState(this);
 				}
-				else if (p_Event.GetSystemWarning() == ESystemWarning.C__WARN_CALIBRATION_NEEDED)
+				else if (p_Event.GetSystemWarning() == ESystemWarning.LevelSensorCalibrating)
 				{
 					retVal = false;
 					// Handle "UW level sensor calib required" event

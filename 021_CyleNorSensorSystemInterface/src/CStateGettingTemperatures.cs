@@ -30,15 +30,15 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CyleNor.Core.AsyncSubsystem.Action action = p_Context.GetAction((uint)EState.C_ST_GETTING_TEMPERATURES);
+			CyleNor.Core.AsyncSubsystem.Action action = p_Context.GetAction((uint)CActionGetTemperature.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			//this is the CommandContext for the Request that led us into the current state (GetTemperatures)
 			CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
 			try
 			{
-				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, CSensorSubsystem.C_SE_COMMAND_ERROR, implementation.TcpTimeout);
-				if (interrupt == EInterruptReason.C_NO_INTERRUPT)
+				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, implementation.TcpTimeout);
+				if (interrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse response = implementation.CommandInterpreter.Translate(syncObj);
 					command.AssembleResult(response);
@@ -52,7 +52,7 @@ namespace CyleNor.Sensor.SystemInterface
 					//Any commands issued on the service request before this point will not get an extra callback
 					p_Context.ChangeState(CStateReady.Instance);
 				}
-				else if (interrupt == EInterruptReason.C_TIMED_OUT)
+				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get temperature timed out after {0}ms", implementation.TcpTimeout));
 					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);

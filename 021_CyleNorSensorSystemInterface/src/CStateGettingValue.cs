@@ -30,15 +30,15 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CActionGetValue action = (CActionGetValue)p_Context.GetAction((uint)EState.C_ST_GETTING_VALUE);
+			CActionGetValue action = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			//this is the CommandContext for the Request that led us into the current state (GetValue)
 			CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
 			try
 			{
-				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, CSensorSubsystem.C_SE_COMMAND_ERROR, implementation.TcpTimeout);
-				if (interrupt == EInterruptReason.C_NO_INTERRUPT)
+				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, implementation.TcpTimeout);
+				if (interrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse response = implementation.CommandInterpreter.Translate(syncObj);
 					command.AssembleResult(response);
@@ -53,16 +53,16 @@ namespace CyleNor.Sensor.SystemInterface
 						CSensorInterface sensor = (CSensorInterface)implementation.GetInterface();
 						switch (action.ID)
 						{
-							case EDataIdentifier.C__DATA_OPERATING_HOURS:
+							case EDataIdentifier.HTime:
 								sensor.AccessibleSensorData.OperatingHours = (double)response.Result;
 								break;
-							case EDataIdentifier.C__DATA_SYSTEM_SERIAL_NO:
+							case EDataIdentifier.SN:
 								sensor.AccessibleSensorData.SerialNumber = (int)response.Result;
 								break;
-							case EDataIdentifier.C__CFG_PIN_SETTING:
+							case EDataIdentifier.PinState:
 								implementation.UpdatePinStatus((int)response.Result);
 								break;
-							case EDataIdentifier.C__CFG_TILT_SENSOR_DEFAULT_SETTING:
+							case EDataIdentifier.TiltSensitivityMode:
 								implementation.UpdateTiltSensitivityMode((ETiltSensorMode)(int)response.Result);
 								break;
 						}
@@ -70,7 +70,7 @@ namespace CyleNor.Sensor.SystemInterface
 					//The Value requested has to be available on next request - so don't pin it
 					p_Context.RestoreHistory();
 				}
-				else if (interrupt == EInterruptReason.C_TIMED_OUT)
+				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get value {0} timed out after {1}ms!", action.ID, implementation.TcpTimeout));
 					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);

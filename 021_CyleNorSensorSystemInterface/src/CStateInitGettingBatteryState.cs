@@ -30,13 +30,13 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CActionGetBatteryState action = (CActionGetBatteryState)p_Context.GetAction((uint)EState.C_ST_GETTING_BATTERY_STATE);
+			CActionGetBatteryState action = (CActionGetBatteryState)p_Context.GetAction((uint)CActionGetBatteryState.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 
 			try
 			{
-				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, CSensorSubsystem.C_SE_COMMAND_ERROR, implementation.TcpTimeout);
-				if (interrupt == EInterruptReason.C_NO_INTERRUPT)
+				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, implementation.TcpTimeout);
+				if (interrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse response = implementation.CommandInterpreter.Translate(syncObj);
 					if (!response.IsError)
@@ -54,11 +54,11 @@ namespace CyleNor.Sensor.SystemInterface
 					action.Done();
 					
 					//And go on with created command context, no response is needed
-					CActionSetLaserMode nextAction = (CActionSetLaserMode)p_Context.GetAction((uint)EState.C_ST_SETTING_LASER_MODE);
-					nextAction.LaserMode = ELaserMode.C__LASER_IR;
+					CActionSetLaserMode nextAction = (CActionSetLaserMode)p_Context.GetAction((uint)CActionSetLaserMode.ActionID);
+					nextAction.LaserMode = ELaserMode.Off;
 					p_Context.ChangeState(CStateInitSettingLaserMode.Instance, nextAction);
 				}
-				else if (interrupt == EInterruptReason.C_TIMED_OUT)
+				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get battery timed out after {0}ms", implementation.TcpTimeout));
 					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);

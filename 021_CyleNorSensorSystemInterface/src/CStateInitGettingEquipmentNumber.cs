@@ -30,13 +30,13 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CActionGetValue action = (CActionGetValue)p_Context.GetAction((uint)EState.C_ST_GETTING_VALUE);
+			CActionGetValue action = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 
 			try
 			{
-				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, CSensorSubsystem.C_SE_COMMAND_ERROR, implementation.TcpTimeout);
-				if (interrupt == EInterruptReason.C_NO_INTERRUPT)
+				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, implementation.TcpTimeout);
+				if (interrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse response = implementation.CommandInterpreter.Translate(syncObj);
 					if (!response.IsError)
@@ -44,7 +44,7 @@ namespace CyleNor.Sensor.SystemInterface
 						CSensorInterface sensor = (CSensorInterface)implementation.GetInterface();
 						switch (action.ID)
 						{
-							case EDataIdentifier.C__DATA_SYSTEM_EQUIPMENT_NO:
+							case EDataIdentifier.Equipment:
 								sensor.AccessibleSensorData.EquipmentNumber = (int)response.Result;
 								break;
 							default:
@@ -59,10 +59,10 @@ namespace CyleNor.Sensor.SystemInterface
 					action.Done();
 					
 					//And go on with created command context, no response is needed
-					action.ID = EDataIdentifier.C__DATA_WLAN_CH_NO;
+					action.ID = EDataIdentifier.WlanChn;
 					p_Context.ChangeState(CStateInitGettingWlanChannelNumber.Instance, action);
 				}
-				else if (interrupt == EInterruptReason.C_TIMED_OUT)
+				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get value {0} timed out after {1}ms", action.ID.ToString(), implementation.TcpTimeout));
 					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);

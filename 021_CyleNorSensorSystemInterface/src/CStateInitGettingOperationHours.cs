@@ -30,13 +30,13 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CActionGetValue action = (CActionGetValue)p_Context.GetAction((uint)EState.C_ST_GETTING_VALUE);
+			CActionGetValue action = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			
 			try
 			{
-				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, CSensorSubsystem.C_SE_COMMAND_ERROR, implementation.TcpTimeout);
-				if (interrupt == EInterruptReason.C_NO_INTERRUPT)
+				EInterruptReason interrupt = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, implementation.TcpTimeout);
+				if (interrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse response = implementation.CommandInterpreter.Translate(syncObj);
 					if (!response.IsError)
@@ -44,7 +44,7 @@ namespace CyleNor.Sensor.SystemInterface
 						CSensorInterface sensor = (CSensorInterface)implementation.GetInterface();
 						switch (action.ID)
 						{
-							case EDataIdentifier.C__DATA_OPERATING_HOURS:
+							case EDataIdentifier.HTime:
 								sensor.AccessibleSensorData.OperatingHours = (double)response.Result;
 								break;
 							default:
@@ -58,10 +58,10 @@ namespace CyleNor.Sensor.SystemInterface
 					//Let the action die
 					action.Done();
 					
-					action.ID = EDataIdentifier.C__SYS_GET_ERROR_CODES;
+					action.ID = EDataIdentifier.SysErr;
 					p_Context.ChangeState(CStateInitGettingSystemErrors.Instance, action);
 				}
-				else if (interrupt == EInterruptReason.C_TIMED_OUT)
+				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get value {0} timed out after {1}ms", action.ID.ToString(), implementation.TcpTimeout));
 					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);

@@ -40,7 +40,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			CActionSetImageBrightness aSetImageBrightness =
 				(CActionSetImageBrightness)p_Context.GetAction(
-				(uint)EAction.SET_IMAGE_BRIGHTNESS);
+				(uint)CActionSetImageBrightness.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aSetImageBrightness.GetServerSyncObj());
@@ -48,9 +48,9 @@ namespace CyleNor.Sensor.SystemInterface
 			try
 			{
 				EInterruptReason iInterrupt = p_Context.WaitOnActionDone(iSyncObject,
-					(uint)EEvent.SYSTEM_SHUTDOWN, iImplementation.TcpTimeout);
+					InterruptReasonMask.WakeMaskDefault, iImplementation.TcpTimeout);
 
-				if (iInterrupt == EInterruptReason.ACTION_DONE)
+				if (iInterrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse rResponse = iImplementation.CommandInterpreter.Translate(iSyncObject);
 
@@ -72,26 +72,26 @@ namespace CyleNor.Sensor.SystemInterface
 					aSetImageBrightness.Done();
 
 					CActionSetImageZoom aSetImageZoom =
-						(CActionSetImageZoom)p_Context.GetAction((uint)EAction.SET_IMAGE_ZOOM);
-					aSetImageZoom.ImageZoom = EImageZoom.X30;
+						(CActionSetImageZoom)p_Context.GetAction((uint)CActionSetImageZoom.ActionID);
+					aSetImageZoom.ImageZoom = EImageZoom.Wide;
 					p_Context.ChangeState(
 						CStateInitSettingImageZoom.Instance, aSetImageZoom);
 				}
-				else if (iInterrupt == EInterruptReason.ACTION_TIMEOUT)
+				else if (iInterrupt == EInterruptReason.Timeout)
 				{
 					iImplementation.Logger.Error(string.Format(
 						"image brightness {0} timed out after {1}ms",
 						aSetImageBrightness.ImageBrightness.ToString(), iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(CLibrary.ClassName, (uint)EException.TIMEOUT);
+					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
 			{
 				aSetImageBrightness.Done();
 
-				throw new ExceptionCleanupStop(CLibrary.ClassName,
-					(uint)EException.INIT_SET_IMAGE_BRIGHTNESS,
+				throw new ExceptionCleanupStop(ID.Id,
+					(uint)ID.IdeImageBrightness,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -103,8 +103,8 @@ namespace CyleNor.Sensor.SystemInterface
 
 				iImplementation.CommandInterpreter.Abort();
 
-				throw new ExceptionCleanupInitialize(CLibrary.ClassName,
-					(uint)EException.INIT_SET_IMAGE_BRIGHTNESS,
+				throw new ExceptionCleanupInitialize(ID.Id,
+					(uint)ID.IdeImageBrightness,
 					iException);
 			}
 		}

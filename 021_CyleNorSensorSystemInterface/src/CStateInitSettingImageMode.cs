@@ -43,7 +43,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			CActionSetImageMode aSetImageMode =
 				(CActionSetImageMode)p_Context.GetAction(
-				(uint)EAction.SET_IMAGE_MODE);
+				(uint)CActionSetImageMode.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aSetImageMode.GetServerSyncObj());
@@ -51,9 +51,9 @@ namespace CyleNor.Sensor.SystemInterface
 			try
 			{
 				EInterruptReason iInterrupt = p_Context.WaitOnActionDone(iSyncObject,
-					(uint)EEvent.SYSTEM_SHUTDOWN, iImplementation.TcpTimeout);
+					InterruptReasonMask.WakeMaskDefault, iImplementation.TcpTimeout);
 
-				if (iInterrupt == EInterruptReason.ACTION_DONE)
+				if (iInterrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse rResponse = iImplementation.CommandInterpreter.Translate(iSyncObject);
 
@@ -72,26 +72,26 @@ namespace CyleNor.Sensor.SystemInterface
 
 					CActionSetImageBrightness aSetImageBrightness =
 						(CActionSetImageBrightness)p_Context.GetAction(
-						(uint)EAction.SET_IMAGE_BRIGHTNESS);
-					aSetImageBrightness.ImageBrightness = EImageBrightness.NORMAL;
+						(uint)CActionSetImageBrightness.ActionID);
+					aSetImageBrightness.ImageBrightness = EImageBrightness.Normal;
 					p_Context.ChangeState(CStateInitSettingImageBrightness.Instance,
 						aSetImageBrightness);
 				}
-				else if (iInterrupt == EInterruptReason.ACTION_TIMEOUT)
+				else if (iInterrupt == EInterruptReason.Timeout)
 				{
 					iImplementation.Logger.Error(string.Format(
 						"image mode {0} timed out after {1}ms",
 						aSetImageMode.ImageMode.ToString(), iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(CLibrary.ClassName, (uint)EException.TIMEOUT);
+					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
 			{
 				aSetImageMode.Done();
 
-				throw new ExceptionCleanupStop(CLibrary.ClassName,
-					(uint)EException.INIT_SET_IMAGE_MODE,
+				throw new ExceptionCleanupStop(ID.Id,
+					(uint)ID.IdeImageMode,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -103,8 +103,8 @@ namespace CyleNor.Sensor.SystemInterface
 
 				iImplementation.CommandInterpreter.Abort();
 
-				throw new ExceptionCleanupInitialize(CLibrary.ClassName,
-					(uint)EException.INIT_SET_IMAGE_MODE,
+				throw new ExceptionCleanupInitialize(ID.Id,
+					(uint)ID.IdeImageMode,
 					iException);
 			}
 		}

@@ -43,7 +43,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			CActionSetImageZoom aSetImageZoom =
 				(CActionSetImageZoom)p_Context.GetAction(
-				(uint)EAction.SET_IMAGE_ZOOM);
+				(uint)CActionSetImageZoom.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aSetImageZoom.GetServerSyncObj());
@@ -51,9 +51,9 @@ namespace CyleNor.Sensor.SystemInterface
 			try
 			{
 				EInterruptReason iInterrupt = p_Context.WaitOnActionDone(iSyncObject,
-					(uint)EEvent.SYSTEM_SHUTDOWN, iImplementation.TcpTimeout);
+					InterruptReasonMask.WakeMaskDefault, iImplementation.TcpTimeout);
 
-				if (iInterrupt == EInterruptReason.ACTION_DONE)
+				if (iInterrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse rResponse = iImplementation.CommandInterpreter.Translate(iSyncObject);
 
@@ -70,11 +70,11 @@ namespace CyleNor.Sensor.SystemInterface
 
 					aSetImageZoom.Done();
 
-					if ((iInterface.SensorData.IsSet(ESystemWarning.INCLINATION_COMP_RANGE)) ||
-						(iInterface.SensorData.IsSet(ESystemWarning.LEVEL_RANGE)) ||
-						(iInterface.SensorData.IsSet(ESystemWarning.BUBBLE_ERROR)))
+					if ((iInterface.SensorData.IsSet(ESystemWarning.OffLevel)) ||
+						(iInterface.SensorData.IsSet(ESystemWarning.OffLevel)) ||
+						(iInterface.SensorData.IsSet(ESystemWarning.LevelSensorInitializing)))
 					{
-						iImplementation.UpdateLevelMode(ELevelMode.OFF);
+						iImplementation.UpdateLevelMode(ELevelMode.Disabled);
 
 						p_Context.ChangeState(
 							CStateInitialized.Instance);
@@ -83,24 +83,24 @@ namespace CyleNor.Sensor.SystemInterface
 					{
 						p_Context.ChangeState(
 							CStateInitMeasuringAngle.Instance,
-							p_Context.GetAction((uint)EAction.MEASURE_ANGLE));
+							p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
 					}
 				}
-				else if (iInterrupt == EInterruptReason.ACTION_TIMEOUT)
+				else if (iInterrupt == EInterruptReason.Timeout)
 				{
 					iImplementation.Logger.Error(string.Format(
 						"image zoom {0} timed out after {1}ms",
 						aSetImageZoom.ImageZoom.ToString(), iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(CLibrary.ClassName, (uint)EException.TIMEOUT);
+					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
 			{
 				aSetImageZoom.Done();
 
-				throw new ExceptionCleanupStop(CLibrary.ClassName,
-					(uint)EException.INIT_SET_IMAGE_ZOOM,
+				throw new ExceptionCleanupStop(ID.Id,
+					(uint)ID.IdeImageZoom,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -112,8 +112,8 @@ namespace CyleNor.Sensor.SystemInterface
 
 				iImplementation.CommandInterpreter.Abort();
 
-				throw new ExceptionCleanupInitialize(CLibrary.ClassName,
-					(uint)EException.INIT_SET_IMAGE_ZOOM,
+				throw new ExceptionCleanupInitialize(ID.Id,
+					(uint)ID.IdeImageZoom,
 					iException);
 			}
 		}

@@ -40,7 +40,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			CActionSetLaserMode aSetLaserMode =
 				(CActionSetLaserMode)p_Context.GetAction(
-				(uint)EAction.SET_LASER_MODE);
+				(uint)CActionSetLaserMode.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aSetLaserMode.GetServerSyncObj());
@@ -48,9 +48,9 @@ namespace CyleNor.Sensor.SystemInterface
 			try
 			{
 				EInterruptReason iInterrupt = p_Context.WaitOnActionDone(iSyncObject,
-					(uint)EEvent.SYSTEM_SHUTDOWN, iImplementation.TcpTimeout);
+					InterruptReasonMask.WakeMaskDefault, iImplementation.TcpTimeout);
 
-				if (iInterrupt == EInterruptReason.ACTION_DONE)
+				if (iInterrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse rResponse = iImplementation.CommandInterpreter.Translate(iSyncObject);
 
@@ -73,26 +73,26 @@ namespace CyleNor.Sensor.SystemInterface
 					}
 
 					CActionSetImageMode aSetImageMode =
-						(CActionSetImageMode)p_Context.GetAction((uint)EAction.SET_IMAGE_MODE);
-					aSetImageMode.ImageMode = EImageMode.OFF;
+						(CActionSetImageMode)p_Context.GetAction((uint)CActionSetImageMode.ActionID);
+					aSetImageMode.ImageMode = EImageMode.LiveImageDisabled;
 					p_Context.ChangeState(
 						CStateInitSettingImageMode.Instance, aSetImageMode);
 				}
-				else if (iInterrupt == EInterruptReason.ACTION_TIMEOUT)
+				else if (iInterrupt == EInterruptReason.Timeout)
 				{
 					iImplementation.Logger.Error(string.Format(
 						"laser mode {0} timed out after {1}ms",
 						aSetLaserMode.LaserMode.ToString(), iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(CLibrary.ClassName, (uint)EException.TIMEOUT);
+					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
 			{
 				aSetLaserMode.Done();
 
-				throw new ExceptionCleanupStop(CLibrary.ClassName,
-					(uint)EException.INIT_SET_LASER_MODE,
+				throw new ExceptionCleanupStop(ID.Id,
+					(uint)ID.IdeLaserMode,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -104,8 +104,8 @@ namespace CyleNor.Sensor.SystemInterface
 
 				iImplementation.CommandInterpreter.Abort();
 
-				throw new ExceptionCleanupInitialize(CLibrary.ClassName,
-					(uint)EException.INIT_SET_LASER_MODE,
+				throw new ExceptionCleanupInitialize(ID.Id,
+					(uint)ID.IdeLaserMode,
 					iException);
 			}
 		}

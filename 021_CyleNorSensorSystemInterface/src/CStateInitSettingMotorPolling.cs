@@ -40,7 +40,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			CActionSetValue<int> aSetMotorPolling =
 				(CActionSetValue<int>)p_Context.GetAction(
-				(uint)EAction.SET_VALUE);
+				(uint)EActionIdentifiers.SetIntegerValue);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aSetMotorPolling.GetServerSyncObj());
@@ -48,9 +48,9 @@ namespace CyleNor.Sensor.SystemInterface
 			try
 			{
 				EInterruptReason iInterrupt = p_Context.WaitOnActionDone(iSyncObject,
-					(uint)EEvent.SYSTEM_SHUTDOWN, iImplementation.TcpTimeout);
+					InterruptReasonMask.WakeMaskDefault, iImplementation.TcpTimeout);
 
-				if (iInterrupt == EInterruptReason.ACTION_DONE)
+				if (iInterrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse rResponse = iImplementation.CommandInterpreter.Translate(iSyncObject);
 
@@ -64,26 +64,26 @@ namespace CyleNor.Sensor.SystemInterface
 					aSetMotorPolling.Done();
 
 					CActionGetValue aGetValue =
-						(CActionGetValue)p_Context.GetAction((uint)EAction.GET_VALUE);
-					aGetValue.ID = EDataIdentifier.INSTRUMENT_SERIAL_NO;
+						(CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
+					aGetValue.ID = EDataIdentifier.SN;
 					p_Context.ChangeState(
 						CStateInitGettingSerialNumber.Instance, aGetValue);
 				}
-				else if (iInterrupt == EInterruptReason.ACTION_TIMEOUT)
+				else if (iInterrupt == EInterruptReason.Timeout)
 				{
 					iImplementation.Logger.Error(string.Format(
 						"set value {0}:{1} timed out after {2}ms",
 						aSetMotorPolling.DataID, aSetMotorPolling.Value, iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(CLibrary.ClassName, (uint)EException.TIMEOUT);
+					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
 			{
 				aSetMotorPolling.Done();
 
-				throw new ExceptionCleanupStop(CLibrary.ClassName,
-					(uint)EException.INIT_SET_MOTORPOLLING,
+				throw new ExceptionCleanupStop(ID.Id,
+					(uint)ID.IdeSetValue,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -96,8 +96,8 @@ namespace CyleNor.Sensor.SystemInterface
 
 				iImplementation.CommandInterpreter.Abort();
 
-				throw new ExceptionCleanupInitialize(CLibrary.ClassName,
-					(uint)EException.INIT_SET_MOTORPOLLING,
+				throw new ExceptionCleanupInitialize(ID.Id,
+					(uint)ID.IdeSetValue,
 					iException);
 			}
 		}

@@ -40,7 +40,7 @@ namespace CyleNor.Sensor.SystemInterface
 		{
 			//regardless from being disconnected or just connected
 			//inGeoViewer this machine is INITIALIZING
-			return ESensorState.INITIALIZING;
+			return ESensorState.Initializing;
 		}
 
 		#region Internals
@@ -59,7 +59,7 @@ namespace CyleNor.Sensor.SystemInterface
 			}
 			finally
 			{
-				p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction((uint)EState.C_ST_DISCONNECTING_COMMAND_CHANNEL));
+				p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction((uint)CActionDisconnectCommandChannel.ActionID));
 			}
 		}
 		#endregion

@@ -39,7 +39,7 @@ namespace CyleNor.Sensor.SystemInterface
 				(CSensorImplementation)p_Context;
 
 			CActionMeasureAngle aMeasureAngle =
-				(CActionMeasureAngle)p_Context.GetAction((uint)EAction.MEASURE_ANGLE);
+				(CActionMeasureAngle)p_Context.GetAction((uint)CActionMeasureAngle.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aMeasureAngle.GetServerSyncObj());
@@ -50,9 +50,9 @@ namespace CyleNor.Sensor.SystemInterface
 			try
 			{
 				EInterruptReason iInterrupt = p_Context.WaitOnActionDone(iSyncObject,
-					(uint)EEvent.SYSTEM_SHUTDOWN, iImplementation.TcpTimeout);
+					InterruptReasonMask.WakeMaskDefault, iImplementation.TcpTimeout);
 
-				if (iInterrupt == EInterruptReason.ACTION_DONE)
+				if (iInterrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse rResponse = iImplementation.CommandInterpreter.Translate(iSyncObject);
 
@@ -76,20 +76,20 @@ namespace CyleNor.Sensor.SystemInterface
 					p_Context.ChangeState(
 						CStateReady.Instance);
 				}
-				else if (iInterrupt == EInterruptReason.ACTION_TIMEOUT)
+				else if (iInterrupt == EInterruptReason.Timeout)
 				{
 					iImplementation.Logger.Error(string.Format(
 						"measure angle timed out after {0}ms", iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(CLibrary.ClassName, (uint)EException.TIMEOUT);
+					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
 			{
 				aMeasureAngle.Done();
 
-				throw new ExceptionCleanupStop(CLibrary.ClassName,
-					(uint)EException.MEASURE_ANGLE,
+				throw new ExceptionCleanupStop(ID.Id,
+					(uint)ID.IdeMeasureAngle,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -100,8 +100,8 @@ namespace CyleNor.Sensor.SystemInterface
 
 				iImplementation.CommandInterpreter.Abort();
 
-				throw new ExceptionCleanupInitialize(CLibrary.ClassName,
-					(uint)EException.MEASURE_ANGLE,
+				throw new ExceptionCleanupInitialize(ID.Id,
+					(uint)ID.IdeMeasureAngle,
 					iException);
 			}
 		}

@@ -42,7 +42,7 @@ namespace CyleNor.Sensor.SystemInterface
 				(CSensorInterface)iImplementation.GetInterface();
 
 			CActionMeasurePolar aMeasurePolar =
-				(CActionMeasurePolar)p_Context.GetAction((uint)EAction.MEASURE_POLAR);
+				(CActionMeasurePolar)p_Context.GetAction((uint)CActionMeasurePolar.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aMeasurePolar.GetServerSyncObj());
@@ -53,9 +53,9 @@ namespace CyleNor.Sensor.SystemInterface
 			try
 			{
 				EInterruptReason iInterrupt = p_Context.WaitOnActionDone(iSyncObject,
-					(uint)EEvent.SYSTEM_SHUTDOWN, iImplementation.TcpTimeout);
+					InterruptReasonMask.WakeMaskDefault, iImplementation.TcpTimeout);
 
-				if (iInterrupt == EInterruptReason.ACTION_DONE)
+				if (iInterrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse rResponse = iImplementation.CommandInterpreter.Translate(iSyncObject);
 
@@ -78,20 +78,20 @@ namespace CyleNor.Sensor.SystemInterface
 					p_Context.ChangeState(
 						CStateReady.Instance);
 				}
-				else if (iInterrupt == EInterruptReason.ACTION_TIMEOUT)
+				else if (iInterrupt == EInterruptReason.Timeout)
 				{
 					iImplementation.Logger.Error(string.Format(
 						"measure polar timed out after {0}ms", iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(CLibrary.ClassName, (uint)EException.TIMEOUT);
+					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
 			{
 				aMeasurePolar.Done();
 
-				throw new ExceptionCleanupStop(CLibrary.ClassName,
-					(uint)EException.MEASURE_POLAR,
+				throw new ExceptionCleanupStop(ID.Id,
+					(uint)ID.IdeMeasurePolar,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -102,8 +102,8 @@ namespace CyleNor.Sensor.SystemInterface
 
 				iImplementation.CommandInterpreter.Abort();
 
-				throw new ExceptionCleanupInitialize(CLibrary.ClassName,
-					(uint)EException.MEASURE_POLAR,
+				throw new ExceptionCleanupInitialize(ID.Id,
+					(uint)ID.IdeMeasurePolar,
 					iException);
 			}
 		}

@@ -39,7 +39,7 @@ namespace CyleNor.Sensor.SystemInterface
 				(CSensorImplementation)p_Context;
 
 			CActionMeasureRawAngle aMeasureRawAngle =
-				(CActionMeasureRawAngle)p_Context.GetAction((uint)EAction.MEASURE_RAW_ANGLE);
+				(CActionMeasureRawAngle)p_Context.GetAction((uint)CActionMeasureRawAngle.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aMeasureRawAngle.GetServerSyncObj());
@@ -50,9 +50,9 @@ namespace CyleNor.Sensor.SystemInterface
 			try
 			{
 				EInterruptReason iInterrupt = p_Context.WaitOnActionDone(iSyncObject,
-					(uint)EEvent.SYSTEM_SHUTDOWN, iImplementation.TcpTimeout);
+					InterruptReasonMask.WakeMaskDefault, iImplementation.TcpTimeout);
 
-				if (iInterrupt == EInterruptReason.ACTION_DONE)
+				if (iInterrupt == EInterruptReason.ActionsDone)
 				{
 					CResponse rResponse = iImplementation.CommandInterpreter.Translate(iSyncObject);
 
@@ -74,20 +74,20 @@ namespace CyleNor.Sensor.SystemInterface
 					p_Context.ChangeState(
 						CStateReady.Instance);
 				}
-				else if (iInterrupt == EInterruptReason.ACTION_TIMEOUT)
+				else if (iInterrupt == EInterruptReason.Timeout)
 				{
 					iImplementation.Logger.Error(string.Format(
 						"measure raw angle timed out after {0}ms", iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(CLibrary.ClassName, (uint)EException.TIMEOUT);
+					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
 			{
 				aMeasureRawAngle.Done();
 
-				throw new ExceptionCleanupStop(CLibrary.ClassName,
-					(uint)EException.MEASURE_RAW_ANGLE,
+				throw new ExceptionCleanupStop(ID.Id,
+					(uint)ID.IdeMeasureRawAngle,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -98,8 +98,8 @@ namespace CyleNor.Sensor.SystemInterface
 
 				iImplementation.CommandInterpreter.Abort();
 
-				throw new ExceptionCleanupInitialize(CLibrary.ClassName,
-					(uint)EException.MEASURE_RAW_ANGLE,
+				throw new ExceptionCleanupInitialize(ID.Id,
+					(uint)ID.IdeMeasureRawAngle,
 					iException);
 			}
 		}

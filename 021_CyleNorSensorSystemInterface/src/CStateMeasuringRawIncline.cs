@@ -33,13 +33,13 @@ namespace CyleNor.Sensor.SystemInterface
         {
 			CSensorImplementation impl = (CSensorImplementation)p_Context;
 			CActionMeasureRawIncline action = (CActionMeasureRawIncline)p_Context.GetAction(3);
-			SyncObject<CMessage> responseSyncObj = action.GetServerSyncObj();
+			SyncObject<CMessage> responseSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
 			
 			try
 			{
 				EInterruptReason reason = p_Context.WaitOnActionDone(responseSyncObj, 67u, impl.TcpTimeout);
-				if (reason == EInterruptReason.IR_None)
+				if (reason == EInterruptReason.ActionsDone)
 				{
 					CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);
 					command.AssembleResult(response);
@@ -50,23 +50,23 @@ namespace CyleNor.Sensor.SystemInterface
 					action.Done();
 					p_Context.ChangeState(CStateReady.Instance);
 				}
-				else if (reason == EInterruptReason.IR_Timeout)
+				else if (reason == EInterruptReason.Timeout)
 				{
 					impl.Logger.Error(string.Format("measure raw incline timed out after {0}ms", impl.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_Implementation);	
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ID.IdeTimeout);	
 				}
 			}
 			catch (CExceptionCommandInterface exc)
 			{
 				action.Done();
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationMeasureRawIncline, exc);					
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ID.IdeMeasureRawIncline, exc);					
 			}
 			catch (Exception exc)
 			{
 				impl.Logger.Error("measure raw incline failed", exc);
 				action.Done();
 				impl.CommandInterpreter.Abort();
-				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationMeasureRawIncline, exc);					
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ID.IdeMeasureRawIncline, exc);					
 			}
         }
     }

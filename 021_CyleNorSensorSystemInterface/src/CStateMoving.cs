@@ -31,7 +31,7 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
 			CSensorImplementation impl = (CSensorImplementation)p_Context;
-			if (impl.IsAxisInState(EAxisState.AS_Moving))
+			if (impl.IsAxisInState(EAxisState.Moving))
 			{
 				impl.StartTimer(20000d);	// drives have the next command to process which results in return message
 			}
@@ -55,16 +55,16 @@ namespace CyleNor.Sensor.SystemInterface
     		bool stopCmd = engine.StopBSyncObj != null;
 
 			// test whether this axis was stopped
-    		bool axisStopped = impl.IsAxisInState(p_Event.Axis, EAxisState.AS_Stopping);
-    		impl.UpdateAxisState(p_Event.Axis, EAxisState.AS_Idle);
+    		bool axisStopped = impl.IsAxisInState(p_Event.Axis, EAxisState.Stopping);
+    		impl.UpdateAxisState(p_Event.Axis, EAxisState.Stopped);
 
 			// and does another axis still run
-			if (impl.IsAxisInState(EAxisState.AS_Moving) || impl.IsAxisInState(EAxisState.AS_Stopping))
+			if (impl.IsAxisInState(EAxisState.Moving) || impl.IsAxisInState(EAxisState.Stopping))
 			{
 				ret = axisStopped && !stopCmd;
 				if (ret)
 				{
-					command.AssembleResult(new CResponse(ECommand.C_SensorPositionStop, p_Event.ErrorCode));
+					command.AssembleResult(new CResponse(ECommand.PositionStop, p_Event.ErrorCode));
 				}
 				else
 				{
@@ -76,7 +76,7 @@ namespace CyleNor.Sensor.SystemInterface
 			{
 				ret = true;
 				impl.SaveLastError(p_Event.ErrorCode);			
-				command.AssembleResult(new CResponse(ECommand.C_SensorPositionStop, impl.GetLastError())); //from sensor
+				command.AssembleResult(new CResponse(ECommand.PositionStop, impl.GetLastError())); //from sensor
 				p_Context.ChangeState(CStateMeasuringAngle.Instance, impl.GetAction(4));
 			}    		
 			return ret;
@@ -86,7 +86,7 @@ namespace CyleNor.Sensor.SystemInterface
 		// get state seen from outside
 		public override ESensorState GetExternalState()
 		{
-			return ESensorState.SS_Positioning;
+			return ESensorState.Moving;
 		}      	
 
     }

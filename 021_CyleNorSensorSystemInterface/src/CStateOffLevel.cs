@@ -44,8 +44,8 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.StopUdpClient();
 
 				CActionSetImageMode aSetImageModeOff =
-					(CActionSetImageMode)p_Context.GetAction((uint)EAction.SET_IMAGE_MODE);
-				aSetImageModeOff.ImageMode = EImageMode.OFF;
+					(CActionSetImageMode)p_Context.GetAction((uint)CActionSetImageMode.ActionID);
+				aSetImageModeOff.ImageMode = EImageMode.LiveImageDisabled;
 				p_Context.ChangeState(
 					CStateTerminatingProcessing.Instance, aSetImageModeOff);
 			}
@@ -53,7 +53,7 @@ namespace CyleNor.Sensor.SystemInterface
 			{
 				p_Context.ChangeState(
 					CStateDisconnectingCommandChannel.Instance,
-					p_Context.GetAction((uint)EAction.DISCONNECT_REMOTE));
+					p_Context.GetAction((uint)CActionDisconnectCommandChannel.ActionID));
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			iImplementation.UpdateInclinationPlaneState(p_Event);
 
-			if (p_Event.State == EInclinationPlaneState.LEVEL)
+			if (p_Event.State == EInclinationPlaneState.Identical)
 			{
   				p_Context.ChangeState(
    					CStateGettingLevelStatus.Instance);
@@ -95,7 +95,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			iImplementation.UpdateSystemMessage(p_Event);
 
-			if (iInterface.SensorData.IsSet(ESystemWarning.LEVEL_RANGE) == false)
+			if (iInterface.SensorData.IsSet(ESystemWarning.OffLevel) == false)
 			{
    				p_Context.ChangeState(
 					CStateGettingLevelStatus.Instance);
@@ -114,7 +114,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 		public override ESensorState GetExternalState()
 		{
-			return (ESensorState.OFF_LEVEL);
+			return (ESensorState.OffLevel);
 		}
 		#endregion
 	}

@@ -32,28 +32,28 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, System.Object[] p_Parameters)
         {
 			CSensorImplementation impl = (CSensorImplementation)p_Context;
-			CActionPositionAbsolute action = (CActionPositionAbsolute)impl.GetAction(EAction.PositionAbsolute);
-			SyncObject<CMessage> responseSyncObj = action.GetServerSyncObj();
+			CActionPositionAbsolute action = (CActionPositionAbsolute)impl.GetAction(CActionPositionAbsolute.ActionID);
+			SyncObject<CMessage> responseSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
 			
 			try
 			{
 				EInterruptReason reason = p_Context.WaitOnActionDone(responseSyncObj, 67u, impl.TcpTimeout);
-				if (reason == EInterruptReason.IR_None)
+				if (reason == EInterruptReason.ActionsDone)
 				{
 					CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);
 					command.AssembleResult(response);
 					action.Done();
 					if (!response.IsError)
 					{
-						impl.UpdateAxisState(EPositionAxis.PA_HzV, EAxisState.AS_Moving); // NOTE: exclude horizontal only move								
+						impl.UpdateAxisState(EPositionAxis.Both, EAxisState.Moving); // NOTE: exclude horizontal only move								
 						p_Context.ChangeState(CStateMoving.Instance);
 						
 					}
-					else if (response.ErrorCode == (int) ESensorError.EDM_Busy &&  IsHzMoving(command))
+					else if (response.ErrorCode == ESensorError.VOutOfRange &&  IsHzMoving(command))
 					{
 						impl.SaveLastError(response.ErrorCode);	
-						impl.UpdateAxisState(EPositionAxis.PA_Hz, EAxisState.AS_Moving);
+						impl.UpdateAxisState(EPositionAxis.Horizontal, EAxisState.Moving);
 						p_Context.ChangeState(CStateMoving.Instance); // only Hz was set to new position and is now moving
 					}
 					else
@@ -63,31 +63,31 @@ namespace CyleNor.Sensor.SystemInterface
 						p_Context.RestoreHistory();
 					}
 				}
-				else if (reason == EInterruptReason.IR_Timeout)
+				else if (reason == EInterruptReason.Timeout)
 				{
 					impl.Logger.Error(string.Format("position absolute timed out after {0}ms", impl.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_Implementation);	
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ID.IdeTimeout);	
 				}
 			}
 			catch (CExceptionCommandInterface exc)
 			{
 				impl.Logger.Error("bad response from sensor", exc);
 				action.Done();
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationPositionAbsolute, exc);					
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ID.IdePositionAbsolute, exc);					
 			}
 			catch (Exception exc)
 			{
 				impl.Logger.Error(string.Format("position absolute to Hz={0:e}, V={1:e} failed", action.HzAngle, action.VAngle), exc);
 				action.Done();
 				impl.CommandInterpreter.Abort();
-				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationPositionAbsolute, exc);			
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ID.IdePositionAbsolute, exc);			
 			}
         }
         
         private bool IsHzMoving(CCommandSensor p_Command)
         {
         	CCommandPositionAbsolute cmdAbs = p_Command as CCommandPositionAbsolute;
-        	return (p_Command is CCommandPositionAbsoluteHzV || (cmdAbs != null && cmdAbs.Axis == EPositionAxis.PA_HzV));
+        	return (p_Command is CCommandPositionAbsoluteHzV || (cmdAbs != null && cmdAbs.Axis == EPositionAxis.Both));
         }
     }
 }

@@ -42,11 +42,11 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionPositionGo action = (CActionPositionGo)p_Context.GetAction(ActionConstant.ACTION_POSITION_GO);
+            CActionPositionGo action = (CActionPositionGo)p_Context.GetAction(CActionPositionGo.ActionID);
             SyncObject<CMessage> sync_obj = (SyncObject<CMessage>)action.GetServerSyncObj();
             CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
-            if (p_Context.WaitOnActionDone(sync_obj) == EInterruptReason.NONE) // action done
+            if (p_Context.WaitOnActionDone(sync_obj) == EInterruptReason.ActionsDone) // action done
             {
                 CResponse response = sensor.CommandInterpreter.Translate(sync_obj);
                 command.AssembleResult(response);
@@ -55,13 +55,13 @@ namespace CyleNor.Sensor.SystemInterface
 
                 if (!response.IsError) // success
                 {
-                    sensor.UpdateAxisState(action.Axis, EAxisState.MOVING);
+                    sensor.UpdateAxisState(action.Axis, EAxisState.Moving);
                     p_Context.ChangeState(CStatePCMoving.Instance);
                     return;
                 }
                 
                 sensor.Logger.Warn(string.Format("position go of axis {0} failed with error @E{1:0000}", action.Axis, response.ErrorCode.ToString()));
-                if (sensor.IsAxisInState(EAxisState.ACCELERATING) || sensor.IsAxisInState(EAxisState.MOVING))
+                if (sensor.IsAxisInState(EAxisState.Stopping) || sensor.IsAxisInState(EAxisState.Moving))
                 {
                     p_Context.ChangeState(CStatePCMoving.Instance);
                     return;

@@ -46,7 +46,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            if (sensor.IsAxisInState(EAxisState.ACCELERATING))
+            if (sensor.IsAxisInState(EAxisState.Stopping))
             {
                 sensor.StartTimer(2000);
             }
@@ -66,16 +66,16 @@ namespace CyleNor.Sensor.SystemInterface
 
             bool move_successful = false;
             bool cancel_move = (sensor_engine.StopBSyncObj != null);
-            bool axis_accelerating = sensor.IsAxisInState(p_Event.Axis, EAxisState.ACCELERATING);
-            sensor.UpdateAxisState(p_Event.Axis, EAxisState.STILL);
+            bool axis_accelerating = sensor.IsAxisInState(p_Event.Axis, EAxisState.Stopping);
+            sensor.UpdateAxisState(p_Event.Axis, EAxisState.Stopped);
 
             // is still moving? hence ignore event
-            if (sensor.IsAxisInState(EAxisState.ACCELERATING) || sensor.IsAxisInState(EAxisState.MOVING))
+            if (sensor.IsAxisInState(EAxisState.Stopping) || sensor.IsAxisInState(EAxisState.Moving))
             {
                 move_successful = (axis_accelerating && !cancel_move);
                 if (move_successful)
                 {
-                    command_sensor.AssembleResult(new CResponse(ECommand.MOTOR_STOP, p_Event.ErrorCode));
+                    command_sensor.AssembleResult(new CResponse(ECommand.PositionStop, p_Event.ErrorCode));
                 }
                 // no state change
                 p_Context.ChangeState(this);
@@ -85,10 +85,10 @@ namespace CyleNor.Sensor.SystemInterface
                 move_successful = true;
 
                 // end of move event: state ready
-                command_sensor.AssembleResult(new CResponse(ECommand.MOTOR_STOP, p_Event.ErrorCode));
+                command_sensor.AssembleResult(new CResponse(ECommand.PositionStop, p_Event.ErrorCode));
 
                 // state measuring angles
-                p_Context.ChangeState(CStateMeasuringAngle.Instance, sensor.GetAction(ActionConstant.ACTION_MEASURE_ANGLE));
+                p_Context.ChangeState(CStateMeasuringAngle.Instance, sensor.GetAction(CActionMeasureAngle.ActionID));
             }
             return move_successful;
         }
@@ -98,16 +98,16 @@ namespace CyleNor.Sensor.SystemInterface
         public override void PositionAccelerate(StateMachineContext p_Context, EPositionAxis p_Axis, int p_Velocity, EPositionDirection p_Direction)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionSetPositionDirection action = (CActionSetPositionDirection)p_Context.GetAction(ActionConstant.ACTION_SET_POSITION_DIRECTION);
+            CActionSetPositionDirection action = (CActionSetPositionDirection)p_Context.GetAction(CActionSetPositionDirection.ActionID);
             action.Axis = p_Axis;
             action.Direction = p_Direction;
-            p_Context.ChangeState(CStatePCSettingDirection.Instance, action, true); // start after
+            p_Context.ChangeState(CStatePCSettingDirection.Instance, action, new object[] { true }); // start after
         }
 
         public override bool PositionStop(StateMachineContext p_Context, EPositionAxis p_Axis)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionPositionStop action = (CActionPositionStop)p_Context.GetAction(ActionConstant.ACTION_POSITION_STOP);
+            CActionPositionStop action = (CActionPositionStop)p_Context.GetAction(CActionPositionStop.ActionID);
             action.Axis = p_Axis;
             p_Context.ChangeState(CStatePCStopping.Instance, action);
             return false;
@@ -116,24 +116,24 @@ namespace CyleNor.Sensor.SystemInterface
         public override void SetPositionVelocity(StateMachineContext p_Context, EPositionAxis p_Axis, int p_Velocity)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionSetPositionVelocity action = (CActionSetPositionVelocity)p_Context.GetAction(ActionConstant.ACTION_SET_POSITION_VELOCITY);
+            CActionSetPositionVelocity action = (CActionSetPositionVelocity)p_Context.GetAction(CActionSetPositionVelocity.ActionID);
             action.Axis = p_Axis;
             action.Velocity = p_Velocity;
-            p_Context.ChangeState(CStatePCSettingVelocity.Instance, action, false);  // no start after
+            p_Context.ChangeState(CStatePCSettingVelocity.Instance, action, new object[] { false });  // no start after
         }
 
         public override void SetPositionDirection(StateMachineContext p_Context, EPositionAxis p_Axis, EPositionDirection p_Direction)
         {
-            CActionSetPositionDirection action = (CActionSetPositionDirection)p_Context.GetAction(ActionConstant.ACTION_SET_POSITION_DIRECTION);
+            CActionSetPositionDirection action = (CActionSetPositionDirection)p_Context.GetAction(CActionSetPositionDirection.ActionID);
             action.Axis = p_Axis;
             action.Direction = p_Direction;
-            p_Context.ChangeState(CStatePCSettingDirection.Instance, action, false); // no start after
+            p_Context.ChangeState(CStatePCSettingDirection.Instance, action, new object[] { false }); // no start after
         }
 
         public override void PositionGo(StateMachineContext p_Context, EPositionAxis p_Axis)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionPositionGo action = (CActionPositionGo)p_Context.GetAction(ActionConstant.ACTION_POSITION_GO);
+            CActionPositionGo action = (CActionPositionGo)p_Context.GetAction(CActionPositionGo.ActionID);
             action.Axis = p_Axis;
             p_Context.ChangeState(CStatePCAccelerating.Instance, action);
         }
@@ -142,7 +142,7 @@ namespace CyleNor.Sensor.SystemInterface
 		#region query state
 		public override ESensorState GetExternalState()
         {
-            return ESensorState.MOVING;
+            return ESensorState.Moving;
         }
 		#endregion
 		#endregion

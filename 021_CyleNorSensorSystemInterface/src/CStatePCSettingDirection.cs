@@ -34,12 +34,12 @@ namespace CyleNor.Sensor.SystemInterface
         	
         	CSensorImplementation impl = (CSensorImplementation) p_Context;
         	
-			CActionSetPositionDirection setDirAction = (CActionSetPositionDirection)impl.GetAction(EAction.SetPositionDirection);
+			CActionSetPositionDirection setDirAction = (CActionSetPositionDirection)impl.GetAction(CActionSetPositionDirection.ActionID);
 			
-			SyncObject<CMessage> responseSyncObj = setDirAction.GetServerSyncObj();
+			SyncObject<CMessage> responseSyncObj = (SyncObject<CMessage>)setDirAction.GetServerSyncObj();
 			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
 			
-			if (p_Context.WaitOnActionDone(responseSyncObj) == EInterruptReason.IR_None)
+			if (p_Context.WaitOnActionDone(responseSyncObj) == EInterruptReason.ActionsDone)
 			{
 				CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);
 				command.AssembleResult(response);
@@ -55,10 +55,10 @@ namespace CyleNor.Sensor.SystemInterface
 					if (accel)
 					{
 						// Setting of velocities data
-						CActionSetPositionVelocity setVelAction = (CActionSetPositionVelocity)impl.GetAction(EAction.SetPositionVelocity);
+						CActionSetPositionVelocity setVelAction = (CActionSetPositionVelocity)impl.GetAction(CActionSetPositionVelocity.ActionID);
 						setVelAction.Axis = ((CCommandPositionAccelerate) impl.GetCurrentCommandContext()).Axis;
 						setVelAction.Velocity = ((CCommandPositionAccelerate) impl.GetCurrentCommandContext()).Velocity;						
-						p_Context.ChangeState(CStatePCSettingVelocity.Instance, setVelAction, accel);
+						p_Context.ChangeState(CStatePCSettingVelocity.Instance, setVelAction, new object[] { accel });
 					}
 					else
 					{
@@ -72,7 +72,7 @@ namespace CyleNor.Sensor.SystemInterface
 					setDirAction.Done();
 
 					// has one axis been set moving
-					if (impl.IsAxisInState(EAxisState.AS_Moving) || impl.IsAxisInState(EAxisState.AS_Stopping))
+					if (impl.IsAxisInState(EAxisState.Moving) || impl.IsAxisInState(EAxisState.Stopping))
 					{
 						p_Context.ChangeState(CStatePCMoving.Instance);
 					}

@@ -47,11 +47,11 @@ namespace CyleNor.Sensor.SystemInterface
         {
             bool start_flag = (bool)p_Parameters[0];
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionSetPositionVelocity action = (CActionSetPositionVelocity)sensor.GetAction(ActionConstant.ACTION_SET_POSITION_VELOCITY);
+            CActionSetPositionVelocity action = (CActionSetPositionVelocity)sensor.GetAction(CActionSetPositionVelocity.ActionID);
             SyncObject<CMessage> sync_obj = (SyncObject<CMessage>)action.GetServerSyncObj();
             CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
-            if (p_Context.WaitOnActionDone(sync_obj) == EInterruptReason.NONE) // action done
+            if (p_Context.WaitOnActionDone(sync_obj) == EInterruptReason.ActionsDone) // action done
             {
                 CSensorInterface sensor_interface = (CSensorInterface)sensor.GetInterface();
                 CResponse response = sensor.CommandInterpreter.Translate(sync_obj);
@@ -62,10 +62,10 @@ namespace CyleNor.Sensor.SystemInterface
 
                     if (start_flag == true)
                     {
-                        if (!(sensor.IsAxisInState(action.Axis, EAxisState.ACCELERATING)) && !(sensor.IsAxisInState(action.Axis, EAxisState.MOVING)))
+                        if (!(sensor.IsAxisInState(action.Axis, EAxisState.Stopping)) && !(sensor.IsAxisInState(action.Axis, EAxisState.Moving)))
                         {
                             action.Done();
-                            CActionPositionGo action_position_go = (CActionPositionGo)sensor.GetAction(ActionConstant.ACTION_POSITION_GO);
+                            CActionPositionGo action_position_go = (CActionPositionGo)sensor.GetAction(CActionPositionGo.ActionID);
                             action_position_go.Axis = action.Axis;
                             p_Context.ChangeState(CStatePCAccelerating.Instance, action_position_go);
                             return;
@@ -82,7 +82,7 @@ namespace CyleNor.Sensor.SystemInterface
                 sensor.Logger.Warn(string.Format("set velocity of axis {0} to {1} failed with error @E{2:0000}", action.Axis, action.Velocity, response.ErrorCode));
                 action.Done();
 
-                if (sensor.IsAxisInState(EAxisState.ACCELERATING) || sensor.IsAxisInState(EAxisState.MOVING))
+                if (sensor.IsAxisInState(EAxisState.Stopping) || sensor.IsAxisInState(EAxisState.Moving))
                 {
                     p_Context.ChangeState(CStatePCMoving.Instance);
                     return;
@@ -97,17 +97,17 @@ namespace CyleNor.Sensor.SystemInterface
 		#region utilities
 		private EPositionAxis GetMovingAxis(ISensorData p_SensorData)
         {
-            if (p_SensorData.AxisData(EPositionAxis.HZ_AXIS).State == EAxisState.MOVING && p_SensorData.AxisData(EPositionAxis.V_AXIS).State == EAxisState.MOVING)
+            if (p_SensorData.AxisData(EPositionAxis.Horizontal).State == EAxisState.Moving && p_SensorData.AxisData(EPositionAxis.Vertical).State == EAxisState.Moving)
             {
-                return EPositionAxis.HV_AXIS;
+                return EPositionAxis.Both;
             }
-            else if (p_SensorData.AxisData(EPositionAxis.HZ_AXIS).State == EAxisState.MOVING)
+            else if (p_SensorData.AxisData(EPositionAxis.Horizontal).State == EAxisState.Moving)
             {
-                return EPositionAxis.HZ_AXIS;
+                return EPositionAxis.Horizontal;
             }
-            else if (p_SensorData.AxisData(EPositionAxis.V_AXIS).State == EAxisState.MOVING)
+            else if (p_SensorData.AxisData(EPositionAxis.Vertical).State == EAxisState.Moving)
             {
-                return EPositionAxis.V_AXIS;
+                return EPositionAxis.Vertical;
             }
             throw new InvalidOperationException("no axis is moving!");
         }

@@ -46,18 +46,18 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionPositionStop action = (CActionPositionStop)sensor.GetAction(ActionConstant.ACTION_POSITION_STOP);
+            CActionPositionStop action = (CActionPositionStop)sensor.GetAction(CActionPositionStop.ActionID);
             SyncObject<CMessage> sync_obj = (SyncObject<CMessage>)action.GetServerSyncObj();
             CCommandSensor command_sensor = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
             try
             {
-                EInterruptReason interrupt_reason = p_Context.WaitOnActionDone(sync_obj, ICommandInterface.ACTION_DONE_MASK, sensor.TcpTimeout);
-                if (interrupt_reason == EInterruptReason.NONE) // action done
+                EInterruptReason interrupt_reason = p_Context.WaitOnActionDone(sync_obj, InterruptReasonMask.WakeMaskDefault, sensor.TcpTimeout);
+                if (interrupt_reason == EInterruptReason.ActionsDone) // action done
                 {
                     CResponse response = sensor.CommandInterpreter.Translate(sync_obj);
                     command_sensor.AssembleResult(response);
-                    sensor.UpdateAxisState(action.Axis, EAxisState.ACCELERATING);
+                    sensor.UpdateAxisState(action.Axis, EAxisState.Stopping);
                     action.Done();
 
                     if (!response.IsError) // success
@@ -71,10 +71,10 @@ namespace CyleNor.Sensor.SystemInterface
                         p_Context.ChangeState(CStateReady.Instance);
                     }
                 }
-                else if (interrupt_reason == EInterruptReason.ACTION_EXCLUSIVE) // action usurped
+                else if (interrupt_reason == EInterruptReason.Timeout) // action usurped
                 {
                     sensor.Logger.Warn(string.Format("position stop {0} timed out after {1}ms", action.Axis, sensor.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ExceptionReference.CODE_TIMEOUT);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface p)

@@ -45,21 +45,21 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionPositionRelative action = (CActionPositionRelative)sensor.GetAction(ActionConstant.ACTION_POSITION_RELATIVE);
+            CActionPositionRelative action = (CActionPositionRelative)sensor.GetAction(CActionPositionRelative.ActionID);
             SyncObject<CMessage> sync_obj = (SyncObject<CMessage>)action.GetServerSyncObj();
             CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
             try
             {
-                EInterruptReason interrupt_reason = p_Context.WaitOnActionDone(sync_obj, ICommandInterface.ACTION_DONE_MASK, sensor.TcpTimeout);
-                if (interrupt_reason == EInterruptReason.NONE) // action done
+                EInterruptReason interrupt_reason = p_Context.WaitOnActionDone(sync_obj, InterruptReasonMask.WakeMaskDefault, sensor.TcpTimeout);
+                if (interrupt_reason == EInterruptReason.ActionsDone) // action done
                 {
                     CResponse response = sensor.CommandInterpreter.Translate(sync_obj);
                     command.AssembleResult(response);
                     action.Done();
                     if (!response.IsError) // success
                     {
-                        sensor.UpdateAxisState(EPositionAxis.HV_AXIS, EAxisState.MOVING);
+                        sensor.UpdateAxisState(EPositionAxis.Both, EAxisState.Moving);
                         p_Context.ChangeState(CStateMoving.Instance);
                     }
                     else // error
@@ -69,10 +69,10 @@ namespace CyleNor.Sensor.SystemInterface
                         p_Context.ChangeState(CStateReady.Instance);
                     }
                 }
-                else if (interrupt_reason == EInterruptReason.ACTION_EXCLUSIVE) // action usurped
+                else if (interrupt_reason == EInterruptReason.Timeout) // action usurped
                 {
                     sensor.Logger.Error(string.Format("position relative timed out after {0}ms", sensor.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ExceptionReference.CODE_TIMEOUT);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface p)

@@ -33,38 +33,38 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, System.Object[] p_Parameters)
         {
         	CSensorImplementation impl = (CSensorImplementation) p_Context;
-			CActionPing action = (CActionPing)impl.GetAction(EAction.Ping);
-			SyncObject<CMessage> responseSyncObj = action.GetServerSyncObj();
+			CActionPing action = (CActionPing)impl.GetAction(CActionPing.ActionID);
+			SyncObject<CMessage> responseSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
 			
 			try
 			{
 				EInterruptReason reason = p_Context.WaitOnActionDone(responseSyncObj, 67u, impl.TcpTimeout);
-				if (reason == EInterruptReason.IR_None)
+				if (reason == EInterruptReason.ActionsDone)
 				{
 					CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);
 					command.AssembleResult(response);
 					action.Done();
 					p_Context.ChangeState(CStateReady.Instance);
 				}
-				else if (reason == EInterruptReason.IR_Timeout)
+				else if (reason == EInterruptReason.Timeout)
 				{
 					impl.Logger.Error(string.Format("ping timed out after {0}ms", impl.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_Implementation);	
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ID.IdeTimeout);	
 				}
 			}
 			catch (CExceptionCommandInterface exc)
 			{
 				impl.Logger.Error("bad response from sensor upon ping", exc);
 				action.Done();
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationDoDefault, exc);					
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ID.IdePing, exc);					
 			}
 			catch (Exception exc)
 			{
 				impl.Logger.Error("ping failed", exc);
 				action.Done();
 				impl.CommandInterpreter.Abort();
-				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationDoDefault, exc);					
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ID.IdePing, exc);					
 			}
 		}
 	}

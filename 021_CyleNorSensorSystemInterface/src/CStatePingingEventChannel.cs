@@ -33,40 +33,40 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, System.Object[] p_Parameters)
         {
         	CSensorImplementation impl = (CSensorImplementation) p_Context;
-			CActionPingEventChannel action = (CActionPingEventChannel)impl.GetAction(EAction.PingEventChannel);
-			SyncObject<CMessage> responseSyncObj = action.GetServerSyncObj();
+			CActionPingEventChannel action = (CActionPingEventChannel)impl.GetAction(CActionPingEventChannel.ActionID);
+			SyncObject<CMessage> responseSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
 			
 			try
 			{
 				EInterruptReason reason = p_Context.WaitOnActionDone(responseSyncObj, 67u, impl.TcpTimeout);
-				if (reason == EInterruptReason.IR_None)
+				if (reason == EInterruptReason.ActionsDone)
 				{
 					// Finish Pinging. Now check which pins are in pin status lists for SWS Or EDM signalization
 					action.Done();
-					CActionPin actionPin = (CActionPin) p_Context.GetAction(EAction.Pin);
+					CActionPin actionPin = (CActionPin) p_Context.GetAction(CActionPin.ActionID);
 					actionPin.Pin = -1;
-					actionPin.PinAction = EPinAction.PA_LISTED;
+					actionPin.PinAction = EPinAction.Status;
 					p_Context.ChangeState(CStateSecurityGettingPinStatus.Instance, actionPin);
 				}
-				else if (reason == EInterruptReason.IR_Timeout)
+				else if (reason == EInterruptReason.Timeout)
 				{
 					impl.Logger.Error(string.Format("ping on event channel timed out after {0}ms", impl.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_Implementation);	
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ID.IdeTimeout);	
 				}
 			}
 			catch (CExceptionCommandInterface exc)
 			{
 				impl.Logger.Error("bad response from sensor upon ping on event channel", exc);
 				action.Done();
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationDoDefault, exc);					
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ID.IdePing, exc);					
 			}
 			catch (Exception exc)
 			{
 				impl.Logger.Error("ping on event channel failed", exc);
 				action.Done();
 				impl.EventInterpreter.Abort();
-				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationDoDefault, exc);					
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ID.IdePing, exc);					
 			}
 		}
 	}

@@ -40,9 +40,9 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionPowerOff action = (CActionPowerOff)p_Context.GetAction(ActionConstant.ACTION_POWERING_OFF);
+            CActionPowerOff action = (CActionPowerOff)p_Context.GetAction(CActionPowerOff.ActionID);
             SyncObject<CMessage> sync_obj = (SyncObject<CMessage>)action.GetServerSyncObj();
-            if (p_Context.WaitOnActionDone(sync_obj) == EInterruptReason.NONE) // action done
+            if (p_Context.WaitOnActionDone(sync_obj) == EInterruptReason.ActionsDone) // action done
             {
                 CResponse response = sensor.CommandInterpreter.Translate(sync_obj);
                 if (response.IsError)
@@ -50,7 +50,7 @@ namespace CyleNor.Sensor.SystemInterface
                     sensor.Logger.Warn(string.Format("power off failed with error @E{0:0000}", response.ErrorCode));
                 }
                 action.Done();
-                p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction(ActionConstant.ACTION_DISCONNECTING_COMMAND_CHANNEL));
+                p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction(CActionDisconnectCommandChannel.ActionID));
             }
         }
 		#endregion

@@ -42,14 +42,14 @@ namespace CyleNor.Sensor.SystemInterface
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
 
             // resetting image mode
-            CActionSetImageMode action = (CActionSetImageMode)p_Context.GetAction(ActionConstant.ACTION_SET_IMAGE_MODE);
+            CActionSetImageMode action = (CActionSetImageMode)p_Context.GetAction(CActionSetImageMode.ActionID);
             SyncObject<CMessage> sync_obj = (SyncObject<CMessage>)action.GetServerSyncObj();
-            if (p_Context.WaitOnActionDone(sync_obj) == EInterruptReason.NONE) // action done
+            if (p_Context.WaitOnActionDone(sync_obj) == EInterruptReason.ActionsDone) // action done
             {
                 CResponse response = sensor.CommandInterpreter.Translate(sync_obj);
                 if (!response.IsError)
                 {
-                    sensor.UpdateImageMode(EImageMode.SIMPLE);  // restore init state for second sensor
+                    sensor.UpdateImageMode(EImageMode.LiveImageDisabled);  // restore init state for second sensor
                 }
                 else
                 {
@@ -58,7 +58,7 @@ namespace CyleNor.Sensor.SystemInterface
                 action.Done();
 
                 // powering off
-                p_Context.ChangeState(CStatePoweringOff.Instance, p_Context.GetAction(ActionConstant.ACTION_POWERING_OFF));
+                p_Context.ChangeState(CStatePoweringOff.Instance, p_Context.GetAction(CActionPowerOff.ActionID));
             }
         }
 		#endregion

@@ -34,12 +34,12 @@ namespace CyleNor.Sensor.SystemInterface
 
         public override void GetBatteryState (StateMachineContext p_Context)
         {
-            p_Context.ChangeState (CStateGettingBatteryState.Instance, p_Context.GetAction ((uint) EActions.ACTION_GETBATTERYSTATE));
+            p_Context.ChangeState (CStateGettingBatteryState.Instance, p_Context.GetAction ((uint) CActionGetBatteryState.ActionID));
         }
 
         public override void GetValue (StateMachineContext p_Context, EDataIdentifier p_Id)
         {
-            CActionGetValue s_Action = (CActionGetValue) p_Context.GetAction ((uint) EActions.ACTION_GETVALUE);
+            CActionGetValue s_Action = (CActionGetValue) p_Context.GetAction ((uint) CActionGetValue.ActionID);
             s_Action.ID = p_Id;
             p_Context.ChangeState (CStateGettingValue.Instance, s_Action);
         }
@@ -51,7 +51,7 @@ namespace CyleNor.Sensor.SystemInterface
             // stop, if running, the position timer
             s_Implementation.StopTimer ();
 
-            CActionPositionStop s_Action = (CActionPositionStop) p_Context.GetAction ((uint) EActions.ACTION_POSITIONSTOP);
+            CActionPositionStop s_Action = (CActionPositionStop) p_Context.GetAction ((uint) CActionPositionStop.ActionID);
             s_Action.Axis = p_Axis;
             p_Context.ChangeState (CStateStopping.Instance, s_Action);
 
@@ -63,12 +63,12 @@ namespace CyleNor.Sensor.SystemInterface
             CSensorImplementation s_Implementation = (CSensorImplementation) p_Context;
             s_Implementation.Logger.Error (string.Format ("no EvPos event received in {0}ms", s_Implementation.TimerInterval));
             s_Implementation.StopTimer ();
-            throw new ExceptionCleanupStop ("CyleNor.Sensor.SystemInterface", (uint) ExceptionList.SENSORIMPLEMENTATION_NOEVPOSRECEIVED);
+            throw new ExceptionCleanupStop ("CyleNor.Sensor.SystemInterface", (uint) ID.IdeEventMissing);
         }
 
         public override void BatteryStateChanged (StateMachineContext p_Context, CSensorEventBatteryStateChanged p_Event)
         {
-            p_Context.ChangeState (CStateGettingBatteryState.Instance, p_Context.GetAction ((uint) EActions.ACTION_GETBATTERYSTATE), p_Event);
+            p_Context.ChangeState (CStateGettingBatteryState.Instance, p_Context.GetAction ((uint) CActionGetBatteryState.ActionID), new object[] { p_Event });
         }
 
         public override bool InclinationLevelChanged (StateMachineContext p_Context, CSensorEventInclinationPlaneChanged p_Event)
@@ -78,7 +78,7 @@ namespace CyleNor.Sensor.SystemInterface
 
             s_Implementation.UpdateInclinationPlaneState (p_Event);
 
-            s_Command.AssembleResult (new CResponse (ECommand.LevelModeSet, p_Event.ErrorCode));
+            s_Command.AssembleResult (new CResponse (ECommand.LevelMode, p_Event.ErrorCode));
             p_Context.ChangeState (this);
 
             return true;
@@ -95,14 +95,14 @@ namespace CyleNor.Sensor.SystemInterface
             //
             // the level mode changed
             //
-            if (s_Interface.SensorData.IsSet (ESystemWarning.TILT_MODE_CHANGE))
+            if (s_Interface.SensorData.IsSet (ESystemWarning.OffLevel))
             {
                 p_Context.ChangeState (CStateOffLevel.Instance);
             }
             //
             // the system detected an inclined plane
             //
-            else if (s_Interface.SensorData.IsSet (ESystemWarning.TILT_INCL_CORR))
+            else if (s_Interface.SensorData.IsSet (ESystemWarning.LevelSensorInitializing))
             {
                 p_Context.ChangeState (CStateGettingLevelStatus.Instance);
             }
@@ -138,7 +138,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         public override ESensorState GetExternalState ()
         {
-            return ESensorState.READY;
+            return ESensorState.Ready;
         }
 
         private void _DoDisconnect (StateMachineContext p_Context)
@@ -154,7 +154,7 @@ namespace CyleNor.Sensor.SystemInterface
                 s_Implementation.StopUdpClient ();
 
                 // set image mode to 'off'
-                s_Implementation.UpdateImageMode (EImageMode.OFF);
+                s_Implementation.UpdateImageMode (EImageMode.LiveImageDisabled);
 
                 // close the channel monitor
                 s_Implementation.StopChannelMonitoring ();
@@ -165,13 +165,13 @@ namespace CyleNor.Sensor.SystemInterface
             }
             finally
             {
-                p_Context.ChangeState (CStateDisconnectingCommandChannel.Instance, p_Context.GetAction ((uint) EActions.ACTION_DISCONNECT));
+                p_Context.ChangeState (CStateDisconnectingCommandChannel.Instance, p_Context.GetAction ((uint) CActionDisconnectCommandChannel.ActionID));
             }
         }
 
         protected void _SetLaserMode (StateMachineContext p_Context, ELaserMode p_LaserMode)
         {
-            CActionSetLaserMode s_Action = (CActionSetLaserMode) p_Context.GetAction ((uint) EActions.ACTION_SETLASERMODE);
+            CActionSetLaserMode s_Action = (CActionSetLaserMode) p_Context.GetAction ((uint) CActionSetLaserMode.ActionID);
             s_Action.LaserMode = p_LaserMode;
 
             p_Context.ChangeState (CStateSettingLaserMode.Instance, s_Action);
@@ -190,13 +190,13 @@ namespace CyleNor.Sensor.SystemInterface
 
                 s_WaitForInclinationEvent = true;
 
-                s_Command.AssembleResult (new CResponse (ECommand.LevelModeSet, 0));
+                s_Command.AssembleResult (new CResponse (ECommand.LevelMode, 0));
                 p_Context.ChangeState (this);
             }
             else
             {
-                CActionSetLevelMode s_Action = (CActionSetLevelMode) p_Context.GetAction ((uint) EActions.ACTION_SETLEVELMODE);
-                s_WaitForInclinationEvent = p_LevelMode == ELevelMode.LARGE || p_LevelMode == ELevelMode.SMALL;
+                CActionSetLevelMode s_Action = (CActionSetLevelMode) p_Context.GetAction ((uint) CActionSetLevelMode.ActionID);
+                s_WaitForInclinationEvent = p_LevelMode == ELevelMode.Suspend || p_LevelMode == ELevelMode.Resume;
 
                 s_Action.LevelMode = p_LevelMode;
 
@@ -209,10 +209,10 @@ namespace CyleNor.Sensor.SystemInterface
         protected void _SetImageMode (StateMachineContext p_Context, EImageMode p_ImageMode)
         {
             CSensorImplementation s_Implementation = (CSensorImplementation) p_Context;
-            CActionSetImageMode s_Action = (CActionSetImageMode) p_Context.GetAction ((uint) EActions.ACTION_SETIMAGEMODE);
+            CActionSetImageMode s_Action = (CActionSetImageMode) p_Context.GetAction ((uint) CActionSetImageMode.ActionID);
             s_Action.ImageMode = p_ImageMode;
 
-            if (p_ImageMode == EImageMode.OFF && s_Implementation.IsUdpClientRunning () == true)
+            if (p_ImageMode == EImageMode.LiveImageDisabled && s_Implementation.IsUdpClientRunning () == true)
             {
                 //
                 // ACTION: stop udp socket
@@ -222,7 +222,7 @@ namespace CyleNor.Sensor.SystemInterface
 
                 p_Context.ChangeState (CStateSettingImageMode.Instance, s_Action);
             }
-            else if (p_ImageMode == EImageMode.ON && s_Implementation.IsUdpClientRunning () == false)
+            else if (p_ImageMode == EImageMode.LiveImageEnabled && s_Implementation.IsUdpClientRunning () == false)
             {
                 //
                 // ACTION: start udp socket
@@ -236,7 +236,7 @@ namespace CyleNor.Sensor.SystemInterface
                 s_Implementation.Logger.Warn (string.Format ("UDP live image client was in state {0} when trying to set it to {1}", s_State, Enum.GetName (typeof (EImageMode), p_ImageMode)));
 
                 CCommandSensor s_Command = (CCommandSensor) ((StateMachineContext) s_Implementation).GetCurrentCommandContext ();
-                s_Command.AssembleResult (new CResponse (ECommand.ImageModeSet, 0));
+                s_Command.AssembleResult (new CResponse (ECommand.ImageMode, 0));
                 p_Context.ChangeState (this);
             }
 
@@ -244,7 +244,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         protected void _SetImageZoom (StateMachineContext p_Context, EImageZoom p_ImageZoom)
         {
-            CActionSetImageZoom s_Action = (CActionSetImageZoom) p_Context.GetAction ((uint) EActions.ACTION_SETIMAGEZOOM);
+            CActionSetImageZoom s_Action = (CActionSetImageZoom) p_Context.GetAction ((uint) CActionSetImageZoom.ActionID);
             s_Action.ImageZoom = p_ImageZoom;
 
             p_Context.ChangeState (CStateSettingImageZoom.Instance, s_Action);
@@ -279,14 +279,14 @@ namespace CyleNor.Sensor.SystemInterface
 
             CSensorImplementation s_Implementation = (CSensorImplementation) p_Context;
             CCommandSensor s_Command = (CCommandSensor) p_Context.GetCurrentCommandContext ();
-            s_Command.AssembleResult (new CResponse (ECommand.LevelModeSet, p_Event.ErrorCode));
+            s_Command.AssembleResult (new CResponse (ECommand.LevelMode, p_Event.ErrorCode));
 
             if (p_Event.IsError () == true)
             {
                 s_Implementation.Logger.Warn (string.Format ("[lm C] failed with error @E{0:0000}", p_Event.ErrorCode));
             }
 
-            p_Context.ChangeState (CStateMeasuringAngle.Instance, p_Context.GetAction ((uint) EActions.ACTION_MEASUREANGLE));
+            p_Context.ChangeState (CStateMeasuringAngle.Instance, p_Context.GetAction ((uint) CActionMeasureAngle.ActionID));
 
             return s_WaitForInclinationEvent;
         }
@@ -303,10 +303,10 @@ namespace CyleNor.Sensor.SystemInterface
 
             //
             // system warning occured
-            if (p_Event.MessageType == ESystemMessage.WARNING)
+            if (p_Event.MessageType == ESystemMessage.Warning)
             {
                 // TILT_CAL_FAIL (128)
-                if (p_Event.GetSystemWarning () == ESystemWarning.TILT_CAL_FAIL)
+                if (p_Event.GetSystemWarning () == ESystemWarning.LevelSensorCalibrating)
                 {
                     p_Context.ChangeState (this);
                 }

@@ -40,14 +40,14 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionPin action = (CActionPin)p_Context.GetAction(ActionConstant.ACTION_PIN);
+            CActionPin action = (CActionPin)p_Context.GetAction(CActionPin.ActionID);
             SyncObject<CMessage> sync_obj = (SyncObject<CMessage>)action.GetServerSyncObj();
             CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
             try
             {
-                EInterruptReason interrupt_reason = p_Context.WaitOnActionDone(sync_obj, ICommandInterface.ACTION_DONE_MASK, sensor.TcpTimeout);
-                if (interrupt_reason == EInterruptReason.NONE) // action done
+                EInterruptReason interrupt_reason = p_Context.WaitOnActionDone(sync_obj, InterruptReasonMask.WakeMaskDefault, sensor.TcpTimeout);
+                if (interrupt_reason == EInterruptReason.ActionsDone) // action done
                 {
                     CResponse response = sensor.CommandInterpreter.Translate(sync_obj);
                     if (response.IsError)
@@ -59,13 +59,13 @@ namespace CyleNor.Sensor.SystemInterface
 
                     // check status
                     action.Pin = -1;
-                    action.PinAction = EPinAction.NONE;
+                    action.PinAction = EPinAction.Status;
                     p_Context.ChangeState(CStateProcessingPinStatus.Instance, action);
                 }
-                else if (interrupt_reason == EInterruptReason.ACTION_EXCLUSIVE) // action usurped
+                else if (interrupt_reason == EInterruptReason.Timeout) // action usurped
                 {
                     sensor.Logger.Error(string.Format("\"pin {0} {1}\" timed out after {2}ms", (char)action.PinAction, action.Pin, sensor.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ExceptionReference.CODE_TIMEOUT);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface p)

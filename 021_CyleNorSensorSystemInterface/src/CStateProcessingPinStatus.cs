@@ -57,7 +57,7 @@ namespace CyleNor.Sensor.SystemInterface
             {
                 switch (p_Context.WaitOnActionDone(serverSync, 67u, sensor.TcpTimeout))
                 {
-                    case EInterruptReason.DONE:
+                    case EInterruptReason.ActionsDone:
                         //extract response (aka reply)
                         CResponse r = sensor.CommandInterpreter.Translate(serverSync);
                         //indicate that client request is done
@@ -83,12 +83,12 @@ namespace CyleNor.Sensor.SystemInterface
                         }
                         p_Context.ChangeState(CStateReady.Instance);
                         break;
-                    case EInterruptReason.TIMED_OUT:
+                    case EInterruptReason.Timeout:
                         sensor.Logger.Error(
                             string.Format("\"pin {0}\" timed out after {1}ms", (char) actionPin.PinAction,
                                           sensor.TcpTimeout));
                         //sensor does not respond: notify user
-                        throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", CExceptionNumbers._E10401);
+                        throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface e)
@@ -96,7 +96,7 @@ namespace CyleNor.Sensor.SystemInterface
                 sensor.Logger.Error("pin status failed due to bad reply", e);
                 actionPin.Done();
                 //might have been an bad reply: notify client and let him execute another command
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", CExceptionNumbers._E10445, e);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePin, e);
             }
             catch (Exception e)
             {
@@ -104,7 +104,7 @@ namespace CyleNor.Sensor.SystemInterface
                 actionPin.Done();
                 //a bad error: perform cleanup and enter INITIALIZE state
                 sensor.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", CExceptionNumbers._E10445, e);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdePin, e);
             }
         }
         #endregion

@@ -43,14 +43,14 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
-            CActionPuk action = (CActionPuk)p_Context.GetAction(ActionConstant.ACTION_PUK);
+            CActionPuk action = (CActionPuk)p_Context.GetAction(CActionPuk.ActionID);
             SyncObject<CMessage> sync_obj = (SyncObject<CMessage>)action.GetServerSyncObj();
             CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
             try
             {
-                EInterruptReason interrupt_reason = p_Context.WaitOnActionDone(sync_obj, ICommandInterface.ACTION_DONE_MASK, sensor.TcpTimeout);
-                if (interrupt_reason == EInterruptReason.NONE) // action done
+                EInterruptReason interrupt_reason = p_Context.WaitOnActionDone(sync_obj, InterruptReasonMask.WakeMaskDefault, sensor.TcpTimeout);
+                if (interrupt_reason == EInterruptReason.ActionsDone) // action done
                 {
                     CResponse response = sensor.CommandInterpreter.Translate(sync_obj);
                     if (response.IsError)
@@ -61,15 +61,15 @@ namespace CyleNor.Sensor.SystemInterface
                     action.Done();
 
                     // check status
-                    CActionPin pin_action = (CActionPin)p_Context.GetAction(ActionConstant.ACTION_PIN);
+                    CActionPin pin_action = (CActionPin)p_Context.GetAction(CActionPin.ActionID);
                     pin_action.Pin = -1;
-                    pin_action.PinAction = EPinAction.NONE;
+                    pin_action.PinAction = EPinAction.Status;
                     p_Context.ChangeState(CStateProcessingPinStatus.Instance, pin_action);
                 }
-                else if (interrupt_reason == EInterruptReason.ACTION_EXCLUSIVE) // action usurped
+                else if (interrupt_reason == EInterruptReason.Timeout) // action usurped
                 {
                     sensor.Logger.Error(string.Format("\"puk {0} {1}\" timed out after {2}ms", (char)action.PukAction, action.Puk, sensor.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ExceptionReference.CODE_TIMEOUT);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface p)

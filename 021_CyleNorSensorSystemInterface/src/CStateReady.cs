@@ -58,12 +58,12 @@ namespace CyleNor.Sensor.SystemInterface
             {
                 sensor.StopUdpClient();
                 CActionSetImageMode action = (CActionSetImageMode) p_Context.GetAction(CActionSetImageMode.ActionID);
-                action.ImageMode = EImageMode.OFF;
+                action.ImageMode = EImageMode.LiveImageDisabled;
                 p_Context.ChangeState(CStateTerminatingProcessing.Instance, action);
             }
             else
             {
-                p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction(CActionCommandChannelShutdown.ActionID));
+                p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction(CActionDisconnectCommandChannel.ActionID));
             }
         }
 
@@ -121,7 +121,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         public override ESensorState GetExternalState()
         {
-            return ESensorState.READY;
+            return ESensorState.Ready;
         }
 
         public override bool MotorStopped(StateMachineContext p_Context, CSensorEventMotorStopped p_Event)
@@ -131,7 +131,7 @@ namespace CyleNor.Sensor.SystemInterface
 
             sensor.Logger.Warn(string.Format("CStateReady::MotorStopped: axis={0} errorcode={1}", p_Event.Axis.ToString(), p_Event.ErrorCode));
 
-            cmd.AssembleResult(new CResponse(ECommand.PA, 0));
+            cmd.AssembleResult(new CResponse(ECommand.PositionAbsolute, 0));
 
             // ignore motor stop event without errors in "ready" state
             // => collimation processing might be ranning...
@@ -147,9 +147,9 @@ namespace CyleNor.Sensor.SystemInterface
             action.Axis = p_Axis;
             action.AngleType = p_AngleType;
             
-            if (p_Axis == EPositionAxis.HORIZONTAL)
+            if (p_Axis == EPositionAxis.Horizontal)
                 action.HzAngle = p_Angle;
-            else if (p_Axis == EPositionAxis.VERTICAL)
+            else if (p_Axis == EPositionAxis.Vertical)
                 action.VAngle = p_Angle;
             else
             {
@@ -164,7 +164,7 @@ namespace CyleNor.Sensor.SystemInterface
         {
             CSensorImplementation sensor = (CSensorImplementation) p_Context;
             CActionPositionAbsolute action = (CActionPositionAbsolute) p_Context.GetAction(CActionPositionAbsolute.ActionID);
-            action.Axis = EPositionAxis.HORIZONTAL_VERTICAL;
+            action.Axis = EPositionAxis.Both;
             action.HzAngle = p_HzAngle;
             action.VAngle = p_VAngle;
             action.AngleType = p_AngleType;
@@ -188,7 +188,7 @@ namespace CyleNor.Sensor.SystemInterface
             action.Axis = p_Axis;
             action.Direction = p_Direction;
             
-            p_Context.ChangeState(CStatePCSettingDirection.Instance, action, true);
+            p_Context.ChangeState(CStatePCSettingDirection.Instance, action, new object[] { true });
         }
 
         public override void PositionRelative(StateMachineContext p_Context, EPositionAxis p_Axis, double p_Angle, EPositionAngle p_AngleType)
@@ -198,12 +198,12 @@ namespace CyleNor.Sensor.SystemInterface
             action.Axis = p_Axis;
             action.AngleType = p_AngleType;
 
-            if (p_Axis == EPositionAxis.HORIZONTAL)
+            if (p_Axis == EPositionAxis.Horizontal)
             {
                 action.HzAngle = p_Angle;
                 action.VAngle = 0;
             }
-            else if (p_Axis == EPositionAxis.VERTICAL)
+            else if (p_Axis == EPositionAxis.Vertical)
             {
                 action.HzAngle = 0;
                 action.VAngle = p_Angle;
@@ -221,7 +221,7 @@ namespace CyleNor.Sensor.SystemInterface
         {
             CSensorImplementation sensor = (CSensorImplementation) p_Context;
             CActionPositionRelative action = (CActionPositionRelative) p_Context.GetAction(CActionPositionRelative.ActionID);
-            action.Axis = EPositionAxis.HORIZONTAL_VERTICAL;
+            action.Axis = EPositionAxis.Both;
             action.HzAngle = p_HzAngle;
             action.VAngle = p_VAngle;
             action.AngleType = p_AngleType;
@@ -272,7 +272,7 @@ namespace CyleNor.Sensor.SystemInterface
             {
                 sensor.StopUdpClient();
                 CActionSetImageMode action = (CActionSetImageMode) p_Context.GetAction(CActionSetImageMode.ActionID);
-                action.ImageMode = EImageMode.OFF;
+                action.ImageMode = EImageMode.LiveImageDisabled;
                 p_Context.ChangeState(CStatePrePoweringOff.Instance, action);
             }
             else
@@ -295,11 +295,11 @@ namespace CyleNor.Sensor.SystemInterface
             CActionSetValue<T> action;
 
             if (p_Value is System.Int32)
-                action = (CActionSetValue<T>) p_Context.GetAction(CActionSetValueInteger.ActionID);
+                action = (CActionSetValue<T>) p_Context.GetAction((uint)EActionIdentifiers.SetIntegerValue);
             else if (p_Value is System.Double)
-                action = (CActionSetValue<T>) p_Context.GetAction(CActionSetValueDouble.ActionID);
+                action = (CActionSetValue<T>) p_Context.GetAction((uint)EActionIdentifiers.SetDoubleValue);
             else if (p_Value is System.String)
-                action = (CActionSetValue<T>) p_Context.GetAction(CActionSetValueString.ActionID);
+                action = (CActionSetValue<T>) p_Context.GetAction((uint)EActionIdentifiers.SetStringValue);
             else
             {
                 throw new NotSupportedException("invalid data type for " + System.Enum.GetName(typeof(EDataIdentifier), p_Id));
@@ -420,7 +420,7 @@ namespace CyleNor.Sensor.SystemInterface
         
         public override void GetTemperatures(StateMachineContext p_Context)
         {
-            p_Context.ChangeState(CStateGettingTemperatures.Instance, p_Context.GetAction(CActionGetTemperatures.ActionID));
+            p_Context.ChangeState(CStateGettingTemperatures.Instance, p_Context.GetAction(CActionGetTemperature.ActionID));
         }
 		
         #endregion

@@ -57,7 +57,7 @@ namespace CyleNor.Sensor.SystemInterface
 
             switch (p_Context.WaitOnActionDone(serverSync))
             {
-                case EInterruptReason.DONE: {
+                case EInterruptReason.ActionsDone: {
                         //extract response (aka reply)
                         CResponse r = sensor.CommandInterpreter.Translate(serverSync);
                         //add response to sensor's current command context

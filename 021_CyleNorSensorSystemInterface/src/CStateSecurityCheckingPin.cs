@@ -45,7 +45,7 @@ namespace CyleNor.Sensor.SystemInterface
       {
         var Result = p_Context.WaitOnActionDone(Response, 67u,
           Context.TcpTimeout);
-        if (Result == EInterruptReason.Ok)
+        if (Result == EInterruptReason.ActionsDone)
         {
           var Reply = Context.CommandInterpreter.Translate(Response);
           Action.Done();
@@ -55,7 +55,7 @@ namespace CyleNor.Sensor.SystemInterface
               $"\"pin {(char) Action.PinAction} ****\" failed with error @E{Reply.ErrorCode:0000}");
           }
           Action.Pin = -1;
-          Action.PinAction = EPinAction.None;
+          Action.PinAction = EPinAction.Status;
           p_Context.ChangeState(CStateSecurityGettingPinStatus.Instance, Action);
         }
         else if (Result == EInterruptReason.Timeout)

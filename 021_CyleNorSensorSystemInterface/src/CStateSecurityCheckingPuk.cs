@@ -46,7 +46,7 @@ namespace CyleNor.Sensor.SystemInterface
       {
         var Result = p_Context.WaitOnActionDone(Response, 67u,
           Context.TcpTimeout);
-        if (Result == EInterruptReason.Ok)
+        if (Result == EInterruptReason.ActionsDone)
         {
           var Reply = Context.CommandInterpreter.Translate(Response);
           Action.Done();
@@ -57,7 +57,7 @@ namespace CyleNor.Sensor.SystemInterface
           }
           var PinAction = (CActionPin)p_Context.GetAction(28u);
           PinAction.Pin = -1;
-          PinAction.PinAction = EPinAction.None;
+          PinAction.PinAction = EPinAction.Status;
           p_Context.ChangeState(CStateSecurityGettingPinStatus.Instance, PinAction);
         }
         else if (Result == EInterruptReason.Timeout)

@@ -47,7 +47,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         var Result = p_Context.WaitOnActionDone(Response, 67u,
           Context.TcpTimeout);
-        if (Result == EInterruptReason.Ok)
+        if (Result == EInterruptReason.ActionsDone)
         {
           var Reply = Context.CommandInterpreter.Translate(Response);
           Command.AssembleResult(Reply);

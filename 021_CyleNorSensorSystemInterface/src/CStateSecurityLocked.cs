@@ -32,7 +32,7 @@ namespace CyleNor.Sensor.SystemInterface
     /// <see cref="IState.GetExternalState()"/>
     public override ESensorState GetExternalState()
     {
-      return ESensorState.InitialisingError;
+      return ESensorState.Locked;
     }
   }
 }

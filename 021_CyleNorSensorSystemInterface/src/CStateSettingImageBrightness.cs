@@ -53,7 +53,7 @@ namespace CyleNor.Sensor.SystemInterface
             CCommandSensor cmdCntxt = (CCommandSensor) p_Context.GetCurrentCommandContext();
 
             switch (p_Context.WaitOnActionDone((SyncObject)serverSync)) {
-                case EInterruptReason.DONE: {
+                case EInterruptReason.ActionsDone: {
                     //extract response (aka reply)
                     CResponse r = sensor.CommandInterpreter.Translate(serverSync);
                     //inject response into sensor's current command context

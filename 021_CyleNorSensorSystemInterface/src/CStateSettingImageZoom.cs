@@ -37,13 +37,13 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
-            CActionSetImageZoom l_ActionSetImageZoom = (CActionSetImageZoom)p_Context.GetAction((uint)EActions.eAC_SetImageZoom);
+            CActionSetImageZoom l_ActionSetImageZoom = (CActionSetImageZoom)p_Context.GetAction((uint)CActionSetImageZoom.ActionID);
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetImageZoom.GetServerSyncObj();
             CCommandSensor l_CommandSensor = (CCommandSensor)p_Context.GetCurrentCommandContext();
             try
             {
-                EInterruptReason l_EInterruptReason = p_Context.WaitOnActionDone(l_SyncObj, (uint)EStates.eST_WaitingForResponse | (uint)EStates.eST_Ready | (uint)EStates.eST_IdleFromActionPending, l_SensorImplementation.TcpTimeout);
-                if (l_EInterruptReason == EInterruptReason.eIR_ActionComplete)
+                EInterruptReason l_EInterruptReason = p_Context.WaitOnActionDone(l_SyncObj, InterruptReasonMask.WakeMaskDefault, l_SensorImplementation.TcpTimeout);
+                if (l_EInterruptReason == EInterruptReason.ActionsDone)
                 {
                     CResponse l_Response = l_SensorImplementation.CommandInterpreter.Translate(l_SyncObj);
                     l_CommandSensor.AssembleResult(l_Response);
@@ -59,23 +59,23 @@ namespace CyleNor.Sensor.SystemInterface
                     l_ActionSetImageZoom.Done();
                     l_SensorImplementation.RestoreHistory();
                 }
-                else if (l_EInterruptReason == EInterruptReason.eIR_InterruptConditionRaised)
+                else if (l_EInterruptReason == EInterruptReason.Timeout)
                 {
                     l_SensorImplementation.Logger.Error(String.Format("image zoom {0} timed out after {1}ms", l_ActionSetImageZoom.ImageZoom.ToString(), l_SensorImplementation.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eTimeout);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface l_EInterface)
             {
                 l_ActionSetImageZoom.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_ImageZoomFailed, l_EInterface);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageZoom, l_EInterface);
             }
             catch (Exception l_Exception)
             {
                 l_SensorImplementation.Logger.Error("image zoom failed", l_Exception);
                 l_ActionSetImageZoom.Done();
                 l_SensorImplementation.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_ImageZoomFailed, l_Exception);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageZoom, l_Exception);
             }
         }
     }

@@ -39,15 +39,15 @@ namespace CyleNor.Sensor.SystemInterface
             CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
             CSensorInterface l_SensorInterface = (CSensorInterface)l_SensorImplementation.GetInterface();
 
-            CActionSetLaserMode l_ActionSetLaserMode = (CActionSetLaserMode)p_Context.GetAction((uint)EActions.eAC_SetLaserMode);
+            CActionSetLaserMode l_ActionSetLaserMode = (CActionSetLaserMode)p_Context.GetAction((uint)CActionSetLaserMode.ActionID);
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetLaserMode.GetServerSyncObj();
 
             CCommandSensor l_CommandSensor = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
             try
             {
-                EInterruptReason l_EInterruptReason = p_Context.WaitOnActionDone(l_SyncObj, (uint)EStates.eST_WaitingForResponse | (uint)EStates.eST_Ready | (uint)EStates.eST_IdleFromActionPending, l_SensorImplementation.TcpTimeout);
-                if (l_EInterruptReason == EInterruptReason.eIR_ActionComplete)
+                EInterruptReason l_EInterruptReason = p_Context.WaitOnActionDone(l_SyncObj, InterruptReasonMask.WakeMaskDefault, l_SensorImplementation.TcpTimeout);
+                if (l_EInterruptReason == EInterruptReason.ActionsDone)
                 {
                     CResponse l_Response = l_SensorImplementation.CommandInterpreter.Translate(l_SyncObj);
                     l_CommandSensor.AssembleResult(l_Response);
@@ -63,23 +63,23 @@ namespace CyleNor.Sensor.SystemInterface
                     l_ActionSetLaserMode.Done();
                     p_Context.RestoreHistory();
                 }
-                else if (l_EInterruptReason == EInterruptReason.eIR_InterruptConditionRaised)
+                else if (l_EInterruptReason == EInterruptReason.Timeout)
                 {
                     l_SensorImplementation.Logger.Error(String.Format("laser mode {0} timed out after {1}ms", l_ActionSetLaserMode.LaserMode, l_SensorImplementation.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eTimeout);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface l_EInterface)
             {
                 l_ActionSetLaserMode.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_LaserModeFailed, l_EInterface);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeLaserMode, l_EInterface);
             }
             catch (Exception l_Exception)
             {
                 l_SensorImplementation.Logger.Error(String.Format("laser mode {0} failed", l_ActionSetLaserMode.LaserMode), l_Exception);
                 l_ActionSetLaserMode.Done();
                 l_SensorImplementation.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_LaserModeFailed, l_Exception);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeLaserMode, l_Exception);
             }
         }
     }

@@ -37,7 +37,7 @@ namespace CyleNor.Sensor.SystemInterface
         {
             CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
 
-            CActionSetLevelMode l_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction((uint)EActions.eAC_SetLevelMode);
+            CActionSetLevelMode l_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction((uint)CActionSetLevelMode.ActionID);
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetLevelMode.GetServerSyncObj();
 
             CCommandSensor l_CommandSensor = (CCommandSensor)p_Context.GetCurrentCommandContext();
@@ -45,21 +45,21 @@ namespace CyleNor.Sensor.SystemInterface
             try
             {
                 EInterruptReason l_EInterruptReason = p_Context.WaitOnActionDone(l_SyncObj, 
-                    (uint)EStates.eST_WaitingForResponse | (uint)EStates.eST_Ready | (uint)EStates.eST_IdleFromActionPending, l_SensorImplementation.TcpTimeout);
-                if (l_EInterruptReason == EInterruptReason.eIR_ActionComplete)
+                    InterruptReasonMask.WakeMaskDefault, l_SensorImplementation.TcpTimeout);
+                if (l_EInterruptReason == EInterruptReason.ActionsDone)
                 {
                     CResponse l_Response = l_SensorImplementation.CommandInterpreter.Translate(l_SyncObj);
                     l_ActionSetLevelMode.Done();
                     if (l_Response.IsError == false)
                     {
                         l_SensorImplementation.UpdateLevelMode(l_ActionSetLevelMode.LevelMode);
-                        if (l_ActionSetLevelMode.LevelMode == CyleNor.Sensor.HardwareInterface.ELevelMode.eLM_OFF ||
-                            l_ActionSetLevelMode.LevelMode == CyleNor.Sensor.HardwareInterface.ELevelMode.eLM_EnableCompensatorMode)
+                        if (l_ActionSetLevelMode.LevelMode == CyleNor.Sensor.HardwareInterface.ELevelMode.Disabled ||
+                            l_ActionSetLevelMode.LevelMode == CyleNor.Sensor.HardwareInterface.ELevelMode.Resume)
                         {
                             l_CommandSensor.AssembleResult(l_Response);
                             p_Context.ChangeState(CStateReady.Instance);
                         }
-                        else if(l_ActionSetLevelMode.LevelMode == CyleNor.Sensor.HardwareInterface.ELevelMode.eLM_RefineMeasureAndCalibrateCompensator)
+                        else if(l_ActionSetLevelMode.LevelMode == CyleNor.Sensor.HardwareInterface.ELevelMode.Calibrate)
                         {
                             p_Context.ChangeState(CStateCalibratingLevelSensor.Instance);
                         }
@@ -74,23 +74,23 @@ namespace CyleNor.Sensor.SystemInterface
                         l_SensorImplementation.ChangeState(CStateReady.Instance);
                     }
                 }
-                else if (l_EInterruptReason == EInterruptReason.eIR_InterruptConditionRaised)
+                else if (l_EInterruptReason == EInterruptReason.Timeout)
                 {
                     l_SensorImplementation.Logger.Error(String.Format("level mode {0} timed out after {1}ms", l_ActionSetLevelMode.LevelMode.ToString(), l_SensorImplementation.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eTimeout);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface l_EInterface)
             {
                 l_ActionSetLevelMode.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_LevelModeFailed, l_EInterface);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeLevelMode, l_EInterface);
             }
             catch (Exception l_Exception)
             {
                 l_SensorImplementation.Logger.Error(String.Format("level mode {0} failed", l_ActionSetLevelMode.LevelMode.ToString()), l_Exception);
                 l_ActionSetLevelMode.Done();
                 l_SensorImplementation.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_LevelModeFailed, l_Exception);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeLevelMode, l_Exception);
             }
         }
     }

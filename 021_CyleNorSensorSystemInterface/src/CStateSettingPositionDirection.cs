@@ -30,20 +30,20 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, System.Object[] p_Parameters)
         {
         	CSensorImplementation impl = (CSensorImplementation) p_Context;
-			CActionSetPositionDirection action = (CActionSetPositionDirection)impl.GetAction(EAction.SetPositionDirection);
-			SyncObject<CMessage> responseSyncObj = action.GetServerSyncObj();
+			CActionSetPositionDirection action = (CActionSetPositionDirection)impl.GetAction(CActionSetPositionDirection.ActionID);
+			SyncObject<CMessage> responseSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
 			
-			if (p_Context.WaitOnActionDone(responseSyncObj) == EInterruptReason.IR_None)
+			if (p_Context.WaitOnActionDone(responseSyncObj) == EInterruptReason.ActionsDone)
 			{
 				CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);
 				if (!response.IsError)
 				{
 					CSensorInterface sensor = (CSensorInterface) impl.GetInterface();
-					if (action.Axis == EPositionAxis.PA_HzV) // first set both axes' data
+					if (action.Axis == EPositionAxis.Both) // first set both axes' data
 					{
-						sensor.AccessibleSensorData.AccessibleAxisData(EPositionAxis.PA_Hz).Direction = action.Direction;
-						sensor.AccessibleSensorData.AccessibleAxisData(EPositionAxis.PA_V).Direction = action.Direction;
+						sensor.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).Direction = action.Direction;
+						sensor.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).Direction = action.Direction;
 					}
 					else
 					{

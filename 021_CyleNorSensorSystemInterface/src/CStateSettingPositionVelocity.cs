@@ -30,20 +30,20 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, System.Object[] p_Parameters)
         {
         	CSensorImplementation impl = (CSensorImplementation) p_Context;
-			CActionSetPositionVelocity action = (CActionSetPositionVelocity)impl.GetAction(EAction.SetPositionVelocity);
-			SyncObject<CMessage> responseSyncObj = action.GetServerSyncObj();
+			CActionSetPositionVelocity action = (CActionSetPositionVelocity)impl.GetAction(CActionSetPositionVelocity.ActionID);
+			SyncObject<CMessage> responseSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
 			
-			if (p_Context.WaitOnActionDone(responseSyncObj) == EInterruptReason.IR_None)
+			if (p_Context.WaitOnActionDone(responseSyncObj) == EInterruptReason.ActionsDone)
 			{
 				CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);
 				if (!response.IsError)
 				{
 					CSensorInterface sensor = (CSensorInterface) impl.GetInterface();
-					if (action.Axis == EPositionAxis.PA_HzV) // first set both axes' data
+					if (action.Axis == EPositionAxis.Both) // first set both axes' data
 					{
-						sensor.AccessibleSensorData.AccessibleAxisData(EPositionAxis.PA_Hz).Velocity = action.Velocity;
-						sensor.AccessibleSensorData.AccessibleAxisData(EPositionAxis.PA_V).Velocity = action.Velocity;
+						sensor.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).Velocity = action.Velocity;
+						sensor.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).Velocity = action.Velocity;
 					}
 					else
 					{

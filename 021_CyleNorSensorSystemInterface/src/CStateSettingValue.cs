@@ -41,15 +41,15 @@ namespace CyleNor.Sensor.SystemInterface
             CActionSetValue<T> l_ActionSetValue;
             if ( CStateSettingValue<T>._Instance is CStateSettingValue<Int32>) 
             {
-                l_ActionSetValue = (CActionSetValue<T>)p_Context.GetAction((uint)EActions.eAC_SetValueInt32);
+                l_ActionSetValue = (CActionSetValue<T>)p_Context.GetAction((uint)EActionIdentifiers.SetIntegerValue);
             } 
             else if ( CStateSettingValue<T>._Instance is CStateSettingValue<Double>) 
             {
-                l_ActionSetValue = (CActionSetValue<T>)p_Context.GetAction((uint)EActions.eAC_SetValueDouble);
+                l_ActionSetValue = (CActionSetValue<T>)p_Context.GetAction((uint)EActionIdentifiers.SetDoubleValue);
             } 
             else if ( CStateSettingValue<T>._Instance is CStateSettingValue<String>) 
             {
-                l_ActionSetValue = (CActionSetValue<T>)p_Context.GetAction((uint)EActions.eAC_SetValueString);
+                l_ActionSetValue = (CActionSetValue<T>)p_Context.GetAction((uint)EActionIdentifiers.SetStringValue);
             } 
             else 
             {
@@ -59,7 +59,7 @@ namespace CyleNor.Sensor.SystemInterface
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetValue.GetServerSyncObj();
             CCommandSetValue<T> l_CommandSetValue = (CCommandSetValue<T>)p_Context.GetCurrentCommandContext();
 
-            if (p_Context.WaitOnActionDone(l_SyncObj) == EInterruptReason.eIR_ActionComplete)
+            if (p_Context.WaitOnActionDone(l_SyncObj) == EInterruptReason.ActionsDone)
             {
                 CResponse l_Response = l_SensorImplementation.CommandInterpreter.Translate(l_SyncObj);
                 l_CommandSetValue.AssembleResult(l_Response);
@@ -70,7 +70,7 @@ namespace CyleNor.Sensor.SystemInterface
                     EDataIdentifier l_DataID = l_ActionSetValue.DataID;
                     switch (l_DataID)
                     {
-                        case EDataIdentifier.eDI_TiltSensitivityMode:
+                        case EDataIdentifier.TiltSensitivityMode:
                             l_SensorImplementation.UpdateTiltSensitivityMode((ETiltSensorMode)(object)l_ActionSetValue.Value);
                             break;
                         default:

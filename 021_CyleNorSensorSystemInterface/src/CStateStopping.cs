@@ -32,18 +32,18 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, System.Object[] p_Parameters)
         {
         	CSensorImplementation impl = (CSensorImplementation) p_Context;
-			CActionPositionStop action = (CActionPositionStop)impl.GetAction(EAction.PositionStop);
-			SyncObject<CMessage> responseSyncObj = action.GetServerSyncObj();
+			CActionPositionStop action = (CActionPositionStop)impl.GetAction(CActionPositionStop.ActionID);
+			SyncObject<CMessage> responseSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
        	    	
 			try
 			{
        	    	EInterruptReason reason = p_Context.WaitOnActionDone(responseSyncObj, 67u, impl.TcpTimeout);
-				if (reason == EInterruptReason.IR_None)
+				if (reason == EInterruptReason.ActionsDone)
 				{
 					CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);
 					command.AssembleResult(response);
-					impl.UpdateAxisState(action.Axis, EAxisState.AS_Stopping);
+					impl.UpdateAxisState(action.Axis, EAxisState.Stopping);
 					action.Done();
 					if (!response.IsError)
 					{
@@ -55,23 +55,23 @@ namespace CyleNor.Sensor.SystemInterface
 						p_Context.ChangeState(CStateReady.Instance);
 					}
 				}
-				else if (reason == EInterruptReason.IR_Timeout)
+				else if (reason == EInterruptReason.Timeout)
 				{
 					impl.Logger.Warn(string.Format("position stop {0} timed out after {1}ms", action.Axis.ToString(), impl.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_Implementation);	
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ID.IdeTimeout);	
 				}
 			}
 			catch (CExceptionCommandInterface exc)
 			{
 				action.Done();
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationStopping, exc);					
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ID.IdePositionStop, exc);					
 			}
 			catch (Exception exc)
 			{
 				impl.Logger.Error("position stop failed", exc);
 				action.Done();
 				impl.CommandInterpreter.Abort();
-				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ESensorManagementClass.SMC_SensorImplementationStopping, exc);					
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ID.IdePositionStop, exc);					
 			}
        	}
     }

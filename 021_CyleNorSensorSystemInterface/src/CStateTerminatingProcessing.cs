@@ -37,43 +37,43 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
-            CActionSetImageMode l_ActionSetImageMode = (CActionSetImageMode)p_Context.GetAction((uint)EActions.eAC_SetImageMode);
+            CActionSetImageMode l_ActionSetImageMode = (CActionSetImageMode)p_Context.GetAction((uint)CActionSetImageMode.ActionID);
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetImageMode.GetServerSyncObj();
             try
             {
                 EInterruptReason l_EInterruptReason = p_Context.WaitOnActionDone(l_SyncObj, 
-                    (uint)EStates.eST_WaitingForResponse | (uint)EStates.eST_Ready | (uint)EStates.eST_IdleFromActionPending, l_SensorImplementation.TcpTimeout);
-                if (l_EInterruptReason == EInterruptReason.eIR_ActionComplete)
+                    InterruptReasonMask.WakeMaskDefault, l_SensorImplementation.TcpTimeout);
+                if (l_EInterruptReason == EInterruptReason.ActionsDone)
                 {
                     CResponse l_Response = l_SensorImplementation.CommandInterpreter.Translate(l_SyncObj);
                     if (l_Response.IsError == false)
                     {
-                        l_SensorImplementation.UpdateImageMode(CyleNor.Sensor.HardwareInterface.EImageMode.eEN_Blank);
+                        l_SensorImplementation.UpdateImageMode(CyleNor.Sensor.HardwareInterface.EImageMode.LiveImageDisabled);
                     }
                     else
                     {
                         l_SensorImplementation.Logger.Warn(String.Format("image mode {0} failed with error @E{1:0000}", l_ActionSetImageMode.ImageMode.ToString(), l_Response.ErrorCode));
                     }
                     l_ActionSetImageMode.Done();
-                    p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction((uint)EActions.eAC_DisconnectCommandChannel));
+                    p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction((uint)CActionDisconnectCommandChannel.ActionID));
                 }
-                else if (l_EInterruptReason == EInterruptReason.eIR_InterruptConditionRaised)
+                else if (l_EInterruptReason == EInterruptReason.Timeout)
                 {
                     l_SensorImplementation.Logger.Error(String.Format("image mode {0} timed out after {1}ms", l_ActionSetImageMode.ImageMode.ToString(), l_SensorImplementation.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eTimeout);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface l_EInterface)
             {
                 l_ActionSetImageMode.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_ImageModeFailed, l_EInterface);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageMode, l_EInterface);
             }
             catch (Exception l_Exception)
             {
                 l_SensorImplementation.Logger.Error(String.Format("image mode {0} failed", l_ActionSetImageMode.ImageMode.ToString()), l_Exception);
                 l_ActionSetImageMode.Done();
                 l_SensorImplementation.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionErrors.eCMD_ImageModeFailed, l_Exception);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageMode, l_Exception);
             }
         }
     }

@@ -58,7 +58,7 @@ namespace CyleNor.Sensor.SystemInterface
 			// get Data objects (only from non-discarded calls)
 			SyncObjArray _ActiveSyncObjList = new SyncObjArray();
 			_ActiveSyncObjList.Add(_Iface.GetBatteryState());
-			_ActiveSyncObjList.Add(_Iface.GetValue(EDataIdentifier.PositionLiteHV));
+			_ActiveSyncObjList.Add(_Iface.GetValue(EDataIdentifier.Hz));
 
 			// wait until all inquires are completed, check for data,
 			// and all timestamps are not null

@@ -62,14 +62,14 @@ internal class CStateCFAccelerating : CStateProcessing
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
 
-        CActionChangeFace Action = (CActionChangeFace) p_Context.GetAction(CActionID.ChangeFace);
+        CActionChangeFace Action = (CActionChangeFace) p_Context.GetAction(CActionChangeFace.ActionID);
         SyncObject<CMessage> syncObj = (SyncObject<CMessage>)Action.GetServerSyncObj();
         CCommandSensor Cmd = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
         try
         {
-            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, CActionID.Cancel, Impl.TcpTimeout);
-            if (eReason == EInterruptReason.Synchronized)
+            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, Impl.TcpTimeout);
+            if (eReason == EInterruptReason.ActionsDone)
             {
                 CResponse Response = Impl.CommandInterpreter.Translate(syncObj);
                 Cmd.AssembleResult(Response);
@@ -78,7 +78,7 @@ internal class CStateCFAccelerating : CStateProcessing
 
                 if (Response.IsError == false)
                 {
-                    Impl.UpdateAxisState(EPositionAxis.eVz, EAxisState.eAccelerating);
+                    Impl.UpdateAxisState(EPositionAxis.Vertical, EAxisState.Moving);
                     p_Context.ChangeState(CStateMoving.Instance);
                 }
                 else
@@ -90,24 +90,24 @@ internal class CStateCFAccelerating : CStateProcessing
                     p_Context.ChangeState(CStateReady.Instance);
                 }
             }
-            else if (eReason == EInterruptReason.Cancelled)
+            else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("change face timed out after {0}ms", Impl.TcpTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10401_RESPONSE_TIMEOUT);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
             }
         }
         catch (CExceptionCommandInterface x)
         {
             Impl.Logger.Error("bad response from sensor", x);
             Action.Done();
-            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10447_TPS_ERROR, x);
+            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeChangeFace, x);
         }
         catch (Exception x)
         {
             Impl.Logger.Error("change face failed", x);
             Action.Done();
             Impl.CommandInterpreter.Abort();
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10447_TPS_ERROR, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeChangeFace, x);
         }
     }
 
@@ -169,7 +169,7 @@ internal class CStateConnectingCommandChannel : CStateConfiguring
     public override void Do(StateMachineContext p_Context, params object[] p_Parameters)
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
-        CActionConnectCommandChannel Action = (CActionConnectCommandChannel) p_Context.GetAction(CActionID.Connect2CommandChannel);
+        CActionConnectCommandChannel Action = (CActionConnectCommandChannel) p_Context.GetAction(CActionConnectCommandChannel.ActionID);
 
         try
         {
@@ -177,21 +177,21 @@ internal class CStateConnectingCommandChannel : CStateConfiguring
 
             Impl.Logger.Info(String.Format("... waiting for response for {0}ms", iTimeout));
             SyncObject syncObj = Action.GetServerSyncObj();
-            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, CActionID.Cancel, iTimeout);
-            if (eReason == EInterruptReason.Synchronized)
+            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, iTimeout);
+            if (eReason == EInterruptReason.ActionsDone)
             {
                 Impl.Logger.Info("... succeeded");
 
                 Action.Done();
 
-                CActionConnectEventChannel Action2 = (CActionConnectEventChannel) p_Context.GetAction(CActionID.Connect2EventChannel);
+                CActionConnectEventChannel Action2 = (CActionConnectEventChannel) p_Context.GetAction(CActionConnectEventChannel.ActionID);
                 Action2.NetworkAccess = Action.NetworkAccess;
                 p_Context.ChangeState(CStateConnectingEventChannel.Instance, Action2);
             }
-            else if (eReason == EInterruptReason.Cancelled)
+            else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("... timed out after {0}ms", iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10402_CONNECT_TIMEOUT);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeConnect);
             }
         }
         catch (Exception x)
@@ -199,7 +199,7 @@ internal class CStateConnectingCommandChannel : CStateConfiguring
             Impl.Logger.Info("... failed", x);
             Action.Done();
             Impl.Connector.AbortConnect(Impl.CommandChannel);
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10402_CONNECT_TIMEOUT, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeConnect, x);
         }
     }
 
@@ -208,7 +208,7 @@ internal class CStateConnectingCommandChannel : CStateConfiguring
     /// </summary>
     public override ESensorState GetExternalState()
     {
-        return ESensorState.eConnecting;
+        return ESensorState.Connecting;
     }
 
     #endregion Operations
@@ -269,7 +269,7 @@ internal class CStateConnectingEventChannel : CStateConfiguring
     public override void Do(StateMachineContext p_Context, params object[] p_Parameters)
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
-        CActionConnectEventChannel Action = (CActionConnectEventChannel) p_Context.GetAction(CActionID.Connect2EventChannel);
+        CActionConnectEventChannel Action = (CActionConnectEventChannel) p_Context.GetAction(CActionConnectEventChannel.ActionID);
 
         try
         {
@@ -277,8 +277,8 @@ internal class CStateConnectingEventChannel : CStateConfiguring
 
             Impl.Logger.Info(String.Format("... waiting for response for {0}ms", iTimeout));
             SyncObject syncObj = Action.GetServerSyncObj();
-            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, CActionID.Cancel, iTimeout);
-            if (eReason == EInterruptReason.Synchronized)
+            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, iTimeout);
+            if (eReason == EInterruptReason.ActionsDone)
             {
                 Impl.Logger.Info("... succeeded");
 
@@ -288,12 +288,12 @@ internal class CStateConnectingEventChannel : CStateConfiguring
 
                 Impl.StartChannelMonitoring();
 
-                p_Context.ChangeState(CStatePingingEventChannel.Instance, p_Context.GetAction(CActionID.Ping));
+                p_Context.ChangeState(CStatePingingEventChannel.Instance, p_Context.GetAction(CActionPingEventChannel.ActionID));
             }
-            else if (eReason == EInterruptReason.Cancelled)
+            else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("... timed out after {0}ms", iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10402_CONNECT_TIMEOUT);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeConnect);
             }
         }
         catch (Exception x)
@@ -301,7 +301,7 @@ internal class CStateConnectingEventChannel : CStateConfiguring
             Impl.Logger.Info("... failed", x);
             Action.Done();
             Impl.Connector.AbortConnect(Impl.EventChannel);
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10402_CONNECT_TIMEOUT, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeConnect, x);
         }
     }
 
@@ -310,7 +310,7 @@ internal class CStateConnectingEventChannel : CStateConfiguring
     /// </summary>
     public override ESensorState GetExternalState()
     {
-        return ESensorState.eConnecting;
+        return ESensorState.Connecting;
     }
 
     #endregion Operations
@@ -434,10 +434,10 @@ internal class CStateDisconnected : CStateConfiguring
         CSensorInterface SI = (CSensorInterface) Impl.GetInterface();
         SI.AccessibleSensorData.Reset();
 
-        CActionInitialisePlatform Action = (CActionInitialisePlatform) p_Context.GetAction(CActionID.InitialisePlatform);
+        CActionInitialisePlatform Action = (CActionInitialisePlatform) p_Context.GetAction(CActionInitialisePlatform.ActionID);
 
         Action.NetworkAccess = p_NetworkAccess;
-        p_Context.ChangeState(CStateInitialisingPlatform.Instance, Action, p_NetworkAccess);
+        p_Context.ChangeState(CStateInitialisingPlatform.Instance, Action, new object[] { p_NetworkAccess });
     }
 
     /// <summary>
@@ -532,25 +532,25 @@ internal class CStateDisconnectingCommandChannel : CStateConfiguring
     public override void Do(StateMachineContext p_Context, params object[] p_Parameters)
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
-        CActionDisconnectCommandChannel Action = (CActionDisconnectCommandChannel) p_Context.GetAction(CActionID.DisconnectCommandChannel);
+        CActionDisconnectCommandChannel Action = (CActionDisconnectCommandChannel) p_Context.GetAction(CActionDisconnectCommandChannel.ActionID);
 
         try
         {
             int iTimeout = Impl.TcpTimeout;
 
             SyncObject syncObj = Action.GetServerSyncObj();
-            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, CActionID.Cancel, iTimeout);
-            if (eReason == EInterruptReason.Synchronized)
+            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, iTimeout);
+            if (eReason == EInterruptReason.ActionsDone)
             {
                 Impl.Logger.Info(String.Format("disconnected {0}", Impl.CommandChannel));
                 Action.Done();
 
-                p_Context.ChangeState(CStateDisconnectingEventChannel.Instance, p_Context.GetAction(CActionID.DisconnectEventChannel));
+                p_Context.ChangeState(CStateDisconnectingEventChannel.Instance, p_Context.GetAction(CActionDisconnectEventChannel.ActionID));
             }
-            else if (eReason == EInterruptReason.Cancelled)
+            else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("disconnect of {0} timed out after {1}ms", Impl.CommandChannel, iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10401_RESPONSE_TIMEOUT);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
             }
         }
         catch (Exception x)
@@ -561,7 +561,7 @@ internal class CStateDisconnectingCommandChannel : CStateConfiguring
             Impl.Logger.Warn(
                 String.Format("abort disconnect of {0} {1}", Impl.CommandChannel, bSucceeded ? "succeeded" : "skipped")
                 );
-            p_Context.ChangeState(CStateDisconnectingEventChannel.Instance, p_Context.GetAction(CActionID.DisconnectEventChannel));
+            p_Context.ChangeState(CStateDisconnectingEventChannel.Instance, p_Context.GetAction(CActionDisconnectEventChannel.ActionID));
         }
     }
 
@@ -623,25 +623,25 @@ internal class CStateDisconnectingEventChannel : CStateConfiguring
     public override void Do(StateMachineContext p_Context, params object[] p_Parameters)
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
-        CActionDisconnectEventChannel Action = (CActionDisconnectEventChannel) p_Context.GetAction(CActionID.DisconnectEventChannel);
+        CActionDisconnectEventChannel Action = (CActionDisconnectEventChannel) p_Context.GetAction(CActionDisconnectEventChannel.ActionID);
 
         try
         {
             int iTimeout = Impl.TcpTimeout;
 
             SyncObject syncObj = Action.GetServerSyncObj();
-            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, CActionID.Cancel, iTimeout);
-            if (eReason == EInterruptReason.Synchronized)
+            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, iTimeout);
+            if (eReason == EInterruptReason.ActionsDone)
             {
                 Impl.Logger.Info(String.Format("disconnected {0}", Impl.EventChannel));
                 Action.Done();
 
-                p_Context.ChangeState(CStateUninitialisingPlatform.Instance, p_Context.GetAction(CActionID.UninitialisePlatform));
+                p_Context.ChangeState(CStateUninitialisingPlatform.Instance, p_Context.GetAction(CActionUninitialisePlatform.ActionID));
             }
-            else if (eReason == EInterruptReason.Cancelled)
+            else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("disconnect of {0} timed out after {1}ms", Impl.EventChannel, iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10401_RESPONSE_TIMEOUT);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
             }
         }
         catch (Exception x)
@@ -652,7 +652,7 @@ internal class CStateDisconnectingEventChannel : CStateConfiguring
             Impl.Logger.Warn(
                 String.Format("abort disconnect of {0} {1}", Impl.EventChannel, bSucceeded ? "succeeded" : "skipped")
                 );
-            p_Context.ChangeState(CStateUninitialisingPlatform.Instance, p_Context.GetAction(CActionID.UninitialisePlatform));
+            p_Context.ChangeState(CStateUninitialisingPlatform.Instance, p_Context.GetAction(CActionUninitialisePlatform.ActionID));
         }
     }
 
@@ -715,38 +715,38 @@ internal class CStateExecutingSrv : CStateProcessing
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
 
-        CActionSrvExec Action = (CActionSrvExec) p_Context.GetAction(CActionID.Execute);
+        CActionSrvExec Action = (CActionSrvExec) p_Context.GetAction(CActionSrvExec.ActionID);
         SyncObject<CMessage> syncObj = (SyncObject<CMessage>)Action.GetServerSyncObj();
         CCommandSensor Cmd = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
         try
         {
-            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, CActionID.Cancel, Impl.TcpTimeout);
-            if (eReason == EInterruptReason.Synchronized)
+            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, Impl.TcpTimeout);
+            if (eReason == EInterruptReason.ActionsDone)
             {
-                CResponse Response = new CResponse(ECommand.SRV, syncObj.Result.Payload);
+                CResponse Response = new CResponse(ECommand.SrvExec, syncObj.Result.Payload);
                 Cmd.AssembleResult(Response);
 
                 Action.Done();
                 p_Context.ChangeState(CStateReady.Instance);
             }
-            else if (eReason == EInterruptReason.Cancelled)
+            else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("service command \"{0}\" timed out after {1}ms", Action.Command, Impl.TcpTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10401_RESPONSE_TIMEOUT);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
             }
         }
         catch (CExceptionCommandInterface x)
         {
             Action.Done();
-            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10435_SERVICE_COMMAND_FAILED, x);
+            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeSrvExec, x);
         }
         catch (Exception x)
         {
             Impl.Logger.Error(String.Format("service command \"{0}\" failed", Action.Command));
             Action.Done();
             Impl.CommandInterpreter.Abort();
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10435_SERVICE_COMMAND_FAILED, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeSrvExec, x);
         }
     }
 
@@ -809,12 +809,12 @@ internal class CStateGettingFace : CStateProcessing
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
 
-        CActionGetFace Action = (CActionGetFace) p_Context.GetAction(CActionID.GetFace);
+        CActionGetFace Action = (CActionGetFace) p_Context.GetAction(CActionGetFace.ActionID);
         SyncObject<CMessage> syncObj = (SyncObject<CMessage>)Action.GetServerSyncObj();
         CCommandSensor Cmd = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
         EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj);
-        if (eReason == EInterruptReason.Synchronized)
+        if (eReason == EInterruptReason.ActionsDone)
         {
             CResponse Response = Impl.CommandInterpreter.Translate(syncObj);
             Cmd.AssembleResult(Response);
@@ -883,12 +883,12 @@ internal class CStateGettingImageCenter : CStateProcessing
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
 
-        CActionImageCenter Action = (CActionImageCenter) p_Context.GetAction(CActionID.ImageCenter);
+        CActionImageCenter Action = (CActionImageCenter) p_Context.GetAction(CActionImageCenter.ActionID);
         SyncObject<CMessage> syncObj = (SyncObject<CMessage>)Action.GetServerSyncObj();
         CCommandSensor Cmd = (CCommandSensor)Impl.GetCurrentCommandContext();
 
         EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj);
-        if (eReason == EInterruptReason.Synchronized)
+        if (eReason == EInterruptReason.ActionsDone)
         {
             CResponse Response = Impl.CommandInterpreter.Translate(syncObj);
             if (Response.IsError == true)
@@ -961,7 +961,7 @@ internal class CStateGettingImageLevel : CStateProcessing
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
 
-        CActionImageLevel Action = (CActionImageLevel) p_Context.GetAction(CActionID.ImageLevel);
+        CActionImageLevel Action = (CActionImageLevel) p_Context.GetAction(CActionImageLevel.ActionID);
         SyncObject<CMessage> syncObj = (SyncObject<CMessage>)Action.GetServerSyncObj();
         CCommandSensor Cmd = (CCommandSensor)p_Context.GetCurrentCommandContext();
 
@@ -969,8 +969,8 @@ internal class CStateGettingImageLevel : CStateProcessing
         {
             int iTimeout = Impl.TcpTimeout * 3;
 
-            EInterruptReason eEvent = p_Context.WaitOnActionDone(syncObj, CActionID.Cancel, iTimeout);
-            if (eEvent == EInterruptReason.Synchronized)
+            EInterruptReason eEvent = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, iTimeout);
+            if (eEvent == EInterruptReason.ActionsDone)
             {
                 CResponse Response = Impl.CommandInterpreter.Translate(syncObj);
                 if (Response.IsError == false)
@@ -991,23 +991,23 @@ internal class CStateGettingImageLevel : CStateProcessing
                 Action.Done();
                 p_Context.ChangeState(CStateReady.Instance);
             }
-            else if (eEvent == EInterruptReason.Cancelled)
+            else if (eEvent == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("\"il {0}\" timed out after {1}ms", (char)Action.ImageResolution, iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10401_RESPONSE_TIMEOUT);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
             }
         }
         catch (CExceptionCommandInterface x)
         {
             Action.Done();
-            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10433_IMAGE_LEVEL_DECODE_FAILED, x);
+            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageLevel, x);
         }
         catch (Exception x)
         {
             Impl.Logger.Error(String.Format("\"il {0}\" failed", (char)Action.ImageResolution));
             Action.Done();
             Impl.CommandInterpreter.Abort();
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10433_IMAGE_LEVEL_DECODE_FAILED, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageLevel, x);
         }
     }
 
@@ -1069,15 +1069,15 @@ internal class CStateGettingImageSnap : CStateProcessing
     public override void Do(StateMachineContext p_Context, params object[] p_Parameters)
     {
         CSensorImplementation Impl = (CSensorImplementation) p_Context;
-        CActionImageSnap Action = (CActionImageSnap) p_Context.GetAction(CActionID.ImageSnap);
+        CActionImageSnap Action = (CActionImageSnap) p_Context.GetAction(CActionImageSnap.ActionID);
         SyncObject<CMessage> syncObj = (SyncObject<CMessage>)Action.GetServerSyncObj();
         CCommandSensor Cmd = (CCommandSensor)Impl.GetCurrentCommandContext();
 
         try
         {
             int iTimeout = Impl.TcpTimeout * Definitions.GetTimeoutFactor(Action.ImageResolution);
-            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, CActionID.Cancel, iTimeout);
-            if (eReason == EInterruptReason.Synchronized)
+            EInterruptReason eReason = p_Context.WaitOnActionDone(syncObj, InterruptReasonMask.WakeMaskDefault, iTimeout);
+            if (eReason == EInterruptReason.ActionsDone)
             {
                 CResponse Response = Impl.CommandInterpreter.Translate(syncObj);
                 Cmd.AssembleResult(Response);
@@ -1085,7 +1085,7 @@ internal class CStateGettingImageSnap : CStateProcessing
                 Action.Done();
                 if (Response.IsError == false)
                 {
-                    p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction(CActionID.MeasureAngle));
+                    p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction(CActionMeasureAngle.ActionID));
                 }
                 else
                 {
@@ -1095,23 +1095,23 @@ internal class CStateGettingImageSnap : CStateProcessing
                     p_Context.ChangeState(CStateReady.Instance);
                 }
             }
-            else if (eReason == EInterruptReason.Cancelled)
+            else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("image snap {0} timed out after {1}ms", Action.ImageResolution.ToString(), iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10401_RESPONSE_TIMEOUT);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
             }
         }
         catch (CExceptionCommandInterface x)
         {
             Action.Done();
-            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10421_IC_DECODE_FAILED, x);
+            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageSnap, x);
         }
         catch (Exception x)
         {
             Impl.Logger.Error(String.Format("image snap {0} failed", Action.ImageResolution.ToString()));
             Action.Done();
             Impl.CommandInterpreter.Abort();
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)EExceptionCode.E10421_IC_DECODE_FAILED, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageSnap, x);
         }
     }
 

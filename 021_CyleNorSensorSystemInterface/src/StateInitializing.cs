@@ -41,20 +41,20 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)EActionList.InitGettingSerialNumber);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
       {
-        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, (uint)(EInterruptReason.CANCELLED | EInterruptReason.COMPLETED), t_Sensor.TcpTimeout);
-        if (t_InterruptReason == EInterruptReason.COMPLETED)
+        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, InterruptReasonMask.WakeMaskDefault, t_Sensor.TcpTimeout);
+        if (t_InterruptReason == EInterruptReason.ActionsDone)
         {
           CResponse t_Response = t_Sensor.CommandInterpreter.Translate(t_ClientSyncObj);
           if (!t_Response.IsError)
           {
             switch (t_ActionGetValue.ID)
             {
-              case EDataIdentifier.SENSOR_SERIAL_NO:
+              case EDataIdentifier.SN:
                 int t_Value = (int)t_Response.Result;
                 t_Sensor.UpdateSerialNumber(t_Value);
                 break;
@@ -66,20 +66,20 @@ namespace CyleNor.Sensor.SystemInterface
           }
           t_ActionGetValue.Done();
 
-          t_ActionGetValue.ID = EDataIdentifier.SENSOR_EQUIPMENT_NO;
+          t_ActionGetValue.ID = EDataIdentifier.Equipment;
           p_Context.ChangeState(CStateInitGettingEquipmentNumber.Instance, t_ActionGetValue);
         }
-        else if (t_InterruptReason == EInterruptReason.TIMEOUT)
+        else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_TIMEDOUT);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -88,7 +88,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -118,13 +118,13 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)EActionList.InitGettingSerialNumber);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
       {
-        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, (uint)(EInterruptReason.CANCELLED | EInterruptReason.COMPLETED), t_Sensor.TcpTimeout);
-        if (t_InterruptReason == EInterruptReason.COMPLETED)
+        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, InterruptReasonMask.WakeMaskDefault, t_Sensor.TcpTimeout);
+        if (t_InterruptReason == EInterruptReason.ActionsDone)
         {
           CResponse t_Response = t_Sensor.CommandInterpreter.Translate(t_ClientSyncObj);
           if (!t_Response.IsError)
@@ -133,8 +133,8 @@ namespace CyleNor.Sensor.SystemInterface
 
             switch (t_ActionGetValue.ID)
             {
-              case EDataIdentifier.SENSOR_SYSTEM_ERRORS:
-                t_Interface.AccessibleSensorData.SetErrors((UInt16)t_Response.Result);
+              case EDataIdentifier.SysErr:
+                t_Interface.AccessibleSensorData.SetErrors((UInt16)(Int32)t_Response.Result);
                 break;
             }
           }
@@ -144,20 +144,20 @@ namespace CyleNor.Sensor.SystemInterface
           }
           t_ActionGetValue.Done();
 
-          t_ActionGetValue.ID = EDataIdentifier.SENSOR_SYSTEM_WARNINGS;
+          t_ActionGetValue.ID = EDataIdentifier.SysWarn;
           p_Context.ChangeState(CStateInitGettingSystemWarnings.Instance, t_ActionGetValue);
         }
-        else if (t_InterruptReason == EInterruptReason.TIMEOUT)
+        else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_TIMEDOUT);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -166,7 +166,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -196,21 +196,21 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)EActionList.InitGettingSerialNumber);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
       {
-        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, (uint)(EInterruptReason.CANCELLED | EInterruptReason.COMPLETED), t_Sensor.TcpTimeout);
-        if (t_InterruptReason == EInterruptReason.COMPLETED)
+        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, InterruptReasonMask.WakeMaskDefault, t_Sensor.TcpTimeout);
+        if (t_InterruptReason == EInterruptReason.ActionsDone)
         {
           CResponse t_Response = t_Sensor.CommandInterpreter.Translate(t_ClientSyncObj);
           if (!t_Response.IsError)
           {
             switch (t_ActionGetValue.ID)
             {
-              case EDataIdentifier.SENSOR_SYSTEM_WARNINGS:
-                t_Sensor.UpdateSystemWarnings((UInt16)t_Response.Result);
+              case EDataIdentifier.SysWarn:
+                t_Sensor.UpdateSystemWarnings((UInt16)(Int32)t_Response.Result);
                 break;
             }
           }
@@ -220,20 +220,20 @@ namespace CyleNor.Sensor.SystemInterface
           }
           t_ActionGetValue.Done();
 
-          t_ActionGetValue.ID = EDataIdentifier.SENSOR_LEVEL_SENSITIVITY;
+          t_ActionGetValue.ID = EDataIdentifier.TiltSensitivityMode;
           p_Context.ChangeState(CStateInitGettingLevelSensitivity.Instance, t_ActionGetValue);
         }
-        else if (t_InterruptReason == EInterruptReason.TIMEOUT)
+        else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_TIMEDOUT);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -242,7 +242,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -273,20 +273,20 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)EActionList.InitGettingSerialNumber);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
       {
-        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, (uint)(EInterruptReason.CANCELLED | EInterruptReason.COMPLETED), t_Sensor.TcpTimeout);
-        if (t_InterruptReason == EInterruptReason.COMPLETED)
+        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, InterruptReasonMask.WakeMaskDefault, t_Sensor.TcpTimeout);
+        if (t_InterruptReason == EInterruptReason.ActionsDone)
         {
           CResponse t_Response = t_Sensor.CommandInterpreter.Translate(t_ClientSyncObj);
           if (!t_Response.IsError)
           {
             switch (t_ActionGetValue.ID)
             {
-              case EDataIdentifier.SENSOR_LEVEL_SENSITIVITY:
+              case EDataIdentifier.TiltSensitivityMode:
                 t_Sensor.UpdateTiltSensitivityMode((ETiltSensorMode)((Int32)t_Response.Result));
                 break;
             }
@@ -297,19 +297,19 @@ namespace CyleNor.Sensor.SystemInterface
           }
           t_ActionGetValue.Done();
 
-          p_Context.ChangeState(CStateInitGettingBatteryState.Instance, p_Context.GetAction((uint)EActionList.InitGettingBatteryState));
+          p_Context.ChangeState(CStateInitGettingBatteryState.Instance, p_Context.GetAction((uint)CActionGetBatteryState.ActionID));
         }
-        else if (t_InterruptReason == EInterruptReason.TIMEOUT)
+        else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_TIMEDOUT);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -318,7 +318,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -348,13 +348,13 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)EActionList.InitGettingSerialNumber);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
       {
-        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, (uint)(EInterruptReason.CANCELLED | EInterruptReason.COMPLETED), t_Sensor.TcpTimeout);
-        if (t_InterruptReason == EInterruptReason.COMPLETED)
+        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, InterruptReasonMask.WakeMaskDefault, t_Sensor.TcpTimeout);
+        if (t_InterruptReason == EInterruptReason.ActionsDone)
         {
           CResponse t_Response = t_Sensor.CommandInterpreter.Translate(t_ClientSyncObj);
           if (!t_Response.IsError)
@@ -363,7 +363,7 @@ namespace CyleNor.Sensor.SystemInterface
 
             switch (t_ActionGetValue.ID)
             {
-              case EDataIdentifier.WLAN_CHANNEL_NO:
+              case EDataIdentifier.WlanChn:
                 int t_Value = (int)t_Response.Result;
                 t_Sensor.UpdateWlanChannelNumber(t_Value);
                 break;
@@ -375,20 +375,20 @@ namespace CyleNor.Sensor.SystemInterface
           }
           t_ActionGetValue.Done();
 
-          t_ActionGetValue.ID = EDataIdentifier.SENSOR_OPERATION_HOURS;
+          t_ActionGetValue.ID = EDataIdentifier.HTime;
           p_Context.ChangeState(CStateInitGettingOperationHours.Instance, t_ActionGetValue);
         }
-        else if (t_InterruptReason == EInterruptReason.TIMEOUT)
+        else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_TIMEDOUT);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -397,7 +397,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -428,19 +428,19 @@ namespace CyleNor.Sensor.SystemInterface
     {
       ENetworkAccess t_NetworkAccess = (ENetworkAccess)p_Parameters[0];
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      Action t_Action = p_Context.GetAction((uint)CSensorInterface.EActionList.InitialisingPlatform);
+      Action t_Action = p_Context.GetAction((uint)CActionInitialisePlatform.ActionID);
       SyncObject t_ClientSyncObj = t_Action.GetServerSyncObj();
 
       try
       {
-        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, (uint)(EInterruptReason.CANCELLED | EInterruptReason.COMPLETED), Int32.MaxValue);
-        if (t_InterruptReason == EInterruptReason.COMPLETED)
+        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, InterruptReasonMask.WakeMaskDefault, Int32.MaxValue);
+        if (t_InterruptReason == EInterruptReason.ActionsDone)
         {
           if ((Boolean)t_ClientSyncObj.Result)
           {
             t_Action.Done();
 
-            CActionConnectCommandChannel t_ActionConnectCommandChannel = (CActionConnectCommandChannel)p_Context.GetAction((UInt32)CConfiguration.EActionList.ConnectingCommandChannel);
+            CActionConnectCommandChannel t_ActionConnectCommandChannel = (CActionConnectCommandChannel)p_Context.GetAction((UInt32)CActionConnectCommandChannel.ActionID);
             t_ActionConnectCommandChannel.NetworkAccess = t_NetworkAccess;
 
             //  Update context to transit to connecting command channel
@@ -448,13 +448,13 @@ namespace CyleNor.Sensor.SystemInterface
           }
           else
           {
-            throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.FAILD_TO_INITIALISE_PLATFORM);
+            throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeInitialisePlatform);
           }
         }
-        else if (t_InterruptReason == EInterruptReason.TIMEOUT)
+        else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("initialising platform timed out after {0}ms", t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_TIMEDOUT);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
         }
       }
       catch (Exception t_Exception)
@@ -492,23 +492,23 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      Action t_Action = p_Context.GetAction((uint)CSensorInterface.EActionList.UninitialisingPlatform);
+      Action t_Action = p_Context.GetAction((uint)CActionUninitialisePlatform.ActionID);
       SyncObject t_ClientSyncObj = t_Action.GetServerSyncObj();
 
       try
       {
-        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, (uint)(EInterruptReason.CANCELLED | EInterruptReason.COMPLETED), t_Sensor.TcpTimeout);
-        if (t_InterruptReason == EInterruptReason.COMPLETED)
+        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, InterruptReasonMask.WakeMaskDefault, t_Sensor.TcpTimeout);
+        if (t_InterruptReason == EInterruptReason.ActionsDone)
         {
           if (!((Boolean)t_ClientSyncObj.Result))
           {
-            throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.FAILD_TO_UNINITIALISE_PLATFORM);
+            throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeUninitialisePlatform);
           }
         }
-        else if (t_InterruptReason == EInterruptReason.TIMEOUT)
+        else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("uninitialising platform {0} timed out after {1}ms", CConfiguration.Instance.Platform.Name, t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_TIMEDOUT);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
         }
       }
       catch (Exception t_Exception)
@@ -560,24 +560,24 @@ namespace CyleNor.Sensor.SystemInterface
 
       t_Sensor.StartDataMonitoring();
 
-      if (t_Error == (Int32)ESensorError.PROG_LEV_MACH_RUNNING || t_Interface.SensorData.IsSet(ESystemWarning.LEV_LOCK_COMP_UNLOCKED))
+      if (t_Error == (Int32)ESensorError.LevOutOfWorkingRange || t_Interface.SensorData.IsSet(ESystemWarning.OffLevel))
       {
         //  Update context to transit to off level
-        t_Sensor.UpdateLevelMode(ELevelMode.LEVELLING_MODE);
+        t_Sensor.UpdateLevelMode(ELevelMode.Enabled);
         p_Context.ChangeState(CStateOffLevel.Instance);
         return;
       }
-      else if (t_Error == (Int32)ESensorError.PROG_LEV_RUNNING || t_Interface.SensorData.IsSet(ESystemWarning.LEV_STATUS_BUSY))
+      else if (t_Error == (Int32)ESensorError.LevelSensorInitializing || t_Interface.SensorData.IsSet(ESystemWarning.LevelSensorInitializing))
       {
         //  Update context to transit to getting level status
-        t_Sensor.UpdateLevelMode(ELevelMode.LEVELLING_MODE);
+        t_Sensor.UpdateLevelMode(ELevelMode.Enabled);
         p_Context.ChangeState(CStateGettingLevelStatus.Instance);
         return;
       }
-      else if (t_Interface.SensorData.IsSet(ESystemWarning.LEV_LSM_MACH_NEEDED))
+      else if (t_Interface.SensorData.IsSet(ESystemWarning.LevelSensorCalibrating))
       {
         //  Update context to transit to calibrating level sensor
-        t_Sensor.UpdateLevelMode(ELevelMode.LEVELLING_MODE);
+        t_Sensor.UpdateLevelMode(ELevelMode.Enabled);
         p_Context.ChangeState(CStateCalibratingLevelSensor.Instance);
         return;
       }
@@ -615,13 +615,13 @@ namespace CyleNor.Sensor.SystemInterface
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
       CSensorInterface t_Interface = (CSensorInterface)t_Sensor.GetInterface();
-      CActionMeasureAngle t_ActionMeasureAngle = (CActionMeasureAngle)p_Context.GetAction((uint)CSensorInterface.EActionList.MeasuringAngle);
+      CActionMeasureAngle t_ActionMeasureAngle = (CActionMeasureAngle)p_Context.GetAction((uint)CActionMeasureAngle.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionMeasureAngle.GetServerSyncObj();
 
       try
       {
-        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, (uint)(EInterruptReason.CANCELLED | EInterruptReason.COMPLETED), t_Sensor.TcpTimeout);
-        if (t_InterruptReason == EInterruptReason.COMPLETED)
+        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, InterruptReasonMask.WakeMaskDefault, t_Sensor.TcpTimeout);
+        if (t_InterruptReason == EInterruptReason.ActionsDone)
         {
           CResponse t_Response = t_Sensor.CommandInterpreter.Translate(t_ClientSyncObj);
 
@@ -637,30 +637,30 @@ namespace CyleNor.Sensor.SystemInterface
           }
           t_ActionMeasureAngle.Done();
 
-          if (t_Interface.SensorData.LevelMode != ELevelMode.LEVELLING_MODE_LOCK)
+          if (t_Interface.SensorData.LevelMode != ELevelMode.Suspend)
           {
-            CActionSetLevelMode t_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction((uint)CSensorInterface.EActionList.SettingLevelMode);
-            t_ActionSetLevelMode.LevelMode = ELevelMode.LEVELLING_MODE_UNLOCK;
+            CActionSetLevelMode t_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction((uint)CActionSetLevelMode.ActionID);
+            t_ActionSetLevelMode.LevelMode = ELevelMode.Resume;
 
-            p_Context.ChangeState(CStateInitUnlockingCompensator.Instance, t_ActionSetLevelMode, t_Response.ErrorCode);
+            p_Context.ChangeState(CStateInitUnlockingCompensator.Instance, t_ActionSetLevelMode, new object[] { t_Response.ErrorCode });
           }
           else
           {
             //  Update context to transit to initialized state
-            p_Context.ChangeState(CStateInitialized.Instance, t_Response.ErrorCode);
+            p_Context.ChangeState(CStateInitialized.Instance, new object[] { t_Response.ErrorCode });
           }
         }
-        else if (t_InterruptReason == EInterruptReason.TIMEOUT)
+        else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error("measure angle timed out");
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_TIMEDOUT);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionMeasureAngle.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_SENSOR_DIRECTION_FAILED, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeMeasureAngle, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -669,7 +669,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_SENSOR_DIRECTION_FAILED, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeMeasureAngle, t_Exception);
       }
     }
   }
@@ -699,13 +699,13 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionSetLevelMode t_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction((uint)EActionList.SettingLevelMode);
+      CActionSetLevelMode t_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction((uint)CActionSetLevelMode.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionSetLevelMode.GetServerSyncObj();
 
       try
       {
-        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, (uint)(EInterruptReason.CANCELLED | EInterruptReason.COMPLETED), t_Sensor.TcpTimeout);
-        if (t_InterruptReason == EInterruptReason.COMPLETED)
+        EInterruptReason t_InterruptReason = p_Context.WaitOnActionDone(t_ClientSyncObj, InterruptReasonMask.WakeMaskDefault, t_Sensor.TcpTimeout);
+        if (t_InterruptReason == EInterruptReason.ActionsDone)
         {
           CResponse t_Response = t_Sensor.CommandInterpreter.Translate(t_ClientSyncObj);
           if (t_Response.IsError)
@@ -717,17 +717,17 @@ namespace CyleNor.Sensor.SystemInterface
           //  Update context to transit to intitialized state
           p_Context.ChangeState(CStateInitialized.Instance, p_Parameters);
         }
-        else if (t_InterruptReason == EInterruptReason.TIMEOUT)
+        else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("level mode {0} timed out after {1}ms", t_ActionSetLevelMode.LevelMode.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.GET_VALUE_TIMEDOUT);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionSetLevelMode.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.SET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeSetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -736,7 +736,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ESystemInterfaceErrors.SET_VALUE_FAILED, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeSetValue, t_Exception);
       }
     }
   }

@@ -785,6 +785,43 @@ namespace CyleNor.Application.Common
 
       return returnValue;
     }
+
+    /// <summary>
+    /// Converts a movement direction of the view (joystick, step buttons, remote keys) into the sensor axis and
+    /// its direction. Right turns the horizontal axis positive. The vertical angle counts from the zenith and
+    /// runs the other way in face two, so up is negative in face one and positive in face two.
+    /// None and All give both axes.
+    /// </summary>
+    /// <param name="p_MovementDirection">The direction of the movement in the view</param>
+    /// <param name="p_Face">The current face of the sensor</param>
+    /// <param name="p_Axis">The axis to move</param>
+    /// <param name="p_Direction">The direction of the axis</param>
+    public static void ConvertMovementDirection(ESensorMovementDirection p_MovementDirection, EPositionFace p_Face, out EPositionAxis p_Axis, out EPositionDirection p_Direction)
+    {
+      switch (p_MovementDirection)
+      {
+        case ESensorMovementDirection.Left:
+          p_Axis = EPositionAxis.Horizontal;
+          p_Direction = EPositionDirection.Negative;
+          break;
+        case ESensorMovementDirection.Right:
+          p_Axis = EPositionAxis.Horizontal;
+          p_Direction = EPositionDirection.Positive;
+          break;
+        case ESensorMovementDirection.Up:
+          p_Axis = EPositionAxis.Vertical;
+          p_Direction = (p_Face == EPositionFace.Two) ? EPositionDirection.Positive : EPositionDirection.Negative;
+          break;
+        case ESensorMovementDirection.Down:
+          p_Axis = EPositionAxis.Vertical;
+          p_Direction = (p_Face == EPositionFace.Two) ? EPositionDirection.Negative : EPositionDirection.Positive;
+          break;
+        default:
+          p_Axis = EPositionAxis.Both;
+          p_Direction = EPositionDirection.Positive;
+          break;
+      }
+    }
     #endregion
   }
 }

@@ -40,7 +40,7 @@ namespace CyleNor.Application.Common {
         }
 
         public override EPackages GetPackageId() {
-            return EPackages.ApplicationStarter;
+            return EPackages.Application;
         }
 
         public override string GetUnitId() {

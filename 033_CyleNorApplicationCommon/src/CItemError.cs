@@ -38,5 +38,8 @@ namespace CyleNor.Application.Common {
             }
 
         }
+
+        public override void Open() {
+        }
     }
 }

@@ -51,7 +51,7 @@ namespace CyleNor.Application.Common {
 		}
 
 		public static void ShowAssistantIfEnabledSync(object p_Sender, uint p_AssistantId) {
-			if (CConfiguration.Instance.UserSettings.Assistant == EAssistant.True) {
+			if (CConfiguration.Instance.UserSettings.Assistant == EAssistant.On) {
 				CPopupAssistant message = new CPopupAssistant(p_Sender, p_AssistantId);
 				CDispatcher.Instance.SendMessageAsync(message).Synchronize();
 			}
@@ -105,7 +105,7 @@ namespace CyleNor.Application.Common {
 		#region ShowBetaVersionWarning
 
 		public static void ShowBetaVersionWarning(object p_Sender) {
-			CPopupAdvice message = new CPopupAdvice(p_Sender, "TEST VERSION", string.Empty, "NOT FOR DISTRIBUTION", null);
+			CPopupAdvice message = new CPopupAdvice(p_Sender, null, "TEST VERSION", new string[] { string.Empty }, "NOT FOR DISTRIBUTION", null);
 			CDispatcher.Instance.SendMessageAsync(message).Synchronize();
 		}
 
@@ -131,13 +131,13 @@ namespace CyleNor.Application.Common {
 			object sender = array[0];
 			uint assistantId = (uint)array[1];
 
-			if (CConfiguration.Instance.UserSettings.Assistant == EAssistant.True) {
+			if (CConfiguration.Instance.UserSettings.Assistant == EAssistant.On) {
 				ShowAssistantAlwaysSync(sender, assistantId);
 			}
 		}
 
 		public static void ShowAssistantIfEnabledAsync(object p_Sender, uint p_AssistantId) {
-			if (CConfiguration.Instance.UserSettings.Assistant == EAssistant.True) {
+			if (CConfiguration.Instance.UserSettings.Assistant == EAssistant.On) {
 				object[] parameter = new object[] { p_Sender, p_AssistantId };
 				ThreadPool.QueueUserWorkItem(new WaitCallback(ShowAssistantIfEnabledSync), parameter);
 			}

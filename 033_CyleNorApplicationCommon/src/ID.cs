@@ -6,7 +6,7 @@ namespace CyleNor.Application.Common {
 
         public const string Id = "CyleNor.Application.Common";
 
-        public const uint IdeApplicationBase = (uint)CyleNor.Core.ExceptionManagement.EPackages.ApplicationStarter;
+        public const uint IdeApplicationBase = (uint)CyleNor.Core.ExceptionManagement.EPackages.Application;
 
         public const uint IdeUnexpected = ID.IdeApplicationBase + 0;
         public const uint IdeNativeException = IdeUnexpected + 1;

@@ -2,13 +2,10 @@ namespace CyleNor.Targeting.ScanEngine
 {
 	using System;
 	using System.Collections.Generic;
-	using CyleNor.Core.Async;
 	using CyleNor.Core.AsyncSubsystem;
 	using CyleNor.Core.Configuration;
-	using CyleNor.Core.EventManagement;
 	using CyleNor.Core.ExceptionManagement;
 	using CyleNor.Core.GeoMath;
-	using CyleNor.Core.LifecycleManagement;
 	using CyleNor.GeoModel.Common;
 	using CyleNor.Sensor.SystemInterface;
 	using log4net;
@@ -20,7 +17,7 @@ namespace CyleNor.Targeting.ScanEngine
 
 		/// <summary>The static logger instance.</summary>
 		private static readonly ILog _Logger =
-		   LogManager.GetLogger(System.Enum.GetName(typeof(EPackages), EPackages.TargetControl));
+		   LogManager.GetLogger(System.Enum.GetName(typeof(EPackages), EPackages.ScanEngine));
 
 		/// <summary>The instance of the sensor interface.</summary>
 		private CSensorInterface _Sensor;
@@ -238,7 +235,7 @@ namespace CyleNor.Targeting.ScanEngine
 
 			_IterationPoints.Clear();
 			_TemporaryAcceptedIteration = null;
-			_CornerType = ECornerType.NoCorner;
+			_CornerType = ECornerType.None;
 		}
 		internal void ResetWallFinding(bool p_ResetPointsToSkip)
 		{
@@ -249,7 +246,7 @@ namespace CyleNor.Targeting.ScanEngine
 			_IterationPoints.Clear();
 			_SecondLastValidPoint = null;
 			_TemporaryAcceptedIteration = null;
-			_CornerType = ECornerType.NoCorner;
+			_CornerType = ECornerType.None;
 		}
 
 		internal CIterationPoint GetBestIteration()
@@ -274,12 +271,12 @@ namespace CyleNor.Targeting.ScanEngine
 
 		internal ECornerType GetCornerType(CModelPoint p_SecondLast, CModelPoint p_Last, CModelPoint p_New)
 		{
-			if (p_SecondLast == null) { return ECornerType.NoCorner; }
+			if (p_SecondLast == null) { return ECornerType.None; }
 
 			CVector myVector1 = CVector.CrossProduct(new CVector(p_SecondLast, p_Last), _Plane.Normal);
 			CVector myVector2 = CVector.CrossProduct(new CVector(p_Last, p_New), _Plane.Normal);
 
-			if (!myVector1.IsCorner(myVector2))
+			if (myVector1.IsCorner(myVector2))
 			{
 				double myVectorVectorAngle = _Plane.GetVectorAngle(myVector1, myVector2);
 				CVector myVector3 = new CVector(p_Last, _SensorOnPlane);
@@ -287,18 +284,18 @@ namespace CyleNor.Targeting.ScanEngine
 
 				if (myVectorVectorAngle < Math.PI)
 				{
-					if (mySensorVectorAngle <= Math.PI) return ECornerType.Convex;
-					return ECornerType.Cave;
+					if (mySensorVectorAngle <= Math.PI) return ECornerType.Outer;
+					return ECornerType.Inner;
 				}
 				else
 				{
-					if (mySensorVectorAngle <= Math.PI) return ECornerType.AcuteConvex;
-					return ECornerType.AcuteCave;
+					if (mySensorVectorAngle <= Math.PI) return ECornerType.OuterShadow;
+					return ECornerType.InnerShadow;
 				}
 			}
 			else
 			{
-				return ECornerType.NoCorner;
+				return ECornerType.None;
 			}
 		}
 

@@ -284,12 +284,12 @@ namespace CyleNor.Targeting.ScanEngine
                     }
                     if(vDir != null)
                     {
-                        if(Impl.CornerType == ECornerType.NoCorner)
+                        if(Impl.CornerType == ECornerType.None)
                         {
                             CModelPoint model = Impl.GetBestIteration().ModelPoint;
                             Impl.CornerType = Impl.GetCornerType(check2, check1, model);
                         }
-						if((Impl.CornerType != ECornerType.NoCorner) && (Impl.TargetedDistance > CConfiguration.Instance.SystemSettings.AutoscanMaxDeviation))
+						if((Impl.CornerType != ECornerType.None) && (Impl.TargetedDistance > CConfiguration.Instance.SystemSettings.AutoscanMaxDeviation))
                         {
                             Impl.TargetedDistance = Impl.TargetedDistance / 2;
                             Impl.IterationPoints.Clear();
@@ -358,7 +358,7 @@ namespace CyleNor.Targeting.ScanEngine
 
         public override EPackages GetPackageId()
         {
-            return EPackages.TargetingScanEngine;
+            return EPackages.ScanEngine;
         }
 
         public override string GetUnitId()
@@ -398,10 +398,10 @@ namespace CyleNor.Targeting.ScanEngine
             CScanEngineImplementation Impl = (CScanEngineImplementation)p_Context;
 
             CyleNor.Core.AsyncSubsystem.Action   action = p_Context.GetAction(1);
-            SyncObj sync = action.GetServerSyncObj();
+            SyncObject sync = action.GetServerSyncObj();
 
             EInterruptReason IR = p_Context.WaitOnActionDone(sync, 64u, 0);
-            if (IR == EInterruptReason.NormalOperation)
+            if (IR == EInterruptReason.ActionsDone)
             {
                 CResponse response = (CResponse)sync.Result;
                 action.Done();
@@ -492,12 +492,12 @@ namespace CyleNor.Targeting.ScanEngine
 			bool Fit = false;
 			if((Math.Abs(deltaDistance) < Allowed) && (Math.Abs(deltaPlane) < Allowed))
 			{
-				if(Impl.CornerType == ECornerType.NoCorner)
+				if(Impl.CornerType == ECornerType.None)
 				{
 					if(Impl.SecondLastValidPoint != null)
 					{
 						Impl.CornerType = Impl.GetCornerType(Impl.SecondLastValidPoint.ModelPoint, Impl.LastValidPoint.ModelPoint, Impl.IterationPoints[Iteration-1].ModelPoint);
-						if(Impl.CornerType == ECornerType.NoCorner)
+						if(Impl.CornerType == ECornerType.None)
 						{
 							Fit = true;
 						}
@@ -517,7 +517,7 @@ namespace CyleNor.Targeting.ScanEngine
 				else
 				{
 					ECornerType check = Impl.GetCornerType(check2, check1, Impl.IterationPoints[Iteration-1].ModelPoint);
-					if(check == ECornerType.NoCorner)
+					if(check == ECornerType.None)
 					{
 						Impl.TemporaryAcceptedIteration = Impl.IterationPoints[Iteration-1];
 						Impl.Logger.Info(string.Format("Temporary accept Corner +++ {0}", Impl.TemporaryAcceptedIteration.ModelPoint.ToString()));	
@@ -571,10 +571,10 @@ namespace CyleNor.Targeting.ScanEngine
             CScanEngineImplementation Impl = (CScanEngineImplementation)p_Context;
 
             CyleNor.Core.AsyncSubsystem.Action action = Impl.GetAction(2);
-            SyncObj sync = action.GetServerSyncObj();
+            SyncObject sync = action.GetServerSyncObj();
 
             EInterruptReason IR = Impl.WaitOnActionDone(sync);
-            if (IR == EInterruptReason.NormalOperation)
+            if (IR == EInterruptReason.ActionsDone)
             {
                 CResponse response = (CResponse)sync.Result;
                 action.Done();
@@ -593,7 +593,7 @@ namespace CyleNor.Targeting.ScanEngine
                             Impl.Sensor.SensorData.AxisData(EPositionAxis.Vertical).Angle,
                             Impl.Sensor.SensorData.AxisData(EPositionAxis.Horizontal).NiAngle,
                             Impl.Sensor.SensorData.AxisData(EPositionAxis.Vertical).NiAngle,
-                            (Impl.Sensor.SensorData.LevelMode == ELevelMode.Dual ? CSensorDirection.EInclinedMode.Dual : CSensorDirection.EInclinedMode.Single));
+                            (Impl.Sensor.SensorData.LevelMode == ELevelMode.Enabled ? (int)CSensorDirection.EInclinedMode.Dual : (int)CSensorDirection.EInclinedMode.Single));
                 
                         measurement = new CMeasurementError(900u, 
                             (uint)Impl.LastError, 
@@ -672,7 +672,7 @@ namespace CyleNor.Targeting.ScanEngine
         {
         }
 
-        protected override SyncObj ExecuteAction()
+        protected override SyncObject ExecuteAction()
         {
             CScanEngineImplementation Context = (CScanEngineImplementation)_Context;
 
@@ -689,7 +689,7 @@ namespace CyleNor.Targeting.ScanEngine
         {
         }
 
-        protected override SyncObj ExecuteAction()
+        protected override SyncObject ExecuteAction()
         {
             CScanEngineImplementation Context = (CScanEngineImplementation)_Context;
 
@@ -707,11 +707,11 @@ namespace CyleNor.Targeting.ScanEngine
         {
         }
 
-        protected override SyncObj ExecuteAction()
+        protected override SyncObject ExecuteAction()
         {
             CScanEngineImplementation Context = (CScanEngineImplementation)_Context;
 
-            return Context.Sensor.ImageSnap(EImageResolution.VGA); 
+            return Context.Sensor.ImageSnap(EImageResolution.Normal); 
         }
     }
 
@@ -882,9 +882,9 @@ namespace CyleNor.Targeting.ScanEngine
         /// The current point is marked as skipped.
         /// </summary>
         /// <returns>Synchronisation object</returns>
-        public SyncObj SkipPoint()
+        public SyncObject SkipPoint()
 		{
-            return base.Execute(new CCommandSkipPoint(_Implementation), EAsyncCallQueue.SensorScanEngineEvent);
+            return base.Execute(new CCommandSkipPoint(_Implementation), EAsyncCallQueue.QueueHigh);
 		}
 		
         /// <summary>
@@ -895,7 +895,7 @@ namespace CyleNor.Targeting.ScanEngine
         /// <param name="p_Plane">Plane described as a Normal with the distance from global orgin</param>
         /// <param name="p_StartPoint">Point where to start, has to be on the given Plane</param>
         /// <param name="p_SampleDistance">User defined Sampledistance</param>
-        public SyncObj StartRoomScan(CMeasurementFile p_MeasurementFile, CScanBuilder p_ScanBuilder, CPlane p_Plane, CPoint p_StartPoint, double p_SampleDistance)
+        public SyncObject StartRoomScan(CMeasurementFile p_MeasurementFile, CScanBuilder p_ScanBuilder, CPlane p_Plane, CPoint p_StartPoint, double p_SampleDistance)
         {
             CScanEngineImplementation Impl = (CScanEngineImplementation)_Implementation;
 			
@@ -912,9 +912,9 @@ namespace CyleNor.Targeting.ScanEngine
         /// <summary>
 		/// Method to stop the Scan
         /// </summary>
-		public SyncObj StopScan()
+		public SyncObject StopScan()
 		{
-            return base.Execute(new CCommandStopScan(_Implementation), EAsyncCallQueue.SensorScanEngineEvent);
+            return base.Execute(new CCommandStopScan(_Implementation), EAsyncCallQueue.QueueHigh);
 		}
         
         internal  void NotifyScanFinished()

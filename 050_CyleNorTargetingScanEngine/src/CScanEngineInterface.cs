@@ -1,6 +1,5 @@
 namespace CyleNor.Targeting.ScanEngine
 {
-	using CyleNor.Core.Async;
 	using CyleNor.Core.AsyncSubsystem;
 
 	/// <summary>Delegation class for scan completing event.</summary>

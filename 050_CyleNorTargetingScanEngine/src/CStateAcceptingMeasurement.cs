@@ -47,7 +47,7 @@ namespace CyleNor.Targeting.ScanEngine
 			int myLastIndex = myImplementation.IterationPoints.Count;
 
 			CPoint myFoundPoint = null;
-			if (myImplementation.CornerType == ECornerType.NoCorner)
+			if (myImplementation.CornerType == ECornerType.None)
 			{
 				myFoundPoint = myImplementation.IterationPoints[myLastIndex-1].ToGeoPoint();
 				myImplementation.SecondLastValidPoint = myImplementation.LastValidPoint;
@@ -60,10 +60,10 @@ namespace CyleNor.Targeting.ScanEngine
 			}
 	
 
-			myFoundPoint.IsAutomaticMeasurement = true;
+			myFoundPoint.MeasurementKind = EMeasurementKind.Automatic;
 
 			CLine myVirtualLine = new CLine(myImplementation.LastValidPoint, myFoundPoint);
-			myVirtualLine.IsAutomaticMeasurement = true;
+			myVirtualLine.MeasurementKind = EMeasurementKind.Automatic;
 
 			List<CMeasurement> myPoints = new List<CMeasurement>();
 			myPoints.Add(myFoundPoint);

@@ -1,7 +1,7 @@
 namespace CyleNor.Targeting.ScanEngine
 {
 	using System;
-	using CyleNor.Core.Async;
+	using Action = CyleNor.Core.AsyncSubsystem.Action;
 	using CyleNor.Core.AsyncSubsystem;
 	using CyleNor.GeoModel.Common;
 	using CyleNor.Sensor.CommandInterface;
@@ -46,12 +46,12 @@ namespace CyleNor.Targeting.ScanEngine
 
 			#region Waiting for position complete
 			Action myAction = p_Context.GetAction((uint)EActionIdentifiers.PositionSensor);
-			SyncObj mySyncObj = myAction.GetServerSyncObj();
+			SyncObject mySyncObj = myAction.GetServerSyncObj();
 
-			EInterruptReason myReason = p_Context.WaitOnActionDone(mySyncObj, (uint)EEvent.All, 0);
+			EInterruptReason myReason = p_Context.WaitOnActionDone(mySyncObj, InterruptReasonMask.WakeMaskActionsAll, 0);
 			switch (myReason)
 			{
-				case EInterruptReason.NoInterrupt:
+				case EInterruptReason.ActionsDone:
 					CResponse myResponse = (CResponse)mySyncObj.Result;
 					myAction.Done();
 
