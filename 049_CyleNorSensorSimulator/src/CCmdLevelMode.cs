@@ -41,27 +41,27 @@ namespace CyleNor.Sensor.Simulator
             {
                 //message this parameter is empty
                 throw new CExceptionCommandInterface
-                    ((uint)HardwareInterface.Definitions.EExceptionId.CmdLevelModeHasNoParameters,
+                    (CommandInterface.ID.IdeInvalidParameterCount,
                     parameters.ToString(), 0);
             }
 
             if (parameters[0].GetStringValue() == "D") 
-            { _mode = ELevelMode.Dynamic;}
+            { _mode = ELevelMode.Disabled;}
             else if (parameters[0].GetStringValue() == "L") 
-            { _mode = ELevelMode.External;} 
+            { _mode = ELevelMode.Suspend;} 
             else if (parameters[0].GetStringValue() == "U") 
-            { _mode = ELevelMode.StaticUnmanaged;}
+            { _mode = ELevelMode.Resume;}
             else if (parameters[0].GetStringValue() == "E") 
-            { _mode = ELevelMode.Evaluation;}
+            { _mode = ELevelMode.Enabled;}
             else if (parameters[0].GetStringValue() == "I") 
-            { _mode = ELevelMode.Inactive;}
+            { _mode = ELevelMode.Immediate;}
             else if (parameters[0].GetStringValue() == "C") 
-            { _mode = ELevelMode.Calibration;}
+            { _mode = ELevelMode.Calibrate;}
             else 
             {
                 //message this parameter is wrong 
                 throw new CExceptionCommandInterface
-                    ((uint)HardwareInterface.Definitions.EExceptionId.CmdLevelModeWrongParameter,
+                    (CommandInterface.ID.IdeInvalidParameterValue,
                     parameters.ToString(), 0);
             }
         }
@@ -85,9 +85,9 @@ namespace CyleNor.Sensor.Simulator
 
             simInterface.AccessibleSensorData.LevelMode = _mode;
 
-            if (_mode == ELevelMode.Evaluation)
+            if (_mode == ELevelMode.Enabled)
             {
-                if (simInterface.SensorData.IsSet(ESystemWarning.LevelingNotFinished))
+                if (simInterface.SensorData.IsSet(ESystemWarning.OffLevel))
                 {
                     contextImpl.AddEvents("EvLev: 4", "EvMsg: sW 1");
                 }
@@ -96,9 +96,9 @@ namespace CyleNor.Sensor.Simulator
                     contextImpl.AddEvents("EvMsg: sW 2", "EvLev: 4", "EvMsg: cW 2", "EvLev: 1");
                 }
             }
-            else if (_mode == ELevelMode.Dynamic)
+            else if (_mode == ELevelMode.Disabled)
             {
-                if (simInterface.SensorData.IsSet(ESystemWarning.LevelingNotFinished))
+                if (simInterface.SensorData.IsSet(ESystemWarning.OffLevel))
                 {
                     contextImpl.AddEvents("EvMsg: cW 1", "EvLev: 5");
                 }
@@ -107,11 +107,11 @@ namespace CyleNor.Sensor.Simulator
                     contextImpl.AddEvents("EvLev: 5");
                 }               
             }
-            else if (_mode == ELevelMode.Inactive)
+            else if (_mode == ELevelMode.Immediate)
             {
                 contextImpl.AddEvents("EvLev: 1");
             }
-            else if (_mode == ELevelMode.Calibration)
+            else if (_mode == ELevelMode.Calibrate)
             {
                 contextImpl.AddEvents("EvCal: !");
             }

@@ -42,8 +42,8 @@ namespace CyleNor.Sensor.Simulator
                     (uint)ID.IdeInvalidParameterCount, InternalErrorMessages.InvalidParameterCount),
                 new CErrorMessage( /* 15.004 */
                     (uint)ID.IdeInvalidParameter, InternalErrorMessages.InvalidParameter),
-                new CErrorMessage( /* 15.000 */
-                    (uint)ID.IdeSimulatorBase, InternalErrorMessages.SocketDispose)
+                new CErrorMessage( /* 15.005 */
+                    (uint)ID.IdeSocketDisposed, InternalErrorMessages.SocketDispose)
             };
 
             return errorMessages;

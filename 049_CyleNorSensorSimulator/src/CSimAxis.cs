@@ -67,13 +67,13 @@ namespace CyleNor.Sensor.Simulator
             CSimSensorInterface sensorInterface = (CSimSensorInterface)sensorImplementation.GetInterface();
 
 
-            if (sensorInterface.SensorData.AxisData(_axis).Direction == EPositionDirection.Plus)
+            if (sensorInterface.SensorData.AxisData(_axis).Direction == EPositionDirection.Positive)
             {
                 sensorInterface.AccessibleSensorData.AccessibleAxisData(_axis).Angle += angle;
             }
             else
             {
-                if (sensorInterface.SensorData.AxisData(_axis).Direction == EPositionDirection.Minus)
+                if (sensorInterface.SensorData.AxisData(_axis).Direction == EPositionDirection.Negative)
                 {
                     sensorInterface.AccessibleSensorData.AccessibleAxisData(_axis).Angle -= angle;
                 }

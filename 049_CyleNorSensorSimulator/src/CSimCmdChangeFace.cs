@@ -38,8 +38,8 @@ namespace CyleNor.Sensor.Simulator
 			CSimSensorImplementation _SimSensorImplementation = (CSimSensorImplementation)context;
 			CSimSensorInterface _SimSensorInterface = (CSimSensorInterface)_SimSensorImplementation.GetInterface();
 
-			double pivotOldAngle = _SimSensorInterface.SensorData.AxisData(EPositionAxis.Pivot).Angle;
-			double tiltOldAngle = _SimSensorInterface.SensorData.AxisData(EPositionAxis.Tilt).Angle;
+			double pivotOldAngle = _SimSensorInterface.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+			double tiltOldAngle = _SimSensorInterface.SensorData.AxisData(EPositionAxis.Vertical).Angle;
 			double pivotNewAngle = CAngle.NormalAbsolute(pivotOldAngle + Math.PI);
 			double tiltNewAngle = CAngle.NormalAbsolute((Math.PI * 2) - tiltOldAngle);
 
@@ -47,25 +47,25 @@ namespace CyleNor.Sensor.Simulator
 			double tiltChange = CAngle.GetShortest(tiltOldAngle, tiltNewAngle);
 
 			Dictionary<EPositionAxis, double> LocalNewAbsAngles = new Dictionary<EPositionAxis, double>();
-			LocalNewAbsAngles.Add(EPositionAxis.Pivot, pivotChange);
-			LocalNewAbsAngles.Add(EPositionAxis.Tilt, tiltChange);
+			LocalNewAbsAngles.Add(EPositionAxis.Horizontal, pivotChange);
+			LocalNewAbsAngles.Add(EPositionAxis.Vertical, tiltChange);
 
 			if (! _SimSensorImplementation.IsEventInterfaceEnabled())
 			{
-				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Tilt).State =
-					EAxisState.AXST_ROTATE;
-				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Pivot).State =
-					EAxisState.AXST_ROTATE;
+				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).State =
+					EAxisState.Moving;
+				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).State =
+					EAxisState.Moving;
 
 				_SimSensorImplementation.SimulateMotionDelay(LocalNewAbsAngles);
 
-				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Tilt).State =
-					EAxisState.AXST_ON_TARGET;
-				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Pivot).State =
-					EAxisState.AXST_ON_TARGET;
+				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).State =
+					EAxisState.Stopped;
+				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).State =
+					EAxisState.Stopped;
 
-				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Pivot).Angle = pivotNewAngle;
-				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Tilt).Angle = tiltNewAngle;
+				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).Angle = pivotNewAngle;
+				_SimSensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).Angle = tiltNewAngle;
 			}
 			else // with simulated events
 			{
@@ -76,8 +76,8 @@ namespace CyleNor.Sensor.Simulator
 				_SimSensorImplementation.AddEvents(LocalNewAbsAngles);
 
 				// update axis angles
-				LocalNewAbsAngles[EPositionAxis.Pivot] = pivotNewAngle;
-				LocalNewAbsAngles[EPositionAxis.Tilt]  = tiltNewAngle;
+				LocalNewAbsAngles[EPositionAxis.Horizontal] = pivotNewAngle;
+				LocalNewAbsAngles[EPositionAxis.Vertical]  = tiltNewAngle;
 
 				_SimSensorImplementation.SetDesiredAbsoluteAngles(LocalNewAbsAngles);
 			}

@@ -43,18 +43,18 @@ namespace CyleNor.Sensor.Simulator
 			 * the sensor is used at this point. We just call auxiliary
 			 * methods for the sake of symmetric program design. */
 			double currentTilt = _SimSensorInterface.AccessibleSensorData.AccessibleAxisData(
-				EPositionAxis.Tilt).Angle;
+				EPositionAxis.Vertical).Angle;
 			if (currentTilt >= 0 && currentTilt < Math.PI)
 			{
-				msgBuilder.Append(Str(AOAK.Ok));
+				msgBuilder.Append(Str((int)EDataIdentifier.Face));
 				msgBuilder.Append(":");
-				msgBuilder.Append(Str(AOA.FACE_N));
+				msgBuilder.Append(Str((int)EPositionFace.One));
 			}
 			else if (currentTilt >= Math.PI && currentTilt <= Math.PI * 2)
 				{
-					msgBuilder.Append(Str(AOAK.Ok));
+					msgBuilder.Append(Str((int)EDataIdentifier.Face));
 					msgBuilder.Append(":");
-					msgBuilder.Append(Str(AOA.FACE_R));
+					msgBuilder.Append(Str((int)EPositionFace.Two));
 				}
 				else
 					msgBuilder.Append("@E0102"); // Tilt must be in the range [0 - 2Pi].

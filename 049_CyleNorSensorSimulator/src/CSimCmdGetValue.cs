@@ -35,233 +35,87 @@ namespace CyleNor.Sensor.Simulator
 
                 switch (dataIdentifier32)
                 {
-                    case EDataIdentifier.IpAddressEthernet:
+                    case EDataIdentifier.IpAddr:
                         sslPlus32.Append(ValueParams[0].GetStringValue());
                         sslPlus32.Append(":#");
                         sslPlus32.Append(CConfiguration.Instance.SystemSettings.IPAddrEther);
                         break;
 
-                    case EDataIdentifier.TcpipPortServerCommand:
+                    case EDataIdentifier.TcpCmdPort:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
                         sslPlus32.Append(CConfiguration.Instance.SystemSettings.TcpCmdPort);
                         break;
 
-                    case EDataIdentifier.TcpipPortServerEvent:
+                    case EDataIdentifier.TcpEvtPort:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
                         sslPlus32.Append(CConfiguration.Instance.SystemSettings.TcpEvtPort);
                         break;
 
-                    case EDataIdentifier.UdpipPortCommand:
+                    case EDataIdentifier.UdpCmdPort:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
                         sslPlus32.Append(CConfiguration.Instance.SystemSettings.UdpCmdPort);
                         break;
 
-                    case EDataIdentifier.PortSerial:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append("0");
-                        break;
-
-                    case EDataIdentifier.OperatingHours:
+                    case EDataIdentifier.HTime:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
                         sslPlus32.Append(sensorInterface.SensorData.OperatingHours.ToString("e"));
                         break;
 
-                    case EDataIdentifier.SerialNumber:
+                    case EDataIdentifier.SN:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
                         sslPlus32.Append(Str(sensorInterface.SensorData.SerialNumber));
                         break;
 
-                    case EDataIdentifier.SerialNumberComputerBox:
+                    case EDataIdentifier.Equipment:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
-                        sslPlus32.Append(random.NextDouble().ToString("e"));
+                        sslPlus32.Append(Str(sensorInterface.SensorData.EquipmentNumber));
                         break;
 
-                    case EDataIdentifier.FirmwareVersion:
-                    case EDataIdentifier.OpticalDistanceMeterVersion:
-                    case EDataIdentifier.SensorTypeName:
-                    case EDataIdentifier.SensorTypeVariant:
-                    case EDataIdentifier.HardwareVersionMainboard:
-                    case EDataIdentifier.HardwareVersionMotorHorizontal:
-                    case EDataIdentifier.HardwareVersionMotorVertical:
-                    case EDataIdentifier.HardwareVersionCamera:
-                    case EDataIdentifier.LaserPointerVersion:
-                    case EDataIdentifier.LaserPointerVersionHardware:
-                    case EDataIdentifier.LaserPointerVersionSoftware:
-                    case EDataIdentifier.CameraVersion:
-                    case EDataIdentifier.CameraVersionHardware:
-                    case EDataIdentifier.CameraVersionSoftware:
-                    case EDataIdentifier.CameraVersionFpga:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":#");
-                        sslPlus32.Append(Enum.GetName(typeof(EDataIdentifier), dataIdentifier32));
-                        break;
-
-                    case EDataIdentifier.FirmwareModifiedVersion:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":0");
-                        break;
-
-                    case EDataIdentifier.FirmwareDateTime:
-                    case EDataIdentifier.FirmwareBuildDateTime:
+                    case EDataIdentifier.TiltSensitivityMode:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
-                        sslPlus32.Append(Str(random.Next(999999999)));
+                        sslPlus32.Append(Str((int)sensorInterface.SensorData.LevelSensitivity));
                         break;
 
-                    case EDataIdentifier.FirmwareChecksum:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(100000000);
-                        break;
-
-                    case EDataIdentifier.SensorTypeGeodetic:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":#3DDisto");
-                        break;
-
-                    case EDataIdentifier.StateVersion:
-                    case EDataIdentifier.StateMotmanFhfControlVersion:
-                    case EDataIdentifier.StateMotmanAziControlVersion:
-                    case EDataIdentifier.StateMotmanAziVersion:
-                    case EDataIdentifier.StateMessbkgrndControlVersion:
-                    case EDataIdentifier.StateMessbkgrndParameterVersion:
-                    case EDataIdentifier.StateMessbkgrndDistanceMeter:
-                    case EDataIdentifier.StateMessbkgrndMeasurementDataVersion:
-                    case EDataIdentifier.StateMessbkgrndEdmDataVersion:
-                    case EDataIdentifier.StateKombiVersion:
-                    case EDataIdentifier.StateKombiParameterVersion:
-                    case EDataIdentifier.StateFbklggrndControlVersion:
-                    case EDataIdentifier.StateFmkStatusVersion:
-                    case EDataIdentifier.StateFmkParameterVersion:
-                    case EDataIdentifier.StateFmkMeasureVersion:
-                    case EDataIdentifier.StateMeasurementImageInfoVersion:
-                    case EDataIdentifier.StateMeasurementImageControlVersion:
-                    case EDataIdentifier.StateEdmOpticalSystemParameterVersion:
-                    case EDataIdentifier.StateEdmUserInterfaceDataVersion:
-                    case EDataIdentifier.StateDataProcessingVersion:
-                    case EDataIdentifier.StateEventVersion:
-                    case EDataIdentifier.StateUlfVersion:
-                    case EDataIdentifier.StateAlignmentVersion:
-                    case EDataIdentifier.StateAlignmentDataVersion:
-                    case EDataIdentifier.StateTiltVersion:
-                    case EDataIdentifier.StateCameraVersion:
-                    case EDataIdentifier.StateCompassVersion:
-                    case EDataIdentifier.StateMotorVersion:
-                    case EDataIdentifier.StateBatteryVersion:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(random.NextDouble().ToString("e"));
-                        break;
-
-                    case EDataIdentifier.ErrorData:
+                    case EDataIdentifier.SysErr:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
                         sslPlus32.Append(Str(((int)sensorInterface.SensorData.GetErrors())));
                         break;
 
-                    case EDataIdentifier.WarningData:
+                    case EDataIdentifier.SysWarn:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
                         sslPlus32.Append(Str(((int)sensorInterface.SensorData.GetWarnings())));
                         break;
 
-                    case EDataIdentifier.LaserPointerStrength:
-                    case EDataIdentifier.LaserPointerStrengthMinimum:
-                    case EDataIdentifier.LaserPointerStrengthNominal:
+                    case EDataIdentifier.PcbNr:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
                         sslPlus32.Append(random.NextDouble().ToString("e"));
                         break;
 
-                    case EDataIdentifier.LaserPointerType:
-                    case EDataIdentifier.LaserPointerTypeSecondary:
+                    case EDataIdentifier.VInd:
+                    case EDataIdentifier.VIndTk:
+                    case EDataIdentifier.UsrVInd:
+                        // the simulated angles have no index error
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
-                        int sensorType = (random.Next(10)) + 1;
-                        sslPlus32.Append(Str(sensorType));
+                        sslPlus32.Append(0.0.ToString("e"));
                         break;
 
-                    case EDataIdentifier.DistmeterTypeRcs:
-                    case EDataIdentifier.DistmeterTypeCcr:
+                    case EDataIdentifier.SwVers:
+                    case EDataIdentifier.EdmVersion:
+                    case EDataIdentifier.Device:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        int distMeterType = random.Next(7195) + 5;
-                        sslPlus32.Append(Str(distMeterType));
-                        break;
-
-                    case EDataIdentifier.DistmeterVersionHardware:
-                    case EDataIdentifier.DistmeterVersionHardwareCcr:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        int distMeterVersionHardware = random.Next(99) + 1;
-                        sslPlus32.Append(Str(distMeterVersionHardware));
-                        break;
-
-                    case EDataIdentifier.DistmeterVersionSoftware:
-                    case EDataIdentifier.DistmeterVersionFpga:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        int distMeterVersionSoftwareFPGA = random.Next(9) + 1;
-                        sslPlus32.Append(Str(distMeterVersionSoftwareFPGA));
-                        break;
-
-                    case EDataIdentifier.DistmeterOperatingTime:
-                    case EDataIdentifier.DistmeterOperatingTimeCcr:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        int distMeterOperatingTime = random.Next(1);
-                        sslPlus32.Append(Str(distMeterOperatingTime));
-                        break;
-
-                    case EDataIdentifier.DistmeterOptimumSerialNumber:
-                    case EDataIdentifier.DistmeterModuleSerialNumber:
-                    case EDataIdentifier.CameraModuleSerialNumber:
-                    case EDataIdentifier.TiltSensorSerialNumber:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(Str(random.Next(999999999)));
-                        break;
-
-                    case EDataIdentifier.DistmeterInitialLaserPointerIntensity:
-                    case EDataIdentifier.EdmMeasuringFrequency:
-                    case EDataIdentifier.EdmSignalStrength:
-                    case EDataIdentifier.EdmTemperature:
-                    case EDataIdentifier.EdmModuleStatus:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(random.NextDouble().ToString("e"));
-                        break;
-
-                    case EDataIdentifier.LaserDistanceMeterMeasurementPast:
-                    case EDataIdentifier.LaserDistanceMeterApproval:
-                    case EDataIdentifier.SensorLocked:
-                    case EDataIdentifier.LaserDistanceMeterCalibrated:
-                    case EDataIdentifier.LaserDistanceMeterTested:
-                    case EDataIdentifier.LaserDistanceMeterLocked:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(Str(random.Next(1)));
-                        break;
-
-                    case EDataIdentifier.StateCombinationCheck:
-                    case EDataIdentifier.EdmMeasuringProgram:
-                    case EDataIdentifier.EdmModuleControl:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(random.NextDouble().ToString("e"));
-                        break;
-                    case EDataIdentifier.EdmSettingForWindow:
-                    case EDataIdentifier.EdmSettingForTarget:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(Str(random.Next(2)));
+                        sslPlus32.Append(":#");
+                        sslPlus32.Append(Enum.GetName(typeof(EDataIdentifier), dataIdentifier32));
                         break;
 
                     default:

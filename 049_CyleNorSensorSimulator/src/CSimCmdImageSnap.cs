@@ -34,11 +34,11 @@ namespace CyleNor.Sensor.Simulator
         {
             StringBuilder buffer;
 
-            if (Command == ECommand.Snap_Image_Large)
+            if (Command == ECommand.ImageLevel)
             {
                 buffer = new StringBuilder("il: ");
             }
-            else if (Command == ECommand.Snap_Image_Small)
+            else if (Command == ECommand.ImageSnap)
             {
                 buffer = new StringBuilder("is: ");
                 AppendCrosshairCoords(ref buffer);
@@ -46,7 +46,7 @@ namespace CyleNor.Sensor.Simulator
             else
             {
                 //this can never happen
-                throw new CExceptionCommandInterface((uint)Definitions.EExceptionId.UnknownCmdSetImageResolution, string.Empty, 0);
+                throw new CExceptionCommandInterface(CommandInterface.ID.IdeInvalidCommand, string.Empty, 0);
             }
 
             AppendImageDataIdentifier(ref buffer);
@@ -74,50 +74,38 @@ namespace CyleNor.Sensor.Simulator
             Point point = new Point();
             switch (ImageResolution)
             {
-                case EImageResolution.Full_Resolution:
+                case EImageResolution.Mega:
                     {
                         point.X = 1376;
                         point.Y = 1002;
                         break;
                     }
-                case EImageResolution.High_Resolution:
+                case EImageResolution.High:
                     {
                         point.X = 640;
                         point.Y = 480;
                         break;
                     }
-                case EImageResolution.Medium_Resolution:
-                case EImageResolution.Target_Resolution:
+                case EImageResolution.Normal:
+                case EImageResolution.ViewFinder:
                     {
                         point.X = 320;
                         point.Y = 240;
                         break;
                     }
-                case EImageResolution.Low_Resolution:
+                case EImageResolution.Low:
                     {
                         point.X = 160;
                         point.Y = 120;
                         break;
                     }
-                case EImageResolution.External_Target_At_Distance_0:
-                    {
-                        break;
-                    }
-                case EImageResolution.External_Target_At_Distance_1:
-                    {
-                        break;
-                    }
-                case EImageResolution.External_Target_At_Distance_2:
-                    {
-                        break;
-                    }
             }
             
-            sb.Append(Str((byte)EDataIdentifier.ImageCrosshairX));
+            sb.Append(Str((byte)EDataIdentifier.XCh));
             sb.Append(":");
             sb.Append(point.X);
             sb.Append(" ");
-            sb.Append(Str((byte)EDataIdentifier.ImageCrosshairY));
+            sb.Append(Str((byte)EDataIdentifier.YCh));
             sb.Append(":");
             sb.Append(point.Y);
             sb.Append(" ");
@@ -130,20 +118,20 @@ namespace CyleNor.Sensor.Simulator
         {
             switch (ImageResolution)
             {
-                case EImageResolution.Full_Resolution:
+                case EImageResolution.Mega:
                     {
                         return "2752x2004.jpg";
                     }
-                case EImageResolution.High_Resolution:
+                case EImageResolution.High:
                     {
                         return "1280x960.jpg";;
                     }
-                case EImageResolution.Medium_Resolution:
-                case EImageResolution.Target_Resolution:
+                case EImageResolution.Normal:
+                case EImageResolution.ViewFinder:
                     {
                         return "640x480.jpg";
                     }
-                case EImageResolution.Low_Resolution:
+                case EImageResolution.Low:
                     {
                         return "320x240.jpg";
                     }
@@ -162,28 +150,28 @@ namespace CyleNor.Sensor.Simulator
         {
             switch (ImageResolution)
             {
-                case EImageResolution.Full_Resolution:
+                case EImageResolution.Mega:
                     {
-                        sb.Append(Str((byte)EDataIdentifier.ImageFull));
+                        sb.Append(Str((byte)EDataIdentifier.ImgMega));
                         sb.Append(":#");
                         break;
                     }
-                case EImageResolution.High_Resolution:
+                case EImageResolution.High:
                     {
-                        sb.Append(Str((byte)EDataIdentifier.ImageHigh));
+                        sb.Append(Str((byte)EDataIdentifier.ImgHigh));
                         sb.Append(":#");
                         break;
                     }
-                case EImageResolution.Medium_Resolution:
-                case EImageResolution.Target_Resolution:
+                case EImageResolution.Normal:
+                case EImageResolution.ViewFinder:
                     {
-                        sb.Append(Str((byte)EDataIdentifier.ImageMedium));
+                        sb.Append(Str((byte)EDataIdentifier.ImgNorm));
                         sb.Append(":#");
                         break;
                     }
-                case EImageResolution.Low_Resolution:
+                case EImageResolution.Low:
                     {
-                        sb.Append(Str((byte)EDataIdentifier.ImageLow));
+                        sb.Append(Str((byte)EDataIdentifier.ImgLow));
                         sb.Append(":#");
                         break;
                     }

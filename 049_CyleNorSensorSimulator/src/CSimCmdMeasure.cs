@@ -48,11 +48,11 @@ namespace CyleNor.Sensor.Simulator
             CSimScene sceneData = ((CSimSensorData)simInterface.SensorData).Scene;
 
             //mi: [-0.2650438e-3 -0.2760253e-3] @E9993 
-            string result = simInterface.SensorData.LevelMode == ELevelMode.Dynamic ? "5" : "1";
+            string result = simInterface.SensorData.LevelMode == ELevelMode.Disabled ? "5" : "1";
 
             switch (Command)
             {
-                case ECommand.Measure_Inclination:
+                case ECommand.MeasureIncline:
                     {
                         CSensorIncline lastMeasurement = null;
                         if (sceneData != null)
@@ -65,19 +65,19 @@ namespace CyleNor.Sensor.Simulator
                         if (lastMeasurement != null)
                         {
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.SensorInclineAlongPositive400));
+                            commandStr.Append(Str((byte)EDataIdentifier.IHz));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.IHz.ToString("e"));
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.SensorInclineCrossPositive401));
+                            commandStr.Append(Str((byte)EDataIdentifier.ILen));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.ILen.ToString("e")); 
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.SensorInclineAlongOffsetPositive404));
+                            commandStr.Append(Str((byte)EDataIdentifier.ICross));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.ICross.ToString("e"));
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.SensorInclineMode));
+                            commandStr.Append(Str((byte)EDataIdentifier.IState));
                             commandStr.Append(":");
                             commandStr.Append(result);
                         }
@@ -91,7 +91,7 @@ namespace CyleNor.Sensor.Simulator
 
                         break;
                     }
-                case ECommand.Measure_Raw_Inclination:
+                case ECommand.MeasureRawIncline:
                     {
                         CSensorIncline lastMeasurement = null;
                         if (sceneData != null)
@@ -104,15 +104,15 @@ namespace CyleNor.Sensor.Simulator
                         if (lastMeasurement != null)
                         {
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.SensorInclineAlongPositive400));
+                            commandStr.Append(Str((byte)EDataIdentifier.IHz));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.IHz.ToString("e"));
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.SensorInclineCrossPositive401));
+                            commandStr.Append(Str((byte)EDataIdentifier.ILen));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.ILen.ToString("e"));
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.SensorInclineAlongOffsetPositive404));
+                            commandStr.Append(Str((byte)EDataIdentifier.ICross));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.ICross.ToString("e"));
                         }
@@ -126,7 +126,7 @@ namespace CyleNor.Sensor.Simulator
 
                         break;
                     }
-                case ECommand.Measure_Angle:
+                case ECommand.MeasureAngle:
                     {
                         CSensorDirection lastMeasurement;
                         StringBuilder commandStr = new StringBuilder("ma:");
@@ -135,23 +135,23 @@ namespace CyleNor.Sensor.Simulator
                         {
                             lastMeasurement = sceneData.MeasureAngle();
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.HzAngle));
+                            commandStr.Append(Str((byte)EDataIdentifier.Hz));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.Hz.ToString("e"));
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.VAngle));
+                            commandStr.Append(Str((byte)EDataIdentifier.V));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.V.ToString("e"));
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.NHzAngle));
+                            commandStr.Append(Str((byte)EDataIdentifier.NiHz));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.NiHz.ToString("e"));
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.NVAngle));
+                            commandStr.Append(Str((byte)EDataIdentifier.NiV));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.NiV.ToString("e"));
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.SensorInclineMode));
+                            commandStr.Append(Str((byte)EDataIdentifier.IState));
                             commandStr.Append(":");
                             commandStr.Append(result);
                         }
@@ -165,7 +165,7 @@ namespace CyleNor.Sensor.Simulator
                     
                         break;
                     }
-                case ECommand.Measure_Raw_Angle:
+                case ECommand.MeasureRawAngle:
                     {
                         CSensorRawDirection lastMeasurement;
                         StringBuilder commandStr = new StringBuilder("mra:");
@@ -174,11 +174,11 @@ namespace CyleNor.Sensor.Simulator
                         {
                             lastMeasurement = sceneData.MeasureRawAngle();
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.RawHzAngle));
+                            commandStr.Append(Str((byte)EDataIdentifier.HzRaw));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.RawHz.ToString("e"));
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.RawHzAngle));
+                            commandStr.Append(Str((byte)EDataIdentifier.VRaw));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.RawV.ToString("e"));
 
@@ -193,7 +193,7 @@ namespace CyleNor.Sensor.Simulator
 
                         break;
                     }
-                case ECommand.Measure_Polar:
+                case ECommand.MeasurePolar:
                     {
                         CSensorPoint lastMeasurement;
                         StringBuilder commandStr = new StringBuilder("mp:");
@@ -209,27 +209,27 @@ namespace CyleNor.Sensor.Simulator
                             else
                             {
                                 commandStr.Append(" ");
-                                commandStr.Append(Str((byte)EDataIdentifier.HzAngle));
+                                commandStr.Append(Str((byte)EDataIdentifier.Hz));
                                 commandStr.Append(":");
                                 commandStr.Append(lastMeasurement.Hz.ToString("e"));
                                 commandStr.Append(" ");
-                                commandStr.Append(Str((byte)EDataIdentifier.VAngle));
+                                commandStr.Append(Str((byte)EDataIdentifier.V));
                                 commandStr.Append(":");
                                 commandStr.Append(lastMeasurement.V.ToString("e"));
                                 commandStr.Append(" ");
-                                commandStr.Append(Str((byte)EDataIdentifier.NHzAngle));
+                                commandStr.Append(Str((byte)EDataIdentifier.NiHz));
                                 commandStr.Append(":");
                                 commandStr.Append(lastMeasurement.NiHz.ToString("e"));
                                 commandStr.Append(" ");
-                                commandStr.Append(Str((byte)EDataIdentifier.NVAngle));
+                                commandStr.Append(Str((byte)EDataIdentifier.NiV));
                                 commandStr.Append(":");
                                 commandStr.Append(lastMeasurement.NiV.ToString("e"));
                                 commandStr.Append(" ");
-                                commandStr.Append(Str((byte)EDataIdentifier.DistAngle));
+                                commandStr.Append(Str((byte)EDataIdentifier.Dist));
                                 commandStr.Append(":");
                                 commandStr.Append(lastMeasurement.Dist.ToString("e"));
                                 commandStr.Append(" ");
-                                commandStr.Append(Str((byte)EDataIdentifier.SensorInclineMode));
+                                commandStr.Append(Str((byte)EDataIdentifier.IState));
                                 commandStr.Append(":");
                                 commandStr.Append(result);
                             }
@@ -244,7 +244,7 @@ namespace CyleNor.Sensor.Simulator
 
                         break;
                     }
-                case ECommand.Measure_Raw_Distance:
+                case ECommand.MeasureRawDistance:
                     {
                         double lastMeasurement;
                         StringBuilder commandStr = new StringBuilder("mrd:");
@@ -253,7 +253,7 @@ namespace CyleNor.Sensor.Simulator
                         {
                             lastMeasurement = sceneData.MeasureRawDistance();
                             commandStr.Append(" ");
-                            commandStr.Append(Str((byte)EDataIdentifier.DistAngle));
+                            commandStr.Append(Str((byte)EDataIdentifier.Dist));
                             commandStr.Append(":");
                             commandStr.Append(lastMeasurement.ToString("e"));
                         }

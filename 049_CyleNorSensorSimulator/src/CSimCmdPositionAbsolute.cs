@@ -34,8 +34,8 @@ namespace CyleNor.Sensor.Simulator
 
             if (ret != 0)
             {
-                VAngle = double.NaN;
-                SetAxisState(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Continous);
+                _VAngle = double.NaN;
+                SetAxisState(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Moving);
                 Dictionary<EPositionAxis, double> axesDeltas = GetRelativeAngles(context);
 
 
@@ -48,13 +48,13 @@ namespace CyleNor.Sensor.Simulator
             }
             else
             {
-                SetAxisState(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Continous);
+                SetAxisState(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Moving);
 
                 Dictionary<EPositionAxis, double> axesDeltas = GetRelativeAngles(context);
                 if (!((CSimSensorImplementation)context).IsEventInterfaceEnabled())
                 {
                     ((CSimSensorImplementation)context).SimulateMotionDelay(axesDeltas);
-                    SetAxisStateAndAngle(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Stop);
+                    SetAxisStateAndAngle(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Stopped);
                 }
                 else
                 {
@@ -91,13 +91,13 @@ namespace CyleNor.Sensor.Simulator
         {
             Dictionary<EPositionAxis, double> desiredAbsoluteAngles = AnglesToMove;
 
-            if (!desiredAbsoluteAngles.ContainsKey(EPositionAxis.H))
+            if (!desiredAbsoluteAngles.ContainsKey(EPositionAxis.Horizontal))
             {
-                desiredAbsoluteAngles.Add(EPositionAxis.H, sensorData.AxisData(EPositionAxis.H).Angle);
+                desiredAbsoluteAngles.Add(EPositionAxis.Horizontal, sensorData.AxisData(EPositionAxis.Horizontal).Angle);
             }
-            if (!desiredAbsoluteAngles.ContainsKey(EPositionAxis.V))
+            if (!desiredAbsoluteAngles.ContainsKey(EPositionAxis.Vertical))
             {
-                desiredAbsoluteAngles.Add(EPositionAxis.V, sensorData.AxisData(EPositionAxis.V).Angle);
+                desiredAbsoluteAngles.Add(EPositionAxis.Vertical, sensorData.AxisData(EPositionAxis.Vertical).Angle);
             }
             return desiredAbsoluteAngles;
         }
@@ -119,18 +119,18 @@ namespace CyleNor.Sensor.Simulator
 
             List<EPositionAxis> axesToMove = AxesToMove;
 
-            if (axesToMove.Contains(EPositionAxis.H) || axesToMove.Contains(EPositionAxis.H_and_V))
+            if (axesToMove.Contains(EPositionAxis.Horizontal) || axesToMove.Contains(EPositionAxis.Both))
             {
-                double hznAngleIs = simInterface.SensorData.AxisData(EPositionAxis.H).Angle;
-                double relHorzAngle = CAngle.GetShortest(hznAngleIs, Angle(EPositionAxis.H)); // RelAngle from ATELIA
-                relativeAteliaAxes.Add(EPositionAxis.H, relHorzAngle);
+                double hznAngleIs = simInterface.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+                double relHorzAngle = CAngle.GetShortest(hznAngleIs, Angle(EPositionAxis.Horizontal)); // RelAngle from ATELIA
+                relativeAteliaAxes.Add(EPositionAxis.Horizontal, relHorzAngle);
             }
 
-            if (axesToMove.Contains(EPositionAxis.V) || axesToMove.Contains(EPositionAxis.H_and_V))
+            if (axesToMove.Contains(EPositionAxis.Vertical) || axesToMove.Contains(EPositionAxis.Both))
             {
-                double vertAngleIs = simInterface.SensorData.AxisData(EPositionAxis.V).Angle;
-                double relVertAngle = CAngle.GetShortest(vertAngleIs, Angle(EPositionAxis.V)); // RelAngle from ATELIA
-                relativeAteliaAxes.Add(EPositionAxis.V, relVertAngle);
+                double vertAngleIs = simInterface.SensorData.AxisData(EPositionAxis.Vertical).Angle;
+                double relVertAngle = CAngle.GetShortest(vertAngleIs, Angle(EPositionAxis.Vertical)); // RelAngle from ATELIA
+                relativeAteliaAxes.Add(EPositionAxis.Vertical, relVertAngle);
             }
 
             return relativeAteliaAxes;

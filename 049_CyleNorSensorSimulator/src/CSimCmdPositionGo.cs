@@ -27,10 +27,10 @@ namespace CyleNor.Sensor.Simulator
         /// <returns>The response of the command</returns>
         public override CMessage Execute(StateMachineContext context)
         {
-            if (Axis == EPositionAxis.H_and_V)
+            if (Axis == EPositionAxis.Both)
             {
-                StartAxis(context, EPositionAxis.H);
-                StartAxis(context, EPositionAxis.V);
+                StartAxis(context, EPositionAxis.Horizontal);
+                StartAxis(context, EPositionAxis.Vertical);
             }
             else
             {

@@ -28,13 +28,13 @@ namespace CyleNor.Sensor.Simulator
         /// <returns>The response of the command</returns>
         public override CMessage Execute(StateMachineContext context)
         {
-            SetAxisState(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Continous);
+            SetAxisState(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Moving);
 
             Dictionary<EPositionAxis, double> axesDeltas = AnglesToMove;
             if (!((CSimSensorImplementation)context).IsEventInterfaceEnabled())
             {
                 ((CSimSensorImplementation)context).SimulateMotionDelay(axesDeltas);
-                SetAxisStateAndAngle(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Stop);
+                SetAxisStateAndAngle(((CSimSensorInterface)(((CSimSensorImplementation)context).GetInterface())).AccessibleSensorData, EAxisState.Stopped);
             }
             else
             {
@@ -56,13 +56,13 @@ namespace CyleNor.Sensor.Simulator
                 desiredAbsoluteAngles.Add(pair.Key,  sensorData.AxisData(pair.Key).Angle + pair.Value);
             }
 
-            if (!desiredAbsoluteAngles.ContainsKey(EPositionAxis.H))
+            if (!desiredAbsoluteAngles.ContainsKey(EPositionAxis.Horizontal))
             {
-                desiredAbsoluteAngles.Add(EPositionAxis.H, sensorData.AxisData(EPositionAxis.H).Angle);
+                desiredAbsoluteAngles.Add(EPositionAxis.Horizontal, sensorData.AxisData(EPositionAxis.Horizontal).Angle);
             }
-            if (!desiredAbsoluteAngles.ContainsKey(EPositionAxis.V))
+            if (!desiredAbsoluteAngles.ContainsKey(EPositionAxis.Vertical))
             {
-                desiredAbsoluteAngles.Add(EPositionAxis.V, sensorData.AxisData(EPositionAxis.V).Angle);
+                desiredAbsoluteAngles.Add(EPositionAxis.Vertical, sensorData.AxisData(EPositionAxis.Vertical).Angle);
             }
            
             return desiredAbsoluteAngles;

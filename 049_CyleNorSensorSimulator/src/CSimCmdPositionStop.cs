@@ -30,14 +30,14 @@ namespace CyleNor.Sensor.Simulator
             CSimSensorImplementation contextImpl = (CSimSensorImplementation)context;
             if (!contextImpl.IsEventInterfaceEnabled())
             {
-                contextImpl.SetEventDelays(EPositionAxis.H_and_V, -1);
+                contextImpl.SetEventDelays(EPositionAxis.Both, -1);
             }
             else
             {
                 contextImpl.SetEventDelays(Axis, 20);
 
                 contextImpl.AddEvents(Axis);
-                contextImpl.UpdateAxisState(Axis, EAxisState.Motor_Blocked);
+                contextImpl.UpdateAxisState(Axis, EAxisState.Stopping);
             }
 
             return base.Execute(context);

@@ -32,12 +32,12 @@ namespace CyleNor.Sensor.Simulator
 
             switch (ImageMode)
             {
-                case EImageMode.Online:
+                case EImageMode.LiveImageEnabled:
                     {
                         contextImpl.StartUdpListener();
                         break;
                     }
-                case EImageMode.Auto:
+                case EImageMode.LiveImageDisabled:
                     {
                         contextImpl.StopUdpListener();
                         break;

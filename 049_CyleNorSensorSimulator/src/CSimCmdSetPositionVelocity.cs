@@ -27,10 +27,10 @@ namespace CyleNor.Sensor.Simulator
         /// <returns>The response of the command</returns>
         public override CMessage Execute(StateMachineContext context)
         {
-            if (Axis == EPositionAxis.H_and_V)
+            if (Axis == EPositionAxis.Both)
             {
-                ChangeVelocity(context, EPositionAxis.H);
-                ChangeVelocity(context, EPositionAxis.V);
+                ChangeVelocity(context, EPositionAxis.Horizontal);
+                ChangeVelocity(context, EPositionAxis.Vertical);
             }
             else
             {
@@ -46,7 +46,7 @@ namespace CyleNor.Sensor.Simulator
             CSimSensorInterface simInterface = (CSimSensorInterface)contextImpl.GetInterface();
 
             simInterface.AccessibleSensorData.AccessibleAxisData(axis).Velocity = Velocity;
-            if (simInterface.SensorData.AxisData(axis).State == EAxisState.Continous)
+            if (simInterface.SensorData.AxisData(axis).State == EAxisState.Moving)
             {
                 contextImpl.ChangePositionContinuous(axis);
             }

@@ -23,7 +23,7 @@ namespace CyleNor.Sensor.Simulator
 
             switch (Command)
             {
-                case ECommand.FIM_SetImageZoom:
+                case ECommand.ImageZoom:
                 {
                     string imageZoom = this.ValueParams[0].GetStringValue();
                     EImageZoom imageZoomEnum = (EImageZoom)(byte)imageZoom[0];
@@ -32,7 +32,7 @@ namespace CyleNor.Sensor.Simulator
                 }
                     break;
 
-                case ECommand.FIM_SetImageBrightness:
+                case ECommand.ImageBrightness:
                 {
                     string imageBrightness = this.ValueParams[0].GetStringValue();
                     EImageBrightness imageBrightnessEnum = (EImageBrightness)(byte)imageBrightness[0];
@@ -41,7 +41,7 @@ namespace CyleNor.Sensor.Simulator
                 }
                     break;
 
-                case ECommand.FIM_SetPositionDirection:
+                case ECommand.PositionDirection:
                 {
                     string axisId = this.ValueParams[0].GetStringValue();
                     string direction = this.ValueParams[1].GetStringValue();
@@ -72,7 +72,7 @@ namespace CyleNor.Sensor.Simulator
                 }
                     break;
 
-                case ECommand.FIM_SetLaserMode:
+                case ECommand.LaserMode:
                 {
                     string powerMode = this.ValueParams[0].GetStringValue();
                     ELaserMode powerModeEnum = (ELaserMode)(byte)(powerMode[0]); //first byte

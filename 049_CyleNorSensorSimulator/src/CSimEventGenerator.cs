@@ -19,7 +19,7 @@ namespace CyleNor.Sensor.Simulator
 	public class CSimEventGenerator : ThreadWork, IEventGenerator, IListener, IConnectionManager, IDisposable
 	{
 		private readonly ILog _logger = LogManager.GetLogger(Enum.GetName(
-			typeof(EPackages), EPackages.SENSOR_SMRCONTROL));
+			typeof(EPackages), EPackages.SimSensorInterface));
 
 		private const char TERMINATE	        = 't';
 		private const char SUSPEND            = 's';
@@ -40,7 +40,7 @@ namespace CyleNor.Sensor.Simulator
 		/// <summary>
 		/// Receiving of data event
 		/// </summary>
-		public event DataRecvHandler DataReceived
+		public event DataRecvHandler DataRecv
 		{
 			add
 			{
@@ -111,7 +111,7 @@ namespace CyleNor.Sensor.Simulator
 					if( _eventChannel != null )
 						return _eventChannel;
 
-					throw new CExceptionCommunication( (uint)ECommEvents.ERR_EVENTCHANNELNOTEXITS );
+					throw new CExceptionCommunication( (uint)ID.IdeSocketDisposed );
 				}
 			}
 		}//p EventChannel
@@ -518,7 +518,7 @@ namespace CyleNor.Sensor.Simulator
 				if( this._eventChannel != null )
 					destination = CTcpListener.Key(this._eventChannel);
 				else
-					throw new CExceptionCommunication((uint)ECommEvents.ERR_EVENTCHANNELNOTEXITS);
+					throw new CExceptionCommunication((uint)ID.IdeSocketDisposed);
 			}
 
 			return _forwarder.AsyncSendMsg(destination, new CMessage(sendEvent, "EventGenerator"));

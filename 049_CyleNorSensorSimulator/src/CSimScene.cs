@@ -70,8 +70,8 @@ namespace CyleNor.Sensor.Simulator
 		/// <returns>The angle direction in polar coordinates.</returns>
 		public CSensorDirection MeasureAngle()
 		{//m MeasureAngle
-			double hz = this.SensorData.AxisData(EPositionAxis.Pivot).Angle;
-			double v  = this.SensorData.AxisData(EPositionAxis.Tilt).Angle;
+			double hz = this.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+			double v  = this.SensorData.AxisData(EPositionAxis.Vertical).Angle;
 
 			double hz_act = hz;
 			double v_act  = v ;
@@ -86,8 +86,8 @@ namespace CyleNor.Sensor.Simulator
 		/// <returns>The raw angle direction.</returns>
 		public CSensorRawDirection MeasureRawAngle()
 		{//m MeasureRawAngle
-			double hz = this.SensorData.AxisData(EPositionAxis.Pivot).Angle;
-			double v  = this.SensorData.AxisData(EPositionAxis.Tilt).Angle;
+			double hz = this.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+			double v  = this.SensorData.AxisData(EPositionAxis.Vertical).Angle;
 
 			return new CSensorRawDirection(hz, v);
 		}//m MeasureRawAngle
@@ -149,8 +149,8 @@ namespace CyleNor.Sensor.Simulator
 		/// <returns>The measured polar point.</returns>
 		public override CSensorPoint MeasurePolar()
 		{//m MeasurePolar
-			double hz = this.SensorData.AxisData(EPositionAxis.Pivot).Angle;
-			double v  = this.SensorData.AxisData(EPositionAxis.Tilt).Angle;
+			double hz = this.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+			double v  = this.SensorData.AxisData(EPositionAxis.Vertical).Angle;
 
 			double hzAct = hz;
 			double vAct  = v;
@@ -238,8 +238,8 @@ namespace CyleNor.Sensor.Simulator
 		/// <returns>The measured polar point</returns>
 		public override CSensorPoint MeasurePolar()
 		{//m MeasurePolar
-		    double hz = SensorData.AxisData(EPositionAxis.Pivot).Angle;
-		    double v = SensorData.AxisData(EPositionAxis.Tilt).Angle;
+		    double hz = SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+		    double v = SensorData.AxisData(EPositionAxis.Vertical).Angle;
 
 		    double hz_act = hz;
 		    double v_act = v;
@@ -274,8 +274,8 @@ namespace CyleNor.Sensor.Simulator
 		public override double MeasureRawDistance()
 		{//m MeasureRawDistance
 			double shortestDistance = double.MaxValue;
-			double hz = this.SensorData.AxisData(EPositionAxis.Pivot).Angle;
-			double v  = this.SensorData.AxisData(EPositionAxis.Tilt ).Angle;
+			double hz = this.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+			double v  = this.SensorData.AxisData(EPositionAxis.Vertical ).Angle;
 			double hzAct = hz;
 			double vAct  = v;
 

@@ -58,6 +58,9 @@ namespace CyleNor.Sensor.Simulator
 
 		private CSensorBatteryState _batteryState;
 
+		// PIN protecting the device; 0 means no PIN is set
+		private int _pin;
+
 		/// <summary>
 		/// Sent as the second argument of every event raised through the parameterless Notify.
 		/// </summary>
@@ -157,7 +160,7 @@ namespace CyleNor.Sensor.Simulator
 		public EPositionFace Face
 		{
 			// Derived from the vertical axis angle on every read; no field holds the face.
-			get { return Definitions.GetFace(AxisData(EPositionAxis.V).Angle); }
+			get { return Definitions.GetFace(AxisData(EPositionAxis.Vertical).Angle); }
 		}
 
 		public ENetworkAccess NetworkAccess
@@ -176,6 +179,15 @@ namespace CyleNor.Sensor.Simulator
 		{
 			get { return _batteryState; }
 			set { _batteryState = value; Notify(); }
+		}
+
+		/// <summary>
+		/// The simulated device's PIN; 0 means no PIN is set
+		/// </summary>
+		public int Pin
+		{
+			get { return _pin; }
+			set { _pin = value; Notify(); }
 		}
 
 		public int SerialNumber
@@ -204,8 +216,8 @@ namespace CyleNor.Sensor.Simulator
 		public CSensorDirection SensorDirection
 		{
 			// Builds a new object on each read from both axes' Angle and NiAngle values; the last
-			// argument is 5 in HighPrecision level mode and 1 otherwise.
-			get { return new CSensorDirection(_hAxisData.Angle, _hAxisData.NiAngle, _vAxisData.Angle, _vAxisData.NiAngle, _levelMode == ELevelMode.HighPrecision ? 5 : 1); }
+			// argument is 5 in level mode D and 1 otherwise, as "ma" reports.
+			get { return new CSensorDirection(_hAxisData.Angle, _vAxisData.Angle, _hAxisData.NiAngle, _vAxisData.NiAngle, _levelMode == ELevelMode.Disabled ? 5 : 1); }
 		}
 
 		/// <summary>
@@ -252,8 +264,8 @@ namespace CyleNor.Sensor.Simulator
 			Reset();
 			_state = state;
 			_networkAccess = networkAccess;
-			_hAxisData = new CSimAxisData(this, EPositionAxis.H, hz, EPositionDirection.Positive, -1);
-			_vAxisData = new CSimAxisData(this, EPositionAxis.V, v, EPositionDirection.Positive, -1);
+			_hAxisData = new CSimAxisData(this, EPositionAxis.Horizontal, hz, EPositionDirection.Positive, -1);
+			_vAxisData = new CSimAxisData(this, EPositionAxis.Vertical, v, EPositionDirection.Positive, -1);
 		}
 		#endregion
 
@@ -283,8 +295,8 @@ namespace CyleNor.Sensor.Simulator
 		{
 			switch (axis)
 			{
-				case EPositionAxis.H: return _hAxisData;
-				case EPositionAxis.V: return _vAxisData;
+				case EPositionAxis.Horizontal: return _hAxisData;
+				case EPositionAxis.Vertical: return _vAxisData;
 				// Any axis value other than H or V gives null.
 				default: return null;
 			}
@@ -310,29 +322,29 @@ namespace CyleNor.Sensor.Simulator
 		public void Reset()
 		{
 			// normal state after a (SIM) 'Reset'
-			_state = ESensorState.EReady;
-			_networkAccess = ENetworkAccess.EUnavailable;
+			_state = ESensorState.Ready;
+			_networkAccess = ENetworkAccess.Wlan;
 
 			// Angles start as NaN; within this class only SetAngles and the four-argument
 			// constructor give them values.
-			_hAxisData = new CSimAxisData(this, EPositionAxis.H, double.NaN, EPositionDirection.Positive, -1);
-			_vAxisData = new CSimAxisData(this, EPositionAxis.V, double.NaN, EPositionDirection.Positive, -1);
+			_hAxisData = new CSimAxisData(this, EPositionAxis.Horizontal, double.NaN, EPositionDirection.Positive, -1);
+			_vAxisData = new CSimAxisData(this, EPositionAxis.Vertical, double.NaN, EPositionDirection.Positive, -1);
 
 			// To enable the CTestControlsPanel Queries member properties
 			_scene = new CSimSphere(this, 10.0);
 
 			// Camera
-			_imageZoom = EImageZoom.ZoomOut;
-			_imageBrightness = EImageBrightness.NoBeam;
-			_imageMode = EImageMode.GlobalView;
-			_laserMode = ELaserMode.No;
+			_imageZoom = EImageZoom.Wide;
+			_imageBrightness = EImageBrightness.Normal;
+			_imageMode = EImageMode.LiveImageDisabled;
+			_laserMode = ELaserMode.Off;
 
 			// Convert.ToChar throws unless the setting is exactly one character long. That
 			// character's code is then truncated to a byte and cast to the enum.
 			string levelMode = CConfiguration.Instance.SystemSettings.LevelMode;
 			_levelMode = (ELevelMode)(byte)Convert.ToChar(levelMode);
-			_levelSensitivity = ETiltSensorMode.HighPrecision;
-			_inclinationPlaneState = EInclinationPlaneState.On;
+			_levelSensitivity = ETiltSensorMode.Sensitive;
+			_inclinationPlaneState = EInclinationPlaneState.UpToDate;
 
 			_batteryState = new CSensorBatteryState(24.0, 6);
 
@@ -464,7 +476,7 @@ namespace CyleNor.Sensor.Simulator
 			if (SensorDataChanged != null)
 			{
 				if (passThis) SensorDataChanged(this, _state);
-				else SensorDataChanged(null, ESensorState.EUnknown);
+				else SensorDataChanged(null, ESensorState.Undefined);
 			}
 		}
 

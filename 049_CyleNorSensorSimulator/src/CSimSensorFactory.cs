@@ -100,8 +100,9 @@ namespace CyleNor.Sensor.Simulator
     /// </summary>
     /// <param name="listener"></param>
     /// <param name="connectedSocket"></param>
-    public override void OnTerminateSession(IListener listener, Socket connectedSocket)
+    public override bool OnTerminateSession(IListener listener, Socket connectedSocket)
     {
+      bool terminated = false;
       // cmd channel closed?
       try
       {
@@ -109,6 +110,7 @@ namespace CyleNor.Sensor.Simulator
         if (connectedSocket.LocalEndPoint.ToString().EndsWith(Ports[0].ToString(CultureInfo.InvariantCulture)))
         {
           _StopSessionHandler(connectedSocket);
+          terminated = true;
         }
         // b) event channel closed?
         else if (connectedSocket.LocalEndPoint.ToString().EndsWith(Ports[1].ToString(CultureInfo.InvariantCulture)))
@@ -125,6 +127,7 @@ namespace CyleNor.Sensor.Simulator
       {
         Logger.Error("unable to terminate session handler!", ex);
       }
+      return terminated;
     }
     #endregion
     #region SensorInterface API

@@ -78,10 +78,10 @@ namespace CyleNor.Sensor.Simulator
       : base(subsystemInterface)
     {
       // create simulate logger package
-      _logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), (int)EPackages.CSIMSENSOR));
+      _logger = LogManager.GetLogger(Enum.GetName(typeof(EPackages), (int)EPackages.SimSensorInterface));
       _eventDelays = new Dictionary<EPositionAxis, int>(2);
-      _eventDelays.Add(EPositionAxis.H, -1);
-      _eventDelays.Add(EPositionAxis.V, -1);
+      _eventDelays.Add(EPositionAxis.Horizontal, -1);
+      _eventDelays.Add(EPositionAxis.Vertical, -1);
 
       _events = new Queue<string>();
       _desiredAngles = new Dictionary<EPositionAxis, double>();
@@ -92,7 +92,7 @@ namespace CyleNor.Sensor.Simulator
     /// </summary>
     public override void InitInstance()
     {
-      StateMachineEngine = new CSimSensorStateMachineEngine(this);
+      _StateMachineEngine = new CSimSensorStateMachineEngine(this);
       _simAxes = new Dictionary<EPositionAxis, CSimAxis>();
       base.InitInstance();
     }
@@ -117,8 +117,8 @@ namespace CyleNor.Sensor.Simulator
       {
         // start image server within a sub-thread of the sim sensor thread
         _imageServer = new CUdpImageServer(this, GetContextID() + ".UdpImageServer",
-          new[] { CConfiguration.Instance.SystemSettings.TcpCmdPort },
-          Enum.GetName(typeof(EPackages), (int)EPackages.CSIMSENSOR));
+          new[] { CConfiguration.Instance.SystemSettings.UdpCmdPort },
+          Enum.GetName(typeof(EPackages), (int)EPackages.SimSensorInterface));
         _imageServer.Start();
       }
     }
@@ -139,15 +139,15 @@ namespace CyleNor.Sensor.Simulator
     {
       switch(axis)
       {
-        case EPositionAxis.H:
+        case EPositionAxis.Horizontal:
           StartAxis(axis);
           break;
-        case EPositionAxis.V:
+        case EPositionAxis.Vertical:
           StartAxis(axis);
           break;
-        case EPositionAxis.B:
-          StartAxis(EPositionAxis.H);
-          StartAxis(EPositionAxis.V);
+        case EPositionAxis.Both:
+          StartAxis(EPositionAxis.Horizontal);
+          StartAxis(EPositionAxis.Vertical);
           break;
       }
     }
@@ -164,7 +164,7 @@ namespace CyleNor.Sensor.Simulator
         _simAxes.Add(axis, simAxis);
         simAxis.Start();
         // reflect axis state
-        sensorInterface.AccessibleSensorData.AccessibleAxisData(axis).State = EAxisState.MOVING;
+        sensorInterface.AccessibleSensorData.AccessibleAxisData(axis).State = EAxisState.Moving;
       }
     }
 
@@ -172,17 +172,17 @@ namespace CyleNor.Sensor.Simulator
     {
       switch(axis)
       {
-        case EPositionAxis.H:
+        case EPositionAxis.Horizontal:
           StopAxis(axis);
           break;
-        case EPositionAxis.V:
+        case EPositionAxis.Vertical:
           StopAxis(axis);
           break;
 
           // B-Axis: stop in reverse order --> because stop axis after V will trigger a EvPos:Bx-event!
-        case EPositionAxis.B:
-          StopAxis(EPositionAxis.V);
-          StopAxis(EPositionAxis.H);
+        case EPositionAxis.Both:
+          StopAxis(EPositionAxis.Vertical);
+          StopAxis(EPositionAxis.Horizontal);
           break;
       }
     }
@@ -199,15 +199,15 @@ namespace CyleNor.Sensor.Simulator
     {
       switch(axis)
       {
-        case EPositionAxis.H:
+        case EPositionAxis.Horizontal:
           ChangeVelocity(axis);
           break;
-        case EPositionAxis.V:
+        case EPositionAxis.Vertical:
           ChangeVelocity(axis);
           break;
-        case EPositionAxis.B:
-          ChangeVelocity(EPositionAxis.H);
-          ChangeVelocity(EPositionAxis.V);
+        case EPositionAxis.Both:
+          ChangeVelocity(EPositionAxis.Horizontal);
+          ChangeVelocity(EPositionAxis.Vertical);
           break;
       }
     }
@@ -255,10 +255,10 @@ namespace CyleNor.Sensor.Simulator
 
     public void AddEvents(Dictionary<EPositionAxis, double> relAngles)
     {
-      if (relAngles.ContainsKey(EPositionAxis.H) && relAngles.ContainsKey(EPositionAxis.V))
+      if (relAngles.ContainsKey(EPositionAxis.Horizontal) && relAngles.ContainsKey(EPositionAxis.Vertical))
       {
         // move Hz first if angle bigger then for Z axis
-        if (Math.Abs(relAngles[EPositionAxis.H]) > Math.Abs(relAngles[EPositionAxis.V]))
+        if (Math.Abs(relAngles[EPositionAxis.Horizontal]) > Math.Abs(relAngles[EPositionAxis.Vertical]))
         {
           _events.Enqueue("EvPos: V !");
           _events.Enqueue("EvPos: H !");
@@ -270,9 +270,9 @@ namespace CyleNor.Sensor.Simulator
           _events.Enqueue("EvPos: V !");
         }      
       }
-      else if (relAngles.ContainsKey(EPositionAxis.H))
+      else if (relAngles.ContainsKey(EPositionAxis.Horizontal))
       {
-        if (Math.Abs(relAngles[EPositionAxis.H]) > 0.0)
+        if (Math.Abs(relAngles[EPositionAxis.Horizontal]) > 0.0)
         {
           _events.Enqueue("EvPos: V !");
           _events.Enqueue("EvPos: H !");
@@ -283,9 +283,9 @@ namespace CyleNor.Sensor.Simulator
           _events.Enqueue("EvPos: V !");
         }
       }
-      else if (relAngles.ContainsKey(EPositionAxis.V))
+      else if (relAngles.ContainsKey(EPositionAxis.Vertical))
       {
-        if (Math.Abs(relAngles[EPositionAxis.V]) > 0.0)
+        if (Math.Abs(relAngles[EPositionAxis.Vertical]) > 0.0)
         {
           _events.Enqueue("EvPos: H !");
           _events.Enqueue("EvPos: V !");
@@ -305,20 +305,20 @@ namespace CyleNor.Sensor.Simulator
     {
       switch(axis)
       {
-        case EPositionAxis.H:
+        case EPositionAxis.Horizontal:
           _events.Enqueue("EvPos: H !");
           break;
-        case EPositionAxis.V:
+        case EPositionAxis.Vertical:
           _events.Enqueue("EvPos: V !");
           break;
-        case EPositionAxis.B:
+        case EPositionAxis.Both:
           _events.Enqueue("EvPos: H !");
           _events.Enqueue("EvPos: V !");
           break;
       }
     }
 
-    public void AddEvents(string[] events)
+    public void AddEvents(params string[] events)
     {
       for (int i = 0; i < events.Length; ++i)
       {
@@ -332,13 +332,13 @@ namespace CyleNor.Sensor.Simulator
       CSimSensorInterface sensorInterface = (CSimSensorInterface)GetInterface();
       switch(axis)
       {
-        case EPositionAxis.H:
-        case EPositionAxis.V:
+        case EPositionAxis.Horizontal:
+        case EPositionAxis.Vertical:
           sensorInterface.AccessibleSensorData.AccessibleAxisData(axis).State = state;
           break;
-        case EPositionAxis.B:
-          sensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.H).State = state;
-          sensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.V).State = state;
+        case EPositionAxis.Both:
+          sensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).State = state;
+          sensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).State = state;
           break;
       }
     }
@@ -347,13 +347,13 @@ namespace CyleNor.Sensor.Simulator
       CSimSensorInterface sensorInterface = (CSimSensorInterface)GetInterface();
       switch (axis)
       {
-        case EPositionAxis.H:
-        case EPositionAxis.V:
+        case EPositionAxis.Horizontal:
+        case EPositionAxis.Vertical:
           sensorInterface.AccessibleSensorData.AccessibleAxisData(axis).Angle = actualAbsoluteAngle;
           break;
-        case EPositionAxis.B:
-          sensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.H).Angle = actualAbsoluteAngle;
-          sensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.V).Angle = actualAbsoluteAngle;
+        case EPositionAxis.Both:
+          sensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Horizontal).Angle = actualAbsoluteAngle;
+          sensorInterface.AccessibleSensorData.AccessibleAxisData(EPositionAxis.Vertical).Angle = actualAbsoluteAngle;
           break;
       }
     }
@@ -366,13 +366,13 @@ namespace CyleNor.Sensor.Simulator
     {
       switch (axis)
       {
-        case EPositionAxis.H:
-        case EPositionAxis.V:
+        case EPositionAxis.Horizontal:
+        case EPositionAxis.Vertical:
           _eventDelays[axis] = delay;
           break;
-        case EPositionAxis.B:
-          _eventDelays[EPositionAxis.H] = delay;
-          _eventDelays[EPositionAxis.V] = delay;
+        case EPositionAxis.Both:
+          _eventDelays[EPositionAxis.Horizontal] = delay;
+          _eventDelays[EPositionAxis.Vertical] = delay;
           break;
       }
     }
@@ -383,13 +383,13 @@ namespace CyleNor.Sensor.Simulator
         int delay = GetMotionDelay(kvp.Key, kvp.Value);
         _eventDelays[kvp.Key] = delay;
       }
-      if (relativeAngles.ContainsKey(EPositionAxis.H) == false)
+      if (relativeAngles.ContainsKey(EPositionAxis.Horizontal) == false)
       {
-        _eventDelays[EPositionAxis.H] = -1;
+        _eventDelays[EPositionAxis.Horizontal] = -1;
       }
-      if (relativeAngles.ContainsKey(EPositionAxis.V) == false)
+      if (relativeAngles.ContainsKey(EPositionAxis.Vertical) == false)
       {
-        _eventDelays[EPositionAxis.V] = -1;
+        _eventDelays[EPositionAxis.Vertical] = -1;
       }
     }
     #endregion
@@ -405,7 +405,7 @@ namespace CyleNor.Sensor.Simulator
     internal bool GetInclinationPlaneState(string inclinationEvent, out EInclinationPlaneState state)
     {
       bool found = false;
-      state = EInclinationPlaneState.INOK;
+      state = EInclinationPlaneState.Undefined;
       Regex regex = new Regex(@"^EvLev:\s+(\d+)$");
       if (regex.IsMatch(inclinationEvent))
       {
@@ -416,35 +416,49 @@ namespace CyleNor.Sensor.Simulator
       return found;
     }
 
+    internal bool GetStoppedAxis(string positionEvent, out EPositionAxis axis)
+    {
+      bool found = false;
+      axis = EPositionAxis.Both;
+      Regex regex = new Regex(@"^EvPos:\s+(\S)\s+(\S+)$");
+      if (regex.IsMatch(positionEvent))
+      {
+        string[] split = regex.Split(positionEvent);
+        axis = GetAxisFromCh(split[1]);
+        found = true;
+      }
+      return found;
+    }
+
     private EInclinationPlaneState GetInclinationPlaneStateFromCh(string state)
     {
       if (state == "0")
       {
-        return EInclinationPlaneState.NO_TILTING;
+        return EInclinationPlaneState.UpToDate;
       }
       else if (state == "1")
       {
-        return EInclinationPlaneState.SLIGHT_TILTING;
+        return EInclinationPlaneState.Identical;
       }
       else if (state == "2")
       {
-        return EInclinationPlaneState.TILTING;
+        return EInclinationPlaneState.Obsolete;
       }
       else if (state == "3")
       {
-        return EInclinationPlaneState.STRONG_TILTING;
+        return EInclinationPlaneState.Changed;
       }
       else if (state == "4")
       {
-        return EInclinationPlaneState.INOK;
+        return EInclinationPlaneState.Undefined;
       }
       else if (state == "5")
       {
-        return EInclinationPlaneState.OVERRUN;
+        return EInclinationPlaneState.Disabled;
       }
       else if (state == "6")
       {
-        return EInclinationPlaneState.INIT;
+        return EInclinationPlaneState.Unstable;
       }
       throw new ArgumentException(string.Format("cannot map inclination plane state: {0} to enum EInclinationPlaneState", state));
     }
@@ -452,28 +466,28 @@ namespace CyleNor.Sensor.Simulator
     {
       if (axis == "H")
       {
-        return EPositionAxis.H;
+        return EPositionAxis.Horizontal;
       }
       if (axis == "V")
       {
-        return EPositionAxis.V;
+        return EPositionAxis.Vertical;
       }
       if (axis == "B")
       {
-        return EPositionAxis.B;
+        return EPositionAxis.Both;
       }
-      throw new ExceptionInvalidParameter("CyleNor.Sensor.Simulator", (uint)(int)EPackages.CSIMSENSOR);
+      throw new ExceptionInvalidParameter("CyleNor.Sensor.Simulator", (uint)(int)EPackages.SimSensorInterface);
     }
 
     // RadHz/2*PI = s
     private int GetMotionDelay(EPositionAxis axis, double angle)
     {
       double delay;
-      if (axis == EPositionAxis.H)
+      if (axis == EPositionAxis.Horizontal)
       {
         delay = (Math.Abs(angle) / (2.0 * Math.PI) * SecPerRevHz);
       }
-      else if (axis == EPositionAxis.V)
+      else if (axis == EPositionAxis.Vertical)
       {
         delay = (Math.Abs(angle) / (2.0 * Math.PI) * SecPerRevV);
       }
@@ -499,7 +513,7 @@ namespace CyleNor.Sensor.Simulator
       if (_eventGenerator == null)
       {
         _eventGenerator = (CSimEventGenerator)simEventGenerator;
-        _eventGenerator.DataReceived += new DataRecvHandler(OnEventChannelDataRecv);
+        _eventGenerator.DataRecv += new DataRecvHandler(OnEventChannelDataRecv);
         _eventGenerator.Start();
         _logger.Info(string.Format("event channel {0} enabled", _eventGenerator.EventChannel.LocalEndPoint));
       }
@@ -509,7 +523,7 @@ namespace CyleNor.Sensor.Simulator
       if(_eventGenerator != null)
       {
         _eventGenerator.Terminate();
-        _eventGenerator.DataReceived -= new DataRecvHandler(OnEventChannelDataRecv);
+        _eventGenerator.DataRecv -= new DataRecvHandler(OnEventChannelDataRecv);
         _eventGenerator.Dispose();
         _eventGenerator = null;
         _logger.Info("event channel disabled");

@@ -83,7 +83,7 @@ namespace CyleNor.Sensor.Simulator
 		/// <param name="simEventGenerator"></param>
 		public void EnableEventChannel(IEventGenerator simEventGenerator)
 		{
-			CSimSensorImplementation _simSensorImpl = (CSimSensorImplementation)Implementation;
+			CSimSensorImplementation _simSensorImpl = (CSimSensorImplementation)_Implementation;
 			_simSensorImpl.EnableEventChannel(simEventGenerator);
 		}
 
@@ -93,23 +93,23 @@ namespace CyleNor.Sensor.Simulator
 		/// <param name="eventChannel"></param>
 		public void DisableEventChannel(Socket eventChannel)
 		{
-			CSimSensorImplementation _simSensorImpl = (CSimSensorImplementation)Implementation;
+			CSimSensorImplementation _simSensorImpl = (CSimSensorImplementation)_Implementation;
 			_simSensorImpl.DisableEventChannel();
 		}
 
 		public bool IsEventChannelEnabled()
 		{
-			CSimSensorImplementation _simSensorImpl = (CSimSensorImplementation)Implementation;
+			CSimSensorImplementation _simSensorImpl = (CSimSensorImplementation)_Implementation;
 			return _simSensorImpl.IsEventInterfaceEnabled();
 		}
 
 		public SyncObject ExecuteCommand(IConnectionManager connectionManager, string connectionName)
 		{
-			CSimSensorImplementation _simSensorImpl = (CSimSensorImplementation)base.Implementation;
+			CSimSensorImplementation _simSensorImpl = (CSimSensorImplementation)base._Implementation;
 			_simSensorImpl.ConnectionManager = connectionManager;
 			_simSensorImpl.CommandChannel = connectionName;
 
-			SyncObject syncObj = Execute(new CSimCommandExecuteCommand(Implementation));
+			SyncObject syncObj = Execute(new CSimCommandExecuteCommand(_Implementation));
 			return syncObj;
 		}
 
@@ -152,8 +152,8 @@ namespace CyleNor.Sensor.Simulator
 		private ENetworkAccess GetNetworkAccess(string peerAddr)
 		{
 			if (peerAddr.StartsWith("192.168.1."))
-				return ENetworkAccess.Internal;
-			return ENetworkAccess.MsceOnly;
+				return ENetworkAccess.Usb;
+			return ENetworkAccess.Wlan;
 		}
 
 		#region Base class overrides
@@ -161,7 +161,7 @@ namespace CyleNor.Sensor.Simulator
 		public override void InitInstance()
 		{
 			// create worker instance implementation
-			Implementation = new CSimSensorImplementation(this);
+			_Implementation = new CSimSensorImplementation(this);
 
 			base.InitInstance();
 		}

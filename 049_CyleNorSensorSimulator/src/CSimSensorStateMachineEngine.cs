@@ -54,8 +54,8 @@ namespace CyleNor.Sensor.Simulator
 			CSimStateSendingEvent.Delete();
 
 			// signal completion
-			StepSyncObj.SignalCompletion();
-			StepSyncObj.Synchronize();
+			_StepSyncObj.SignalCompletion();
+			_StepSyncObj.Synchronize();
 		}
 
 		/// <summary>

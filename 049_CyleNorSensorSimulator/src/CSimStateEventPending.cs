@@ -1,5 +1,4 @@
 using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.AsyncSubsystem.Factory;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Sensor.HardwareInterface;
 
@@ -51,7 +50,7 @@ namespace CyleNor.Sensor.Simulator
         // --------------------------------------------------------------------
         public override ESensorState GetExternalState()
         {
-            return ESensorState.Executing;
+            return ESensorState.Busy;
         }
 
         // --------------------------------------------------------------------

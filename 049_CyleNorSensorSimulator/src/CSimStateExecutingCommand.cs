@@ -1,6 +1,5 @@
 using System;
 using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.AsyncSubsystem.Factory;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
@@ -62,7 +61,7 @@ namespace CyleNor.Sensor.Simulator
             CSimSensorImplementation l_Context = (CSimSensorImplementation)machineContext;
             // wait for execution of task sending command to hardware to be done
             Action l_SendingCmd = machineContext.GetAction(0);
-            if (machineContext.WaitOnActionDone(l_SendingCmd.GetServerSyncObj()) == EInterruptReason.Done)
+            if (machineContext.WaitOnActionDone(l_SendingCmd.GetServerSyncObj()) == EInterruptReason.ActionsDone)
             {
                 // cancel current complete command
                 l_SendingCmd.Done();
@@ -97,7 +96,7 @@ namespace CyleNor.Sensor.Simulator
         // --------------------------------------------------------------------
        public override ESensorState GetExternalState()
         {
-            return ESensorState.Executing;
+            return ESensorState.Busy;
         }
 
     };

@@ -1,6 +1,5 @@
 using System;
 using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.AsyncSubsystem.Factory;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
@@ -60,7 +59,7 @@ namespace CyleNor.Sensor.Simulator
             CSimSensorImplementation l_Context = (CSimSensorImplementation)machineContext;
             // wait for execution of task sending event
             Action l_ExecutingAction = (Action)machineContext.GetAction(0);
-            if (machineContext.WaitOnActionDone(l_ExecutingAction.GetServerSyncObj()) == EInterruptReason.Done)
+            if (machineContext.WaitOnActionDone(l_ExecutingAction.GetServerSyncObj()) == EInterruptReason.ActionsDone)
             {
                 // cancel current complete command
                 l_ExecutingAction.Done();
@@ -95,7 +94,7 @@ namespace CyleNor.Sensor.Simulator
         // --------------------------------------------------------------------
         public override ESensorState GetExternalState()
         {
-            return ESensorState.Executing;
+            return ESensorState.Busy;
         }
     };
 };

@@ -1,6 +1,5 @@
 using System;
 using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.AsyncSubsystem.Factory;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using CyleNor.Sensor.HardwareInterface;
@@ -61,7 +60,7 @@ namespace CyleNor.Sensor.Simulator
             CSimSensorImplementation l_Context = (CSimSensorImplementation)machineContext;
             // wait for execution of task sending event
             CSimActionSendEvent l_SendingEvent = (CSimActionSendEvent)machineContext.GetAction(1);
-            if (machineContext.WaitOnActionDone(l_SendingEvent.GetServerSyncObj()) == EInterruptReason.Done)
+            if (machineContext.WaitOnActionDone(l_SendingEvent.GetServerSyncObj()) == EInterruptReason.ActionsDone)
             {
                 var gotEvent = l_SendingEvent.EventSent;
                 EPositionAxis stoppedAxis;
@@ -69,7 +68,7 @@ namespace CyleNor.Sensor.Simulator
                 {
                     // A track element reached its target -> stop axis in simulator
                     l_Context.StopSimAxis(stoppedAxis);
-                    l_Context.UpdateAxisState(stoppedAxis, EAxisState.Idle);
+                    l_Context.UpdateAxisState(stoppedAxis, EAxisState.Stopped);
                     if (l_Context.DesiredAngles.Count > 0)
                     {
                         l_Context.UpdateAxisAngle(stoppedAxis, l_Context.DesiredAngles[stoppedAxis]);
@@ -96,7 +95,7 @@ namespace CyleNor.Sensor.Simulator
         // --------------------------------------------------------------------
         public override ESensorState GetExternalState()
         {
-            return ESensorState.Executing;
+            return ESensorState.Busy;
         }
     };
 };

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.AsyncSubsystem.Factory;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;

@@ -25,7 +25,7 @@ namespace CyleNor.Sensor.Simulator
 		{
 			// reset positions and delays
 			CSimSensorImplementation _impl = (CSimSensorImplementation)context;
-			_impl.SetEventDelays(EPositionAxis.ALL, -1);
+			_impl.SetEventDelays(EPositionAxis.Both, -1);
 
 			// reset the events
 			_impl.Events.Clear();

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.AsyncSubsystem.Factory;
 using CyleNor.Core.Communication;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;

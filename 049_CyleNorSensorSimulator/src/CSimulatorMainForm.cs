@@ -31,10 +31,10 @@ namespace CyleNor.Sensor.Simulator
     public delegate void AppendLogOutput( string text );
 
     /// <summary>
-    /// The logger name is the enum member name of EPackages.Utils, taken through Enum.GetName
+    /// The logger name is the enum member name of EPackages.SimSensorInterface, taken through Enum.GetName
     /// rather than written as a literal.
     /// </summary>
-    private readonly ILog _logger = LogManager.GetLogger( System.Enum.GetName( typeof( EPackages ), EPackages.Utils ) );
+    private readonly ILog _logger = LogManager.GetLogger( System.Enum.GetName( typeof( EPackages ), EPackages.SimSensorInterface ) );
     /// <summary>
     /// Grey shown by every indicator panel whose feature is off or undefined.
     /// </summary>
@@ -448,8 +448,8 @@ namespace CyleNor.Sensor.Simulator
       switch ( state )
       {
         case ESensorState.Undefined: _PnlState.BackColor = _colorOff; break;
-        case ESensorState.Initialized: _PnlState.BackColor = Color.Green; break;
-        case ESensorState.Error: _PnlState.BackColor = Color.Yellow; break;
+        case ESensorState.Ready: _PnlState.BackColor = Color.Green; break;
+        case ESensorState.Busy: _PnlState.BackColor = Color.Yellow; break;
       }
       // The tooltip shows the state name even for states that have no colour of their own.
       _ToolTip.SetToolTip( _PnlState, state.ToString() );
@@ -473,14 +473,14 @@ namespace CyleNor.Sensor.Simulator
     {
       // The prefix and suffix build the bar names, for example "_Hz" + "ProgressPos" gives
       // "_HzProgressPos".
-      string prefix = axis == EPositionAxis.Hz ? "_Hz" : "_V";
+      string prefix = axis == EPositionAxis.Horizontal ? "_Hz" : "_V";
 
       var progPos = ((ProgressBar)_PnlSensorData.Controls[prefix + "ProgressPos"]);
       var progNeg = ((ProgressBar)_PnlSensorData.Controls[prefix + "ProgressNeg"]);
 
       if ( direction == EPositionDirection.Positive )
       {
-        if ( state != EAxisState.Stop )
+        if ( state != EAxisState.Stopped )
         {
           // A moving Hz axis in the positive direction with vel 40 fills the positive bar to 40
           // and clears the negative one. Negative vel is clamped to 0, and vel must stay at or
@@ -497,7 +497,7 @@ namespace CyleNor.Sensor.Simulator
       }
       else if ( direction == EPositionDirection.Negative )
       {
-        if ( state != EAxisState.Stop )
+        if ( state != EAxisState.Stopped )
         {
           progPos.Value = 0;
           progNeg.Value = Math.Max( vel, 0 );
@@ -518,13 +518,13 @@ namespace CyleNor.Sensor.Simulator
 
     private void SetCamera( EImageMode imageMode )
     {
-      // Only Mono counts as camera on; every other image mode shows grey with the tooltip "Off".
-      if ( imageMode == EImageMode.Mono )
+      // Only LiveImageEnabled counts as camera on; every other image mode shows grey with the tooltip "Off".
+      if ( imageMode == EImageMode.LiveImageEnabled )
         _PnlCamera.BackColor = Color.Green;
       else
         // colorRGB 
         _PnlCamera.BackColor = _colorOff;;
-      _ToolTip.SetToolTip( _PnlCamera, imageMode == EImageMode.Mono ? "On" : "Off" );
+      _ToolTip.SetToolTip( _PnlCamera, imageMode == EImageMode.LiveImageEnabled ? "On" : "Off" );
     }
 
     private void SetLaser( ELaserMode mode )
@@ -532,9 +532,9 @@ namespace CyleNor.Sensor.Simulator
       switch ( mode )
       {
         case ELaserMode.Off: _PnlLaser.BackColor = _colorOff; break;
-        case ELaserMode.Locate: _PnlLaser.BackColor = Color.Yellow; break;
-        case ELaserMode.Measure: _PnlLaser.BackColor = Color.Green; break;
-        case ELaserMode.Track: _PnlLaser.BackColor = Color.Orange; break;
+        case ELaserMode.Point: _PnlLaser.BackColor = Color.Yellow; break;
+        case ELaserMode.Continuous: _PnlLaser.BackColor = Color.Green; break;
+        case ELaserMode.Blink: _PnlLaser.BackColor = Color.Orange; break;
       }
       _ToolTip.SetToolTip( _PnlLaser, mode.ToString() );
     }
@@ -545,10 +545,10 @@ namespace CyleNor.Sensor.Simulator
       {
         // Image list indices 0 to 3 match the keys 1x.png to 8x.png; an unmatched zoom leaves the
         // previous image but still updates the tooltip.
-        case EImageZoom.Zoom_x1: _ImgZoom.Image = _ImgListZoom.Images[0]; break;
-        case EImageZoom.Zoom_x2: _ImgZoom.Image = _ImgListZoom.Images[1]; break;
-        case EImageZoom.Zoom_x4: _ImgZoom.Image = _ImgListZoom.Images[2]; break;
-        case EImageZoom.Zoom_x8: _ImgZoom.Image = _ImgListZoom.Images[3]; break;
+        case EImageZoom.Wide: _ImgZoom.Image = _ImgListZoom.Images[0]; break;
+        case EImageZoom.Normal: _ImgZoom.Image = _ImgListZoom.Images[1]; break;
+        case EImageZoom.Tele: _ImgZoom.Image = _ImgListZoom.Images[2]; break;
+        case EImageZoom.Super: _ImgZoom.Image = _ImgListZoom.Images[3]; break;
         default: break;
       }
       _ToolTip.SetToolTip( _ImgZoom, zoomFactor.ToString() );
@@ -558,13 +558,12 @@ namespace CyleNor.Sensor.Simulator
     {
       switch ( brightness )
       {
-        // The colour gets darker for each lower level: white, 180 grey, 128 grey, 64 grey, then
-        // black.
-        case EImageBrightness.Fixed: _PnlBrightness.BackColor = Color.White; break;
-        case EImageBrightness.Medium: _PnlBrightness.BackColor = Color.FromArgb( 255, 180, 180, 180 ); break;
+        // The colour gets darker for each lower level: white, 180 grey, 128 grey, then 64 grey;
+        // Normal shows no colour of its own.
+        case EImageBrightness.High: _PnlBrightness.BackColor = Color.White; break;
+        case EImageBrightness.Middle: _PnlBrightness.BackColor = Color.FromArgb( 255, 180, 180, 180 ); break;
         case EImageBrightness.Low: _PnlBrightness.BackColor = Color.FromArgb( 255, 128, 128, 128 ); break;
         case EImageBrightness.Dark: _PnlBrightness.BackColor = Color.FromArgb( 255, 64, 64, 64 ); break;
-        case EImageBrightness.Black: _PnlBrightness.BackColor = Color.Black; break;
         default: break;
       }
       _ToolTip.SetToolTip( _PnlBrightness, brightness.ToString() );
@@ -578,9 +577,9 @@ namespace CyleNor.Sensor.Simulator
       SetSensorState( sensorData.State );
       SetCamera( sensorData.ImageMode );
       SetLaser( sensorData.LaserMode );
-      SetDirection( sensorData.AxisData( EPositionAxis.Hz ).Angle, sensorData.AxisData( EPositionAxis.V ).Angle );
-      SetAxisSpeed( EPositionAxis.Hz, sensorData.AxisData( EPositionAxis.Hz ).State, sensorData.AxisData( EPositionAxis.Hz ).Velocity, sensorData.AxisData( EPositionAxis.Hz ).Direction );
-      SetAxisSpeed( EPositionAxis.V, sensorData.AxisData( EPositionAxis.V ).State, sensorData.AxisData( EPositionAxis.V ).Velocity, sensorData.AxisData( EPositionAxis.V ).Direction );
+      SetDirection( sensorData.AxisData( EPositionAxis.Horizontal ).Angle, sensorData.AxisData( EPositionAxis.Vertical ).Angle );
+      SetAxisSpeed( EPositionAxis.Horizontal, sensorData.AxisData( EPositionAxis.Horizontal ).State, sensorData.AxisData( EPositionAxis.Horizontal ).Velocity, sensorData.AxisData( EPositionAxis.Horizontal ).Direction );
+      SetAxisSpeed( EPositionAxis.Vertical, sensorData.AxisData( EPositionAxis.Vertical ).State, sensorData.AxisData( EPositionAxis.Vertical ).Velocity, sensorData.AxisData( EPositionAxis.Vertical ).Direction );
       SetZoom( sensorData.ImageZoom );
       SetBrightness( sensorData.ImageBrightness );
     }
@@ -591,7 +590,7 @@ namespace CyleNor.Sensor.Simulator
       // connected.
       CSimSensorData data = new CSimSensorData();
       SetSensorState( data.State );
-      SetDirection( data.AxisData( EPositionAxis.Hz ).Angle, data.AxisData( EPositionAxis.V ).Angle );
+      SetDirection( data.AxisData( EPositionAxis.Horizontal ).Angle, data.AxisData( EPositionAxis.Vertical ).Angle );
       SetCamera( data.ImageMode );
       SetLaser( data.LaserMode );
       SetZoom( data.ImageZoom );

@@ -20,7 +20,7 @@ namespace CyleNor.Sensor.Simulator
 		{
 			_owner = owner;
 
-			DataReceived += OnDataReceived;
+			DataRecv += OnDataReceived;
 
 			LoadFilmPics();
 
@@ -40,7 +40,7 @@ namespace CyleNor.Sensor.Simulator
 			{
 				if (disposing)
 				{
-					DataReceived -= OnDataReceived;
+					DataRecv -= OnDataReceived;
 				}
 
 				DisposeFilmPics();
@@ -101,7 +101,7 @@ namespace CyleNor.Sensor.Simulator
 
 							short orientation;
 
-							if (_simSensorIface.SensorData.Face == EPositionFace.Reverse)
+							if (_simSensorIface.SensorData.Face == EPositionFace.Two)
 								orientation = 1;
 							else
 								orientation = 0;
@@ -218,7 +218,9 @@ namespace CyleNor.Sensor.Simulator
 				_step = 1;
 
 			Bitmap image = (Bitmap)_filmPics[_index];
-			_index += _step;
+			// a film of one picture shows it on every request
+			if (_filmPics.Count > 1)
+				_index += _step;
 
 			return image;
 		}
@@ -239,6 +241,10 @@ namespace CyleNor.Sensor.Simulator
 				fileName = "Picture " + pic + ".jpg";
 				fullFilePath = Path.Combine("./images/pics", fileName);
 			}
+
+			// no film pictures found: the live image shows the image loader's error image
+			if (_filmPics.Count == 0)
+				_filmPics.Add(CImageLoader.ErrorImage());
 		}
 
 		private void DisposeFilmPics()
