@@ -79,7 +79,7 @@ namespace CyleNor.Application.Viewfinder
 
         public void Start (CMeasurementFile p_MeasurementFile, double p_RulerOffset, bool p_Vertical)
         {
-            _Mode = p_Vertical ? EHiddenPointMode.Vertical : EHiddenPointMode.Custom;
+            _Mode = p_Vertical ? EHiddenPointMode.Vertical : EHiddenPointMode.CustomRuler;
             _MeasurementFile = p_MeasurementFile;
 
             CHiddenPointBuilder _Builder = new CHiddenPointBuilder(p_RulerOffset, p_Vertical);
@@ -166,13 +166,13 @@ namespace CyleNor.Application.Viewfinder
             {
                 switch (HiddenPointBuilder.State)
                 {
-                    case EHiddenPointBuilderState.eFirstPoint:
+                    case EHiddenPointBuilderState.MeasureFirstPoint:
                         _State = EHiddenPointControllerState.eMeasureFirstPoint;
                         break;
-                    case EHiddenPointBuilderState.eSecondPoint:
+                    case EHiddenPointBuilderState.MeasureSecondPoint:
                         _State = EHiddenPointControllerState.eMeasureSecondPoint;
                         break;
-                    case EHiddenPointBuilderState.eCompleted:
+                    case EHiddenPointBuilderState.Completed:
                         _State = EHiddenPointControllerState.eCompleted;
                         break;
                 }

@@ -92,10 +92,10 @@ namespace CyleNor.Application.Viewfinder
         /// </summary>
         public void Activate ()
         {
-            if (_Sensor.SensorData.State == ESensorState.eOn)
+            if (_Sensor.SensorData.State == ESensorState.Ready)
             {
                 _IsActive = true;
-                StopAxis(EPositionAxis.eHzV);
+                StopAxis(EPositionAxis.Both);
             }
         }
 
@@ -134,24 +134,24 @@ namespace CyleNor.Application.Viewfinder
             }
 
             EPositionDirection _NewDirHz = (p_Direction > -Math.PI/2 && p_Direction < Math.PI/2) ?
-                                            EPositionDirection.eClockwise : EPositionDirection.eCounterClockwise;
+                                            EPositionDirection.Positive : EPositionDirection.Negative;
 
-            EPositionDirection _NewDirV = EPositionDirection.eClockwise;
+            EPositionDirection _NewDirV = EPositionDirection.Positive;
             if (p_Direction > 0)
             {
-                _NewDirV = (p_Face == EPositionFace.eFace1) ?
-                            EPositionDirection.eClockwise : EPositionDirection.eCounterClockwise;
+                _NewDirV = (p_Face == EPositionFace.One) ?
+                            EPositionDirection.Positive : EPositionDirection.Negative;
             }
             else
             {
-                _NewDirV = (p_Face == EPositionFace.eFace1) ?
-                            EPositionDirection.eCounterClockwise : EPositionDirection.eClockwise;
+                _NewDirV = (p_Face == EPositionFace.One) ?
+                            EPositionDirection.Negative : EPositionDirection.Positive;
             }
 
             if (!_WorkItemQueue.IsWorkItemRunning)
             {
-                SetAxisParameter(EPositionAxis.eHz, _NewSpeedHz, _NewDirHz);
-                SetAxisParameter(EPositionAxis.eV, _NewSpeedV, _NewDirV);
+                SetAxisParameter(EPositionAxis.Horizontal, _NewSpeedHz, _NewDirHz);
+                SetAxisParameter(EPositionAxis.Vertical, _NewSpeedV, _NewDirV);
 
                 _SpeedIndex = p_SpeedIndex;
                 _Direction = p_Direction;
@@ -172,13 +172,13 @@ namespace CyleNor.Application.Viewfinder
             _SpeedV = -1;
             _IsActive = false;
 
-            _WorkItemQueue.QueueWorkItem("StopAxis", StopAxis, EPositionAxis.eHzV);
+            _WorkItemQueue.QueueWorkItem("StopAxis", StopAxis, EPositionAxis.Both);
         }
 
         private void SetAxisParameter (EPositionAxis p_Axis, int p_Speed, EPositionDirection p_Direction)
         {
-            int _OldAxisSpeed = (p_Axis == EPositionAxis.eHz) ? _SpeedHz : _SpeedV;
-            EPositionDirection _OldAxisDirection = (p_Axis == EPositionAxis.eHz) ? _DirHz : _DirV;
+            int _OldAxisSpeed = (p_Axis == EPositionAxis.Horizontal) ? _SpeedHz : _SpeedV;
+            EPositionDirection _OldAxisDirection = (p_Axis == EPositionAxis.Horizontal) ? _DirHz : _DirV;
 
             if (p_Speed != _OldAxisSpeed || p_Direction != _OldAxisDirection)
             {
@@ -190,7 +190,7 @@ namespace CyleNor.Application.Viewfinder
                 {
                     _WorkItemQueue.QueueWorkItem("AccelerateAxis", AccelerateAxis, new object[] { p_Axis, p_Direction, p_Speed });
                 }
-                if (p_Axis == EPositionAxis.eHz)
+                if (p_Axis == EPositionAxis.Horizontal)
                 {
                     _DirHz = p_Direction;
                     _SpeedHz = p_Speed;

@@ -25,7 +25,7 @@ namespace CyleNor.Application.Viewfinder
 
         protected CUndoableCommand(bool p_ExecuteAsync)
         {
-            Logger = LogManager.GetLogger(EPackages.eViewfinderExe.ToString());
+            Logger = LogManager.GetLogger(EPackages.Application.ToString());
 
             _ExecuteAsync = p_ExecuteAsync;
         }

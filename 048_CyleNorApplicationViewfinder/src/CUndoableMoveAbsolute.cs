@@ -27,9 +27,9 @@ namespace CyleNor.Application.Viewfinder
             : base(true)
         {
             _Sensor = p_Sensor;
-            _Axis = EPositionAxis.eHzV;
-            _OldHz = p_Sensor.SensorData.AxisData(EPositionAxis.eHz).Angle;
-            _OldV = p_Sensor.SensorData.AxisData(EPositionAxis.eV).Angle;
+            _Axis = EPositionAxis.Both;
+            _OldHz = p_Sensor.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+            _OldV = p_Sensor.SensorData.AxisData(EPositionAxis.Vertical).Angle;
             _Hz = p_Hz;
             _V = p_V;
         }
@@ -42,14 +42,14 @@ namespace CyleNor.Application.Viewfinder
         {
             _Sensor = p_Sensor;
             _Axis = p_Axis;
-            _OldHz = p_Sensor.SensorData.AxisData(EPositionAxis.eHz).Angle;
-            _OldV = p_Sensor.SensorData.AxisData(EPositionAxis.eV).Angle;
+            _OldHz = p_Sensor.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+            _OldV = p_Sensor.SensorData.AxisData(EPositionAxis.Vertical).Angle;
 
-            if (_Axis == EPositionAxis.eHz)
+            if (_Axis == EPositionAxis.Horizontal)
             {
                 _Hz = p_Angle;
             }
-            else if (_Axis == EPositionAxis.eV)
+            else if (_Axis == EPositionAxis.Vertical)
             {
                 _V = p_Angle;
             }
@@ -60,16 +60,16 @@ namespace CyleNor.Application.Viewfinder
 
         public override void Do ()
         {
-            _Sensor.SetLaserMode(ELaserMode.eOff).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Off).Synchronize();
             MoveAbsolute(_Axis, _Hz, _V);
-            _Sensor.SetLaserMode(ELaserMode.eOn).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Point).Synchronize();
         }
 
         public override void Undo ()
         {
-            _Sensor.SetLaserMode(ELaserMode.eOff).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Off).Synchronize();
             MoveAbsolute(_Axis, _OldHz, _OldV);
-            _Sensor.SetLaserMode(ELaserMode.eOn).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Point).Synchronize();
         }
 
         private void MoveAbsolute (EPositionAxis p_Axis, double p_Hz, double p_V)
@@ -78,15 +78,15 @@ namespace CyleNor.Application.Viewfinder
             {
                 SyncObject<IResponse> _SyncResult = null;
 
-                if (p_Axis == EPositionAxis.eHzV)
+                if (p_Axis == EPositionAxis.Both)
                 {
                     _SyncResult = _Sensor.PositionAbsolute(p_Hz, p_V);
                 }
-                else if (p_Axis == EPositionAxis.eHz)
+                else if (p_Axis == EPositionAxis.Horizontal)
                 {
                     _SyncResult = _Sensor.PositionAbsolute(p_Axis, p_Hz);
                 }
-                else if (p_Axis == EPositionAxis.eV)
+                else if (p_Axis == EPositionAxis.Vertical)
                 {
                     _SyncResult = _Sensor.PositionAbsolute(p_Axis, p_V);
                 }

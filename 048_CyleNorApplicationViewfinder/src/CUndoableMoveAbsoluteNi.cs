@@ -25,9 +25,9 @@ namespace CyleNor.Application.Viewfinder
             : base(true)
         {
             _Sensor = p_Sensor;
-            _Axis = EPositionAxis.eHzV;
-            _OldHz = p_Sensor.SensorData.AxisData(EPositionAxis.eHz).Angle;
-            _OldV = p_Sensor.SensorData.AxisData(EPositionAxis.eV).Angle;
+            _Axis = EPositionAxis.Both;
+            _OldHz = p_Sensor.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+            _OldV = p_Sensor.SensorData.AxisData(EPositionAxis.Vertical).Angle;
             _NiHz = p_NiHz;
             _NiV = p_NiV;
         }
@@ -37,14 +37,14 @@ namespace CyleNor.Application.Viewfinder
         {
             _Sensor = p_Sensor;
             _Axis = p_Axis;
-            _OldHz = p_Sensor.SensorData.AxisData(EPositionAxis.eHz).Angle;
-            _OldV = p_Sensor.SensorData.AxisData(EPositionAxis.eV).Angle;
+            _OldHz = p_Sensor.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
+            _OldV = p_Sensor.SensorData.AxisData(EPositionAxis.Vertical).Angle;
 
-            if (_Axis == EPositionAxis.eHz)
+            if (_Axis == EPositionAxis.Horizontal)
             {
                 _NiHz = p_NiAngle;
             }
-            else if (_Axis == EPositionAxis.eV)
+            else if (_Axis == EPositionAxis.Vertical)
             {
                 _NiV = p_NiAngle;
             }
@@ -55,16 +55,16 @@ namespace CyleNor.Application.Viewfinder
 
         public override void Do ()
         {
-            _Sensor.SetLaserMode(ELaserMode.eOff).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Off).Synchronize();
             MoveAbsoluteNi(_Axis, _NiHz, _NiV);
-            _Sensor.SetLaserMode(ELaserMode.eOn).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Point).Synchronize();
         }
 
         public override void Undo ()
         {
-            _Sensor.SetLaserMode(ELaserMode.eOff).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Off).Synchronize();
             MoveAbsolute(_Axis, _OldHz, _OldV);
-            _Sensor.SetLaserMode(ELaserMode.eOn).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Point).Synchronize();
         }
 
         private void MoveAbsolute (EPositionAxis p_Axis, double p_Hz, double p_V)
@@ -73,15 +73,15 @@ namespace CyleNor.Application.Viewfinder
             {
                 SyncObject<IResponse> _SyncResult = null;
                 
-                if (p_Axis == EPositionAxis.eHzV)
+                if (p_Axis == EPositionAxis.Both)
                 {
                     _SyncResult = _Sensor.PositionAbsolute(p_Hz, p_V);
                 }
-                else if (p_Axis == EPositionAxis.eHz)
+                else if (p_Axis == EPositionAxis.Horizontal)
                 {
                     _SyncResult = _Sensor.PositionAbsolute(p_Axis, p_Hz);
                 }
-                else if (p_Axis == EPositionAxis.eV)
+                else if (p_Axis == EPositionAxis.Vertical)
                 {
                     _SyncResult = _Sensor.PositionAbsolute(p_Axis, p_V);
                 }
@@ -107,15 +107,15 @@ namespace CyleNor.Application.Viewfinder
             {
                 SyncObject<IResponse> _SyncResult = null;
 
-                if (p_Axis == EPositionAxis.eHzV)
+                if (p_Axis == EPositionAxis.Both)
                 {
                     _SyncResult = _Sensor.PositionAbsoluteNi(p_NiHz, p_NiV);
                 }
-                else if (p_Axis == EPositionAxis.eHz)
+                else if (p_Axis == EPositionAxis.Horizontal)
                 {
                     _SyncResult = _Sensor.PositionAbsoluteNi(p_Axis, p_NiHz);
                 }
-                else if (p_Axis == EPositionAxis.eV)
+                else if (p_Axis == EPositionAxis.Vertical)
                 {
                     _SyncResult = _Sensor.PositionAbsoluteNi(p_Axis, p_NiV);
                 }

@@ -29,16 +29,16 @@ namespace CyleNor.Application.Viewfinder
 
         public override void Do()
         {
-            _Sensor.SetLaserMode(ELaserMode.eOff).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Off).Synchronize();
             MoveRelative(_Axis, _Angle);
-            _Sensor.SetLaserMode(ELaserMode.eOn).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Point).Synchronize();
         }
 
         public override void Undo()
         {
-            _Sensor.SetLaserMode(ELaserMode.eOff).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Off).Synchronize();
             MoveRelative(_Axis, -_Angle);
-            _Sensor.SetLaserMode(ELaserMode.eOn).Synchronize();
+            _Sensor.SetLaserMode(ELaserMode.Point).Synchronize();
         }
 
         private void MoveRelative(EPositionAxis p_Axis, double p_Angle)

@@ -78,7 +78,7 @@ namespace CyleNor.Application.Viewfinder
 
       public CViewfinderController( CCommonSensorCommands.SensorErrorCallback p_UISensorErrorCallback )
       {
-         _Logger = LogManager.GetLogger( EPackages.VIEWFINDERAPP.ToString() );
+         _Logger = LogManager.GetLogger( EPackages.Application.ToString() );
          _WorkItemQueue = new CWorkItemQueue(this.ApplicationID, new ErrorCallbackDelegate(OnWorkItemError), _Logger); 
          _UISensorErrorCallback = p_UISensorErrorCallback;
 
@@ -120,10 +120,10 @@ namespace CyleNor.Application.Viewfinder
             ESensorState state = (_Sensor == null) ? ESensorState.Disconnected : _Sensor.SensorData.State;
             bool unlock = _HiddenPointController.State == EHiddenPointControllerState.eMeasureFirstPoint || 
                           _HiddenPointController.State == EHiddenPointControllerState.eMeasureSecondPoint ||
-                          state != ESensorState.Measure && state != ESensorState.Disconnected;
+                          state != ESensorState.Ready && state != ESensorState.Disconnected;
             if ( !unlock )
             {
-               return EApplicationLock.Locked;
+               return EApplicationLock.LockedByApplication;
             }
             return EApplicationLock.Unlocked;
          }
@@ -195,7 +195,7 @@ namespace CyleNor.Application.Viewfinder
             if ( value != _SensorDirection )
             {
                _SensorDirection = value;
-               if ( IsEnabled(EViewfinderControlConfiguration.CalibratonCrosshair) )
+               if ( IsEnabled(EViewfinderControlConfiguration.HeightTracking) )
                {
                   SetResults();
                }
@@ -210,7 +210,7 @@ namespace CyleNor.Application.Viewfinder
 
       public bool IsDistEnabled
       {
-         get { return !(IsEnabled(EViewfinderControlConfiguration.CalibratonCrosshair) && _ReferencePoint != null); }
+         get { return !(IsEnabled(EViewfinderControlConfiguration.HeightTracking) && _ReferencePoint != null); }
       }
 
       /// <summary>
@@ -294,12 +294,12 @@ namespace CyleNor.Application.Viewfinder
          bool changed = false;
          lock( _Results )
          {
-            if ( IsEnabled(EViewfinderControlConfiguration.CalibratonCrosshair) && _Results.Count < 1 )
+            if ( IsEnabled(EViewfinderControlConfiguration.HeightTracking) && _Results.Count < 1 )
             {
                _Results = new List<CObservedResult>{_ObservedHeightTrackingResult};
                changed = true;
             }
-            else if( !IsEnabled(EViewfinderControlConfiguration.CalibratonCrosshair) && _Results.Count > 0 )
+            else if( !IsEnabled(EViewfinderControlConfiguration.HeightTracking) && _Results.Count > 0 )
             {
                _Results = new List<CObservedResult>();
                changed = true;
@@ -361,17 +361,17 @@ namespace CyleNor.Application.Viewfinder
       {
          _Logger.Debug( "Viewfinder register for SensorDataChangedEvent");
          _Sensor.SensorData.SensorDataChanged += new SensorDataChangedHandler(HandleSensorDataChanged);
-         _WorkItemQueue.QueueWorkItem("SetLiveImage", new WaitCallback(CCommonSensorCommands.SetLiveImage), _Logger, _Sensor, EImageMode.Live);
-         _WorkItemQueue.QueueWorkItem("SetLaserMode", new WaitCallback(CCommonSensorCommands.SetLaserMode), _Logger, _Sensor, ELaserMode.Off);
-         if ( IsEnabled(EViewfinderControlConfiguration.FixedZoomFactor) || IsEnabled(EViewfinderControlConfiguration.CrosshairAdjustment) )
+         _WorkItemQueue.QueueWorkItem("SetLiveImage", new WaitCallback(CCommonSensorCommands.SetLiveImage), new object[] { _Logger, _Sensor, EImageMode.LiveImageEnabled });
+         _WorkItemQueue.QueueWorkItem("SetLaserMode", new WaitCallback(CCommonSensorCommands.SetLaserMode), new object[] { _Logger, _Sensor, ELaserMode.Off });
+         if ( IsEnabled(EViewfinderControlConfiguration.CalibrationVindex) || IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder) )
          {
             _WorkItemQueue.QueueWorkItem("SetZoom", new WaitCallback(SetZoom), EImageZoom.Super);
             _CrosshairoffsetX = 0;
             _CrosshairoffsetY = 0;
          }
-         else if ( IsEnabled(EViewfinderControlConfiguration.LaserAlwaysOn) )
+         else if ( IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairLaser) )
          {
-            _WorkItemQueue.QueueWorkItem("SetLaserMode", new WaitCallback(CCommonSensorCommands.SetLaserMode), _Logger, _Sensor, ELaserMode.On);
+            _WorkItemQueue.QueueWorkItem("SetLaserMode", new WaitCallback(CCommonSensorCommands.SetLaserMode), new object[] { _Logger, _Sensor, ELaserMode.Point });
          }
          else
          {
@@ -403,18 +403,18 @@ namespace CyleNor.Application.Viewfinder
          {
             if ( _Sensor.SensorData.State != ESensorState.Disconnected )
             {
-               _WorkItemQueue.QueueWorkItem("SetLaserMode(off)", new WaitCallback(CCommonSensorCommands.SetLaserMode), _Logger, _Sensor, ELaserMode.On);
-               _WorkItemQueue.QueueWorkItem("SetLiveImage(disabled)", new WaitCallback(CCommonSensorCommands.SetLiveImage), _Logger,_Sensor,EImageMode.Disabled);
+               _WorkItemQueue.QueueWorkItem("SetLaserMode(off)", new WaitCallback(CCommonSensorCommands.SetLaserMode), new object[] { _Logger, _Sensor, ELaserMode.Point });
+               _WorkItemQueue.QueueWorkItem("SetLiveImage(disabled)", new WaitCallback(CCommonSensorCommands.SetLiveImage), new object[] { _Logger,_Sensor,EImageMode.LiveImageDisabled });
             }
             _Logger.Debug( "Viewfinder unregister for SensorDataChangedEvent");
             _Sensor.SensorData.SensorDataChanged -= new SensorDataChangedHandler(HandleSensorDataChanged);
          }
-         if ( IsEnabled(EViewfinderControlConfiguration.CalibratonCrosshair) )
+         if ( IsEnabled(EViewfinderControlConfiguration.HeightTracking) )
          {
             CMessageViewfinderClosed dispatch = new CMessageViewfinderClosed( this, null, Point.Empty );
             _WorkItemQueue.QueueWorkItem("SendViewFinderClosed (CalibrationCrosshair)", new WaitCallback(SendMessage), dispatch );
          }
-         else if ( IsEnabled(EViewfinderControlConfiguration.LaserAlwaysOn) )
+         else if ( IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairLaser) )
          {
             CMessageViewfinderClosed dispatch = new CMessageViewfinderClosed( this, null, new Point(_CrosshairoffsetX, _CrosshairoffsetY) );
             _WorkItemQueue.QueueWorkItem("SendViewFinderClosed (CalibrationCrosshair)", new WaitCallback(SendMessage), dispatch );
@@ -434,7 +434,7 @@ namespace CyleNor.Application.Viewfinder
       public void Close()
       {
          if ( _HiddenPointController.HiddenPointBuilder != null &&
-             _HiddenPointController.HiddenPointBuilder.MeasurementKind != EMeasurementKind.Point )
+             _HiddenPointController.HiddenPointBuilder.MeasurementKind != EMeasurementKind.OffsetVerticalRuler )
          {
             _HiddenPointController.Reset();
          }
@@ -453,7 +453,7 @@ namespace CyleNor.Application.Viewfinder
          {
             _JoystickController.Stop();
          }
-         if ( _Sensor != null && _Sensor.SensorData.State == ESensorState.Move )
+         if ( _Sensor != null && _Sensor.SensorData.State == ESensorState.Moving )
          {
             Stop();
          }
@@ -482,8 +482,8 @@ namespace CyleNor.Application.Viewfinder
 
       public bool ProcessRemoteKey( CSensorEventRemoteControlKeyPressed p_KeyEvent )
       {
-         return IsEnabled(EViewfinderControlConfiguration.DisableRemoteControlKeys) ||
-                IsEnabled(EViewfinderControlConfiguration.AdvancedTargetCheckOnly) ||
+         return IsEnabled(EViewfinderControlConfiguration.RemoteControlDisabled) ||
+                IsEnabled(EViewfinderControlConfiguration.ToolKit) ||
                 Accellerated;
       }
 
@@ -573,9 +573,9 @@ namespace CyleNor.Application.Viewfinder
       {  
          try
          {
-            List<EImageBrightness> brightnessSettings = new List<EImageBrightness>{EImageBrightness.Dimmed, EImageBrightness.Low,
+            List<EImageBrightness> brightnessSettings = new List<EImageBrightness>{EImageBrightness.Dark, EImageBrightness.Low,
                                                                                    EImageBrightness.Normal, EImageBrightness.High, 
-                                                                                   EImageBrightness.Default};
+                                                                                   EImageBrightness.Middle};
             int selection = brightnessSettings.IndexOf( _Sensor.SensorData.ImageBrightness );
             CPopupSlider dispatch = new CPopupSlider( this, CPopupId.Slider_Brightness, selection, _SliderValues.TaggedBrightnesses );
             SyncObject<CMessageResult> result = CDispatcher.Instance.SendMessageAsync(dispatch);
@@ -595,7 +595,7 @@ namespace CyleNor.Application.Viewfinder
          catch (Exception exc )
          {
             _Logger.Error(  "Error in set brightness", exc );
-            CDispatcher.Instance.SendMessageAsync( new CPopupError( this, "Unknown Error", (uint) ErrorLevel.Error, exc.Message ) ).Synchronize();
+            CDispatcher.Instance.SendMessageAsync( new CPopupError( this, "Unknown Error", 1U, exc.Message ) ).Synchronize();
          }
       }
 
@@ -641,17 +641,17 @@ namespace CyleNor.Application.Viewfinder
 
       private void ToolEdgeFilter()
       {
-         _WorkItemQueue.QueueWorkItem("SetLiveImage", new WaitCallback(CCommonSensorCommands.SetLiveImage), _Logger, _Sensor, EImageMode.Disabled);
+         _WorkItemQueue.QueueWorkItem("SetLiveImage", new WaitCallback(CCommonSensorCommands.SetLiveImage), new object[] { _Logger, _Sensor, EImageMode.LiveImageDisabled });
          _Tools[(int) EViewfinderTools.EdgeDetection].Locked = ! _Tools[(int)EViewfinderTools.EdgeDetection].Locked;
          if ( _Tools[(int) EViewfinderTools.EdgeDetection].Locked )
          {
             int imageInterval = 2 * CConfiguration.Instance.SystemSettings.GetImageInterval;
             _WorkItemQueue.QueueWorkItem("SetLiveImage",
-            new WaitCallback(CCommonSensorCommands.SetLiveImage), _Logger, _Sensor, EImageMode.Live, imageInterval);
+            new WaitCallback(CCommonSensorCommands.SetLiveImage), new object[] { _Logger, _Sensor, EImageMode.LiveImageEnabled, imageInterval });
          }
          else
          {
-            _WorkItemQueue.QueueWorkItem("SetLiveImage", new WaitCallback(CCommonSensorCommands.SetLiveImage), _Logger, _Sensor, EImageMode.Live);
+            _WorkItemQueue.QueueWorkItem("SetLiveImage", new WaitCallback(CCommonSensorCommands.SetLiveImage), new object[] { _Logger, _Sensor, EImageMode.LiveImageEnabled });
          }
       }
 
@@ -660,14 +660,14 @@ namespace CyleNor.Application.Viewfinder
          try
          {
             string turn90 = CLocalization.Instance.GetLocalizedTurnAngle(1.5707963267948966);
-            CSensorTurnPopup dispatch = new CSensorTurnPopup(this, "turn", turn90, !IsEnabled(EViewfinderControlConfiguration.AdvancedTargetCheckOnly), CConfiguration.Instance.SystemSettings.ChangeFaceEnabled, CConfiguration.Instance.SystemSettings.LongTimeTestEnabled);
+            CSensorTurnPopup dispatch = new CSensorTurnPopup(this, "turn", turn90, !IsEnabled(EViewfinderControlConfiguration.ToolKit), CConfiguration.Instance.SystemSettings.ChangeFaceEnabled, CConfiguration.Instance.SystemSettings.LongTimeTestEnabled);
             SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(dispatch);
             syncResult.Synchronize();
             CMessageResultList popupResult = (CMessageResultList)syncResult.Result;
             switch (popupResult.Result.Text)
             {
                case "popups.4051.list_go_to_horizon":// go to face 1 or faec 2
-                  double horizontalDestination = _Sensor.SensorData.Face == EPositionFace.Face1 ? Math.PI/2 : 3*Math.PI/2;
+                  double horizontalDestination = _Sensor.SensorData.Face == EPositionFace.One ? Math.PI/2 : 3*Math.PI/2;
                   CUndoableMoveAbsolute moveToHorizon = new CUndoableMoveAbsolute(_Sensor, EPositionAxis.Vertical, horizontalDestination);
                   _UndoController.Execute(moveToHorizon, true);
                   break;
@@ -687,7 +687,7 @@ namespace CyleNor.Application.Viewfinder
                   CMessageResultData result = CPopupHelper.AskUserAngle(this, CPopupId.Data_TurnAngle, _TurnAngle );
                   if (result.IsValid)
                   {
-                     _TurnAngle = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.Angle);
+                     _TurnAngle = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.eAngle);
                      CUndoableMoveRelative moveRelative = new CUndoableMoveRelative(_Sensor, EPositionAxis.Horizontal, _TurnAngle);
                      _UndoController.Execute(moveRelative, true);
                   }
@@ -711,7 +711,7 @@ namespace CyleNor.Application.Viewfinder
          catch (Exception exc )
          {
             _Logger.Error(  "Error in turn command", exc );
-            CDispatcher.Instance.SendMessageAsync( new CPopupError( this, "Unknown Error", (uint) ErrorLevel.Error, exc.Message ) ).Synchronize();
+            CDispatcher.Instance.SendMessageAsync( new CPopupError( this, "Unknown Error", 1U, exc.Message ) ).Synchronize();
          }
          UpdateToolState();
       }
@@ -751,16 +751,14 @@ namespace CyleNor.Application.Viewfinder
             case EImageZoom.Super:
                stepWidth = CConfiguration.Instance.SystemSettings.MotorStepSuper;
                break;
-            case EImageZoom.Unknown:
-               break;
-            case EImageZoom.Undefined:
+            default:
                break;
          }
          if ( positionDirection == EPositionDirection.Negative )
          {
             stepWidth = -1 * stepWidth;
          }
-         _WorkItemQueue.QueueWorkItem("Step Move", new WaitCallback(CCommonSensorCommands.MoveRelativeNi), _Logger, _Sensor, positionAxis, stepWidth);
+         _WorkItemQueue.QueueWorkItem("Step Move", new WaitCallback(CCommonSensorCommands.MoveRelativeNi), new object[] { _Logger, _Sensor, positionAxis, stepWidth });
          UpdateToolState();
       }
 
@@ -771,7 +769,7 @@ namespace CyleNor.Application.Viewfinder
       /// <param name="p_Face"></param>
       public void Accellerate( ESensorMovementDirection p_MovementDirection, EPositionFace p_Face )
       {
-         if ( _Sensor.SensorData.State == ESensorState.Move && ! Accellerated )
+         if ( _Sensor.SensorData.State == ESensorState.Moving && ! Accellerated )
          {
             return;
          }
@@ -796,7 +794,7 @@ namespace CyleNor.Application.Viewfinder
          {
             _UISensorErrorCallback( p_SensorErrorCode, p_Exception );
          }
-         Stop( ESensorMovementDirection.Stop );
+         Stop( ESensorMovementDirection.None );
       }
 
       public void Stop( ESensorMovementDirection p_MovementDirection )
@@ -807,7 +805,7 @@ namespace CyleNor.Application.Viewfinder
             EPositionDirection positionDirection;
             CCommonSensorCommands.ConvertMovementDirection( p_MovementDirection, _Sensor.SensorData.Face, 
                                                             out positionAxis, out positionDirection );
-            _WorkItemQueue.QueueWorkItem("MovementStop", new WaitCallback(MovementStop), _Logger, _Sensor, positionAxis, false );
+            _WorkItemQueue.QueueWorkItem("MovementStop", new WaitCallback(MovementStop), new object[] { _Logger, _Sensor, positionAxis, false } );
          }
       }
 
@@ -816,7 +814,7 @@ namespace CyleNor.Application.Viewfinder
       /// </summary>
       public void Stop()
       {
-         _WorkItemQueue.QueueWorkItem("MovementStop", new WaitCallback(MovementStop), _Logger, _Sensor, EPositionAxis.HorAndVert, true );
+         _WorkItemQueue.QueueWorkItem("MovementStop", new WaitCallback(MovementStop), new object[] { _Logger, _Sensor, EPositionAxis.Both, true } );
       }
 
       public void MovementStop( object p_State )
@@ -860,12 +858,12 @@ namespace CyleNor.Application.Viewfinder
             command = new CUndoableMoveAbsoluteNi(_Sensor, p_Direction.NiHz, p_Direction.NiV);
          }
 
-         if ( _Sensor.SensorData.State == ESensorState.Move )
+         if ( _Sensor.SensorData.State == ESensorState.Moving )
          {
-            object[] parameters = {_Logger, _Sensor, EPositionAxis.HorAndVert};
+            object[] parameters = {_Logger, _Sensor, EPositionAxis.Both};
             _WorkItemQueue.QueueWorkItem("Stop", new WaitCallback(CCommonSensorCommands.MovementStop), parameters);
          }
-         if( _Sensor.SensorData.State == ESensorState.Measure && command != null)
+         if( _Sensor.SensorData.State == ESensorState.Ready && command != null)
          {
             _UndoController.Execute(command, false);
          }
@@ -925,12 +923,12 @@ namespace CyleNor.Application.Viewfinder
       {
          CPoint uploadToCts1 = (CPoint)p_State;
          
-         CObservedProgress observedProgress = new CObservedProgress(EProgressType.Marquee);
+         CObservedProgress observedProgress = new CObservedProgress(EProgressType.Busy);
          CPopupProgress dispatch = new CPopupProgress(this, string.Empty, string.Empty, observedProgress);
          SyncObject<CMessageResult> result = CDispatcher.Instance.SendMessageAsync(dispatch);
          try
          {
-            SyncObject<IResponse> fullImageResult = _Sensor.ImageSnap( EImageResolution.Full );
+            SyncObject<IResponse> fullImageResult = _Sensor.ImageSnap( EImageResolution.Mega );
             IResponse fullImageResponse = fullImageResult.Synchronize();
             if ( !fullImageResponse.IsError )
             {
@@ -959,7 +957,7 @@ namespace CyleNor.Application.Viewfinder
                         _Sensor.SensorData.AxisData( EPositionAxis.Vertical ).Angle,
                         _Sensor.SensorData.AxisData( EPositionAxis.Horizontal ).NiAngle,
                         _Sensor.SensorData.AxisData( EPositionAxis.Vertical ).NiAngle,
-                        _Sensor.SensorData.LevelMode == ELevelMode.Compensator ? 5 : 0);
+                        _Sensor.SensorData.LevelMode == ELevelMode.Enabled ? 5 : 0);
                      activePoint = GetTargetCheckPoint( sensorDirection, imageGeometry, 0, uploadToCts1 );
                      activePointNumber = uploadToCts1.GetMeasurementNumber();
                   }
@@ -968,7 +966,7 @@ namespace CyleNor.Application.Viewfinder
                   string footer = CLocalization.Instance.GetLocalizedText("snapshot.footer");
                   string dateTime = CLocalization.Instance.GetLocalizedDate(date) + " " + CLocalization.Instance.GetLocalizedTime(date, false);
 
-                  int face = _Sensor.SensorData.Face == EPositionFace.Face1 ? 1 : 0;
+                  int face = _Sensor.SensorData.Face == EPositionFace.One ? 1 : 0;
                   List<Point> targetPoints;
                   Point activeTargetPoint;
                   TargetCheckHelper.GetTargetCheckPoints( 0, imageGeometry, face, _SensorDirection, _MeasurementFile, IsTargetCheckActive,
@@ -999,7 +997,7 @@ namespace CyleNor.Application.Viewfinder
          catch (Exception exc )
          {
             _Logger.Error(  "Error in take snapshot", exc );
-            CDispatcher.Instance.SendMessageAsync( new CPopupError( this, "Unknown Error", (uint) ErrorLevel.Error, exc.Message ) ).Synchronize();
+            CDispatcher.Instance.SendMessageAsync( new CPopupError( this, "Unknown Error", 1U, exc.Message ) ).Synchronize();
          }
          finally
          {
@@ -1034,7 +1032,7 @@ namespace CyleNor.Application.Viewfinder
          catch (Exception exc )
          {
             _Logger.Error(  "Error in set brightness", exc );
-            CDispatcher.Instance.SendMessageAsync( new CPopupError( this, "Unknown Error", (uint) ErrorLevel.Error, exc.Message ) ).Synchronize();
+            CDispatcher.Instance.SendMessageAsync( new CPopupError( this, "Unknown Error", 1U, exc.Message ) ).Synchronize();
          }
       }
 
@@ -1054,7 +1052,7 @@ namespace CyleNor.Application.Viewfinder
 
          try
          {
-            _Sensor.SetLevelMode( ELevelMode.Manual ).Synchronize();
+            _Sensor.SetLevelMode( ELevelMode.Disabled ).Synchronize();
          }
          catch ( ExceptionCore exc )
          {
@@ -1076,7 +1074,7 @@ namespace CyleNor.Application.Viewfinder
 
          try
          {
-            _Sensor.SetLevelMode( ELevelMode.Automatic ).Synchronize();
+            _Sensor.SetLevelMode( ELevelMode.Enabled ).Synchronize();
          }
          catch ( ExceptionCore exc )
          {
@@ -1094,7 +1092,7 @@ namespace CyleNor.Application.Viewfinder
       {
          try
          {
-            _Sensor.SetLaserMode( ELaserMode.On ).Synchronize();
+            _Sensor.SetLaserMode( ELaserMode.Point ).Synchronize();
             _Sensor.PositionAbsoluteNi( p_Hz, p_V ).Synchronize();
             _Sensor.SetLaserMode( ELaserMode.Off ).Synchronize();
          }
@@ -1142,10 +1140,10 @@ namespace CyleNor.Application.Viewfinder
          {
             return false;
          }
-         if ( IsEnabled(EViewfinderControlConfiguration.AdvancedTargetCheckOnly) || 
-              IsEnabled(EViewfinderControlConfiguration.FixedZoomFactor) ||
-              IsEnabled(EViewfinderControlConfiguration.LaserAlwaysOn) ||
-              IsEnabled(EViewfinderControlConfiguration.CrosshairAdjustment) )
+         if ( IsEnabled(EViewfinderControlConfiguration.ToolKit) || 
+              IsEnabled(EViewfinderControlConfiguration.CalibrationVindex) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairLaser) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder) )
          {
             return false;
          }
@@ -1156,20 +1154,20 @@ namespace CyleNor.Application.Viewfinder
 
       private bool GetEnableZoomIn()
       {
-         if ( IsEnabled(EViewfinderControlConfiguration.FixedZoomFactor) ||
-              IsEnabled(EViewfinderControlConfiguration.LaserAlwaysOn) ||
-              IsEnabled(EViewfinderControlConfiguration.CrosshairAdjustment))
+         if ( IsEnabled(EViewfinderControlConfiguration.CalibrationVindex) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairLaser) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
          {
             return false;
          }
-         return GetNextZoomFactor(1) != _Sensor.SensorData.ImageZoom && !IsEnabled(EViewfinderControlConfiguration.FixedZoomFactor);
+         return GetNextZoomFactor(1) != _Sensor.SensorData.ImageZoom && !IsEnabled(EViewfinderControlConfiguration.CalibrationVindex);
       }
 
       private bool GetEnableZoomOut()
       {
-         if ( IsEnabled(EViewfinderControlConfiguration.FixedZoomFactor) ||
-              IsEnabled(EViewfinderControlConfiguration.LaserAlwaysOn) ||
-              IsEnabled(EViewfinderControlConfiguration.CrosshairAdjustment))
+         if ( IsEnabled(EViewfinderControlConfiguration.CalibrationVindex) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairLaser) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
          {
             return false;
          }
@@ -1178,10 +1176,10 @@ namespace CyleNor.Application.Viewfinder
 
       private bool GetEnableTargetCheck()
       {
-         if ( IsEnabled(EViewfinderControlConfiguration.AdvancedTargetCheckOnly) ||
-              IsEnabled(EViewfinderControlConfiguration.FixedZoomFactor) ||
-              IsEnabled(EViewfinderControlConfiguration.LaserAlwaysOn) ||
-              IsEnabled(EViewfinderControlConfiguration.CrosshairAdjustment))
+         if ( IsEnabled(EViewfinderControlConfiguration.ToolKit) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationVindex) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairLaser) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
          {
             return false;
          }
@@ -1190,10 +1188,10 @@ namespace CyleNor.Application.Viewfinder
 
       private bool GetEnableHiddenPoint()
       {
-         if ( IsEnabled(EViewfinderControlConfiguration.AdvancedTargetCheckOnly) ||
-              IsEnabled(EViewfinderControlConfiguration.FixedZoomFactor) ||
-              IsEnabled(EViewfinderControlConfiguration.LaserAlwaysOn) ||
-              IsEnabled(EViewfinderControlConfiguration.CrosshairAdjustment))
+         if ( IsEnabled(EViewfinderControlConfiguration.ToolKit) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationVindex) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairLaser) ||
+              IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
          {
             return false;
          }
@@ -1210,7 +1208,7 @@ namespace CyleNor.Application.Viewfinder
             // result format does not support rtl languages correctly
             result.UserInput = result.UserInput.Replace(" ", String.Empty);
             // value contains the unit and the locale dependent format
-            double offset = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.Length);
+            double offset = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.eDistance);
             // only save offset value if changed and not zero
             if ( Math.Abs(offset) > 0.00001 )
             {
@@ -1235,7 +1233,7 @@ namespace CyleNor.Application.Viewfinder
             // result format does not support rtl languages correctly
             result.UserInput = result.UserInput.Replace(" ", String.Empty);
             // value contains the unit and the locale dependent format
-            double offset = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.Length);
+            double offset = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.eDistance);
             // only save offset value if changed and not zero
             if ( Math.Abs(offset) > 0.00001 )
             {
@@ -1252,11 +1250,11 @@ namespace CyleNor.Application.Viewfinder
 
       private CMessageResultData AskUserForOffset(double p_DefaultValue, bool p_NegativeAllowed)
       {
-         CDistanceValidator.ESignedInput signed = p_NegativeAllowed ? CDistanceValidator.ESignedInput.EnabledIfNonZero : 
-                                                                  CDistanceValidator.ESignedInput.Disabled;
+         CDistanceValidator.ESignedInput signed = p_NegativeAllowed ? CDistanceValidator.ESignedInput.SignedInput : 
+                                                                  CDistanceValidator.ESignedInput.NoSignedInput;
          IValidator validator = new CDistanceValidator( signed );
-         string[] units = { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Length, true) };
-         CPopupData dispatch = new CPopupData( this, CPopupId.Data_CustomRulerLength, units, p_DefaultValue, EResultValueType.Length, validator );
+         string[] units = { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true) };
+         CPopupData dispatch = new CPopupData( this, CPopupId.Data_CustomRulerLength, units, p_DefaultValue, EResultValueType.eDistance, validator );
          CMessageResultData popupData = (CMessageResultData)CDispatcher.Instance.SendMessageAsync(dispatch).Synchronize();
          return popupData;
       }
@@ -1287,7 +1285,7 @@ namespace CyleNor.Application.Viewfinder
             return;
          }
          double height = GetHeight();
-         _ObservedHeightTrackingResult.Result = new CResult("HEIGHT", EResultValueType.Length, height);
+         _ObservedHeightTrackingResult.Result = new CResult("HEIGHT", EResultValueType.eDistance, height);
       }
 
       private double GetHeight()
@@ -1305,7 +1303,7 @@ namespace CyleNor.Application.Viewfinder
 
       private void InitResultList()
       {  
-         _ObservedHeightTrackingResult = new CObservedResult("HEIGHT", CImageLoader.Load(_ResultImagePath, "height.png"), EResultValueType.Length);
+         _ObservedHeightTrackingResult = new CObservedResult("HEIGHT", CImageLoader.Load(_ResultImagePath, "height.png"), EResultValueType.eDistance);
       }
 
       private EImageZoom GetNextZoomFactor( int p_ZoomStep )
