@@ -149,11 +149,11 @@ namespace CyleNor.Application.AreaVol
                 {
                     if (_VolHeightController == null || !_VolHeightController.IsStarted)
                     {
-                        return EApplicationLock.None;
+                        return EApplicationLock.Unlocked;
                     }
                 }
 
-                return EApplicationLock.Soft;
+                return EApplicationLock.LockedByApplication;
             }
         }
 
@@ -349,7 +349,7 @@ namespace CyleNor.Application.AreaVol
                 else
                 {
                     CMessageResultConfirm result = CPopupHelper.ConfirmSync(this, CPopupId.Confirm_CancelVolume);
-                    if (result.Result == EResultConfirm.Ok)
+                    if (result.Result == EResultConfirm.eOk)
                     {
                         _VolHeightController.Abort();
                         ul = true;
@@ -370,7 +370,7 @@ namespace CyleNor.Application.AreaVol
                 else
                 {
                     CMessageResultConfirm result = CPopupHelper.ConfirmSync(this, CPopupId.Confirm_CancelArea);
-                    if (result.Result == EResultConfirm.Ok)
+                    if (result.Result == EResultConfirm.eOk)
                     {
                         AbortAreaBuilding();
                         ul = true;
@@ -426,7 +426,7 @@ namespace CyleNor.Application.AreaVol
                     bool addMissingBorderLine = validationResult != EBorderLineValidationResult.Invalid;
 
                     //Anybody forget to measure a line, search for a line between the start and end point of the missing line.
-                    if (validationResult == EBorderLineValidationResult.MissingLine)
+                    if (validationResult == EBorderLineValidationResult.ValidDisconnected)
                     {
                         CTemporaryLine missingLine = _AreaBuilder.CheckForMissingLine(_ActLine);
 
@@ -698,37 +698,37 @@ namespace CyleNor.Application.AreaVol
             _ObservedResults = new System.Collections.Generic.List<CObservedResult>();
 
             // Outline Horizontal Area
-            _ObservedResults.Add(new CObservedResult("OUTLINEHOR", CImageLoader.Load(_ResultImagePath, "areaoutline.png"), EResultValueType.Distance));
+            _ObservedResults.Add(new CObservedResult("OUTLINEHOR", CImageLoader.Load(_ResultImagePath, "areaoutline.png"), EResultValueType.eDistance));
 
             // Outline Slope Area
-            _ObservedResults.Add(new CObservedResult("OUTLINESLOPE", CImageLoader.Load(_ResultImagePath, "slopeareaoutline.png"), EResultValueType.Distance));
+            _ObservedResults.Add(new CObservedResult("OUTLINESLOPE", CImageLoader.Load(_ResultImagePath, "slopeareaoutline.png"), EResultValueType.eDistance));
 
             // Horizontal Area
-            _ObservedResults.Add(new CObservedResult("HORAREA", CImageLoader.Load(_ResultImagePath, "horarea.png"), EResultValueType.Area));
+            _ObservedResults.Add(new CObservedResult("HORAREA", CImageLoader.Load(_ResultImagePath, "horarea.png"), EResultValueType.eArea));
 
             // Slope Area
-            _ObservedResults.Add(new CObservedResult("SLOPEAREA", CImageLoader.Load(_ResultImagePath, "slopearea.png"), EResultValueType.Area));
+            _ObservedResults.Add(new CObservedResult("SLOPEAREA", CImageLoader.Load(_ResultImagePath, "slopearea.png"), EResultValueType.eArea));
 
             // Slope
-            _ObservedResults.Add(new CObservedResult("SLOPE", CImageLoader.Load(_ResultImagePath, "tilt.png"), EResultValueType.Angle));
+            _ObservedResults.Add(new CObservedResult("SLOPE", CImageLoader.Load(_ResultImagePath, "tilt.png"), EResultValueType.eAngle));
 
             // Volume
-            _ObservedResults.Add(new CObservedResult("VOLUME", CImageLoader.Load(_ResultImagePath, "volume.png"), EResultValueType.Volume));
+            _ObservedResults.Add(new CObservedResult("VOLUME", CImageLoader.Load(_ResultImagePath, "volume.png"), EResultValueType.eVolume));
 
             // Volume Height
-            _ObservedResults.Add(new CObservedResult("VOLHEIGHT", CImageLoader.Load(_ResultImagePath, "height.png"), EResultValueType.Distance));
+            _ObservedResults.Add(new CObservedResult("VOLHEIGHT", CImageLoader.Load(_ResultImagePath, "height.png"), EResultValueType.eDistance));
 
             // Slope Volume
-            _ObservedResults.Add(new CObservedResult("SLOPEVOL", CImageLoader.Load(_ResultImagePath, "slopevolume.png"), EResultValueType.Volume));
+            _ObservedResults.Add(new CObservedResult("SLOPEVOL", CImageLoader.Load(_ResultImagePath, "slopevolume.png"), EResultValueType.eVolume));
 
             // Slope Volume Height
-            _ObservedResults.Add(new CObservedResult("SLOPEHEIGHT", CImageLoader.Load(_ResultImagePath, "slopeheight.png"), EResultValueType.Distance));
+            _ObservedResults.Add(new CObservedResult("SLOPEHEIGHT", CImageLoader.Load(_ResultImagePath, "slopeheight.png"), EResultValueType.eDistance));
 
             // Horizontal distance between ReferenceLines
-            _ObservedResults.Add(new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, "disthor.png"), EResultValueType.Distance));
+            _ObservedResults.Add(new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, "disthor.png"), EResultValueType.eDistance));
 
             // Slope distance between ReferenceLines
-            _ObservedResults.Add(new CObservedResult("DISTSLOPE", CImageLoader.Load(_ResultImagePath, "distslope.png"), EResultValueType.Distance));
+            _ObservedResults.Add(new CObservedResult("DISTSLOPE", CImageLoader.Load(_ResultImagePath, "distslope.png"), EResultValueType.eDistance));
 
             _Results = new List<CObservedResult>[4];
             _Results[(int)EAreaVolMode.HorizontalArea] = new List<CObservedResult>(new CObservedResult[] { _ObservedResults[(int)EResultIndex.HorVolume],
@@ -836,16 +836,16 @@ namespace CyleNor.Application.AreaVol
             {
                 double defHeight = _Mode == EAreaVolMode.HorizontalArea ? area.Height : area.SlopeHeight;
 
-                string[] comps = { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Distance, true) };
-                IValidator validator = new CDistanceValidator(CDistanceValidator.ESignedInput.InputForceUnsigned);
-                CPopupData popup = new CPopupData(this, CPopupId.Data_VolumeHeight, comps, defHeight, EResultValueType.Distance, validator);
+                string[] comps = { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true) };
+                IValidator validator = new CDistanceValidator(CDistanceValidator.ESignedInput.NoSignedInput);
+                CPopupData popup = new CPopupData(this, CPopupId.Data_VolumeHeight, comps, defHeight, EResultValueType.eDistance, validator);
 
                 CMessageResultData result = (CMessageResultData)CDispatcher.Instance.SendMessageAsync(popup).Synchronize();
                 if (result.IsValid)
                 {
                     result.UserInput = result.UserInput.Replace(" ", string.Empty);
                     double height = 0;
-                    height = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.Distance);
+                    height = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.eDistance);
                     SetVolumeHeight(height, _Mode == EAreaVolMode.HorizontalArea);
                 }
             }
@@ -890,7 +890,7 @@ namespace CyleNor.Application.AreaVol
 
 
             //Anybody forget to measure a line, search for a line between the start and end point of the missing line.
-            if (validationResult == EBorderLineValidationResult.MissingLine)
+            if (validationResult == EBorderLineValidationResult.ValidDisconnected)
             {
                 CTemporaryLine missingLine = _AreaBuilder.CheckForMissingLine(line);
 
@@ -901,19 +901,19 @@ namespace CyleNor.Application.AreaVol
                     connectionLine = new CLine(missingLine);
                 }
             }
-            else if (validationResult == EBorderLineValidationResult.NoAreaCompleted)
+            else if (validationResult == EBorderLineValidationResult.ValidClosingLine)
             {
                 CPopupConfirm popup = new CPopupConfirm(this, CPopupId.Confirm_CloseArea);
                 SyncObject<CMessageResult> toSynchronize = CDispatcher.Instance.SendMessageAsync(popup);
                 toSynchronize.Synchronize();
                 CMessageResultConfirm result = (CMessageResultConfirm)toSynchronize.Result;
-                addMissingBorderLine = (result.Result == EResultConfirm.Yes);
+                addMissingBorderLine = (result.Result == EResultConfirm.eYes);
             }
 
             //Test if the area shape will be changed
             if (addMissingBorderLine && _MeasurementFile.AddLineToOutline(line, connectionLine, ref _AreaBuilder, true, false))
             {
-                if (validationResult == EBorderLineValidationResult.NoAreaCompleted)
+                if (validationResult == EBorderLineValidationResult.ValidClosingLine)
                 {
                     _AreaBuilder.RemoveUnusedLines(line);
                     CompleteOutline(new List<CMeasurement>());

@@ -48,7 +48,7 @@ namespace CyleNor.Application.Disto
     {
       get
       {
-        return EViewfinderControlConfiguration.disto;
+        return EViewfinderControlConfiguration.Normal;
       }
     }
 
@@ -59,11 +59,11 @@ namespace CyleNor.Application.Disto
       {
         if (!_SequenceController.IsSequenceOpen)
         {
-          return EApplicationLock.None;
+          return EApplicationLock.Unlocked;
         }
         else
         {
-          return EApplicationLock.Full;
+          return EApplicationLock.LockedByApplication;
         }
       }
     }
@@ -148,7 +148,7 @@ namespace CyleNor.Application.Disto
           _MeasurementFile.CurrentSensorLocation is null &&
           _BaseLineAssistantShown == false &&
           _Sensor != null &&
-          _Sensor.SensorData.State != ESensorState.NONE)
+          _Sensor.SensorData.State != ESensorState.Undefined)
       {
         // open assistant on application switch from null file to switch to disto application
         CPopupHelper.ShowAssistantIfEnabledAsync(this, CPopupId.Assistant_BaseLine);
@@ -365,7 +365,7 @@ namespace CyleNor.Application.Disto
     //***********************************************************************
     public CDistoController()
     {
-      _Logger = LogManager.GetLogger(EPackages.AppDisto.ToString());
+      _Logger = LogManager.GetLogger(EPackages.Application.ToString());
       WorkItemQueue = new CWorkItemQueue(this.ApplicationID, OnWorkItemError, _Logger);
       _SequenceController = new CSequenceController(this, WorkItemQueue);
       _SliderValues = new CSliderValues();
@@ -673,17 +673,17 @@ namespace CyleNor.Application.Disto
       {
         if (!_SequenceController.IsSequenceOpen)
         {
-          _SequenceController.StartSequence(ActiveMeasurement, ESequenceOperation.ADD);
+          _SequenceController.StartSequence(ActiveMeasurement, ESequenceOperation.eAdd);
         }
         else
         {
           if (ActiveMeasurement is CLine)
           {
-            _SequenceController.AddLineAndContinue((CLine)ActiveMeasurement, ESequenceOperation.ADD);
+            _SequenceController.AddLineAndContinue((CLine)ActiveMeasurement, ESequenceOperation.eAdd);
           }
           else
           {
-            _SequenceController.AddSequenceAndContinue((CSequence)ActiveMeasurement, ESequenceOperation.ADD);
+            _SequenceController.AddSequenceAndContinue((CSequence)ActiveMeasurement, ESequenceOperation.eAdd);
           }
         }
         UpdateActiveElements();
@@ -697,17 +697,17 @@ namespace CyleNor.Application.Disto
       {
         if (!_SequenceController.IsSequenceOpen)
         {
-          _SequenceController.StartSequence(ActiveMeasurement, ESequenceOperation.SUBTRACT);
+          _SequenceController.StartSequence(ActiveMeasurement, ESequenceOperation.eSubtract);
         }
         else
         {
           if (ActiveMeasurement is CLine)
           {
-            _SequenceController.AddLineAndContinue((CLine)ActiveMeasurement, ESequenceOperation.SUBTRACT);
+            _SequenceController.AddLineAndContinue((CLine)ActiveMeasurement, ESequenceOperation.eSubtract);
           }
           else
           {
-            _SequenceController.AddSequenceAndContinue((CSequence)ActiveMeasurement, ESequenceOperation.SUBTRACT);
+            _SequenceController.AddSequenceAndContinue((CSequence)ActiveMeasurement, ESequenceOperation.eSubtract);
           }
         }
         UpdateActiveElements();
@@ -872,7 +872,7 @@ namespace CyleNor.Application.Disto
         else
         {
           CMessageResultConfirm result = CPopupHelper.ConfirmSync(this, CPopupId.Confirm_CancelSequence);
-          if (result.Result == EResultConfirm.Ok)
+          if (result.Result == EResultConfirm.eOk)
           {
             _SequenceController.AbortSequence();
             wasActive = true;
@@ -915,7 +915,7 @@ namespace CyleNor.Application.Disto
     public virtual Boolean ProcessDistResponse(IResponse p_Response)
     {
       CSensorPoint sensorPoint = (CSensorPoint)p_Response.Result;
-      AddSensorPointWithLine(sensorPoint, EMeasurementKind.ClassicalMeasurement, 0.0);
+      AddSensorPointWithLine(sensorPoint, EMeasurementKind.Manual, 0.0);
       return true;
     }
 
@@ -964,13 +964,13 @@ namespace CyleNor.Application.Disto
           CPopupConfirm dialog = new CPopupConfirm(this, CPopupId.Confirm_SnapRadius);
           SyncObject<CMessageResult> sync = CDispatcher.Instance.SendMessageAsync(dialog);
           sync.Synchronize();
-          if (((CMessageResultConfirm)sync.Result).Result == EResultConfirm.Ok)
+          if (((CMessageResultConfirm)sync.Result).Result == EResultConfirm.eOk)
           {
             p_SnappedPoint = snappedPoints[0].First;
           }
           else
           {
-            return ESnapPointAction.None;
+            return ESnapPointAction.CreateNewPoint;
           }
         }
         else
@@ -984,7 +984,7 @@ namespace CyleNor.Application.Disto
           if (response.Result.Text == "popups.4060.list_snap_new")
           {
             // point to be added
-            return ESnapPointAction.None;
+            return ESnapPointAction.CreateNewPoint;
           }
           else if (response.Result.Text == "popups.4060.list_snap_cancel")
           {
@@ -1000,10 +1000,10 @@ namespace CyleNor.Application.Disto
       else
       {
         // no point in snap radius
-        return ESnapPointAction.None;
+        return ESnapPointAction.CreateNewPoint;
       }
 
-      return ESnapPointAction.NearPoint;
+      return ESnapPointAction.UseSnapPoint;
     }
 
     //***********************************************************************
@@ -1017,13 +1017,13 @@ namespace CyleNor.Application.Disto
     {
       CPoint snappedPoint;
       ESnapPointAction action = GetSnappedPoint(p_SensorPoint, out snappedPoint);
-      if (action == ESnapPointAction.None)
+      if (action == ESnapPointAction.CreateNewPoint)
       {
         // no close points -> add new
         _MeasurementFile.AddSensorMeasurementWithLine(p_SensorPoint, p_MeasurementKind, p_Offset, p_PointToBeConnected, _Sensor.SensorData.SerialNumber);
         _MeasurementFile.ActivateLast(IsNotActivable);
       }
-      else if (action == ESnapPointAction.NearPoint)
+      else if (action == ESnapPointAction.UseSnapPoint)
       {
         // point selected, snap
         CLine addedLine;
@@ -1057,13 +1057,13 @@ namespace CyleNor.Application.Disto
     {
       CPoint snappedPoint;
       ESnapPointAction action = GetSnappedPoint(p_SensorPoint, out snappedPoint);
-      if (action == ESnapPointAction.None)
+      if (action == ESnapPointAction.CreateNewPoint)
       {
         // no close points -> add new
         _MeasurementFile.AddSensorMeasurementWithoutLine(p_SensorPoint, p_MeasurementKind, p_Offset, this.Sensor.SensorData.SerialNumber);
         _MeasurementFile.ActivateLast(IsNotActivable);
       }
-      else if (action == ESnapPointAction.NearPoint)
+      else if (action == ESnapPointAction.UseSnapPoint)
       {
         // point selected, snap
         _MeasurementFile.ActivateMeasurement(snappedPoint, IsNotActivable);
@@ -1108,12 +1108,12 @@ namespace CyleNor.Application.Disto
     {
       _ObservedResults = new List<CObservedResult>()
         {       
-          new CObservedResult("DISTSLOPE", CImageLoader.Load(_ResultImagePath, "distslope.png"), EResultValueType.Double),
-          new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, "disthor.png"), EResultValueType.Double),
-          new CObservedResult("DISTVERT", CImageLoader.Load(_ResultImagePath, "distvert.png"), EResultValueType.Double),
-          new CObservedResult("ANGLELEFT", CImageLoader.Load(_ResultImagePath, "angleleft.png"), EResultValueType.Angle),
-          new CObservedResult("ANGLERIGHT", CImageLoader.Load(_ResultImagePath, "angleright.png"), EResultValueType.Angle),
-          new CObservedResult("SLOPE", CImageLoader.Load(_ResultImagePath, "tilt.png"), EResultValueType.Percent)
+          new CObservedResult("DISTSLOPE", CImageLoader.Load(_ResultImagePath, "distslope.png"), EResultValueType.eDistance),
+          new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, "disthor.png"), EResultValueType.eDistance),
+          new CObservedResult("DISTVERT", CImageLoader.Load(_ResultImagePath, "distvert.png"), EResultValueType.eDistance),
+          new CObservedResult("ANGLELEFT", CImageLoader.Load(_ResultImagePath, "angleleft.png"), EResultValueType.eAngle),
+          new CObservedResult("ANGLERIGHT", CImageLoader.Load(_ResultImagePath, "angleright.png"), EResultValueType.eAngle),
+          new CObservedResult("SLOPE", CImageLoader.Load(_ResultImagePath, "tilt.png"), EResultValueType.eSlope)
         };
     }
 
@@ -1152,7 +1152,7 @@ namespace CyleNor.Application.Disto
         CPopupConfirm dialog1 = new CPopupConfirm(this, CPopupId.Confirm_DeleteEmbeddedMeasurement);
         SyncObject<CMessageResult> sync3 = CDispatcher.Instance.SendMessageAsync(dialog1);
         sync3.Synchronize();
-        if (((CMessageResultConfirm)sync3.Result).Result == EResultConfirm.Cancel)
+        if (((CMessageResultConfirm)sync3.Result).Result == EResultConfirm.eCancel)
         {
           delete = false;
         }
@@ -1164,7 +1164,7 @@ namespace CyleNor.Application.Disto
           CPopupConfirm dialog2 = new CPopupConfirm(this, CPopupId.Confirm_DeleteLineOfScan);
           SyncObject<CMessageResult> sync3 = CDispatcher.Instance.SendMessageAsync(dialog2);
           sync3.Synchronize();
-          if (((CMessageResultConfirm)sync3.Result).Result == EResultConfirm.Cancel)
+          if (((CMessageResultConfirm)sync3.Result).Result == EResultConfirm.eCancel)
           {
             delete = false;
           }
@@ -1204,7 +1204,7 @@ namespace CyleNor.Application.Disto
         CPopupConfirm dialog = new CPopupConfirm(this, CPopupId.Confirm_DeletePointOfScan);
         SyncObject<CMessageResult> sync = CDispatcher.Instance.SendMessageAsync(dialog);
         sync.Synchronize();
-        if (((CMessageResultConfirm)sync.Result).Result == EResultConfirm.Cancel)
+        if (((CMessageResultConfirm)sync.Result).Result == EResultConfirm.eCancel)
         {
           return;
         }
@@ -1215,7 +1215,7 @@ namespace CyleNor.Application.Disto
         CPopupConfirm dialog = new CPopupConfirm(this, CPopupId.Confirm_DeleteEmbeddedMeasurement);
         SyncObject<CMessageResult> sync = CDispatcher.Instance.SendMessageAsync(dialog);
         sync.Synchronize();
-        if (((CMessageResultConfirm)sync.Result).Result == EResultConfirm.Cancel)
+        if (((CMessageResultConfirm)sync.Result).Result == EResultConfirm.eCancel)
         {
           return;
         }
@@ -1515,7 +1515,7 @@ namespace CyleNor.Application.Disto
       {
         _Logger.Warn("ShowBusy... but Progress not null!");
       }
-      _Progress = new CObservedProgress(EProgressType.Indeterminate);
+      _Progress = new CObservedProgress(EProgressType.Busy);
 
       CPopupProgress dialog;
       dialog = new CPopupProgress(this, String.Empty, String.Empty, _Progress);

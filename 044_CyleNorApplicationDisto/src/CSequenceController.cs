@@ -55,7 +55,7 @@ namespace CyleNor.Application.Disto
             {
                 return (this.CurrentSequenceBuilder != null && !this.CurrentSequenceBuilder.Deleted)
                     ? this.CurrentSequenceBuilder.NextOperation
-                    : ESequenceOperation.None;
+                    : ESequenceOperation.eNone;
             }
             set
             {
@@ -70,7 +70,7 @@ namespace CyleNor.Application.Disto
         {
             get
             {
-                return NextOperation != ESequenceOperation.None;
+                return NextOperation != ESequenceOperation.eNone;
             }
         }
 
@@ -133,9 +133,9 @@ namespace CyleNor.Application.Disto
             foreach (CSequenceItem item in p_Sequence.Items)
             {
                 ESequenceOperation l_Operation = item.SequenceOperation;
-                if (this.NextOperation == ESequenceOperation.Subtraction)
+                if (this.NextOperation == ESequenceOperation.eSubtract)
                 {
-                    l_Operation = l_Operation == ESequenceOperation.Subtraction ? ESequenceOperation.Addition : ESequenceOperation.Subtraction;
+                    l_Operation = l_Operation == ESequenceOperation.eSubtract ? ESequenceOperation.eAdd : ESequenceOperation.eSubtract;
                 }
                 CLine l_Line = (CLine)this.MeasurementFile.FindInCurrentMemento(item.LineId);
                 this.AddLineAndContinue(l_Line, l_Operation);
@@ -249,10 +249,10 @@ namespace CyleNor.Application.Disto
             CDispatcherMessage l_Message = null;
             switch (this.NextOperation)
             {
-                case ESequenceOperation.Addition:
+                case ESequenceOperation.eAdd:
                     l_Message = new CMessageSetDistMeasurementState(this, this._BmpAddition, null);
                     break;
-                case ESequenceOperation.Subtraction:
+                case ESequenceOperation.eSubtract:
                     l_Message = new CMessageSetDistMeasurementState(this, this._BmpSubtraction, null);
                     break;
                 default:
