@@ -101,7 +101,7 @@ namespace CyleNor.Application.UserCalibration {
     }
 
     protected void OpenViewfinder(bool p_Locked) {
-      OpenViewfinder(p_Locked, EViewfinderControlConfiguration.Nothing, null);
+      OpenViewfinder(p_Locked, EViewfinderControlConfiguration.Normal, null);
     }
 
     protected void CloseViewfinder() {
@@ -135,7 +135,7 @@ namespace CyleNor.Application.UserCalibration {
     }
 
     protected void ShowProgress() {
-      _Progress = new CObservedProgress(EProgressType.Long);
+      _Progress = new CObservedProgress(EProgressType.Busy);
 
       CPopupProgress l_Msg = new CPopupProgress(this, string.Empty, string.Empty, _Progress);
       _ProgressSyncObj = CDispatcher.Instance.SendMessageAsync(l_Msg);
@@ -172,7 +172,7 @@ namespace CyleNor.Application.UserCalibration {
     /// <para/>Clear list of recorded measurements, close windows and cancel procedures
     /// </summary>
     public virtual void Reset() {
-      _ViewfinderControlConfiguration = EViewfinderControlConfiguration.Nothing;
+      _ViewfinderControlConfiguration = EViewfinderControlConfiguration.Normal;
 
       // No measurement in progress
       CMessageResetDistMeasurementState l_Msg = new CMessageResetDistMeasurementState(this);

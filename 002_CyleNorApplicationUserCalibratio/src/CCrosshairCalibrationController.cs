@@ -95,9 +95,9 @@ namespace CyleNor.Application.UserCalibration
 
         public void Start()
         {
-            OpenViewfinder(false, EViewfinderControlConfiguration.IndicatorsOff, null);
+            OpenViewfinder(false, EViewfinderControlConfiguration.CalibrationCrosshairLaser, null);
 
-            _Parent.ViewfinderControlConfiguration = EViewfinderControlConfiguration.IndicatorsOff;
+            _Parent.ViewfinderControlConfiguration = EViewfinderControlConfiguration.CalibrationCrosshairLaser;
 
             // Laser on.
             CMessageSetDistMeasurementState msgSetDistMeasState = new CMessageSetDistMeasurementState(
@@ -163,7 +163,7 @@ namespace CyleNor.Application.UserCalibration
 
                     CPopupHelper.ShowAssistantIfEnabledSync(this, CPopupId.Assistant_CalibrateSensor);
 
-                    EViewfinderControlConfiguration conf = EViewfinderControlConfiguration.OffsetReset | EViewfinderControlConfiguration.SensorChange;
+                    EViewfinderControlConfiguration conf = EViewfinderControlConfiguration.CalibrationCrosshairViewfinder;
 
                     OpenViewfinder(false, conf, null);
 
@@ -282,8 +282,8 @@ namespace CyleNor.Application.UserCalibration
             double offsetX = double.MaxValue;
             double offsetY = double.MaxValue;
 
-            double diffHz = CCommonSensorCommands.GetValue<double>(_Logger, _Sensor, EDataIdentifier.InputValueCrosshairHzOffset, double.MaxValue);
-            double diffV = CCommonSensorCommands.GetValue<double>(_Logger, _Sensor, EDataIdentifier.InputValueCrosshairVOffset, double.MaxValue);
+            double diffHz = CCommonSensorCommands.GetValue<double>(_Logger, _Sensor, EDataIdentifier.UsrCamLasX, double.MaxValue);
+            double diffV = CCommonSensorCommands.GetValue<double>(_Logger, _Sensor, EDataIdentifier.UsrCamLasY, double.MaxValue);
 
             // if the sensor is kept in the same position between two measurements, the difference between the measurement represents
             // twice the offset (since the crosshaul offset is measured of the pixel level, so including the adding).
@@ -309,14 +309,14 @@ namespace CyleNor.Application.UserCalibration
             {
                 EResultConfirm confirmResult = CPopupHelper.AskUserConfirm(this);
 
-                if (confirmResult == EResultConfirm.Accept)
+                if (confirmResult == EResultConfirm.eOk)
                 {
                     try
                     {
-                        _Sensor.SetValue(EDataIdentifier.InputValueCrosshairHzOffset, offsetX / 2).Synchronize();
-                        _Sensor.SetValue(EDataIdentifier.InputValueCrosshairVOffset, -offsetY / 2).Synchronize();
+                        _Sensor.SetValue(EDataIdentifier.UsrCamLasX, offsetX / 2).Synchronize();
+                        _Sensor.SetValue(EDataIdentifier.UsrCamLasY, -offsetY / 2).Synchronize();
 
-                        SyncObject<IResponse> resultSync = _Sensor.SaveUserCalibration(ESensorSubsystem.Theodolite);
+                        SyncObject<IResponse> resultSync = _Sensor.SaveUserCalibration(ESensorSubsystem.Cam);
                         IResponse result2 = resultSync.Synchronize();
 
                         if (result2.IsError)
@@ -347,9 +347,9 @@ namespace CyleNor.Application.UserCalibration
                 try
                 {
                     EResultConfirm resultConfirm = CPopupHelper.AskUserConfirm(this);
-                    if (resultConfirm == EResultConfirm.Accept)
+                    if (resultConfirm == EResultConfirm.eOk)
                     {
-                        SyncObject<IResponse> resultSync = _Sensor.ResetUserCalibration(ESensorSubsystem.Theodolite);
+                        SyncObject<IResponse> resultSync = _Sensor.ResetUserCalibration(ESensorSubsystem.Cam);
                         IResponse result2 = resultSync.Synchronize();
                         if (result2.IsError)
                         {
@@ -377,7 +377,7 @@ namespace CyleNor.Application.UserCalibration
                 base.Reset();
             }
 
-            ViewfinderControlConfiguration = EViewfinderControlConfiguration.None;
+            ViewfinderControlConfiguration = EViewfinderControlConfiguration.Normal;
         }
     }
 }

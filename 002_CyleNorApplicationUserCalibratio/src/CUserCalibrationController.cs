@@ -110,7 +110,7 @@ namespace CyleNor.Application.UserCalibration
 
         public CUserCalibrationController()
         {
-            _Logger = LogManager.GetLogger(EPackages.Controller.ToString());
+            _Logger = LogManager.GetLogger(EPackages.Application.ToString());
 
             _WorkItemQueue = new CWorkItemQueue(ApplicationID, this.OnWorkItemError, _Logger);
 
@@ -133,7 +133,7 @@ namespace CyleNor.Application.UserCalibration
 
 
         public EApplicationLock IsLocked
-        { get { return EApplicationLock.Sensor; } }
+        { get { return EApplicationLock.LockedByApplication; } }
 
         public CMeasurementFile MeasurementFile { set { } }
 
@@ -252,11 +252,11 @@ namespace CyleNor.Application.UserCalibration
 
         private void ToolTiltSensor()
         {
-            if (_Sensor.SensorData.State != ESensorState.Faulted)
+            if (_Sensor.SensorData.State != ESensorState.OffLevel)
             {
                 CPopupHelper.ShowAdviceSync(this, CPopupId.Advice_CalibrationDuration);
 
-                SyncObject<IResponse> resultSync = _Sensor.SetLevelMode(ELevelMode.Calibration);
+                SyncObject<IResponse> resultSync = _Sensor.SetLevelMode(ELevelMode.Calibrate);
                 IResponse result = resultSync.Synchronize();
 
                 if (result.IsError == true
@@ -316,9 +316,9 @@ namespace CyleNor.Application.UserCalibration
             resultSync.Synchronize();
             CMessageResultConfirm confirmResult = (CMessageResultConfirm)resultSync.Result;
 
-            if (confirmResult.Result == EResultConfirm.Accept)
+            if (confirmResult.Result == EResultConfirm.eOk)
             {
-                ResetUserCalibration(ESensorSubsystem.AllSubsystems);
+                ResetUserCalibration(ESensorSubsystem.All);
             }
         }
 
@@ -349,7 +349,7 @@ namespace CyleNor.Application.UserCalibration
 
             result = CPopupHelper.ConfirmSync(this, CPopupId.Confirm_AbortCalibration);
 
-            return result.Result == EResultConfirm.Accept;
+            return result.Result == EResultConfirm.eOk;
         }
 
         private void CreateCrosshairCalibrationController()

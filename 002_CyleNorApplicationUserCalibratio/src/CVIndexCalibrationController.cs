@@ -114,12 +114,12 @@ namespace CyleNor.Application.UserCalibration {
       l_SyncConfirm.Synchronize();
 
       CMessageResultConfirm l_Sel = (CMessageResultConfirm) l_SyncConfirm.Result;
-      if (l_Sel.Result == EResultConfirm.OK) {
+      if (l_Sel.Result == EResultConfirm.eOk) {
 
         // Open viewfinder.
-        OpenViewfinder(false, EViewfinderControlConfiguration.CalibrationCrosshair, null);
+        OpenViewfinder(false, EViewfinderControlConfiguration.CalibrationVindex, null);
 
-        _Parent.ViewfinderControlConfiguration = EViewfinderControlConfiguration.Nothing;
+        _Parent.ViewfinderControlConfiguration = EViewfinderControlConfiguration.Normal;
         
         // Init measurment.
         CMessageSetDistMeasurementState l_MsgState = new CMessageSetDistMeasurementState(this, _StatusWaitingForHATOn, _StatusWaitingForHATOff);
@@ -174,6 +174,14 @@ namespace CyleNor.Application.UserCalibration {
       NotifyModelChanged(this);
 
       return l_ReturnBool;
+    }
+
+    public bool ProcessHiddenPointBuilder(CMeasurementFile p_MeasurementFile, CHiddenPointBuilder p_HiddenPointBuilder, CSensorInterface p_Sensor) {
+      return false;
+    }
+
+    public bool ProcessDelayedCommand(object p_Parameter) {
+      return false;
     }
 
 
@@ -235,9 +243,9 @@ namespace CyleNor.Application.UserCalibration {
         _ChangeFacePerformed = true;
 
         // Open viewfinder.
-        OpenViewfinder(false, EViewfinderControlConfiguration.CalibrationCrosshair, null);
+        OpenViewfinder(false, EViewfinderControlConfiguration.CalibrationVindex, null);
 
-        _Parent.ViewfinderControlConfiguration = EViewfinderControlConfiguration.Nothing;
+        _Parent.ViewfinderControlConfiguration = EViewfinderControlConfiguration.Normal;
 
         // Advice Measurement.
         CPopupHelper.ShowAssistantIfEnabledAsync(this, CPopupId.Assistant_CalibrateSensorHATFace2);
@@ -297,12 +305,12 @@ namespace CyleNor.Application.UserCalibration {
       double l_VIndOld;
 
       try {
-        l_SyncObj = _Sensor.GetValue(EDataIdentifier.VIndexFactory);
+        l_SyncObj = _Sensor.GetValue(EDataIdentifier.VInd);
         l_SyncObj.Synchronize();
         l_Response = l_SyncObj.Result;
         _VIndFactorySetting = (double)l_Response.Result;
 
-        l_SyncObj = _Sensor.GetValue(EDataIdentifier.HeiInd);
+        l_SyncObj = _Sensor.GetValue(EDataIdentifier.VIndTk);
         l_SyncObj.Synchronize();
         l_Response = l_SyncObj.Result;
         l_VIndOld = (double)l_Response.Result;
@@ -327,12 +335,12 @@ namespace CyleNor.Application.UserCalibration {
       string l_Sel = ShowList(CPopupId.List_CalibrationVindexOptions, l_DiffClean);
 
       if (l_Sel == "popups.4240.list_calibration_new") {
-        if (CPopupHelper.AskUserConfirm(this) == EResultConfirm.OK) {
+        if (CPopupHelper.AskUserConfirm(this) == EResultConfirm.eOk) {
           try {            
             SyncObject<IResponse> l_SetSyncObj;
-            l_SetSyncObj = _Sensor.SetValue(EDataIdentifier.VIndexUser, l_DiffClean);
+            l_SetSyncObj = _Sensor.SetValue(EDataIdentifier.UsrVInd, l_DiffClean);
             l_SetSyncObj.Synchronize();
-            l_SetSyncObj = _Sensor.SaveUserCalibration(ESensorSubsystem.VIndex);
+            l_SetSyncObj = _Sensor.SaveUserCalibration(ESensorSubsystem.Vax);
             IResponse l_SetResponse = l_SetSyncObj.Synchronize();
             if (l_SetResponse.IsError) {
               CCommonSensorCommands.HandleSensorError("Set user calibration", l_SetResponse, _Logger);
@@ -348,8 +356,8 @@ namespace CyleNor.Application.UserCalibration {
         }
       } else {
         if (l_Sel == "popups.4240.list_calibration_reset") {
-          if (CPopupHelper.AskUserConfirm(this) == EResultConfirm.OK) {
-            _Parent.ResetUserCalibration(ESensorSubsystem.VIndex);
+          if (CPopupHelper.AskUserConfirm(this) == EResultConfirm.eOk) {
+            _Parent.ResetUserCalibration(ESensorSubsystem.Vax);
             return;
           }
           Reset();

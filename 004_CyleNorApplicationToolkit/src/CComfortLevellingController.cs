@@ -241,6 +241,16 @@ namespace CyleNor.Application.Toolkit
 			}
 		}
 
+		public bool ProcessHiddenPointBuilder(CMeasurementFile p_MeasurementFile, CHiddenPointBuilder p_HiddenPointBuilder, CSensorInterface p_Sensor)
+		{
+			throw new NotSupportedException();
+		}
+
+		public bool ProcessDelayedCommand(object p_Parameter)
+		{
+			throw new NotSupportedException();
+		}
+
 		/// <summary>
 		/// Handles the situation when the connection to the sensor is lost.
 		/// </summary>

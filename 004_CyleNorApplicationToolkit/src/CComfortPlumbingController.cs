@@ -158,12 +158,12 @@ namespace CyleNor.Application.Toolkit
 
     public override void AttachCallback()
     {
-      _Parent.GetPointFinder().FindCompleting += new PointFinder.FindCompletingHandler(OnFindCompleting);
+      _Parent.GetPointFinder().FindCompleting += new FindCompletingHandler(OnFindCompleting);
     }
 
     public override void DetachCallback()
     {
-      _Parent.GetPointFinder().FindCompleting -= new PointFinder.FindCompletingHandler(OnFindCompleting);
+      _Parent.GetPointFinder().FindCompleting -= new FindCompletingHandler(OnFindCompleting);
     }
 
     private void MeasureNewPointToPlumb()
@@ -228,7 +228,7 @@ namespace CyleNor.Application.Toolkit
       if (_TargetedPoints.Count > 0)
       {
         CSensorPoint sensorPoint = _TargetedPoints[_TargetedPoints.Count - 1].EndPt;
-        ELaserMode laserMode = (sensorPoint == _PointToPlumb) ? ELaserMode.On : ELaserMode.Target;
+        ELaserMode laserMode = (sensorPoint == _PointToPlumb) ? ELaserMode.Point : ELaserMode.Blink;
         _Parent.SensorPositionAbsolute(sensorPoint.Hz, sensorPoint.V);
         _Parent.SensorLaserMode(laserMode);
       }
@@ -270,7 +270,7 @@ namespace CyleNor.Application.Toolkit
             CSensorPoint finalPp = result as CSensorPoint;
             if (finalPp != null)
             {
-              _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Target).Synchronize();
+              _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Blink).Synchronize();
               AddTargetedLine(_PointToPlumb, finalPp);
               ActivePoint = finalPp;
               _State = EComfortPlumbingControllerState.Ready;
@@ -288,7 +288,7 @@ namespace CyleNor.Application.Toolkit
             if (ex.ExceptionID == 11204 || ex.ExceptionID == 11202)
             {
               var result = ShowConfirm(CPopupId.Confirm_RetryPlumbPoint);
-              if (result == EResultConfirm.Ok)
+              if (result == EResultConfirm.eOk)
               {
                 DefinePlumbToArea();
               }

@@ -147,7 +147,7 @@ namespace CyleNor.Application.Toolkit
     {
       bool valueSet;
       _HorDelta = ShowData(CPopupId.Data_ComfortTargetingHorDelta,
-        new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Length, true, false) },
+        new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false) },
         _HorDelta, GetValidator(),
         out valueSet);
       if (valueSet)
@@ -161,7 +161,7 @@ namespace CyleNor.Application.Toolkit
           //if hor distance needed to search hor target point is smaller than 1cm,
           //ask for vert delta
           _VertDelta = ShowData(CPopupId.Data_ComfortTargetingVertDelta,
-            new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Length, true, false) },
+            new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false) },
             _VertDelta, GetValidator(),
             out valueSet);
           if (valueSet && Math.Abs(_VertDelta) >= 0.01)
@@ -191,7 +191,7 @@ namespace CyleNor.Application.Toolkit
         try
         {
           double borderPoint = Math.Abs(p_HorDelta) >= 0.2 ? 0.2 : Math.Max(Math.Abs(p_HorDelta) * 0.5, 0.025);
-          _Parent.SensorLaserMode(ELaserMode.Dist);
+          _Parent.SensorLaserMode(ELaserMode.Continuous);
           _PointFinderSyncObj = _Parent.GetPointFinder().FindTargetPoint(p_Basepoint, p_HorDelta, 0, borderPoint);
           ShowProgress();
           _State = EComfortTargetingControllerState.SearchingTargetPointHor;
@@ -212,7 +212,7 @@ namespace CyleNor.Application.Toolkit
       {
         try
         {
-          _Parent.SensorLaserMode(ELaserMode.Dist);
+          _Parent.SensorLaserMode(ELaserMode.Continuous);
           _PointFinderSyncObj = _Parent.GetPointFinder().FindTargetPoint(p_Basepoint, 0, p_VertDelta);
           ShowProgress();
           _State = EComfortTargetingControllerState.SearchingTargetPointVert;
@@ -240,7 +240,7 @@ namespace CyleNor.Application.Toolkit
       }
 
       _Parent.SensorPositionAbsolute(pt.Hz, pt.V);
-      _Parent.SensorLaserMode(ELaserMode.On);
+      _Parent.SensorLaserMode(ELaserMode.Point);
     }
 
     public bool ProcessHiddenPointBuilder(CMeasurementFile p_MeasurementFile, CHiddenPointBuilder p_HiddenPointBuilder, CSensorInterface p_Sensor)
@@ -259,12 +259,12 @@ namespace CyleNor.Application.Toolkit
 
     public override void AttachCallback()
     {
-      _Parent.GetPointFinder().FindCompleting += new PointFinder.FindCompletingHandler(OnFindCompleting);
+      _Parent.GetPointFinder().FindCompleting += new FindCompletingHandler(OnFindCompleting);
     }
 
     public override void DetachCallback()
     {
-      _Parent.GetPointFinder().FindCompleting -= new PointFinder.FindCompletingHandler(OnFindCompleting);
+      _Parent.GetPointFinder().FindCompleting -= new FindCompletingHandler(OnFindCompleting);
     }
 
     public override void Reset()
@@ -321,13 +321,13 @@ namespace CyleNor.Application.Toolkit
             {
               AddTargetedLine(newTargetedPoint);
               //finder switched to direct measurement mode and set this back after locking onto the target has been completed
-              _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Target).Synchronize();
+              _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Blink).Synchronize();
               ActivePoint = newTargetedPoint;
 
               //ask for vert delta
               bool valueSet;
               _VertDelta = ShowData(CPopupId.Data_ComfortTargetingVertDelta,
-                new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Length, true, false) },
+                new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false) },
                 _VertDelta, GetValidator(),
                 out valueSet);
               if (valueSet && Math.Abs(_VertDelta) >= 0.01)
@@ -376,7 +376,7 @@ namespace CyleNor.Application.Toolkit
               AddTargetedLine(finalPp);
               //finder switched to direct measurement mode and set this 
               //back after locking onto the target has been completed
-              _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Target).Synchronize();
+              _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Blink).Synchronize();
               ActivePoint = finalPp;
 
               ShowResults();

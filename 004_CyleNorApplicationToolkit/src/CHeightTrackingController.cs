@@ -151,7 +151,7 @@ namespace CyleNor.Application.Toolkit
 					_ReferencePoint = targetPoint.GetInFaceOne();
 					ClearWaitingForMeasurement();
 					ShowAssistant(CPopupId.Assistant_HeightTrackingMeasureTargetPoint);
-					OpenViewfinder(false, EViewfinderControlConfiguration.AllowPlumb, _ReferencePoint);
+					OpenViewfinder(false, EViewfinderControlConfiguration.HeightTracking, _ReferencePoint);
 					_State = EHeightTrackingControllerState.Targeting;
 					result = true;
 					break;
@@ -165,6 +165,16 @@ namespace CyleNor.Application.Toolkit
 			this.NotifyModelChanged(this);
 			
 			return result;
+		}
+
+		public bool ProcessHiddenPointBuilder(CMeasurementFile p_MeasurementFile, CHiddenPointBuilder p_HiddenPointBuilder, CSensorInterface p_Sensor)
+		{
+			throw new NotSupportedException();
+		}
+
+		public bool ProcessDelayedCommand(object p_Parameter)
+		{
+			throw new NotSupportedException();
 		}
 
 		/// <summary>

@@ -154,6 +154,16 @@ namespace CyleNor.Application.Toolkit
       return ret;
     }
 
+    public bool ProcessHiddenPointBuilder(CMeasurementFile p_MeasurementFile, CHiddenPointBuilder p_HiddenPointBuilder, CSensorInterface p_Sensor)
+    {
+      throw new NotSupportedException();
+    }
+
+    public bool ProcessDelayedCommand(object p_Parameter)
+    {
+      throw new NotSupportedException();
+    }
+
     public void HandleConnectionLost()
     {
 
@@ -168,8 +178,8 @@ namespace CyleNor.Application.Toolkit
       if(ActiveLine != null && (ActiveLine.EndPt != _ReferencePoint))
       {
         double verticalDistance = ActiveLine.SignedVertDist;
-        results.Add(new CResult("DISTVERT", EResultValueType.internalE, verticalDistance));
-        results.Add(new CResult("HEIGHT", EResultValueType.internalE, _ReferenceHeight + verticalDistance));
+        results.Add(new CResult("DISTVERT", EResultValueType.eDistance, verticalDistance));
+        results.Add(new CResult("HEIGHT", EResultValueType.eDistance, _ReferenceHeight + verticalDistance));
 
         _Parent.SetResults(results);
       }
@@ -204,7 +214,7 @@ namespace CyleNor.Application.Toolkit
 
       bool doPerform;
 
-      _ReferenceHeight = ShowData(CPopupId.Data_MeterMarkReferenceHeight, new[] {CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.internalE, true, false)}, _ReferenceHeight, false, out doPerform);
+      _ReferenceHeight = ShowData(CPopupId.Data_MeterMarkReferenceHeight, new[] {CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false)}, _ReferenceHeight, false, out doPerform);
 
       if(doPerform)
       {
@@ -228,7 +238,7 @@ namespace CyleNor.Application.Toolkit
     {
       bool doPerform;
 
-      _DesiredHeight = ShowData(CPopupId.Data_MeterMarkDesiredHeight, new[]{CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.internalE, true, false)}, _DesiredHeight, false, out doPerform);
+      _DesiredHeight = ShowData(CPopupId.Data_MeterMarkDesiredHeight, new[]{CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false)}, _DesiredHeight, false, out doPerform);
 
       if(doPerform)
       {
@@ -293,7 +303,7 @@ namespace CyleNor.Application.Toolkit
               _Logger.Debug(string.Format("elevation from reference actual={0:e}, desired={1:e}", _ReferenceHeight + dvert, _DesiredHeight));
               AddTargetedLine(result);
               ActivePoint = result;
-              _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Ranging).Synchronize();
+              _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Continuous).Synchronize();
             }
             else
             {
@@ -328,7 +338,7 @@ namespace CyleNor.Application.Toolkit
     {
       CSensorPoint endPt = _TargetedPoints[_TargetedPoints.Count - 1].EndPt;
       _Parent.SensorPositionAbsolute(endPt.Hz, endPt.V);
-      _Parent.SensorLaserMode(ELaserMode.NoMeasurement);
+      _Parent.SensorLaserMode(ELaserMode.Point);
     }
 
     private void AddReferenceLine(CSensorPoint p_ReferencePoint)

@@ -12,10 +12,10 @@ namespace CyleNor.Application.Toolkit
 		public CMeterMarkLoopPopup(object p_Sender, string p_MessageText) :
 			base(p_Sender, p_MessageText)
 		{
-			Menu = new CMenu("popups.4765.list_metermark_loop");
-			Menu.MenuItems.Add(new CMenuCommand(ContinueLoop));
-			Menu.MenuItems.Add(new CMenuCommand(NewLoop));
-			Menu.MenuItems.Add(new CMenuCommand(Cancel));
+			Menu = new CMenu("popups.4765.list_metermark_loop", true);
+			Menu.MenuItems.Add(new CMenuCommand(ContinueLoop, null, true));
+			Menu.MenuItems.Add(new CMenuCommand(NewLoop, null, true));
+			Menu.MenuItems.Add(new CMenuCommand(Cancel, null, true));
 		}
 	}
 }

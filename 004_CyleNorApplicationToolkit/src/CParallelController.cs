@@ -197,6 +197,16 @@ namespace CyleNor.Application.Toolkit
 
         #endregion
 
+        public bool ProcessHiddenPointBuilder(CMeasurementFile p_MeasurementFile, CHiddenPointBuilder p_HiddenPointBuilder, CSensorInterface p_Sensor)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ProcessDelayedCommand(object p_Parameter)
+        {
+            throw new NotSupportedException();
+        }
+
         public void HandleConnectionLost()
         {
         }
@@ -209,8 +219,8 @@ namespace CyleNor.Application.Toolkit
                 List<CResult> results = new List<CResult>();
                 double o,a;
                 GetResults(ActivePoint, out o, out a);
-                results.Add(new CResult("ORDINATE", EResultValueType.Distance, Math.Abs(o)));
-                results.Add(new CResult("ABSCISSA", EResultValueType.Distance, a));
+                results.Add(new CResult("ORDINATE", EResultValueType.eDistance, Math.Abs(o)));
+                results.Add(new CResult("ABSCISSA", EResultValueType.eDistance, a));
                 _Parent.SetResults(results);
             }
             else
@@ -313,7 +323,7 @@ namespace CyleNor.Application.Toolkit
             bool valid = true;
             if (p_GetDistance)
             {
-                _DistanceToParallel = ShowData(CPopupId.Data_ParallelDistance, new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Distance, true, false) },
+                _DistanceToParallel = ShowData(CPopupId.Data_ParallelDistance, new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false) },
                     (double.IsNaN(_DistanceToParallel) ? DEFAULT_DISTANCE : _DistanceToParallel), true, out valid);
             }
 
@@ -408,7 +418,7 @@ namespace CyleNor.Application.Toolkit
                             AddTargetedPoint(targetPoint);
                             ActivePoint = targetPoint;
 
-                            _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Free).Synchronize();
+                            _Parent.GetPointFinder().Sensor.SetLaserMode(ELaserMode.Point).Synchronize();
 
                             ShowResults();
                         }
@@ -542,7 +552,7 @@ namespace CyleNor.Application.Toolkit
             {
                 CSensorPoint undoPoint = _TargetedPoints[_TargetedPoints.Count - 1].EndPt;
                 _Parent.SensorPositionAbsolute(undoPoint.Hz, undoPoint.V);
-                _Parent.SensorLaserMode(ELaserMode.Free);
+                _Parent.SensorLaserMode(ELaserMode.Point);
             }
         }
     }

@@ -188,7 +188,7 @@ namespace CyleNor.Application.Toolkit
 		/// <param name="p_ReferencePoint">the reference-point</param>
 		protected void OpenViewfinder(bool p_Locked, EViewfinderControlConfiguration p_Config, CSensorPoint p_ReferencePoint)
 		{
-			_ViewfinderControlConfiguration = p_Config | EViewfinderControlConfiguration.AllowDistMeasurement;
+			_ViewfinderControlConfiguration = p_Config | EViewfinderControlConfiguration.ToolKit;
 			CMessageOpenViewfinder message = new CMessageOpenViewfinder(this, p_Locked, _ViewfinderControlConfiguration,
 				p_ReferencePoint, "TOOLKIT");
 			SyncObject syncObj = CDispatcher.Instance.SendMessageAsync(message);
@@ -201,7 +201,7 @@ namespace CyleNor.Application.Toolkit
 		/// <param name="p_Locked">flag if the viewfinder is locked</param>
 		protected void OpenViewfinder(bool p_Locked)
 		{
-			OpenViewfinder(p_Locked, EViewfinderControlConfiguration.None, null);
+			OpenViewfinder(p_Locked, EViewfinderControlConfiguration.Normal, null);
 		}
 
 		/// <summary>
@@ -252,8 +252,8 @@ namespace CyleNor.Application.Toolkit
 			out bool p_ResultValid)
 		{
 			CDistanceValidator.ESignedInput signedInput = p_PositiveNumbers
-				? CDistanceValidator.ESignedInput.PositiveOnly
-				: CDistanceValidator.ESignedInput.Signed;
+				? CDistanceValidator.ESignedInput.NoSignedInput
+				: CDistanceValidator.ESignedInput.SignedInput;
 			IValidator validator = new CDistanceValidator(signedInput);
 			return ShowData(p_Id, p_Substitutions, p_DefaultValue, validator, out p_ResultValid);
 		}
@@ -271,13 +271,13 @@ namespace CyleNor.Application.Toolkit
 			out bool p_ResultValid)
 		{
 			double value = p_DefaultValue;
-			CPopupData popup = new CPopupData(this, p_Id, p_Substitutions, value, EResultValueType.Distance, p_Validator);
+			CPopupData popup = new CPopupData(this, p_Id, p_Substitutions, value, EResultValueType.eDistance, p_Validator);
 			CMessageResult result = CDispatcher.Instance.SendMessageAsync(popup).Synchronize();
 			CMessageResultData resultData = (CMessageResultData) result;
 			p_ResultValid = resultData.IsValid;
 			if (p_ResultValid)
 			{
-				value = CLocalization.Instance.Units.GetDelocalizedValue(resultData.UserInput, EResultValueType.Distance);
+				value = CLocalization.Instance.Units.GetDelocalizedValue(resultData.UserInput, EResultValueType.eDistance);
 			}
 			return value;
 		}
@@ -313,7 +313,7 @@ namespace CyleNor.Application.Toolkit
 		/// </summary>
 		protected void ShowProgress()
 		{
-			_Progress = new CObservedProgress(EProgressType.Indeterminate);
+			_Progress = new CObservedProgress(EProgressType.Busy);
 			_Progress.Cancelled += new EventHandler(OnTargetingCancelled);
 			CPopupProgress popup = new CPopupProgress(this, _ProgressCaptionTargeting, string.Empty, _Progress);
 			_ProgressSyncObj = CDispatcher.Instance.SendMessageAsync(popup);
@@ -415,7 +415,7 @@ namespace CyleNor.Application.Toolkit
 			_SensorOrientation = double.NaN;
 			ActivePoint = null;
 			ActiveLine = null;
-			_ViewfinderControlConfiguration = EViewfinderControlConfiguration.AllowDistMeasurement;
+			_ViewfinderControlConfiguration = EViewfinderControlConfiguration.ToolKit;
 			ClearResults();
 			ClearWaitingForMeasurement();
 			NotifyStateChanged();

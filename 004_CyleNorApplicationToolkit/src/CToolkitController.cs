@@ -137,7 +137,7 @@ namespace CyleNor.Application.Toolkit
 
 		public CToolkitController()
 		{
-			_Logger = LogManager.GetLogger(EPackages.System.ToString());
+			_Logger = LogManager.GetLogger(EPackages.Application.ToString());
 
 			_WorkItemQueue = new CWorkItemQueue(ApplicationID, new ErrorCallbackDelegate(OnWorkItemError), _Logger);
 			
@@ -152,7 +152,7 @@ namespace CyleNor.Application.Toolkit
 			{
 				if (_LastController == null)
 				{
-					return EViewfinderControlConfiguration.None;
+					return EViewfinderControlConfiguration.Normal;
 				}
 				return _LastController.ViewfinderControlConfiguration;
 			}
@@ -167,7 +167,7 @@ namespace CyleNor.Application.Toolkit
 				{
 					return EApplicationLock.Unlocked;
 				}
-				return EApplicationLock.MeasurementFlagLocked;
+				return EApplicationLock.LockedByOperation;
 			}
 		}
 		
@@ -250,7 +250,7 @@ namespace CyleNor.Application.Toolkit
 
 			if (_LastController == null)
 			{
-				_WorkItemQueue.QueueWorkItem("ShowStartAdvice", new WaitCallback(ShowStartAdvice));
+				_WorkItemQueue.QueueWorkItem("ShowStartAdvice", new WaitCallback(ShowStartAdvice), null);
 			}
 		}
 
@@ -303,15 +303,15 @@ namespace CyleNor.Application.Toolkit
 
 		internal void SensorPositionAbsolute(double p_Hz, double p_V)
 		{
-			if (_Sensor != null && _Sensor.SensorData.State != ESensorState.Offline)
+			if (_Sensor != null && _Sensor.SensorData.State != ESensorState.Disconnected)
 			{
-				CCommonSensorCommands.MoveAbsolute(_Logger, _Sensor, p_Hz, p_V);
+				CCommonSensorCommands.MoveAbsolute(_Logger, _Sensor, p_Hz, p_V, true);
 			}
 		}
 
 		internal void SensorLaserMode(ELaserMode p_LaserMode)
 		{
-			if (_Sensor != null && _Sensor.SensorData.State != ESensorState.Offline)
+			if (_Sensor != null && _Sensor.SensorData.State != ESensorState.Disconnected)
 			{
 				CCommonSensorCommands.SetLaserMode(_Logger, _Sensor, p_LaserMode);
 			}
@@ -718,11 +718,11 @@ namespace CyleNor.Application.Toolkit
 		{
 			_ObservedResults = new List<CObservedResult>()
 			{
-					  new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, "disthor.png"), EResultValueType.Radian)
-					, new CObservedResult("DISTVERT", CImageLoader.Load(_ResultImagePath, "distvert.png"), EResultValueType.Radian)
-					, new CObservedResult("HEIGHT", CImageLoader.Load(_ResultImagePath, "height.png"), EResultValueType.Radian)
-					, new CObservedResult("ORDINATE", CImageLoader.Load(_ResultImagePath, "ordinate.png"), EResultValueType.Radian)
-					, new CObservedResult("ABSCISSA", CImageLoader.Load(_ResultImagePath, "abscissa.png"), EResultValueType.Radian)
+					  new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, "disthor.png"), EResultValueType.eDistance)
+					, new CObservedResult("DISTVERT", CImageLoader.Load(_ResultImagePath, "distvert.png"), EResultValueType.eDistance)
+					, new CObservedResult("HEIGHT", CImageLoader.Load(_ResultImagePath, "height.png"), EResultValueType.eDistance)
+					, new CObservedResult("ORDINATE", CImageLoader.Load(_ResultImagePath, "ordinate.png"), EResultValueType.eDistance)
+					, new CObservedResult("ABSCISSA", CImageLoader.Load(_ResultImagePath, "abscissa.png"), EResultValueType.eDistance)
 			};
 		}
 

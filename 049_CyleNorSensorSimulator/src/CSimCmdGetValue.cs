@@ -104,7 +104,11 @@ namespace CyleNor.Sensor.Simulator
                     case EDataIdentifier.VInd:
                     case EDataIdentifier.VIndTk:
                     case EDataIdentifier.UsrVInd:
-                        // the simulated angles have no index error
+                    case EDataIdentifier.CamLasX:
+                    case EDataIdentifier.CamLasY:
+                    case EDataIdentifier.UsrCamLasX:
+                    case EDataIdentifier.UsrCamLasY:
+                        // the simulated angles have no index error and the camera no offset to the laser
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");
                         sslPlus32.Append(0.0.ToString("e"));

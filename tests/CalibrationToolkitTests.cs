@@ -1,0 +1,422 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading;
+using CyleNor.Application.Common;
+using CyleNor.Application.Toolkit;
+using CyleNor.Application.UserCalibration;
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.Configuration;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Core.GeoMath;
+using CyleNor.Core.Localization;
+using CyleNor.Core.Messaging;
+using CyleNor.GeoModel.Common;
+using CyleNor.Sensor.CommandInterface;
+using CyleNor.Sensor.HardwareInterface;
+using CyleNor.Sensor.SystemInterface;
+using CyleNor.Targeting.PointFinder;
+using Xunit;
+
+namespace CyleNor.Tests
+{
+    /// <summary>
+    /// USERCALIBRATION (002) and TOOLKIT (004) driven through their controllers as the main controller and
+    /// the view drive them: the tools are pressed, DIST responses go to the special controller waiting for a
+    /// measurement, and a fake user answers the popups sent through the dispatcher. The toolkit is licensed:
+    /// the main menu (009) checks the licence before it loads it; these tests call its controller directly.
+    /// </summary>
+    [Collection("CyleNor singletons")]
+    public class CalibrationToolkitTests : IDisposable
+    {
+        private readonly CFakeUser _User = new CFakeUser();
+        private readonly CSpecialControllerManager _SpecialControllers = new CSpecialControllerManager();
+        private readonly string _CurrentDirectory;
+        private readonly EUnitDistance _UnitDistance;
+        private readonly EDecimalSeparator _DecimalSeparator;
+
+        public CalibrationToolkitTests()
+        {
+            // the texts are read from ./popups, which the build puts next to the test assembly
+            _CurrentDirectory = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            CExceptionManager.Create();
+            CConfiguration.Create();
+            CLocalization.Create();
+            CDispatcher.Create();
+            CDispatcher.Instance.MessageSend += _User.Answer;
+            CUserSettings settings = CConfiguration.Instance.UserSettings;
+            _UnitDistance = settings.UnitDistance;
+            _DecimalSeparator = settings.DecimalSeparator;
+            settings.UnitDistance = EUnitDistance.Meter;
+            settings.DecimalSeparator = EDecimalSeparator.Point;
+        }
+
+        public void Dispose()
+        {
+            CUserSettings settings = CConfiguration.Instance.UserSettings;
+            settings.UnitDistance = _UnitDistance;
+            settings.DecimalSeparator = _DecimalSeparator;
+            CDispatcher.Delete();
+            CLocalization.Delete();
+            CConfiguration.Delete();
+            CExceptionManager.Delete();
+            Directory.SetCurrentDirectory(_CurrentDirectory);
+        }
+
+        private static IResponse Dist(double p_Hz, double p_V, double p_Dist)
+        {
+            return new CResponse(ECommand.MeasurePolar, new CSensorPoint(p_Hz, p_V, p_Dist));
+        }
+
+        private static void WaitFor(Func<bool> p_Condition)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            while (!p_Condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out");
+                Thread.Sleep(10);
+            }
+        }
+
+        // ------------------------------------------------------------ USERCALIBRATION
+
+        /// <summary>V-index calibration: the tool, a DIST in face 1, the sensor turns, a DIST in face 2.</summary>
+        private CTheodolite CalibrateVIndex(CTheodolite p_Theodolite)
+        {
+            CUserCalibrationController controller = new CUserCalibrationController();
+            try
+            {
+                controller.SpecialControllerManager = _SpecialControllers;
+                controller.Sensor = p_Theodolite.Sensor;
+                controller.GetAppTools()[1].Callback();
+
+                ISpecialController vindex = _SpecialControllers.GetControllerWaitingForMeasurement();
+                Assert.Equal(CVIndexCalibrationController.NAME, vindex.Name);
+                Assert.Equal(EViewfinderControlConfiguration.Normal, controller.ViewfinderControlConfiguration);
+                Assert.Equal(1, _User.Seen<CMessageOpenViewfinder>());
+
+                // face 1: not done yet, the sensor has turned to face 2
+                Assert.False(vindex.ProcessDistMeasurement(null, Dist(0.5, 1.4, 6.0), p_Theodolite.Sensor));
+                Assert.Equal(EPositionFace.Two, p_Theodolite.Face);
+                Assert.True(vindex.IsWaitingForMeasurement);
+                // the assistant for face 2 comes from a thread-pool thread
+                WaitFor(() => _User.Seen<CPopupAssistant>(a => a.AssistantId == CPopupId.Assistant_CalibrateSensorHATFace2) > 0);
+
+                // face 2: done, the sensor is turned back to face 1
+                Assert.True(vindex.ProcessDistMeasurement(null, Dist(0.5 + Math.PI, 2 * Math.PI - 1.4, 6.0), p_Theodolite.Sensor));
+                Assert.Equal(EPositionFace.One, p_Theodolite.Face);
+                Assert.True(vindex.IsReady);
+                Assert.Null(_SpecialControllers.GetControllerWaitingForMeasurement());
+            }
+            finally
+            {
+                controller.ExitInstance();
+            }
+            return p_Theodolite;
+        }
+
+        [Fact]
+        public void VIndexFromTwoFacesIsStoredAsUserCalibrationRelativeToTheFactoryIndex()
+        {
+            // index error 0.002 rad on top of the 0.001 rad the angles are read with; factory index 0.0015 rad
+            _User.MenuAnswers.Enqueue(CCalibrationVindexConfirmOptionsPopup.Set);
+            CTheodolite sensor = CalibrateVIndex(new CTheodolite(1.4, 0.002, 0.0015, 0.001));
+
+            // the sensor computed the index from the two raw V readings and the index they were read with
+            Assert.Equal(new[] { 1.4 + 0.002, 2 * Math.PI - 1.4 + 0.002, 0.001 }, sensor.CalcHeightIndexArgs);
+            // new index 0.003 rad, 0.0015 rad above the factory index: stored as the user index and saved
+            Assert.Equal(EDataIdentifier.UsrVInd, sensor.SetId);
+            Assert.Equal(0.0015, (double)sensor.SetValue, 9);
+            Assert.Equal(ESensorSubsystem.Vax, sensor.Saved);
+            Assert.Equal(1, _User.Seen<CPopupFlash>());
+            // the list shows the difference in gon
+            CCalibrationVindexConfirmOptionsPopup list = _User.Messages.OfType<CCalibrationVindexConfirmOptionsPopup>().Single();
+            Assert.Equal(new[] { "+0.0955" }, list.Menu.MenuItems[0].Substitutions);
+        }
+
+        [Fact]
+        public void VIndexFurtherThanTheToleranceFromTheFactoryIndexIsRefused()
+        {
+            // 0.01 rad = 0.64 gon from the factory index, the tolerance is 0.5 gon
+            CTheodolite sensor = CalibrateVIndex(new CTheodolite(1.4, 0.01, 0.0, 0.0));
+
+            Assert.Equal(CPopupId.Error_ToleranceExceeded, _User.Messages.OfType<CPopupError>().Single().ErrorID);
+            Assert.Equal(0, _User.Seen<CCalibrationVindexConfirmOptionsPopup>());
+            Assert.Null(sensor.SetId);
+            Assert.Null(sensor.Saved);
+        }
+
+        // ------------------------------------------------------------ TOOLKIT
+
+        private CToolkitController LoadToolkit(CWallSensor p_Wall, CPointFinderInterface p_PointFinder)
+        {
+            CToolkitController controller = new CToolkitController();
+            controller.Sensor = p_Wall.Sensor;
+            controller.PointFinder = p_PointFinder;
+            controller.CommonSliderValues = new CCommonSliderValues();
+            controller.SpecialControllerManager = _SpecialControllers;
+            return controller;
+        }
+
+        private static CResult Result(CToolkitController p_Controller, string p_ResultId)
+        {
+            return p_Controller.Results.Single(r => r.ResultID == p_ResultId).Result;
+        }
+
+        [Fact]
+        public void MeterMarkIsFoundOnTheWallAtTheDesiredHeight()
+        {
+            CWallSensor wall = new CWallSensor(5.0);
+            CPointFinderInterface pointFinder = new CPointFinderInterface("CyleNor.Targeting.PointFinder", wall.Sensor);
+            pointFinder.InitInstance();
+            CToolkitController controller = LoadToolkit(wall, pointFinder);
+            try
+            {
+                pointFinder.Startup().Synchronize(2000);
+                // reference at 1.000 m, meter mark wanted at 2.500 m
+                _User.DataAnswers.Enqueue("1.000");
+                _User.DataAnswers.Enqueue("2.500");
+
+                controller.GetAppTools()[3].Callback();
+                ISpecialController meterMark = _SpecialControllers.GetControllerWaitingForMeasurement();
+                Assert.Equal(CMeterMarkController.NAME, meterMark.Name);
+
+                // the reference: straight ahead, level, on the wall 5 m away
+                Assert.True(meterMark.ProcessDistMeasurement(null, Dist(0.0, Math.PI / 2, 5.0), null));
+                Assert.True(meterMark.IsWaitingForMeasurement);
+                // where the mark is wanted: 0.3 rad to the right, level
+                Assert.True(meterMark.ProcessDistMeasurement(null, Dist(0.3, Math.PI / 2, 5.0 / Math.Cos(0.3)), null));
+
+                WaitFor(() => meterMark.IsReady);
+                Assert.Equal(2.5, Result(controller, "HEIGHT").Value, 3);
+                Assert.Equal(1.5, Result(controller, "DISTVERT").Value, 3);
+                // the laser points at the mark: 1.5 m above the reference, in the direction aimed at
+                CModelPoint mark = new CModelPoint(((CMeterMarkController)meterMark).ActivePoint);
+                Assert.Equal(1.5, mark.H, 3);
+                Assert.Equal(5.0 * Math.Tan(0.3), mark.East, 3);
+                Assert.Equal(5.0, mark.North, 6);
+                Assert.Equal(ELaserMode.Continuous, wall.LaserMode);
+            }
+            finally
+            {
+                controller.ExitInstance();
+                pointFinder.ExitInstance();
+            }
+        }
+
+        [Fact]
+        public void ARunningToolLocksTheToolkitAndDisablesTheOtherTools()
+        {
+            CWallSensor wall = new CWallSensor(5.0);
+            CPointFinderInterface pointFinder = new CPointFinderInterface("CyleNor.Targeting.PointFinder", wall.Sensor);
+            pointFinder.InitInstance();
+            CToolkitController controller = LoadToolkit(wall, pointFinder);
+            try
+            {
+                Assert.Equal(EApplicationLock.Unlocked, controller.IsLocked);
+
+                // plumbing waits for the point to plumb
+                controller.GetAppTools()[0].Callback();
+                CAppTool[] tools = controller.GetAppTools();
+                Assert.True(tools[0].Locked);
+                Assert.Equal(new[] { false, false, false, false, false }, tools.Skip(1).Take(5).Select(t => t.Enabled));
+                Assert.Equal(EApplicationLock.LockedByOperation, controller.IsLocked);
+                Assert.Equal(EViewfinderControlConfiguration.ToolKit, controller.ViewfinderControlConfiguration);
+
+                // pressed again: reset, every tool free
+                controller.GetAppTools()[0].Callback();
+                Assert.False(tools[0].Locked);
+                Assert.True(tools.Take(6).All(t => t.Enabled));
+                Assert.Equal(EApplicationLock.Unlocked, controller.IsLocked);
+            }
+            finally
+            {
+                controller.ExitInstance();
+                pointFinder.ExitInstance();
+            }
+        }
+
+        // ------------------------------------------------------------ fakes
+
+        /// <summary>Answers the popups: menus from a queue (else the last entry), confirms with OK, data from a queue.</summary>
+        private class CFakeUser
+        {
+            public readonly Queue<string> MenuAnswers = new Queue<string>();
+            public readonly Queue<string> DataAnswers = new Queue<string>();
+            public readonly List<CDispatcherMessage> Messages = new List<CDispatcherMessage>();
+
+            public int Seen<T>(Func<T, bool> p_Which = null)
+            {
+                lock (Messages)
+                {
+                    return Messages.OfType<T>().Count(p_Which ?? (m => true));
+                }
+            }
+
+            public void Answer(CDispatcherMessage p_Message, SyncObject<CMessageResult> p_Result)
+            {
+                lock (Messages)
+                {
+                    Messages.Add(p_Message);
+                }
+                CMessageResult result = null;
+                CPopupMenu menu = p_Message as CPopupMenu;
+                if (menu != null)
+                {
+                    string wanted = MenuAnswers.Count > 0 ? MenuAnswers.Dequeue() : null;
+                    List<CMenuCommand> commands = menu.Menu.MenuItems.OfType<CMenuCommand>().ToList();
+                    result = new CMessageResultList(menu.Menu, commands.FirstOrDefault(c => c.Text == wanted) ?? commands.Last());
+                }
+                else if (p_Message is CPopupConfirm)
+                {
+                    result = new CMessageResultConfirm(EResultConfirm.eOk);
+                }
+                else if (p_Message is CPopupData)
+                {
+                    string input = DataAnswers.Count > 0 ? DataAnswers.Dequeue() : null;
+                    result = new CMessageResultData(input, input != null);
+                }
+                p_Result.SignalCompletion(result);
+            }
+        }
+
+        /// <summary>
+        /// A sensor with a vertical index error: face 1 reads V + i, face 2 reads 2 PI - V + i (raw); it
+        /// computes a new index as the old one plus half the excess of the two readings over 2 PI.
+        /// </summary>
+        private class CTheodolite : RealProxy
+        {
+            private readonly double _V;
+            private readonly double _IndexError;
+            private readonly double _FactoryIndex;
+            private readonly double _Index;
+            public EPositionFace Face = EPositionFace.One;
+            public double[] CalcHeightIndexArgs;
+            public EDataIdentifier? SetId;
+            public object SetValue;
+            public ESensorSubsystem? Saved;
+
+            public CTheodolite(double p_V, double p_IndexError, double p_FactoryIndex, double p_Index) : base(typeof(CSensorInterface))
+            {
+                _V = p_V;
+                _IndexError = p_IndexError;
+                _FactoryIndex = p_FactoryIndex;
+                _Index = p_Index;
+            }
+
+            public CSensorInterface Sensor
+            {
+                get { return (CSensorInterface)GetTransparentProxy(); }
+            }
+
+            public override IMessage Invoke(IMessage p_Message)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)p_Message;
+                object[] args = call.Args;
+                object result;
+                switch (call.MethodName)
+                {
+                    case "MeasureRawAngle":
+                        double rawV = (Face == EPositionFace.One ? _V : 2 * Math.PI - _V) + _IndexError;
+                        result = Respond(ECommand.MeasureRawAngle, new CSensorRawDirection(0.0, rawV));
+                        break;
+                    case "ChangeFace":
+                        Face = Face == EPositionFace.One ? EPositionFace.Two : EPositionFace.One;
+                        result = Respond(ECommand.ChangeFace, null);
+                        break;
+                    case "GetValue":
+                        EDataIdentifier id = (EDataIdentifier)args[0];
+                        Assert.Contains(id, new[] { EDataIdentifier.VInd, EDataIdentifier.VIndTk });
+                        result = Respond(ECommand.GetValue, id == EDataIdentifier.VInd ? _FactoryIndex : _Index);
+                        break;
+                    case "CalcHeightIndex":
+                        CalcHeightIndexArgs = new[] { (double)args[0], (double)args[1], (double)args[2] };
+                        result = Respond(ECommand.CalcHeightIndex, (double)args[2] + ((double)args[0] + (double)args[1] - 2 * Math.PI) / 2);
+                        break;
+                    case "SetValue":
+                        SetId = (EDataIdentifier)args[0];
+                        SetValue = args[1];
+                        result = Respond(ECommand.SetValue, null);
+                        break;
+                    case "SaveUserCalibration":
+                        Saved = (ESensorSubsystem)args[0];
+                        result = Respond(ECommand.SaveUserCalibration, null);
+                        break;
+                    default:
+                        throw new NotSupportedException(call.MethodName);
+                }
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        /// <summary>
+        /// A sensor (and its sensor data) in front of the upright wall North = p_WallNorth: it turns where it
+        /// is told and measures where its beam meets the wall; its compensator is off.
+        /// </summary>
+        private class CWallSensor : RealProxy
+        {
+            private readonly double _WallNorth;
+            private readonly CWallSensor _Owner;
+            private CSensorDirection _Direction = new CSensorDirection(0.0, Math.PI / 2, 0.0, Math.PI / 2, 0);
+            public ELaserMode LaserMode = ELaserMode.Off;
+
+            public CWallSensor(double p_WallNorth) : base(typeof(ISensor))
+            {
+                _WallNorth = p_WallNorth;
+            }
+
+            private CWallSensor(CWallSensor p_Owner) : base(typeof(ISensorData))
+            {
+                _Owner = p_Owner;
+            }
+
+            public ISensor Sensor
+            {
+                get { return (ISensor)GetTransparentProxy(); }
+            }
+
+            public override IMessage Invoke(IMessage p_Message)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)p_Message;
+                object result = (_Owner ?? this).Answer(call.MethodName, call.Args);
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+
+            private object Answer(string p_Method, object[] p_Args)
+            {
+                switch (p_Method)
+                {
+                    case "get_SensorData":
+                        return new CWallSensor(this).GetTransparentProxy();
+                    case "get_State":
+                        return ESensorState.Ready;
+                    case "get_LevelMode":
+                        return ELevelMode.Disabled;
+                    case "get_SensorDirection":
+                        return _Direction;
+                    case "SetLaserMode":
+                        LaserMode = (ELaserMode)p_Args[0];
+                        return Respond(ECommand.LaserMode, null);
+                    case "PositionAbsolute":
+                        _Direction = new CSensorDirection((double)p_Args[0], (double)p_Args[1], (double)p_Args[0], (double)p_Args[1], 0);
+                        return Respond(ECommand.PositionAbsolute, null);
+                    case "MeasurePolar":
+                        double dist = _WallNorth / (Math.Sin(_Direction.V) * Math.Cos(_Direction.Hz));
+                        return Respond(ECommand.MeasurePolar, new CSensorPoint(_Direction.Hz, _Direction.V, dist));
+                }
+                throw new NotSupportedException(p_Method);
+            }
+        }
+
+        private static SyncObject<IResponse> Respond(ECommand p_Command, object p_Result)
+        {
+            SyncObject<IResponse> sync = new SyncObject<IResponse>();
+            sync.SignalCompletion(new CResponse(p_Command, p_Result));
+            return sync;
+        }
+    }
+}
