@@ -50,10 +50,10 @@ namespace CyleNor.Application.Gsi
             EUnitAngle _angleUnit = CConfiguration.Instance.UserSettings.UnitAngle;
             switch (_angleUnit)
             {
-                case EUnitAngle.GON:
+                case EUnitAngle.GRADIAN:
                     _unit = 2;
                     break;
-                case EUnitAngle.DECIMALDEGREE:
+                case EUnitAngle.BACON:
                     _unit = 1;
                     break;
                 case EUnitAngle.DMS:
@@ -71,17 +71,16 @@ namespace CyleNor.Application.Gsi
             EUnitDistance _distUnit = CConfiguration.Instance.UserSettings.UnitDistance;
             switch (_distUnit)
             {
-                case EUnitDistance.FEET_FRACTION:
-                case EUnitDistance.FEET_DECIMALFEET:
+                case EUnitDistance.FeetIn:
+                case EUnitDistance.Foot:
                     _unit = 7; // feet
                     break;
-                case EUnitDistance.METER:
-                case EUnitDistance.INTERNATIONAL_FEET:
+                case EUnitDistance.Meter:
                     _unit = 1; // meter
                     break;
-                case EUnitDistance.MILLIMETER:
-                case EUnitDistance.CENTIMETER:
-                case EUnitDistance.INCH:
+                case EUnitDistance.Millimeter:
+                case EUnitDistance.Centimeter:
+                case EUnitDistance.Inch:
                     _unit = 0; // mm
                     break;
                 default:
@@ -130,7 +129,7 @@ namespace CyleNor.Application.Gsi
         internal CGsiResponse DetectCurrentFace(CGsiCommand p_Command)
         {
             // Possible Values: face I == 0; face II == 1;
-            int _val = (_Parent.Sensor.SensorData.Face == EPositionFace.Face1) ? 0 : 1;
+            int _val = (_Parent.Sensor.SensorData.Face == EPositionFace.One) ? 0 : 1;
             return new CGsiResponseConf(_val, p_Command);
         }
 
@@ -138,9 +137,9 @@ namespace CyleNor.Application.Gsi
         {
             // Possible Values: ‘0‘ = switched off, ‘1‘ = 1 axis compensator, ‘2‘ = 2 axis compensator
             int _0to2;
-            if (_Parent.Sensor.SensorData.LevelMode == ELevelMode.ComOn)
+            if (_Parent.Sensor.SensorData.LevelMode == ELevelMode.Enabled)
             {
-                if (_Parent.Sensor.SensorData.LevelSensitivity == ETiltSensorMode.OneAxisMode)
+                if (_Parent.Sensor.SensorData.LevelSensitivity == ETiltSensorMode.Sensitive)
                 {
                     _0to2 = 1;
                 }
@@ -160,11 +159,11 @@ namespace CyleNor.Application.Gsi
             int _val;
             // Value Possible Values: ‘0‘ = compensator off, ‘1‘ = inside tilt-range, ‘2‘ = no valid measurement, ‘3‘ = outside tilt-range, 
 
-            if (_Parent.Sensor.SensorData.LevelMode == ELevelMode.ComOff)
+            if (_Parent.Sensor.SensorData.LevelMode == ELevelMode.Disabled)
             {
                 _val = 0;
             }
-            else if (_Parent.Sensor.SensorData.IsSet(ESystemWarning.NotLeveled))
+            else if (_Parent.Sensor.SensorData.IsSet(ESystemWarning.OffLevel))
             {
                 _val = 2;
             }
@@ -172,10 +171,10 @@ namespace CyleNor.Application.Gsi
             {
                 switch (_Parent.Sensor.SensorData.InclinationPlaneState)
                 {
-                    case  EInclinationPlaneState.Inrange:
+                    case  EInclinationPlaneState.Identical:
                         _val = 1;
                         break;
-                    case  EInclinationPlaneState.Outrange:
+                    case  EInclinationPlaneState.Changed:
                         _val = 3;
                         break;
                     default:

@@ -162,7 +162,7 @@ namespace CyleNor.Application.Gsi
         public override bool Unlock(bool p_Force)
         {
             bool l_Unlock = false;
-            if (this.IsLocked == EApplicationLock.UnlockOnRequest)
+            if (this.IsLocked == EApplicationLock.LockedByApplication)
             {
                 if (p_Force)
                 {
@@ -171,7 +171,7 @@ namespace CyleNor.Application.Gsi
                 else
                 {
                     EResultConfirm l_Result = CPopupHelper.AskUserConfirm(this);
-                    if (l_Result == EResultConfirm.Yes)
+                    if (l_Result == EResultConfirm.eYes)
                     {
                         l_Unlock = true;
                     }
@@ -184,18 +184,18 @@ namespace CyleNor.Application.Gsi
         {
             this._ObservedResults = new List<CObservedResult>()
             {
-                new CObservedResult("DISTSLOPE", CImageLoader.Load(_ResultImagePath, @"distslope.png"), EResultValueType.Double),
-                new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, @"disthor.png"), EResultValueType.Double),
-                new CObservedResult("DISTVERT", CImageLoader.Load(_ResultImagePath, @"distvert.png"), EResultValueType.Double),
-                new CObservedResult("SLOPE", CImageLoader.Load(_ResultImagePath, @"tilt.png"), EResultValueType.Angle),
-                new CObservedResult("ANGLELEFT", CImageLoader.Load(_ResultImagePath, @"angleleft.png"), EResultValueType.Direction),
-                new CObservedResult("ANGLERIGHT", CImageLoader.Load(_ResultImagePath, @"angleright.png"), EResultValueType.Direction),
-                new CObservedResult("DIAMETER", CImageLoader.Load(_ResultImagePath, @"diameter.png"), EResultValueType.Double),
-                new CObservedResult("CIRCUMFERENCE", CImageLoader.Load(_ResultImagePath, @"circumference.png"), EResultValueType.Double),
-                new CObservedResult("CIRCLEAREA", CImageLoader.Load(_ResultImagePath, @"circlearea.png"), EResultValueType.Surface),
-                new CObservedResult("HEIGHT", CImageLoader.Load(_ResultImagePath, @"height.png"), EResultValueType.Double),
-                new CObservedResult("SCANOUTLINE", CImageLoader.Load(_ResultImagePath, @"scanoutline.png"), EResultValueType.Double),
-                new CObservedResult("SCANAREA", CImageLoader.Load(_ResultImagePath, @"scanarea.png"), EResultValueType.Surface)
+                new CObservedResult("DISTSLOPE", CImageLoader.Load(_ResultImagePath, @"distslope.png"), EResultValueType.eDistance),
+                new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, @"disthor.png"), EResultValueType.eDistance),
+                new CObservedResult("DISTVERT", CImageLoader.Load(_ResultImagePath, @"distvert.png"), EResultValueType.eDistance),
+                new CObservedResult("SLOPE", CImageLoader.Load(_ResultImagePath, @"tilt.png"), EResultValueType.eSlope),
+                new CObservedResult("ANGLELEFT", CImageLoader.Load(_ResultImagePath, @"angleleft.png"), EResultValueType.eAngle),
+                new CObservedResult("ANGLERIGHT", CImageLoader.Load(_ResultImagePath, @"angleright.png"), EResultValueType.eAngle),
+                new CObservedResult("DIAMETER", CImageLoader.Load(_ResultImagePath, @"diameter.png"), EResultValueType.eDistance),
+                new CObservedResult("CIRCUMFERENCE", CImageLoader.Load(_ResultImagePath, @"circumference.png"), EResultValueType.eDistance),
+                new CObservedResult("CIRCLEAREA", CImageLoader.Load(_ResultImagePath, @"circlearea.png"), EResultValueType.eArea),
+                new CObservedResult("HEIGHT", CImageLoader.Load(_ResultImagePath, @"height.png"), EResultValueType.eDistance),
+                new CObservedResult("SCANOUTLINE", CImageLoader.Load(_ResultImagePath, @"scanoutline.png"), EResultValueType.eDistance),
+                new CObservedResult("SCANAREA", CImageLoader.Load(_ResultImagePath, @"scanarea.png"), EResultValueType.eArea)
             };
         }
 
@@ -246,7 +246,7 @@ namespace CyleNor.Application.Gsi
             if (l_Result)
             {
                 CSensorPoint l_Point = (CSensorPoint)p_Response.Result;
-                this.ProcessDistMeasurement(l_Point, EGsiInputMode.USR);
+                this.ProcessDistMeasurement(l_Point, EGsiInputMode.OriginalMeasured);
             }
             return l_Result;
         }
@@ -260,7 +260,7 @@ namespace CyleNor.Application.Gsi
                 if (l_HiddenPointBuilder != null)
                 {
                     CSensorPoint l_SensorPoint = l_HiddenPointBuilder.ToSensorPoint();
-                    ProcessDistMeasurement(l_SensorPoint, EGsiInputMode.HID);
+                    ProcessDistMeasurement(l_SensorPoint, EGsiInputMode.SpecialFunction);
                 }
             }
             return l_Result;
@@ -316,7 +316,7 @@ namespace CyleNor.Application.Gsi
             {
                 _MeasurementFile.AddSensorMeasurementWithLine(
                     p_SensorPoint,
-                    EMeasurementKind.Station,
+                    EMeasurementKind.Manual,
                     0.0,
                     this.ActivePoint,
                     _Sensor.SensorData.SerialNumber);
@@ -373,7 +373,7 @@ namespace CyleNor.Application.Gsi
             CGsiCommandInterface p_Sender,
             CGsiCommand p_Command)
         {
-            if (p_Command.Kind == EGsiCommand.P)
+            if (p_Command.Kind == EGsiCommand.PowerOff)
             {
                 GsiPowerOff(p_Sender, p_Command);
             }
@@ -387,7 +387,7 @@ namespace CyleNor.Application.Gsi
             CGsiCommandInterface p_Sender,
             CGsiCommand p_Command)
         {
-            if (p_Command.Kind == EGsiCommand.E || p_Command.Kind == EGsiCommand.P)
+            if (p_Command.Kind == EGsiCommand.PowerOn || p_Command.Kind == EGsiCommand.PowerOff)
             {
                 InvalidCommand(p_Sender, p_Command);
             }
@@ -398,12 +398,12 @@ namespace CyleNor.Application.Gsi
                 {
                     switch (p_Command.Kind)
                     {
-                        case EGsiCommand.S: l_Response = GsiSet(p_Sender, p_Command); break;
-                        case EGsiCommand.C: l_Response = GsiConf(p_Sender, p_Command); break;
-                        case EGsiCommand.D: l_Response = GsiPut(p_Sender, p_Command); break;
-                        case EGsiCommand.G: l_Response = GsiGet(p_Sender, p_Command, false); break;
-                        case EGsiCommand.O: l_Response = GsiPosit(p_Sender, p_Command); break;
-                        case EGsiCommand.F: l_Response = GsiCface(p_Sender, p_Command); break;
+                        case EGsiCommand.Set: l_Response = GsiSet(p_Sender, p_Command); break;
+                        case EGsiCommand.Conf: l_Response = GsiConf(p_Sender, p_Command); break;
+                        case EGsiCommand.Put: l_Response = GsiPut(p_Sender, p_Command); break;
+                        case EGsiCommand.Get: l_Response = GsiGet(p_Sender, p_Command, false); break;
+                        case EGsiCommand.Posit: l_Response = GsiPosit(p_Sender, p_Command); break;
+                        case EGsiCommand.Cface: l_Response = GsiCface(p_Sender, p_Command); break;
                         default: throw new ArgumentException(string.Format("unsupported GSI command: {0}", p_Command));
                     }
                 }
@@ -416,7 +416,7 @@ namespace CyleNor.Application.Gsi
                     }
                     else
                     {
-                        l_Response = new CGsiResponse(EGsiReturnCode.GSI_CHARGE_ERROR, ECodeType.Fatal, p_Command);
+                        l_Response = new CGsiResponse(EGsiReturnCode.GeneralError, ECodeType.Error, p_Command);
                     }
                 }
                 finally
@@ -434,19 +434,19 @@ namespace CyleNor.Application.Gsi
             CGsiCommandSet _SetCommand = (CGsiCommandSet)p_Command;
             switch (_SetCommand.Spec)
             {
-                case EGsiWordIndex.WI_Laserpointer_and_viewfinder:
+                case EGsiWordIndex.LaserpointerAndViewfinder:
                     _GsiSet.LaserpointerAndViewfinder(_SetCommand.Value);
                     break;
-                case EGsiWordIndex.WI_Angle_unit:
+                case EGsiWordIndex.AngleUnit:
                     _GsiSet.AngleUnit(_SetCommand.Value);
                     break;
-                case EGsiWordIndex.WI_Distance_unit:
+                case EGsiWordIndex.DistanceUnit:
                     _GsiSet.DistanceUnit(_SetCommand.Value);
                     break;
-                case EGsiWordIndex.WI_Data_recording_device:
+                case EGsiWordIndex.DataRecordingDevice:
                     _GsiSet.DataRecordingDevice(_SetCommand.Value);
                     break;
-                case EGsiWordIndex.WI_Compensator:
+                case EGsiWordIndex.Compensator:
                     _GsiSet.Compensator(_SetCommand.Value);
                     break;
                 default:
@@ -462,31 +462,31 @@ namespace CyleNor.Application.Gsi
             CGsiResponse l_Response;
             switch (_ConfCommand.Spec)
             {
-                case EGsiWordIndex.WI_Laserpointer_and_viewfinder:
+                case EGsiWordIndex.LaserpointerAndViewfinder:
                     l_Response = _GsiConf.LaserpointerAndViewfinder(p_Command);
                     break;
-                case EGsiWordIndex.WI_Angle_unit:
+                case EGsiWordIndex.AngleUnit:
                     l_Response = _GsiConf.AngleUnit(p_Command);
                     break;
-                case EGsiWordIndex.WI_Distance_unit:
+                case EGsiWordIndex.DistanceUnit:
                     l_Response = _GsiConf.DistanceUnit(p_Command);
                     break;
-                case EGsiWordIndex.WI_Data_recording_device:
+                case EGsiWordIndex.DataRecordingDevice:
                     l_Response = _GsiConf.DataRecordingDevice(p_Command);
                     break;
-                case EGsiWordIndex.WI_Sensor_battery_level:
+                case EGsiWordIndex.SensorBatteryLevel:
                     l_Response = _GsiConf.SensorBatteryLevel(p_Command);
                     break;
-                case EGsiWordIndex.WI_Validity_of_measured_distance:
+                case EGsiWordIndex.ValidityOfMeasuredDistance:
                     l_Response = _GsiConf.ValidityOfMeasuredDistance(p_Command);
                     break;
-                case EGsiWordIndex.WI_Detect_current_face:
+                case EGsiWordIndex.DetectCurrentFace:
                     l_Response = _GsiConf.DetectCurrentFace(p_Command);
                     break;
-                case EGsiWordIndex.WI_Compensator:
+                case EGsiWordIndex.Compensator:
                     l_Response = _GsiConf.Compensator(p_Command);
                     break;
-                case EGsiWordIndex.WI_Compensator_state:
+                case EGsiWordIndex.CompensatorStatus:
                     l_Response = _GsiConf.CompensatorState(p_Command);
                     break;
                 default:
@@ -501,16 +501,16 @@ namespace CyleNor.Application.Gsi
             CGsiCommandPut _PutCommand = (CGsiCommandPut)p_Command;
             switch (_PutCommand.Spec)
             {
-                case EGsiWordIndex.WI_Horizontal_angle:
+                case EGsiWordIndex.HorizontalAngle:
                     _GsiPut.HorizontalAngle(_PutCommand.Value, p_Command);
                     break;
-                case EGsiWordIndex.WI_Station_easting:
+                case EGsiWordIndex.StationEasting:
                     _GsiPut.StationEasting(_PutCommand.Value, p_Command);
                     break;
-                case EGsiWordIndex.WI_Station_northing:
+                case EGsiWordIndex.StationNorthing:
                     _GsiPut.StationNorthing(_PutCommand.Value, p_Command);
                     break;
-                case EGsiWordIndex.WI_Station_elevation:
+                case EGsiWordIndex.StationElevation:
                     _GsiPut.StationElevation(_PutCommand.Value, p_Command);
                     break;
                 default:
@@ -527,11 +527,11 @@ namespace CyleNor.Application.Gsi
         {
             CGsiResponse l_Response = null;
             CGsiCommandGet _GetCommand = (CGsiCommandGet)p_Command;
-            if (_GetCommand.FunctionKind == EGsiFunctionKind.M)
+            if (_GetCommand.FunctionKind == EGsiFunctionKind.Measured)
             {
                 l_Response = _GsiGet.Measured(_GetCommand);
             }
-            else if (_GetCommand.FunctionKind == EGsiFunctionKind.I)
+            else if (_GetCommand.FunctionKind == EGsiFunctionKind.Immediate)
             {
                 l_Response = _GsiGet.Immediate(_GetCommand, p_InterfaceModelUpToDate);
             }
@@ -566,17 +566,17 @@ namespace CyleNor.Application.Gsi
                 this.ShowBusy();
                 switch (_PositCommand.FunctionKind)
                 {
-                    case EGsiFunctionKind.A:
+                    case EGsiFunctionKind.AbsolutePolar:
                         l_Response = _GsiPosit.PositionAbsolute(_PositCommand);
                         break;
-                    case EGsiFunctionKind.R:
+                    case EGsiFunctionKind.RelativePolar:
                         l_Response = _GsiPosit.PositionRelative(_PositCommand);
                         break;
-                    case EGsiFunctionKind.P:
+                    case EGsiFunctionKind.RelativeLastMeasurement:
                         CGsiInterfaceModel l_InterfaceModelRelPrev = GetInterfaceModel();
                         l_Response = _GsiPosit.PositionRelativeToLastMeasurement(_PositCommand, l_InterfaceModelRelPrev);
                         break;
-                    case EGsiFunctionKind.X:
+                    case EGsiFunctionKind.RelativeModel:
                         l_Response = _GsiPosit.PositionRelativeModel(_PositCommand);
                         break;
                     default:
@@ -587,7 +587,7 @@ namespace CyleNor.Application.Gsi
             catch(Exception l_Exception)
             {
                 _Logger.Error(string.Format("failed to execute {0}", p_Command), l_Exception);
-                l_Response = new CGsiResponse(EGsiReturnCode.GSI_CHARGE_ERROR, ECodeType.Fatal, p_Command);
+                l_Response = new CGsiResponse(EGsiReturnCode.GeneralError, ECodeType.Error, p_Command);
             }
             finally
             {
@@ -611,13 +611,13 @@ namespace CyleNor.Application.Gsi
                 }
                 else
                 {
-                    l_Response = new CGsiResponse(EGsiReturnCode.GSI_OPERATION_ERROR, ECodeType.Fatal, p_Command);
+                    l_Response = new CGsiResponse(EGsiReturnCode.MotorizationError, ECodeType.Error, p_Command);
                 }
             }
             catch(Exception l_Exception)
             {
                 _Logger.Error(string.Format("failed to execute {0}", p_Command), l_Exception);
-                l_Response = new CGsiResponse(EGsiReturnCode.GSI_CHARGE_ERROR, ECodeType.Fatal, p_Command);
+                l_Response = new CGsiResponse(EGsiReturnCode.GeneralError, ECodeType.Error, p_Command);
             }
             finally
             {

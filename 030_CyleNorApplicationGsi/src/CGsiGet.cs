@@ -30,21 +30,21 @@ namespace CyleNor.Application.Gsi
             _Parent.BaseShowProgress();
             if(ContainsDistance(indexes))
             {
-               _Parent.LastError = CCommonSensorCommands.MeasurePolar(_Parent.Logger, _Parent.Sensor, false, ref basePoint);
+               _Parent.LastError = CCommonSensorCommands.MeasurePolar(_Parent.Logger, _Parent.Sensor, false, out basePoint);
                _Parent.CloseViewfinder(false);
                if(_Parent.LastMeasurementOk)
                {
-                  _Parent.ProcessMeasurement(basePoint, EGsiInputMode.Measured);
+                  _Parent.ProcessMeasurement(basePoint, EGsiInputMode.OriginalMeasured);
                   response = Immediate(p_Command, true);
                }
                else
                {
-                  response = new CGsiResponse(EGsiReturnCode.MeasurementErrorGeneral, ECodeType.PositiveNak, p_Command);
+                  response = new CGsiResponse(EGsiReturnCode.EdmError, ECodeType.Error, p_Command);
                }
             }
             else if(ContainsAngle(indexes))
             {
-               _Parent.LastError = CCommonSensorCommands.MeasureAngle(_Parent.Logger, _Parent.Sensor, false, ref direction);
+               _Parent.LastError = CCommonSensorCommands.MeasureAngle(_Parent.Logger, _Parent.Sensor, false, out direction);
                _Parent.CloseViewfinder(false);
                if(_Parent.LastMeasurementOk)
                {
@@ -53,7 +53,7 @@ namespace CyleNor.Application.Gsi
                }
                else
                {
-                  response = new CGsiResponse(EGsiReturnCode.MeasurementErrorGeneral, ECodeType.PositiveNak, p_Command);
+                  response = new CGsiResponse(EGsiReturnCode.EdmError, ECodeType.Error, p_Command);
                }
             }
             else
@@ -65,12 +65,12 @@ namespace CyleNor.Application.Gsi
          {
             _Parent.Logger.Error(string.Format("failed to execute {0}", p_Command.ToString()), e);
             _Parent.LastError = -1;
-            EGsiReturnCode returnCode = EGsiReturnCode.AbortedCommandError;
-            ECodeType codetype = ECodeType.PositiveNak;
+            EGsiReturnCode returnCode = EGsiReturnCode.GeneralError;
+            ECodeType codetype = ECodeType.Error;
             if(e is ExceptionInvalidState)
             {
-               returnCode = EGsiReturnCode.NoEDM;
-               codetype = ECodeType.WarningNak;
+               returnCode = EGsiReturnCode.EdmError;
+               codetype = ECodeType.Warning;
             }
             response = new CGsiResponse(returnCode, codetype, p_Command);
          }
@@ -94,13 +94,13 @@ namespace CyleNor.Application.Gsi
             {
                CGsiInterfaceModel model = _Parent.GetInterfaceModel();
                CPair<object, EGsiInputMode>[] result = CollectData(p_Command.Specs, model, _Parent.Sensor);
-               bool infoDataAvailable = !(_Parent.Sensor.SensorData.LevelMode == ELevelMode.Off);
+               bool infoDataAvailable = !(_Parent.Sensor.SensorData.LevelMode == ELevelMode.Disabled);
                response = new CGsiResponseGet(result, infoDataAvailable, p_Command);
             }
             catch(Exception e)
             {
                _Parent.Logger.Warn(string.Format("requested data for {0} not available (yet)", p_Command.ToString()), e);
-               response = new CGsiResponse(EGsiReturnCode.NoData, ECodeType.PositiveNak, p_Command);
+               response = new CGsiResponse(EGsiReturnCode.DataError, ECodeType.Error, p_Command);
             }
          }
          return response;
@@ -114,10 +114,10 @@ namespace CyleNor.Application.Gsi
             {
             case EGsiWordIndex.SlopeDistance:
             case EGsiWordIndex.HorizontalDistance:
-            case EGsiWordIndex.VerticalDistance:
-            case EGsiWordIndex.East:
-            case EGsiWordIndex.North:
-            case EGsiWordIndex.Height:
+            case EGsiWordIndex.HeightDifference:
+            case EGsiWordIndex.TargetEasting:
+            case EGsiWordIndex.TargetNorthing:
+            case EGsiWordIndex.TargetElevation:
                return true;
             }
          }
@@ -130,8 +130,8 @@ namespace CyleNor.Application.Gsi
          {
             switch(p_Codes[i])
             {
-            case EGsiWordIndex.Hz:
-            case EGsiWordIndex.V:
+            case EGsiWordIndex.HorizontalAngle:
+            case EGsiWordIndex.VerticalAngle:
                return true;
             }
          }
@@ -154,11 +154,11 @@ namespace CyleNor.Application.Gsi
          EGsiInputMode inputMode;
          switch(p_WordIndex)
          {
-         case EGsiWordIndex.PointId:
+         case EGsiWordIndex.PointNumber:
             data = p_Model.PointNumber;
             inputMode = CGsiInterfaceModel.InputModeUndefined;
             break;
-         case EGsiWordIndex.InstrumentId:
+         case EGsiWordIndex.SerialNumber:
             data = p_Sensor.SensorData.SerialNumber;
             inputMode = CGsiInterfaceModel.InputModeUndefined;
             break;
@@ -172,29 +172,29 @@ namespace CyleNor.Application.Gsi
             break;
          case EGsiWordIndex.HorizontalDistance:
             data = p_Model.LastSensorPoint.GetHorDist();
-            inputMode = EGsiInputMode.Calculated;
+            inputMode = EGsiInputMode.SpecialFunction;
             break;
-         case EGsiWordIndex.VerticalDistance:
+         case EGsiWordIndex.HeightDifference:
             data = p_Model.LastSensorPoint.GetVertDist();
-            inputMode = EGsiInputMode.Calculated;
+            inputMode = EGsiInputMode.SpecialFunction;
             break;
-         case EGsiWordIndex.Hz:
+         case EGsiWordIndex.HorizontalAngle:
             data = p_Model.ActualSensorDirection.Hz + p_Model.SensorLocation.R;
             inputMode = p_Model.ActualSensorDirectionInputMode;
             break;
-         case EGsiWordIndex.V:
+         case EGsiWordIndex.VerticalAngle:
             data = p_Model.ActualSensorDirection.V;
             inputMode = p_Model.ActualSensorDirectionInputMode;
             break;
-         case EGsiWordIndex.East:
+         case EGsiWordIndex.TargetEasting:
             data = p_Model.LastModelPoint.East;
             inputMode = p_Model.LastSensorPointInputMode;
             break;
-         case EGsiWordIndex.North:
+         case EGsiWordIndex.TargetNorthing:
             data = p_Model.LastModelPoint.North;
             inputMode = p_Model.LastSensorPointInputMode;
             break;
-         case EGsiWordIndex.Height:
+         case EGsiWordIndex.TargetElevation:
             data = p_Model.LastModelPoint.H;
             inputMode = p_Model.LastSensorPointInputMode;
             break;
@@ -206,16 +206,16 @@ namespace CyleNor.Application.Gsi
             data = p_Model.SensorLocation.Location.North;
             inputMode = p_Model.SensorLocationInputMode;
             break;
-         case EGsiWordIndex.StationHeight:
+         case EGsiWordIndex.StationElevation:
             data = p_Model.SensorLocation.Location.H;
             inputMode = p_Model.SensorLocationInputMode;
             break;
-         case EGsiWordIndex.PrismConstant:
-         case EGsiWordIndex.RefractionAndEarthCurvature:
+         case EGsiWordIndex.ReflectorHeight:
+         case EGsiWordIndex.InstrumentHeight:
             data = 0.0;
             inputMode = CGsiInterfaceModel.InputModeUndefined;
             break;
-         case EGsiWordIndex.SoftwareVersion:
+         case EGsiWordIndex.SwVersionApplication:
             data = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             inputMode = CGsiInterfaceModel.InputModeUndefined;
             break;

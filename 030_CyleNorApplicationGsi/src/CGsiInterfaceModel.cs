@@ -7,7 +7,7 @@ namespace CyleNor.Application.Gsi
 {
    internal class CGsiInterfaceModel
    {
-      internal const EGsiInputMode InputModeUndefined = (EGsiInputMode)(-1);
+      internal const EGsiInputMode InputModeUndefined = EGsiInputMode.Undefined;
 
       private static CSensorLocation _DefaultStation = new CSensorLocation(CModelPoint.Origin, 0.0);
       private static int _PointCounter = 0;
@@ -55,11 +55,11 @@ namespace CyleNor.Application.Gsi
          {
             if(_ActualSensorDirection.CompensatorState != 5)
             {
-               return EGsiAutoIndexInfo.CalculatedAndSingleMeasured;
+               return EGsiAutoIndexInfo.Operating;
             }
             else
             {
-               return EGsiAutoIndexInfo.SingleMeasured;
+               return EGsiAutoIndexInfo.Off;
             }
          }
       }
@@ -68,7 +68,7 @@ namespace CyleNor.Application.Gsi
       {
          get
          {
-            return EGsiAutoIndexInfo.SingleMeasured;
+            return EGsiAutoIndexInfo.Off;
          }
       }
 
@@ -88,7 +88,7 @@ namespace CyleNor.Application.Gsi
       {
          get
          {
-            return EGsiInputMode.Measured;
+            return EGsiInputMode.OriginalMeasured;
          }
       }
 
@@ -147,12 +147,12 @@ namespace CyleNor.Application.Gsi
             _ActualSensorDirection = null;
             _ActualSensorDirectionInputMode = InputModeUndefined;
             _LastModelPoint = null;
-            _SensorLocationInputMode = EGsiInputMode.Calculated;
+            _SensorLocationInputMode = EGsiInputMode.SpecialFunction;
             _PointCounter = CPoint.Counter + 1;
             return;
          }
          _LastSensorPoint = lastPoint.SensorPoint;
-         _LastSensorPointInputMode = EGsiInputMode.Measured;
+         _LastSensorPointInputMode = EGsiInputMode.OriginalMeasured;
          _ActualSensorDirection = _LastSensorPoint.ToSensorDirection();
          _ActualSensorDirectionInputMode = _LastSensorPointInputMode;
          _LastModelPoint = lastPoint.ModelPoint;
@@ -163,7 +163,7 @@ namespace CyleNor.Application.Gsi
       internal void SetSensorLocation(CSensorLocation p_SensorLocation)
       {
          _MeasurementFile.SetCurrentSensorLocation(p_SensorLocation);
-         _SensorLocationInputMode = EGsiInputMode.Keyboard;
+         _SensorLocationInputMode = EGsiInputMode.ManualInput;
          if(_LastSensorPoint != null)
          {
             _LastModelPoint = new CModelPoint(_LastSensorPoint, SensorLocation);
@@ -183,7 +183,7 @@ namespace CyleNor.Application.Gsi
       public void SetActualSensorDirection(CSensorDirection p_Direction)
       {
          _ActualSensorDirection = p_Direction;
-         _ActualSensorDirectionInputMode = EGsiInputMode.Measured;
+         _ActualSensorDirectionInputMode = EGsiInputMode.OriginalMeasured;
       }
    }
 }

@@ -55,14 +55,14 @@ namespace CyleNor.Application.Gsi
          catch(Exception e)
          {
             _Parent.Logger.Error(string.Format("failed to execute {0}", p_GsiPosit.ToString()), e);
-            return new CGsiResponse(EGsiReturnCode.AbortedCommandError, ECodeType.PositiveNak, p_GsiPosit);
+            return new CGsiResponse(EGsiReturnCode.GeneralError, ECodeType.Error, p_GsiPosit);
          }
       }
 
       private void ExecutePointFinder(CGsiCommandPosit p_GsiPosit)
       {
          CSensorPoint basePoint = null;
-         int errorCode = CCommonSensorCommands.MeasurePolar(_Parent.Logger, _Parent.Sensor, false, ref basePoint);
+         int errorCode = CCommonSensorCommands.MeasurePolar(_Parent.Logger, _Parent.Sensor, false, out basePoint);
          if(errorCode == 0)
          {
             double horDelta = p_GsiPosit.First;
@@ -95,11 +95,11 @@ namespace CyleNor.Application.Gsi
          }
          else if(p_ErrorCode == 2153 || p_ErrorCode == 3153)
          {
-            response = new CGsiResponse(EGsiReturnCode.PositionNotReachable, ECodeType.PositiveNak, p_Command);
+            response = new CGsiResponse(EGsiReturnCode.PositionOutOfRange, ECodeType.Error, p_Command);
          }
          else
          {
-            response = new CGsiResponse(EGsiReturnCode.PositioningFailed, ECodeType.PositiveNak, p_Command);
+            response = new CGsiResponse(EGsiReturnCode.MotorizationError, ECodeType.Error, p_Command);
          }
          return response;
       }

@@ -26,7 +26,7 @@ namespace CyleNor.Application.Gsi
       private CSensorDirection GetCurrentDirection()
       {
          CSensorDirection direction = null;
-         _Parent.LastError = CCommonSensorCommands.MeasureAngle(_Parent.Logger, _Parent.Sensor, false, ref direction);
+         _Parent.LastError = CCommonSensorCommands.MeasureAngle(_Parent.Logger, _Parent.Sensor, false, out direction);
          _Parent.ProcessMeasurement(direction);
          return direction;
       }

@@ -35,13 +35,13 @@ namespace CyleNor.Application.Gsi
       {
          if(p_Value == 0)
          {
-            CConfiguration.Instance.UserSettings.ChangeUnitAngle(EUnitAngle.Degree);
-            CConfiguration.Instance.UserSettings.ChangeUnitSlope(EUnitSlope.Percent);
+            CConfiguration.Instance.UserSettings.ChangeUnitAngle(EUnitAngle.BACON);
+            CConfiguration.Instance.UserSettings.ChangeUnitSlope(EUnitSlope.PERCENT);
          }
          else if(p_Value == 1)
          {
-            CConfiguration.Instance.UserSettings.ChangeUnitAngle(EUnitAngle.Surveyor);
-            CConfiguration.Instance.UserSettings.ChangeUnitSlope(EUnitSlope.QuadrantMils);
+            CConfiguration.Instance.UserSettings.ChangeUnitAngle(EUnitAngle.GRADIAN);
+            CConfiguration.Instance.UserSettings.ChangeUnitSlope(EUnitSlope.GRADIAN);
          }
          else
          {
@@ -53,11 +53,11 @@ namespace CyleNor.Application.Gsi
       {
          if(p_Value == 0)
          {
-            CConfiguration.Instance.UserSettings.ChangeUnitDistance(EUnitDistance.MilliMeter);
+            CConfiguration.Instance.UserSettings.ChangeUnitDistance(EUnitDistance.Millimeter);
          }
          else if(p_Value == 1)
          {
-            CConfiguration.Instance.UserSettings.ChangeUnitDistance(EUnitDistance.Feet1);
+            CConfiguration.Instance.UserSettings.ChangeUnitDistance(EUnitDistance.Foot);
          }
          else
          {
@@ -88,17 +88,17 @@ namespace CyleNor.Application.Gsi
             _Parent.BaseShowProgress();
             if(p_Value == 0)
             {
-               CCommonSensorCommands.SetLevelMode(_Parent.Logger, _Parent.Sensor, ELevelMode.Off, false);
+               CCommonSensorCommands.SetLevelMode(_Parent.Logger, _Parent.Sensor, ELevelMode.Disabled, false);
             }
             else if(p_Value == 1)
             {
-               CCommonSensorCommands.SetValue(_Parent.Logger, _Parent.Sensor, EDataIdentifier.AccuracyForComputation, 0, false);
-               CCommonSensorCommands.SetLevelMode(_Parent.Logger, _Parent.Sensor, ELevelMode.TwoAxisManual, false);
+               CCommonSensorCommands.SetValue(_Parent.Logger, _Parent.Sensor, EDataIdentifier.TiltSensitivityMode, 0, false);
+               CCommonSensorCommands.SetLevelMode(_Parent.Logger, _Parent.Sensor, ELevelMode.Enabled, false);
             }
             else if(p_Value == 2)
             {
-               CCommonSensorCommands.SetValue(_Parent.Logger, _Parent.Sensor, EDataIdentifier.AccuracyForComputation, 1, false);
-               CCommonSensorCommands.SetLevelMode(_Parent.Logger, _Parent.Sensor, ELevelMode.TwoAxisManual, false);
+               CCommonSensorCommands.SetValue(_Parent.Logger, _Parent.Sensor, EDataIdentifier.TiltSensitivityMode, 1, false);
+               CCommonSensorCommands.SetLevelMode(_Parent.Logger, _Parent.Sensor, ELevelMode.Enabled, false);
             }
             else
             {

@@ -1,0 +1,194 @@
+using System;
+using System.IO.Ports;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using CyleNor.Application.Common;
+using CyleNor.Application.Gsi;
+using CyleNor.Core.AsyncSubsystem;
+using CyleNor.Core.Configuration;
+using CyleNor.Core.ExceptionManagement;
+using CyleNor.Core.GeoMath;
+using CyleNor.Core.Messaging;
+using CyleNor.GeoModel.Common;
+using CyleNor.Gsi.CommandInterface;
+using CyleNor.Sensor.CommandInterface;
+using CyleNor.Sensor.HardwareInterface;
+using Xunit;
+
+namespace CyleNor.Tests
+{
+    /// <summary>
+    /// The GSI application (030): GSI request lines, parsed by the GSI command interface (008) as the serial
+    /// receiver parses them, handled by the GSI controller against a sensor, and answered with the line the
+    /// GSI sender writes back (GSI16). The serial port itself is not opened: the controller's handler for the
+    /// command kind is called as its command callback calls it.
+    /// </summary>
+    [Collection("CyleNor singletons")]
+    public class GsiApplicationTests : IDisposable
+    {
+        private readonly CGsiSensor _Sensor = new CGsiSensor();
+        private readonly CMeasurementFile _File = new CMeasurementFile("DISTO") { Name = "M0001" };
+        private readonly CGsiCommandInterface _Gsi = new CGsiCommandInterface("/dev/null", 9600, Parity.None);
+        private readonly CGsiController _Controller;
+        private readonly EUnitDistance _UnitDistance;
+        private readonly EUnitAngle _UnitAngle;
+
+        public GsiApplicationTests()
+        {
+            CExceptionManager.Create();
+            CConfiguration.Create();
+            CDispatcher.Create();
+            // the user at the screen: lets every popup and application message pass
+            CDispatcher.Instance.MessageSend += (p_Message, p_Result) => p_Result.SignalCompletion(null);
+            _UnitDistance = CConfiguration.Instance.UserSettings.UnitDistance;
+            _UnitAngle = CConfiguration.Instance.UserSettings.UnitAngle;
+            CConfiguration.Instance.UserSettings.ChangeUnitDistance(EUnitDistance.Meter);
+            CConfiguration.Instance.UserSettings.ChangeUnitAngle(EUnitAngle.BACON);
+
+            // as the main controller loads the application and the GSI view activates it
+            _Controller = new CGsiController();
+            _Controller.Sensor = _Sensor.Sensor;
+            _Controller.CommonSliderValues = new CCommonSliderValues();
+            _Controller.SpecialControllerManager = new CSpecialControllerManager();
+            _Controller.Projection = CTransformationToGroundView.Default;
+            _Controller.MeasurementFile = _File;
+            _Controller.GsiInterface = _Gsi;
+            _Controller.Activate(true);
+        }
+
+        public void Dispose()
+        {
+            _Controller.ExitInstance();
+            CConfiguration.Instance.UserSettings.ChangeUnitDistance(_UnitDistance);
+            CConfiguration.Instance.UserSettings.ChangeUnitAngle(_UnitAngle);
+            CDispatcher.Delete();
+            CConfiguration.Delete();
+            CExceptionManager.Delete();
+        }
+
+        /// <summary>One request line in, the GSI16 answer line out.</summary>
+        private string Request(string p_Line)
+        {
+            CGsiCommand command = _Gsi.GetCommand(p_Line);
+            string handler;
+            object[] args;
+            switch (command.Kind)
+            {
+                case EGsiCommand.Set: handler = "GsiSet"; args = new object[] { _Gsi, command }; break;
+                case EGsiCommand.Conf: handler = "GsiConf"; args = new object[] { _Gsi, command }; break;
+                case EGsiCommand.Put: handler = "GsiPut"; args = new object[] { _Gsi, command }; break;
+                case EGsiCommand.Get: handler = "GsiGet"; args = new object[] { _Gsi, command, false }; break;
+                default: throw new NotSupportedException(p_Line);
+            }
+            MethodInfo method = typeof(CGsiController).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
+            CGsiResponse response = (CGsiResponse)method.Invoke(_Controller, args);
+            return new CGsiResponseBuilder(EGsiFormat.GSI16).CreateResponse(response).Payload;
+        }
+
+        [Fact]
+        public void MeasuredGetAnswersAnglesAndSlopeDistanceOfTheSensorShot()
+        {
+            // Hz 90 deg, V 80 deg, 12.3456 m
+            _Sensor.Shot = new CSensorPoint(Math.PI / 2, Math.PI * 80.0 / 180.0, 12.3456);
+
+            string answer = Request("GET/M/WI21/WI22/WI31/WI87");
+
+            // decimal degrees (unit 3) x 1e5, metres (unit 0) in mm; measured (input mode 0), compensator on (3);
+            // no reflector: reflector height 0
+            Assert.Equal("*21.303+0000000009000000 22.303+0000000008000000 31..00+0000000000012346 87...0+0000000000000000 ", answer);
+            Assert.Equal(1, _Sensor.Measurements);
+        }
+
+        [Fact]
+        public void DistanceUnitSetToFeetIsConfirmedAndTheNextWordIsInFeet()
+        {
+            _Sensor.Shot = new CSensorPoint(0.0, Math.PI / 2, 12.3456);
+            Request("GET/M/WI31");
+
+            Assert.Equal("?", Request("SET/41/1"));
+            Assert.Equal(EUnitDistance.Foot, CConfiguration.Instance.UserSettings.UnitDistance);
+            Assert.Equal("0041/0007", Request("CONF/41"));
+            // immediate: the last shot again, 12.3456 m = 40.504 ft, unit 1, no new measurement
+            Assert.Equal("*31..01+0000000000040504 ", Request("GET/I/WI31"));
+            Assert.Equal(1, _Sensor.Measurements);
+        }
+
+        [Fact]
+        public void StationEastingPutByKeyboardIsAnsweredAsManualInput()
+        {
+            Assert.Equal("?", Request("PUT/84...0+1500"));
+
+            Assert.Equal(1.5, _File.CurrentSensorLocation.Location.East, 9);
+            Assert.Equal("*84..10+0000000000001500 ", Request("GET/I/WI84"));
+        }
+
+        [Fact]
+        public void FailedShotAndMissingDataAreAnsweredWithTheirErrorCodes()
+        {
+            // nothing measured yet: no data
+            Assert.Equal("@E191", Request("GET/I/WI31"));
+
+            // the distance meter fails (low signal): EDM error, and the validity word says so
+            _Sensor.ErrorCode = 255;
+            Assert.Equal("@E139", Request("GET/M/WI31"));
+            Assert.Equal("0160/0000", Request("CONF/160"));
+        }
+
+        /// <summary>
+        /// A connected sensor (and its sensor data): compensator on, face I; it measures the shot it is given,
+        /// or fails with ErrorCode.
+        /// </summary>
+        private class CGsiSensor : RealProxy
+        {
+            private readonly CGsiSensor _Owner;
+            public CSensorPoint Shot;
+            public int ErrorCode;
+            public int Measurements;
+
+            public CGsiSensor() : base(typeof(ISensor))
+            {
+            }
+
+            private CGsiSensor(CGsiSensor p_Owner) : base(typeof(ISensorData))
+            {
+                _Owner = p_Owner;
+            }
+
+            public ISensor Sensor
+            {
+                get { return (ISensor)GetTransparentProxy(); }
+            }
+
+            public override IMessage Invoke(IMessage p_Message)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)p_Message;
+                object result = (_Owner ?? this).Answer(call.MethodName);
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+
+            private object Answer(string p_Method)
+            {
+                switch (p_Method)
+                {
+                    case "get_SensorData":
+                        return new CGsiSensor(this).GetTransparentProxy();
+                    case "get_State":
+                        return ESensorState.Ready;
+                    case "get_LevelMode":
+                        return ELevelMode.Enabled;
+                    case "get_Face":
+                        return EPositionFace.One;
+                    case "get_SerialNumber":
+                        return 4711;
+                    case "MeasurePolar":
+                        Measurements++;
+                        SyncObject<IResponse> sync = new SyncObject<IResponse>();
+                        sync.SignalCompletion(ErrorCode != 0 ? new CResponse(ECommand.MeasurePolar, ErrorCode) : new CResponse(ECommand.MeasurePolar, (object)Shot));
+                        return sync;
+                }
+                throw new NotSupportedException(p_Method);
+            }
+        }
+    }
+}
