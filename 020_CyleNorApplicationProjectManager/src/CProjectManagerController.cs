@@ -167,7 +167,7 @@ namespace CyleNor.Application.ProjectManager
 		//##ModelId=4222ED5B035E
 		public CProjectManagerController()
 		{
-			_Logger  = log4net.LogManager.GetLogger(EPackages.PROJECT_APP.ToString());
+			_Logger  = log4net.LogManager.GetLogger(EPackages.Application.ToString());
 			_WorkItemQueue = new CWorkItemQueue(ApplicationID, new ErrorCallbackDelegate(OnWorkItemError), _Logger);
 
 			InitTools();
@@ -188,7 +188,7 @@ namespace CyleNor.Application.ProjectManager
 		{
 			get
 			{
-				return EViewfinderControlConfiguration.NO_CONTROLS;
+				return EViewfinderControlConfiguration.Normal;
 			}
 		}
 
@@ -197,7 +197,7 @@ namespace CyleNor.Application.ProjectManager
 		{
 			get
 			{
-				return EApplicationLock.NO_CLOSE_SWITCH_DIST;
+				return EApplicationLock.Unlocked;
 			}
 		}
 
@@ -409,11 +409,11 @@ namespace CyleNor.Application.ProjectManager
 
 			EFileLocation exportLocation = GetExportLocation();
 
-			if(exportLocation != EFileLocation.NONE)	// If we really want to export
+			if(exportLocation != EFileLocation.NoLocation)	// If we really want to export
 			{
 				string path = CConfiguration.Instance.Platform.GetImportExportPath(exportLocation);
 
-				if(exportLocation == EFileLocation.MASS_STORAGE)
+				if(exportLocation == EFileLocation.MemoryStick)
 				{
 					mountMassStorageError = !CMassStorageHelper.TryMountMassStorage(CConfiguration.Instance.Platform);
 				}
@@ -423,7 +423,7 @@ namespace CyleNor.Application.ProjectManager
 					Export(path);
 
 					// unmount only if we have really mounted
-					if(exportLocation == EFileLocation.MASS_STORAGE)
+					if(exportLocation == EFileLocation.MemoryStick)
 					{
 						CMassStorageHelper.UnmountMemoryStick(CConfiguration.Instance.Platform);
 					}
@@ -436,7 +436,7 @@ namespace CyleNor.Application.ProjectManager
 			bool _DataExported = false;
 			SetExportCancelled(false);
 
-			CObservedProgress et = new CObservedProgress(EProgressType.DETERMINATE);
+			CObservedProgress et = new CObservedProgress(EProgressType.CompletedPercentage);
 			et.Cancelled += new EventHandler(OnExportCancelled);
 
 			CPopupProgress cp = new CPopupProgress(this,_ProgressCaptionExporting,string.Empty,et);
@@ -509,7 +509,7 @@ namespace CyleNor.Application.ProjectManager
 
 		private EFileLocation GetExportLocation()
 		{
-			EFileLocation	location = EFileLocation.DEFAULT;
+			EFileLocation	location = EFileLocation.Local;
 
 			if(CConfiguration.Instance.Platform.Name == "Archos5")
 			{
@@ -571,7 +571,7 @@ namespace CyleNor.Application.ProjectManager
 												CPopupId.Confirm_OverwriteFile,
 												argument);
 
-					fileAlreadyExists = (res.Result == EResultConfirm.NO);
+					fileAlreadyExists = (res.Result == EResultConfirm.eNo);
 				}
 
 				// copy
@@ -829,7 +829,7 @@ namespace CyleNor.Application.ProjectManager
 							CPopupId.Confirm_DeleteFolder,
 							argument);
 
-						bool _Confirmed = ( result.Result == EResultConfirm.YES );
+						bool _Confirmed = ( result.Result == EResultConfirm.eYes );
 						bool _FileDeletion = false;
 
 						if ( _Confirmed && _CurrentProjectFolder.GetSecurePointIds().Count > 0)
@@ -839,8 +839,8 @@ namespace CyleNor.Application.ProjectManager
                             sMessageResult1.Synchronize();
                             CMessageResultConfirm result1 = (CMessageResultConfirm)sMessageResult1.Result;
                             
-                            _Confirmed = ( result1.Result != EResultConfirm.CANCEL );
-                            _FileDeletion = ( result1.Result == EResultConfirm.YES );
+                            _Confirmed = ( result1.Result != EResultConfirm.eCancel );
+                            _FileDeletion = ( result1.Result == EResultConfirm.eYes );
 						}
 
 						if(_Confirmed)
@@ -881,7 +881,7 @@ namespace CyleNor.Application.ProjectManager
 
             if (AskUserConfirmCommonFolderClearing(location, p_CommonFolder))
             {
-				if(location == EFileLocation.MASS_STORAGE)
+				if(location == EFileLocation.MemoryStick)
 				{
 					if (CMassStorageHelper.TryMountMassStorage(CConfiguration.Instance.Platform))
 					{
@@ -902,11 +902,11 @@ namespace CyleNor.Application.ProjectManager
 		 */
 		private EFileLocation GetCommonFolderLocation()
 		{
-			EFileLocation location = EFileLocation.DEFAULT;
+			EFileLocation location = EFileLocation.Local;
 
 			if(CConfiguration.Instance.Platform.Name == "Archos5")
 			{
-				location = CMassStorageHelper.CheckMassStorageAvailability(CConfiguration.Instance.Platform) ? EFileLocation.MASS_STORAGE : EFileLocation.USB_SHARE;
+				location = CMassStorageHelper.CheckMassStorageAvailability(CConfiguration.Instance.Platform) ? EFileLocation.MemoryStick : EFileLocation.SharedFolder;
 			}
 
 			return location;
@@ -970,7 +970,7 @@ namespace CyleNor.Application.ProjectManager
 		{
             uint popupId;
 
-            if (p_Location == EFileLocation.MASS_STORAGE)
+            if (p_Location == EFileLocation.MemoryStick)
             {
                 if (p_Folder == ECommonFolder.Export)
                 {
@@ -1002,7 +1002,7 @@ namespace CyleNor.Application.ProjectManager
             }
 
             CMessageResultConfirm result = CPopupHelper.ConfirmSync(this, popupId);
-			return (result.Result == EResultConfirm.YES);
+			return (result.Result == EResultConfirm.eYes);
 		}
 
 
@@ -1070,14 +1070,14 @@ namespace CyleNor.Application.ProjectManager
             // confirmation popup
 			CMessageResultConfirm result =	CPopupHelper.ConfirmSync(	this, 
 										CPopupId.Confirm_DeleteAllFolders);
-			_Confirmed = ( result.Result == EResultConfirm.YES );
+			_Confirmed = ( result.Result == EResultConfirm.eYes );
 
 			if(_Confirmed && allSecurePoints != null && allSecurePoints.Items.Count > 0)
 			{
                 CMessageResultConfirm result1 =	CPopupHelper.ConfirmSync(	this, 
 							CPopupId.Confirm_DeleteProjectFolderWithSPs);
-				_Confirmed = ( result1.Result != EResultConfirm.CANCEL );
-				_FileDeletion = ( result1.Result == EResultConfirm.YES );
+				_Confirmed = ( result1.Result != EResultConfirm.eCancel );
+				_FileDeletion = ( result1.Result == EResultConfirm.eYes );
 			}
 
 			if(_Confirmed)
@@ -1214,7 +1214,7 @@ namespace CyleNor.Application.ProjectManager
 			CDispatcherMessage _CoreMessage;
 			if (_Image == null)
 			{
-				_CoreMessage = new CPopupAdvice(this,"%1", _Filename, String.Empty, null);
+				_CoreMessage = new CPopupAdvice(this, null, "%1", new string[] { _Filename }, String.Empty, null);
 			}
 			else
 			{
@@ -1244,7 +1244,7 @@ namespace CyleNor.Application.ProjectManager
 				SyncObject<CMessageResult> sMessageResult = CDispatcher.Instance.SendMessageAsync(popupConfirm);
 				sMessageResult.Synchronize();
 				CMessageResultConfirm action = (CMessageResultConfirm)sMessageResult.Result;
-				_Confirmed = (action.Result == EResultConfirm.YES);
+				_Confirmed = (action.Result == EResultConfirm.eYes);
 			}
 
 			if (_Confirmed && _ObservedFolder.GetMeasurementFilesCount() == 1)
@@ -1254,7 +1254,7 @@ namespace CyleNor.Application.ProjectManager
 											CPopupId.Confirm_DeleteFolder,
 											argument);
 
-				if (result.Result == EResultConfirm.YES)
+				if (result.Result == EResultConfirm.eYes)
 				{
 					ShowBusy();
 					try
@@ -1276,7 +1276,7 @@ namespace CyleNor.Application.ProjectManager
 					CPopupId.Confirm_DeleteFile,
 					argument);
 
-				if (result.Result == EResultConfirm.YES)
+				if (result.Result == EResultConfirm.eYes)
 				{
 					ShowBusy();
 					try
@@ -1316,7 +1316,7 @@ namespace CyleNor.Application.ProjectManager
 			SyncObject<CMessageResult> sMessageResult = CDispatcher.Instance.SendMessageAsync(popupConfirm);
 			sMessageResult.Synchronize();
 			CMessageResultConfirm action = (CMessageResultConfirm)sMessageResult.Result;
-			if (action.Result == EResultConfirm.OK)
+			if (action.Result == EResultConfirm.eOk)
 			{
 				bool _FolderDeleted = false;
 
@@ -1340,7 +1340,7 @@ namespace CyleNor.Application.ProjectManager
 		private void ClearSnapshot()
 		{
 			if (_ObservedFolder.CurrentItem.GetType() == typeof(CItemSnapshot)
-				&& CPopupHelper.AskUserConfirm(this) == EResultConfirm.YES)
+				&& CPopupHelper.AskUserConfirm(this) == EResultConfirm.eYes)
 			{
 				CItemSnapshot _Snapshot = (CItemSnapshot)_ObservedFolder.CurrentItem;
 
@@ -1461,7 +1461,7 @@ namespace CyleNor.Application.ProjectManager
 		//##ModelId=42F1903203D3
 		private void OpenMeasurementFile(CItemMeasurementFile p_MeasurementFileItem)
 		{
-			if ( CLicenseManager.Instance.IsLicensedApplication(p_MeasurementFileItem.ApplicationID) != ELicenseType.NONE )
+			if ( CLicenseManager.Instance.IsLicensedApplication(p_MeasurementFileItem.ApplicationID) != ELicenseType.eNotLicensed )
 			{
 				CMessageLoadMeasurementFile _CoreMessage = new CMessageLoadMeasurementFile(this,p_MeasurementFileItem);
 				CDispatcher.Instance.SendMessageAsync(_CoreMessage).Synchronize();
@@ -1546,15 +1546,15 @@ namespace CyleNor.Application.ProjectManager
 			switch (msg.Result)
 			{
 				case (EXPORT_LOCATION_CHOICE_STICK):
-					_Location = EFileLocation.MASS_STORAGE;
+					_Location = EFileLocation.MemoryStick;
 					break;
 
 				case (EXPORT_LOCATION_CHOICE_USBSHARE):
-					_Location = EFileLocation.USB_SHARE;
+					_Location = EFileLocation.SharedFolder;
 					break;
 
 				default:
-					_Location = EFileLocation.NONE;
+					_Location = EFileLocation.NoLocation;
 					break;
 			}
 
@@ -1570,7 +1570,7 @@ namespace CyleNor.Application.ProjectManager
 
         private void ShowBusy()
         {
-            _Progress = new CObservedProgress(EProgressType.INDETERMINATE);
+            _Progress = new CObservedProgress(EProgressType.Busy);
             CPopupProgress _PopupProgress = new CPopupProgress(this, string.Empty, string.Empty, _Progress);
 
             _ProgressSyncObj = CDispatcher.Instance.SendMessageAsync(_PopupProgress);
