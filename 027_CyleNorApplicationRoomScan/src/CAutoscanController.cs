@@ -250,6 +250,51 @@ namespace CyleNor.Application.RoomScan
             Reset();
         }
 
+        /// <summary>
+        /// Adds the measured point to the file and uses it as start, end or opposite point of the scan,
+        /// or as a further point of the scan being edited.
+        /// </summary>
+        public bool ProcessDistMeasurement(CMeasurementFile p_MeasurementFile, IResponse p_Response, CSensorInterface p_Sensor)
+        {
+            _Sensor = p_Sensor;
+            _Parent.BuildStartPoint(p_Response);
+            return ProcessMeasuredPoint(_MeasurementFile.ActivePoint);
+        }
+
+        public bool ProcessHiddenPointBuilder(CMeasurementFile p_MeasurementFile, CHiddenPointBuilder p_HiddenPointBuilder, CSensorInterface p_Sensor)
+        {
+            _Sensor = p_Sensor;
+            _Parent.ProcessHiddenPointCompletedForStartPoint(p_HiddenPointBuilder);
+            return ProcessMeasuredPoint(_MeasurementFile.ActivePoint);
+        }
+
+        private bool ProcessMeasuredPoint(CPoint p_Point)
+        {
+            if (p_Point == null)
+            {
+                return false;
+            }
+
+            switch (_State)
+            {
+                case EAutoscanControllerState.WaitingForStartPoint:
+                    ProcessStartPoint(p_Point);
+                    break;
+                case EAutoscanControllerState.WaitingForEndPoint:
+                    ProcessEndPoint(p_Point);
+                    break;
+                case EAutoscanControllerState.WaitingForOppositePoint:
+                    ProcessOppositePoint(p_Point);
+                    break;
+                case EAutoscanControllerState.EditingScan:
+                    InsertScanPoint(p_Point);
+                    break;
+                default:
+                    return false;
+            }
+            return true;
+        }
+
         public bool ProcessDelayedCommand(object p_Parameter)
         {
             return false;
@@ -401,6 +446,71 @@ namespace CyleNor.Application.RoomScan
             StartSurfaceScan(p_GridAlignment);
         }
 
+        /// <summary>
+        /// Asks for the sample distance and lets the room scan engine scan along the given plane from the start point
+        /// (to the end point if there is one).
+        /// </summary>
+        private void StartAutscan(CPlane p_TargetPlane)
+        {
+            CloseViewfinder();
+
+            double sampleDistance = SamplingDistanceSlider.GetSampleDistance(this, CPopupId.Slider_AutoscanSpacing);
+            if (sampleDistance < 0.001)
+            {
+                Reset();
+                return;
+            }
+
+            _ScanBuilder = new CScanBuilder(p_TargetPlane, _StartPoint);
+            _ScanBuilder.Projection = new CScanProjection(p_TargetPlane, _MeasurementFile.CurrentSensorLocation.Location, _ScanBuilder.GetDimension(), CConfiguration.Instance.SystemSettings.ScanProjectionDepth);
+
+            StartScanEngine(_ScanBuilder, _MeasurementFile.GetLastMeasurement(),
+                () => _ScanEngine.StartRoomScan(_MeasurementFile, ScanBuilder, _Parent.IsNotActivable, p_TargetPlane, _StartPoint, _EndPoint, sampleDistance));
+        }
+
+        /// <summary>
+        /// Lets the room scan engine measure the grid points of the defined surface.
+        /// </summary>
+        private void StartSurfaceScan(CAlignment p_GridAlignment)
+        {
+            _SurfaceScanBuilder = new CProjectionSetOutBuilder(p_GridAlignment, new List<CProjectionSetOutItem>());
+
+            StartScanEngine(_SurfaceScanBuilder, GetLastNonSurfaceScanMeasurement(),
+                () => _ScanEngine.StartSurfaceScan(_MeasurementFile, SurfaceScanBuilder, _Parent.IsNotActivable, _PointFinder, _ScanType == EScanType.SurfaceSpeed));
+        }
+
+        private void StartScanEngine(CMeasurementBuilder p_Builder, CMeasurement p_LastNonScanMeasurement, Func<SyncObject> p_StartScan)
+        {
+            try
+            {
+                CreateScanEngineIfRequired();
+
+                _LastNonScanMeasurement = p_LastNonScanMeasurement;
+                _MeasurementFile.AddMeasurement(p_Builder, false, false);
+                _MeasurementFile.ModelChanged += _NewMeasurementHandler;
+
+                _State = EAutoscanControllerState.ScanRunning;
+                UpdateDistStateIcon();
+                CDispatcher.Instance.SendMessageAsync(new CShowAlternativeToolbox(this, _PopupTools, true, false)).Synchronize();
+
+                _AutoscanSyncObj = p_StartScan();
+            }
+            catch (ExceptionCore ec)
+            {
+                _Logger.Error("start auto scan failed: " + ec.GetInternalInfo(), ec);
+                CDispatcher.Instance.SendErrorMessage(ec.ExceptionID, ec.GetInternalInfo());
+                CDispatcher.Instance.SendMessageAsync(new CHideAlternativeToolbox(this)).Synchronize();
+                Reset();
+            }
+            catch (Exception e)
+            {
+                _Logger.Error("start auto scan failed!", e);
+                CDispatcher.Instance.SendErrorMessage(0, e.Message);
+                CDispatcher.Instance.SendMessageAsync(new CHideAlternativeToolbox(this)).Synchronize();
+                Reset();
+            }
+        }
+
         private void DefineStartPoint()
         {
             ShowAssistant(_ScanType == EScanType.Slope ? CPopupId.Assistant_StartPointSlopeScan : CPopupId.Assistant_AutoscanStartPoint);
@@ -463,10 +573,10 @@ namespace CyleNor.Application.RoomScan
                     {
                         var sensorData = _Sensor.SensorData;
 
-                        if (sensorData.State != ESensorState.ConnectionLost &&
-                            sensorData.LevelMode != ELevelMode.Off)
+                        if (sensorData.State != ESensorState.Disconnected &&
+                            sensorData.LevelMode != ELevelMode.Disabled)
                         {
-                            CCommonSensorCommands.SetLevelMode(_Logger, _Sensor, ELevelMode.On, true);
+                            CCommonSensorCommands.SetLevelMode(_Logger, _Sensor, ELevelMode.Enabled, true);
                         }
                     }
 
@@ -951,7 +1061,7 @@ namespace CyleNor.Application.RoomScan
                     sExceptioninfo = ece.GetInternalInfo();
                 }
 
-                connectionLost = (_Sensor.SensorData.State == ESensorState.ConnectionLost);
+                connectionLost = (_Sensor.SensorData.State == ESensorState.Disconnected);
 
                 _Logger.Error(
                         string.Format("PointFinder.FindTargetPoint: command failed with error {0}, connectioLost={1}",
@@ -1020,6 +1130,69 @@ namespace CyleNor.Application.RoomScan
                 _MeasurementFile.DeleteMeasurements(measurementsToDelete, false, true);
                 _LastNonScanMeasurement = null;
             }
+        }
+
+        /// <summary>
+        /// Ends the scan: a cancelled scan leaves nothing behind, else the builder becomes the scan
+        /// (the set out of a surface scan) with the points measured so far.
+        /// </summary>
+        private void CompleteScan(bool p_Cancelled, bool p_ConnectionLost)
+        {
+            _MeasurementFile.ModelChanged -= _NewMeasurementHandler;
+
+            if (p_Cancelled)
+            {
+                RemoveAllMaesurementsAdded();
+                _MeasurementFile.PermanentlyDeleteMeasurementFromAllMementos(GetBuilder());
+            }
+            else if (IsSurfaceScan())
+            {
+                CProjectionSetOutBuilder builder = SurfaceScanBuilder;
+                _MeasurementFile.DestroyBuilder(builder);
+                if (builder != null && builder.TargetedPoints.Count > 0)
+                {
+                    _MeasurementFile.AddMeasurement(builder.ToProjectionSetOut(), false, false);
+                }
+            }
+            else
+            {
+                CScanBuilder builder = ScanBuilder;
+                _MeasurementFile.DestroyBuilder(builder);
+                if (builder != null && builder.GetPointCount() > 1)
+                {
+                    builder.PermanentlyRemoveDeletedMeasurements(_MeasurementFile);
+                    _MeasurementFile.AddMeasurement(builder.ToScan(), false, false);
+                }
+            }
+
+            CMeasurementFile measurementFile = _MeasurementFile;
+            Reset();
+            measurementFile.ActivateLast(_Parent.IsNotActivable);
+            _Parent.UpdateActiveElements();
+        }
+
+        /// <summary>
+        /// Puts a further measured point into the scan being edited, in place of the scan line it lies on.
+        /// </summary>
+        private void InsertScanPoint(CPoint p_Point)
+        {
+            CLine replacedLine;
+            CLine newLine1;
+            CLine newLine2;
+            CScanBuilder builder = ScanBuilder;
+
+            if (builder != null && builder.InsertPoint(p_Point, _MeasurementFile.CurrentSensorLocation, out replacedLine, out newLine1, out newLine2))
+            {
+                _MeasurementFile.AddMeasurements(new List<CMeasurement> { newLine1, newLine2 }, false, true);
+                _MeasurementFile.DeleteMeasurement(replacedLine, false, false);
+                _MeasurementFile.ActivateMeasurement(p_Point, _Parent.IsNotActivable);
+            }
+            else
+            {
+                _Logger.Warn("further scan point lies on no line of the scan: " + p_Point);
+            }
+
+            _Parent.UpdateActiveElements();
         }
 
         private void StartEditScan()
@@ -1167,7 +1340,7 @@ namespace CyleNor.Application.RoomScan
 
             var lResult = ((CMessageResultConfirm)syncResult.Result).Result;
 
-            return lResult == EResultConfirm.Yes;
+            return lResult == EResultConfirm.eYes;
         }
 
         /// <summary>
@@ -1186,7 +1359,7 @@ namespace CyleNor.Application.RoomScan
 
             var lResult = ((CMessageResultConfirm)syncResult.Result).Result;
 
-            return lResult == EResultConfirm.Yes;
+            return lResult == EResultConfirm.eYes;
         }
 
         #region toolbar commands and tool state
@@ -1377,7 +1550,7 @@ namespace CyleNor.Application.RoomScan
 
         private void SetScanViewfinder(bool p_Enabled)
         {
-            _CurrentView = p_Enabled ? EAutoscanView.Viewfinder : EAutoscanView.Graphic;
+            _CurrentView = p_Enabled ? EAutoscanView.Viewfinder : EAutoscanView.Sketch;
 
             _RunningScanTools[0].Locked = p_Enabled;
 
@@ -1403,6 +1576,30 @@ namespace CyleNor.Application.RoomScan
             return _RunningScanTools;
         }
         #endregion
+
+        /// <summary>
+        /// Tools while the scan is edited, at the places of the ROOMSCAN tools: the locked autoscan tool completes the scan.
+        /// </summary>
+        private void InitScanEditTools()
+        {
+            _ScanEditTools = new CAppTool[10];
+            _ScanEditTools[0] = new CAppTool(CImageLoader.Load(_ToolImagePath, "roomscan0.png"), ToolEditScanComplete, CImageLoader.Load(_ToolImagePath, "roomscan0lock.png"), _WorkItemQueue);
+            _ScanEditTools[1] = new CAppTool(CImageLoader.Load(_ToolImagePath, "roomscan1.png"), ToolEditScanUnfold, CImageLoader.Load(_ToolImagePath, "roomscan1lock.png"), _WorkItemQueue);
+            _ScanEditTools[2] = new CAppTool(CImageLoader.Load(_ToolImagePath, "roomscan3.png"), _Parent.ToolBaseMovePrev, _WorkItemQueue);
+            _ScanEditTools[3] = new CAppTool(CImageLoader.Load(_ToolImagePath, "roomscan4.png"), _Parent.ToolBaseMoveNext, _WorkItemQueue);
+            _ScanEditTools[8] = new CAppTool(CImageLoader.Load(_ToolImagePath, "roomscan8.png"), ToolUndoRedo, CImageLoader.Load(_ToolImagePath, "roomscan8lock.png"), _WorkItemQueue);
+            _ScanEditTools[9] = new CAppTool(CImageLoader.Load(_ToolImagePath, "roomscan9.png"), ToolEditScanClear, _WorkItemQueue);
+        }
+
+        private void ToolEditScanClear()
+        {
+            if (GetEnableEditScanClear())
+            {
+                ScanBuilder.RemovePoint(_MeasurementFile.ActivePoint, _MeasurementFile);
+                _MeasurementFile.ActivateLast(_Parent.IsNotActivable);
+                _Parent.UpdateActiveElements();
+            }
+        }
 
         private void ToolEditScanComplete()
         {

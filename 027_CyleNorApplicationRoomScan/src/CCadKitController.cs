@@ -188,6 +188,35 @@ namespace CyleNor.Application.RoomScan
         }
         #endregion
 
+        #region Tool ok
+        /// <summary>
+        /// Goes on to the next value of the point shift (angle, offset); else adds what the builder constructed to the file.
+        /// </summary>
+        private void ToolOk()
+        {
+            if (_ActiveTool == ECadTools.PointShift && double.IsNaN(_PointShiftAngle))
+            {
+                SetPointShiftAngle(_PointShiftAngle);
+            }
+            else if (_ActiveTool == ECadTools.PointShift && double.IsNaN(_PointShiftOffset))
+            {
+                SetPointShiftOffset(_PointShiftOffset);
+            }
+            else
+            {
+                CCadBuilder builder = (CCadBuilder)Builder;
+                if (builder != null && builder.ConsistencyCheck(_MeasurementFile.Measurements))
+                {
+                    IList<CMeasurement> measurements = builder.ToMeasurements(_MeasurementFile);
+                    _MeasurementFile.DestroyBuilder(builder);
+                    _MeasurementFile.AddMeasurements(measurements, true, false);
+                    _MeasurementFile.ActivateLast(_Parent.IsNotActivable);
+                }
+                Reset();
+            }
+        }
+        #endregion
+
         #region Tool exit
         private void ToolExit()
         {
@@ -227,6 +256,42 @@ namespace CyleNor.Application.RoomScan
 		}
         #endregion 
 
+        #region Circle & Rectangle
+        /// <summary>
+        /// Puts a circle of the diameter the user gives around the point (replaces the circle already there).
+        /// </summary>
+        private void EditCircle(CPoint p_Center)
+        {
+            CCircle circle = _MeasurementFile.FindCircle(p_Center);
+            CMessageResultData userDiameter = AskUserDiameter(circle != null ? circle.Diameter : 0.0);
+            if (userDiameter.IsValid)
+            {
+                double diameter = CLocalization.Instance.Units.GetDelocalizedValue(userDiameter.UserInput, EResultValueType.eDistance);
+                if (diameter > 0.0)
+                {
+                    _MeasurementFile.SetUndoPoint();
+                    if (circle != null)
+                    {
+                        _MeasurementFile.DeleteMeasurement(circle, false, true);
+                    }
+                    _MeasurementFile.AddMeasurement(new CCircle(p_Center, diameter / 2.0), false, false);
+                    _MeasurementFile.ActivateLast(_Parent.IsNotActivable);
+                }
+            }
+            Reset();
+        }
+
+        private void TransformToRectangle(CLine p_Line)
+        {
+            if (p_Line != null)
+            {
+                _MeasurementFile.LineToRectangle(p_Line);
+                _MeasurementFile.ActivateLast(_Parent.IsNotActivable);
+            }
+            Reset();
+        }
+        #endregion
+
         #region Point Shift
         private void StartPointShift(CLine p_Line)
         {
@@ -262,7 +327,7 @@ namespace CyleNor.Application.RoomScan
         private void SetPointShiftAngle(double p_DefaultAngle)
         {
             CPopupHelper.ShowAssistantIfEnabledSync(this, CPopupId.Assistant_PointShiftAngle);
-            double defaultAngle = double.IsNaN(p_DefaultAngle) ? CLocalization.Instance.Units.GetDelocalizedValue(90.0, EResultValueType.Angle) : p_DefaultAngle;
+            double defaultAngle = double.IsNaN(p_DefaultAngle) ? CLocalization.Instance.Units.GetDelocalizedValue(90.0, EResultValueType.eAngle) : p_DefaultAngle;
             if (Builder != null)
             {
                 _PointShiftAngle = AskUserAngle(defaultAngle, CPopupId.Data_CadPointShiftAngle);
@@ -281,7 +346,7 @@ namespace CyleNor.Application.RoomScan
             CPopupHelper.ShowAssistantIfEnabledSync(this, CPopupId.Assistant_PointShiftOffset);
             List<CPair<double, double>> allowedInputRanges = new List<CPair<double, double>>() { new CPair<double, double>(100, -100) };
             CRangedDistanceValidator validator = new CRangedDistanceValidator(allowedInputRanges);
-            double defaultOffset = double.IsNaN(p_DefaultOffset) ? CLocalization.Instance.Units.GetDelocalizedValue(0.0, EResultValueType.Distance) : p_DefaultOffset;
+            double defaultOffset = double.IsNaN(p_DefaultOffset) ? CLocalization.Instance.Units.GetDelocalizedValue(0.0, EResultValueType.eDistance) : p_DefaultOffset;
             if (Builder != null)
             {
                 _PointShiftOffset = AskUserDistance(defaultOffset, validator, CPopupId.Data_CadPointShiftOffset);
@@ -358,8 +423,8 @@ namespace CyleNor.Application.RoomScan
         #region User Input
         private CMessageResultData AskUserDiameter(double p_DefaultDiameter)
 		{
-            CDistanceValidator diameterValidator = new CDistanceValidator(CDistanceValidator.ESignedInput.OnlyPositive);
-            string[] units = {CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Distance, true)};
+            CDistanceValidator diameterValidator = new CDistanceValidator(CDistanceValidator.ESignedInput.NoSignedInput);
+            string[] units = {CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true)};
             double localizedDefaultDiameter = CLocalization.Instance.Units.GetLocalizedValue(p_DefaultDiameter, CConfiguration.Instance.UserSettings.UnitDistance);
             string initString = localizedDefaultDiameter.ToString(CultureInfo.InvariantCulture);
             CPopupData popupData = new CPopupData(this, CPopupId.Data_CircleDiameter, units, initString, diameterValidator);
@@ -375,7 +440,7 @@ namespace CyleNor.Application.RoomScan
             double angle = double.NaN;
             if (userAngle.IsValid)
             {
-                angle = CLocalization.Instance.Units.GetDelocalizedValue(userAngle.UserInput, EResultValueType.Angle);
+                angle = CLocalization.Instance.Units.GetDelocalizedValue(userAngle.UserInput, EResultValueType.eAngle);
                 angle = CAngle.NormalRelative(angle);
             }
             return angle;
@@ -383,8 +448,8 @@ namespace CyleNor.Application.RoomScan
 
         private double AskUserDistance(double p_DefaultLength, CRangedDistanceValidator p_Validator, uint p_PopupId)
         {
-            string[] units = { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Distance, true) };
-            string initString = p_Validator.GetInitString(p_DefaultLength, EResultValueType.Distance, CDistanceValidator.EValidatorUsage.PopupInputMask);
+            string[] units = { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true) };
+            string initString = p_Validator.GetInitString(p_DefaultLength, EResultValueType.eDistance, CDistanceValidator.EValidatorUsage.CadKit);
             CPopupData popupData = new CPopupData(this, p_PopupId, units, initString, p_Validator);
             SyncObject<CMessageResult> syncObj = CDispatcher.Instance.SendMessageAsync(popupData);
             syncObj.Synchronize();
@@ -392,7 +457,7 @@ namespace CyleNor.Application.RoomScan
             double length = double.NaN;
             if (pointShiftLength.IsValid)
             {
-                length = pointShiftLength.UserInput == initString ? p_DefaultLength : CLocalization.Instance.Units.GetDelocalizedValue(pointShiftLength.UserInput, EResultValueType.Distance);
+                length = pointShiftLength.UserInput == initString ? p_DefaultLength : CLocalization.Instance.Units.GetDelocalizedValue(pointShiftLength.UserInput, EResultValueType.eDistance);
             }
             return length;
         }
@@ -411,6 +476,15 @@ namespace CyleNor.Application.RoomScan
         {
 			return _Tools;
         }
+
+		private void InitTools()
+		{
+			_Tools = new CAppTool[10];
+			_Tools[2] = new CAppTool(CImageLoader.Load(CRoomScanController.ToolImagePath, "cadkit_2.png"), _Parent.ToolBaseMovePrev, _WorkItemQueue);
+			_Tools[3] = new CAppTool(CImageLoader.Load(CRoomScanController.ToolImagePath, "cadkit_3.png"), _Parent.ToolBaseMoveNext, _WorkItemQueue);
+			_Tools[4] = new CAppTool(CImageLoader.Load(CRoomScanController.ToolImagePath, "cadkit_4.png"), ToolOk, _WorkItemQueue);
+			_Tools[5] = new CAppTool(CImageLoader.Load(CRoomScanController.ToolImagePath, "cadkit_5.png"), ToolExit, _WorkItemQueue);
+		}
 
 		public void UpdateToolState()
 		{
@@ -460,6 +534,16 @@ namespace CyleNor.Application.RoomScan
         {
             return IsNavigationAllowed() && ((_ActiveTool == ECadTools.FootingPoint)? _Parent.GetBaseEnableMovePrev() : GetEnablePrev());
         }
+
+		private bool GetEnablePrev()
+		{
+			return _Parent.GetBaseEnablePrev();
+		}
+
+		private bool GetEnableNext()
+		{
+			return _Parent.GetBaseEnableNext();
+		}
 
 		private bool GetEnableMoveNext()
         {

@@ -30,26 +30,26 @@ namespace CyleNor.Application.RoomScan
         {
             Menu = new CMenu(_PopupBase + "list_cad_options", true);
 
-            Menu.MenuItems.Add(new CMenuCommand(CircleTool));
+            Menu.MenuItems.Add(new CMenuCommand(CircleTool, null, true));
             if (p_Rectangle)
             {
-                Menu.MenuItems.Add(new CMenuCommand(RectangleTool));
+                Menu.MenuItems.Add(new CMenuCommand(RectangleTool, null, true));
             }
             if (p_Intersection)
             {
-                Menu.MenuItems.Add(new CMenuCommand(LineIntersection));
+                Menu.MenuItems.Add(new CMenuCommand(LineIntersection, null, true));
             }
             if (p_Extension)
             {
-                Menu.MenuItems.Add(new CMenuCommand(LineExtension));
+                Menu.MenuItems.Add(new CMenuCommand(LineExtension, null, true));
             
             }
             if (p_ShiftFooting)
             {
-                Menu.MenuItems.Add(new CMenuCommand(ShiftPoint));
-                Menu.MenuItems.Add(new CMenuCommand(FootingPoint));
+                Menu.MenuItems.Add(new CMenuCommand(ShiftPoint, null, true));
+                Menu.MenuItems.Add(new CMenuCommand(FootingPoint, null, true));
             }
-            Menu.MenuItems.Add(new CMenuCommand(Cancel));
+            Menu.MenuItems.Add(new CMenuCommand(Cancel, null, true));
         }
     }
 }

@@ -68,10 +68,10 @@ namespace CyleNor.Application.RoomScan
             get
             {
                 if ((_AutoscanController != null) && (_AutoscanController.IsStarted))
-                    return EApplicationLock.LockedByApp;
+                    return EApplicationLock.LockedByApplication;
 
                 else
-                    return EApplicationLock.UnlockedByApp;
+                    return EApplicationLock.Unlocked;
             }
         }
 
@@ -100,7 +100,7 @@ namespace CyleNor.Application.RoomScan
             }
         }
 
-        private readonly List<EImageZoom> _ZoomList = new List<EImageZoom> { EImageZoom.Optic, EImageZoom.X19, EImageZoom.X403, EImageZoom.X2048 };
+        private readonly List<EImageZoom> _ZoomList = new List<EImageZoom> { EImageZoom.Wide, EImageZoom.Normal, EImageZoom.Tele, EImageZoom.Super };
 
         public CRoomScanController()
             : base()
@@ -177,7 +177,7 @@ namespace CyleNor.Application.RoomScan
             if (Tools[(int)CToolOffsetRoomScan.MeasureLinePoint].Locked)
             {
                 CSensorPoint sensorPoint = (CSensorPoint)p_Response.Result;
-                AddSensorPointWithoutLine(sensorPoint);
+                AddSensorPointWithoutLine(sensorPoint, EMeasurementKind.Manual, 0.0);
 
                 return true;
             } 
@@ -360,20 +360,20 @@ namespace CyleNor.Application.RoomScan
         {
             _ObservedResults = new List<CObservedResult>
             {            
-              new CObservedResult("DISTSLOPE",            CImageLoader.Load(_ResultImagePath, "distslope.png"),            EResultValueType.Distance),
-              new CObservedResult("DISTHOR",              CImageLoader.Load(_ResultImagePath, "disthor.png"),              EResultValueType.Distance),
-              new CObservedResult("DISTVERT",             CImageLoader.Load(_ResultImagePath, "distvert.png"),             EResultValueType.Distance),
-              new CObservedResult("DISTNORMAL",           CImageLoader.Load(_ResultImagePath, "distnormal.png"),           EResultValueType.Distance),
-              new CObservedResult("SCANOUTLINE",          CImageLoader.Load(_ResultImagePath, "scanoutline.png"),          EResultValueType.Distance),
-              new CObservedResult("SCANAREA",             CImageLoader.Load(_ResultImagePath, "scanarea.png"),             EResultValueType.Area),
-              new CObservedResult("SCANVOLUME",           CImageLoader.Load(_ResultImagePath, "scanvolume.png"),           EResultValueType.Volume),
-              new CObservedResult("SLOPE",                CImageLoader.Load(_ResultImagePath, "tilt.png"),                 EResultValueType.Angle),
-              new CObservedResult("ANGLELEFT",            CImageLoader.Load(_ResultImagePath, "angleleft.png"),            EResultValueType.HorizonalAngle),
-              new CObservedResult("ANGLERIGHT",           CImageLoader.Load(_ResultImagePath, "angleright.png"),           EResultValueType.HorizonalAngle),
-              new CObservedResult("DIAMETER",             CImageLoader.Load(_ResultImagePath, "diameter.png"),             EResultValueType.Distance),
-              new CObservedResult("CIRCUMFERENCE",        CImageLoader.Load(_ResultImagePath, "circumference.png"),        EResultValueType.Distance),
-              new CObservedResult("CIRCLEAREA",           CImageLoader.Load(_ResultImagePath, "circlearea.png"),           EResultValueType.Area),
-              new CObservedResult("HEIGHT",               CImageLoader.Load(_ResultImagePath, "height.png"),               EResultValueType.Distance)
+              new CObservedResult("DISTSLOPE",            CImageLoader.Load(_ResultImagePath, "distslope.png"),            EResultValueType.eDistance),
+              new CObservedResult("DISTHOR",              CImageLoader.Load(_ResultImagePath, "disthor.png"),              EResultValueType.eDistance),
+              new CObservedResult("DISTVERT",             CImageLoader.Load(_ResultImagePath, "distvert.png"),             EResultValueType.eDistance),
+              new CObservedResult("DISTNORMAL",           CImageLoader.Load(_ResultImagePath, "distnormal.png"),           EResultValueType.eDistance),
+              new CObservedResult("SCANOUTLINE",          CImageLoader.Load(_ResultImagePath, "scanoutline.png"),          EResultValueType.eDistance),
+              new CObservedResult("SCANAREA",             CImageLoader.Load(_ResultImagePath, "scanarea.png"),             EResultValueType.eArea),
+              new CObservedResult("SCANVOLUME",           CImageLoader.Load(_ResultImagePath, "scanvolume.png"),           EResultValueType.eVolume),
+              new CObservedResult("SLOPE",                CImageLoader.Load(_ResultImagePath, "tilt.png"),                 EResultValueType.eSlope),
+              new CObservedResult("ANGLELEFT",            CImageLoader.Load(_ResultImagePath, "angleleft.png"),            EResultValueType.eAngle),
+              new CObservedResult("ANGLERIGHT",           CImageLoader.Load(_ResultImagePath, "angleright.png"),           EResultValueType.eAngle),
+              new CObservedResult("DIAMETER",             CImageLoader.Load(_ResultImagePath, "diameter.png"),             EResultValueType.eDistance),
+              new CObservedResult("CIRCUMFERENCE",        CImageLoader.Load(_ResultImagePath, "circumference.png"),        EResultValueType.eDistance),
+              new CObservedResult("CIRCLEAREA",           CImageLoader.Load(_ResultImagePath, "circlearea.png"),           EResultValueType.eArea),
+              new CObservedResult("HEIGHT",               CImageLoader.Load(_ResultImagePath, "height.png"),               EResultValueType.eDistance)
             };
         }
 
@@ -517,7 +517,13 @@ namespace CyleNor.Application.RoomScan
         internal bool BuildLineWithLastPoint(IResponse p_Response, CPoint p_LastPoint)
         {
             CSensorPoint sensorPoint = (CSensorPoint)p_Response.Result;
-            AddSensorPointWithLine(sensorPoint, p_LastPoint);
+            AddSensorPointWithLine(sensorPoint, p_LastPoint, EMeasurementKind.Manual, 0.0, true);
+            return true;
+        }
+
+        internal bool BuildLineWithLastPoint(CHiddenPointBuilder p_Builder, CPoint p_LastPoint)
+        {
+            AddSensorPointWithLine(p_Builder.ToSensorPoint(), p_LastPoint, p_Builder.MeasurementKind, p_Builder.RulerOffset, true);
             return true;
         }
 
@@ -539,7 +545,7 @@ namespace CyleNor.Application.RoomScan
             else
             {
                 CSensorPoint sensorPoint = (CSensorPoint)p_Response.Result;
-                AddSensorPointWithoutLine(sensorPoint);
+                AddSensorPointWithoutLine(sensorPoint, EMeasurementKind.Manual, 0.0);
             }
 
             return true;

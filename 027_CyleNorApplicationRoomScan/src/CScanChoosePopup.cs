@@ -12,9 +12,9 @@ namespace CyleNor.Application.RoomScan
 	    public CScanChoosePopup(object p_Sender, string p_MessageText) : base(p_Sender, p_MessageText)
 		{
 			Menu = new CMenu(_PopupBase + "list_choose_scan", true);
-            Menu.MenuItems.Add(new CMenuCommand(Horizontal));
-            Menu.MenuItems.Add(new CMenuCommand(Vertical));
-            Menu.MenuItems.Add(new CMenuCommand(Cancel));
+            Menu.MenuItems.Add(new CMenuCommand(Horizontal, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(Vertical, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(Cancel, null, true));
 		}
 	}
 }

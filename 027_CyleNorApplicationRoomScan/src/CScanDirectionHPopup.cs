@@ -12,9 +12,9 @@ namespace CyleNor.Application.RoomScan
 	    public CScanDirectionHPopup(object p_Sender, string p_MessageText) : base(p_Sender, p_MessageText)
 		{
 			Menu = new CMenu(_PopupBase + "list_direction_horizontal", true);
-            Menu.MenuItems.Add(new CMenuCommand(Left));
-            Menu.MenuItems.Add(new CMenuCommand(Right));
-            Menu.MenuItems.Add(new CMenuCommand(Cancel));
+            Menu.MenuItems.Add(new CMenuCommand(Left, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(Right, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(Cancel, null, true));
 		}
 	}
 }

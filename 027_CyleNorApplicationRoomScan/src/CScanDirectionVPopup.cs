@@ -12,9 +12,9 @@ namespace CyleNor.Application.RoomScan
 	    public CScanDirectionVPopup(object p_Sender, string p_MessageText) : base(p_Sender, p_MessageText)
 		{
 			Menu = new CMenu(_PopupBase + "list_direction_vertical", true);
-            Menu.MenuItems.Add(new CMenuCommand(Up));
-            Menu.MenuItems.Add(new CMenuCommand(Down));
-            Menu.MenuItems.Add(new CMenuCommand(Cancel));
+            Menu.MenuItems.Add(new CMenuCommand(Up, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(Down, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(Cancel, null, true));
 		}
 	}
 }

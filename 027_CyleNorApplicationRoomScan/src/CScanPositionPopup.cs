@@ -12,9 +12,9 @@ namespace CyleNor.Application.RoomScan
 	    public CScanPositionPopup(object p_Sender, string p_MessageText) : base(p_Sender, p_MessageText)
 		{
 			Menu = new CMenu(_PopupBase + "list_scan_position", true);
-            Menu.MenuItems.Add(new CMenuCommand(Rectangular));
-            Menu.MenuItems.Add(new CMenuCommand(Free));
-            Menu.MenuItems.Add(new CMenuCommand(Cancel));
+            Menu.MenuItems.Add(new CMenuCommand(Rectangular, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(Free, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(Cancel, null, true));
 		}
 	}
 }

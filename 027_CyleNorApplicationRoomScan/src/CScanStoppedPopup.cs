@@ -16,11 +16,11 @@ namespace CyleNor.Application.RoomScan
             Menu = new CMenu(_PopupBase + "list_scan_break", true);
             if (p_CanChangeInterval)
             {
-                Menu.MenuItems.Add(new CMenuCommand(ChangeInterval));
+                Menu.MenuItems.Add(new CMenuCommand(ChangeInterval, null, true));
             }
-            Menu.MenuItems.Add(new CMenuCommand(SkipRest));
-            Menu.MenuItems.Add(new CMenuCommand(Continue));
-            Menu.MenuItems.Add(new CMenuCommand(CancelScan));
+            Menu.MenuItems.Add(new CMenuCommand(SkipRest, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(Continue, null, true));
+            Menu.MenuItems.Add(new CMenuCommand(CancelScan, null, true));
 		}
 	}
 }

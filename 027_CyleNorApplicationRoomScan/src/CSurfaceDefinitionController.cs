@@ -97,7 +97,7 @@ namespace CyleNor.Application.RoomScan
         private readonly ILog _Logger;
         private CAppTool[] _Tools;
 
-        private ESurfaceOrientation _Orientation = ESurfaceOrientation.Undefined;
+        private ESurfaceOrientation _Orientation = ESurfaceOrientation.None;
         private ESurfaceDefinitionState _State;
 
         /// <summary>
@@ -162,6 +162,38 @@ namespace CyleNor.Application.RoomScan
             this.Abort();
         }
 
+        /// <summary>
+        /// Gives up the surface definition: the open builders go, the measurement active before the start is active again.
+        /// </summary>
+        public void Abort()
+        {
+            _Logger.Debug("RoomScan.SurfaceDefinitionController.Abort");
+
+            var file = _Parent.MeasurementFile;
+            if (file != null)
+            {
+                CAlignmentBuilder alignmentBuilder = file.GetLastMeasurement<CAlignmentBuilder>();
+                if (alignmentBuilder != null)
+                    file.DestroyBuilder(alignmentBuilder);
+
+                COutlineBuilder outline = file.GetLastMeasurement<COutlineBuilder>();
+                if (outline != null)
+                    file.DestroyBuilder(outline);
+
+                if (_LastMeasurementBeforeStart != null)
+                    file.ActivateMeasurement(_LastMeasurementBeforeStart, _Parent.IsNotActivable);
+
+                file.NotifyModelChanged();
+            }
+
+            _Parent.CloseViewfinder();
+            _Outline = null;
+            _Orientation = ESurfaceOrientation.None;
+
+            QuitChildController(null, 0);
+            UpdateDistStateIcon();
+        }
+
         internal void Activate(bool p_MeasurementFileChanged)
         {
             UpdateProjection();
@@ -173,7 +205,7 @@ namespace CyleNor.Application.RoomScan
 
         internal void Start(ESurfaceOrientation p_Orientation)
         {
-            if (p_Orientation == ESurfaceOrientation.Undefined)
+            if (p_Orientation == ESurfaceOrientation.None)
                 return;
 
             _Logger.Debug("RoomScan.SurfaceDefinitionController.Start");
@@ -310,6 +342,33 @@ namespace CyleNor.Application.RoomScan
             return used;
         }
 
+        public bool ProcessHiddenPointBuilder(CMeasurementFile p_MeasurementFile, CHiddenPointBuilder p_HiddenPointBuilder, CSensorInterface p_Sensor)
+        {
+            var used = false;
+
+            _Sensor = p_Sensor;
+
+            if (_State == ESurfaceDefinitionState.WaitingForFirstPoint)
+            {
+                if (_Parent.ProcessHiddenPointCompletedForStartPoint(p_HiddenPointBuilder))
+                {
+                    _State = ESurfaceDefinitionState.WaitingForPoint;
+                    used = true;
+                }
+            }
+            else if (_State == ESurfaceDefinitionState.WaitingForPoint)
+            {
+                var lastPoint = GetLastPoint();
+                if (_Parent.BuildLineWithLastPoint(p_HiddenPointBuilder, lastPoint))
+                {
+                    PostProcessDistResponse(null);
+                    used = true;
+                }
+            }
+
+            return used;
+        }
+
         private CPoint GetLastPoint()
         {
             // If the outline is not existing yet or doesn't contain measured points yet, the only point
@@ -363,27 +422,27 @@ namespace CyleNor.Application.RoomScan
 
                 EBorderLineValidationResult result = builder.ValidateLine(line);
                 
-                bool accept = result != EBorderLineValidationResult.DISCARD;
+                bool accept = result != EBorderLineValidationResult.Invalid;
 
-                if (result == EBorderLineValidationResult.ACCEPT_WITH_MERGE)
+                if (result == EBorderLineValidationResult.ValidDisconnected)
                 {
                     closingLine = builder.CheckForMissingLine(line);
                     existingClosingLine = file.Measurements.GetLine(closingLine.StartPoint, closingLine.EndPoint, true) ??
                                           new CLine(closingLine);
                 }
-                else if (result == EBorderLineValidationResult.ACCEPT_CLOSES_OUTLINE)
+                else if (result == EBorderLineValidationResult.ValidClosingLine)
                 {
                     CPopupConfirm popup = new CPopupConfirm(this, CPopupId.Confirm_CloseArea);
                     SyncObject<CMessageResult> message = CDispatcher.Instance.SendMessageAsync(popup);
                     message.Synchronize();
 
                     CMessageResultConfirm result2 = (CMessageResultConfirm)message.Result;
-                    accept = result2.Result == EResultConfirm.Yes;
+                    accept = result2.Result == EResultConfirm.eYes;
                 }
 
                 if (accept && file.AddLineToOutline(line, existingClosingLine, ref builder, false, true))
                 {
-                    if (result == EBorderLineValidationResult.ACCEPT_CLOSES_OUTLINE)
+                    if (result == EBorderLineValidationResult.ValidClosingLine)
                     {
                         builder.RemoveUnusedLines(line);
                         CompleteSurfaceDefinition();
@@ -465,6 +524,16 @@ namespace CyleNor.Application.RoomScan
             StartSurfaceScan();
         }
 
+        /// <summary>
+        /// Turns the sampling grid on the surface into the alignment and hands it to the autoscan.
+        /// </summary>
+        private void StartSurfaceScan()
+        {
+            BuildGridAlignment();
+
+            QuitChildController(_Parent.MeasurementFile.GetLastMeasurement<CAlignment>(), _ScanInterval);
+        }
+
         private void BuildGridAlignment()
         {
             CAlignmentBuilder builder = _Parent.MeasurementFile.GetLastMeasurement<CAlignmentBuilder>();
@@ -530,6 +599,21 @@ namespace CyleNor.Application.RoomScan
         #endregion
 
         #region Surface building
+
+        /// <summary>
+        /// Replaces the closed outline builder by the projection surface of its border lines.
+        /// </summary>
+        private void CompleteOutline(COutlineBuilder p_Outline, List<CMeasurement> p_NewMeasurements, bool p_Undoable)
+        {
+            var file = _Parent.MeasurementFile;
+
+            file.PermanentlyDeleteMeasurementFromAllMementos(p_Outline);
+
+            p_NewMeasurements.Add(p_Outline.ToProjectionSurface(_Orientation));
+            file.AddMeasurements(p_NewMeasurements, p_Undoable, false);
+
+            _Outline = null;
+        }
 
         private void CompleteSurfaceDefinition()
         {

@@ -88,23 +88,23 @@ namespace CyleNor.Application.RoomScan
 
         private static double GetUserDefinedSamplingDistance(object p_Sender)
         {
-            double initialDistance = _SampleDistance < _Epsilon ? CLocalization.Instance.Units.GetDelocalizedValue(1, EResultValueType.Distance) : _SampleDistance;
-            IValidator validator = new CDistanceValidator(CDistanceValidator.ESignedInput.SIGNED_UINT_ALLOWED);
-            string[] units = { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Distance, true, false) };
+            double initialDistance = _SampleDistance < _Epsilon ? CLocalization.Instance.Units.GetDelocalizedValue(1, EResultValueType.eDistance) : _SampleDistance;
+            IValidator validator = new CDistanceValidator(CDistanceValidator.ESignedInput.NoSignedInput);
+            string[] units = { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false) };
 
             double sampleDistance;
             bool retry;
             do
             {
                 retry = false;
-                CPopupData popupData = new CPopupData(p_Sender, CPopupId.Data_UserDefinedScanInterval, units, initialDistance, EResultValueType.Distance, validator);
+                CPopupData popupData = new CPopupData(p_Sender, CPopupId.Data_UserDefinedScanInterval, units, initialDistance, EResultValueType.eDistance, validator);
                 SyncObject<CMessageResult> syncObject = CDispatcher.Instance.SendMessageAsync(popupData);
                 syncObject.Synchronize();
 
                 CMessageResultData result = (CMessageResultData)syncObject.Result;
                 if (result.IsValid)
                 {
-                    sampleDistance = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.Distance);
+                    sampleDistance = CLocalization.Instance.Units.GetDelocalizedValue(result.UserInput, EResultValueType.eDistance);
                     if (IsInValidRange(sampleDistance))
                     {
                         _SampleDistance = sampleDistance;
