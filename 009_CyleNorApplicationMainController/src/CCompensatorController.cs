@@ -30,20 +30,20 @@ namespace CyleNor.Application.MainController
         {
             get
             {
-                ETiltSensorMode tiltSensorMode = ETiltSensorMode.Measure2D;
+                ETiltSensorMode tiltSensorMode = ETiltSensorMode.Rugged;
 
                 // check if instance initialized
                 if (_Parent.Sensor != null)
                 {
                     // 2-axis tilt?
-                    if (_Parent.Sensor.SensorData.LevelMode == ELevelMode.YTilt)
+                    if (_Parent.Sensor.SensorData.LevelMode == ELevelMode.Disabled)
                     {
-                        tiltSensorMode = ETiltSensorMode.OneAxis;
+                        tiltSensorMode = ETiltSensorMode.Disabled;
                     }
                     // auto-level
                     else
                     {
-                        tiltSensorMode = _Parent.Sensor.SensorData.LevelSensitivity == ETiltSensorMode.Measure3D ? ETiltSensorMode.Measure3D : ETiltSensorMode.Measure2D;
+                        tiltSensorMode = _Parent.Sensor.SensorData.LevelSensitivity == ETiltSensorMode.Sensitive ? ETiltSensorMode.Sensitive : ETiltSensorMode.Rugged;
                     }
                 }
                 return tiltSensorMode;
@@ -56,20 +56,20 @@ namespace CyleNor.Application.MainController
                     _TiltErrorMessageTemporaryDisabled = true;
 
                     // convert
-                    ELevelMode newLevelMode = (value == ETiltSensorMode.OneAxis) ? ELevelMode.YTilt : ELevelMode.Compensator;
+                    ELevelMode newLevelMode = (value == ETiltSensorMode.Disabled) ? ELevelMode.Disabled : ELevelMode.Enabled;
 
                     // Z-tilt?
-                    if (newLevelMode != ELevelMode.YTilt)
+                    if (newLevelMode != ELevelMode.Disabled)
                     {
                         // set sensitivity first
-                        ETiltSensorMode levelSensitivity = ETiltSensorMode.Measure2D;
+                        ETiltSensorMode levelSensitivity = ETiltSensorMode.Rugged;
 
-                        if (value == ETiltSensorMode.Measure3D)
+                        if (value == ETiltSensorMode.Sensitive)
                         {
-                            levelSensitivity = ETiltSensorMode.Measure3D;
+                            levelSensitivity = ETiltSensorMode.Sensitive;
                         }
 
-                        CCommonSensorCommands.SetValue(_Parent.Logger, _Parent.Sensor, EDataIdentifier.LevelSensitivityKey, (Int32) levelSensitivity, true);
+                        CCommonSensorCommands.SetValue(_Parent.Logger, _Parent.Sensor, EDataIdentifier.TiltSensitivityMode, (Int32) levelSensitivity, true);
                     }
 
                     // set the level mode
@@ -155,7 +155,7 @@ namespace CyleNor.Application.MainController
             if (sm_Event.MessageType == ESystemMessage.Warning)
             {
                 // levelling warning?
-                if (sm_Event.GetSystemWarning() == ESystemWarning.LevellingWarning)
+                if (sm_Event.GetSystemWarning() == ESystemWarning.LevelSensorInitializing)
                 {
                     // message on?
                     if (sm_Event.MessageSet)
@@ -182,7 +182,7 @@ namespace CyleNor.Application.MainController
                     }
                 }
                 // tilt warning?
-                else if (sm_Event.GetSystemWarning() == ESystemWarning.TiltWarning)
+                else if (sm_Event.GetSystemWarning() == ESystemWarning.OffLevel)
                 {
                     // message on?
                     if (sm_Event.MessageSet)
@@ -191,9 +191,9 @@ namespace CyleNor.Application.MainController
 
                         if (sm_Event.CurrentState != ESensorState.Initializing)
                         {
-                            if (_Parent.Sensor.SensorData.LaserMode != ELaserMode.LaserOff)
+                            if (_Parent.Sensor.SensorData.LaserMode != ELaserMode.Off)
                             {
-                                CCommonSensorCommands.SetLaserMode(_Parent.Logger, _Parent.Sensor, ELaserMode.LaserOff);
+                                CCommonSensorCommands.SetLaserMode(_Parent.Logger, _Parent.Sensor, ELaserMode.Off);
                             }
                             SendMessage(CPopupId.Error_CompensatorTooMuchTilt, ref _TooMuchTiltMessageSyncObj);
                         }
@@ -205,7 +205,7 @@ namespace CyleNor.Application.MainController
                     }
                 }
                 // probe initialization
-                else if (sm_Event.GetSystemWarning() == ESystemWarning.ProbeInitialization)
+                else if (sm_Event.GetSystemWarning() == ESystemWarning.LevelSensorCalibrating)
                 {
                     // message on?
                     if (sm_Event.MessageSet)
@@ -248,7 +248,7 @@ namespace CyleNor.Application.MainController
                 if (_ProgressSyncObj == null)
                 {
                     _Parent.Logger.Info("compensator controller: show progress");
-                    _Progress = new CObservedProgress(EProgressType.Indeterminate);
+                    _Progress = new CObservedProgress(EProgressType.Busy);
                     _Progress.Cancelled += OnInitializationCancel;
 
                     CPopupProgress progressPopup = new CPopupProgress(this, p_Caption, String.Empty, _Progress);
@@ -268,9 +268,9 @@ namespace CyleNor.Application.MainController
             {
                 ISensorData sensorData = _Parent.Sensor.SensorData;
 
-                if (sensorData.State == ESensorState.NotReady ||
-                    sensorData.IsSet(ESystemError.NoCommunicationWithProbe) ||
-                    !sensorData.IsSet(ESystemWarning.ProbeInitialization) && !sensorData.IsSet(ESystemWarning.LevellingWarning))
+                if (sensorData.State == ESensorState.Disconnected ||
+                    sensorData.IsSet(ESystemError.LevelSensor) ||
+                    !sensorData.IsSet(ESystemWarning.LevelSensorCalibrating) && !sensorData.IsSet(ESystemWarning.LevelSensorInitializing))
                 {
                     // close progress dialog
                     if ((_ProgressSyncObj != null) &&
@@ -316,7 +316,7 @@ namespace CyleNor.Application.MainController
                 if (_Terminator == null)
                 {
                     _Terminator = new CObservedTerminator();
-                    UInt32 confirmDialog = (_Parent.Sensor.SensorData.LevelMode == ELevelMode.Calibration) ? CPopupId.Confirm_CancelCalibration : CPopupId.Confirm_CompensatorOff;
+                    UInt32 confirmDialog = (_Parent.Sensor.SensorData.LevelMode == ELevelMode.Calibrate) ? CPopupId.Confirm_CancelCalibration : CPopupId.Confirm_CompensatorOff;
                     CPopupConfirm popup = new CPopupConfirm(this, confirmDialog, _Terminator);
                     confirm = CDispatcher.Instance.SendMessageAsync(popup);
                 }
@@ -330,14 +330,14 @@ namespace CyleNor.Application.MainController
 
                 // yes button?
                 if ((result != null) &&
-                    (result.Result != EResultConfirm.No) &&
-                    (result.Result != EResultConfirm.Cancel))
+                    (result.Result != EResultConfirm.eNo) &&
+                    (result.Result != EResultConfirm.eCancel))
                 {
                     // set tilt sensor mode
                     try
                     {
                         _Progress.NotifyOperationCancelled();
-                        TiltSensorMode = ETiltSensorMode.OneAxis;
+                        TiltSensorMode = ETiltSensorMode.Disabled;
                     }
                     catch (Exception exception)
                     {

@@ -7,6 +7,7 @@ using CyleNor.Core.Configuration;
 using CyleNor.Core.LicenseManager;
 using CyleNor.Core.Messaging;
 using CyleNor.Gsi.CommandInterface;
+using CyleNor.Sensor.HardwareInterface;
 
 namespace CyleNor.Application.MainController
 {
@@ -50,24 +51,24 @@ namespace CyleNor.Application.MainController
             CGsiCommandInterface p_Sender,
             CGsiCommand p_Command)
         {
-            if (p_Command.Kind == EGsiCommand.RunIfPowerUp ||
-                p_Command.Kind == EGsiCommand.PowerUp)
+            if (p_Command.Kind == EGsiCommand.PowerOn ||
+                p_Command.Kind == EGsiCommand.PowerOnSilent)
             {
-                CGsiResponse response = new CGsiResponse(EGsiReturnCode.NoError, ECodeType.CommandExecute, p_Command);
+                CGsiResponse response = new CGsiResponse(EGsiReturnCode.Ok, ECodeType.Ok, p_Command);
 
                 if (!_Parent.IsCurrentApplication("GSI") &&
                     (_Parent.Sensor != null) &&
-                     _Parent.Sensor.SensorData.State != ESensorState.NotReady)
+                     _Parent.Sensor.SensorData.State != ESensorState.Disconnected)
                 {
-                    if (CLicenseManager.Instance.IsLicensedApplication("GSI") != ELicenseType.Demo)
+                    if (CLicenseManager.Instance.IsLicensedApplication("GSI") != ELicenseType.eNotLicensed)
                     {
-                        _Parent.StartGsiApplication(p_Command.Kind == EGsiCommand.RunIfPowerUp);
+                        _Parent.StartGsiApplication(p_Command.Kind == EGsiCommand.PowerOn);
                         response = new CGsiResponse(p_Command);
                     }
                     else
                     {
                         CPopupHelper.ShowAdviceAsync(_Parent.WorkItemQueue, this, CPopupId.Advice_DemoModeEnd);
-                        response = new CGsiResponse(EGsiReturnCode.Gsi_Eof, ECodeType.SystemErrorSet, p_Command);
+                        response = new CGsiResponse(EGsiReturnCode.GeneralError, ECodeType.Error, p_Command);
                     }
                 }
                 _Parent.Logger.Info(String.Format("send response {0} for command {1}", response.ToString(), p_Command.ToString()));

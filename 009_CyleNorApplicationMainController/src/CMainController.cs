@@ -131,7 +131,7 @@ namespace CyleNor.Application.MainController
         /// </summary>
         public bool IsCurrentApplicationLocked
         {
-            get { return (GetCurrentApplicationController().IsLocked != EApplicationLock.None); }
+            get { return (GetCurrentApplicationController().IsLocked != EApplicationLock.Unlocked); }
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace CyleNor.Application.MainController
             {
                 IMeasurementAppController appController = GetCurrentMeasurementApplicationController();
                 
-                return (null != appController) && (EApplicationLock.None != appController.IsLocked);
+                return (null != appController) && (EApplicationLock.Unlocked != appController.IsLocked);
             }
         }
 
@@ -158,7 +158,7 @@ namespace CyleNor.Application.MainController
 				IAppController controller;
 				if (_ApplicationControllers.TryGetValue("TOOLKIT", out controller))
 				{
-					return (EApplicationLock.None != controller.IsLocked);
+					return (EApplicationLock.Unlocked != controller.IsLocked);
 				}
 
 				return false;
@@ -386,9 +386,9 @@ namespace CyleNor.Application.MainController
 
 		public CMainController()
 		{
-            CExceptionManager.Instance.RegisterTable(CInternalErrorMessageTable.Instance);
+            CExceptionManager.Instance.RegisterTable(CyleNor.Application.Common.CInternalErrorMessageTable.Instance);
             
-            _Logger = LogManager.GetLogger(EPackages.MainController.ToString());
+            _Logger = LogManager.GetLogger(EPackages.Application.ToString());
 			_WorkItemQueue = new CWorkItemQueue("MainController", OnWorkItemError, _Logger);
 
 			_Logger.Warn("3D Disto " + CConfiguration.Instance.Version + 
@@ -499,7 +499,7 @@ namespace CyleNor.Application.MainController
                 ((IMeasurementAppController)appController).IsReferenceHeightRequired)
             {
                 controller.UpdateState();
-                if (controller.State == EReferenceHeightControllerState.eNoMeasuredPoints)
+                if (controller.State == EReferenceHeightControllerState.eMissingReference)
                 {
                     _WorkItemQueue.QueueWorkItem("ReferenceHeight", controller.PopupReferenceHeightData, null);
                 }
@@ -527,7 +527,7 @@ namespace CyleNor.Application.MainController
                 return false;
             }
 
-			if ((_Sensor != null) && (_Sensor.SensorData.ImageMode == EImageMode.Video))
+			if ((_Sensor != null) && (_Sensor.SensorData.ImageMode == EImageMode.LiveImageEnabled))
 			{
 				CallExitInstanceCallback(p_ExitInstanceCallback);
 				return  false;
@@ -558,7 +558,7 @@ namespace CyleNor.Application.MainController
                 _GsiActivator.ExitInstance();
             }
 
-            CExceptionManager.Instance.UnregisterTable(CInternalErrorMessageTable.Instance);
+            CExceptionManager.Instance.UnregisterTable(CyleNor.Application.Common.CInternalErrorMessageTable.Instance);
             _WorkItemQueue.Shutdown();
 
             return true;
@@ -712,7 +712,7 @@ namespace CyleNor.Application.MainController
 		{
             if (null != _Sensor) // within Shutdown etc general-appl may change when sensor exist is NULL
             {
-                if (p_NewState == ESensorState.Idle)
+                if (p_NewState == ESensorState.Ready)
                 {
                     _HasSensorBeenReady = true;
                 }
@@ -747,12 +747,12 @@ namespace CyleNor.Application.MainController
                     return;
                 }
 
-                if (p_NewState == ESensorState.PinRequest)
+                if (p_NewState == ESensorState.PinRequired)
                 {
                     _WorkItemQueue.QueueWorkItem("UserEnterPin", UserEnterPinPuk, CPinPukValidator.ECodeType.Pin);
                     return;
                 }
-                if (p_NewState == ESensorState.PukRequest)
+                if (p_NewState == ESensorState.PukRequired)
                 {
                     _WorkItemQueue.QueueWorkItem("UserEnterPuk", UserEnterPinPuk, CPinPukValidator.ECodeType.Puk);
                     return;
@@ -781,7 +781,7 @@ namespace CyleNor.Application.MainController
                 int pin = int.Parse(result.UserInput);
                 try
                 {
-                    SyncObject setting = _Sensor.Pin(EPinAction.SetPin, pin);
+                    SyncObject setting = _Sensor.Pin(EPinAction.Set, pin);
                     setting.Synchronize();
 
                     success = (0 < pin);
@@ -801,7 +801,7 @@ namespace CyleNor.Application.MainController
 
             try
             {
-                SyncObject setting = _Sensor.Pin(EPinAction.SetPin, 0);
+                SyncObject setting = _Sensor.Pin(EPinAction.Set, 0);
                 setting.Synchronize();
 
                 success = true;
@@ -841,7 +841,7 @@ namespace CyleNor.Application.MainController
                 if (p_FileNamesToExclude.Contains(result))
                 {
                     //this errormessage is popup up, then result stays null, and popup is shown again
-                    CPopupHelper.ShowAdviceSync(this, CPopupId.Advice_SaveFailedFileAlreadyExits, result);
+                    CPopupHelper.ShowAdviceSync(this, CPopupId.Advice_SaveFailedFileAlreadyExits, new string[] { result });
                     result = null;
                 }
             }
@@ -866,8 +866,8 @@ namespace CyleNor.Application.MainController
 				try
 				{
 					SyncObject setting = (type == CPinPukValidator.ECodeType.Pin) ?
-						(SyncObject)_Sensor.Pin(EPinAction.SendPin, pinPuk) :
-						(SyncObject)_Sensor.Puk(EPukAction.SendPuk, pinPuk);
+						(SyncObject)_Sensor.Pin(EPinAction.Check, pinPuk) :
+						(SyncObject)_Sensor.Puk(EPukAction.Check, pinPuk);
 
 					setting.Synchronize();
 				}
@@ -915,7 +915,7 @@ namespace CyleNor.Application.MainController
             LoadApplications();
 
             //show info about license changes only if evaluation licenses added
-            if (p_LicensesChangedReason == CMessageLicensingChanged.EChangedReason.Evaluation)
+            if (p_LicensesChangedReason == CMessageLicensingChanged.EChangedReason.DemoEnded)
             {
                 _WorkItemQueue.QueueWorkItem("Show demo info", ShowDemoMessage, 8);
             }
@@ -956,7 +956,7 @@ namespace CyleNor.Application.MainController
                     break;
                 }
 
-                CPopupAdvice message = new CPopupAdvice(this, string.Empty, CPopupId.Advice_DemoModeWarning, minutes.ToString(CultureInfo.InvariantCulture));
+                CPopupAdvice message = new CPopupAdvice(this, string.Empty, CPopupId.Advice_DemoModeWarning, new string[] { minutes.ToString(CultureInfo.InvariantCulture) });
 				CDispatcher.Instance.SendMessageAsync(message).Synchronize();
 			}
 			else if (warningLevel == 8)
@@ -977,9 +977,9 @@ namespace CyleNor.Application.MainController
 			}
 
             string hardwareVersion = "?";
-			if ((_Sensor != null) && (_Sensor.SensorData.State == ESensorState.Idle))
+			if ((_Sensor != null) && (_Sensor.SensorData.State == ESensorState.Ready))
             {
-                SyncObject<IResponse> responseResult = _Sensor.GetValue(EDataIdentifier.RomVersion);
+                SyncObject<IResponse> responseResult = _Sensor.GetValue(EDataIdentifier.SwVers);
                 responseResult.Synchronize();
                 IResponse response = responseResult.Result;
                 
@@ -1087,7 +1087,7 @@ namespace CyleNor.Application.MainController
             EResultConfirm confirmation = ((CMessageResultConfirm)syncResult.Result).Result;
 
 			// user may click on yes or on timeout
-			return (confirmation == EResultConfirm.Timeout) || (confirmation == EResultConfirm.Yes);
+			return (confirmation == EResultConfirm.eOk) || (confirmation == EResultConfirm.eYes);
 		}
 
         internal void StartSecureStation()
@@ -1163,7 +1163,7 @@ namespace CyleNor.Application.MainController
 				SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(message);
 				syncResult.Synchronize();
 				CMessageResultConfirm result = (CMessageResultConfirm)syncResult.Result;
-				if (result.Result == EResultConfirm.DenyAll)
+				if (result.Result == EResultConfirm.eNo)
 				{
 					// user canceled warning 'Deactivate Compensator in Level Mode'
 					cancel = true;
@@ -1203,7 +1203,7 @@ namespace CyleNor.Application.MainController
 
         internal void ShowBusy(string p_Caption, EventHandler p_CancelCallback)
         {
-            _Busy = new CObservedProgress(EProgressType.Infinite);
+            _Busy = new CObservedProgress(EProgressType.Busy);
             if (null != p_CancelCallback)
             {
                 _Busy.Cancelled += p_CancelCallback;
@@ -1227,7 +1227,7 @@ namespace CyleNor.Application.MainController
 
 		internal void ShowProgress()
 		{
-			_Progress = new CObservedProgress(EProgressType.Ranged);
+			_Progress = new CObservedProgress(EProgressType.CompletedPercentage);
             CPopupProgress message = new CPopupProgress(this, string.Empty, string.Empty, _Progress);
 			_ProgressSyncObj = CDispatcher.Instance.SendMessageAsync(message);
 		}
@@ -1367,7 +1367,7 @@ namespace CyleNor.Application.MainController
                 if ((!measurementFileOpenAllowed) && (!measurementFileEmpty))
                 {
                     CMessageResultConfirm userConfirm = CPopupHelper.ConfirmSync(this, CPopupId.Confirm_SketchWillClear);
-                    saveCancelled = (userConfirm.Result == EResultConfirm.Cancel);
+                    saveCancelled = (userConfirm.Result == EResultConfirm.eCancel);
                 }
 
                 if ((!saveCancelled) && measurementFileUnsaved)
@@ -1379,7 +1379,7 @@ namespace CyleNor.Application.MainController
                 if ((!saveCancelled) && (!measurementFileEmpty) && measurementFileOpenAllowed)
                 {
                      CMessageResultConfirm userConfirm = CPopupHelper.ConfirmSync(this, CPopupId.Confirm_KeepSketch);
-                     if (userConfirm.Result == EResultConfirm.Yes)
+                     if (userConfirm.Result == EResultConfirm.eYes)
                      {
                          measurementFile = MeasurementFile.Clone();
                      }
@@ -1551,7 +1551,7 @@ namespace CyleNor.Application.MainController
     		}
 
 			// disabled if no sensor contact is given
-			if ((_Sensor == null) || (_Sensor.SensorData.State != ESensorState.Idle))
+			if ((_Sensor == null) || (_Sensor.SensorData.State != ESensorState.Ready))
 			{
 				return false;
 			}
@@ -1635,7 +1635,7 @@ namespace CyleNor.Application.MainController
 				{
 					//ask user if it is okay to close without saving
 	                CMessageResultConfirm messageResultConfirm = CPopupHelper.ConfirmSync(this, CPopupId.Confirm_CloseWithoutSaving);
-	                if (messageResultConfirm.Result == EResultConfirm.Yes)
+	                if (messageResultConfirm.Result == EResultConfirm.eYes)
 					{
 						// if yes => discard the current collection and load a new file
 						CloseMeasurementFile(p_KeepMeasurementFile, true);
@@ -1841,7 +1841,7 @@ namespace CyleNor.Application.MainController
             if (GetEnableSave())
 			{
 				CMessageResultConfirm syncMsgResult = CPopupHelper.ConfirmSync(this, CPopupId.Confirm_CloseWithoutSaving);
-				confirm = (syncMsgResult.Result == EResultConfirm.Yes);
+				confirm = (syncMsgResult.Result == EResultConfirm.eYes);
 			}
 			else
 			{
@@ -1858,7 +1858,7 @@ namespace CyleNor.Application.MainController
         private bool IsLockedByOperation()
 		{
 			IAppController appController = GetCurrentMeasurementApplicationController();
-			bool measurementRunning = (appController != null) && (appController.IsLocked == EApplicationLock.InOperation);
+			bool measurementRunning = (appController != null) && (appController.IsLocked == EApplicationLock.LockedByOperation);
 
             return measurementRunning || GetIsStationingRunning();
 		}
@@ -1885,7 +1885,7 @@ namespace CyleNor.Application.MainController
 
 			if (!cancel)
 			{
-				cancel = (EApplicationLock.None != appController.IsLocked);
+				cancel = (EApplicationLock.Unlocked != appController.IsLocked);
 				if (cancel)
 		        {
 		            cancel = !appController.Unlock(p_Force);
@@ -1934,7 +1934,7 @@ namespace CyleNor.Application.MainController
     			cannotCancel = false;
 
     			CMessageResultConfirm syncMsgResult = CPopupHelper.ConfirmSync(this, popupId);
-                if (syncMsgResult.Result == EResultConfirm.Yes)
+                if (syncMsgResult.Result == EResultConfirm.eYes)
 				{
                     controller.Abort();
 					cannotCancel = true;
@@ -2098,7 +2098,7 @@ namespace CyleNor.Application.MainController
 					syncObj.Synchronize();
 
 					// ASK THE USER if the file server shall be stopped
-					success = CPopupHelper.AskUserConfirm(this) == EResultConfirm.Yes;
+					success = CPopupHelper.AskUserConfirm(this) == EResultConfirm.eYes;
 				}
 
 				// after finish mount usb-share, then check for new licenes and update software (only after connect to pc!)
@@ -2167,9 +2167,9 @@ namespace CyleNor.Application.MainController
         {
             string[] contentParams = new string[]
                 {
-                    CLocalization.Instance.Units.GetFormattedValue(p_East, EResultValueType.Distance),
-                    CLocalization.Instance.Units.GetFormattedValue(p_North, EResultValueType.Distance),
-                    CLocalization.Instance.Units.GetFormattedValue(p_Height, EResultValueType.Distance)
+                    CLocalization.Instance.Units.GetFormattedValue(p_East, EResultValueType.eDistance),
+                    CLocalization.Instance.Units.GetFormattedValue(p_North, EResultValueType.eDistance),
+                    CLocalization.Instance.Units.GetFormattedValue(p_Height, EResultValueType.eDistance)
                 };
 
            CPopupConfirm message = new CPopupConfirm(this, string.Empty, p_PopupId, contentParams);
@@ -2177,7 +2177,7 @@ namespace CyleNor.Application.MainController
                 syncResult.Synchronize();
 
             CMessageResultConfirm results = (CMessageResultConfirm)syncResult.Result;
-            return results.Result == EResultConfirm.Yes;
+            return results.Result == EResultConfirm.eYes;
         }
 
         private double AskUserCoordinate(uint p_PopupId, double p_DefaultValue)
@@ -2187,10 +2187,10 @@ namespace CyleNor.Application.MainController
                     new CPair<double, double>(1000d, 0d)
                 };
             CRangedDistanceValidator validator = new CRangedDistanceValidator(rangeList);
-            string initString = validator.GetInitString(p_DefaultValue, EResultValueType.Distance,
-                CDistanceValidator.EValidatorUsage.SetAsDefaultValue);
+            string initString = validator.GetInitString(p_DefaultValue, EResultValueType.eDistance,
+                CDistanceValidator.EValidatorUsage.Calculator);
 
-            string[] replacements = new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Distance, false) };
+            string[] replacements = new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, false) };
             CPopupData messageData = new CPopupData(this, p_PopupId, replacements, initString, validator);
             SyncObject<CMessageResult> syncMessageResult = CDispatcher.Instance.SendMessageAsync(messageData);
             syncMessageResult.Synchronize();
@@ -2213,7 +2213,7 @@ namespace CyleNor.Application.MainController
 
         private void ResetUserSettings(object p_State)
         {
-            if(CPopupHelper.AskUserConfirm(this) == EResultConfirm.Yes)
+            if(CPopupHelper.AskUserConfirm(this) == EResultConfirm.eYes)
             {
                 CConfiguration.Instance.UserSettings.ToFactoryDefault();
                 CConfiguration.Instance.UserSettings.Save();
@@ -2229,7 +2229,7 @@ namespace CyleNor.Application.MainController
 
 		private void FormatUsbShare(object p_State)
 		{
-			if (CPopupHelper.AskUserConfirm(this) == EResultConfirm.Yes)
+			if (CPopupHelper.AskUserConfirm(this) == EResultConfirm.eYes)
 			{
 				Exception error = null;
 				ShowBusy();
@@ -2275,7 +2275,7 @@ namespace CyleNor.Application.MainController
 			int invalidfiles = 0;
 			bool addedLicenses = false;
 
-			if (location == EFileLocation.MassStorage)
+			if (location == EFileLocation.MemoryStick)
 			{
 				if (CMassStorageHelper.TryMountMassStorage(CConfiguration.Instance.Platform))
 				{
@@ -2317,16 +2317,16 @@ namespace CyleNor.Application.MainController
 
 	    private EFileLocation GetLicenseFileLocation(bool p_IncludeMassStorage)
 	    {
-	        EFileLocation result = EFileLocation.Root;
+	        EFileLocation result = EFileLocation.Local;
 	        if (CConfiguration.Instance.Platform.Name == "Archos5")
 	        {
                 if (p_IncludeMassStorage && CMassStorageHelper.CheckMassStorageAvailability(CConfiguration.Instance.Platform))
 	            {
-	                result = EFileLocation.MassStorage;
+	                result = EFileLocation.MemoryStick;
 	            }
                 else
                 {
-                    result = EFileLocation.SharedUsb;
+                    result = EFileLocation.SharedFolder;
                 }
             }
             return result;
@@ -2445,7 +2445,7 @@ namespace CyleNor.Application.MainController
             if (result == EConnectionResult.Connected)
             {
                 //statistics
-                CConfiguration.Instance.UserSettings.Wlan = (networkAccess == ENetworkAccess.USB) ? EWlan.No : EWlan.Yes;
+                CConfiguration.Instance.UserSettings.Wlan = (networkAccess == ENetworkAccess.Usb) ? EWlan.No : EWlan.Yes;
                 CConfiguration.Instance.Statistics.SetSensorData(this.Sensor.SensorData.EquipmentNumber.ToString(CultureInfo.InvariantCulture),
                                                                  this.Sensor.SensorData.SerialNumber.ToString(CultureInfo.InvariantCulture));
             }
@@ -2453,11 +2453,11 @@ namespace CyleNor.Application.MainController
             {
                 if (result == EConnectionResult.TcpFailed)
                 {
-                    if (networkAccess == ENetworkAccess.USB)
+                    if (networkAccess == ENetworkAccess.Usb)
                     {
                         CDispatcher.Instance.SendErrorMessage(CPopupId.Error_UsbConnectionFailed).Synchronize();
                     }
-                    else if (networkAccess == ENetworkAccess.WLAN)
+                    else if (networkAccess == ENetworkAccess.Wlan)
                     {
                         CDispatcher.Instance.SendErrorMessage(CPopupId.Error_WlanConnectionFailed).Synchronize();
                     }
@@ -2628,10 +2628,10 @@ namespace CyleNor.Application.MainController
 		/// </summary>
         internal void SelectWlanChannel(int p_Channel)
 		{
-			CObservedProgress progressObj = new CObservedProgress(EProgressType.Infinite);
+			CObservedProgress progressObj = new CObservedProgress(EProgressType.Busy);
 			CPopupProgress progressPopup = new CPopupProgress(this, string.Empty, string.Empty, progressObj);
 			SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(progressPopup);
-			CCommonSensorCommands.SetValue<int>(_Logger, _Sensor, EDataIdentifier.WirelessLanRadioChannel, p_Channel, true);
+			CCommonSensorCommands.SetValue<int>(_Logger, _Sensor, EDataIdentifier.WlanChn, p_Channel, true);
 
 			if ( ! syncResult.IsSignalled )
 			{
@@ -2643,7 +2643,7 @@ namespace CyleNor.Application.MainController
         internal int GetWlanChannel()
         {
             int defaultChannel = CConfiguration.Instance.SystemSettings.WlanChannel;
-            return CCommonSensorCommands.GetValue<int>(_Logger, _Sensor, EDataIdentifier.WirelessLanRadioChannel, defaultChannel);
+            return CCommonSensorCommands.GetValue<int>(_Logger, _Sensor, EDataIdentifier.WlanChn, defaultChannel);
         }
 
         private void CreatePointFinder(CSensorInterface p_Sensor)
@@ -2781,7 +2781,7 @@ namespace CyleNor.Application.MainController
 
                                 // Check if it is necessary to register Ruler on EDM measurement
 						        CHiddenPointBuilder rulerRefererHPBuilder = null;
-						        if (completedHiddenPointBuilder.MeasurementKind == EMeasurementKind.HiddenPointFromZero)
+						        if (completedHiddenPointBuilder.MeasurementKind == EMeasurementKind.OffsetVerticalRuler)
 						        {
                                     rulerRefererHPBuilder = new CHiddenPointBuilder(completedHiddenPointBuilder.RulerOffset, true);
 						        }

@@ -79,30 +79,30 @@ namespace CyleNor.Application.MainController
 
       CLicenseManager.Instance.SetDemoLicenses();
 
-      bool isTakemeasure = (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") == ELicenseType.Full);
-      bool enableToolkit = CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.Unlicensed;
+      bool isTakemeasure = (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") == ELicenseType.ePurchased);
+      bool enableToolkit = CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.eNotLicensed;
 
       bool isTakemeasurePossible = !_IsDemoNeverStarted && !enableToolkit ? false : (isPossible && !_MainController.GetIsToolkitRunning()) ? isConnected : false;
       applicationsMenu.MenuItems.Add(
           new CMenuCommand("menu.applications.toolkit", isTakemeasure, new SimpleCommandDelegate(this.MenuActivateToolkit), isTakemeasurePossible));
 
       // measure option
-      bool enableRoomScan = CLicenseManager.Instance.IsLicensedApplication("ROOMSCAN") != ELicenseType.Unlicensed;
+      bool enableRoomScan = CLicenseManager.Instance.IsLicensedApplication("ROOMSCAN") != ELicenseType.eNotLicensed;
       bool isRoomScanPossible =
           !_IsDemoNeverStarted && !enableRoomScan ?
           false :
           (((_MainController.CurrentMeasurementApplication.ApplicationID != "ROOMSCAN") && isPossible) ? isConnected : false);
-      bool isRoomScan = (CLicenseManager.Instance.IsLicensedApplication("ROOMSCAN") == ELicenseType.Full);
+      bool isRoomScan = (CLicenseManager.Instance.IsLicensedApplication("ROOMSCAN") == ELicenseType.ePurchased);
       applicationsMenu.MenuItems.Add(
               new CMenuCommand("menu.applications.room_scan", isRoomScan, new SimpleCommandDelegate(this.MenuActivateRoomscan), isRoomScanPossible));
 
       // projector option
-      enableRoomScan = CLicenseManager.Instance.IsLicensedApplication("PROJECTOR") != ELicenseType.Unlicensed;
+      enableRoomScan = CLicenseManager.Instance.IsLicensedApplication("PROJECTOR") != ELicenseType.eNotLicensed;
       isRoomScanPossible =
           !_IsDemoNeverStarted && !enableRoomScan ?
           false :
           (((_MainController.CurrentMeasurementApplication.ApplicationID != "PROJECTOR") && isPossible) ? isConnected : false);
-      isRoomScan = (CLicenseManager.Instance.IsLicensedApplication("PROJECTOR") == ELicenseType.Full);
+      isRoomScan = (CLicenseManager.Instance.IsLicensedApplication("PROJECTOR") == ELicenseType.ePurchased);
       applicationsMenu.MenuItems.Add(
               new CMenuCommand("menu.applications.projector", isRoomScan, new SimpleCommandDelegate(this.MenuActivateProjector), isRoomScanPossible));
 
@@ -149,7 +149,7 @@ namespace CyleNor.Application.MainController
 
       deviceMenu.MenuItems.Add(deviceSensorMenu);
 
-      bool enableWlanChannel = (CConfiguration.Instance.UserSettings.Wlan == EWlan.On) && isConnected;
+      bool enableWlanChannel = (CConfiguration.Instance.UserSettings.Wlan == EWlan.Yes) && isConnected;
       CMenuCommand wlanChannelMenuCommand =
           new CMenuCommand("menu.device.wlanchannel", false,
             new SimpleCommandDelegate(this.MenuSetWlanChannel), p_WorkItemQueue, enableWlanChannel);
@@ -194,14 +194,14 @@ namespace CyleNor.Application.MainController
         tiltSensorMenu.Options.Add(new CMenuOption("menu.device.tilt_sensor.sensitive", tiltSensorMenu, isConnected));
         tiltSensorMenu.Options.Add(new CMenuOption("menu.device.tilt_sensor.on", tiltSensorMenu, isConnected));
         tiltSensorMenu.Options.Add(new CMenuOption("menu.device.tilt_sensor.off", tiltSensorMenu, isConnected));
-        if (Sensor.SensorData.LevelMode == ELevelMode.Gsi8OffLevelInfoTiltHV)
+        if (Sensor.SensorData.LevelMode == ELevelMode.Disabled)
         {
           tiltSensorMenu.ActiveOption = tiltSensorMenu.Options[2];
         }
         else
         {
           tiltSensorMenu.ActiveOption =
-            (Sensor.SensorData.LevelSensitivity == ETiltSensorMode.Normal ? tiltSensorMenu.Options[0] : tiltSensorMenu.Options[1]);
+            (Sensor.SensorData.LevelSensitivity == ETiltSensorMode.Sensitive ? tiltSensorMenu.Options[0] : tiltSensorMenu.Options[1]);
         }
         tiltSensorMenu.MenuOptionChange += new MenuOptionChangeHandler(MenuTiltSensorOnOff);
       }
@@ -312,10 +312,10 @@ namespace CyleNor.Application.MainController
 
       CMenuOptionGroup horizonMenu = new CMenuOptionGroup("menu.settings.units.horizon", true);
       horizonMenu.Options.Add(new CMenuOption("menu.settings.units.horizon.0",
-        new string[] { CLocalization.Instance.Units.GetFormattedValue(0.0, EResultValueType.Angle) },
+        new string[] { CLocalization.Instance.Units.GetFormattedValue(0.0, EResultValueType.eAngle) },
         horizonMenu, true));
       horizonMenu.Options.Add(new CMenuOption("menu.settings.units.horizon.90",
-        new string[] { CLocalization.Instance.Units.GetFormattedValue(Math.PI / 2.0, EResultValueType.Angle) },
+        new string[] { CLocalization.Instance.Units.GetFormattedValue(Math.PI / 2.0, EResultValueType.eAngle) },
         horizonMenu, true));
       horizonMenu.ActiveOption = horizonMenu.Options[(int)(CConfiguration.Instance.UserSettings.Horizon)];
       horizonMenu.MenuOptionChange += new MenuOptionChangeHandler(CConfiguration.Instance.UserSettings.ChangedHorizon);
@@ -504,7 +504,7 @@ namespace CyleNor.Application.MainController
 
     private void MenuSecureStation(object p_Sender)
     {
-        if (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.Unlicensed)
+        if (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.eNotLicensed)
         {
             _MainController.StartSecureStation();
         }
@@ -516,7 +516,7 @@ namespace CyleNor.Application.MainController
 
     private void MenuRelocateStation(object p_Sender)
     {
-        if (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.Unlicensed)
+        if (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.eNotLicensed)
         {
 
             _MainController.StartRelocateStation();
@@ -529,7 +529,7 @@ namespace CyleNor.Application.MainController
 
     private void MenuStationCheck(object p_Sender)
     {
-        if (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.Unlicensed)
+        if (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.eNotLicensed)
         {
 
             _MainController.StartStationCheck();
@@ -547,7 +547,7 @@ namespace CyleNor.Application.MainController
 
     private void MenuActivateToolkit(object p_Sender)
     {
-        if (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.Unlicensed)
+        if (CLicenseManager.Instance.IsLicensedApplication("TOOLKIT") != ELicenseType.eNotLicensed)
         {
             // Statistics: App start
             CConfiguration.Instance.Statistics.CounterAppStartAdd("TOOLKIT");
@@ -562,7 +562,7 @@ namespace CyleNor.Application.MainController
 
     private void MenuActivateRoomscan(object p_Sender)
     {
-        if (CLicenseManager.Instance.IsLicensedApplication("ROOMSCAN") != ELicenseType.Unlicensed)
+        if (CLicenseManager.Instance.IsLicensedApplication("ROOMSCAN") != ELicenseType.eNotLicensed)
         {
             _MainController.StartMeasurementApplication("ROOMSCAN", true);
 
@@ -575,7 +575,7 @@ namespace CyleNor.Application.MainController
 
     private void MenuActivateProjector(object p_Sender)
     {
-        if (CLicenseManager.Instance.IsLicensedApplication("PROJECTOR") != ELicenseType.Unlicensed)
+        if (CLicenseManager.Instance.IsLicensedApplication("PROJECTOR") != ELicenseType.eNotLicensed)
         {
             _MainController.StartMeasurementApplication("PROJECTOR", true);
 
@@ -737,7 +737,7 @@ namespace CyleNor.Application.MainController
     private void MenuStartTouchScreenCalibration(object p_Sender)
     {
       CMessageResultConfirm result = CPopupHelper.ConfirmSync(this, CPopupId.Confirm_StartTouchScreenCalibration);
-      if (result.Result == EResultConfirm.Yes)
+      if (result.Result == EResultConfirm.eYes)
       {
         CConfiguration.Instance.SystemSettings.CheckTouchScreen = true;
         CConfiguration.Instance.SystemSettings.Save();
@@ -762,13 +762,13 @@ namespace CyleNor.Application.MainController
       result.Synchronize();
       CMessageResultConfirm resultConfirm = (CMessageResultConfirm)result.Result;
 
-      if (resultConfirm.Result == EResultConfirm.Yes)
+      if (resultConfirm.Result == EResultConfirm.eYes)
       {
         CLicenseManager.Instance.AddDemo(null);
 
         // Send licensing changed message
         CMessageLicensingChanged msg =
-          new CMessageLicensingChanged(this, CMessageLicensingChanged.EChangedReason.DemoModeForced);
+          new CMessageLicensingChanged(this, CMessageLicensingChanged.EChangedReason.DemoStarted);
         CDispatcher.Instance.SendMessageAsync(msg).Synchronize();
 
         CPopupAdvice pmsg =

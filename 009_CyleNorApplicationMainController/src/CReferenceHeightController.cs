@@ -52,14 +52,14 @@ namespace CyleNor.Application.MainController
         public void PopupReferenceHeightData(object p_State)
         {
             _ReferenceHeight = 0.0;
-            IValidator l_Validator = new CDistanceValidator(CDistanceValidator.ESignedInput.Positive);
+            IValidator l_Validator = new CDistanceValidator(CDistanceValidator.ESignedInput.NoSignedInput);
             CPopupData l_Popup = new CPopupData(
-                this, CPopupId.Data_ReferenceHeight, new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Length, true) },
-                _ReferenceHeight, EResultValueType.Length, l_Validator);
+                this, CPopupId.Data_ReferenceHeight, new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true) },
+                _ReferenceHeight, EResultValueType.eDistance, l_Validator);
             CMessageResultData l_Result = (CMessageResultData)CDispatcher.Instance.SendMessageAsync(l_Popup).Synchronize();
             if (l_Result.IsValid)
             {
-                _ReferenceHeight = CLocalization.Instance.Units.GetDelocalizedValue(l_Result.UserInput, EResultValueType.Length);
+                _ReferenceHeight = CLocalization.Instance.Units.GetDelocalizedValue(l_Result.UserInput, EResultValueType.eDistance);
                 OpenViewFinder();
                 _State = EReferenceHeightControllerState.eWaitingForReferenceMeasurement;
                 NotifyStateChanged();
@@ -108,7 +108,7 @@ namespace CyleNor.Application.MainController
         private bool SetReferencePoint(CMeasurementFile p_MeasurementFile, CSensorPoint p_SensorPoint, EMeasurementKind p_MeasurementKind, double p_Offset)
         {
             CReferenceHeightBuilder l_ReferenceHeight = new CReferenceHeightBuilder(p_SensorPoint, p_MeasurementFile.CurrentSensorLocation, _ReferenceHeight, p_MeasurementKind, p_Offset);
-            p_MeasurementFile.AddMeasurement(l_ReferenceHeight, updateFeatures: false, recalculate: false);
+            p_MeasurementFile.AddMeasurement(l_ReferenceHeight, p_Undoable: false, p_SuppressNotification: true);
             string l_MessageContent =
                 CLocalization.Instance.GetLocalizedReferenceHeight(l_ReferenceHeight.ReferenceHeight, false);
             _Parent.HideBusy();
@@ -120,7 +120,7 @@ namespace CyleNor.Application.MainController
             _Parent.ShowBusy();
             p_MeasurementFile.DestroyBuilder(l_ReferenceHeight);
 
-            if (l_Result.Result != EResultConfirm.Continue)
+            if (l_Result.Result != EResultConfirm.eContinue)
             {
                 _State = EReferenceHeightControllerState.eMissingReference;
                 NotifyStateChanged();

@@ -73,7 +73,7 @@ namespace CyleNor.Application.MainController
             _Parent.Logger.Info("Remote Key: " + l_Event.Key + " Action: " + l_Event.Action);
             bool l_Processed = false;
 
-            if (!IsMovingContinous && p_Sensor != null && p_Sensor.SensorData.State != ESensorState.eia)
+            if (!IsMovingContinous && p_Sensor != null && p_Sensor.SensorData.State != ESensorState.Ready)
             {
                 _Parent.Logger.Info(string.Format("...ignoring remote key. IsMovingContinous={0}, SensorState={1}", IsMovingContinous, p_Sensor.SensorData.State));
                 return false;
@@ -110,7 +110,7 @@ namespace CyleNor.Application.MainController
 
         private void DistKey(ISensor p_Sensor, CSensorEventRemoteControlKeyPressed p_Event)
         {
-            if (p_Event.Action == ERemoteControlKeyAction.Mke)
+            if (p_Event.Action == ERemoteControlKeyAction.Down)
             {
                 _Parent.WorkItemQueue.QueueWorkItem("Remote control: DIST", _Parent.PerformMeasureDist, null);
             }
@@ -118,7 +118,7 @@ namespace CyleNor.Application.MainController
 
         private void MovementKey(ISensor p_Sensor, CSensorEventRemoteControlKeyPressed p_Event)
         {
-            if (p_Event.Action == ERemoteControlKeyAction.Dwn)
+            if (p_Event.Action == ERemoteControlKeyAction.Down)
             {
                 MovementKeyDown(p_Sensor, p_Event);
             }
@@ -135,7 +135,7 @@ namespace CyleNor.Application.MainController
 
             if (_AccellerateSents[l_Direction])
             {
-                CCommonSensorCommands.MovementStop(_Parent.Logger, (ISensor)_Parent.Sensor, EPositionAxis.eAll);
+                CCommonSensorCommands.MovementStop(_Parent.Logger, (ISensor)_Parent.Sensor, EPositionAxis.Both);
                 Reset();
             }
 
@@ -223,7 +223,7 @@ namespace CyleNor.Application.MainController
             ESensorMovementDirection l_Direction = GetMovementDirection(p_Key);
             p_Axis = default(EPositionAxis);
             p_Direction = default(EPositionDirection);
-            CCommonSensorCommands.ConvertMovementDirection(l_Direction, p_Face, ref p_Axis, ref p_Direction);
+            CCommonSensorCommands.ConvertMovementDirection(l_Direction, p_Face, out p_Axis, out p_Direction);
         }
 
         private static ESensorMovementDirection GetMovementDirection(CRemoteControlKey p_Key)
@@ -253,9 +253,9 @@ namespace CyleNor.Application.MainController
             bool l_Processed = false;
             ELaserMode l_LaserMode = _Parent.Sensor.SensorData.LaserMode;
 
-            if (p_Action == ERemoteControlKeyAction.Dwn && l_LaserMode != ELaserMode.eFil)
+            if (p_Action == ERemoteControlKeyAction.Down && l_LaserMode != ELaserMode.Continuous)
             {
-                CCommonSensorCommands.SetLaserMode(_Parent.Logger, (ISensor)_Parent.Sensor, ELaserMode.eFil);
+                CCommonSensorCommands.SetLaserMode(_Parent.Logger, (ISensor)_Parent.Sensor, ELaserMode.Continuous);
                 l_Processed = true;
             }
 
@@ -277,9 +277,9 @@ namespace CyleNor.Application.MainController
         {
             if (_Parent.CurrentApplication.ApplicationID != "VIEWFINDER" && !IsMovingContinous)
             {
-                if (_Parent.Sensor.SensorData.LaserMode != ELaserMode.eFlc)
+                if (_Parent.Sensor.SensorData.LaserMode != ELaserMode.Blink)
                 {
-                    CCommonSensorCommands.SetLaserMode(_Parent.Logger, (ISensor)_Parent.Sensor, ELaserMode.eOn);
+                    CCommonSensorCommands.SetLaserMode(_Parent.Logger, (ISensor)_Parent.Sensor, ELaserMode.Point);
                 }
                 _LaserTimerRunning = false;
             }

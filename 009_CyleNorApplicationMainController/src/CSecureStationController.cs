@@ -83,7 +83,7 @@ namespace CyleNor.Application.MainController
 
         private bool AddSecurePoint(CMeasurementFile p_MeasurementFile, CSensorPoint p_SensorPoint, CSensorInterface p_Sensor, EMeasurementKind p_MeasurementKind, double p_Offset)
         {
-            SyncObject<IResponse> l_SyncResult = p_Sensor.ImageSnap(EImageResolution.e480p);
+            SyncObject<IResponse> l_SyncResult = p_Sensor.ImageSnap(EImageResolution.Normal);
             IResponse l_Result = l_SyncResult.Synchronize();
             if (!l_Result.IsError)
             {
@@ -108,7 +108,7 @@ namespace CyleNor.Application.MainController
             SyncObject<CMessageResult> l_MessageResult = CDispatcher.Instance.SendMessageAsync(l_Popup);
             l_MessageResult.Synchronize();
             CMessageResultConfirm l_Result2 = (CMessageResultConfirm)l_MessageResult.Result;
-            if (l_Result2.Result == EResultConfirm.Discard)
+            if (l_Result2.Result == EResultConfirm.eYes)
             {
                 _State = ESecureStationControllerState.WaitingForSecurePointMeasurement;
                 OpenViewfinder();

@@ -3,7 +3,6 @@ using CyleNor.Gsi.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
 using CyleNor.Core.Messaging;
 using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.DataStructures;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.Localization;
 using CyleNor.Core.Platform;
@@ -188,7 +187,7 @@ namespace CyleNor.Application.MainController
         {
             ELevelMode levelMode = (ELevelMode)p_Sender;
 
-            if (levelMode == ELevelMode.Off)
+            if (levelMode == ELevelMode.Disabled)
             {
                 CPopupConfirm confirm = new CPopupConfirm(this, CPopupId.Confirm_ContinueUnleveled);
                 SyncObject<CMessageResult> syncconfirm = CDispatcher.Instance.SendMessageAsync(confirm);
@@ -197,7 +196,7 @@ namespace CyleNor.Application.MainController
 
                 CMessageResultConfirm result = (CMessageResultConfirm) syncconfirm.Result;
 
-                if (result.Result == EResultConfirm.Confirmed)
+                if (result.Result == EResultConfirm.eYes)
                 {
                     _MainController.Sensor.SetLevelMode(levelMode);
                 }

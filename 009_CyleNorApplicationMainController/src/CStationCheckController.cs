@@ -109,6 +109,33 @@ namespace CyleNor.Application.MainController
             return result;
         }
 
+        /// <summary>
+        /// Processes a distance measurement; the station check only shows secure points and takes no measurement.
+        /// </summary>
+        /// <returns>always false (not processed)</returns>
+        public override bool ProcessDistMeasurement(CMeasurementFile p_MeasurementFile, IResponse p_Response, CSensorInterface p_Sensor)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Processes the hidden point builder; the station check only shows secure points and takes no measurement.
+        /// </summary>
+        /// <returns>always false (not processed)</returns>
+        public override bool ProcessHiddenPointBuilder(CMeasurementFile p_MeasurementFile, CHiddenPointBuilder p_Builder, CSensorInterface p_Sensor)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Processes a delayed command.
+        /// </summary>
+        /// <returns>always false (no delayed commands)</returns>
+        public bool ProcessDelayedCommand(object p_Parameter)
+        {
+            return false;
+        }
+
         #region Methods to ask user using popup
         /// <summary>
         /// Serves to pick one secure point which will be showed
@@ -121,6 +148,18 @@ namespace CyleNor.Application.MainController
             SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(popup);
 
             syncResult.Synchronize();
+        }
+
+        /// <summary>
+        /// Asks the user for one secure point of the project or of the administration.
+        /// </summary>
+        /// <returns>the selected secure point or null if cancelled</returns>
+        protected override CSecurePoint UserAskForSecurePoint()
+        {
+            CPopupSecurePointSelector popup = new CPopupSecurePointSelector(this, "popups.secure_point", _ProjectSecurePointFolder, (CObservedTerminator)null);
+            CMessageResultSecurePoint result = (CMessageResultSecurePoint)CDispatcher.Instance.SendMessageAsync(popup).Synchronize();
+
+            return result.IsValid ? _ProjectRoot.LoadSecurePoint(result.SecurePointId) : null;
         }
         #endregion
     }

@@ -128,6 +128,11 @@ namespace CyleNor.Application.MainController
 				return true;
 			}
 
+			public bool ProcessDelayedCommand( object p_Parameter )
+			{
+				return false;
+			}
+
 			public void HandleSensorMoved()
 			{
 				if( _State != EStationingState.Starting && _State != EStationingState.Ready )
@@ -154,7 +159,7 @@ namespace CyleNor.Application.MainController
 				_MeasuredPoints.Add( p_SensorPoint );
 				UpdateUnusedSnapshotFolder();
 
-				EStationingResult result = EStationingResult.Success;
+				EStationingResult result = EStationingResult.OneSolution;
 				bool[] used = null;
 				
 				if( _MeasuredPoints.Count > 1 )
@@ -163,7 +168,7 @@ namespace CyleNor.Application.MainController
 					RemoveUnusedSecurePoints( used );
 				}
 
-				if( result == EStationingResult.Success )
+				if( result == EStationingResult.OneSolution )
 				{
 					// Blendet bei einer Datenbank mit mehr unbenutzten SP den dritten Dialog aus
 					if( _MeasuredPoints.Count < 3 )
@@ -171,7 +176,7 @@ namespace CyleNor.Application.MainController
 						_PopupTerminator = new CObservedTerminator();
 						CMessageResultConfirm measMore = CPopupHelper.ConfirmSync( this, CPopupId.Confirm_MeasureSecurePoint, _PopupTerminator );
 										
-						if( measMore.Result == EResultConfirm.No )
+						if( measMore.Result == EResultConfirm.eNo )
 						{
 							if( _PopupTerminator != null )
 							{
@@ -190,7 +195,7 @@ namespace CyleNor.Application.MainController
 					{
 						CMessageResultConfirm measMore = CPopupHelper.ConfirmSync( this, CPopupId.Confirm_AccuracyOkMeasureMore, _PopupTerminator );
 										
-						if( measMore.Result == EResultConfirm.No )
+						if( measMore.Result == EResultConfirm.eNo )
 						{
 							if( _PopupTerminator != null )
 							{
@@ -198,7 +203,7 @@ namespace CyleNor.Application.MainController
 								return;
 							}
 						}
-						else if( measMore.Result == EResultConfirm.Cancel )
+						else if( measMore.Result == EResultConfirm.eCancel )
 						{
 							CompleteStationing( result );
 							return;
@@ -245,7 +250,7 @@ namespace CyleNor.Application.MainController
 			{
 				_State = EStationingState.Ready;
 
-				if( p_ValidationResult == EStationingResult.Success )
+				if( p_ValidationResult == EStationingResult.OneSolution )
 				{
 					// no measurement - stationing only
 
@@ -267,7 +272,7 @@ namespace CyleNor.Application.MainController
 																						, out cyeResiduals
 																						, out cpResiduals );
 
-					if( newValidationResult == EStationingResult.Success )
+					if( newValidationResult == EStationingResult.OneSolution )
 					{
 						// set serial number
 						newLocation.SensorSerialNumber = Sensor.SensorData.SerialNumber;
@@ -283,8 +288,8 @@ namespace CyleNor.Application.MainController
 							double deltaHorDist = Math.Sqrt( deltaVector.DeltaEast * deltaVector.DeltaEast + deltaVector.DeltaNorth * deltaVector.DeltaNorth );
 							double deltaHeight = newLocation.Location.H - currentSensorLocation.Location.H;
 
-							string deltaHorDistFormatted = CLocalization.Instance.Units.GetFormattedValue( deltaHorDist, EResultValueType.RelLength );
-							string deltaHeightFormatted = CLocalization.Instance.Units.GetFormattedValue( deltaHeight, EResultValueType.RelLength );
+							string deltaHorDistFormatted = CLocalization.Instance.Units.GetFormattedValue( deltaHorDist, EResultValueType.eDistance );
+							string deltaHeightFormatted = CLocalization.Instance.Units.GetFormattedValue( deltaHeight, EResultValueType.eDistance );
 
 							string[] paramList = 
 							{
@@ -296,7 +301,7 @@ namespace CyleNor.Application.MainController
 						}
 
 
-						SaveStationing(EStationingType.Relocation, currentSensorLocation, newLocation, true );
+						SaveStationing(EStationingType.RelocateStation, currentSensorLocation, newLocation, true );
 
 						CConfiguration.Instance.Statistics.CounterStationRelocationsAdd();
 
@@ -344,7 +349,7 @@ namespace CyleNor.Application.MainController
 							
 							_PopupTerminator = null;
 							
-							if( on.Result == EResultConfirm.Yes )
+							if( on.Result == EResultConfirm.eYes )
 							{
 								cancelled = true;
 							}

@@ -6,7 +6,6 @@ using System.Linq;
 
 using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.Configuration.ApplicationSettings;
 using CyleNor.Core.GeoMath;
 using CyleNor.Core.Imaging;
 using CyleNor.Core.Messaging;
@@ -71,6 +70,12 @@ namespace CyleNor.Application.MainController
         /// </summary>
         /// <param name="p_ValidationResult">The validation result.</param>
         protected abstract void CompleteStationing(EStationingResult p_ValidationResult);
+
+        /// <summary>
+        /// Asks the user for the secure point to target.
+        /// </summary>
+        /// <returns>the selected secure point or null if cancelled</returns>
+        protected abstract CSecurePoint UserAskForSecurePoint();
 
         /// <summary>
         /// sets the main controller
@@ -271,7 +276,7 @@ namespace CyleNor.Application.MainController
             if (_SecurePointFolder == null)
             {
                 // secure point folder is not loaded yet; load it from archive
-                CObservedProgress observedProgress = new CObservedProgress(EProgressType.Deleting);
+                CObservedProgress observedProgress = new CObservedProgress(EProgressType.Busy);
                 CPopupProgress progressMessage = new CPopupProgress(this, string.Empty, string.Empty, observedProgress);
                 SyncObject<CMessageResult> syncProgress = CDispatcher.Instance.SendMessageAsync(progressMessage);
 
@@ -320,7 +325,7 @@ namespace CyleNor.Application.MainController
             // just move instrument and target secure point
             CCommonSensorCommands.SetLaserMode(_Logger, _Sensor, ELaserMode.Off);
             TargetSecurePoint(p_SecurePointId);
-            CCommonSensorCommands.SetLaserMode(_Logger, _Sensor, ELaserMode.Guide);
+            CCommonSensorCommands.SetLaserMode(_Logger, _Sensor, ELaserMode.Point);
         }
 
         private void TargetSecurePoint(string p_SecurePointId)

@@ -119,7 +119,7 @@ namespace CyleNor.Application.MainController
 		private void SetUpdateLocation()
 		{
 			// By default, look for updates on memory stick
-			_UpdateLocation = ( _Platform.HasMemoryStick ? EFileLocation.MassStorage : EFileLocation.SdCard );
+			_UpdateLocation = ( _Platform.HasMemoryStick ? EFileLocation.MemoryStick : EFileLocation.Local );
 		}
 
 		internal void UpdatePlatformAutomatically()
@@ -194,10 +194,10 @@ namespace CyleNor.Application.MainController
 
 					if( CVersionComparer.IsUpdateAllowed( newVersionObject ) )
 					{
-						CPopupConfirm confirm = new CPopupConfirm( this, String.Empty, CyleNor.Core.Messaging.CPopupId.Confirm_StartChangeSoftwareVersion, curVersion, newVersion );
+						CPopupConfirm confirm = new CPopupConfirm( this, String.Empty, CyleNor.Core.Messaging.CPopupId.Confirm_StartChangeSoftwareVersion, new string[] { curVersion, newVersion } );
 						CMessageResultConfirm result = (CMessageResultConfirm)CDispatcher.Instance.SendMessageAsync( confirm ).Synchronize();
 						
-						if( result.Result != EResultConfirm.No )
+						if( result.Result != EResultConfirm.eNo )
 						{
 							// Start update
 							_Parent.ShowBusy();
@@ -316,7 +316,7 @@ namespace CyleNor.Application.MainController
 						{
 							CMessageResultConfirm result = CPopupHelper.ConfirmSync( this, CPopupId.Confirm_InstallLanguages );
 
-							if( result.Result != EResultConfirm.Cancel )
+							if( result.Result != EResultConfirm.eCancel )
 							{
 								_Parent.Logger.Info( "Install new texts file" );
 								CConfiguration.Instance.Platform.UpdateTextsFile( _UpdateLocation, textsFilePath, @"./popups/Texts.csv" );
@@ -370,8 +370,8 @@ namespace CyleNor.Application.MainController
 				}
 				else
 				{
-					CMessageResultConfirm result = CPopupHelper.ConfirmSync( this, CPopupId.Confirm_InstallPlatform, "15" );
-					doUpdate = ( result.Result != EResultConfirm.Cancel );
+					CMessageResultConfirm result = CPopupHelper.ConfirmSync( this, CPopupId.Confirm_InstallPlatform, new string[] { "15" } );
+					doUpdate = ( result.Result != EResultConfirm.eCancel );
 				}
 
 				if( doUpdate )

@@ -95,7 +95,7 @@ namespace CyleNor.Application.RoomScan.UserInterface
             }
             else if (p_Message is CMessageChangeAutoscanView) {
                EAutoscanView l_View = ((CMessageChangeAutoscanView)p_Message).View;
-               bool l_IsLiveView = (l_View == EAutoscanView.ViewfinderView);
+               bool l_IsLiveView = (l_View == EAutoscanView.Viewfinder);
                // The viewfinder gets its new image source, or loses it, before it is made visible
                // or hidden.
                this.SetLiveImage(l_IsLiveView);
@@ -107,7 +107,7 @@ namespace CyleNor.Application.RoomScan.UserInterface
       }
       
       /// <summary>
-      /// Switches the sensor to colour images for the viewfinder and to Gray8 otherwise, and waits
+      /// Switches the sensor's live image on for the viewfinder and off otherwise, and waits
       /// for the switch through Synchronize. While the sensor is measuring, the mode is left alone
       /// and the viewfinder gets null. A failed switch also gives null.
       /// </summary>
@@ -115,8 +115,8 @@ namespace CyleNor.Application.RoomScan.UserInterface
       {
          var l_Sensor = _Controller.Sensor;
          ILiveImage l_LiveImage = null;
-         if (l_Sensor.SensorData.State != ESensorState.InMeasurement) {
-            EImageMode l_Mode = (p_Enabled) ? EImageMode.Color : EImageMode.Gray8;
+         if (l_Sensor.SensorData.State != ESensorState.Busy) {
+            EImageMode l_Mode = (p_Enabled) ? EImageMode.LiveImageEnabled : EImageMode.LiveImageDisabled;
             try {
                l_Sensor.SetImageMode(l_Mode).Synchronize();
                l_LiveImage = (p_Enabled)? l_Sensor.LiveImage : null;               

@@ -359,7 +359,7 @@ namespace CyleNor.Application.RoomScan.UserInterface
             int l_ActivePointDiameter    = CConfiguration.Instance.SystemSettings.ViewfinderActivePointDia;
             int l_PointDiameter          = CConfiguration.Instance.SystemSettings.ViewfinderPointDia;
          
-            Color l_Color = CConfiguration.Instance.GetColor(CConfiguration.EColor.TargetCheckViewfinder);
+            Color l_Color = CConfiguration.Instance.GetColor(CColorID.Mark);
 
             _TargetCheckPoint       = CSymbolGenerator.CreatePoint(l_PointDiameter, l_Color, 1, Color.White);
             _TargetCheckActivePoint = CSymbolGenerator.CreatePoint(l_ActivePointDiameter, l_Color, 1, Color.White);

@@ -19,8 +19,9 @@ using CyleNor.Application.Common;
 
 namespace CyleNor.Application.UserCalibration.UserInterface
 {
-    public partial class CUserCalibrationAppViewND : UserControl
+    public partial class CUserCalibrationAppViewND : UserControl, IApplicationView, IView
     {
+        private CUserCalibrationController _Controller;
         #region Constructor
 
         public CUserCalibrationAppViewND()
@@ -120,6 +121,16 @@ namespace CyleNor.Application.UserCalibration.UserInterface
             // Requires Parent to implement IView and its controller to be a CMainController;
             // otherwise the cast throws.
             return (CMainController)((IView)Parent).GetController();
+        }
+
+        /// <summary>
+        /// The application has no status of its own: one placeholder fills the status bar.
+        /// </summary>
+        private void InitStatusControls()
+        {
+            var l_StatusControl1 = new CPnlStatusPlaceholder();
+            l_StatusControl1.Width = 362;
+            _StatusControls = new List<UserControl>(new UserControl[] { l_StatusControl1 });
         }
 
         #region Initialize Control

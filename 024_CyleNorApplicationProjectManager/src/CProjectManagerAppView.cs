@@ -234,8 +234,8 @@ namespace CyleNor.Application.ProjectManager.UserInterface
 			// init colors
 			if (CConfiguration.Instance != null)
 			{
-				this.BackColor = CConfiguration.Instance.GetColor(Colors.ColorIDs.PROJECT_MANAGER_BACKGROUND);
-				_PnlFileExplorer.ActiveItemBackColor = CConfiguration.Instance.GetColor(Colors.ColorIDs.PROJECT_MANAGER_ACTIVE_ITEM_BACK);
+				this.BackColor = CConfiguration.Instance.GetColor(CColorID.Selection_Background);
+				_PnlFileExplorer.ActiveItemBackColor = CConfiguration.Instance.GetColor(CColorID.Selection_Active);
 			}
 		}
 		/// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CyleNor.Application.Common.Common.Extensions;
 
 using CyleNor.Core.GeoMath;
 

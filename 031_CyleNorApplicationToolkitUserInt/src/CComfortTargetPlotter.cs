@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CyleNor.Core.GeoMath;
-using CyleNor.Core.GeoMath.Extensions;
 
 namespace CyleNor.Application.Toolkit.UserInterface
 {

@@ -90,12 +90,12 @@ namespace CyleNor.Application.Toolkit.UserInterface
 
 		protected CToolPlotter()
 		{
-			_BackColor = CConfiguration.Instance.GetColor(ColorID.OutputBackground);
+			_BackColor = CConfiguration.Instance.GetColor(CColorID.OutputBackground);
 			_PointSize = CConfiguration.Instance.SystemSettings.PlotPointDia;
 			_ActivePointSize = CConfiguration.Instance.SystemSettings.PlotActivePointDia;
 
-			_LinePen = new Pen(CConfiguration.Instance.GetColor(ColorID.ForeHighlight));
-			_DashedLinePen = new Pen(CConfiguration.Instance.GetColor(ColorID.ForeHighlight));
+			_LinePen = new Pen(CConfiguration.Instance.GetColor(CColorID.ForeHighlight));
+			_DashedLinePen = new Pen(CConfiguration.Instance.GetColor(CColorID.ForeHighlight));
 			_DashedLinePen.DashPattern = new float[] { 7.0F, 3.0F };
 			_DashedLinePen.DashStyle = DashStyle.Custom;
 			// Must come after _ActivePointSize is read, since the arrowhead is set back by the
@@ -104,13 +104,13 @@ namespace CyleNor.Application.Toolkit.UserInterface
 
 			_BmpPoint = CSymbolGenerator.CreatePoint(
 					_PointSize, 
-					CConfiguration.Instance.GetColor(ColorID.Fore), 
+					CConfiguration.Instance.GetColor(CColorID.Fore), 
 					_PointBorder, 
 					_BackColor);
 
 			_BmpActivePoint = CSymbolGenerator.CreatePoint(
 					_ActivePointSize, 
-					CConfiguration.Instance.GetColor(ColorID.Fore), 
+					CConfiguration.Instance.GetColor(CColorID.Fore), 
 					_PointBorder, 
 					_BackColor);
 
@@ -119,19 +119,19 @@ namespace CyleNor.Application.Toolkit.UserInterface
 
 			int height = CConfiguration.Instance.SystemSettings.PlotReferenceHeightSymbolDia;
 			_BmpReferenceHeightGround = CSymbolGenerator.CreateReferenceHeightGround(
-				height, CConfiguration.Instance.GetColor(ColorID.Fore), _PointBorder, _BackColor);
+				height, CConfiguration.Instance.GetColor(CColorID.Fore), _PointBorder, _BackColor);
 
 			_BmpReferenceHeightSide = CSymbolGenerator.CreateReferenceHeightSide(
-				height, CConfiguration.Instance.GetColor(ColorID.Fore), _PointBorder, _BackColor);
+				height, CConfiguration.Instance.GetColor(CColorID.Fore), _PointBorder, _BackColor);
 
 			_BmpElevation = CSymbolGenerator.CreateElevationSide(
-				height, CConfiguration.Instance.GetColor(ColorID.Fore), _PointBorder, _BackColor);
+				height, CConfiguration.Instance.GetColor(CColorID.Fore), _PointBorder, _BackColor);
 
 			_Font = CConfiguration.Instance.SystemSettings.PlotFontSmall;
 			_TextOffset = CConfiguration.Instance.SystemSettings.PlotTextOffset;
-			_TextBrushFore = new SolidBrush(CConfiguration.Instance.GetColor(ColorID.Fore));
-			_TextBrushBack = new SolidBrush(CConfiguration.Instance.GetColor(ColorID.OutputBackground));
-			_LabelBrush = new SolidBrush(CConfiguration.Instance.GetColor(ColorID.ForeHighlight));
+			_TextBrushFore = new SolidBrush(CConfiguration.Instance.GetColor(CColorID.Fore));
+			_TextBrushBack = new SolidBrush(CConfiguration.Instance.GetColor(CColorID.OutputBackground));
+			_LabelBrush = new SolidBrush(CConfiguration.Instance.GetColor(CColorID.ForeHighlight));
 		}
 
 		#region Init
@@ -472,7 +472,7 @@ namespace CyleNor.Application.Toolkit.UserInterface
 		/// </summary>
 		private void InitActiveLinePen()
 		{
-			_ActiveLinePen = new Pen(CConfiguration.Instance.GetColor(ColorID.ForeHighlight), _ActiveLineWidth);
+			_ActiveLinePen = new Pen(CConfiguration.Instance.GetColor(CColorID.ForeHighlight), _ActiveLineWidth);
 
 			int xOffset = (-_ActivePointSize - _PointBorder)/2;
 			int xMin = -_ActivePointSize - _PointBorder - _ActiveLineArrowLength;
@@ -487,7 +487,7 @@ namespace CyleNor.Application.Toolkit.UserInterface
 				new Point(xMin + xOffset, yMin)
 			};
 			
-			_ActiveLineBrush = new SolidBrush(CConfiguration.Instance.GetColor(ColorID.ForeHighlight));
+			_ActiveLineBrush = new SolidBrush(CConfiguration.Instance.GetColor(CColorID.ForeHighlight));
 		
 		}
 		/// <summary>

@@ -25,7 +25,7 @@ namespace CyleNor.UserInterface.Controls
         public CAppStatusBar()
         {
             InitializeComponent();
-            this.BackColor = CConfiguration.Instance.GetColor(EColorConfigurationValues.FRAMEWORK_STATUS_BAR_BACKGROUND_COLOR);
+            this.BackColor = CConfiguration.Instance.GetColor(CColorID.FRAMEWORK_STATUS_BAR_BACKGROUND_COLOR);
         } // constructor
 
         public void Blink(bool p_StateBlinkOn)

@@ -114,7 +114,7 @@ namespace CyleNor.UserInterface.Controls
             InitializeComponent();
 
             if (CConfiguration.Instance != null)
-                this.BackColor = CConfiguration.Instance.GetColor(EColor.OperationPanel);
+                this.BackColor = CConfiguration.Instance.GetColor(CColorID.OperationPanel);
 
             _PageIcons[0] = CImageLoader.Load("./images/app/wrench2.png");
             _PageIcons[1] = CImageLoader.Load("./images/app/wrench1.png");
@@ -136,8 +136,8 @@ namespace CyleNor.UserInterface.Controls
         protected virtual void AddButtons()
         {
             // Without a configuration instance the buttons use fixed grey shades.
-            Color LightColor = CConfiguration.Instance != null ? CConfiguration.Instance.GetColor(EColor.Background) : Color.LightGray;
-            Color DarkColor = CConfiguration.Instance != null ? CConfiguration.Instance.GetColor(EColor.BackgroundDark) : Color.Gray;
+            Color LightColor = CConfiguration.Instance != null ? CConfiguration.Instance.GetColor(CColorID.Background) : Color.LightGray;
+            Color DarkColor = CConfiguration.Instance != null ? CConfiguration.Instance.GetColor(CColorID.BackgroundDark) : Color.Gray;
 
             _ToolPageButton = new CRoundedButton();
             _ToolPageButton.Name = "_ToolPageButton";

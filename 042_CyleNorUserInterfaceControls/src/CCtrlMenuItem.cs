@@ -346,13 +346,13 @@ namespace CyleNor.UserInterface.Controls
       {
         _MenuItem.Substitutions[0] = CLocalization.Instance.Units.GetFormattedValue(
             Math.PI/2,
-            EResultValueType.General);
+            EResultValueType.eAngle);
       }
       if(_MenuItem.Text == "menu.settings.units.horizon.0")
       {
         _MenuItem.Substitutions[0] = CLocalization.Instance.Units.GetFormattedValue(
             0,
-            EResultValueType.General);
+            EResultValueType.eAngle);
       }
       // These option groups take the user setting's enum value as an index into Options, so the
       // enum order must match the option order.

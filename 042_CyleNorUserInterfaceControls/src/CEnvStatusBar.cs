@@ -46,7 +46,7 @@ namespace CyleNor.UserInterface.Controls
             // battery panel is kept.
             if (CConfiguration.Instance != null)
             {
-                this.BackColor = CConfiguration.Instance.GetColor(EColorID.EnvStatusBar);
+                this.BackColor = CConfiguration.Instance.GetColor(CColorID.EnvStatusBar);
 
                 //Some HW platforms do not support CU battery reading in client application via .Net. 
                 //In this case, the CU battery status is not evaluated and the status control shall be disabled. 

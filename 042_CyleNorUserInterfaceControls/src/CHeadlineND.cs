@@ -59,9 +59,9 @@ namespace CyleNor.UserInterface.Controls
             {
                 this._LblAppName.Font = CConfiguration.Instance.SystemSettings.HeadlineFont;
 
-                this._PnlLeft.BackColor = CConfiguration.Instance.GetColor(EColorType.HeadlinePanelLeft);
-                this._PnlRight.BackColor = CConfiguration.Instance.GetColor(EColorType.HeadlinePanelRight);
-                this._LblAppName.ForeColor = CConfiguration.Instance.GetColor(EColorType.HeadlineFont);
+                this._PnlLeft.BackColor = CConfiguration.Instance.GetColor(CColorID.HeadlinePanelLeft);
+                this._PnlRight.BackColor = CConfiguration.Instance.GetColor(CColorID.HeadlinePanelRight);
+                this._LblAppName.ForeColor = CConfiguration.Instance.GetColor(CColorID.HeadlineFont);
 
                 __ScalingFactor = CConfiguration.Instance.Platform.GetDisplayScalingFactor();
             }

@@ -64,11 +64,11 @@ namespace CyleNor.UserInterface.Controls
             // Without a configuration instance, the designer colours stay in place.
             if (CConfiguration.Instance != null)
             {
-                BackColor = CConfiguration.Instance.GetColor(EColorID.MainOperationBar);
+                BackColor = CConfiguration.Instance.GetColor(CColorID.MainOperationBar);
 
-                _BtnMenu.BackColor = CConfiguration.Instance.GetColor(EColorID.BtnMenu);
-                _BtnDist.BackColor = CConfiguration.Instance.GetColor(EColorID.BtnDistance);
-                _BtnViewfinder.BackColor = CConfiguration.Instance.GetColor(EColorID.BtnTarget);
+                _BtnMenu.BackColor = CConfiguration.Instance.GetColor(CColorID.BtnMenu);
+                _BtnDist.BackColor = CConfiguration.Instance.GetColor(CColorID.BtnDistance);
+                _BtnViewfinder.BackColor = CConfiguration.Instance.GetColor(CColorID.BtnTarget);
             }
 
             // Icons are loaded whether or not a configuration instance exists.

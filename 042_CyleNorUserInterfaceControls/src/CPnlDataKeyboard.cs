@@ -80,14 +80,14 @@ namespace CyleNor.UserInterface.Controls
       }
       #endregion
 
-      public CPnlDataKeyboard() : this(null, EDecimalSeparator.DOT, null) { }
+      public CPnlDataKeyboard() : this(null, EDecimalSeparator.Point, null) { }
 
       public CPnlDataKeyboard(EventHandler p_Callback, EDecimalSeparator p_DecimalSeparator, IValidator p_Validator)
       {
          InitializeComponent();
 
          // Any separator value other than DOT gives a comma.
-         _DecimalSeparator = p_DecimalSeparator == EDecimalSeparator.DOT ? "." : ",";
+         _DecimalSeparator = p_DecimalSeparator == EDecimalSeparator.Point ? "." : ",";
          // InvariantCulture is read-only, so a clone is needed before its decimal separator can be
          // replaced; the result formats initial values to match the decimal key.
          _FormatProvider = (CultureInfo)CultureInfo.InvariantCulture.Clone();
@@ -103,12 +103,12 @@ namespace CyleNor.UserInterface.Controls
          _PnlInputNotValid.Visible = false;
          _PnlInputNotValid.ButtonClick += OnButtonWrongInputClick;
          _TxtUserInput.PromptChar = ' ';
-         BackColor = CConfiguration.Instance.GetColor(EColorNames.PnlKeyBoardBck);
+         BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBackground);
 
          _BtnBar.SetButtons(new string[] { _BtnIdOk, _BtnIdCancel });
          _BtnBar.ButtonClick += OnButtonClick;
 
-         Color lBtnsColor = CConfiguration.Instance.GetColor(EColorNames.KeyboardButtonNormal);
+         Color lBtnsColor = CConfiguration.Instance.GetColor(CColorID.KeyboardButtonNormal);
          _Btn0.BackColor = lBtnsColor;
          _Btn1.BackColor = lBtnsColor;
          _Btn2.BackColor = lBtnsColor;
@@ -179,7 +179,7 @@ namespace CyleNor.UserInterface.Controls
       {
          if (_Validator is CDistanceValidator)
          {
-            _TxtUserInput.Text = ((CDistanceValidator)_Validator).GetInitString(p_Value, p_ValType);
+            _TxtUserInput.Text = ((CDistanceValidator)_Validator).GetInitString(p_Value, p_ValType, CDistanceValidator.EValidatorUsage.Calculator);
          }
          else
          {

@@ -263,7 +263,7 @@ namespace CyleNor.UserInterface.Controls
 		/// <param name="p_Validator">Validator return true if p_Validator == null</param>
         public CPnlDataTextKeyboard(EventHandler p_Callback, IValidator p_Validator)
 		{
-			_Logger = LogManager.GetLogger(EPackages.HARDWAREDISPLAY.ToString());
+			_Logger = LogManager.GetLogger(EPackages.Application.ToString());
 
 			InitializeComponent();
 			_KeyboardUp = CImageLoader.Load("./images/popup/data/KeyboardUp.png");
@@ -280,7 +280,7 @@ namespace CyleNor.UserInterface.Controls
 			_PnlInputNotValid.Visible = false;
 			_PnlInputNotValid.ButtonClick += new EventHandler(OnButtonWrongInputClick);
 
-			BackColor = CConfiguration.Instance.GetColor(EColors.POPUP_SURROUNDING_WHITE);
+			BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBackground);
 
 			_BtnBar.SetButtons(new string[] { _BtnIdOk, _BtnIdCancel });
 			_BtnBar.ButtonClick += new EventHandler(OnButtonClick);

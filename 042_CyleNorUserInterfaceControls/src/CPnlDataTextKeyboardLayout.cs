@@ -8,7 +8,6 @@
  */
 #region
 
-using CyleNor.UserInterface.Common.BaseControls;
 
 #endregion
 
@@ -33,12 +32,8 @@ namespace CyleNor.UserInterface.Controls
     using CyleNor.GeoModel.Persistence;
     using CyleNor.ImportExport.Common;
     using CyleNor.ImportExport.Interface;
-    using CyleNor.Sensor.HardwareInterface.Events;
-    using CyleNor.Sensor.HardwareInterface.Interface;
-    using CyleNor.Sensor.HardwareInterface.Targets;
     using CyleNor.UserInterface.Common;
     using CyleNor.UserInterface.Controls;
-    using CyleNor.UserInterface.Common.Controls;
 
 
     // ------------------------------------------------------------------------

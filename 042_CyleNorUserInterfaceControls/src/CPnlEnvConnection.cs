@@ -65,8 +65,8 @@ namespace CyleNor.UserInterface.Controls
 
 			// Starting as offline makes the first SetIcon clear the designer's default cable
 			// picture until a sensor event arrives.
-			_SensorState=ESensorState.eOffline;
-			_NetAccess=ENetworkAccess.eCableConnection;
+			_SensorState=ESensorState.Disconnected;
+			_NetAccess=ENetworkAccess.Usb;
 
 			_ImgCable=CImageLoader.Load(_IconPath, @"cable.png");
 			_ImgWlan1=CImageLoader.Load(_IconPath, @"wlan.png");
@@ -80,14 +80,14 @@ namespace CyleNor.UserInterface.Controls
 		{
 			// Offline wins over the access mode: an offline sensor shows no picture, whatever its
 			// network mode.
-			if( _SensorState==ESensorState.eOffline )
+			if( _SensorState==ESensorState.Disconnected )
 			{
 				_Icon.Image=null;
 				return;
 			}
 
 			//ESensorState.eOnline:
-			if( _NetAccess==ENetworkAccess.eCableConnection )
+			if( _NetAccess==ENetworkAccess.Usb )
 			{
 				_Icon.Image=_ImgCable;
 			}

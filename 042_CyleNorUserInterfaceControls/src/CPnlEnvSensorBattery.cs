@@ -121,7 +121,7 @@ namespace CyleNor.UserInterface.Controls
                 ISensorData data = (ISensorData)p_Sender;
                 // Offline is mapped to -1 before the charging level is read, and SetIcon's default
                 // branch then clears the picture.
-                int newState=(data.State == ESensorState.eOffline) ? UnknownState : data.BatteryState.ChargingLevel;
+                int newState=(data.State == ESensorState.Disconnected) ? UnknownState : data.BatteryState.ChargingLevel;
                 BatteryState=newState;
             }
         }

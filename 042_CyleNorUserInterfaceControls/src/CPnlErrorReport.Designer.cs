@@ -61,8 +61,8 @@ namespace CyleNor.UserInterface.Controls
                 int offset = CConfiguration.Instance.Platform.PanelOffset;
                 Height += offset;
                 Width += offset;
-                _PnlErrorExplorer.ActiveItemBackColor = CConfiguration.Instance.GetColor(EColorID.TileHighlightBackground);
-                _PnlErrorExplorer.BackColor = CConfiguration.Instance.GetColor(EColorID.TileBackground);
+                _PnlErrorExplorer.ActiveItemBackColor = CConfiguration.Instance.GetColor(CColorID.Selection_Active);
+                _PnlErrorExplorer.BackColor = CConfiguration.Instance.GetColor(CColorID.Selection_Background);
             }
         }
         #endregion

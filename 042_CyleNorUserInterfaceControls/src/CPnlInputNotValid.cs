@@ -53,7 +53,7 @@ namespace CyleNor.UserInterface.Controls
         {
             _BtnOk.Text = CLocalization.Instance.GetLocalizedText(_BtnIdOk);
             _LblDescription.Text = p_Text;
-            _BtnOk.BackColor = CConfiguration.Instance.GetColor(EGuiColorConfiguration.NewStyle);
+            _BtnOk.BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBarButtonText);
         }
         
         /// <summary>

@@ -90,8 +90,8 @@ namespace CyleNor.UserInterface.Controls
 			if (CConfiguration.Instance != null)
 			{
 				_LblName.Font  = CConfiguration.Instance.SystemSettings.ItemLabelFont;
-				_SelectedFrame = CConfiguration.Instance.GetColor(ColorName.SELECTED);
-				_NormalFrame   = CConfiguration.Instance.GetColor(ColorName.NORMAL);
+				_SelectedFrame = CConfiguration.Instance.GetColor(CColorID.SELECTED);
+				_NormalFrame   = CConfiguration.Instance.GetColor(CColorID.NORMAL);
 			}
 			else
 			{

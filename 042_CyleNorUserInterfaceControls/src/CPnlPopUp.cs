@@ -107,12 +107,12 @@ namespace CyleNor.UserInterface.Controls
 			// Without configuration the designer colors and caption font stay.
 			if (CConfiguration.Instance != null)
 			{
-				_PnlLeft.BackColor  = CConfiguration.Instance.GetColor(ColorName.POPUP_POSITION);
-				_PnlLine.Color1     = CConfiguration.Instance.GetColor(ColorName.POPUP_LINE_COLOR_1);
-				_PnlLine.Color2     = CConfiguration.Instance.GetColor(ColorName.POPUP_LINE_COLOR_2);
+				_PnlLeft.BackColor  = CConfiguration.Instance.GetColor(CColorID.POPUP_POSITION);
+				_PnlLine.Color1     = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_1);
+				_PnlLine.Color2     = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_2);
 				_PnlLine.Vertical   = true;
-				_PnlRight.BackColor = CConfiguration.Instance.GetColor(ColorName.POPUP);
-				BackColor           = CConfiguration.Instance.GetColor(ColorName.POPUP_COLOR);
+				_PnlRight.BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBackground);
+				BackColor           = CConfiguration.Instance.GetColor(CColorID.POPUP_COLOR);
 
 				_LblCaption.Font    = CConfiguration.Instance.SystemSettings.PopupCaptionFont;
 				// The label is scaled before Caption is assigned below, so the first wrap already

@@ -43,8 +43,8 @@ namespace CyleNor.UserInterface.Controls
             if (CConfiguration.Instance != null)
             {
                 _Button1.Font = CConfiguration.Instance.SystemSettings.PopupButtonFont;
-                BackColor = CConfiguration.Instance.GetColor(EColorID.PopupBarButtonBackground);
-                _Table.BackColor = CConfiguration.Instance.GetColor(EColorID.PopupBarButtonBackground);
+                BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBarButtonBackground);
+                _Table.BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBarButtonBackground);
                 Height = CConfiguration.Instance.Platform.GetScaledDimension(Height);
                 _DefaultButtonWidth = CConfiguration.Instance.Platform.GetScaledDimension(_DefaultButtonWidth);
             }
@@ -94,7 +94,7 @@ namespace CyleNor.UserInterface.Controls
                     button.CornerRadius = 6;
                     button.Name = p_Text[i];                    
                     button.Text = CLocalization.Instance.GetLocalizedText(p_Text[i]);
-                    button.BackColor = CConfiguration.Instance.GetColor(EColorID.PopupBarButtonText);                    
+                    button.BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBarButtonText);                    
                     button.Click += new EventHandler(OnButtonClick);
                     if (button.Name.Equals(string.Empty))
                     {

@@ -61,7 +61,7 @@ namespace CyleNor.UserInterface.Controls
                 // is not scaled.
                 Size = CConfiguration.Instance.Platform.GetScaledSize(Size);
                 _LblAdvice.Font = CConfiguration.Instance.SystemSettings.PopupContentFont;
-                BackColor = CConfiguration.Instance.GetColor(EColorID.PopupBackground);
+                BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBackground);
                 _PnlButton.Height = CConfiguration.Instance.Platform.GetScaledDimension(_PnlButton.Height);
             }
 

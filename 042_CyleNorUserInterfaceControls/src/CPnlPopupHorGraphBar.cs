@@ -57,7 +57,7 @@ namespace CyleNor.UserInterface.Controls
 
             if (CConfiguration.Instance != null)
             {
-                this.BackColor = CConfiguration.Instance.GetColor(EGuiColorConfiguration.SensitiveControlBackground);
+                this.BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBarButtonBackground);
                 // Scaling runs after SetButtons, so it applies to the width and height that
                 // SetButtons computed from the image count.
                 this.Size = CConfiguration.Instance.Platform.GetScaledSize(this.Size);
@@ -95,10 +95,11 @@ namespace CyleNor.UserInterface.Controls
                         CRoundedButton l_Button = new CRoundedButton();
                         l_Button.IconImage = p_Images[i];
                         l_Button.ButtonIndex = i;
+                        l_Button.Name = "_Btn" + i;
                         l_Button.Left = 2;
                         l_Button.Top = 2;
                         l_Button.Size = CConfiguration.Instance.Platform.GetScaledSize(new Size(_DefaultButtonWidth, _DefaultButtonHeight));
-                        l_Button.BackColor = CConfiguration.Instance.GetColor(EGuiColorConfiguration.NewStyle);
+                        l_Button.BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBarButtonText);
 
                         l_Button.Click += OnButtonClick;
                         if (String.IsNullOrEmpty(l_Button.Name))
@@ -116,7 +117,7 @@ namespace CyleNor.UserInterface.Controls
         private void OnButtonClick(object p_Sender, EventArgs p_E)
         {
             CRoundedButton l_Button = p_Sender as CRoundedButton;
-            l_Button.BackColor = CConfiguration.Instance.GetColor(EGuiColorConfiguration.DeactivatedStyle);
+            l_Button.BackColor = CConfiguration.Instance.GetColor(CColorID.DeactivatedStyle);
             // The stored index is the image's position in the list passed to SetButtons.
             _Result = new CMessageResultGList(l_Button.ButtonIndex);
 

@@ -169,7 +169,7 @@ namespace CyleNor.UserInterface.Controls
                 _Backbuffer = new Bitmap(Width, Height);
             }
            
-            if(_ObservedProgress != null && _ObservedProgress.ProgressType == EProgressType.AMOUNT_KNOWD)
+            if(_ObservedProgress != null && _ObservedProgress.ProgressType == EProgressType.CompletedPercentage)
             {
                 //known progress
                 PaintProgressPie();                

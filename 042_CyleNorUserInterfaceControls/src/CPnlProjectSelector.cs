@@ -41,8 +41,8 @@ namespace CyleNor.UserInterface.Controls
             // are skipped, so buttons then refresh only through this panel's own handlers.
             if (CConfiguration.Instance != null)
             {
-                _PnlFolderExplorer.ActiveItemBackColor = CConfiguration.Instance.GetColor(EColor.Selection_Active);
-                _PnlFolderExplorer.BackColor = CConfiguration.Instance.GetColor(EColor.Selection_Background);
+                _PnlFolderExplorer.ActiveItemBackColor = CConfiguration.Instance.GetColor(CColorID.Selection_Active);
+                _PnlFolderExplorer.BackColor = CConfiguration.Instance.GetColor(CColorID.Selection_Background);
                 this.Size = CConfiguration.Instance.Platform.GetScaledSize(this.Size);
 
                 _PnlFolderExplorer.ItemChanged += OnItemChanged;

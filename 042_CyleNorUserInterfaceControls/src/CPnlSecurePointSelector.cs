@@ -82,8 +82,8 @@ namespace CyleNor.UserInterface.Controls
       // Configuration is not available in design mode
       if(CConfiguration.Instance != null)
       {
-        _PnlFolderExplorer.ActiveItemBackColor = CConfiguration.Instance.GetColor(EColor.eButtonClicked);
-        _PnlFolderExplorer.BackColor = CConfiguration.Instance.GetColor(EColor.eSecondaryShade);
+        _PnlFolderExplorer.ActiveItemBackColor = CConfiguration.Instance.GetColor(CColorID.Selection_Active);
+        _PnlFolderExplorer.BackColor = CConfiguration.Instance.GetColor(CColorID.Selection_Background);
         // Subscribed only when configuration exists, so in design mode the buttons do not follow
         // the explorer's selection.
         _PnlFolderExplorer.ItemChanged += OnItemChanged;
@@ -127,7 +127,7 @@ namespace CyleNor.UserInterface.Controls
       // The popup is sent without waiting, so this thread goes on to run the callback while the
       // infinite progress is shown, then marks the progress complete and only then waits for the
       // popup's result.
-      CObservedProgress progress = new CObservedProgress(EProgressType.eInfinite);
+      CObservedProgress progress = new CObservedProgress(EProgressType.Busy);
       CPopupProgress popup = new CPopupProgress(this, ParentForm, String.Empty, String.Empty,progress);
       SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(popup);
       // Requires the current item to be a CItemSecurePoint, because the cast is unchecked.

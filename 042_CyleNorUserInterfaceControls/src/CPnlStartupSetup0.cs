@@ -98,7 +98,7 @@ namespace CyleNor.UserInterface.Controls
 
             // Overrides the Transparent back color set in InitializeComponent with the configured
             // setup color.
-            BackColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Background);
+            BackColor = CConfiguration.Instance.GetColor(CColorID.DayBackground);
         }
 
 
@@ -285,17 +285,17 @@ namespace CyleNor.UserInterface.Controls
             RelocateControl(_Date);
 
             _Languages.BackColor = 
-                CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
+                CConfiguration.Instance.GetColor(CColorID.FontInfo);
             _TimeFormat.BackColor = 
-                CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
+                CConfiguration.Instance.GetColor(CColorID.FontInfo);
             _DecimalSeparator.BackColor = 
-                CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
+                CConfiguration.Instance.GetColor(CColorID.FontInfo);
             _DistUnit.BackColor = 
-                CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
+                CConfiguration.Instance.GetColor(CColorID.FontInfo);
             _AngleUnit.BackColor = 
-                CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
+                CConfiguration.Instance.GetColor(CColorID.FontInfo);
             _SlopeUnit.BackColor = 
-                CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
+                CConfiguration.Instance.GetColor(CColorID.FontInfo);
             
             // On the Windows platform the time and date value labels are disabled. A disabled
             // label gets no mouse input, so clicking them does not reach SetTime or SetDate.
@@ -307,9 +307,9 @@ namespace CyleNor.UserInterface.Controls
             // Gives the labels their first text before the timer's first tick. The font is set
             // later by UpdateDateTime.
             _Time.Text = CLocalization.Instance.GetLocalizedTime(CConfiguration.Instance.Platform.GetDateTime(), false);
-            _Time.BackColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
+            _Time.BackColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
             _Date.Text = CLocalization.Instance.GetLocalizedDate(CConfiguration.Instance.Platform.GetDateTime());
-            _Date.BackColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
+            _Date.BackColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
 
             RelocateControl(_LblChooseTimeFormat);
             RelocateControl(_LblChangeDate);
@@ -324,14 +324,14 @@ namespace CyleNor.UserInterface.Controls
             // handlers, which write the current values back.
             SetLocalizedTexts();
 
-            _LblChooseTimeFormat.ForeColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
-            _LblChangeDate.ForeColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
-            _LblChangeTime.ForeColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
-            _LblChooseLanguage.ForeColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
-            _LblChooseUnitDist.ForeColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
-            _LblChooseSeparator.ForeColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
-            _LblChooseUnitAngle.ForeColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
-            _LblChooseUnitSlope.ForeColor = CConfiguration.Instance.GetColor(EUIElement.ePnlSetupStartup0_Text);
+            _LblChooseTimeFormat.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
+            _LblChangeDate.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
+            _LblChangeTime.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
+            _LblChooseLanguage.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
+            _LblChooseUnitDist.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
+            _LblChooseSeparator.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
+            _LblChooseUnitAngle.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
+            _LblChooseUnitSlope.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
 
             // Hide Ruler
             {

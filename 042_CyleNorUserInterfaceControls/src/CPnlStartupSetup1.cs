@@ -53,8 +53,8 @@ namespace CyleNor.UserInterface.Controls
 
             _Controller = p_StrtupCtrl;
 
-            Color l_Color = CConfiguration.Instance.GetColor(CConfiguration.EColor.DayBackground);
-            Color l_TextColor = CConfiguration.Instance.GetColor(CConfiguration.EColor.FontInfo);
+            Color l_Color = CConfiguration.Instance.GetColor(CColorID.DayBackground);
+            Color l_TextColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
 
             BackColor = l_Color;
 
@@ -187,22 +187,19 @@ namespace CyleNor.UserInterface.Controls
 
         private void OnBtnConectUsbClick(object p_Sender, EventArgs p_EventArgs)
         {
-            // The USB button maps to the Internal network access value, not to a separate USB
-            // value.
-            _Controller.ConnectToSensor(ENetworkAccess.Internal);
+            _Controller.ConnectToSensor(ENetworkAccess.Usb);
         }
 
         private void OnBtnConnnectWlanClick(object p_Sender, EventArgs p_EventArgs)
         {
-            _Controller.ConnectToSensor(ENetworkAccess.WLan);
+            _Controller.ConnectToSensor(ENetworkAccess.Wlan);
         }
 
 
         private void OnBtnNoConClick(object p_Sender, EventArgs p_EventArgs)
         {
-            // The no-sensor choice does not connect to anything; it closes the panel and reports
-            // the NoSensor button to the controller.
-            _Controller.ClosePanel(Application.MainController.CStartupController.EStartupButton.NoSensor);
+            // The no-sensor choice does not connect to anything; it closes the panel.
+            _Controller.ClosePanel();
         }
 
         private void OnBtnConPcClick(object p_Sender, EventArgs p_EventArgs)

@@ -83,7 +83,7 @@ namespace CyleNor.UserInterface.Controls
 
             _Tag.Font = CConfiguration.Instance.SystemSettings.ItemLabelFont;
 
-            _BtnBar.SetButtons(_BtnIdOk, _BtnIdCancel);
+            _BtnBar.SetButtons(new string[] { _BtnIdOk, _BtnIdCancel });
 
             _MinIcon.Image = p_MinIcon;
             _MaxIcon.Image = p_MaxIcon;

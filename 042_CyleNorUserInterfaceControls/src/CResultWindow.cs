@@ -298,7 +298,7 @@ namespace CyleNor.UserInterface.Controls
 			this._PnlResult1.Name = "_PnlResult1";
 			this._PnlResult1.ResultFont = new System.Drawing.Font("Arial Narrow", 35f);
 			this._PnlResult1.ResultText = "-99999'10\"13/16 ft";
-			this._PnlResult1.ResultType = CyleNor.Core.Messaging.EResultValueType.ETwoDimLength;
+			this._PnlResult1.ResultType = CyleNor.Core.Messaging.EResultValueType.eDistance;
 			this._PnlResult1.Size = new System.Drawing.Size(294, 57);
 			this._PnlResult1.TabIndex = 0;
 			base.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;

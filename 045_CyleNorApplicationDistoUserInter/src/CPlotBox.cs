@@ -166,7 +166,7 @@ namespace CyleNor.Application.Disto.UserInterface
                 _MouseDownTimer.Interval = CConfiguration.Instance.SystemSettings.TimerLongPressDelay;
                 SetupEventHandlers(CConfiguration.Instance.Platform.IsMultiTouchReady);
             }
-            _Logger = LogManager.GetLogger(EPackages.DistoUserInterface.ToString());
+            _Logger = LogManager.GetLogger(EPackages.Application.ToString());
         }
 
         /// <summary>
@@ -1059,7 +1059,7 @@ namespace CyleNor.Application.Disto.UserInterface
                 }
                 else
                 {
-                    CPoint2D closerPoint = p_FootingPointBuilder.GetCloserPoint(ref fartherPoint).ModelPoint.ToPoint2D(_Projection);
+                    CPoint2D closerPoint = p_FootingPointBuilder.GetCloserPoint(out fartherPoint).ModelPoint.ToPoint2D(_Projection);
                     CPoint2D otherPoint = fartherPoint.ModelPoint.ToPoint2D(_Projection);
                     CPoint2D constructedPoint = p_FootingPointBuilder.ConstructedPoint.ToPoint2D(_Projection);
                     CPoint2D pointToBeFooted = p_FootingPointBuilder.PointToBeFooted.ModelPoint.ToPoint2D(_Projection);
@@ -1175,7 +1175,7 @@ namespace CyleNor.Application.Disto.UserInterface
                 return;
             }
             CLine line = (CLine)p_ActiveMeasurement;
-            line.GetNeighbourLinesAndAngles(_ProjectedMeasurements, _Projection, ref firstLine, ref firstAngle, ref secondLine, ref secondAngle);
+            line.GetNeighbourLinesAndAngles(_ProjectedMeasurements, _Projection, out firstLine, out firstAngle, out secondLine, out secondAngle);
             if (double.IsNaN(firstAngle) && double.IsNaN(secondAngle))
             {
                 return;

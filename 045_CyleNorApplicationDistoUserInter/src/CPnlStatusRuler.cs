@@ -39,8 +39,8 @@ namespace CyleNor.Application.Disto.UserInterface
 
       if (CConfiguration.Instance != null)
       {
-        this.BackColor = CConfiguration.Instance.GetColor(EBaseColors.BackgroundRound);
-        _Button.BackColor = CConfiguration.Instance.GetColor(EBaseColors.BackgroundRound);
+        this.BackColor = CConfiguration.Instance.GetColor(CColorID.Background);
+        _Button.BackColor = CConfiguration.Instance.GetColor(CColorID.Background);
       }
 
       // The bitmap is the button's size less one corner radius on each side, and it is reused for
@@ -48,7 +48,7 @@ namespace CyleNor.Application.Disto.UserInterface
       _RulerImage = new Bitmap(_Button.Width - 2 * _Button.CornerRadius, _Button.Height - 2 * _Button.CornerRadius);
       _Button.IconImage = _RulerImage;
 
-      _RulerPen = new Pen(CyleNor.Core.Configuration.CConfiguration.Instance.GetColor(EBaseColors.HighlightedForeground), 3.0f);
+      _RulerPen = new Pen(CyleNor.Core.Configuration.CConfiguration.Instance.GetColor(CColorID.ForeHighlight), 3.0f);
 
       if (p_ObservedPlotter != null)
       {
@@ -160,8 +160,7 @@ namespace CyleNor.Application.Disto.UserInterface
             }
             break;
 
-          case EUnitDistance.USSurveyFeet:
-          case EUnitDistance.InternationalFeet:
+          case EUnitDistance.Foot:
             {
               double length = CScalingHelper.RulerValue(_MaxRulerLength, _ZoomFactor / 0.3048006096012192);   // US Survey Feet, http://www.ngs.noaa.gov/heightmod_archive/GEOID96/geoid96_readme.pdf
               _Text = CLocalization.Instance.GetLocalizedRulerValue(length);
@@ -169,7 +168,7 @@ namespace CyleNor.Application.Disto.UserInterface
             }
             break;
 
-          case EUnitDistance.InternationalInch:
+          case EUnitDistance.Inch:
             {
               double length = CScalingHelper.RulerValue(_MaxRulerLength, _ZoomFactor / 0.0254000508001016);  // US Survey Inch, http://www.ngs.noaa.gov/heightmod_archive/GEOID96/geoid96_readme.pdf
               _Text = CLocalization.Instance.GetLocalizedRulerValue(length);

@@ -43,6 +43,14 @@ namespace CyleNor.Application.Projector.UserInterface
         }
 
         /// <summary>
+        /// Creates the projector controller behind this view.
+        /// </summary>
+        public override void CreateController()
+        {
+            _Controller = new CProjectorController();
+        }
+
+        /// <summary>
         /// Processes the Message.<br></br>
         /// By overriding the base method update the view control according to received message.
         /// </summary>
