@@ -131,7 +131,7 @@ namespace CyleNor.Application.Projector
 		public
 		bool ProcessDistMeasurement(CMeasurementFile p_MeasurementFile, IResponse p_Response, CSensorInterface p_Sensor)
 		{
-			 return ProcessSensorPoint(p_MeasurementFile, p_Response.Result as CSensorPoint, EMeasurementKind.Undefined, 0);
+			 return ProcessSensorPoint(p_MeasurementFile, p_Response.Result as CSensorPoint, EMeasurementKind.Manual, 0);
 		}
 
 		public
@@ -153,6 +153,32 @@ namespace CyleNor.Application.Projector
         }
 		
 
+
+		private
+		bool ProcessSensorPoint(CMeasurementFile p_MeasurementFile, CSensorPoint p_SensorPoint, EMeasurementKind p_MeasurementKind, double p_RulerOffset)
+		{
+			if (p_SensorPoint == null || IsReady)
+				return false;
+
+			// the measured grid point stays in the model, the analysis takes its place on the projection surface
+			CPoint l_Point = p_MeasurementFile.AddSensorPoint(p_SensorPoint, p_MeasurementKind, p_RulerOffset, true, false);
+			CProjectionSurface l_ProjectionSurface = p_MeasurementFile.GetLastMeasurement<CProjectionSurface>();
+			CPoint2D l_Point2D = l_ProjectionSurface.Projection.Transform(l_Point.ModelPoint);
+
+			if (_State == EAnalizeGridState.WaitingForMeasurement1)
+			{
+				_StartPoint = l_Point;
+				ProcessPoint1(l_Point2D);
+			}
+			else if (_State == EAnalizeGridState.WaitingForMeasurement2)
+				ProcessPoint2(l_Point2D);
+			else if (_State == EAnalizeGridState.WaitingForMeasurement3)
+				ProcessPoint3(l_Point2D);
+			else
+				return false;
+
+			return true;
+		}
 
 		private
 		void ProcessPoint1(CPoint2D p_SensorPoint)
@@ -260,14 +286,14 @@ namespace CyleNor.Application.Projector
 			double l_MinGridSpacing = CConfiguration.Instance.SystemSettings.ProjectorMinGridSpacing;
 			CGridParamValidator l_Validator = new CGridParamValidator(l_MinGridSpacing, p_MaxGridSpacing);
 
-			var l_Message = new CPopupData(this, CPopupId.Data_Spaceing_2ndAxis, new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Position, true) }, CConfiguration.Instance.UserSettings.ProjectorGridDx, EResultValueType.Position, l_Validator);
+			var l_Message = new CPopupData(this, CPopupId.Data_Spaceing_2ndAxis, new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true) }, CConfiguration.Instance.UserSettings.ProjectorGridDx, EResultValueType.eDistance, l_Validator);
 			SyncObject<CMessageResult> l_SyncObject = CDispatcher.Instance.SendMessageAsync(l_Message);
 			l_SyncObject.Synchronize();
 
 			CMessageResultData l_Result = (CMessageResultData)l_SyncObject.Result;
 			if (l_Result.IsValid)
 			{
-				_EnteredDx = CLocalization.Instance.Units.GetDelocalizedValue(l_Result.UserInput.ToString(CultureInfo.InvariantCulture), EResultValueType.Position);
+				_EnteredDx = CLocalization.Instance.Units.GetDelocalizedValue(l_Result.UserInput.ToString(CultureInfo.InvariantCulture), EResultValueType.eDistance);
 				return false;
 			}
 			else
@@ -309,17 +335,17 @@ namespace CyleNor.Application.Projector
 				if (CheckGridParams())
 				{
 					Image l_Image = GridImageCreator.Create(_Grid,
-						CLocalization.Instance.Units.GetFormattedValue(_Grid.Dx, EResultValueType.Position),
-						CLocalization.Instance.Units.GetFormattedValue(_Grid.Dy, EResultValueType.Position),
-						CLocalization.Instance.Units.GetFormattedValue(_Grid.Shiftx, EResultValueType.Position),
-						CLocalization.Instance.Units.GetFormattedValue(_Grid.Shifty, EResultValueType.Position),
-						CLocalization.Instance.Units.GetFormattedValue(0, EResultValueType.Position));
+						CLocalization.Instance.Units.GetFormattedValue(_Grid.Dx, EResultValueType.eDistance),
+						CLocalization.Instance.Units.GetFormattedValue(_Grid.Dy, EResultValueType.eDistance),
+						CLocalization.Instance.Units.GetFormattedValue(_Grid.Shiftx, EResultValueType.eDistance),
+						CLocalization.Instance.Units.GetFormattedValue(_Grid.Shifty, EResultValueType.eDistance),
+						CLocalization.Instance.Units.GetFormattedValue(0, EResultValueType.eDistance));
 					CPopupConfirm l_Message = new CPopupConfirm(this, string.Empty, CPopupId.Confirm_Enter_Value, null, l_Image);
 					SyncObject<CMessageResult> l_SyncObject = CDispatcher.Instance.SendMessageAsync(l_Message);
 					l_SyncObject.Synchronize();
 
 					CMessageResultConfirm l_Result = (CMessageResultConfirm)l_SyncObject.Result;
-					if (l_Result.Result == EResultConfirm.Ok)
+					if (l_Result.Result == EResultConfirm.eOk)
 					{
 						_Parent.PointCloud = _Grid;
 						CProjectionSurface l_ProjectionSurface = _Parent.MeasurementFile.GetLastMeasurement<CProjectionSurface>();
@@ -331,7 +357,7 @@ namespace CyleNor.Application.Projector
 				else
 				{
 					double l_MinSpacing = CConfiguration.Instance.SystemSettings.ProjectorMinGridSpacing;
-					string[] l_Params = new string[] { CLocalization.Instance.Units.GetFormattedValue(l_MinSpacing, EResultValueType.Position), string.Empty };
+					string[] l_Params = new string[] { CLocalization.Instance.Units.GetFormattedValue(l_MinSpacing, EResultValueType.eDistance), string.Empty };
 					CPopupHelper.ShowAdviceSync(this, CPopupId.Advice_MinimumGridDistance, l_Params);
 				}
 			}

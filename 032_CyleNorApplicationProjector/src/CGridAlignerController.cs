@@ -35,6 +35,26 @@ namespace CyleNor.Application.Projector
         }
 
         /// <summary>
+        /// Starts the alignment process with a levelled point cloud at the model's reference point
+        /// </summary>
+        public void Start()
+        {
+            Start(0.0, null);
+        }
+
+        /// <summary>
+        /// Makes a point of the model active: the alignment refers to it (REFPOINT mode)
+        /// </summary>
+        private void ActivateRefPoint()
+        {
+            if (_Parent.ActivePoint == null)
+            {
+                _Parent.MeasurementFile.ActivateLast<CLine>(_Parent.IsNotActivable);
+                _Parent.UpdateActiveElements();
+            }
+        }
+
+        /// <summary>
         /// Starts the alignment process based on the given orientation
         /// </summary>
         /// <param name="p_Orientation">Measured orientation</param>
@@ -313,7 +333,7 @@ namespace CyleNor.Application.Projector
         private bool GetEnableProjection()
         {
             if ((_Parent.ConnectedSensor == null) ||
-                (_Parent.ConnectedSensor.SensorData.State == ESensorState.NotConnected))
+                (_Parent.ConnectedSensor.SensorData.State == ESensorState.Disconnected))
             {
                 return false;
             }

@@ -82,11 +82,11 @@ namespace CyleNor.Application.Projector
             if ((_Grid.Dx >= 0 && _Grid.Dy > 0) || (_Grid.Dx > 0 && _Grid.Dy >= 0))
             {
                 Image image = GridImageCreator.Create(_Grid,
-                        CLocalization.Instance.Units.GetFormattedValue(_Grid.Dx, EResultValueType.Distance),
-                        CLocalization.Instance.Units.GetFormattedValue(_Grid.Dy, EResultValueType.Distance),
-                        CLocalization.Instance.Units.GetFormattedValue(_Grid.Shiftx, EResultValueType.Distance),
-                        CLocalization.Instance.Units.GetFormattedValue(_Grid.Shifty, EResultValueType.Distance),
-                        CLocalization.Instance.Units.GetFormattedValue(0.0, EResultValueType.Distance));
+                        CLocalization.Instance.Units.GetFormattedValue(_Grid.Dx, EResultValueType.eDistance),
+                        CLocalization.Instance.Units.GetFormattedValue(_Grid.Dy, EResultValueType.eDistance),
+                        CLocalization.Instance.Units.GetFormattedValue(_Grid.Shiftx, EResultValueType.eDistance),
+                        CLocalization.Instance.Units.GetFormattedValue(_Grid.Shifty, EResultValueType.eDistance),
+                        CLocalization.Instance.Units.GetFormattedValue(0.0, EResultValueType.eDistance));
 
                 CPopupConfirm msg = new CPopupConfirm(this, string.Empty, CPopupId.Confirm_Enter_Value, null, image);
                 
@@ -94,12 +94,12 @@ namespace CyleNor.Application.Projector
                 syncObj.Synchronize();
                 CMessageResultConfirm result2 = (CMessageResultConfirm)syncObj.Result;
 
-                result = result2.Result == EResultConfirm.Continue;
+                result = result2.Result == EResultConfirm.eOk;
             }
             else
             {
                 double distMin = CConfiguration.Instance.SystemSettings.ProjectorMinGridSpacing;
-                string distMin_formatted = CLocalization.Instance.Units.GetFormattedValue(distMin, EResultValueType.Distance);
+                string distMin_formatted = CLocalization.Instance.Units.GetFormattedValue(distMin, EResultValueType.eDistance);
                 string[] _genericWords = new string[] { distMin_formatted, string.Empty };
                 CPopupHelper.ShowAdviceSync(this, CPopupId.Advice_MinimumGridDistance, _genericWords);
 
@@ -168,8 +168,8 @@ namespace CyleNor.Application.Projector
             double distMin = CConfiguration.Instance.SystemSettings.ProjectorMinGridSpacing;
             CGridParamValidator validator = new CGridParamValidator(distMin, p_MaxSpacing);
             CPopupData msg = new CPopupData(this, popupid,
-                new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Distance, true, false) },
-                spacing, EResultValueType.Distance, validator);
+                new string[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false) },
+                spacing, EResultValueType.eDistance, validator);
 
             SyncObject<CMessageResult> so = CDispatcher.Instance.SendMessageAsync(msg);
             so.Synchronize();

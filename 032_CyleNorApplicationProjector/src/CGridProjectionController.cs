@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CyleNor.Application.Common;
-using CyleNor.Application.Common.Startup;
 using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.GeoMath;
@@ -90,7 +89,7 @@ namespace CyleNor.Application.Projector
                 if (_Parent.GetPointFinder() != null)
                 {
                     _Parent.GetPointFinder().FindCompleting +=
-                        new PointFinder.FindCompletingHandler(OnFindCompleting);
+                        new FindCompletingHandler(OnFindCompleting);
                     _IsPointFinderRegistered = true;
                 }
             }
@@ -216,7 +215,7 @@ namespace CyleNor.Application.Projector
 
         private void ShowCancelableBusy()
         {
-            _Progress = new CObservedProgress(EProgressType.Indeterminate);
+            _Progress = new CObservedProgress(EProgressType.Busy);
             _Progress.Cancelled += OnTargetingCancelled;
             CPopupProgress msg = new CPopupProgress(this, _ProgressCaptionTargeting, "", _Progress);
             _ProgressSyncObj = CDispatcher.Instance.SendMessageAsync(msg);
@@ -248,7 +247,7 @@ namespace CyleNor.Application.Projector
         {
             ShowCancelableBusy();
 
-            CCommonSensorCommands.SetLaserMode(_Parent.Logger, _Parent.ConnectedSensor, ELaserMode.Setout);
+            CCommonSensorCommands.SetLaserMode(_Parent.Logger, _Parent.ConnectedSensor, ELaserMode.Point);
             CMeasurementFile measurementFile = _Parent.MeasurementFile;
             _PointFinderSurface = p_Surface;
             _PointFinderGridPoint = p_GridPoint;
@@ -258,6 +257,43 @@ namespace CyleNor.Application.Projector
         private void OnFindCompleting(CPointFinderInterface p_Sender)
         {
             _WorkItemQueue.QueueWorkItem("Complete SetOut", CompleteFind, null);
+        }
+        private void CompleteFind(object p_State)
+        {
+            CPoint2D targetedPoint = _PointFinderGridPoint.ToPoint2D(_PointFinderSurface.Projection);
+            try
+            {
+                _PointFinderSyncObj.Synchronize();
+                ClearCancelableBusy();
+
+                CSensorPoint foundPoint = _PointFinderSyncObj.Result as CSensorPoint;
+                if (foundPoint != null)
+                {
+                    // the laser shows the set out point: it becomes a measured point of the set out
+                    CPoint measuredPoint = _Parent.MeasurementFile.AddSensorPoint(foundPoint, EMeasurementKind.Automatic, 0.0, false, true);
+                    EnsureSetOutBuilder();
+                    _SetOutBuilder.AddSuccessfulTarget(targetedPoint, measuredPoint);
+                }
+                else if (!(_PointFinderSyncObj.Result is CResultUserCancel))
+                {
+                    EnsureSetOutBuilder();
+                    _SetOutBuilder.AddFailedTarget(targetedPoint);
+                }
+            }
+            catch (Exception exc)
+            {
+                _Logger.Error("Set out of the grid point failed", exc);
+                ClearCancelableBusy();
+                EnsureSetOutBuilder();
+                _SetOutBuilder.AddFailedTarget(targetedPoint);
+                if (!_PointFinderSuppressErrorPopup)
+                {
+                    CDispatcher.Instance.SendErrorMessage(CPopupId.Error_PointProjectionFailed).Synchronize();
+                }
+            }
+            _PointFinderSyncObj = null;
+            _Parent.MeasurementFile.NotifyModelChanged();
+            NotifyActiveItemsChanged();
         }
 
         internal override void UpdateToolState()

@@ -200,7 +200,7 @@ namespace CyleNor.Application.Projector
         internal void StartReferencePlaneDefinition(object p_State)
         {
             ESurfaceOrientation orientation = _ReferenceController.GetPlaneOrientation();
-            if (orientation == ESurfaceOrientation.Undefined)
+            if (orientation == ESurfaceOrientation.None)
             {
                 QuitProjector();
             }
@@ -208,7 +208,7 @@ namespace CyleNor.Application.Projector
             {
                 _ReferenceController.SetOrientation(orientation);
                 ShowAssistant(orientation);
-                WorkItemQueue.QueueWorkItem("RefereneController open viewfinder", OpenViewfinderAsync, orientation != ESurfaceOrientation.InclinedPlane);
+                WorkItemQueue.QueueWorkItem("RefereneController open viewfinder", OpenViewfinderAsync, orientation != ESurfaceOrientation.Slope);
             }
         }
 
@@ -223,8 +223,8 @@ namespace CyleNor.Application.Projector
             uint popup;
             switch (p_Orientation)
             {
-                case ESurfaceOrientation.InclinedPlane: popup = CPopupId.Assistant_DefineSlopeGridPolygon; break;
-                case ESurfaceOrientation.HorizontalUp: popup = CPopupId.Assistant_DefineHorizontalGridPolygon; break;
+                case ESurfaceOrientation.Slope: popup = CPopupId.Assistant_DefineSlopeGridPolygon; break;
+                case ESurfaceOrientation.Horizontal: popup = CPopupId.Assistant_DefineHorizontalGridPolygon; break;
                 
                 default: popup = CPopupId.Assistant_DefineVerticalGridPolygon; break;
             }
@@ -357,8 +357,8 @@ namespace CyleNor.Application.Projector
                 return;
             }
 
-            CDistanceValidator distanceValidator = new CDistanceValidator(CDistanceValidator.ESignedInput.Signed);
-            CPopupData popupData = new CPopupData(this, CPopupId.Data_AlignerDistance, new[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.Dist, true) }, p_OldDistance, EResultValueType.Dist, distanceValidator);
+            CDistanceValidator distanceValidator = new CDistanceValidator(CDistanceValidator.ESignedInput.SignedInput);
+            CPopupData popupData = new CPopupData(this, CPopupId.Data_AlignerDistance, new[] { CLocalization.Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true) }, p_OldDistance, EResultValueType.eDistance, distanceValidator);
             SyncObject<CMessageResult> popupDataResult = CDispatcher.Instance.SendMessageAsync(popupData);
             popupDataResult.Synchronize();
 
@@ -770,17 +770,17 @@ namespace CyleNor.Application.Projector
         {
             List<CObservedResult> observedResults = new List<CObservedResult>
             {
-                new CObservedResult("DISTSLOPE", CImageLoader.Load(_ResultImagePath, "distslope.png"), EResultValueType.Dist),
-                new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, "disthor.png"), EResultValueType.Dist),
-                new CObservedResult("DISTVERT", CImageLoader.Load(_ResultImagePath, "distvert.png"), EResultValueType.Dist),
-                new CObservedResult("DISTNORMAL", CImageLoader.Load(_ResultImagePath, "distnormal.png"), EResultValueType.Dist),
+                new CObservedResult("DISTSLOPE", CImageLoader.Load(_ResultImagePath, "distslope.png"), EResultValueType.eDistance),
+                new CObservedResult("DISTHOR", CImageLoader.Load(_ResultImagePath, "disthor.png"), EResultValueType.eDistance),
+                new CObservedResult("DISTVERT", CImageLoader.Load(_ResultImagePath, "distvert.png"), EResultValueType.eDistance),
+                new CObservedResult("DISTNORMAL", CImageLoader.Load(_ResultImagePath, "distnormal.png"), EResultValueType.eDistance),
 
-                new CObservedResult("ANGLELEFT", CImageLoader.Load(_ResultImagePath, "angleleft.png"), EResultValueType.Angle),
-                new CObservedResult("ANGLERIGHT", CImageLoader.Load(_ResultImagePath, "angleright.png"), EResultValueType.Angle),
-                new CObservedResult("SLOPE", CImageLoader.Load(_ResultImagePath, "tilt.png"), EResultValueType.Slope),
+                new CObservedResult("ANGLELEFT", CImageLoader.Load(_ResultImagePath, "angleleft.png"), EResultValueType.eAngle),
+                new CObservedResult("ANGLERIGHT", CImageLoader.Load(_ResultImagePath, "angleright.png"), EResultValueType.eAngle),
+                new CObservedResult("SLOPE", CImageLoader.Load(_ResultImagePath, "tilt.png"), EResultValueType.eSlope),
 
-                new CObservedResult("OUTLINESLOPE", CImageLoader.Load(_ResultImagePath, "outline.png"), EResultValueType.Dist),
-                new CObservedResult("SLOPEAREA", CImageLoader.Load(_ResultImagePath, "area.png"), EResultValueType.Area)
+                new CObservedResult("OUTLINESLOPE", CImageLoader.Load(_ResultImagePath, "outline.png"), EResultValueType.eDistance),
+                new CObservedResult("SLOPEAREA", CImageLoader.Load(_ResultImagePath, "area.png"), EResultValueType.eArea)
             };
 
             _ObservedResults = observedResults;

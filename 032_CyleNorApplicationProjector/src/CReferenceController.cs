@@ -10,9 +10,7 @@ using CyleNor.Core.Imaging;
 using CyleNor.Core.Localization;
 using CyleNor.Core.Messaging;
 using CyleNor.Core.Platform;
-using CyleNor.Core.Platform.Enumerations;
 using CyleNor.GeoModel.Common;
-using CyleNor.GeoModel.Exceptions;
 using CyleNor.Sensor.EventInterface;
 using CyleNor.Sensor.HardwareInterface;
 using log4net;
@@ -164,7 +162,7 @@ namespace CyleNor.Application.Projector
 
         internal ESurfaceOrientation GetPlaneOrientation()
         {
-            ESurfaceOrientation vSelection = ESurfaceOrientation.Undefined;
+            ESurfaceOrientation vSelection = ESurfaceOrientation.None;
 
             // Show a message to let the user choose plane orientation.
             CMessageResultGList vResult = CPopupHelper.ShowGList(
@@ -276,14 +274,14 @@ namespace CyleNor.Application.Projector
             bool vSuccess = validationResult != EBorderLineValidationResult.Invalid;
 
             // Shall we add a line in addition to the one that we have just got?
-            if (validationResult == EBorderLineValidationResult.LineMissing)
+            if (validationResult == EBorderLineValidationResult.ValidDisconnected)
             {
                 CTemporaryLine vTemporaryLine = p_Outline.CheckForMissingLine(p_Line);
                 vBorderLine = vMeasurementFile.Measurements.GetLine(vTemporaryLine.StartPoint, vTemporaryLine.EndPoint, true) ?? new CLine(vTemporaryLine);
             }
 
             // Have we finished the outline?
-            else if (validationResult == EBorderLineValidationResult.Complete)
+            else if (validationResult == EBorderLineValidationResult.ValidClosingLine)
             {
                 CPopupConfirm vMessage = new CPopupConfirm(this, CPopupId.Confirm_CloseArea);
 
@@ -292,13 +290,13 @@ namespace CyleNor.Application.Projector
                 vAsyncResult.Synchronize();
 
                 CMessageResultConfirm vResult = (CMessageResultConfirm)vAsyncResult.Result;
-                vSuccess = vResult.Result == EResultConfirm.Yes;
+                vSuccess = vResult.Result == EResultConfirm.eYes;
             }
 
-            if (vSuccess && vMeasurementFile.AddLineToOutline(p_Line, vBorderLine, ref p_Outline))
+            if (vSuccess && vMeasurementFile.AddLineToOutline(p_Line, vBorderLine, ref p_Outline, true, false))
             {
                 // Do we need to finish the outline?
-                if (validationResult == EBorderLineValidationResult.Complete)
+                if (validationResult == EBorderLineValidationResult.ValidClosingLine)
                 {
                     // Removing some unnecessary or duplicate lines
                     p_Outline.RemoveUnusedLines(p_Line);
@@ -344,6 +342,51 @@ namespace CyleNor.Application.Projector
             double vRadAngle = p_Line.GetSlopeAngle();
 
             return Math.Abs(vRadAngle) > CUnitConverter.GradToRad(_MaxHorAngle) && vRadAngle < CUnitConverter.GradToRad(110);
+        }
+
+        /// <summary>
+        /// Replaces the outline by the projection surface of its border lines.
+        /// </summary>
+        /// <param name="p_Outline">The outline</param>
+        /// <param name="p_NewMeasurements">Measurements to add with the surface</param>
+        /// <param name="p_Undoable">True, to set an undo point</param>
+        private void CompleteOutline(COutlineBuilder p_Outline, List<CMeasurement> p_NewMeasurements, bool p_Undoable = false)
+        {
+            CMeasurementFile vMeasurementFile = _Parent.MeasurementFile;
+
+            vMeasurementFile.PermanentlyDeleteMeasurementFromAllMementos(p_Outline);
+
+            p_NewMeasurements.Add(p_Outline.ToProjectionSurface(_Orientation));
+            vMeasurementFile.AddMeasurements(p_NewMeasurements, p_Undoable, false);
+
+            _Outline = null;
+
+            UpdateProjection();
+            UpdateToolState();
+        }
+
+        /// <summary>
+        /// Makes the horizontal or vertical projection surface of the outline's horizontal line.
+        /// </summary>
+        /// <param name="p_Outline">The outline holding the line</param>
+        private void CompleteHorVerticalSurface(COutlineBuilder p_Outline)
+        {
+            CompleteOutline(p_Outline, new List<CMeasurement>());
+        }
+
+        /// <summary>
+        /// Takes out a line that can't define the surface: the next point is measured from its start point again.
+        /// </summary>
+        /// <param name="p_Line">The line</param>
+        private void RestartReference(CLine p_Line)
+        {
+            CMeasurementFile vMeasurementFile = _Parent.MeasurementFile;
+
+            vMeasurementFile.DeleteMeasurement(p_Line, false);
+            vMeasurementFile.ActivateMeasurement(p_Line.StartPoint, _Parent.IsNotActivable);
+            _Parent.UpdateActiveElements();
+
+            _WorkItemQueue.QueueWorkItem("RefereneController open viewfinder", _Parent.OpenViewfinderAsync, true);
         }
 
         /// <summary>
@@ -403,7 +446,7 @@ namespace CyleNor.Application.Projector
             {
                 switch (_Orientation)
                 {
-                    case ESurfaceOrientation.Undefined:
+                    case ESurfaceOrientation.None:
                         vImageOn = null;
                         vImageOff = null;
                         break;
@@ -427,7 +470,7 @@ namespace CyleNor.Application.Projector
             {
                 switch (_Orientation)
                 {
-                    case ESurfaceOrientation.Undefined:
+                    case ESurfaceOrientation.None:
                         vImageOn = null;
                         vImageOff = null;
                         break;
@@ -645,6 +688,18 @@ namespace CyleNor.Application.Projector
             UpdateToolState();
         }
 
+        /// <summary>
+        /// The reference is defined: go on with the alignment.
+        /// </summary>
+        private void ToolNext()
+        {
+            _Measuring = false;
+            UpdateDistStateIcon();
+
+            _Parent.CloseViewfinder();
+            _Parent.StartAlign();
+        }
+
         #endregion
 
         #endregion
@@ -738,7 +793,7 @@ namespace CyleNor.Application.Projector
 
                 if (vNewBorderLines.Count < vSurface.BorderLines.Count)
                 {
-                    vMeasurementFile.DeleteMeasurement(vSurface);
+                    vMeasurementFile.DeleteMeasurement(vSurface, false, false);
                     _Outline = new COutlineBuilder();
                     _Outline.SensorLocation = vMeasurementFile.CurrentSensorLocation.Location;
                     foreach (CLine vNewBorderLine in vNewBorderLines)
