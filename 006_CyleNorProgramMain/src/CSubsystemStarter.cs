@@ -17,12 +17,12 @@ namespace CyleNor.Program.Main
         public static bool Start()
         {
             log4net.Config.XmlConfigurator.Configure();
-            NotifyStarter(EStartState.ConfigurationAvailable);
+            NotifyStarter(EStartState.Initialization);
             CExceptionManager.Create();
             CExceptionManager.Instance.RegisterTable(CyleNor.Core.GeoMath.CInternalErrorMessageTable.Instance);
             CExceptionManager.Instance.RegisterTable(CyleNor.GeoModel.Common.CInternalErrorMessageTable.Instance);
 
-            NotifyStarter(EStartState.ExceptionManagerInitialized);            
+            NotifyStarter(EStartState.ExceptionManager);            
             CConfiguration.Create(); 
             if ((CConfiguration.Instance.Platform.Name == "Archos5") &&
                     CConfiguration.Instance.Platform.BatteryLevel <= CConfiguration.Instance.SystemSettings.BatteryPowerOffLevel)
@@ -34,14 +34,14 @@ namespace CyleNor.Program.Main
                 return false;
             } 
      
-            NotifyStarter(EStartState.ConfigurationInitialized);
+            NotifyStarter(EStartState.Configuration);
             CLicenseManager.Create();
-            NotifyStarter(EStartState.LicenseManagerInitialized);
+            NotifyStarter(EStartState.LicenseManager);
             CLocalization.Create();
             CConfiguration.Instance.UserSettings.SetLanguages(CLocalization.Instance.Languages);
-            NotifyStarter(EStartState.LocalizationInitialized);
+            NotifyStarter(EStartState.LocalizationManager);
             CDispatcher.Create();
-            NotifyStarter(EStartState.DispatcherAvailable);
+            NotifyStarter(EStartState.Messaging);
             CIconImageFactory.Create();
 
            return true;

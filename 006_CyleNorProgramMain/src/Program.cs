@@ -7,6 +7,8 @@ using CyleNor.UserInterface.View;
 
 namespace CyleNor.Program.Main
 {
+    using Application = System.Windows.Forms.Application;
+
     static class Program
     {
         #region private static methods
@@ -15,10 +17,10 @@ namespace CyleNor.Program.Main
         static void Main()
         {
             Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(ApplicationThreadException);
-            CSubsystemStarter.NotifyStarter(EStartState.Loader);
+            CSubsystemStarter.NotifyStarter(EStartState.Launch);
             if (CSubsystemStarter.Start())
             {
-                CSubsystemStarter.NotifyStarter(EStartState.SubsystemsInitialized);
+                CSubsystemStarter.NotifyStarter(EStartState.MainApplication);
                 Application.Run(new CFrmMain());
                 CSubsystemStarter.Stop();
             }

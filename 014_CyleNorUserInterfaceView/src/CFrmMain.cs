@@ -517,7 +517,7 @@ namespace CyleNor.UserInterface.View
 				return;
 			}
 
-			platform.SetState(EStartState.Ready);
+			platform.SetState(EStartState.Completed);
 		}
 
 		/// <summary>

@@ -50,7 +50,7 @@ namespace CyleNor.UserInterface.View
                     RemoveButtonStateChangedHandler();
                     _ObservedTools = value;
                     _WorkItemQueue = _ObservedTools.WorkItemQueue;
-                    _Tools = _ObservedTools.Tools;
+                    _Tools = (CAppTool[])_ObservedTools.Tools;
                     AddButtonStateChangedHandler();
                     SetTools();
                 }
@@ -63,7 +63,7 @@ namespace CyleNor.UserInterface.View
             // buttons are laid out. SetTools in AddButtons does nothing here, because _Tools is
             // still null.
             InitializeComponent();
-            BackColor = CConfiguration.Instance.GetColor(EColors.Toolbox_BackColor);
+            BackColor = CConfiguration.Instance.GetColor(CColorID.OperationPanel);
             AddButtons();
         }
 
@@ -75,7 +75,7 @@ namespace CyleNor.UserInterface.View
             for (int i = 0; i < _NumberOfButtons; ++i)
             {
                 CRoundedButton roundButton = new CRoundedButton();
-                roundButton.BackColor = CConfiguration.Instance.GetColor(EColors.Toolbox_ButtonBackColor);
+                roundButton.BackColor = CConfiguration.Instance.GetColor(CColorID.Background);
                 roundButton.Click += OnToolClicked;
                 roundButton.BevelHeight = 1;
                 Controls.Add(roundButton);

@@ -53,7 +53,7 @@ namespace CyleNor.UserInterface.View
             Left = 0;
             Size = new Size(_MinWidth, _MinHeight);
             MinimumSize = Size;
-            BackColor = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.MAINPANEL);
+            BackColor = CConfiguration.Instance.GetColor(CColorID.Background);
             this.Resize += OnResize;
 
             // create controls
@@ -81,8 +81,8 @@ namespace CyleNor.UserInterface.View
 
             BaseLine = new CPnlGradient();
             BaseLine.Vertical = false;
-            BaseLine.Color1 = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.APP_BAR_BOTTOM_FIRST);
-            BaseLine.Color2 = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.APP_BAR_BOTTOM_SECOND);
+            BaseLine.Color1 = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_1);
+            BaseLine.Color2 = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_2);
 
             SetupPanel = new CPnlSetup();
             SetupPanel.BringToFront();

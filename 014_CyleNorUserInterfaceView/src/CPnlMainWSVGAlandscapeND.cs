@@ -52,7 +52,7 @@ namespace CyleNor.UserInterface.View
             Left = 0;
             Width = _PanelWith;
             Height = _PanelHeight;
-            BackColor = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.MAINPANEL);
+            BackColor = CConfiguration.Instance.GetColor(CColorID.Background);
 
             // main operation bar
             MainOperationBar = new CMainOperationBar();
@@ -123,8 +123,8 @@ namespace CyleNor.UserInterface.View
             // base line gradient
             BaseLine = new CPnlGradient();
             BaseLine.Vertical = false;
-            BaseLine.Color1 = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.APP_BAR_BOTTOM_FIRST);
-            BaseLine.Color2 = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.APP_BAR_BOTTOM_SECOND);
+            BaseLine.Color1 = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_1);
+            BaseLine.Color2 = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_2);
             BaseLine.Left = _MainOperationBarWidth;
             BaseLine.Top = this.Height - EnvStatusBar.Height - _BaseLineHeight;
             BaseLine.Height = _BaseLineHeight;

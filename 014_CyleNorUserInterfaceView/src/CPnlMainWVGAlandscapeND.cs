@@ -51,7 +51,7 @@ namespace CyleNor.UserInterface.View
             Left = 0;
             Width = _PanelWidth;
             Height = _PanelHeight;
-            BackColor = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.MAINPANEL);
+            BackColor = CConfiguration.Instance.GetColor(CColorID.Background);
 
             // main operation bar
             MainOperationBar = new CMainOperationBar();
@@ -118,8 +118,8 @@ namespace CyleNor.UserInterface.View
             // base line gradient
             BaseLine = new CPnlGradient();
             BaseLine.Vertical = false;
-            BaseLine.Color1 = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.APP_BAR_BOTTOM_FIRST);
-            BaseLine.Color2 = CConfiguration.Instance.GetColor((int)Enu_ConfigParameters.APP_BAR_BOTTOM_SECOND);
+            BaseLine.Color1 = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_1);
+            BaseLine.Color2 = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_2);
             BaseLine.Left = 111;
             BaseLine.Top = this.Height - EnvStatusBar.Height - 4;
             BaseLine.Height = 4;

@@ -101,9 +101,9 @@ namespace CyleNor.UserInterface.View
       // Without configuration the designer's default colours stay on the left strip.
       if ( CConfiguration.Instance != null )
       {
-        _PnlLeft.BackColor = CConfiguration.Instance.GetColor( EMenuColors.Background );
-        _PnlLine.Color1 = CConfiguration.Instance.GetColor( EMenuColors.Line1 );
-        _PnlLine.Color2 = CConfiguration.Instance.GetColor( EMenuColors.Line2 );
+        _PnlLeft.BackColor = CConfiguration.Instance.GetColor( CColorID.POPUP_POSITION );
+        _PnlLine.Color1 = CConfiguration.Instance.GetColor( CColorID.POPUP_LINE_COLOR_1 );
+        _PnlLine.Color2 = CConfiguration.Instance.GetColor( CColorID.POPUP_LINE_COLOR_2 );
       }
 
       _ItemFont = p_ItemFont;
@@ -154,8 +154,8 @@ namespace CyleNor.UserInterface.View
 
     private void SetItemCtrlProperties( CCtrlMenuItem p_Ctrl, Size p_CtrlSize )
     {
-      p_Ctrl.ItemColor = CConfiguration.Instance.GetColor( EMenuColors.MenuMarked );
-      p_Ctrl.OpenItemColor = CConfiguration.Instance.GetColor( EMenuColors.MenuOpen );
+      p_Ctrl.ItemColor = CConfiguration.Instance.GetColor( CColorID.Selection_Background );
+      p_Ctrl.OpenItemColor = CConfiguration.Instance.GetColor( CColorID.Selection_Active );
       p_Ctrl.Size = p_CtrlSize;
       // The 1-pixel top margin is why callers pass a height one less than the row pitch.
       p_Ctrl.Margin = new Padding( _MarginLeft, _MarginTop, _MarginRight, _MarginBottom );
@@ -303,7 +303,7 @@ namespace CyleNor.UserInterface.View
           flowPanel.Dock = DockStyle.Fill;
           flowPanel.FlowDirection = FlowDirection.TopDown;
           // The colour enum is offset by the level index, giving each column its own background.
-          flowPanel.BackColor = CConfiguration.Instance.GetColor( EMenuColors.MenuBackground0 + i );
+          flowPanel.BackColor = CConfiguration.Instance.GetColor( CColorID.MenuBackground0 + i );
 
           _TableList.Controls.Add( flowPanel, i, 0 );
 

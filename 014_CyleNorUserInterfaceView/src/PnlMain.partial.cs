@@ -453,8 +453,8 @@ namespace CyleNor.UserInterface.View
 
         private void SetSensorAccessibilty(bool p_SensorAccessible, bool p_DistEnabled, ISensor p_Sensor)
         {
-            ESensorState state = (p_Sensor == null) ? ESensorState.SENSOR_STATE_DISCONNECTED : p_Sensor.SensorData.State;
-            bool sensorConnected = p_SensorAccessible && (state == ESensorState.SENSOR_STATE_CONNECTED);
+            ESensorState state = (p_Sensor == null) ? ESensorState.Disconnected : p_Sensor.SensorData.State;
+            bool sensorConnected = p_SensorAccessible && (state == ESensorState.Ready);
 
             bool enableDist = sensorConnected && p_DistEnabled;
             _MainOperationBar.ButtonDistEnabled = enableDist;
@@ -500,7 +500,7 @@ namespace CyleNor.UserInterface.View
                     _MainOperationBar.ButtonViewfinderLocked = false;
                     _MainOperationBar.ButtonDistEnabled = false;
                     _MainOperationBar.ButtonViewfinderEnabled = false;
-                    _MainOperationBar.CompensatorIconState = ECompensatorIconState.Unknown;
+                    _MainOperationBar.CompensatorIconState = ECompensatorIconState.SensorDisconnected;
                 }
                 else
                 {
@@ -510,22 +510,22 @@ namespace CyleNor.UserInterface.View
                     SetSensorAccessibilty(_Controller.IsSensorAccessible, _Controller.IsDistEnabled, _Controller.Sensor);
                     switch (sensorData.State)
                     {
-                        case ESensorState.SENSOR_STATE_DISCONNECTED:
-                            _MainOperationBar.CompensatorIconState = ECompensatorIconState.Unknown;
+                        case ESensorState.Disconnected:
+                            _MainOperationBar.CompensatorIconState = ECompensatorIconState.SensorDisconnected;
                             break;
                         default:
-                            if (sensorData.LevelMode == ELevelMode.LEVEL_MODE_V_DEGRADED)
+                            if (sensorData.LevelMode == ELevelMode.Disabled)
                             {
-                                _MainOperationBar.CompensatorIconState = ECompensatorIconState.Degraded;
+                                _MainOperationBar.CompensatorIconState = ECompensatorIconState.CompensatorOff;
                             }
                             else
                             {
-                                _MainOperationBar.CompensatorIconState = (sensorData.State != ESensorState.SENSOR_STATE_OFFLINE ? ECompensatorIconState.On : ECompensatorIconState.Off);
+                                _MainOperationBar.CompensatorIconState = (sensorData.State != ESensorState.OffLevel ? ECompensatorIconState.CompensatorInRange : ECompensatorIconState.CompensatorOffRange);
                             }
                             break;
                     }
 
-                    if (sensorData.State == ESensorState.SENSOR_STATE_DISCONNECTED)
+                    if (sensorData.State == ESensorState.Disconnected)
                     {
                         _MainOperationBar.ButtonViewfinderLocked = false;
                     }
@@ -676,7 +676,7 @@ namespace CyleNor.UserInterface.View
             }
             else if (p_Message is CMessageOpenViewfinder)
             {
-                if (_Controller.Sensor != null && _Controller.Sensor.SensorData.State != ESensorState.SENSOR_STATE_DISCONNECTED)
+                if (_Controller.Sensor != null && _Controller.Sensor.SensorData.State != ESensorState.Disconnected)
                 {
                     CMessageOpenViewfinder request = (CMessageOpenViewfinder)p_Message;
                     CViewfinderAppView app = (CViewfinderAppView)_ApplicationViews.GetApplicationBox("VIEWFINDER");
@@ -783,12 +783,12 @@ namespace CyleNor.UserInterface.View
             HideResultSelection();
             switch (p_EventArgs.Operation)
             {
-                case EMainOperation.Deactivated:
+                case EMainOperation.None:
                     break;
                 case EMainOperation.Menu:
                     ToggleMenu();
                     break;
-                case EMainOperation.Distance:
+                case EMainOperation.Dist:
                     {
                         // if the menu is opened, close it
                         CloseMenu(this);
@@ -802,7 +802,7 @@ namespace CyleNor.UserInterface.View
                         }
                         break;
                     }
-                case EMainOperation.Viewfinder:
+                case EMainOperation.Target:
                     {
                         // if the menu is opened, close it
                         CloseMenu(this);

@@ -34,6 +34,13 @@ namespace CyleNor.Core.Configuration
         public const int ForeHighlight = 61;
         public const int Fore = 62;
 
+        // menu levels: MenuBackground0 + level
+        public const int MenuBackground0 = 51;
+
+        // viewfinder: crosshair in the crosshair-offset mode, joystick circle
+        public const int SightRed = 68;
+        public const int JoystickCircle = 63;
+
         // popups, their button bars and keyboards
         public const int POPUP_COLOR = 65;
         public const int POPUP_POSITION = 30;

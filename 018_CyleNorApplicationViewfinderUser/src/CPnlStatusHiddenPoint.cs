@@ -47,7 +47,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
             _ObservedHiddenPointController.StateChanged += OnObservedControllerChanged;
             OnObservedControllerChanged(null, _ObservedHiddenPointController.State, _ObservedHiddenPointController.Mode);
           } else {
-            OnObservedControllerChanged(null, EHiddenPointControllerState.None, EHiddenPointMode.PointAndDistance);
+            OnObservedControllerChanged(null, EHiddenPointControllerState.eNotStarted, EHiddenPointMode.CustomRuler);
           }
         }
       }
@@ -102,9 +102,9 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
       _IconIsOn = !_IconIsOn;
       // After the finishing frame has been shown, the icon is reset through the same handler to
       // None, which leaves the timer disabled.
-      if (_State == EHiddenPointControllerState.FinishCalculating) {
+      if (_State == EHiddenPointControllerState.eCompleted) {
         _Timer.Enabled = false;
-        OnObservedControllerChanged(this, EHiddenPointControllerState.None, EHiddenPointMode.RefLead);
+        OnObservedControllerChanged(this, EHiddenPointControllerState.eNotStarted, EHiddenPointMode.Ruler);
       } else {
         _Timer.Enabled = true;
       }
@@ -121,7 +121,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
         _Mode = p_Mode;
         _Icon.Image = GetOnImage();
         _IconIsOn = true;
-        _Timer.Enabled = (p_State != EHiddenPointControllerState.None);
+        _Timer.Enabled = (p_State != EHiddenPointControllerState.eNotStarted);
       }
     }
 
@@ -130,8 +130,8 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
       // give no image.
       Int32 index = (Int32)_State % 3;
       switch (_Mode) {
-        case EHiddenPointMode.RefLead: return _OnImages[index];
-        case EHiddenPointMode.PointAndDistance: return _OnCustomImages[index];
+        case EHiddenPointMode.Ruler: return _OnImages[index];
+        case EHiddenPointMode.CustomRuler: return _OnCustomImages[index];
         case EHiddenPointMode.Vertical: return _OnVerticalImages[index];
         default: return null;
       }
@@ -140,8 +140,8 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
     private Image GetOffImage() {
       Int32 index = (Int32)_State % 3;
       switch (_Mode) {
-        case EHiddenPointMode.RefLead: return _OffImages[index];
-        case EHiddenPointMode.PointAndDistance: return _OffCustomImages[index];
+        case EHiddenPointMode.Ruler: return _OffImages[index];
+        case EHiddenPointMode.CustomRuler: return _OffCustomImages[index];
         case EHiddenPointMode.Vertical: return _OffVerticalImages[index];
         default: return null;
       }

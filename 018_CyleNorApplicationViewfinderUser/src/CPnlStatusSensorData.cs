@@ -30,7 +30,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
       }
       set {
         // Assigning the same instance does nothing. Assigning null only unsubscribes, so the last
-        // zoom icon stays visible. The ReadFinished value passed in the refresh is not read by the
+        // zoom icon stays visible. The Ready value passed in the refresh is not read by the
         // handler.
         if (_ObservedSensorData != value) {
           if (_ObservedSensorData != null) {
@@ -39,7 +39,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
           _ObservedSensorData = value;
           if (_ObservedSensorData != null) {
             _ObservedSensorData.SensorDataChanged += OnSensorDataChanged;
-            OnSensorDataChanged(null, ESensorState.ReadFinished);
+            OnSensorDataChanged(null, ESensorState.Ready);
           }
         }
       }
@@ -64,12 +64,12 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
                                        CImageLoader.Load(_IconPath, "8x.png") };
 
       // This list runs parallel to _ZoomFactorIcons: a zoom's position here selects the icon at
-      // the same position, e.g. IZ_4x is at 2 and shows 4x.png.
+      // the same position, e.g. Tele is at 2 and shows 4x.png.
       _ZoomList = new List<EImageZoom>();
-      _ZoomList.Add(EImageZoom.IZ_1x);
-      _ZoomList.Add(EImageZoom.IZ_2x);
-      _ZoomList.Add(EImageZoom.IZ_4x);
-      _ZoomList.Add(EImageZoom.IZ_8x);
+      _ZoomList.Add(EImageZoom.Wide);
+      _ZoomList.Add(EImageZoom.Normal);
+      _ZoomList.Add(EImageZoom.Tele);
+      _ZoomList.Add(EImageZoom.Super);
     
       ObservedSensorData = p_ObservedSensorData;
     }

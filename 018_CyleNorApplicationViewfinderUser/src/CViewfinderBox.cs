@@ -61,7 +61,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
         /// Crosshair color for motor simulation; without a configuration instance it falls back to
         /// plain red.
         /// </summary>
-        private readonly Color _SightColorRed = CConfiguration.Instance == null ? Color.Red : CConfiguration.Instance.GetColor(EColorId.SightRed);         // default
+        private readonly Color _SightColorRed = CConfiguration.Instance == null ? Color.Red : CConfiguration.Instance.GetColor(CColorID.SightRed);         // default
 
         // Image analysis constants
         private const float _BrightnessThreshold = 0.03f;
@@ -490,7 +490,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
             if (_ButtonPressed == EGuiSightButtonPressed.None && !joystickActive)
             {
                 // Single direction sensors.
-                if (_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalStepChangeButton))
+                if (_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalOnly))
                 {
                     // Vertical-only configuration: up and down buttons plus the crosshair, white
                     // on dark images and black on bright ones.
@@ -505,7 +505,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                 else
                 {
                     // Horizontal-only configuration: left and right buttons plus the crosshair.
-                    if (_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalStepChangeButton))
+                    if (_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalOnly))
                     {
                         p_Graphics.FillPolygon(_CurrentButtonBrush, _PointsButtonLeft);
                         p_Graphics.FillPolygon(_CurrentArrowBrush, _PointsArrowLeft);
@@ -520,14 +520,14 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                     {
                         // Full sensors draw all four buttons. With button motor control and no
                         // simulation the crosshair is left out; in simulation it is drawn red.
-                        if (_Controller.IsEnabled(EViewfinderControlConfiguration.MotorButtonControl) &&
-                            !_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl))
+                        if (_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairLaser) &&
+                            !_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
                         {
                             DrawAllArrows(p_Graphics, _ButtonBrightBrush, _ArrowBrightBrush, _ArrowPen);
                         }
                         else
                         {
-                            if (_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl))
+                            if (_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
                             {
                                 DrawAllArrows(p_Graphics, _ButtonBrightBrush, _ArrowBrightBrush, _ArrowPen);
                                 _CrossHairPlotter.Draw(p_Graphics, _SightColorRed);
@@ -574,11 +574,11 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                 }
 
                 // Draw crosshair.
-                if (!_Controller.IsEnabled(EViewfinderControlConfiguration.MotorButtonControl))
+                if (!_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairLaser))
                 {
                     // Crosshair during a press or joystick run: omitted under button motor
                     // control, red in simulation, brightness-dependent otherwise.
-                    if (_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl))
+                    if (_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
                     {
                         _CrossHairPlotter.Draw(p_Graphics, _SightColorRed);
                     }
@@ -589,7 +589,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                 }
 
                 // Draw joystick.
-                if (_Controller.JoystickController.IsActive && !_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl))
+                if (_Controller.JoystickController.IsActive && !_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
                 {
                     // Draws the current speed index and direction taken from the joystick
                     // controller.
@@ -871,19 +871,19 @@ namespace CyleNor.Application.Viewfinder.UserInterface
         {
             // Accepts only a left press while none is held and the sensor is online; other presses
             // leave all gesture state unchanged.
-            if (p_Args.Button == MouseButtons.Left && _IsLeftMouseDown == false && _Controller.Sensor.SensorData.State == ESensorState.Online)
+            if (p_Args.Button == MouseButtons.Left && _IsLeftMouseDown == false && _Controller.Sensor.SensorData.State == ESensorState.Ready)
             {
                 _IsLeftMouseDown = true;
                 // A new press cancels a delayed command still pending from the previous release.
                 _MouseUpTimer.Enabled = false;
                 // The face is fixed at press time and reused by step, acceleration and joystick
                 // commands, so a later orientation change does not alter the ongoing gesture.
-                _MouseDownFace = (_LiveImageOrientation == 1 ? EPositionFace.Face1Rotated180 : EPositionFace.Face2);
+                _MouseDownFace = (_LiveImageOrientation == 1 ? EPositionFace.One : EPositionFace.Two);
 
                 // Check if gui button was hit.
                 // Due to weird up/down direction configuration in dependency of image orientation, we have to check
                 // for left, right and switch these directions when necessary.
-                if (!_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalStepChangeButton) && PointInPolygon(p_Args.Location, _PointsButtonUp))
+                if (!_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalOnly) && PointInPolygon(p_Args.Location, _PointsButtonUp))
                 {
                     // Buttons are tested in the order up, down, left, right, and the first hit
                     // wins; a press that hits none leaves _ButtonPressed as it was, None after a
@@ -892,19 +892,19 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                 }
                 else
                 {
-                    if (!_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalStepChangeButton) && PointInPolygon(p_Args.Location, _PointsButtonDown))
+                    if (!_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalOnly) && PointInPolygon(p_Args.Location, _PointsButtonDown))
                     {
                         _ButtonPressed = EGuiSightButtonPressed.Down;
                     }
                     else
                     {
-                        if (!_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalStepChangeButton) && PointInPolygon(p_Args.Location, _PointsButtonLeft))
+                        if (!_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalOnly) && PointInPolygon(p_Args.Location, _PointsButtonLeft))
                         {
                             _ButtonPressed = EGuiSightButtonPressed.Left;
                         }
                         else
                         {
-                            if (!_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalStepChangeButton) && PointInPolygon(p_Args.Location, _PointsButtonRight))
+                            if (!_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalOnly) && PointInPolygon(p_Args.Location, _PointsButtonRight))
                             {
                                 _ButtonPressed = EGuiSightButtonPressed.Right;
                             }
@@ -919,8 +919,8 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                 _MouseDownTimer.Enabled = true;
 
                 // Check if joystick targeting was requested.
-                if (!_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalStepChangeButton) && !_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalStepChangeButton)
-                     && !_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl) && _JoystickPlotter.IsInInnerCircle(p_Args.Location))
+                if (!_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalOnly) && !_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalOnly)
+                     && !_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder) && _JoystickPlotter.IsInInnerCircle(p_Args.Location))
                 {
                     // Only full-sensor configurations without simulation start joystick targeting,
                     // and only from the plotter's inner circle.
@@ -999,7 +999,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
 
                 var data = _Controller.Sensor.SensorData;
                 // If Crosshair active move only 1mm
-                if (_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl))
+                if (_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
                 {
                     // In simulation the buttons shift the crosshair offset by one instead of
                     // moving motors, and only if the new offset stays within ±tolerance. With
@@ -1041,12 +1041,12 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                     if (duration.TotalMilliseconds < _MaxTipTime)
                     {
                         // Look if we should stop accelerated movements.
-                        if (_Controller.Accellerated || data.State == ESensorState.Accelerated)
+                        if (_Controller.Accellerated || data.State == ESensorState.Moving)
                         {
-                            _Controller.Stop(ESensorMovementDirection.Default);
+                            _Controller.Stop(ESensorMovementDirection.All);
                         }
                         // Time difference is less than given gap, therefore do a step move.
-                        if (data.State == ESensorState.Online)
+                        if (data.State == ESensorState.Ready)
                         {
                             _Controller.StepMove(buttonPressed, _MouseDownFace);
                             // If the main controller holds a delayed command, the up timer runs it
@@ -1086,8 +1086,8 @@ namespace CyleNor.Application.Viewfinder.UserInterface
             var mouseEventArgs = (MouseEventArgs)p_EventArgs;
 
             // Check for fast targeting (tipping on viewfinder).
-            if (!_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalStepChangeButton) && !_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalStepChangeButton)
-                 && !_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl))
+            if (!_Controller.IsEnabled(EViewfinderControlConfiguration.HorizontalOnly) && !_Controller.IsEnabled(EViewfinderControlConfiguration.VerticalOnly)
+                 && !_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
             {
                 // Runs under the frame lock so the geometry, orientation and sensor direction all
                 // belong to the same frame.
@@ -1136,11 +1136,11 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                         UpdateOverlay();
                     }
                 }
-                else if (!_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl))
+                else if (!_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
                 {
                     // Check if button is pressed since minimum tip time.
                     // Request acceleration.
-                    _Controller.Accellerate(_ButtonPressed, _MouseDownFace);
+                    _Controller.Accellerate((ESensorMovementDirection)_ButtonPressed, _MouseDownFace);
                     // Held button: acceleration is requested on every tick, once per second, until
                     // release; in simulation nothing happens.
                     _MouseDownTimer.Enabled = true;
@@ -1182,7 +1182,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
             {
                 _LiveImageSensorDirection = sensorDirection;
 
-                if (_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl))
+                if (_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
                 {
                     // In simulation the image center, and with it the drawn crosshair, is shifted
                     // by the simulated offsets.
@@ -1216,7 +1216,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                 {
                     // The filter rewrites the frame in place, so every later drawing of this frame
                     // shows the filtered image.
-                    CFilter.EdgeDetectConvolution(_SensorImage, EFilterType.RobertsCross, 5);
+                    CFilter.EdgeDetectConvolution(_SensorImage, EFilterType.EDGE_DETECT_SOBEL, 5);
                 }
 
                 _Controller.SensorDirection = _LiveImageSensorDirection;
@@ -1224,8 +1224,8 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                 // Point check, measure etc. is only active when not in point diff arrows condition
                 // Motor Test has priority to TargetCheck
                 // TargetCheck tests
-                if (!_Controller.IsEnabled(EViewfinderControlConfiguration.ManualPointSelectionPossible) &&
-                  !_Controller.IsEnabled(EViewfinderControlConfiguration.MotorSimulationControl))
+                if (!_Controller.IsEnabled(EViewfinderControlConfiguration.HeightTracking) &&
+                  !_Controller.IsEnabled(EViewfinderControlConfiguration.CalibrationCrosshairViewfinder))
                 {
                     // Paint Target Point and Reference Height
                     PaintTargetCheck();
@@ -1354,7 +1354,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                 // The remaining setup needs a configuration instance; without one the font,
                 // symbols and joystick brush stay null.
                 _TextOffset = CConfiguration.Instance.SystemSettings.ViewfinderTextOffset;
-                var sightCheckColor = CConfiguration.Instance.GetColor(EColorId.SightCheck);
+                var sightCheckColor = CConfiguration.Instance.GetColor(CColorID.Mark);
 
                 // Create font.
                 _Font = CConfiguration.Instance.SystemSettings.ViewfinderFont;
@@ -1369,7 +1369,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
                         CConfiguration.Instance.SystemSettings.PlotReferenceHeightSymbolDia, sightCheckColor, 2, Color.White);
                 
                 // Create joystick brush and colors.
-                _JoystickBrush = new SolidBrush(CConfiguration.Instance.GetColor(EColorId.JoystickCircle));
+                _JoystickBrush = new SolidBrush(CConfiguration.Instance.GetColor(CColorID.JoystickCircle));
 
                 _JoystickSpeedCount = CConfiguration.Instance.SystemSettings.JoystickSpeedCount;
                 // Replaces the constructor's defaults; the radius is scaled like the button sizes.

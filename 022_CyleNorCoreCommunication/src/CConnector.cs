@@ -592,7 +592,7 @@ namespace CyleNor.Core.Communication
 					
 					// get end point name before EndConnect because socket may be disposed within EndConnect !
 					// sd.LocalEndPoint throws an exception if socket was disposed
-					string endPointName = sd.LocalEndPoint.ToString();
+					string endPointName = Convert.ToString( sd.LocalEndPoint );
 					try
 					{
 						_Logger.Debug( string.Format( "try to end async connect {0}", dest ) );
