@@ -1,5 +1,6 @@
 using System;
 using System.IO.Ports;
+using System.Threading;
 
 namespace CyleNor.Core.Communication
 {
@@ -61,6 +62,14 @@ namespace CyleNor.Core.Communication
 			_SerialPort.Handshake = p_HandShake;
 			_SerialPort.DataReceived += OnDataReceived;
 			_SerialPort.Open();
+
+			// Mono's SerialPort never raises DataReceived: there the received data is polled
+			if( Type.GetType( "Mono.Runtime" ) != null )
+			{
+				Thread poller = new Thread( PollReceivedData );
+				poller.IsBackground = true;
+				poller.Start( _SerialPort );
+			}
 		}
 		#endregion
 
@@ -155,6 +164,26 @@ namespace CyleNor.Core.Communication
 				{
 					_Logger.Error( "unhandled exception caught in OnDataReiceived", e );
 				}
+			}
+		}
+		
+		private void PollReceivedData( object p_SerialPort )
+		{
+			SerialPort port = (SerialPort)p_SerialPort;
+			while( !_Disposed )
+			{
+				try
+				{
+					if( port.IsOpen && port.BytesToRead > 0 )
+					{
+						OnDataReceived( port, null );
+					}
+				}
+				catch( Exception e )
+				{
+					_Logger.Error( "polling the serial interface failed", e );
+				}
+				Thread.Sleep( 20 );
 			}
 		}
 		#endregion
