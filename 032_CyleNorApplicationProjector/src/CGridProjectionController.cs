@@ -288,7 +288,7 @@ namespace CyleNor.Application.Projector
                 _SetOutBuilder.AddFailedTarget(targetedPoint);
                 if (!_PointFinderSuppressErrorPopup)
                 {
-                    CDispatcher.Instance.SendErrorMessage(CPopupId.Error_PointProjectionFailed).Synchronize();
+                    CDispatcher.Instance.SendErrorMessage(CPopupId.Error_PointNotMeasureable).Synchronize();
                 }
             }
             _PointFinderSyncObj = null;
