@@ -1,11 +1,8 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using CyleNor.Application.ProjectManager.UserInterface;
-using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using Xunit;
 
@@ -16,23 +13,10 @@ namespace CyleNor.Tests
     /// icon ranges and the toolkit plotter's world-to-panel transform. WinForms: run under xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class AppViewsTests : IDisposable
+    public class AppViewsTests : CTestEnvironment
     {
-        private readonly string _CurrentDirectory;
-
-        public AppViewsTests()
+        public AppViewsTests() : base(ETestSetup.Configuration | ETestSetup.InBin)
         {
-            _CurrentDirectory = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            CExceptionManager.Create();
-            CConfiguration.Create();
-        }
-
-        public void Dispose()
-        {
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
-            Directory.SetCurrentDirectory(_CurrentDirectory);
         }
 
         [Fact]

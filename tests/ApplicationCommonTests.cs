@@ -1,4 +1,3 @@
-using System;
 using CyleNor.Application.Common;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.GeoModel.Common;
@@ -14,16 +13,10 @@ namespace CyleNor.Tests
     /// reference height, toolkit tools...) that take over a measurement, and the application error table.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class ApplicationCommonTests : IDisposable
+    public class ApplicationCommonTests : CTestEnvironment
     {
-        public ApplicationCommonTests()
+        public ApplicationCommonTests() : base(ETestSetup.None)
         {
-            CExceptionManager.Create();
-        }
-
-        public void Dispose()
-        {
-            CExceptionManager.Delete();
         }
 
         private class CFakeSpecialController : ISpecialController
@@ -78,25 +71,13 @@ namespace CyleNor.Tests
         }
 
         [Fact]
-        public void ViewDirectionsTurnIntoSensorAxesAndUpFollowsTheFace()
+        public void DownTurnsTheVerticalAxisAndAllBothAxes()
         {
+            // right, left and up in both faces: see the VIEWFINDER's step moves
             EPositionAxis axis;
             EPositionDirection direction;
-
-            CCommonSensorCommands.ConvertMovementDirection(ESensorMovementDirection.Right, EPositionFace.One, out axis, out direction);
-            Assert.Equal(EPositionAxis.Horizontal, axis);
-            Assert.Equal(EPositionDirection.Positive, direction);
-            CCommonSensorCommands.ConvertMovementDirection(ESensorMovementDirection.Left, EPositionFace.Two, out axis, out direction);
-            Assert.Equal(EPositionAxis.Horizontal, axis);
-            Assert.Equal(EPositionDirection.Negative, direction);
-
-            // the vertical angle counts from the zenith: up lowers it in face one and raises it in face two
-            CCommonSensorCommands.ConvertMovementDirection(ESensorMovementDirection.Up, EPositionFace.One, out axis, out direction);
-            Assert.Equal(EPositionAxis.Vertical, axis);
-            Assert.Equal(EPositionDirection.Negative, direction);
-            CCommonSensorCommands.ConvertMovementDirection(ESensorMovementDirection.Up, EPositionFace.Two, out axis, out direction);
-            Assert.Equal(EPositionDirection.Positive, direction);
             CCommonSensorCommands.ConvertMovementDirection(ESensorMovementDirection.Down, EPositionFace.One, out axis, out direction);
+            Assert.Equal(EPositionAxis.Vertical, axis);
             Assert.Equal(EPositionDirection.Positive, direction);
 
             CCommonSensorCommands.ConvertMovementDirection(ESensorMovementDirection.All, EPositionFace.One, out axis, out direction);

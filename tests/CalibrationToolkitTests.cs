@@ -1,25 +1,18 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
-using System.Threading;
 using CyleNor.Application.Common;
 using CyleNor.Application.Toolkit;
 using CyleNor.Application.UserCalibration;
-using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
-using CyleNor.Core.Localization;
 using CyleNor.Core.Messaging;
-using CyleNor.GeoModel.Common;
 using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
 using CyleNor.Sensor.SystemInterface;
 using CyleNor.Targeting.PointFinder;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 
 namespace CyleNor.Tests
 {
@@ -30,56 +23,18 @@ namespace CyleNor.Tests
     /// the main menu (009) checks the licence before it loads it; these tests call its controller directly.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class CalibrationToolkitTests : IDisposable
+    public class CalibrationToolkitTests : CTestEnvironment
     {
-        private readonly CFakeUser _User = new CFakeUser();
         private readonly CSpecialControllerManager _SpecialControllers = new CSpecialControllerManager();
-        private readonly string _CurrentDirectory;
-        private readonly EUnitDistance _UnitDistance;
-        private readonly EDecimalSeparator _DecimalSeparator;
 
-        public CalibrationToolkitTests()
+        public CalibrationToolkitTests() : base(ETestSetup.Configuration | ETestSetup.Localization | ETestSetup.FakeUser | ETestSetup.InBin)
         {
-            // the texts are read from ./popups, which the build puts next to the test assembly
-            _CurrentDirectory = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            CExceptionManager.Create();
-            CConfiguration.Create();
-            CLocalization.Create();
-            CDispatcher.Create();
-            CDispatcher.Instance.MessageSend += _User.Answer;
-            CUserSettings settings = CConfiguration.Instance.UserSettings;
-            _UnitDistance = settings.UnitDistance;
-            _DecimalSeparator = settings.DecimalSeparator;
-            settings.UnitDistance = EUnitDistance.Meter;
-            settings.DecimalSeparator = EDecimalSeparator.Point;
-        }
-
-        public void Dispose()
-        {
-            CUserSettings settings = CConfiguration.Instance.UserSettings;
-            settings.UnitDistance = _UnitDistance;
-            settings.DecimalSeparator = _DecimalSeparator;
-            CDispatcher.Delete();
-            CLocalization.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
-            Directory.SetCurrentDirectory(_CurrentDirectory);
+            User.ConfirmDefault = EResultConfirm.eOk;
         }
 
         private static IResponse Dist(double p_Hz, double p_V, double p_Dist)
         {
             return new CResponse(ECommand.MeasurePolar, new CSensorPoint(p_Hz, p_V, p_Dist));
-        }
-
-        private static void WaitFor(Func<bool> p_Condition)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (!p_Condition())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Thread.Sleep(10);
-            }
         }
 
         // ------------------------------------------------------------ USERCALIBRATION
@@ -92,19 +47,19 @@ namespace CyleNor.Tests
             {
                 controller.SpecialControllerManager = _SpecialControllers;
                 controller.Sensor = p_Theodolite.Sensor;
-                controller.GetAppTools()[1].Callback();
+                Press(controller, 1);
 
                 ISpecialController vindex = _SpecialControllers.GetControllerWaitingForMeasurement();
                 Assert.Equal(CVIndexCalibrationController.NAME, vindex.Name);
                 Assert.Equal(EViewfinderControlConfiguration.Normal, controller.ViewfinderControlConfiguration);
-                Assert.Equal(1, _User.Seen<CMessageOpenViewfinder>());
+                Assert.Equal(1, User.Seen<CMessageOpenViewfinder>());
 
                 // face 1: not done yet, the sensor has turned to face 2
                 Assert.False(vindex.ProcessDistMeasurement(null, Dist(0.5, 1.4, 6.0), p_Theodolite.Sensor));
                 Assert.Equal(EPositionFace.Two, p_Theodolite.Face);
                 Assert.True(vindex.IsWaitingForMeasurement);
                 // the assistant for face 2 comes from a thread-pool thread
-                WaitFor(() => _User.Seen<CPopupAssistant>(a => a.AssistantId == CPopupId.Assistant_CalibrateSensorHATFace2) > 0);
+                WaitFor(() => User.Seen<CPopupAssistant>(a => a.AssistantId == CPopupId.Assistant_CalibrateSensorHATFace2) > 0);
 
                 // face 2: done, the sensor is turned back to face 1
                 Assert.True(vindex.ProcessDistMeasurement(null, Dist(0.5 + Math.PI, 2 * Math.PI - 1.4, 6.0), p_Theodolite.Sensor));
@@ -123,7 +78,7 @@ namespace CyleNor.Tests
         public void VIndexFromTwoFacesIsStoredAsUserCalibrationRelativeToTheFactoryIndex()
         {
             // index error 0.002 rad on top of the 0.001 rad the angles are read with; factory index 0.0015 rad
-            _User.MenuAnswers.Enqueue(CCalibrationVindexConfirmOptionsPopup.Set);
+            User.MenuAnswers.Enqueue(CCalibrationVindexConfirmOptionsPopup.Set);
             CTheodolite sensor = CalibrateVIndex(new CTheodolite(1.4, 0.002, 0.0015, 0.001));
 
             // the sensor computed the index from the two raw V readings and the index they were read with
@@ -132,9 +87,9 @@ namespace CyleNor.Tests
             Assert.Equal(EDataIdentifier.UsrVInd, sensor.SetId);
             Assert.Equal(0.0015, (double)sensor.SetValue, 9);
             Assert.Equal(ESensorSubsystem.Vax, sensor.Saved);
-            Assert.Equal(1, _User.Seen<CPopupFlash>());
+            Assert.Equal(1, User.Seen<CPopupFlash>());
             // the list shows the difference in gon
-            CCalibrationVindexConfirmOptionsPopup list = _User.Messages.OfType<CCalibrationVindexConfirmOptionsPopup>().Single();
+            CCalibrationVindexConfirmOptionsPopup list = User.Received().OfType<CCalibrationVindexConfirmOptionsPopup>().Single();
             Assert.Equal(new[] { "+0.0955" }, list.Menu.MenuItems[0].Substitutions);
         }
 
@@ -144,22 +99,37 @@ namespace CyleNor.Tests
             // 0.01 rad = 0.64 gon from the factory index, the tolerance is 0.5 gon
             CTheodolite sensor = CalibrateVIndex(new CTheodolite(1.4, 0.01, 0.0, 0.0));
 
-            Assert.Equal(CPopupId.Error_ToleranceExceeded, _User.Messages.OfType<CPopupError>().Single().ErrorID);
-            Assert.Equal(0, _User.Seen<CCalibrationVindexConfirmOptionsPopup>());
+            Assert.Equal(CPopupId.Error_ToleranceExceeded, User.Received().OfType<CPopupError>().Single().ErrorID);
+            Assert.Equal(0, User.Seen<CCalibrationVindexConfirmOptionsPopup>());
             Assert.Null(sensor.SetId);
             Assert.Null(sensor.Saved);
         }
 
         // ------------------------------------------------------------ TOOLKIT
 
-        private CToolkitController LoadToolkit(CWallSensor p_Wall, CPointFinderInterface p_PointFinder)
+        /// <summary>
+        /// Loads the toolkit as the main controller does, for a sensor 5 m in front of an upright wall, runs the test
+        /// on it and closes it again.
+        /// </summary>
+        private void WithToolkit(Action<CToolkitController, CFakeSensor, CPointFinderInterface> p_Test)
         {
+            CFakeSensor wall = CFakeSensor.Wall(5.0);
+            CPointFinderInterface pointFinder = new CPointFinderInterface("CyleNor.Targeting.PointFinder", wall.Sensor);
+            pointFinder.InitInstance();
             CToolkitController controller = new CToolkitController();
-            controller.Sensor = p_Wall.Sensor;
-            controller.PointFinder = p_PointFinder;
-            controller.CommonSliderValues = new CCommonSliderValues();
-            controller.SpecialControllerManager = _SpecialControllers;
-            return controller;
+            try
+            {
+                controller.Sensor = wall.Sensor;
+                controller.PointFinder = pointFinder;
+                controller.CommonSliderValues = new CCommonSliderValues();
+                controller.SpecialControllerManager = _SpecialControllers;
+                p_Test(controller, wall, pointFinder);
+            }
+            finally
+            {
+                controller.ExitInstance();
+                pointFinder.ExitInstance();
+            }
         }
 
         private static CResult Result(CToolkitController p_Controller, string p_ResultId)
@@ -170,18 +140,14 @@ namespace CyleNor.Tests
         [Fact]
         public void MeterMarkIsFoundOnTheWallAtTheDesiredHeight()
         {
-            CWallSensor wall = new CWallSensor(5.0);
-            CPointFinderInterface pointFinder = new CPointFinderInterface("CyleNor.Targeting.PointFinder", wall.Sensor);
-            pointFinder.InitInstance();
-            CToolkitController controller = LoadToolkit(wall, pointFinder);
-            try
+            WithToolkit((controller, wall, pointFinder) =>
             {
                 pointFinder.Startup().Synchronize(2000);
                 // reference at 1.000 m, meter mark wanted at 2.500 m
-                _User.DataAnswers.Enqueue("1.000");
-                _User.DataAnswers.Enqueue("2.500");
+                User.DataAnswers.Enqueue("1.000");
+                User.DataAnswers.Enqueue("2.500");
 
-                controller.GetAppTools()[3].Callback();
+                Press(controller, 3);
                 ISpecialController meterMark = _SpecialControllers.GetControllerWaitingForMeasurement();
                 Assert.Equal(CMeterMarkController.NAME, meterMark.Name);
 
@@ -192,6 +158,7 @@ namespace CyleNor.Tests
                 Assert.True(meterMark.ProcessDistMeasurement(null, Dist(0.3, Math.PI / 2, 5.0 / Math.Cos(0.3)), null));
 
                 WaitFor(() => meterMark.IsReady);
+                Drain(controller);
                 Assert.Equal(2.5, Result(controller, "HEIGHT").Value, 3);
                 Assert.Equal(1.5, Result(controller, "DISTVERT").Value, 3);
                 // the laser points at the mark: 1.5 m above the reference, in the direction aimed at
@@ -200,27 +167,18 @@ namespace CyleNor.Tests
                 Assert.Equal(5.0 * Math.Tan(0.3), mark.East, 3);
                 Assert.Equal(5.0, mark.North, 6);
                 Assert.Equal(ELaserMode.Continuous, wall.LaserMode);
-            }
-            finally
-            {
-                controller.ExitInstance();
-                pointFinder.ExitInstance();
-            }
+            });
         }
 
         [Fact]
         public void ARunningToolLocksTheToolkitAndDisablesTheOtherTools()
         {
-            CWallSensor wall = new CWallSensor(5.0);
-            CPointFinderInterface pointFinder = new CPointFinderInterface("CyleNor.Targeting.PointFinder", wall.Sensor);
-            pointFinder.InitInstance();
-            CToolkitController controller = LoadToolkit(wall, pointFinder);
-            try
+            WithToolkit((controller, wall, pointFinder) =>
             {
                 Assert.Equal(EApplicationLock.Unlocked, controller.IsLocked);
 
                 // plumbing waits for the point to plumb
-                controller.GetAppTools()[0].Callback();
+                Press(controller, 0);
                 CAppTool[] tools = controller.GetAppTools();
                 Assert.True(tools[0].Locked);
                 Assert.Equal(new[] { false, false, false, false, false }, tools.Skip(1).Take(5).Select(t => t.Enabled));
@@ -228,61 +186,14 @@ namespace CyleNor.Tests
                 Assert.Equal(EViewfinderControlConfiguration.ToolKit, controller.ViewfinderControlConfiguration);
 
                 // pressed again: reset, every tool free
-                controller.GetAppTools()[0].Callback();
+                Press(controller, 0);
                 Assert.False(tools[0].Locked);
                 Assert.True(tools.Take(6).All(t => t.Enabled));
                 Assert.Equal(EApplicationLock.Unlocked, controller.IsLocked);
-            }
-            finally
-            {
-                controller.ExitInstance();
-                pointFinder.ExitInstance();
-            }
+            });
         }
 
         // ------------------------------------------------------------ fakes
-
-        /// <summary>Answers the popups: menus from a queue (else the last entry), confirms with OK, data from a queue.</summary>
-        private class CFakeUser
-        {
-            public readonly Queue<string> MenuAnswers = new Queue<string>();
-            public readonly Queue<string> DataAnswers = new Queue<string>();
-            public readonly List<CDispatcherMessage> Messages = new List<CDispatcherMessage>();
-
-            public int Seen<T>(Func<T, bool> p_Which = null)
-            {
-                lock (Messages)
-                {
-                    return Messages.OfType<T>().Count(p_Which ?? (m => true));
-                }
-            }
-
-            public void Answer(CDispatcherMessage p_Message, SyncObject<CMessageResult> p_Result)
-            {
-                lock (Messages)
-                {
-                    Messages.Add(p_Message);
-                }
-                CMessageResult result = null;
-                CPopupMenu menu = p_Message as CPopupMenu;
-                if (menu != null)
-                {
-                    string wanted = MenuAnswers.Count > 0 ? MenuAnswers.Dequeue() : null;
-                    List<CMenuCommand> commands = menu.Menu.MenuItems.OfType<CMenuCommand>().ToList();
-                    result = new CMessageResultList(menu.Menu, commands.FirstOrDefault(c => c.Text == wanted) ?? commands.Last());
-                }
-                else if (p_Message is CPopupConfirm)
-                {
-                    result = new CMessageResultConfirm(EResultConfirm.eOk);
-                }
-                else if (p_Message is CPopupData)
-                {
-                    string input = DataAnswers.Count > 0 ? DataAnswers.Dequeue() : null;
-                    result = new CMessageResultData(input, input != null);
-                }
-                p_Result.SignalCompletion(result);
-            }
-        }
 
         /// <summary>
         /// A sensor with a vertical index error: face 1 reads V + i, face 2 reads 2 PI - V + i (raw); it
@@ -351,72 +262,6 @@ namespace CyleNor.Tests
                 }
                 return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }
-        }
-
-        /// <summary>
-        /// A sensor (and its sensor data) in front of the upright wall North = p_WallNorth: it turns where it
-        /// is told and measures where its beam meets the wall; its compensator is off.
-        /// </summary>
-        private class CWallSensor : RealProxy
-        {
-            private readonly double _WallNorth;
-            private readonly CWallSensor _Owner;
-            private CSensorDirection _Direction = new CSensorDirection(0.0, Math.PI / 2, 0.0, Math.PI / 2, 0);
-            public ELaserMode LaserMode = ELaserMode.Off;
-
-            public CWallSensor(double p_WallNorth) : base(typeof(ISensor))
-            {
-                _WallNorth = p_WallNorth;
-            }
-
-            private CWallSensor(CWallSensor p_Owner) : base(typeof(ISensorData))
-            {
-                _Owner = p_Owner;
-            }
-
-            public ISensor Sensor
-            {
-                get { return (ISensor)GetTransparentProxy(); }
-            }
-
-            public override IMessage Invoke(IMessage p_Message)
-            {
-                IMethodCallMessage call = (IMethodCallMessage)p_Message;
-                object result = (_Owner ?? this).Answer(call.MethodName, call.Args);
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-            }
-
-            private object Answer(string p_Method, object[] p_Args)
-            {
-                switch (p_Method)
-                {
-                    case "get_SensorData":
-                        return new CWallSensor(this).GetTransparentProxy();
-                    case "get_State":
-                        return ESensorState.Ready;
-                    case "get_LevelMode":
-                        return ELevelMode.Disabled;
-                    case "get_SensorDirection":
-                        return _Direction;
-                    case "SetLaserMode":
-                        LaserMode = (ELaserMode)p_Args[0];
-                        return Respond(ECommand.LaserMode, null);
-                    case "PositionAbsolute":
-                        _Direction = new CSensorDirection((double)p_Args[0], (double)p_Args[1], (double)p_Args[0], (double)p_Args[1], 0);
-                        return Respond(ECommand.PositionAbsolute, null);
-                    case "MeasurePolar":
-                        double dist = _WallNorth / (Math.Sin(_Direction.V) * Math.Cos(_Direction.Hz));
-                        return Respond(ECommand.MeasurePolar, new CSensorPoint(_Direction.Hz, _Direction.V, dist));
-                }
-                throw new NotSupportedException(p_Method);
-            }
-        }
-
-        private static SyncObject<IResponse> Respond(ECommand p_Command, object p_Result)
-        {
-            SyncObject<IResponse> sync = new SyncObject<IResponse>();
-            sync.SignalCompletion(new CResponse(p_Command, p_Result));
-            return sync;
         }
     }
 }

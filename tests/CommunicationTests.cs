@@ -1,11 +1,10 @@
-using System;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using CyleNor.Core.Communication;
 using log4net;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 
 namespace CyleNor.Tests
 {
@@ -16,10 +15,11 @@ namespace CyleNor.Tests
         [Fact]
         public void AMessageSentByTheClientReachesTheListenerAndTheAnswerComesBack()
         {
-            int port = FreePort();
+            int port = FreePorts(1)[0];
             // the listener keeps 127.0.0.1 for its own shutdown channel; clients come in on the host's address
-            string host = Dns.GetHostAddresses(string.Empty)
-                .First(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)).ToString();
+            IPAddress hostAddress = HostAddress();
+            Assert.NotNull(hostAddress);
+            string host = hostAddress.ToString();
 
             CTcpListener listener = new CTcpListener("test listener", new[] { port }, _Logger);
             CTcpReceiver serverReceiver = new CTcpReceiver(_Logger, "cmd", listener);
@@ -49,15 +49,6 @@ namespace CyleNor.Tests
                 connector.Dispose();
                 listener.Terminate();
             }
-        }
-
-        private static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 }

@@ -1,36 +1,28 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.Messaging;
 using Xunit;
 
 namespace CyleNor.Tests
 {
-    public class ConfigurationTests : IDisposable
+    [Collection("CyleNor singletons")]
+    public class ConfigurationTests : CTestEnvironment
     {
         private const string _UserSettingsFile = "CyleNor.Core.Configuration.UserSettings.xml";
         private const string _SystemSettingsFile = "CyleNor.Core.Configuration.SystemSettings.xml";
-        private readonly string _Folder;
 
-        public ConfigurationTests()
+        // the settings are kept in the temporary folder
+        public ConfigurationTests() : base(ETestSetup.FakeUser | ETestSetup.TempFolder)
         {
-            _Folder = Path.Combine(Path.GetTempPath(), "cylenor_config_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(_Folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_Folder, true);
         }
 
         [Fact]
         public void AChangedUserSettingSurvivesSaveAndLoad()
         {
-            CUserSettings settings = CUserSettings.LoadSettings(_Folder);
+            CUserSettings settings = CUserSettings.LoadSettings(Folder);
             // no file yet: factory settings are made and written
-            Assert.True(File.Exists(Path.Combine(_Folder, _UserSettingsFile)));
+            Assert.True(File.Exists(Path.Combine(Folder, _UserSettingsFile)));
             Assert.Equal(EUnitDistance.Meter, settings.UnitDistance);
 
             settings.UnitDistance = EUnitDistance.FeetIn;
@@ -39,7 +31,7 @@ namespace CyleNor.Tests
             settings.FirstPointEast = 1234.5;
             settings.Save();
 
-            CUserSettings loaded = CUserSettings.LoadSettings(_Folder);
+            CUserSettings loaded = CUserSettings.LoadSettings(Folder);
             Assert.NotSame(settings, loaded);
             Assert.Equal(EUnitDistance.FeetIn, loaded.UnitDistance);
             Assert.Equal(5, (int)loaded.UnitDistance);
@@ -51,8 +43,8 @@ namespace CyleNor.Tests
         [Fact]
         public void FactorySettingsAreWrittenAndACorruptFileFallsBackToThem()
         {
-            CUserSettings.GenerateFactorySettings(_Folder);
-            CUserSettings factory = CUserSettings.LoadSettings(_Folder);
+            CUserSettings.GenerateFactorySettings(Folder);
+            CUserSettings factory = CUserSettings.LoadSettings(Folder);
             Assert.Equal("en", factory.Language);
             Assert.Equal(EUnitAngle.BACON, factory.UnitAngle);
             Assert.Equal(EUnitSlope.PERCENT, factory.UnitSlope);
@@ -66,41 +58,30 @@ namespace CyleNor.Tests
             factory.ToFactoryDefault();
             Assert.Equal(EUnitSlope.PERCENT, factory.UnitSlope);
 
-            File.WriteAllText(Path.Combine(_Folder, _UserSettingsFile), "<CUserSettings><UnitDistance>");
-            CUserSettings repaired = CUserSettings.LoadSettings(_Folder);
+            File.WriteAllText(Path.Combine(Folder, _UserSettingsFile), "<CUserSettings><UnitDistance>");
+            CUserSettings repaired = CUserSettings.LoadSettings(Folder);
             Assert.Equal(EUnitDistance.Meter, repaired.UnitDistance);
-            Assert.Equal(EUnitDistance.Meter, CUserSettings.LoadSettings(_Folder).UnitDistance);
+            Assert.Equal(EUnitDistance.Meter, CUserSettings.LoadSettings(Folder).UnitDistance);
         }
 
         [Fact]
         public void AMenuChangeStoresTheOptionIndexAndAnnouncesOnlyARealChange()
         {
-            CUserSettings settings = CUserSettings.LoadSettings(_Folder);
+            CUserSettings settings = CUserSettings.LoadSettings(Folder);
             settings.SetLanguages(new List<string> { "en", "de", "fr" });
-            CDispatcher.Create();
-            try
-            {
-                List<CDispatcherMessage> sent = new List<CDispatcherMessage>();
-                CDispatcher.Instance.MessageSend += (p_Message, p_Result) => sent.Add(p_Message);
+            Assert.True(settings.ChangedUnitAngle(null, 1, 0));
+            Assert.Equal(EUnitAngle.DMS, settings.UnitAngle);
+            Assert.True(settings.ChangedLanguage(null, 1, 0));
+            Assert.Equal("de", settings.Language);
+            Assert.Equal(2, User.Received().Count);
+            Assert.All(User.Received(), m => Assert.IsType<CMessageLocalizationChanged>(m));
 
-                Assert.True(settings.ChangedUnitAngle(null, 1, 0));
-                Assert.Equal(EUnitAngle.DMS, settings.UnitAngle);
-                Assert.True(settings.ChangedLanguage(null, 1, 0));
-                Assert.Equal("de", settings.Language);
-                Assert.Equal(2, sent.Count);
-                Assert.All(sent, m => Assert.IsType<CMessageLocalizationChanged>(m));
+            // the same value again (the setup panel re-selects the stored values) announces nothing
+            settings.ChangedUnitAngle(null, 1, 1);
+            settings.ChangedLanguage(null, 1, 1);
+            Assert.Equal(2, User.Received().Count);
 
-                // the same value again (the setup panel re-selects the stored values) announces nothing
-                settings.ChangedUnitAngle(null, 1, 1);
-                settings.ChangedLanguage(null, 1, 1);
-                Assert.Equal(2, sent.Count);
-            }
-            finally
-            {
-                CDispatcher.Delete();
-            }
-
-            CUserSettings loaded = CUserSettings.LoadSettings(_Folder);
+            CUserSettings loaded = CUserSettings.LoadSettings(Folder);
             Assert.Equal(EUnitAngle.DMS, loaded.UnitAngle);
             Assert.Equal("de", loaded.Language);
         }
@@ -108,10 +89,10 @@ namespace CyleNor.Tests
         [Fact]
         public void SystemSettingsKeepTheirDictionariesAndSensorPortsThroughTheFile()
         {
-            CSystemSettings.GenerateFactorySettings(_Folder);
-            Assert.True(File.Exists(Path.Combine(_Folder, _SystemSettingsFile)));
+            CSystemSettings.GenerateFactorySettings(Folder);
+            Assert.True(File.Exists(Path.Combine(Folder, _SystemSettingsFile)));
 
-            CSystemSettings settings = CSystemSettings.LoadSettings(_Folder);
+            CSystemSettings settings = CSystemSettings.LoadSettings(Folder);
             Assert.Equal(22222, settings.TcpCmdPort);
             Assert.Equal(22223, settings.TcpEvtPort);
             Assert.Equal(5, settings.RemoteControlKeyMapping["Dist"]);
@@ -121,7 +102,7 @@ namespace CyleNor.Tests
             settings.DemoCounts.Add("TOOLKIT", 2.5);
             settings.Save();
 
-            CSystemSettings loaded = CSystemSettings.LoadSettings(_Folder);
+            CSystemSettings loaded = CSystemSettings.LoadSettings(Folder);
             Assert.Equal("127.0.0.1", loaded.IPAddrEther);
             Assert.Equal(2.5, loaded.DemoCounts["TOOLKIT"]);
             Assert.Equal(5, loaded.RemoteControlKeyMapping.Count);

@@ -2,11 +2,11 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.Localization;
 using CyleNor.Core.Messaging;
 using CyleNor.UserInterface.Controls;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 
 namespace CyleNor.Tests
 {
@@ -15,40 +15,11 @@ namespace CyleNor.Tests
     /// console-to-text-box writer. WinForms: run under xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class ControlsTests : IDisposable
+    public class ControlsTests : CTestEnvironment
     {
-        private readonly string _CurrentDirectory;
-        private readonly EDecimalSeparator _DecimalSeparator;
-        private readonly EUnitDistance _UnitDistance;
-
-        public ControlsTests()
+        // the texts are read from ./popups
+        public ControlsTests() : base(ETestSetup.Configuration | ETestSetup.Localization | ETestSetup.InBin)
         {
-            // the texts are read from ./popups, which the build puts next to the test assembly
-            _CurrentDirectory = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            CExceptionManager.Create();
-            CConfiguration.Create();
-            CLocalization.Create();
-            _DecimalSeparator = CConfiguration.Instance.UserSettings.DecimalSeparator;
-            _UnitDistance = CConfiguration.Instance.UserSettings.UnitDistance;
-        }
-
-        public void Dispose()
-        {
-            CConfiguration.Instance.UserSettings.DecimalSeparator = _DecimalSeparator;
-            CConfiguration.Instance.UserSettings.UnitDistance = _UnitDistance;
-            CLocalization.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
-            Directory.SetCurrentDirectory(_CurrentDirectory);
-        }
-
-        private static void Press(Control p_Panel, params string[] p_ButtonNames)
-        {
-            foreach (string name in p_ButtonNames)
-            {
-                ((Button)p_Panel.Controls.Find(name, true)[0]).PerformClick();
-            }
         }
 
         [Fact]

@@ -1,21 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using CyleNor.Application.AreaVol;
 using CyleNor.Application.Common;
 using CyleNor.Application.Disto;
-using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
-using CyleNor.Core.GeoMath;
 using CyleNor.Core.Messaging;
 using CyleNor.GeoModel.Common;
-using CyleNor.Sensor.CommandInterface;
-using CyleNor.Sensor.HardwareInterface;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 
 namespace CyleNor.Tests
 {
@@ -26,51 +19,32 @@ namespace CyleNor.Tests
     /// Sensor frame: East, North, Height from the sensor; the sensor stands at the origin.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class DistoAreaVolTests : IDisposable
+    public class DistoAreaVolTests : CTestEnvironment
     {
-        private readonly CFakeUser _User = new CFakeUser();
         // named as the project folder names the files it opens
         private readonly CMeasurementFile _File = new CMeasurementFile("DISTO") { Name = "M0001" };
         private readonly CSpecialControllerManager _SpecialControllers = new CSpecialControllerManager();
         private CDistoController _Controller;
 
-        public DistoAreaVolTests()
+        public DistoAreaVolTests() : base(ETestSetup.Configuration | ETestSetup.FakeUser)
         {
-            CExceptionManager.Create();
-            CConfiguration.Create();
-            CDispatcher.Create();
-            CDispatcher.Instance.MessageSend += _User.Answer;
+            User.ConfirmDefault = EResultConfirm.eOk;
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             if (_Controller != null)
             {
                 _Controller.ExitInstance();
             }
-            CDispatcher.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
+            base.Dispose();
         }
 
         /// <summary>Sets the controller up as the main controller does when it loads the application.</summary>
         private T Load<T>(T p_Controller) where T : CDistoController
         {
             _Controller = p_Controller;
-            p_Controller.Sensor = CFakeSensor.Create();
-            p_Controller.CommonSliderValues = new CCommonSliderValues();
-            p_Controller.SpecialControllerManager = _SpecialControllers;
-            p_Controller.Projection = CTransformationToGroundView.Default;
-            p_Controller.MeasurementFile = _File;
-            return p_Controller;
-        }
-
-        /// <summary>The DIST response for a point at East, North, Height from the sensor.</summary>
-        private static IResponse Shot(double p_East, double p_North, double p_Height)
-        {
-            double hor = Math.Sqrt(p_East * p_East + p_North * p_North);
-            CSensorPoint point = new CSensorPoint(Math.Atan2(p_East, p_North), Math.Atan2(hor, p_Height), Math.Sqrt(hor * hor + p_Height * p_Height));
-            return new CResponse(ECommand.MeasurePolar, point);
+            return TestSupport.Load(p_Controller, new CFakeSensor().Sensor, _SpecialControllers, _File);
         }
 
         private double Result(string p_ResultId)
@@ -78,29 +52,9 @@ namespace CyleNor.Tests
             return _Controller.Results.Single(r => r.ResultID == p_ResultId).Value;
         }
 
-        private List<T> Alive<T>() where T : CMeasurement
-        {
-            return _File.Measurements.OfType<T>().Where(m => !m.Deleted).ToList();
-        }
-
         private CLine LineBetween(CPoint p_Start, CPoint p_End)
         {
             return _File.Measurements.GetLine(p_Start, p_End, true);
-        }
-
-        private void Press(int p_Tool)
-        {
-            _Controller.GetAppTools()[p_Tool].Callback();
-        }
-
-        private static void WaitFor(Func<bool> p_Condition)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (!p_Condition())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Thread.Sleep(10);
-            }
         }
 
         // ---------------------------------------------------------------- DISTO
@@ -115,8 +69,8 @@ namespace CyleNor.Tests
             _Controller.ProcessDistResponse(Shot(3, 0, 1));
 
             // each point is joined to the one before; the last line is active
-            Assert.Equal(3, Alive<CPoint>().Count);
-            Assert.Equal(2, Alive<CLine>().Count);
+            Assert.Equal(3, Alive<CPoint>(_File).Count);
+            Assert.Equal(2, Alive<CLine>(_File).Count);
             Assert.IsType<CLine>(_Controller.ActiveMeasurement);
             Assert.Equal(Math.Sqrt(10.0), Result("DISTSLOPE"), 6);
             Assert.Equal(3.0, Result("DISTHOR"), 6);
@@ -134,18 +88,18 @@ namespace CyleNor.Tests
             _Controller.ProcessDistResponse(Shot(4, 3, 0));   // 4 m
             _Controller.ProcessDistResponse(Shot(4, 6, 0));   // 3 m
             _Controller.ProcessDistResponse(Shot(2, 6, 0));   // 2 m
-            List<CPoint> p = Alive<CPoint>();
+            List<CPoint> p = Alive<CPoint>(_File);
 
             // 4 m + 3 m - 2 m
             _Controller.MeasurementSelected(LineBetween(p[0], p[1]));
-            Press(0);
+            Press(_Controller, 0);
             Assert.Equal(EApplicationLock.LockedByApplication, _Controller.IsLocked);
             _Controller.MeasurementSelected(LineBetween(p[1], p[2]));
-            Press(1);
+            Press(_Controller, 1);
             _Controller.MeasurementSelected(LineBetween(p[2], p[3]));
-            Press(2);
+            Press(_Controller, 2);
 
-            CSequence sequence = Assert.Single(Alive<CSequence>());
+            CSequence sequence = Assert.Single(Alive<CSequence>(_File));
             // the first line opens the sequence, each next one takes the operation pressed before it
             Assert.Equal(new[] { ESequenceOperation.eNone, ESequenceOperation.eAdd, ESequenceOperation.eSubtract },
                 sequence.Items.Select(i => i.SequenceOperation).ToArray());
@@ -155,10 +109,10 @@ namespace CyleNor.Tests
             Assert.Equal(EApplicationLock.Unlocked, _Controller.IsLocked);
 
             // clear: the sequence goes, its lines stay
-            _User.MenuAnswers.Enqueue(CClearPopup.ClearSequence);
-            Press(9);
-            Assert.Empty(Alive<CSequence>());
-            Assert.Equal(3, Alive<CLine>().Count);
+            User.MenuAnswers.Enqueue(CClearPopup.ClearSequence);
+            Press(_Controller, 9);
+            Assert.Empty(Alive<CSequence>(_File));
+            Assert.Equal(3, Alive<CLine>(_File).Count);
         }
 
         [Fact]
@@ -172,8 +126,8 @@ namespace CyleNor.Tests
 
             for (int i = 0; i < 5 && _File.Measurements.RealMeasurementCount > 0; i++)
             {
-                _User.MenuAnswers.Enqueue(CClearPopup.ClearPoint);
-                Press(9);
+                User.MenuAnswers.Enqueue(CClearPopup.ClearPoint);
+                Press(_Controller, 9);
             }
 
             Assert.Equal(0, _File.Measurements.RealMeasurementCount);
@@ -189,12 +143,14 @@ namespace CyleNor.Tests
             CAreaVolController areaVol = Load(new CAreaVolController());
             ManualResetEvent modeChosen = new ManualResetEvent(false);
             areaVol.ModeChanged += () => modeChosen.Set();
-            _User.GListAnswer = p_ModeChoice;
+            User.GListAnswers.Enqueue(p_ModeChoice);
             areaVol.Activate(true);
             if (p_ModeChoice == 0 || p_ModeChoice == 1)
             {
                 Assert.True(modeChosen.WaitOne(10000));
             }
+            // the choice is worked on the controller's work item queue, which goes on after the mode is set
+            Drain(areaVol);
             return areaVol;
         }
 
@@ -207,21 +163,22 @@ namespace CyleNor.Tests
             // a 4 m x 3 m floor 1.5 m below the sensor: the first wall starts the outline, the next ones join it
             _Controller.ProcessDistResponse(Shot(-2, 1, -1.5));
             _Controller.ProcessDistResponse(Shot(2, 1, -1.5));
-            Press(0);
+            Press(_Controller, 0);
             Assert.Equal(EApplicationLock.LockedByApplication, areaVol.IsLocked);
             _Controller.ProcessDistResponse(Shot(2, 4, -1.5));
             _Controller.ProcessDistResponse(Shot(-2, 4, -1.5));
 
             // generate: the closing line is added, the height is measured from floor to ceiling
-            _User.MenuAnswers.Enqueue("popups.4211.list_measure");
-            Press(1);
-            CAreaVol area = Assert.Single(Alive<CAreaVol>());
-            Assert.Equal(4, Alive<CLine>().Count);
+            User.MenuAnswers.Enqueue("popups.4211.list_measure");
+            Press(_Controller, 1);
+            CAreaVol area = Assert.Single(Alive<CAreaVol>(_File));
+            Assert.Equal(4, Alive<CLine>(_File).Count);
             Assert.Equal(12.0, Result("HORAREA"), 6);
             Assert.Equal(14.0, Result("OUTLINEHOR"), 6);
             Assert.True(double.IsNaN(Result("VOLUME")));   // no height yet
 
-            WaitFor(() => _User.Seen<CMessageOpenViewfinder>() > 0);
+            WaitFor(() => User.Seen<CMessageOpenViewfinder>() > 0);
+            Drain(areaVol);
             ISpecialController height = _SpecialControllers.GetControllerWaitingForMeasurement();
             Assert.NotNull(height);
             height.ProcessDistMeasurement(_File, Shot(0, 2, -1.5), null);
@@ -241,22 +198,22 @@ namespace CyleNor.Tests
             _Controller.ProcessDistResponse(Shot(2, 1, -1.5));
             _Controller.ProcessDistResponse(Shot(2, 4, -1.5));
             _Controller.ProcessDistResponse(Shot(-2, 4, -1.5));
-            List<CPoint> p = Alive<CPoint>();
+            List<CPoint> p = Alive<CPoint>(_File);
 
             _Controller.MeasurementSelected(LineBetween(p[0], p[1]));
-            Press(0);
+            Press(_Controller, 0);
             // the third wall does not touch the outline: the second wall is taken in between
             _Controller.MeasurementSelected(LineBetween(p[2], p[3]));
-            Press(0);
+            Press(_Controller, 0);
             COutlineBuilder outline = Assert.IsType<COutlineBuilder>(areaVol.OpenMeasurementBuilder);
             Assert.Equal(3, outline.BorderLines.Count);
             // a wall already in the outline cannot be added again
             _Controller.MeasurementSelected(LineBetween(p[1], p[2]));
             Assert.False(_Controller.GetAppTools()[0].Enabled);
 
-            _User.MenuAnswers.Enqueue("popups.4211.list_cancel");
-            Press(1);
-            Assert.Single(Alive<CAreaVol>());
+            User.MenuAnswers.Enqueue("popups.4211.list_cancel");
+            Press(_Controller, 1);
+            Assert.Single(Alive<CAreaVol>(_File));
             Assert.Equal(12.0, Result("HORAREA"), 6);
         }
 
@@ -272,87 +229,9 @@ namespace CyleNor.Tests
 
             _Controller = null;
             CAreaVolController cancelled = OpenAreaVol(2);
-            WaitFor(() => _User.Seen<CMessageOpenApplication>() > 0);
-            Assert.Equal("DISTO", _User.Messages.OfType<CMessageOpenApplication>().Single().ApplicationId);
+            WaitFor(() => User.Seen<CMessageOpenApplication>() > 0);
+            Assert.Equal("DISTO", User.Received().OfType<CMessageOpenApplication>().Single().ApplicationId);
             Assert.Equal(EAreaVolMode.HorizontalArea, cancelled.Mode);
-        }
-
-        /// <summary>
-        /// The user at the screen: answers list popups with the queued entry (cancel when it is not offered),
-        /// the mode list with GListAnswer, confirmations with OK, and lets every other message pass.
-        /// </summary>
-        private class CFakeUser
-        {
-            public readonly Queue<string> MenuAnswers = new Queue<string>();
-            public readonly List<CDispatcherMessage> Messages = new List<CDispatcherMessage>();
-            public int GListAnswer;
-
-            public int Seen<T>()
-            {
-                lock (Messages)
-                {
-                    return Messages.OfType<T>().Count();
-                }
-            }
-
-            public void Answer(CDispatcherMessage p_Message, SyncObject<CMessageResult> p_Result)
-            {
-                lock (Messages)
-                {
-                    Messages.Add(p_Message);
-                }
-                CMessageResult result = null;
-                CPopupMenu menu = p_Message as CPopupMenu;
-                if (menu != null)
-                {
-                    string wanted = MenuAnswers.Count > 0 ? MenuAnswers.Dequeue() : null;
-                    List<CMenuCommand> commands = menu.Menu.MenuItems.OfType<CMenuCommand>().ToList();
-                    result = new CMessageResultList(menu.Menu, commands.FirstOrDefault(c => c.Text == wanted) ?? commands.Last());
-                }
-                else if (p_Message is CPopupGList)
-                {
-                    result = new CMessageResultGList(GListAnswer);
-                }
-                else if (p_Message is CPopupConfirm)
-                {
-                    result = new CMessageResultConfirm(EResultConfirm.eOk);
-                }
-                p_Result.SignalCompletion(result);
-            }
-        }
-
-        /// <summary>A connected sensor (and its sensor data): ready, serial number 4711.</summary>
-        private class CFakeSensor : RealProxy
-        {
-            private CFakeSensor(Type p_Type) : base(p_Type)
-            {
-            }
-
-            public static ISensor Create()
-            {
-                return (ISensor)new CFakeSensor(typeof(ISensor)).GetTransparentProxy();
-            }
-
-            public override IMessage Invoke(IMessage p_Message)
-            {
-                IMethodCallMessage call = (IMethodCallMessage)p_Message;
-                object result;
-                switch (call.MethodName)
-                {
-                    case "get_SensorData":
-                        result = new CFakeSensor(typeof(ISensorData)).GetTransparentProxy();
-                        break;
-                    case "get_State":
-                        result = ESensorState.Ready;
-                        break;
-                    case "get_SerialNumber":
-                        result = 4711;
-                        break;
-                    default:
-                        throw new NotSupportedException(call.MethodName);
-                }
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-            }
         }
     }
 }

@@ -1,10 +1,7 @@
-using System;
 using System.Drawing;
-using System.IO;
 using System.Windows.Forms;
 using CyleNor.Application.Disto.UserInterface;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using CyleNor.Core.Localization;
 using Xunit;
@@ -17,29 +14,11 @@ namespace CyleNor.Tests
     /// WinForms: run under xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class DistoViewTests : IDisposable
+    public class DistoViewTests : CTestEnvironment
     {
-        private readonly string _CurrentDirectory;
-        private readonly EUnitDistance _UnitDistance;
-
-        public DistoViewTests()
+        // the texts are read from ./popups
+        public DistoViewTests() : base(ETestSetup.Configuration | ETestSetup.Localization | ETestSetup.InBin)
         {
-            // the texts are read from ./popups, which the build puts next to the test assembly
-            _CurrentDirectory = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            CExceptionManager.Create();
-            CConfiguration.Create();
-            CLocalization.Create();
-            _UnitDistance = CConfiguration.Instance.UserSettings.UnitDistance;
-        }
-
-        public void Dispose()
-        {
-            CConfiguration.Instance.UserSettings.UnitDistance = _UnitDistance;
-            CLocalization.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
-            Directory.SetCurrentDirectory(_CurrentDirectory);
         }
 
         private static void AssertPoint(double p_X, double p_Y, CPoint2D p_Point)

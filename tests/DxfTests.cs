@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
-using CyleNor.Core.Localization;
-using CyleNor.Core.Messaging;
 using CyleNor.GeoModel.Common;
 using CyleNor.GeoModel.Persistence;
 using CyleNor.ImportExport.Dxf;
 using log4net;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 
 namespace CyleNor.Tests
 {
@@ -19,65 +16,28 @@ namespace CyleNor.Tests
     /// DXF export of a measurement file (012) and the point cloud import of a DXF drawing.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class DxfTests : IDisposable
+    public class DxfTests : CTestEnvironment
     {
-        private readonly string _Folder;
-        private readonly string _CurrentDirectory;
         private readonly CItemRoot _Root;
 
-        public DxfTests()
+        // the texts and the paper templates are read from ./popups
+        public DxfTests() : base(ETestSetup.Configuration | ETestSetup.IconImageFactory | ETestSetup.Localization
+            | ETestSetup.InBin | ETestSetup.TempFolder)
         {
-            _Folder = Path.Combine(Path.GetTempPath(), "cylenor_dxf_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(_Folder);
-            // the texts and the paper templates are read from ./popups, which the build puts next to the test assembly
-            _CurrentDirectory = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            CExceptionManager.Create();
-            CConfiguration.Create();
-            CIconImageFactory.Create();
-            CLocalization.Create();
-            _Root = new CItemRoot("root", null, Path.Combine(_Folder, "projects"));
+            _Root = new CItemRoot("root", null, Path.Combine(Folder, "projects"));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _Root.Dispose();
-            CLocalization.Delete();
-            CIconImageFactory.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
-            Directory.SetCurrentDirectory(_CurrentDirectory);
-            Directory.Delete(_Folder, true);
+            base.Dispose();
         }
 
-        /// <summary>
-        /// A DISTO file "Hall" with three points (east, north, height) and a line from the first to the second.
-        /// </summary>
+        /// <summary>The DISTO file "Hall" (see NewHall), with or without the sensor location.</summary>
         private CItemMeasurementFile NewHall(bool p_WithSensorLocation, out CMeasurementFile p_File)
         {
-            _Root.AddNewProject("Site A", false);
-            CItemProjectFolder project = _Root.GetProject("Site A");
-            CMeasurementFile file = project.CreateMeasurementFile("MF1", "Hall", "DISTO", null);
-            if (p_WithSensorLocation)
-            {
-                file.CurrentSensorLocation = new CSensorLocation(new CModelPoint(0.0, 0.0, 1.5), 0.0);
-            }
-            CPoint a = new CPoint(new CModelPoint(1.0, 2.0, 0.5));
-            CPoint b = new CPoint(new CModelPoint(4.0, 6.0, 0.5));
-            CPoint c = new CPoint(new CModelPoint(-2.5, 3.25, 1.0));
-            file.AddMeasurement(a, false, true);
-            file.AddMeasurement(b, false, true);
-            file.AddMeasurement(c, false, true);
-            file.AddMeasurement(new CLine(a, b), false, true);
-            project.SaveMeasurementFile(file, null);
-            p_File = file;
-            return project.GetMeasurementFiles().Single();
-        }
-
-        private void Export(CItemMeasurementFile p_Item, CMeasurementFile p_File)
-        {
-            new CDxfTransformer().Transform((CItemProjectFolder)p_Item.Parent, p_Item, p_File, _Folder,
-                new CObservedProgress(EProgressType.Busy), 100, () => false);
+            CPoint a, b, c;
+            return TestSupport.NewHall(_Root, "DISTO", p_WithSensorLocation, out p_File, out a, out b, out c);
         }
 
         private static void AssertHallPoints(CImportedPointCloud p_Cloud)
@@ -103,24 +63,24 @@ namespace CyleNor.Tests
             CMeasurementFile file;
             CItemMeasurementFile item = NewHall(true, out file);
 
-            Export(item, file);
+            Export(new CDxfTransformer(), item, file, Folder);
 
             // paper drawing, 3D model and 2D model (floor plan) are written under the display name
             foreach (string name in new[] { "Hall.dxf", "Hall_3D.dxf", "Hall_2D.dxf" })
             {
-                Assert.True(File.Exists(Path.Combine(_Folder, name)), name);
+                Assert.True(File.Exists(Path.Combine(Folder, name)), name);
             }
 
             CDxfImporter importer = new CDxfImporter(LogManager.GetLogger(typeof(DxfTests)));
             Assert.Equal(EImportFileType.Dxf, importer.FileType);
-            AssertHallPoints(importer.Import(Path.Combine(_Folder, "Hall_3D.dxf")));
-            AssertHallPoints(importer.Import(Path.Combine(_Folder, "Hall_2D.dxf")));
+            AssertHallPoints(importer.Import(Path.Combine(Folder, "Hall_3D.dxf")));
+            AssertHallPoints(importer.Import(Path.Combine(Folder, "Hall_2D.dxf")));
 
             // the 3D model keeps the heights (in the user's unit, here m), the 2D model lies flat
-            string model3d = File.ReadAllText(Path.Combine(_Folder, "Hall_3D.dxf"));
+            string model3d = File.ReadAllText(Path.Combine(Folder, "Hall_3D.dxf"));
             Assert.Contains("\r\n 30\r\n0.5\r\n", model3d);
             Assert.Contains("\r\n 30\r\n1\r\n", model3d);
-            string model2d = File.ReadAllText(Path.Combine(_Folder, "Hall_2D.dxf"));
+            string model2d = File.ReadAllText(Path.Combine(Folder, "Hall_2D.dxf"));
             Assert.DoesNotContain("\r\n 30\r\n0.5\r\n", model2d);
         }
 
@@ -128,29 +88,21 @@ namespace CyleNor.Tests
         public void InFeetTheModelIsWrittenInFeetOnUsTabloidAndImportsBackInMetres()
         {
             CUserSettings settings = CConfiguration.Instance.UserSettings;
-            EUnitDistance unit = settings.UnitDistance;
-            try
-            {
-                settings.UnitDistance = EUnitDistance.Foot;
-                CMeasurementFile file;
-                CItemMeasurementFile item = NewHall(true, out file);
+            settings.UnitDistance = EUnitDistance.Foot;
+            CMeasurementFile file;
+            CItemMeasurementFile item = NewHall(true, out file);
 
-                Export(item, file);
+            Export(new CDxfTransformer(), item, file, Folder);
 
-                // 4 m east = 13.1234 ft
-                string model3d = File.ReadAllText(Path.Combine(_Folder, "Hall_3D.dxf"));
-                Assert.Contains("\r\n 10\r\n13.1233", model3d);
-                AssertHallPoints(new CDxfImporter(LogManager.GetLogger(typeof(DxfTests))).Import(Path.Combine(_Folder, "Hall_3D.dxf")));
+            // 4 m east = 13.1234 ft
+            string model3d = File.ReadAllText(Path.Combine(Folder, "Hall_3D.dxf"));
+            Assert.Contains("\r\n 10\r\n13.1233", model3d);
+            AssertHallPoints(new CDxfImporter(LogManager.GetLogger(typeof(DxfTests))).Import(Path.Combine(Folder, "Hall_3D.dxf")));
 
-                // the paper drawing is the US tabloid sheet in inches: 432 x 279 mm = 17.008 x 10.984 inch limits
-                string paper = File.ReadAllText(Path.Combine(_Folder, "Hall.dxf"));
-                Assert.Contains("$LIMMAX\r\n 10\r\n17.0078", paper);
-                Assert.Contains("\r\n 20\r\n10.9842", paper);
-            }
-            finally
-            {
-                settings.UnitDistance = unit;
-            }
+            // the paper drawing is the US tabloid sheet in inches: 432 x 279 mm = 17.008 x 10.984 inch limits
+            string paper = File.ReadAllText(Path.Combine(Folder, "Hall.dxf"));
+            Assert.Contains("$LIMMAX\r\n 10\r\n17.0078", paper);
+            Assert.Contains("\r\n 20\r\n10.9842", paper);
         }
 
         [Fact]
@@ -159,9 +111,9 @@ namespace CyleNor.Tests
             CMeasurementFile file;
             CItemMeasurementFile item = NewHall(true, out file);
 
-            Export(item, file);
+            Export(new CDxfTransformer(), item, file, Folder);
 
-            string paper = File.ReadAllText(Path.Combine(_Folder, "Hall.dxf"));
+            string paper = File.ReadAllText(Path.Combine(Folder, "Hall.dxf"));
             Assert.DoesNotContain("%%%", paper);
             Assert.DoesNotContain("%scale", paper);
             Assert.Contains("\r\n  1\r\nSite A\r\n", paper);
@@ -178,9 +130,9 @@ namespace CyleNor.Tests
             CMeasurementFile file;
             CItemMeasurementFile item = NewHall(false, out file);
 
-            Export(item, file);
+            Export(new CDxfTransformer(), item, file, Folder);
 
-            Assert.Empty(Directory.GetFiles(_Folder, "*.dxf"));
+            Assert.Empty(Directory.GetFiles(Folder, "*.dxf"));
         }
 
         [Fact]
@@ -188,16 +140,14 @@ namespace CyleNor.Tests
         {
             CMeasurementFile file;
             CItemMeasurementFile item = NewHall(true, out file);
-            string pdf = Path.Combine(_Folder, "Hall.pdf");
+            string pdf = Path.Combine(Folder, "Hall.pdf");
 
             // no Hall.dxf yet: the PDF export writes nothing and reports no error
-            new CDxf2PdfTransformer().Transform((CItemProjectFolder)item.Parent, item, file, _Folder,
-                new CObservedProgress(EProgressType.Busy), 100, () => false);
+            Export(new CDxf2PdfTransformer(), item, file, Folder);
             Assert.False(File.Exists(pdf));
 
-            Export(item, file);
-            new CDxf2PdfTransformer().Transform((CItemProjectFolder)item.Parent, item, file, _Folder,
-                new CObservedProgress(EProgressType.Busy), 100, () => false);
+            Export(new CDxfTransformer(), item, file, Folder);
+            Export(new CDxf2PdfTransformer(), item, file, Folder);
             Assert.StartsWith("%PDF-", File.ReadAllText(pdf));
         }
     }

@@ -43,7 +43,7 @@ namespace CyleNor.Tests
 
         #region plane
         [Fact]
-        public void Plane_FromThreePoints_DistanceOfPoint()
+        public void Plane_FromThreePointsOrAPointAndTheNormal_DistanceAndFootPoint()
         {
             // level plane at H = 1; the triangle's normal points up
             CTriangle triangle = new CTriangle(new CModelPoint(0, 0, 1), new CModelPoint(1, 0, 1), new CModelPoint(0, 1, 1));
@@ -53,20 +53,16 @@ namespace CyleNor.Tests
             Assert.Equal(-2.0, plane.GetDistance(new CModelPoint(-7, 3, -1)), 9);
             Assert.True(plane.IsHorizontal);
             Assert.False(plane.IsVertical);
-        }
 
-        [Fact]
-        public void Plane_PointAndNormal_DistanceAndFootPoint()
-        {
             // upright plane E + N = 0 through the origin; (1, 1, 5) is sqrt(2) away, its foot is (0, 0, 5)
-            CPlane plane = new CPlane(CModelPoint.Origin, new CVector(1, 1, 0));
+            CPlane upright = new CPlane(CModelPoint.Origin, new CVector(1, 1, 0));
 
-            Assert.Equal(Math.Sqrt(2.0), plane.GetDistance(new CModelPoint(1, 1, 5)), 9);
-            CModelPoint foot = plane.GetPointProjection(new CModelPoint(1, 1, 5));
+            Assert.Equal(Math.Sqrt(2.0), upright.GetDistance(new CModelPoint(1, 1, 5)), 9);
+            CModelPoint foot = upright.GetPointProjection(new CModelPoint(1, 1, 5));
             Assert.Equal(0.0, foot.East, 9);
             Assert.Equal(0.0, foot.North, 9);
             Assert.Equal(5.0, foot.H, 9);
-            Assert.True(plane.IsVertical);
+            Assert.True(upright.IsVertical);
         }
 
         [Fact]
@@ -116,7 +112,7 @@ namespace CyleNor.Tests
         }
 
         [Fact]
-        public void Projection_OfTiltedPlaneKeepsDistancesAndGoesBack()
+        public void Projection_OfATiltedPlaneKeepsDistancesAndGoesBackAndAnUprightPlaneIsShownAsTheSensorSeesIt()
         {
             // plane N + H = 0 (45 degrees) seen from above it; (2, 1, -1) and (-1, 3, -3) lie in it, sqrt(17) apart
             CProjection projection = new CProjection(new CPlane(CModelPoint.Origin, new CVector(0, 1, 1)), new CModelPoint(0, 5, 5));
@@ -130,14 +126,10 @@ namespace CyleNor.Tests
             Assert.Equal(2.0, back.East, 9);
             Assert.Equal(1.0, back.North, 9);
             Assert.Equal(-1.0, back.H, 9);
-        }
 
-        [Fact]
-        public void Projection_OfUprightPlaneAsTheSensorSeesIt()
-        {
             // wall N = 0 seen from the north: east is on the viewer's left, the height goes up
-            CProjection projection = new CProjection(new CPlane(CModelPoint.Origin, new CVector(0, 1, 0)), new CModelPoint(0, 5, 0));
-            CPoint2D point = projection.Transform(new CModelPoint(3, 0, 2));
+            CProjection wall = new CProjection(new CPlane(CModelPoint.Origin, new CVector(0, 1, 0)), new CModelPoint(0, 5, 0));
+            CPoint2D point = wall.Transform(new CModelPoint(3, 0, 2));
             Assert.Equal(-3.0, point.X, 9);
             Assert.Equal(2.0, point.Y, 9);
         }
@@ -284,22 +276,17 @@ namespace CyleNor.Tests
 
         #region sensor point <-> model point
         [Fact]
-        public void SensorPoint_ToModelPoint_HzFromNorthVFromZenith()
+        public void SensorPoint_ToModelPoint_HzFromNorthVFromZenith_AndBackThroughTheSensorLocation()
         {
             // Hz = PI/2 looks east; V = PI/3 from the zenith: horizontal 10 sin 60, height 10 cos 60
             CModelPoint point = new CModelPoint(new CSensorPoint(Math.PI / 2, Math.PI / 3, 10.0));
-
             Assert.Equal(10.0 * Math.Sqrt(3.0) / 2.0, point.East, 9);
             Assert.Equal(0.0, point.North, 9);
             Assert.Equal(5.0, point.H, 9);
-        }
 
-        [Fact]
-        public void SensorPoint_RoundTripThroughSensorLocation()
-        {
             // sensor at (100, 200, 50) turned by R = PI/2: Hz 0 in the sensor looks east
             CSensorLocation location = new CSensorLocation(new CModelPoint(100, 200, 50), Math.PI / 2);
-            CModelPoint point = new CModelPoint(new CSensorPoint(0.0, Math.PI / 2, 10.0), location);
+            point = new CModelPoint(new CSensorPoint(0.0, Math.PI / 2, 10.0), location);
             Assert.Equal(110.0, point.East, 9);
             Assert.Equal(200.0, point.North, 9);
             Assert.Equal(50.0, point.H, 9);

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using CyleNor.Core.Messaging;
 using CyleNor.Core.Tools;
 using CyleNor.GeoModel.Common;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 
 namespace CyleNor.Tests
 {
@@ -17,23 +16,10 @@ namespace CyleNor.Tests
     /// Measurement ids are built with the time stamp format of the system settings.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class GeoModelTests : IDisposable
+    public class GeoModelTests : CTestEnvironment
     {
-        public GeoModelTests()
+        public GeoModelTests() : base(ETestSetup.Configuration)
         {
-            CExceptionManager.Create();
-            CConfiguration.Create();
-        }
-
-        public void Dispose()
-        {
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
-        }
-
-        private static List<T> Alive<T>(CMeasurementFile p_File) where T : CMeasurement
-        {
-            return p_File.Measurements.OfType<T>().Where(m => !m.Deleted).ToList();
         }
 
         [Fact]

@@ -1,20 +1,16 @@
 using System;
 using System.IO.Ports;
 using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using CyleNor.Application.Common;
 using CyleNor.Application.Gsi;
-using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using CyleNor.Core.Messaging;
 using CyleNor.GeoModel.Common;
 using CyleNor.Gsi.CommandInterface;
-using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 
 namespace CyleNor.Tests
 {
@@ -25,46 +21,29 @@ namespace CyleNor.Tests
     /// command kind is called as its command callback calls it.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class GsiApplicationTests : IDisposable
+    public class GsiApplicationTests : CTestEnvironment
     {
-        private readonly CGsiSensor _Sensor = new CGsiSensor();
+        // a connected sensor, compensator on: it measures the shot it is given, or fails with ErrorCode
+        private readonly CFakeSensor _Sensor = new CFakeSensor { LevelMode = ELevelMode.Enabled };
         private readonly CMeasurementFile _File = new CMeasurementFile("DISTO") { Name = "M0001" };
         private readonly CGsiCommandInterface _Gsi = new CGsiCommandInterface("/dev/null", 9600, Parity.None);
         private readonly CGsiController _Controller;
-        private readonly EUnitDistance _UnitDistance;
-        private readonly EUnitAngle _UnitAngle;
 
-        public GsiApplicationTests()
+        public GsiApplicationTests() : base(ETestSetup.Configuration | ETestSetup.Dispatcher)
         {
-            CExceptionManager.Create();
-            CConfiguration.Create();
-            CDispatcher.Create();
             // the user at the screen: lets every popup and application message pass
             CDispatcher.Instance.MessageSend += (p_Message, p_Result) => p_Result.SignalCompletion(null);
-            _UnitDistance = CConfiguration.Instance.UserSettings.UnitDistance;
-            _UnitAngle = CConfiguration.Instance.UserSettings.UnitAngle;
-            CConfiguration.Instance.UserSettings.ChangeUnitDistance(EUnitDistance.Meter);
-            CConfiguration.Instance.UserSettings.ChangeUnitAngle(EUnitAngle.BACON);
 
             // as the main controller loads the application and the GSI view activates it
-            _Controller = new CGsiController();
-            _Controller.Sensor = _Sensor.Sensor;
-            _Controller.CommonSliderValues = new CCommonSliderValues();
-            _Controller.SpecialControllerManager = new CSpecialControllerManager();
-            _Controller.Projection = CTransformationToGroundView.Default;
-            _Controller.MeasurementFile = _File;
+            _Controller = Load(new CGsiController(), _Sensor.Sensor, new CSpecialControllerManager(), _File);
             _Controller.GsiInterface = _Gsi;
             _Controller.Activate(true);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _Controller.ExitInstance();
-            CConfiguration.Instance.UserSettings.ChangeUnitDistance(_UnitDistance);
-            CConfiguration.Instance.UserSettings.ChangeUnitAngle(_UnitAngle);
-            CDispatcher.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
+            base.Dispose();
         }
 
         /// <summary>One request line in, the GSI16 answer line out.</summary>
@@ -133,62 +112,6 @@ namespace CyleNor.Tests
             _Sensor.ErrorCode = 255;
             Assert.Equal("@E139", Request("GET/M/WI31"));
             Assert.Equal("0160/0000", Request("CONF/160"));
-        }
-
-        /// <summary>
-        /// A connected sensor (and its sensor data): compensator on, face I; it measures the shot it is given,
-        /// or fails with ErrorCode.
-        /// </summary>
-        private class CGsiSensor : RealProxy
-        {
-            private readonly CGsiSensor _Owner;
-            public CSensorPoint Shot;
-            public int ErrorCode;
-            public int Measurements;
-
-            public CGsiSensor() : base(typeof(ISensor))
-            {
-            }
-
-            private CGsiSensor(CGsiSensor p_Owner) : base(typeof(ISensorData))
-            {
-                _Owner = p_Owner;
-            }
-
-            public ISensor Sensor
-            {
-                get { return (ISensor)GetTransparentProxy(); }
-            }
-
-            public override IMessage Invoke(IMessage p_Message)
-            {
-                IMethodCallMessage call = (IMethodCallMessage)p_Message;
-                object result = (_Owner ?? this).Answer(call.MethodName);
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-            }
-
-            private object Answer(string p_Method)
-            {
-                switch (p_Method)
-                {
-                    case "get_SensorData":
-                        return new CGsiSensor(this).GetTransparentProxy();
-                    case "get_State":
-                        return ESensorState.Ready;
-                    case "get_LevelMode":
-                        return ELevelMode.Enabled;
-                    case "get_Face":
-                        return EPositionFace.One;
-                    case "get_SerialNumber":
-                        return 4711;
-                    case "MeasurePolar":
-                        Measurements++;
-                        SyncObject<IResponse> sync = new SyncObject<IResponse>();
-                        sync.SignalCompletion(ErrorCode != 0 ? new CResponse(ECommand.MeasurePolar, ErrorCode) : new CResponse(ECommand.MeasurePolar, (object)Shot));
-                        return sync;
-                }
-                throw new NotSupportedException(p_Method);
-            }
         }
     }
 }

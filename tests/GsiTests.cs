@@ -17,30 +17,22 @@ namespace CyleNor.Tests
         }
 
         [Fact]
-        public void GetRequestIsParsedIntoFunctionAndWordIndexes()
+        public void RequestsAreParsedIntoTheirCommandWithFunctionWordIndexesAndValue()
         {
             CGsiCommand l_Command = Parse("GET/I/WI21/WI22/WI31");
-
             Assert.Equal(EGsiCommand.Get, l_Command.Kind);
             CGsiCommandGet l_Get = Assert.IsType<CGsiCommandGet>(l_Command);
             Assert.Equal(EGsiFunctionKind.Immediate, l_Get.FunctionKind);
             Assert.Equal(new[] { EGsiWordIndex.HorizontalAngle, EGsiWordIndex.VerticalAngle, EGsiWordIndex.SlopeDistance }, l_Get.Specs);
-        }
 
-        [Fact]
-        public void SetAndConfRequestsCarryWordIndexAndValue()
-        {
             CGsiCommandSet l_Set = Assert.IsType<CGsiCommandSet>(Parse("SET/41/1"));
             Assert.Equal(EGsiWordIndex.DistanceUnit, l_Set.Spec);
             Assert.Equal(1, l_Set.Value);
 
             CGsiCommandConf l_Conf = Assert.IsType<CGsiCommandConf>(Parse("CONF/70"));
             Assert.Equal(EGsiWordIndex.Rs232Baudate, l_Conf.Spec);
-        }
 
-        [Fact]
-        public void PowerCommandsAreSingleLetters()
-        {
+            // the power commands are single letters
             Assert.Equal(EGsiCommand.PowerOn, Parse("a").Kind);
             Assert.Equal(EGsiCommand.PowerOnSilent, Parse("x").Kind);
             Assert.Equal(EGsiCommand.PowerOff, Parse("b").Kind);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using CyleNor.Core.Messaging;
 using CyleNor.GeoModel.Common;
@@ -16,57 +15,34 @@ namespace CyleNor.Tests
     /// Base classes of the exporters (043): paper format of the drawings, transforming a project.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class ImportExportCommonTests : IDisposable
+    public class ImportExportCommonTests : CTestEnvironment
     {
-        private readonly string _Folder;
-
-        public ImportExportCommonTests()
+        public ImportExportCommonTests() : base(ETestSetup.Configuration | ETestSetup.IconImageFactory | ETestSetup.TempFolder)
         {
-            _Folder = Path.Combine(Path.GetTempPath(), "cylenor_importexport_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(_Folder);
-            CExceptionManager.Create();
-            CConfiguration.Create();
-            CIconImageFactory.Create();
-        }
-
-        public void Dispose()
-        {
-            CIconImageFactory.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
-            Directory.Delete(_Folder, true);
         }
 
         [Fact]
         public void TheDrawingIsA3InMillimetresForMetricUnitsAndUsTabloidInInchesForImperialOnes()
         {
             CUserSettings settings = CConfiguration.Instance.UserSettings;
-            EUnitDistance unit = settings.UnitDistance;
-            try
-            {
-                settings.UnitDistance = EUnitDistance.Meter;
-                CPaperFormat a3 = CPaperFormat.GetFormat(EPaperOrientation.Horizontal);
-                Assert.Equal(EPaperFormat.A3, a3.Format);
-                Assert.Equal(416f, a3.PaperSize.Width);
-                Assert.Equal(293f, a3.PaperSize.Height);
-                Assert.Equal(20f, a3.LeftBorderlineMargin);
-                Assert.Equal(5f, a3.BorderlineMargin);
-                Assert.Equal("DINA3_Vorlage_skywalker_297x420_AC2000.dxf", CPaperFormat.GetDxfTemplateName(a3));
+            settings.UnitDistance = EUnitDistance.Meter;
+            CPaperFormat a3 = CPaperFormat.GetFormat(EPaperOrientation.Horizontal);
+            Assert.Equal(EPaperFormat.A3, a3.Format);
+            Assert.Equal(416f, a3.PaperSize.Width);
+            Assert.Equal(293f, a3.PaperSize.Height);
+            Assert.Equal(20f, a3.LeftBorderlineMargin);
+            Assert.Equal(5f, a3.BorderlineMargin);
+            Assert.Equal("DINA3_Vorlage_skywalker_297x420_AC2000.dxf", CPaperFormat.GetDxfTemplateName(a3));
 
-                // feet and inch: 11 x 17 inch, standing upright the width is the short side
-                settings.UnitDistance = EUnitDistance.FeetIn;
-                CPaperFormat tabloid = CPaperFormat.GetFormat(EPaperOrientation.Vertical);
-                Assert.Equal(EPaperFormat.UsTabloid, tabloid.Format);
-                Assert.Equal(279 / 25.4, tabloid.PaperSize.Width, 4);
-                Assert.Equal(432 / 25.4, tabloid.PaperSize.Height, 4);
-                Assert.Equal(20 / 25.4, tabloid.LeftBorderlineMargin, 4);
-                Assert.Equal(10 / 25.4, tabloid.GetMeasure(10), 4);
-                Assert.Equal("USTabloid_Vorlage_skywalker_inch_AC11.dxf", CPaperFormat.GetDxfTemplateName(tabloid));
-            }
-            finally
-            {
-                settings.UnitDistance = unit;
-            }
+            // feet and inch: 11 x 17 inch, standing upright the width is the short side
+            settings.UnitDistance = EUnitDistance.FeetIn;
+            CPaperFormat tabloid = CPaperFormat.GetFormat(EPaperOrientation.Vertical);
+            Assert.Equal(EPaperFormat.UsTabloid, tabloid.Format);
+            Assert.Equal(279 / 25.4, tabloid.PaperSize.Width, 4);
+            Assert.Equal(432 / 25.4, tabloid.PaperSize.Height, 4);
+            Assert.Equal(20 / 25.4, tabloid.LeftBorderlineMargin, 4);
+            Assert.Equal(10 / 25.4, tabloid.GetMeasure(10), 4);
+            Assert.Equal("USTabloid_Vorlage_skywalker_inch_AC11.dxf", CPaperFormat.GetDxfTemplateName(tabloid));
         }
 
         private class CRecordingApplicationTransformer : CApplicationTransformer
@@ -98,7 +74,7 @@ namespace CyleNor.Tests
         [Fact]
         public void AFailingFileDoesNotStopTheOthersAndACancelStopsAfterTheCurrentFile()
         {
-            CItemRoot root = new CItemRoot("root", null, Path.Combine(_Folder, "projects"));
+            CItemRoot root = new CItemRoot("root", null, Path.Combine(Folder, "projects"));
             try
             {
                 root.AddNewProject("Site A", false);
@@ -113,14 +89,14 @@ namespace CyleNor.Tests
                 // MF1 fails: the other two are still written, then its error is thrown
                 CRecordingTransformer all = new CRecordingTransformer();
                 InvalidOperationException error = Assert.Throws<InvalidOperationException>(
-                    () => all.Transform(project, _Folder, () => false));
+                    () => all.Transform(project, Folder, () => false));
                 Assert.Equal("cannot write MF1", error.Message);
                 all.ApplicationTransformer.Transformed.Sort();
                 Assert.Equal(new List<string> { "MF1", "MF2", "MF3" }, all.ApplicationTransformer.Transformed);
 
                 // cancelled while the first file is written: no further file, no error thrown
                 CRecordingTransformer cancelled = new CRecordingTransformer();
-                cancelled.Transform(project, _Folder, () => true);
+                cancelled.Transform(project, Folder, () => true);
                 Assert.Single(cancelled.ApplicationTransformer.Transformed);
             }
             finally

@@ -1,10 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
-using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
-using CyleNor.Core.GeoMath;
+using System.Linq;
 using CyleNor.Core.LicenseManager;
 using CyleNor.Core.Messaging;
 using CyleNor.Sensor.HardwareInterface;
@@ -17,63 +12,32 @@ namespace CyleNor.Tests
     /// (40 operating hours from the hour it was started on that sensor).
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class LicenseTests : IDisposable
+    public class LicenseTests : CTestEnvironment
     {
         private static readonly string[] _LicensedApplications = { "TOOLKIT", "ROOMSCAN", "PROJECTOR" };
 
-        private readonly List<CMessageLicensingChanged.EChangedReason> _Reasons = new List<CMessageLicensingChanged.EChangedReason>();
-
-        public LicenseTests()
+        public LicenseTests() : base(ETestSetup.Configuration | ETestSetup.LicenseManager | ETestSetup.FakeUser | ETestSetup.TempFolder)
         {
-            CExceptionManager.Create();
-            CDispatcher.Create();
-            CDispatcher.Instance.MessageSend += (p_Message, p_Result) =>
-            {
-                var changed = p_Message as CMessageLicensingChanged;
-                if (changed != null)
-                {
-                    _Reasons.Add(changed.LicensesChangedReason);
-                }
-                p_Result.SignalCompletion(null);
-            };
-            CConfiguration.Create();
-            CConfiguration.Instance.SystemSettings.Licenses.Clear();
-            CConfiguration.Instance.SystemSettings.DemoCounts.Clear();
-            CLicenseManager.Create();
         }
 
-        public void Dispose()
+        /// <summary>The data of the connected sensor: ready, with its equipment number and operating hours.</summary>
+        private static ISensorData SensorData(int p_EquipmentNumber, double p_OperatingHours)
         {
-            CLicenseManager.Delete();
-            CConfiguration.Instance.SystemSettings.Licenses.Clear();
-            CConfiguration.Instance.SystemSettings.DemoCounts.Clear();
-            CConfiguration.Instance.SystemSettings.Save();
-            CConfiguration.Delete();
-            CDispatcher.Delete();
-            CExceptionManager.Delete();
+            return new CFakeSensor { EquipmentNumber = p_EquipmentNumber, OperatingHours = p_OperatingHours }.Sensor.SensorData;
         }
 
         [Fact]
         public void AKeyIsRefusedAndTheLicensedApplicationsStayUnlicensed()
         {
             CLicenseManager manager = CLicenseManager.Instance;
-            manager.OnSensorDataChanged(new CSensorDataFake(1234567, ESensorState.Ready, 10.0));
+            manager.OnSensorDataChanged(SensorData(1234567, 10.0));
 
             manager.AddLicense("ABCD-EFGH-1234-5678");
 
-            string folder = Path.Combine(Path.GetTempPath(), "cylenor-licences-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            try
-            {
-                File.WriteAllLines(Path.Combine(folder, "toolkit.key"), new[] { "CyleNor licence", "KEY: 0000-1111-2222-3333" });
-                int fileCount;
-                manager.LoadLicenses(folder, out fileCount, null);
-                Assert.Equal(1, fileCount);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
+            File.WriteAllLines(Path.Combine(Folder, "toolkit.key"), new[] { "CyleNor licence", "KEY: 0000-1111-2222-3333" });
+            int fileCount;
+            manager.LoadLicenses(Folder, out fileCount, null);
+            Assert.Equal(1, fileCount);
 
             Assert.Contains("0000-1111-2222-3333", manager.GetLicenses());
             foreach (string application in _LicensedApplications)
@@ -91,7 +55,7 @@ namespace CyleNor.Tests
         {
             CLicenseManager manager = CLicenseManager.Instance;
             const int equipmentNumber = 7654321;
-            manager.OnSensorDataChanged(new CSensorDataFake(equipmentNumber, ESensorState.Ready, 100.0));
+            manager.OnSensorDataChanged(SensorData(equipmentNumber, 100.0));
             Assert.Equal(equipmentNumber, manager.EquipmentNumber);
             Assert.False(manager.IsDemoActive());
 
@@ -102,70 +66,23 @@ namespace CyleNor.Tests
                 Assert.False(manager.IsPurchasedApplication(application));
             }
 
-            manager.OnSensorDataChanged(new CSensorDataFake(equipmentNumber, ESensorState.Ready, 139.5));
+            manager.OnSensorDataChanged(SensorData(equipmentNumber, 139.5));
             manager.SetDemoLicenses();
             Assert.True(manager.IsDemoActive());
             Assert.Equal(ELicenseType.eDemoLicense, manager.IsLicensedApplication("TOOLKIT"));
 
             // as coded: still running with exactly 40 hours used
-            manager.OnSensorDataChanged(new CSensorDataFake(equipmentNumber, ESensorState.Ready, 140.0));
+            manager.OnSensorDataChanged(SensorData(equipmentNumber, 140.0));
             Assert.True(manager.IsDemoActive());
 
-            manager.OnSensorDataChanged(new CSensorDataFake(equipmentNumber, ESensorState.Ready, 140.5));
+            manager.OnSensorDataChanged(SensorData(equipmentNumber, 140.5));
             manager.SetDemoLicenses();
             Assert.False(manager.IsDemoActive());
-            Assert.Contains(CMessageLicensingChanged.EChangedReason.DemoEnded, _Reasons);
+            Assert.Contains(User.Received().OfType<CMessageLicensingChanged>(), m => m.LicensesChangedReason == CMessageLicensingChanged.EChangedReason.DemoEnded);
             foreach (string application in _LicensedApplications)
             {
                 Assert.Equal(ELicenseType.eNotLicensed, manager.IsLicensedApplication(application));
             }
-        }
-
-        /// <summary>
-        /// Sensor data as the connected sensor reports it: equipment number, state and operating hours.
-        /// </summary>
-        private class CSensorDataFake : ISensorData
-        {
-            private readonly int _EquipmentNumber;
-            private readonly ESensorState _State;
-            private readonly double _OperatingHours;
-
-            public CSensorDataFake(int p_EquipmentNumber, ESensorState p_State, double p_OperatingHours)
-            {
-                _EquipmentNumber = p_EquipmentNumber;
-                _State = p_State;
-                _OperatingHours = p_OperatingHours;
-            }
-
-            public event SensorDataChangedHandler SensorDataChanged { add { } remove { } }
-            public ESensorState State { get { return _State; } }
-            public int EquipmentNumber { get { return _EquipmentNumber; } }
-            public double OperatingHours { get { return _OperatingHours; } }
-            public bool SecurityEnabled { get { return false; } }
-            public EImageZoom ImageZoom { get { return EImageZoom.Normal; } }
-            public EImageBrightness ImageBrightness { get { return EImageBrightness.Normal; } }
-            public EImageMode ImageMode { get { return EImageMode.LiveImageDisabled; } }
-            public ELaserMode LaserMode { get { return ELaserMode.Off; } }
-            public ELevelMode LevelMode { get { return ELevelMode.Enabled; } }
-            public ETiltSensorMode LevelSensitivity { get { return ETiltSensorMode.Sensitive; } }
-            public EInclinationPlaneState InclinationPlaneState { get { return default(EInclinationPlaneState); } }
-            public EPositionFace Face { get { return EPositionFace.One; } }
-            public ENetworkAccess NetworkAccess { get { return ENetworkAccess.Usb; } }
-            public CSensorBatteryState BatteryState { get { return new CSensorBatteryState(); } }
-            public CSensorDirection SensorDirection { get { return null; } }
-            public int SerialNumber { get { return _EquipmentNumber; } }
-            public IAxisData AxisData(EPositionAxis p_Axis) { return null; }
-            public void Reset() { }
-            public void SetErrors(ushort p_ErrorBits) { }
-            public ushort GetErrors() { return 0; }
-            public void Set(ESystemError p_Error) { }
-            public void Clear(ESystemError p_Error) { }
-            public bool IsSet(ESystemError p_Error) { return false; }
-            public void SetWarnings(ushort p_WarningBits) { }
-            public ushort GetWarnings() { return 0; }
-            public void Set(ESystemWarning p_Warning) { }
-            public void Clear(ESystemWarning p_Warning) { }
-            public bool IsSet(ESystemWarning p_Warning) { return false; }
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using CyleNor.Core.Localization;
 using CyleNor.Core.Messaging;
@@ -25,9 +24,7 @@ namespace CyleNor.Tests
             long calculated;
             Assert.True(CTextDictionary.CheckLocalizationFile(EFileLocation.Local, TextsFile, out calculated));
 
-            string currentDirectory = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            try
+            using (new CTestEnvironment(ETestSetup.InBin))
             {
                 CTextDictionary dictionary = new CTextDictionary();
                 dictionary.ReadLocalizedFile("en");
@@ -44,10 +41,6 @@ namespace CyleNor.Tests
                     dictionary.GetLocalizedText("popups.2023.advice", new[] { "1.2", "3" }));
                 // an id the file does not hold falls back to its last part
                 Assert.Equal("Not in the file", dictionary.GetLocalizedText("popups.data.not_in_the_file"));
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(currentDirectory);
             }
         }
 
@@ -87,13 +80,9 @@ namespace CyleNor.Tests
         [Fact]
         public void ADistanceIsFormattedInTheUnitAndWithTheSeparatorOfTheUserSettings()
         {
-            CExceptionManager.Create();
-            CConfiguration.Create();
-            CUserSettings settings = CConfiguration.Instance.UserSettings;
-            EUnitDistance unit = settings.UnitDistance;
-            EDecimalSeparator separator = settings.DecimalSeparator;
-            try
+            using (new CTestEnvironment(ETestSetup.Configuration))
             {
+                CUserSettings settings = CConfiguration.Instance.UserSettings;
                 CUnits units = new CUnits();
 
                 settings.UnitDistance = EUnitDistance.Meter;
@@ -114,13 +103,6 @@ namespace CyleNor.Tests
                 settings.UnitDistance = EUnitDistance.Foot;
                 settings.DecimalSeparator = EDecimalSeparator.Point;
                 Assert.Equal("3.281ft", units.GetFormattedValue(1.0, EResultValueType.eDistance));
-            }
-            finally
-            {
-                settings.UnitDistance = unit;
-                settings.DecimalSeparator = separator;
-                CConfiguration.Delete();
-                CExceptionManager.Delete();
             }
         }
     }

@@ -1,18 +1,8 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using CyleNor.Application.MainController;
-using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.LicenseManager;
-using CyleNor.Core.Localization;
 using CyleNor.Core.Messaging;
-using CyleNor.GeoModel.Persistence;
-using CyleNor.Sensor.HardwareInterface;
 using Xunit;
 
 namespace CyleNor.Tests
@@ -23,79 +13,24 @@ namespace CyleNor.Tests
     /// refuses every key), and the demo offered once a sensor is known, as coded. A fake user answers the popups.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class MainControllerTests : IDisposable
+    public class MainControllerTests : CTestEnvironment
     {
         private const int _EquipmentNumber = 2345678;
 
-        private readonly List<CDispatcherMessage> _Messages = new List<CDispatcherMessage>();
-        private readonly Queue<string> _DataAnswers = new Queue<string>();
-        private readonly string _Folder;
-        private readonly string _CurrentDirectory;
-        private readonly EUnitDistance _UnitDistance;
         private readonly CMainController _Controller;
 
-        public MainControllerTests()
+        // a temporary folder stands for the program's folder: ./popups and the ./projects root
+        public MainControllerTests() : base(ETestSetup.Configuration | ETestSetup.IconImageFactory | ETestSetup.LicenseManager
+            | ETestSetup.Localization | ETestSetup.FakeUser | ETestSetup.InTempFolder)
         {
-            // a temporary folder stands for the program's folder: ./popups and the ./projects root
-            _Folder = Path.Combine(Path.GetTempPath(), "cylenor_main_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(_Folder, "popups"));
-            foreach (string popupFile in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "popups")))
-            {
-                File.Copy(popupFile, Path.Combine(_Folder, "popups", Path.GetFileName(popupFile)));
-            }
-            _CurrentDirectory = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(_Folder);
-
-            CExceptionManager.Create();
-            CConfiguration.Create();
             CConfiguration.Instance.SystemSettings.GsiEnabled = false;
-            CConfiguration.Instance.SystemSettings.Licenses.Clear();
-            CConfiguration.Instance.SystemSettings.DemoCounts.Clear();
-            _UnitDistance = CConfiguration.Instance.UserSettings.UnitDistance;
-            CIconImageFactory.Create();
-            CLicenseManager.Create();
-            CLocalization.Create();
-            CDispatcher.Create();
-            CDispatcher.Instance.MessageSend += Answer;
-
             _Controller = new CMainController();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _Controller.TryExitInstance(null);
-            CConfiguration.Instance.UserSettings.ChangeUnitDistance(_UnitDistance);
-            CConfiguration.Instance.SystemSettings.Licenses.Clear();
-            CConfiguration.Instance.SystemSettings.DemoCounts.Clear();
-            CConfiguration.Instance.SystemSettings.Save();
-            CDispatcher.Delete();
-            CLocalization.Delete();
-            CLicenseManager.Delete();
-            CIconImageFactory.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
-            Directory.SetCurrentDirectory(_CurrentDirectory);
-            Directory.Delete(_Folder, true);
-        }
-
-        /// <summary>The user: yes to every confirm, the queued input to data popups, ok to the rest.</summary>
-        private void Answer(CDispatcherMessage p_Message, SyncObject<CMessageResult> p_Result)
-        {
-            lock (_Messages)
-            {
-                _Messages.Add(p_Message);
-            }
-            CMessageResult result = null;
-            if (p_Message is CPopupConfirm)
-            {
-                result = new CMessageResultConfirm(EResultConfirm.eYes);
-            }
-            else if (p_Message is CPopupData)
-            {
-                string input = _DataAnswers.Count > 0 ? _DataAnswers.Dequeue() : null;
-                result = new CMessageResultData(input, input != null);
-            }
-            p_Result.SignalCompletion(result);
+            base.Dispose();
         }
 
         private static T Item<T>(CMenu p_Menu, string p_Text) where T : CMenuItem
@@ -131,7 +66,7 @@ namespace CyleNor.Tests
 
             CMenu software = Item<CMenu>(Item<CMenu>(_Controller.GetMenu(), "menu.device"), "menu.device.software");
             CMenuCommand enter = Item<CMenuCommand>(Item<CMenu>(software, "menu.device.software.license"), "menu.device.software.license.enter");
-            _DataAnswers.Enqueue("12345-00000-00000-00000");
+            User.DataAnswers.Enqueue("12345-00000-00000-00000");
             enter.Callback(null);
 
             Assert.Contains("12345-00000-00000-00000", CLicenseManager.Instance.GetLicenses());
@@ -143,51 +78,19 @@ namespace CyleNor.Tests
         [Fact]
         public void OnceASensorIsKnownTheDemoIsOfferedOnceAndUnlocksTheToolkit()
         {
-            CLicenseManager.Instance.OnSensorDataChanged(new CSensorData(_EquipmentNumber, 10.0).GetTransparentProxy());
+            CLicenseManager.Instance.OnSensorDataChanged(new CFakeSensor { EquipmentNumber = _EquipmentNumber, OperatingHours = 10.0 }.Sensor.SensorData);
 
             CMenuCommand demo = Item<CMenuCommand>(Applications(), "menu.applications.demo");
             Assert.NotNull(demo);
             demo.Callback(null);
 
-            Assert.Single(_Messages.OfType<CPopupConfirm>(), c => c.ConfirmId == CPopupId.Confirm_DemoMode);
-            Assert.Contains(_Messages.OfType<CMessageLicensingChanged>(), m => m.LicensesChangedReason == CMessageLicensingChanged.EChangedReason.DemoStarted);
+            Assert.Single(User.Received().OfType<CPopupConfirm>(), c => c.ConfirmId == CPopupId.Confirm_DemoMode);
+            Assert.Contains(User.Received().OfType<CMessageLicensingChanged>(), m => m.LicensesChangedReason == CMessageLicensingChanged.EChangedReason.DemoStarted);
             Assert.Equal(ELicenseType.eDemoLicense, CLicenseManager.Instance.IsLicensedApplication("TOOLKIT"));
 
             // the demo is offered only while it never ran; the toolkit's station menu is there now
             Assert.Null(Item<CMenuCommand>(Applications(), "menu.applications.demo"));
             Assert.NotNull(Item<CMenu>(Applications(), "menu.applications.station"));
-        }
-
-        /// <summary>The connected sensor's data: equipment number, state Ready, operating hours.</summary>
-        private class CSensorData : RealProxy
-        {
-            private readonly int _Equipment;
-            private readonly double _Hours;
-
-            public CSensorData(int p_Equipment, double p_Hours) : base(typeof(ISensorData))
-            {
-                _Equipment = p_Equipment;
-                _Hours = p_Hours;
-            }
-
-            public new ISensorData GetTransparentProxy()
-            {
-                return (ISensorData)base.GetTransparentProxy();
-            }
-
-            public override IMessage Invoke(IMessage p_Message)
-            {
-                IMethodCallMessage call = (IMethodCallMessage)p_Message;
-                Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
-                object value = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
-                switch (call.MethodName)
-                {
-                    case "get_EquipmentNumber": value = _Equipment; break;
-                    case "get_State": value = ESensorState.Ready; break;
-                    case "get_OperatingHours": value = _Hours; break;
-                }
-                return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
-            }
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Reflection;
-using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using CyleNor.GeoModel.Common;
 using CyleNor.Targeting.RoomScanEngine;
@@ -16,18 +14,10 @@ namespace CyleNor.Tests
     /// is reached by reflection. Measurement ids need the system settings.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class RoomScanEngineTests : IDisposable
+    public class RoomScanEngineTests : CTestEnvironment
     {
-        public RoomScanEngineTests()
+        public RoomScanEngineTests() : base(ETestSetup.Configuration)
         {
-            CExceptionManager.Create();
-            CConfiguration.Create();
-        }
-
-        public void Dispose()
-        {
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
         }
 
         private static readonly Type _ImplType = typeof(CRoomScanEngineInterface).Assembly
@@ -35,10 +25,7 @@ namespace CyleNor.Tests
 
         private static object CreateEngine(double p_SampleDistance, double[] p_Start, double[] p_End)
         {
-            object impl = Activator.CreateInstance(_ImplType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
-                null, new object[] { null, null }, null);
-            _ImplType.GetProperty("Plane").SetValue(impl, new CPlane(new CModelPoint(0, 0, 0), new CVector(0, 0, 1)));
-            _ImplType.GetProperty("SensorOnPlane").SetValue(impl, new CModelPoint(0, 0, 0));
+            object impl = TestSupport.NewEngine(_ImplType);
             _ImplType.GetProperty("DesiredDistance").SetValue(impl, p_SampleDistance);
             _ImplType.GetProperty("StartPoint").SetValue(impl, new CPoint(new CModelPoint(p_Start[0], p_Start[1], 0)));
             _ImplType.GetProperty("LastValidPoint").SetValue(impl, new CPoint(new CModelPoint(p_Start[0], p_Start[1], 0)));

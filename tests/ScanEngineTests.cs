@@ -23,16 +23,12 @@ namespace CyleNor.Tests
         private static ECornerType CornerType(CModelPoint p_SecondLast, CModelPoint p_Last, CModelPoint p_New)
         {
             Type implType = typeof(CScanEngineInterface).Assembly.GetType("CyleNor.Targeting.ScanEngine.CScanEngineImplementation", true);
-            object impl = Activator.CreateInstance(implType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
-                null, new object[] { null, null }, null);
-            implType.GetProperty("Plane").SetValue(impl, new CPlane(new CModelPoint(0, 0, 0), new CVector(0, 0, 1)));
-            implType.GetProperty("SensorOnPlane").SetValue(impl, new CModelPoint(0, 0, 0));
             MethodInfo getCornerType = implType.GetMethod("GetCornerType", BindingFlags.Instance | BindingFlags.NonPublic);
-            return (ECornerType)getCornerType.Invoke(impl, new object[] { p_SecondLast, p_Last, p_New });
+            return (ECornerType)getCornerType.Invoke(TestSupport.NewEngine(implType), new object[] { p_SecondLast, p_Last, p_New });
         }
 
         [Fact]
-        public void CornerType_StraightWallIsNoCorner()
+        public void CornerType_StraightWallIsNoCornerARoomCornerIsInnerAndAWallTurningAwayBehindAnEdgeIsInnerShadow()
         {
             // wall y = 2, walked towards -x
             Assert.Equal(ECornerType.None, CornerType(new[] { 1.0, 2.0 }, new[] { -1.0, 2.0 }, new[] { -2.0, 2.0 }));
@@ -41,18 +37,9 @@ namespace CyleNor.Tests
             Assert.Equal(ECornerType.None, CornerType(new[] { 1.0, 2.0 }, new[] { -1.0, 2.0 }, new[] { -1.0 - Math.Cos(bend), 2.0 - Math.Sin(bend) }));
             // without a second last point there is no wall yet
             Assert.Equal(ECornerType.None, CornerType(null, new[] { 0.0, 2.0 }, new[] { -1.0, 2.0 }));
-        }
 
-        [Fact]
-        public void CornerType_RoomCornerIsInner()
-        {
             // wall y = 2 walked towards -x up to the corner (-2, 2), the next wall x = -2 comes back towards the sensor
             Assert.Equal(ECornerType.Inner, CornerType(new[] { 1.0, 2.0 }, new[] { -2.0, 2.0 }, new[] { -2.0, 1.0 }));
-        }
-
-        [Fact]
-        public void CornerType_WallTurningAwayBehindAnEdgeIsInnerShadow()
-        {
             // past the edge (-2, 2) the next wall x = -2 runs away from the sensor, hidden by the wall y = 2
             Assert.Equal(ECornerType.InnerShadow, CornerType(new[] { 1.0, 2.0 }, new[] { -2.0, 2.0 }, new[] { -2.0, 3.0 }));
         }

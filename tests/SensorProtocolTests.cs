@@ -4,22 +4,25 @@ using System.Drawing;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Communication;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
 using log4net;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 using CmdID = CyleNor.Sensor.CommandInterface.ID;
 
 namespace CyleNor.Tests
 {
-    public class SensorProtocolTests
+    public class SensorProtocolTests : CTestEnvironment
     {
+        public SensorProtocolTests() : base(ETestSetup.None)
+        {
+        }
+
         #region sensor side commands (as the simulator derives them)
 
         private class CPositionAbsolute : CCmdPositionAbsolute
@@ -99,22 +102,6 @@ namespace CyleNor.Tests
 
         #endregion
 
-        private static string ReadLine(Socket p_Socket)
-        {
-            StringBuilder sb = new StringBuilder();
-            byte[] one = new byte[1];
-            while (p_Socket.Receive(one) == 1 && one[0] != (byte)'\r')
-            {
-                sb.Append((char)one[0]);
-            }
-            return sb.ToString();
-        }
-
-        private static void Send(Socket p_Socket, string p_Line)
-        {
-            p_Socket.Send(Encoding.ASCII.GetBytes(p_Line + "\r"));
-        }
-
         private static CResponse Answer(CCommandInterpreter p_Interpreter, SyncObject<CMessage> p_Sync, Socket p_Sensor, string p_Response)
         {
             Send(p_Sensor, p_Response);
@@ -127,10 +114,6 @@ namespace CyleNor.Tests
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-            if (CExceptionManager.Instance == null)
-            {
-                CExceptionManager.Create();
-            }
             TcpListener sensor = new TcpListener(IPAddress.Loopback, 0);
             sensor.Start();
             CConnector connector = new CConnector();

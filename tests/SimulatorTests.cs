@@ -2,16 +2,14 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
-using CyleNor.Core.Communication;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
 using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
 using CyleNor.Sensor.Simulator;
 using log4net;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 using CmdID = CyleNor.Sensor.CommandInterface.ID;
 
 namespace CyleNor.Tests
@@ -20,26 +18,23 @@ namespace CyleNor.Tests
     /// The sensor simulator (049) answers the sensor protocol the way the client (003, 021) reads it.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class SimulatorTests : IDisposable
+    public class SimulatorTests : CTestEnvironment
     {
         private readonly bool _DelayMotion;
         private readonly CSimSensorImplementation _Sensor;
 
-        public SimulatorTests()
+        public SimulatorTests() : base(ETestSetup.Configuration)
         {
-            CExceptionManager.Create();
-            CConfiguration.Create();
             // motions of the simulated axes take no time
             _DelayMotion = CSimSensorFactory.DelayMotion;
             CSimSensorFactory.DelayMotion = false;
             _Sensor = new CSimSensorImplementation(new CSimSensorInterface("CyleNor.Sensor.Simulator", "192.0.2.9:5000"));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             CSimSensorFactory.DelayMotion = _DelayMotion;
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
+            base.Dispose();
         }
 
         /// <summary>
@@ -61,60 +56,53 @@ namespace CyleNor.Tests
         }
 
         [Fact]
-        public void GetValueAnswersWithTheIdentifierAndTheValue()
+        public void QueriesAreAnsweredWithTheIdentifiersAndValuesTheClientReads()
         {
+            // a value by its identifier
             Assert.Equal("get: 12:-1", Execute("get 12"));
             Assert.Equal("get: 2:" + CConfiguration.Instance.SystemSettings.TcpCmdPort, Execute("get 2"));
-
             CResponse response = Translate(Execute("get 12"));
             Assert.False(response.IsError);
             Assert.Equal(-1, (int)response.Result);
+
+            // the raw angles: Hz raw 25 and V raw 26
+            string answer = Execute("mra");
+            Assert.StartsWith("mra: 25:", answer);
+            Assert.Contains(" 26:", answer);
+            CSensorRawDirection raw = (CSensorRawDirection)Translate(answer).Result;
+            Assert.Equal(0.0, raw.RawHz, 6);
+            Assert.Equal(Math.PI / 2.0, raw.RawV, 6);
+
+            // the battery
+            CSensorBatteryState state = (CSensorBatteryState)Translate(Execute("gb")).Result;
+            Assert.Equal(24.0, state.Voltage, 6);
+            Assert.Equal(6, state.ChargingLevel);
         }
 
         [Fact]
-        public void MeasureAngleAnswersTheMeasurementIdentifiers()
+        public void PositionAbsoluteMovesTheAxesTheNextMeasurementShowsItAndTheForbiddenVRangeIsAnError()
         {
+            // the angles: Hz 21, V 22, NiHz 23, NiV 24 and the compensator state 75
             string answer = Execute("ma");
             Assert.StartsWith("ma: 21:", answer);
             Assert.Equal(new[] { "21", "22", "23", "24", "75" },
                 answer.Substring(4).Split(' ').Select(p_Pair => p_Pair.Split(':')[0]).ToArray());
-
             CSensorDirection direction = (CSensorDirection)Translate(answer).Result;
             Assert.Equal(0.0, direction.Hz, 6);
             Assert.Equal(Math.PI / 2.0, direction.V, 6);
             Assert.Equal(0.0, direction.NiHz, 6);
             Assert.Equal(Math.PI / 2.0, direction.NiV, 6);
-        }
 
-        [Fact]
-        public void MeasureRawAngleAnswersHzRawAndVRaw()
-        {
-            string answer = Execute("mra");
-            Assert.StartsWith("mra: 25:", answer);
-            Assert.Contains(" 26:", answer);
-
-            CSensorRawDirection direction = (CSensorRawDirection)Translate(answer).Result;
-            Assert.Equal(0.0, direction.RawHz, 6);
-            Assert.Equal(Math.PI / 2.0, direction.RawV, 6);
-        }
-
-        [Fact]
-        public void PositionAbsoluteMovesTheAxesAndTheNextMeasurementShowsIt()
-        {
             Assert.Equal("pa: !", Execute("pa 21:1.000000e+000 22:1.500000e+000"));
 
-            CSensorDirection direction = (CSensorDirection)Translate(Execute("ma")).Result;
+            direction = (CSensorDirection)Translate(Execute("ma")).Result;
             Assert.Equal(1.0, direction.Hz, 6);
             Assert.Equal(1.5, direction.V, 6);
 
             CSensorPoint point = (CSensorPoint)Translate(Execute("mp")).Result;
             Assert.Equal(1.0, point.Hz, 6);
             Assert.Equal(10.0, point.Dist, 6);
-        }
 
-        [Fact]
-        public void PositionAbsoluteIntoTheForbiddenVRangeIsAnError()
-        {
             // V between 135 and 225 degrees cannot be reached: ESensorError.VOutOfRange 3153
             CResponse response = Translate(Execute("pa 21:1.000000e+000 22:3.141593e+000"));
             Assert.True(response.IsError);
@@ -142,14 +130,6 @@ namespace CyleNor.Tests
         }
 
         [Fact]
-        public void BatteryAnswerIsReadAsBatteryState()
-        {
-            CSensorBatteryState state = (CSensorBatteryState)Translate(Execute("gb")).Result;
-            Assert.Equal(24.0, state.Voltage, 6);
-            Assert.Equal(6, state.ChargingLevel);
-        }
-
-        [Fact]
         public void HeightIndexIsHalfTheExcessOfBothFacesOverTheFullCircle()
         {
             // V face one 1.5, face two 2 PI - 1.5 + 2 * 0.0002: index error 0.0002 on top of the index 0.001
@@ -167,23 +147,6 @@ namespace CyleNor.Tests
             Assert.Equal(CmdID.IdeCommandUnsupported, error.ExceptionID);
         }
 
-        private static string ReadLine(Socket p_Socket)
-        {
-            StringBuilder sb = new StringBuilder();
-            byte[] one = new byte[1];
-            while (p_Socket.Receive(one) == 1 && one[0] != (byte)'\r')
-            {
-                sb.Append((char)one[0]);
-            }
-            return sb.ToString();
-        }
-
-        private static string Ask(Socket p_Socket, string p_Command)
-        {
-            p_Socket.Send(Encoding.ASCII.GetBytes(p_Command + "\r"));
-            return ReadLine(p_Socket);
-        }
-
         /// <summary>
         /// The simulator's server on its command port: connections from 127.0.0.1 are the listener's own
         /// shutdown channel, so the client connects to the host's own address.
@@ -191,23 +154,22 @@ namespace CyleNor.Tests
         [Fact]
         public void ServerAnswersCommandsAndErrorsOnItsCommandPort()
         {
-            IPAddress host = Dns.GetHostAddresses(string.Empty).FirstOrDefault(p_Address =>
-                p_Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(p_Address));
+            IPAddress host = HostAddress();
             if (host == null)
             {
                 // this host has no address other than the loopback: the server takes no client here
                 return;
             }
 
-            CSimSensorFactory factory = new CSimSensorFactory("SimulatorTests", new[] { 22422, 22423 },
-                LogManager.GetLogger("SimulatorTests"), null);
+            int[] ports = FreePorts(2);
+            CSimSensorFactory factory = new CSimSensorFactory("SimulatorTests", ports, LogManager.GetLogger("SimulatorTests"), null);
             factory.Start();
             try
             {
                 using (Socket client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
                 {
                     client.ReceiveTimeout = 10000;
-                    client.Connect(new IPEndPoint(host, 22422));
+                    client.Connect(new IPEndPoint(host, ports[0]));
 
                     Assert.Equal("a: !", Ask(client, "a"));
                     Assert.Equal("get: 12:-1", Ask(client, "get 12"));

@@ -10,20 +10,17 @@ namespace CyleNor.Tests
     public class GetOptTests
     {
         [Fact]
-        public void ReadsTheProjectUpdaterCommandLine()
+        public void ReadsOptionsWithTheirValueInTheNextOrTheSameWordAndGroupedLetters()
         {
+            // the project updater's command line
             string[] args = { "-s", "/tmp/settings", "-u" };
             Assert.Equal('s', GetOpt.GetOptions(args, "us:"));
             Assert.Equal("/tmp/settings", GetOpt.Text);
             Assert.Equal('u', GetOpt.GetOptions(args, "us:"));
             Assert.Null(GetOpt.Text);
             Assert.Equal(-1, GetOpt.GetOptions(args, "us:"));
-        }
 
-        [Fact]
-        public void TakesGroupedLettersAndValuesInTheSameWord()
-        {
-            string[] args = { "-sn", "-p5000", "-m", "room2" };
+            args = new[] { "-sn", "-p5000", "-m", "room2" };
             Assert.Equal('s', GetOpt.GetOptions(args, "snp:e:m:"));
             Assert.Equal('n', GetOpt.GetOptions(args, "snp:e:m:"));
             Assert.Equal('p', GetOpt.GetOptions(args, "snp:e:m:"));

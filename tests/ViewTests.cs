@@ -7,15 +7,12 @@ using CyleNor.Application.Common;
 using CyleNor.Application.MainController;
 using CyleNor.Application.Viewfinder.UserInterface;
 using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
-using CyleNor.Core.LicenseManager;
 using CyleNor.Core.Localization;
 using CyleNor.Core.Messaging;
-using CyleNor.GeoModel.Persistence;
 using CyleNor.UserInterface.Common;
-using CyleNor.UserInterface.Controls;
 using CyleNor.UserInterface.View;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 
 namespace CyleNor.Tests
 {
@@ -25,10 +22,8 @@ namespace CyleNor.Tests
     /// views by name from the bin folder. WinForms: run under xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class ViewTests : IDisposable
+    public class ViewTests
     {
-        private readonly string _CurrentDirectory;
-
         /// <summary>The popup form a panel closes through; it keeps the result.</summary>
         private class CPopupHost : Form, IFrmPopup
         {
@@ -38,28 +33,6 @@ namespace CyleNor.Tests
             {
                 Result = p_Result;
             }
-        }
-
-        public ViewTests()
-        {
-            _CurrentDirectory = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            CExceptionManager.Create();
-            CConfiguration.Create();
-        }
-
-        public void Dispose()
-        {
-            CDispatcher.Delete();
-            CLocalization.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
-            Directory.SetCurrentDirectory(_CurrentDirectory);
-        }
-
-        private static void Press(Control p_Panel, string p_ButtonName)
-        {
-            ((Button)p_Panel.Controls.Find(p_ButtonName, true)[0]).PerformClick();
         }
 
         private static EResultConfirm Answer(uint p_ConfirmId, string p_ButtonName)
@@ -79,119 +52,109 @@ namespace CyleNor.Tests
         {
             // a copy of the popup tables in which close-area (3210) offers yes/no (eYes|eNo = 12)
             // and cancel-area (3211) ok/cancel (eOk|eCancel = 130)
-            string folder = Path.Combine(Path.GetTempPath(), "ViewTests" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(folder, "popups"));
-            try
+            using (CTestEnvironment environment = new CTestEnvironment(ETestSetup.Configuration | ETestSetup.InTempFolder))
             {
-                foreach (string file in Directory.GetFiles("popups"))
-                {
-                    File.Copy(file, Path.Combine(folder, file));
-                }
-                File.WriteAllText(Path.Combine(folder, "popups", "Confirm.csv"),
+                File.WriteAllText(Path.Combine(environment.Folder, "popups", "Confirm.csv"),
                                   "3210;popups.3210.confirm;;;12\n3211;popups.3211.confirm;;;130\n");
-                Directory.SetCurrentDirectory(folder);
                 CLocalization.Create();
-
-                // yes/no: no OK button; yes answers eYes, no eNo
-                using (CPopupHost host = new CPopupHost())
+                try
                 {
-                    CPnlPopupConfirm popup = new CPnlPopupConfirm("caption", 3210, null, null, null);
-                    host.Controls.Add(popup);
-                    Assert.Empty(popup.Controls.Find("popups.button.ok", true));
-                    Assert.Single(popup.Controls.Find("popups.button.no", true));
+                    // yes/no: no OK button; yes answers eYes, no eNo
+                    using (CPopupHost host = new CPopupHost())
+                    {
+                        CPnlPopupConfirm popup = new CPnlPopupConfirm("caption", 3210, null, null, null);
+                        host.Controls.Add(popup);
+                        Assert.Empty(popup.Controls.Find("popups.button.ok", true));
+                        Assert.Single(popup.Controls.Find("popups.button.no", true));
+                    }
+                    Assert.Equal(EResultConfirm.eYes, Answer(3210, "popups.button.yes"));
+                    Assert.Equal(EResultConfirm.eNo, Answer(3210, "popups.button.no"));
+
+                    // ok/cancel: ok answers eOk, cancel eCancel
+                    Assert.Equal(EResultConfirm.eOk, Answer(3211, "popups.button.ok"));
+                    Assert.Equal(EResultConfirm.eCancel, Answer(3211, "popups.button.cancel"));
+
+                    // a terminated confirm answers eCancel
+                    using (CPopupHost host = new CPopupHost())
+                    {
+                        CObservedTerminator terminator = new CObservedTerminator();
+                        CPnlPopupConfirm popup = new CPnlPopupConfirm("caption", 3210, null, null, terminator);
+                        host.Controls.Add(popup);
+                        host.Show();
+                        terminator.NotifyCompleted();
+                        Assert.Equal(EResultConfirm.eCancel, ((CMessageResultConfirm)host.Result).Result);
+                    }
                 }
-                Assert.Equal(EResultConfirm.eYes, Answer(3210, "popups.button.yes"));
-                Assert.Equal(EResultConfirm.eNo, Answer(3210, "popups.button.no"));
-
-                // ok/cancel: ok answers eOk, cancel eCancel
-                Assert.Equal(EResultConfirm.eOk, Answer(3211, "popups.button.ok"));
-                Assert.Equal(EResultConfirm.eCancel, Answer(3211, "popups.button.cancel"));
-
-                // a terminated confirm answers eCancel
-                using (CPopupHost host = new CPopupHost())
+                finally
                 {
-                    CObservedTerminator terminator = new CObservedTerminator();
-                    CPnlPopupConfirm popup = new CPnlPopupConfirm("caption", 3210, null, null, terminator);
-                    host.Controls.Add(popup);
-                    host.Show();
-                    terminator.NotifyCompleted();
-                    Assert.Equal(EResultConfirm.eCancel, ((CMessageResultConfirm)host.Result).Result);
+                    CLocalization.Delete();
                 }
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-                Directory.Delete(folder, true);
             }
         }
 
         [Fact]
         public void MainPanelStepsThroughTheStartupPanelsAndMakesViewsByName()
         {
-            CLicenseManager.Create();
-            CLocalization.Create();
-            CDispatcher.Create();
-            CIconImageFactory.Create();
-            CConfiguration.Instance.SystemSettings.CheckTouchScreen = false;
-
-            // the main panel and its parts are internal to the view assembly
-            Assembly view = typeof(CFrmPopUp).Assembly;
-            Control mainPanel = (Control)Activator.CreateInstance(view.GetType("CyleNor.UserInterface.View.CPnlMainResizeable"), true);
-            try
+            using (new CTestEnvironment(ETestSetup.Configuration | ETestSetup.IconImageFactory | ETestSetup.LicenseManager
+                | ETestSetup.Localization | ETestSetup.Dispatcher | ETestSetup.InBin))
             {
-                Type mainType = view.GetType("CyleNor.UserInterface.View.CPnlMain");
-                Control setup = (Control)mainType.GetProperty("SetupPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainPanel);
-                Panel upper = (Panel)setup.GetType().GetProperty("UpperPnl").GetValue(setup);
-                MethodInfo next = setup.GetType().GetMethod("NextSetupPanel");
+                CConfiguration.Instance.SystemSettings.CheckTouchScreen = false;
 
-                // startupSetup.xml: settings, touch screen check (left out: not asked for), connection
-                Assert.Equal(2, upper.Controls.Count);
-                Control first = upper.Controls.Find("CPnlStartupSetup0", false)[0];
-                Control connection = upper.Controls.Find("CPnlStartupSetup1", false)[0];
-                Assert.True(first.Visible);
-                Assert.False(connection.Visible);
-
-                // the next button (ClosePanel) steps to the connection panel
-                next.Invoke(setup, new object[] { 0 });
-                Assert.False(first.Visible);
-                Assert.True(connection.Visible);
-                Assert.True(setup.Visible);
-
-                // "no sensor" closes the last panel: the setup ends and hides, and the main controller
-                // starts up: it loads the temporary project and reports the measurement file
-                ManualResetEvent started = new ManualResetEvent(false);
-                CDispatcher.Instance.MessageSend += (p_Message, p_Result) =>
+                // the main panel and its parts are internal to the view assembly
+                Assembly view = typeof(CFrmPopUp).Assembly;
+                Control mainPanel = (Control)Activator.CreateInstance(view.GetType("CyleNor.UserInterface.View.CPnlMainResizeable"), true);
+                try
                 {
-                    if (p_Message is CMessageMeasurementFileChanged)
-                    {
-                        started.Set();
-                    }
-                    p_Result.SignalCompletion(null);
-                };
-                next.Invoke(setup, new object[] { 0 });
-                Assert.False(setup.Visible);
-                Assert.True(started.WaitOne(20000));
-                CMainController mainController = (CMainController)((IView)mainPanel).GetController();
-                ManualResetEvent idle = new ManualResetEvent(false);
-                mainController.WorkItemQueue.QueueWorkItem("ViewTests", p_State => idle.Set(), null);
-                Assert.True(idle.WaitOne(20000));
+                    Type mainType = view.GetType("CyleNor.UserInterface.View.CPnlMain");
+                    Control setup = (Control)mainType.GetProperty("SetupPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainPanel);
+                    Panel upper = (Panel)setup.GetType().GetProperty("UpperPnl").GetValue(setup);
+                    MethodInfo next = setup.GetType().GetMethod("NextSetupPanel");
 
-                // VIEWFINDER's view is made from CyleNor.Application.Viewfinder.UserInterface.dll in
-                // the bin folder, put on the main panel, and its controller goes to the main controller
-                object factory = mainType.GetField("_ApplicationViews", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainPanel);
-                MethodInfo getBox = factory.GetType().GetMethod("GetApplicationBox");
-                IApplicationView viewfinder = (IApplicationView)getBox.Invoke(factory, new object[] { "VIEWFINDER" });
-                // the main panel casts it to the class it references itself
-                Assert.IsType<CViewfinderAppView>(viewfinder);
-                Assert.Same(mainPanel, ((Control)viewfinder).Parent);
-                Assert.Same(viewfinder, getBox.Invoke(factory, new object[] { "VIEWFINDER" }));
-                Assert.Same(viewfinder.GetController(), mainController.GetViewfinderController());
-            }
-            finally
-            {
-                mainPanel.Dispose();
-                CIconImageFactory.Delete();
-                CLicenseManager.Delete();
+                    // startupSetup.xml: settings, touch screen check (left out: not asked for), connection
+                    Assert.Equal(2, upper.Controls.Count);
+                    Control first = upper.Controls.Find("CPnlStartupSetup0", false)[0];
+                    Control connection = upper.Controls.Find("CPnlStartupSetup1", false)[0];
+                    Assert.True(first.Visible);
+                    Assert.False(connection.Visible);
+
+                    // the next button (ClosePanel) steps to the connection panel
+                    next.Invoke(setup, new object[] { 0 });
+                    Assert.False(first.Visible);
+                    Assert.True(connection.Visible);
+                    Assert.True(setup.Visible);
+
+                    // "no sensor" closes the last panel: the setup ends and hides, and the main controller
+                    // starts up: it loads the temporary project and reports the measurement file
+                    ManualResetEvent started = new ManualResetEvent(false);
+                    CDispatcher.Instance.MessageSend += (p_Message, p_Result) =>
+                    {
+                        if (p_Message is CMessageMeasurementFileChanged)
+                        {
+                            started.Set();
+                        }
+                        p_Result.SignalCompletion(null);
+                    };
+                    next.Invoke(setup, new object[] { 0 });
+                    Assert.False(setup.Visible);
+                    Assert.True(started.WaitOne(20000));
+                    CMainController mainController = (CMainController)((IView)mainPanel).GetController();
+                    Drain(mainController.WorkItemQueue);
+
+                    // VIEWFINDER's view is made from CyleNor.Application.Viewfinder.UserInterface.dll in
+                    // the bin folder, put on the main panel, and its controller goes to the main controller
+                    object factory = mainType.GetField("_ApplicationViews", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mainPanel);
+                    MethodInfo getBox = factory.GetType().GetMethod("GetApplicationBox");
+                    IApplicationView viewfinder = (IApplicationView)getBox.Invoke(factory, new object[] { "VIEWFINDER" });
+                    // the main panel casts it to the class it references itself
+                    Assert.IsType<CViewfinderAppView>(viewfinder);
+                    Assert.Same(mainPanel, ((Control)viewfinder).Parent);
+                    Assert.Same(viewfinder, getBox.Invoke(factory, new object[] { "VIEWFINDER" }));
+                    Assert.Same(viewfinder.GetController(), mainController.GetViewfinderController());
+                }
+                finally
+                {
+                    mainPanel.Dispose();
+                }
             }
         }
     }

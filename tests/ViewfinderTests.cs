@@ -1,18 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
-using System.Threading;
 using CyleNor.Application.Common;
 using CyleNor.Application.Viewfinder;
-using CyleNor.Core.AsyncSubsystem;
-using CyleNor.Core.Configuration;
-using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.GeoMath;
-using CyleNor.Core.Messaging;
 using CyleNor.GeoModel.Common;
-using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
 using Xunit;
 
@@ -23,28 +15,24 @@ namespace CyleNor.Tests
     /// an absolute position, and the hidden point built from two marks measured on a ruler.
     /// </summary>
     [Collection("CyleNor singletons")]
-    public class ViewfinderTests : IDisposable
+    public class ViewfinderTests : CTestEnvironment
     {
         private const double _ArcMinute = Math.PI / (180.0 * 60.0);
 
+        // a ready sensor in face one at Hz 0, V 100 gon: it writes down the moves and laser commands it is sent
         private readonly CFakeSensor _Fake = new CFakeSensor();
         private readonly CViewfinderController _Controller;
 
-        public ViewfinderTests()
+        public ViewfinderTests() : base(ETestSetup.Configuration | ETestSetup.Dispatcher)
         {
-            CExceptionManager.Create();
-            CConfiguration.Create();
-            CDispatcher.Create();
             _Controller = new CViewfinderController(null);
             _Controller.Sensor = _Fake.Sensor;
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _Controller.ExitInstance();
-            CDispatcher.Delete();
-            CConfiguration.Delete();
-            CExceptionManager.Delete();
+            base.Dispose();
         }
 
         [Fact]
@@ -59,7 +47,7 @@ namespace CyleNor.Tests
             _Controller.StepMove(ESensorMovementDirection.Up, EPositionFace.Two);
             _Controller.StepMove(ESensorMovementDirection.Left, EPositionFace.One);
 
-            List<string> calls = _Fake.WaitFor(4);
+            List<string> calls = _Fake.Calls(4);
             Assert.Equal(new[] { "PositionRelativeNi", "PositionRelativeNi", "PositionRelativeNi", "PositionRelativeNi" }, calls.ConvertAll(c => c.Split(' ')[0]));
             AssertMove(calls[0], EPositionAxis.Horizontal, 1 * _ArcMinute);
             AssertMove(calls[1], EPositionAxis.Vertical, -1 * _ArcMinute);
@@ -79,14 +67,14 @@ namespace CyleNor.Tests
             // wide: 1800 pixels per radian, so 18 pixels right are 0.01 rad to the right
             _Fake.Zoom = EImageZoom.Wide;
             _Controller.FastTarget(_Controller.GetAbsoluteDirection(click, geometry, 1, current));
-            List<string> calls = _Fake.WaitFor(3);
+            List<string> calls = _Fake.Calls(3);
             Assert.Equal("SetLaserMode Off", calls[0]);
             AssertAbsolute(calls[1], Math.Atan(0.01), Math.PI / 2);
 
             // tele: four times the magnification, the same pixel is a quarter of the angle
             _Fake.Zoom = EImageZoom.Tele;
             _Controller.FastTarget(_Controller.GetAbsoluteDirection(click, geometry, 1, current));
-            calls = _Fake.WaitFor(6);
+            calls = _Fake.Calls(6);
             AssertAbsolute(calls[4], Math.Atan(0.0025), Math.PI / 2);
         }
 
@@ -127,88 +115,6 @@ namespace CyleNor.Tests
             Assert.Equal("PositionAbsoluteNi", parts[0]);
             Assert.Equal(p_NiHz, double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), 6);
             Assert.Equal(p_NiV, double.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture), 6);
-        }
-
-        /// <summary>
-        /// A ready sensor in face one at Hz 0, V 100 gon: it writes down the moves and laser commands it is
-        /// sent ("Name arg arg") and answers each without error.
-        /// </summary>
-        private class CFakeSensor : RealProxy
-        {
-            private readonly CFakeSensor _Owner;
-            private readonly List<string> _Calls = new List<string>();
-            public EImageZoom Zoom = EImageZoom.Normal;
-
-            public CFakeSensor() : base(typeof(ISensor))
-            {
-            }
-
-            private CFakeSensor(CFakeSensor p_Owner, Type p_Type) : base(p_Type)
-            {
-                _Owner = p_Owner;
-            }
-
-            public ISensor Sensor
-            {
-                get { return (ISensor)GetTransparentProxy(); }
-            }
-
-            public List<string> WaitFor(int p_Count)
-            {
-                lock (_Calls)
-                {
-                    DateTime end = DateTime.Now.AddSeconds(5);
-                    while (_Calls.Count < p_Count && DateTime.Now < end)
-                    {
-                        Monitor.Wait(_Calls, 100);
-                    }
-                    return new List<string>(_Calls);
-                }
-            }
-
-            public override IMessage Invoke(IMessage p_Message)
-            {
-                IMethodCallMessage call = (IMethodCallMessage)p_Message;
-                object result = (_Owner ?? this).Answer(call.MethodName, call.Args);
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-            }
-
-            private object Answer(string p_Method, object[] p_Args)
-            {
-                switch (p_Method)
-                {
-                    case "get_SensorData":
-                        return new CFakeSensor(this, typeof(ISensorData)).GetTransparentProxy();
-                    case "AxisData":
-                        return new CFakeSensor(this, typeof(IAxisData)).GetTransparentProxy();
-                    case "get_State":
-                        return ESensorState.Ready;
-                    case "get_ImageZoom":
-                        return Zoom;
-                    case "get_Face":
-                        return EPositionFace.One;
-                    case "get_Angle":
-                    case "get_NiAngle":
-                        return 0.0;
-                    case "PositionRelativeNi":
-                    case "PositionAbsoluteNi":
-                    case "SetLaserMode":
-                        string text = p_Method;
-                        foreach (object arg in p_Args)
-                        {
-                            text += " " + (arg is double ? ((double)arg).ToString("R", System.Globalization.CultureInfo.InvariantCulture) : arg.ToString());
-                        }
-                        lock (_Calls)
-                        {
-                            _Calls.Add(text);
-                            Monitor.PulseAll(_Calls);
-                        }
-                        SyncObject<IResponse> sync = new SyncObject<IResponse>();
-                        sync.SignalCompletion(new CResponse(ECommand.PositionRelative, (object)null));
-                        return sync;
-                }
-                throw new NotSupportedException(p_Method);
-            }
         }
     }
 }
