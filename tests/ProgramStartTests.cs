@@ -9,6 +9,11 @@ using CyleNor.Application.Disto.UserInterface;
 using CyleNor.Application.MainController;
 using CyleNor.Core.Configuration;
 using CyleNor.UserInterface.View;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 using Xunit;
 
 namespace CyleNor.Tests
@@ -41,6 +46,8 @@ namespace CyleNor.Tests
             string currentDirectory = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             Assert.True((bool)_Starter.GetMethod("Start").Invoke(null, null));
+            MemoryAppender log = new MemoryAppender();
+            BasicConfigurator.Configure(log);
             try
             {
                 CConfiguration.Instance.SystemSettings.CheckTouchScreen = false;
@@ -61,6 +68,12 @@ namespace CyleNor.Tests
                     Assert.False(setup.Visible);
                     Assert.Equal("DISTO", controller.CurrentApplication.ApplicationID);
 
+                    // the start's work item has run without an error (it reads the VIEWFINDER's controller)
+                    ManualResetEvent started = new ManualResetEvent(false);
+                    controller.WorkItemQueue.QueueWorkItem("test", p_State => started.Set(), null);
+                    PumpUntil(() => started.WaitOne(0));
+                    Assert.DoesNotContain(log.GetEvents(), e => e.Level >= Level.Error);
+
                     // closing asks first; yes closes the window
                     form.Close();
                     Assert.True(form.Visible);
@@ -73,6 +86,7 @@ namespace CyleNor.Tests
             }
             finally
             {
+                ((Hierarchy)LogManager.GetRepository()).Root.RemoveAppender(log);
                 _Starter.GetMethod("Stop").Invoke(null, null);
                 Directory.SetCurrentDirectory(currentDirectory);
             }

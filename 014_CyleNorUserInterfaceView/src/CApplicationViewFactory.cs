@@ -1,6 +1,8 @@
 /*
- * Creates the application views (DISTO, VIEWFINDER, ...) by application id and keeps them. A view
- * is made the first time it is asked for: CConfiguration's CApplicationInfo names its assembly
+ * Creates the application views (DISTO, VIEWFINDER, ...) by application id and keeps them. The main
+ * panel has the views of all known applications made at the end of its construction, so the main
+ * controller knows every application's controller before it starts up (it reads them, the VIEWFINDER's
+ * too, without asking whether they are there). CConfiguration's CApplicationInfo names a view's assembly
  * (<namespace>.UserInterface.dll in the exe's folder) and its class. The new view is placed in the
  * application box of the main panel, hidden, and its controller is handed to the main controller.
  * Views are added behind the other controls of the main panel, so menus, result windows and the
@@ -14,6 +16,7 @@ using System.Windows.Forms;
 using CyleNor.Application.Common;
 using CyleNor.Application.MainController;
 using CyleNor.Core.Configuration;
+using CyleNor.Core.LicenseManager;
 using CyleNor.Core.Messaging;
 using CyleNor.UserInterface.Common;
 
@@ -61,6 +64,17 @@ namespace CyleNor.UserInterface.View
         #endregion
 
         #region public methods
+        /// <summary>
+        /// Makes the views of all known applications; called once the main panel has added its own controls.
+        /// </summary>
+        public void CreateApplicationBoxes()
+        {
+            foreach (string applicationId in CLicenseManager.Instance.GetKnownApplications())
+            {
+                GetApplicationBox(applicationId);
+            }
+        }
+
         /// <summary>
         /// Gets the view of an application; it is created the first time.
         /// </summary>

@@ -89,6 +89,9 @@ namespace CyleNor.UserInterface.View
             EnvStatusBar.BringToFront();
 
             OnResize(this, null);
+
+            // the application views, behind the controls above
+            _ApplicationViews.CreateApplicationBoxes();
         }
 
         //******************************************************

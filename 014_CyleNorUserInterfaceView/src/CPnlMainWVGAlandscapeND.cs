@@ -132,6 +132,9 @@ namespace CyleNor.UserInterface.View
             SetupPanel.UpperPnl.Height = this.Height - EnvStatusBar.Height;
             SetupPanel.BringToFront();
             EnvStatusBar.BringToFront(); 
+
+            // the application views, behind the controls above
+            _ApplicationViews.CreateApplicationBoxes();
         }
 
         //*******************************************************

@@ -3,9 +3,10 @@
  * PROJECTOR, AREAVOL): a plot box that fills the view and draws the measurement file, and the
  * status ruler in the application status bar. The constructor creates the controller (derived
  * views create theirs by overriding CreateController) and hands the controller the model-changed
- * handler. Dispatcher messages from the view's own controller change the plot box's projection,
- * zoom and active items; a tap on the ruler opens the zoom slider. The status controls are built
- * on Load, and activation and deactivation go to the controller and show or hide the view.
+ * handler and the ground view. Dispatcher messages from the view's own controller change the plot
+ * box's projection, zoom and active items; a tap on the ruler opens the zoom slider. The status
+ * controls are built on Load, and activation and deactivation go to the controller and show or hide
+ * the view.
  */
 using System;
 using System.Collections.Generic;
@@ -33,13 +34,16 @@ namespace CyleNor.Application.Disto.UserInterface
         #region Constructor
         /// <summary>
         /// The controller must exist before the model-changed handler is handed to it, and the
-        /// handler reaches the plot box, which exists only after InitializeComponent.
+        /// handler reaches the plot box, which exists only after InitializeComponent. The controller
+        /// needs a projection as soon as the main controller hands it a measurement file, before the
+        /// view is first shown.
         /// </summary>
         public CDistoAppViewND()
         {
             CreateController();
             InitializeComponent();
             _Controller.SetModelChangedHandler(new CMeasurementFile.ModelChangedHandler(OnModelChanged));
+            _Controller.Projection = CTransformationToGroundView.Default;
         }
         #endregion
 
@@ -99,15 +103,10 @@ namespace CyleNor.Application.Disto.UserInterface
         }
 
         /// <summary>
-        /// A controller that has chosen no projection yet shows the ground view; the plot box
-        /// takes the controller's projection before the controller is activated.
+        /// The plot box takes the controller's projection before the controller is activated.
         /// </summary>
         public virtual void ActivateView(bool p_MeasurementApplicationChanged)
         {
-            if (_Controller.Projection == null)
-            {
-                _Controller.Projection = CTransformationToGroundView.Default;
-            }
             _PlotBox.Projection = _Controller.Projection;
             _Controller.Activate(p_MeasurementApplicationChanged);
             Visible = true;
