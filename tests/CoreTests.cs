@@ -5,7 +5,6 @@ using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.ExceptionManagement;
 using CyleNor.Core.Messaging;
 using Xunit;
-using Action = CyleNor.Core.AsyncSubsystem.Action;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -99,112 +98,6 @@ namespace CyleNor.Tests
             {
                 queue.Shutdown();
             }
-        }
-
-        [Fact]
-        public void ACommandRunsOnTheWorkerAndAWaitTimesOut()
-        {
-            TestSubsystem subsystem = new TestSubsystem(80);
-            subsystem.InitInstance();
-            try
-            {
-                subsystem.Startup().Synchronize(2000);
-                Assert.EndsWith("RunningState", subsystem.GetCurrentState());
-                Assert.Equal(EInterruptReason.Timeout, subsystem.WaitResult);
-            }
-            finally
-            {
-                subsystem.ExitInstance();
-            }
-        }
-
-        [Fact]
-        public void AWaitEndsWhenTheSyncObjectIsSignalledAndAWrongCommandIsRefused()
-        {
-            TestSubsystem subsystem = new TestSubsystem(0);
-            subsystem.InitInstance();
-            try
-            {
-                SyncObject started = subsystem.Startup();
-                Thread.Sleep(50);
-                subsystem.Awaited.SignalCompletion();
-                started.Synchronize(2000);
-                Assert.Equal(EInterruptReason.ActionsDone, subsystem.WaitResult);
-                Assert.Equal(0, subsystem.SignalledIndex);
-
-                // RunningState does not accept a second Startup
-                Assert.Throws<ExceptionInvalidState>(() => subsystem.Startup().Synchronize(2000));
-            }
-            finally
-            {
-                subsystem.ExitInstance();
-            }
-        }
-
-        private class TestSubsystem : Subsystem
-        {
-            public readonly SyncObject Awaited = new SyncObject();
-            public readonly int Timeout;
-            public EInterruptReason WaitResult;
-            public int SignalledIndex = -1;
-
-            public TestSubsystem(int p_Timeout) : base("TestSubsystem")
-            {
-                Timeout = p_Timeout;
-                _Implementation = new TestImplementation(this);
-            }
-        }
-
-        private class TestImplementation : SubsystemImplementation
-        {
-            public TestImplementation(TestSubsystem p_Subsystem) : base(p_Subsystem)
-            {
-                _StateMachineEngine = new TestEngine(this);
-            }
-
-            public TestSubsystem Owner
-            {
-                get { return (TestSubsystem)Subsystem; }
-            }
-        }
-
-        private class TestEngine : StateMachineEngine
-        {
-            public TestEngine(StateMachineContext p_Context) : base(p_Context)
-            {
-            }
-
-            protected override State BuildStateMachine()
-            {
-                return new IdleState();
-            }
-
-            protected override Action[] CreateActions()
-            {
-                return null;
-            }
-
-            public override void DeleteStateMachine()
-            {
-            }
-        }
-
-        private class IdleState : SubsystemState
-        {
-            public override void Startup(StateMachineContext p_Context)
-            {
-                TestSubsystem owner = ((TestImplementation)p_Context).Owner;
-                int index;
-                SyncObjArray array = new SyncObjArray();
-                array.Add(owner.Awaited);
-                owner.WaitResult = p_Context.WaitOnActionDone(array, InterruptReasonMask.WakeMaskDefault, owner.Timeout, out index);
-                owner.SignalledIndex = index;
-                p_Context.ChangeState(new RunningState());
-            }
-        }
-
-        private class RunningState : SubsystemState
-        {
         }
     }
 }

@@ -1,8 +1,9 @@
 using System;
-using System.IO.Ports;
-using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using CyleNor.Application.Common;
 using CyleNor.Application.Gsi;
+using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.GeoMath;
 using CyleNor.Core.Messaging;
@@ -15,10 +16,9 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The GSI application (030): GSI request lines, parsed by the GSI command interface (008) as the serial
-    /// receiver parses them, handled by the GSI controller against a sensor, and answered with the line the
-    /// GSI sender writes back (GSI16). The serial port itself is not opened: the controller's handler for the
-    /// command kind is called as its command callback calls it.
+    /// The GSI application (030): GSI request lines, parsed as the GSI command interface (008) parses them, handed
+    /// to the command callback the GSI controller sets on the interface, handled against a sensor, and answered with
+    /// the line the GSI sender writes back (GSI16).
     /// </summary>
     [Collection("CyleNor singletons")]
     public class GsiApplicationTests : CTestEnvironment
@@ -26,8 +26,39 @@ namespace CyleNor.Tests
         // a connected sensor, compensator on: it measures the shot it is given, or fails with ErrorCode
         private readonly CFakeSensor _Sensor = new CFakeSensor { LevelMode = ELevelMode.Enabled };
         private readonly CMeasurementFile _File = new CMeasurementFile("DISTO") { Name = "M0001" };
-        private readonly CGsiCommandInterface _Gsi = new CGsiCommandInterface("/dev/null", 9600, Parity.None);
+        private readonly CFakeGsiLine _Line = new CFakeGsiLine();
         private readonly CGsiController _Controller;
+
+        /// <summary>
+        /// The GSI command interface on the serial line to the GSI device, which Mono cannot open on a pseudo-terminal
+        /// (see the README): it keeps the command callback and the answer line of the last response.
+        /// </summary>
+        private class CFakeGsiLine : RealProxy
+        {
+            public GsiCommandReceivedHandler CommandReceived;
+            public string Answer;
+
+            public CFakeGsiLine() : base(typeof(CGsiCommandInterface))
+            {
+            }
+
+            public override IMessage Invoke(IMessage p_Message)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)p_Message;
+                SyncObject sent = null;
+                if (call.MethodName == "set_CommandReceived")
+                {
+                    CommandReceived = (GsiCommandReceivedHandler)call.Args[0];
+                }
+                else if (call.MethodName == "SendResponse")
+                {
+                    Answer = new CGsiResponseBuilder(EGsiFormat.GSI16).CreateResponse((CGsiResponse)call.Args[0]).Payload;
+                    sent = new SyncObject();
+                    sent.SignalCompletion();
+                }
+                return new ReturnMessage(sent, null, 0, call.LogicalCallContext, call);
+            }
+        }
 
         public GsiApplicationTests() : base(ETestSetup.Configuration | ETestSetup.Dispatcher)
         {
@@ -36,7 +67,7 @@ namespace CyleNor.Tests
 
             // as the main controller loads the application and the GSI view activates it
             _Controller = Load(new CGsiController(), _Sensor.Sensor, new CSpecialControllerManager(), _File);
-            _Controller.GsiInterface = _Gsi;
+            _Controller.GsiInterface = (CGsiCommandInterface)_Line.GetTransparentProxy();
             _Controller.Activate(true);
         }
 
@@ -49,20 +80,8 @@ namespace CyleNor.Tests
         /// <summary>One request line in, the GSI16 answer line out.</summary>
         private string Request(string p_Line)
         {
-            CGsiCommand command = _Gsi.GetCommand(p_Line);
-            string handler;
-            object[] args;
-            switch (command.Kind)
-            {
-                case EGsiCommand.Set: handler = "GsiSet"; args = new object[] { _Gsi, command }; break;
-                case EGsiCommand.Conf: handler = "GsiConf"; args = new object[] { _Gsi, command }; break;
-                case EGsiCommand.Put: handler = "GsiPut"; args = new object[] { _Gsi, command }; break;
-                case EGsiCommand.Get: handler = "GsiGet"; args = new object[] { _Gsi, command, false }; break;
-                default: throw new NotSupportedException(p_Line);
-            }
-            MethodInfo method = typeof(CGsiController).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
-            CGsiResponse response = (CGsiResponse)method.Invoke(_Controller, args);
-            return new CGsiResponseBuilder(EGsiFormat.GSI16).CreateResponse(response).Payload;
+            _Line.CommandReceived((CGsiCommandInterface)_Line.GetTransparentProxy(), new CGsiParser().GetCommand(p_Line));
+            return _Line.Answer;
         }
 
         [Fact]

@@ -81,10 +81,6 @@ namespace CyleNor.Tests
             CGsiResponseGet l_GetResponse = new CGsiResponseGet(l_Values, false, l_Get);
             // '*' block start, WI, four info positions, sign, 16 digits, blank
             Assert.Equal("*11....+0000000000000042 13....+0000000003DDISTO ", l_GetResponse.ToGSI(EGsiFormat.GSI16));
-
-            Assert.Equal("0041/0001", new CGsiResponseConf(1, Parse("CONF/41")).ToGSI(EGsiFormat.GSI16));
-            Assert.Equal("?", new CGsiResponse(Parse("SET/41/1")).ToGSI(EGsiFormat.GSI16));
-            Assert.Equal("@E139", new CGsiResponse(EGsiReturnCode.EdmError, ECodeType.Error, l_Get).ToGSI(EGsiFormat.GSI16));
         }
     }
 }

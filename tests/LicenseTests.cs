@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using CyleNor.Core.LicenseManager;
 using CyleNor.Core.Messaging;
@@ -16,7 +15,7 @@ namespace CyleNor.Tests
     {
         private static readonly string[] _LicensedApplications = { "TOOLKIT", "ROOMSCAN", "PROJECTOR" };
 
-        public LicenseTests() : base(ETestSetup.Configuration | ETestSetup.LicenseManager | ETestSetup.FakeUser | ETestSetup.TempFolder)
+        public LicenseTests() : base(ETestSetup.Configuration | ETestSetup.LicenseManager | ETestSetup.FakeUser)
         {
         }
 
@@ -24,30 +23,6 @@ namespace CyleNor.Tests
         private static ISensorData SensorData(int p_EquipmentNumber, double p_OperatingHours)
         {
             return new CFakeSensor { EquipmentNumber = p_EquipmentNumber, OperatingHours = p_OperatingHours }.Sensor.SensorData;
-        }
-
-        [Fact]
-        public void AKeyIsRefusedAndTheLicensedApplicationsStayUnlicensed()
-        {
-            CLicenseManager manager = CLicenseManager.Instance;
-            manager.OnSensorDataChanged(SensorData(1234567, 10.0));
-
-            manager.AddLicense("ABCD-EFGH-1234-5678");
-
-            File.WriteAllLines(Path.Combine(Folder, "toolkit.key"), new[] { "CyleNor licence", "KEY: 0000-1111-2222-3333" });
-            int fileCount;
-            manager.LoadLicenses(Folder, out fileCount, null);
-            Assert.Equal(1, fileCount);
-
-            Assert.Contains("0000-1111-2222-3333", manager.GetLicenses());
-            foreach (string application in _LicensedApplications)
-            {
-                Assert.Equal(ELicenseType.eNotLicensed, manager.IsLicensedApplication(application));
-                Assert.False(manager.IsPurchasedApplication(application));
-            }
-            Assert.Equal(ELicenseType.ePermanent, manager.IsLicensedApplication("DISTO"));
-            Assert.False(manager.AllLicensed);
-            Assert.False(manager.IsMetricOnly);
         }
 
         [Fact]

@@ -1,16 +1,23 @@
+using System.IO;
 using System.Linq;
+using CyleNor.Application.Disto;
 using CyleNor.Application.MainController;
+using CyleNor.Application.ProjectManager;
 using CyleNor.Core.Configuration;
+using CyleNor.Core.GeoMath;
 using CyleNor.Core.LicenseManager;
 using CyleNor.Core.Messaging;
+using CyleNor.GeoModel.Common;
 using Xunit;
+using static CyleNor.Tests.TestSupport;
 
 namespace CyleNor.Tests
 {
     /// <summary>
     /// The main controller (009) without a screen or a sensor: its menu as the view shows it, the settings
-    /// menu writing the user setting, the licence entry going to the licence manager (whose stand-in key engine
-    /// refuses every key), and the demo offered once a sensor is known, as coded. A fake user answers the popups.
+    /// menu writing the user setting, the licences entered or read from licence files going to the licence manager
+    /// (whose stand-in key engine refuses every key), the demo offered once a sensor is known, as coded, and the
+    /// reference height among its special controllers. A fake user answers the popups.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class MainControllerTests : CTestEnvironment
@@ -58,18 +65,23 @@ namespace CyleNor.Tests
         }
 
         [Fact]
-        public void AnEnteredKeyIsStoredButRefusedSoTheToolkitStaysUnlicensed()
+        public void EnteredKeysAndKeysOfLicenceFilesAreStoredButRefusedSoTheToolkitStaysUnlicensed()
         {
             // without a sensor no demo is offered, and the unlicensed toolkit has no station menu
             Assert.Null(Item<CMenuCommand>(Applications(), "menu.applications.demo"));
             Assert.Null(Item<CMenu>(Applications(), "menu.applications.station"));
 
             CMenu software = Item<CMenu>(Item<CMenu>(_Controller.GetMenu(), "menu.device"), "menu.device.software");
-            CMenuCommand enter = Item<CMenuCommand>(Item<CMenu>(software, "menu.device.software.license"), "menu.device.software.license.enter");
+            CMenu license = Item<CMenu>(software, "menu.device.software.license");
             User.DataAnswers.Enqueue("12345-00000-00000-00000");
-            enter.Callback(null);
+            Item<CMenuCommand>(license, "menu.device.software.license.enter").Callback(null);
+            // a licence file in the licence folder below the program's folder
+            string folder = Directory.CreateDirectory(CConfiguration.Instance.UserSettings.LicensePath).FullName;
+            File.WriteAllLines(Path.Combine(folder, "toolkit.key"), new[] { "CyleNor licence", "KEY: 0000-1111-2222-3333" });
+            Item<CMenuCommand>(license, "menu.device.software.license.read").Callback(null);
 
             Assert.Contains("12345-00000-00000-00000", CLicenseManager.Instance.GetLicenses());
+            Assert.Contains("0000-1111-2222-3333", CLicenseManager.Instance.GetLicenses());
             Assert.Equal(ELicenseType.eNotLicensed, CLicenseManager.Instance.IsLicensedApplication("TOOLKIT"));
             Assert.Equal(ELicenseType.eNotLicensed, CLicenseManager.Instance.IsLicensedApplication("ROOMSCAN"));
             Assert.Null(Item<CMenu>(Applications(), "menu.applications.station"));
@@ -91,6 +103,35 @@ namespace CyleNor.Tests
             // the demo is offered only while it never ran; the toolkit's station menu is there now
             Assert.Null(Item<CMenuCommand>(Applications(), "menu.applications.demo"));
             Assert.NotNull(Item<CMenu>(Applications(), "menu.applications.station"));
+        }
+
+        [Fact]
+        public void TheReferenceHeightTakesTheNextMeasurementAndAChangeOfApplicationEndsTheWait()
+        {
+            // the temporary measurement file, the sensor 1.5 m above the origin
+            _Controller.Startup();
+            Drain(_Controller.WorkItemQueue);
+            CMeasurementFile file = _Controller.MeasurementFile;
+            file.CurrentSensorLocation = new CSensorLocation(new CModelPoint(0.0, 0.0, 1.5), 0.0);
+            CReferenceHeightController height = _Controller.ReferenceHeightController;
+
+            // the user gives the height of the point to be measured: the reference height waits for its measurement,
+            // until the user opens the project manager (the view factory gives the controllers to the main controller)
+            User.DataAnswers.Enqueue("0");
+            height.PopupReferenceHeightData(null);
+            Assert.True(height.IsWaitingForMeasurement);
+            _Controller.AddApplicationController("DISTO", new CDistoController());
+            _Controller.AddApplicationController("PROJECTMANAGER", new CProjectManagerController());
+            _Controller.SetCurrentApplication("PROJECTMANAGER", true);
+            Assert.False(height.IsWaitingForMeasurement);
+
+            // 0.25 m, measured 0.5 m below the sensor and confirmed: the sensor stands 0.75 m high
+            User.DataAnswers.Enqueue("0.25");
+            height.PopupReferenceHeightData(null);
+            User.ConfirmAnswers[CPopupId.Confirm_ReferenceHeight] = EResultConfirm.eContinue;
+            Assert.True(height.ProcessDistMeasurement(file, Shot(0.0, 2.0, -0.5), null));
+            Assert.Equal(0.75, file.CurrentSensorLocation.Location.H, 6);
+            Assert.False(height.IsWaitingForMeasurement);
         }
     }
 }

@@ -10,6 +10,7 @@ using CyleNor.Core.Communication;
 using CyleNor.Core.GeoMath;
 using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
+using CyleNor.Sensor.Simulator;
 using log4net;
 using Xunit;
 using static CyleNor.Tests.TestSupport;
@@ -22,85 +23,6 @@ namespace CyleNor.Tests
         public SensorProtocolTests() : base(ETestSetup.None)
         {
         }
-
-        #region sensor side commands (as the simulator derives them)
-
-        private class CPositionAbsolute : CCmdPositionAbsolute
-        {
-            public CPositionAbsolute(string p_Str, ECommand p_Cmd, Dictionary<EDataIdentifier, CToken> p_Params) : base(p_Str, p_Cmd, p_Params) { }
-        }
-
-        private class CPositionRelative : CCmdPositionRelative
-        {
-            public CPositionRelative(string p_Str, ECommand p_Cmd, Dictionary<EDataIdentifier, CToken> p_Params) : base(p_Str, p_Cmd, p_Params) { }
-        }
-
-        private class CPositionGo : CCmdPositionGo
-        {
-            public CPositionGo(string p_Str, ECommand p_Cmd, List<CToken> p_Params) : base(p_Str, p_Cmd, p_Params) { }
-        }
-
-        private class CSetPositionVelocity : CCmdSetPositionVelocity
-        {
-            public CSetPositionVelocity(string p_Str, ECommand p_Cmd, List<CToken> p_Params) : base(p_Str, p_Cmd, p_Params) { }
-        }
-
-        private class CImageSnap : CCmdImageSnap
-        {
-            public CImageSnap(string p_Str, ECommand p_Cmd, List<CToken> p_Params) : base(p_Str, p_Cmd, p_Params) { }
-
-            public override CMessage Execute(StateMachineContext p_Context)
-            {
-                return new CMessage("is: !", string.Empty);
-            }
-        }
-
-        private class CSetImageMode : CCmdSetImageMode
-        {
-            public CSetImageMode(string p_Str, ECommand p_Cmd, List<CToken> p_Params) : base(p_Str, p_Cmd, p_Params) { }
-        }
-
-        private class CFactory : ICommandFactory
-        {
-            private static ECommand Command(string p_CommandStr)
-            {
-                return new CToken(ETokenKind.cmd, p_CommandStr, 0).GetCommandValue();
-            }
-
-            public CCmd Create(string p_CommandStr)
-            {
-                throw new NotSupportedException(p_CommandStr);
-            }
-
-            public CCmd Create(string p_CommandStr, List<CToken> p_Params)
-            {
-                switch (Command(p_CommandStr))
-                {
-                    case ECommand.PositionGo: return new CPositionGo(p_CommandStr, ECommand.PositionGo, p_Params);
-                    case ECommand.PositionVelocity: return new CSetPositionVelocity(p_CommandStr, ECommand.PositionVelocity, p_Params);
-                    case ECommand.ImageSnap: return new CImageSnap(p_CommandStr, ECommand.ImageSnap, p_Params);
-                    case ECommand.ImageMode: return new CSetImageMode(p_CommandStr, ECommand.ImageMode, p_Params);
-                    default: throw new NotSupportedException(p_CommandStr);
-                }
-            }
-
-            public CCmd Create(string p_CommandStr, Dictionary<EDataIdentifier, CToken> p_Params)
-            {
-                switch (Command(p_CommandStr))
-                {
-                    case ECommand.PositionAbsolute: return new CPositionAbsolute(p_CommandStr, ECommand.PositionAbsolute, p_Params);
-                    case ECommand.PositionRelative: return new CPositionRelative(p_CommandStr, ECommand.PositionRelative, p_Params);
-                    default: throw new NotSupportedException(p_CommandStr);
-                }
-            }
-
-            public CCmd Create(string p_CommandStr, string p_Param)
-            {
-                throw new NotSupportedException(p_CommandStr);
-            }
-        }
-
-        #endregion
 
         private static CResponse Answer(CCommandInterpreter p_Interpreter, SyncObject<CMessage> p_Sync, Socket p_Sensor, string p_Response)
         {
@@ -125,7 +47,7 @@ namespace CyleNor.Tests
                 {
                     connect.Synchronize(5000);
                     CCommandInterpreter interpreter = new CCommandInterpreter(LogManager.GetLogger("test"), "cmd", connector, null);
-                    CParser sensorParser = new CParser(new CFactory());
+                    CParser sensorParser = new CParser(new CSimCommandFactory());
 
                     // both axes, incline corrected angles: ids 21 (Hz) and 22 (V)
                     SyncObject<CMessage> sync = interpreter.PositionAbsolute(1.5, 1.0, EPositionAngle.Corrected);
@@ -187,7 +109,7 @@ namespace CyleNor.Tests
         [Fact]
         public void SensorSideParsesAxisResolutionAndModeLetters()
         {
-            CParser parser = new CParser(new CFactory());
+            CParser parser = new CParser(new CSimCommandFactory());
 
             CCmdPositionGo go = (CCmdPositionGo)parser.Translate("pg B");
             Assert.Equal(EPositionAxis.Both, go.Axis);
@@ -195,7 +117,6 @@ namespace CyleNor.Tests
 
             CCmdImageSnap snap = (CCmdImageSnap)parser.Translate("is V");
             Assert.Equal(EImageResolution.ViewFinder, snap.ImageResolution);
-            Assert.Equal("is: !", snap.Execute(null).Payload);
 
             CCmdSetImageMode mode = (CCmdSetImageMode)parser.Translate("im R");
             Assert.Equal(EImageMode.LiveImageEnabled, mode.ImageMode);
@@ -258,7 +179,7 @@ namespace CyleNor.Tests
         [Fact]
         public void ErrorAnswersAndMalformedLinesAreReported()
         {
-            CParser parser = new CParser(new CFactory());
+            CParser parser = new CParser(new CSimCommandFactory());
 
             // the sensor's own error: no distance measured
             CResponse error = (CResponse)parser.Translate("mp: @E0101");

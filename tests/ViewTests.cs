@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using CyleNor.Application.Common;
 using CyleNor.Application.MainController;
 using CyleNor.Application.Viewfinder.UserInterface;
+using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.Localization;
 using CyleNor.Core.Messaging;
@@ -17,78 +19,50 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The main window's parts (014): the confirm popup answers what the popup data offers, the main
+    /// The main window (014): it shows a confirm in a popup window that answers what the popup data offers, the main
     /// panel steps through the startup setup panels of startupSetup.xml and makes the application
     /// views by name from the bin folder. WinForms: run under xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class ViewTests
     {
-        /// <summary>The popup form a panel closes through; it keeps the result.</summary>
-        private class CPopupHost : Form, IFrmPopup
-        {
-            public CMessageResult Result;
-
-            public void CloseAndSignal(CMessageResult p_Result)
-            {
-                Result = p_Result;
-            }
-        }
-
+        /// <summary>
+        /// A confirm sent as a controller sends it: the main window shows it in a popup window, the user presses the
+        /// button (with none the sender's terminator fires) and the sender gets the answer.
+        /// </summary>
         private static EResultConfirm Answer(uint p_ConfirmId, string p_ButtonName)
         {
-            using (CPopupHost host = new CPopupHost())
+            CObservedTerminator terminator = new CObservedTerminator();
+            SyncObject<CMessageResult> result = CDispatcher.Instance.SendMessageAsync(new CPopupConfirm(null, p_ConfirmId, terminator));
+            CFrmPopUp popup = System.Windows.Forms.Application.OpenForms.OfType<CFrmPopUp>().Single();
+            if (p_ButtonName != null)
             {
-                CPnlPopupConfirm popup = new CPnlPopupConfirm("caption", p_ConfirmId, null, null, null);
-                host.Controls.Add(popup);
-                host.Show();
                 Press(popup, p_ButtonName);
-                return ((CMessageResultConfirm)host.Result).Result;
             }
+            else
+            {
+                // yes/no: no OK button
+                Assert.Empty(popup.Controls.Find("popups.button.ok", true));
+                terminator.NotifyCompleted();
+            }
+            return ((CMessageResultConfirm)result.Synchronize(1000)).Result;
         }
 
         [Fact]
         public void ConfirmPopupOffersAndAnswersTheChoicesOfThePopupData()
         {
-            // a copy of the popup tables in which close-area (3210) offers yes/no (eYes|eNo = 12)
-            // and cancel-area (3211) ok/cancel (eOk|eCancel = 130)
-            using (CTestEnvironment environment = new CTestEnvironment(ETestSetup.Configuration | ETestSetup.InTempFolder))
+            using (new CTestEnvironment(ETestSetup.Configuration | ETestSetup.IconImageFactory | ETestSetup.LicenseManager
+                | ETestSetup.Localization | ETestSetup.Dispatcher | ETestSetup.InBin))
+            using (CFrmMain form = new CFrmMain())
             {
-                File.WriteAllText(Path.Combine(environment.Folder, "popups", "Confirm.csv"),
-                                  "3210;popups.3210.confirm;;;12\n3211;popups.3211.confirm;;;130\n");
-                CLocalization.Create();
-                try
-                {
-                    // yes/no: no OK button; yes answers eYes, no eNo
-                    using (CPopupHost host = new CPopupHost())
-                    {
-                        CPnlPopupConfirm popup = new CPnlPopupConfirm("caption", 3210, null, null, null);
-                        host.Controls.Add(popup);
-                        Assert.Empty(popup.Controls.Find("popups.button.ok", true));
-                        Assert.Single(popup.Controls.Find("popups.button.no", true));
-                    }
-                    Assert.Equal(EResultConfirm.eYes, Answer(3210, "popups.button.yes"));
-                    Assert.Equal(EResultConfirm.eNo, Answer(3210, "popups.button.no"));
-
-                    // ok/cancel: ok answers eOk, cancel eCancel
-                    Assert.Equal(EResultConfirm.eOk, Answer(3211, "popups.button.ok"));
-                    Assert.Equal(EResultConfirm.eCancel, Answer(3211, "popups.button.cancel"));
-
-                    // a terminated confirm answers eCancel
-                    using (CPopupHost host = new CPopupHost())
-                    {
-                        CObservedTerminator terminator = new CObservedTerminator();
-                        CPnlPopupConfirm popup = new CPnlPopupConfirm("caption", 3210, null, null, terminator);
-                        host.Controls.Add(popup);
-                        host.Show();
-                        terminator.NotifyCompleted();
-                        Assert.Equal(EResultConfirm.eCancel, ((CMessageResultConfirm)host.Result).Result);
-                    }
-                }
-                finally
-                {
-                    CLocalization.Delete();
-                }
+                form.Show();
+                // the shipped popup data: close-area offers yes/no, cancel-area ok/cancel
+                Assert.Equal(EResultConfirm.eYes, Answer(CPopupId.Confirm_CloseArea, "popups.button.yes"));
+                Assert.Equal(EResultConfirm.eNo, Answer(CPopupId.Confirm_CloseArea, "popups.button.no"));
+                Assert.Equal(EResultConfirm.eOk, Answer(CPopupId.Confirm_CancelArea, "popups.button.ok"));
+                Assert.Equal(EResultConfirm.eCancel, Answer(CPopupId.Confirm_CancelArea, "popups.button.cancel"));
+                // a terminated confirm answers eCancel
+                Assert.Equal(EResultConfirm.eCancel, Answer(CPopupId.Confirm_CloseArea, null));
             }
         }
 
