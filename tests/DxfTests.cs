@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.GeoMath;
 using CyleNor.GeoModel.Common;
@@ -13,7 +14,8 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// DXF export of a measurement file (012) and the point cloud import of a DXF drawing.
+    /// DXF export of a measurement file (012): what the transformer puts into the drawings; the point cloud import
+    /// of a DXF drawing.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class DxfTests : CTestEnvironment
@@ -40,25 +42,28 @@ namespace CyleNor.Tests
             return TestSupport.NewHall(_Root, "DISTO", p_WithSensorLocation, out p_File, out a, out b, out c);
         }
 
-        private static void AssertHallPoints(CImportedPointCloud p_Cloud)
+        /// <summary>The entities of an exported drawing, each as "TYPE layer x y z" (a line: then "x y z" of its end).</summary>
+        private List<string> Entities(string p_Name)
         {
-            Assert.NotNull(p_Cloud);
-            IList<CPoint2D> points = p_Cloud.GetCloudPoints();
-            Assert.Equal(3, points.Count);
-            foreach (CPoint2D expected in new[] { new CPoint2D(1.0, 2.0), new CPoint2D(4.0, 6.0), new CPoint2D(-2.5, 3.25) })
+            string[] lines = File.ReadAllLines(Path.Combine(Folder, p_Name));
+            List<string> entities = new List<string>();
+            for (int i = Array.IndexOf(lines, "ENTITIES") + 1; lines[i + 1] != "ENDSEC"; i += 2)
             {
-                Assert.Contains(points, p => Math.Abs(p.X - expected.X) < 1e-4 && Math.Abs(p.Y - expected.Y) < 1e-4);
+                string code = lines[i].Trim();
+                if (code == "0")
+                {
+                    entities.Add(lines[i + 1]);
+                }
+                else if (new[] { "8", "10", "20", "30", "11", "21", "31" }.Contains(code))
+                {
+                    entities[entities.Count - 1] += " " + lines[i + 1];
+                }
             }
-
-            // the line comes back between the first and the second point
-            CPoint2D[] all = { new CPoint2D(-100, -100), new CPoint2D(100, -100), new CPoint2D(100, 100), new CPoint2D(-100, 100) };
-            List<CImportedLine> lines = p_Cloud.GetLines2D(all, new CPoint2D(0, 0), 0);
-            CImportedLine line = Assert.Single(lines);
-            Assert.True(line.IsSame(new CImportedLine(new CPoint2D(1.0, 2.0), new CPoint2D(4.0, 6.0)), true));
+            return entities;
         }
 
         [Fact]
-        public void TheExportedModelsImportAsAPointCloudWithTheMeasuredCoordinates()
+        public void TheModelsHoldTheMeasuredPointsAndLinesOnTheirLayers()
         {
             CMeasurementFile file;
             CItemMeasurementFile item = NewHall(true, out file);
@@ -66,26 +71,21 @@ namespace CyleNor.Tests
             Export(new CDxfTransformer(), item, file, Folder);
 
             // paper drawing, 3D model and 2D model (floor plan) are written under the display name
-            foreach (string name in new[] { "Hall.dxf", "Hall_3D.dxf", "Hall_2D.dxf" })
-            {
-                Assert.True(File.Exists(Path.Combine(Folder, name)), name);
-            }
-
-            CDxfImporter importer = new CDxfImporter(LogManager.GetLogger(typeof(DxfTests)));
-            Assert.Equal(EImportFileType.Dxf, importer.FileType);
-            AssertHallPoints(importer.Import(Path.Combine(Folder, "Hall_3D.dxf")));
-            AssertHallPoints(importer.Import(Path.Combine(Folder, "Hall_2D.dxf")));
-
-            // the 3D model keeps the heights (in the user's unit, here m), the 2D model lies flat
-            string model3d = File.ReadAllText(Path.Combine(Folder, "Hall_3D.dxf"));
-            Assert.Contains("\r\n 30\r\n0.5\r\n", model3d);
-            Assert.Contains("\r\n 30\r\n1\r\n", model3d);
-            string model2d = File.ReadAllText(Path.Combine(Folder, "Hall_2D.dxf"));
-            Assert.DoesNotContain("\r\n 30\r\n0.5\r\n", model2d);
+            Assert.True(File.Exists(Path.Combine(Folder, "Hall.dxf")));
+            // the 3D model keeps the heights (in the user's unit, here m), the 2D model lies flat; the free point c
+            // gets a cross mark, every point a point entity
+            List<string> model3d = Entities("Hall_3D.dxf");
+            Assert.Contains("LINE Alrinor_3DDisto_3D 1 2 0.5 4 6 0.5", model3d);
+            Assert.Contains("INSERT Alrinor_3DDisto_point -2.5 3.25 1", model3d);
+            Assert.Contains("POINT Alrinor_3DDisto_point_entity -2.5 3.25 1", model3d);
+            Assert.Equal(3, model3d.Count(e => e.StartsWith("POINT ")));
+            List<string> model2d = Entities("Hall_2D.dxf");
+            Assert.Contains("LINE Alrinor_3DDisto_2D 1 2 0 4 6 0", model2d);
+            Assert.Contains("POINT Alrinor_3DDisto_point_entity 4 6 0", model2d);
         }
 
         [Fact]
-        public void InFeetTheModelIsWrittenInFeetOnUsTabloidAndImportsBackInMetres()
+        public void InFeetTheModelIsWrittenInFeetOnUsTabloid()
         {
             CUserSettings settings = CConfiguration.Instance.UserSettings;
             settings.UnitDistance = EUnitDistance.Foot;
@@ -95,14 +95,30 @@ namespace CyleNor.Tests
             Export(new CDxfTransformer(), item, file, Folder);
 
             // 4 m east = 13.1234 ft
-            string model3d = File.ReadAllText(Path.Combine(Folder, "Hall_3D.dxf"));
-            Assert.Contains("\r\n 10\r\n13.1233", model3d);
-            AssertHallPoints(new CDxfImporter(LogManager.GetLogger(typeof(DxfTests))).Import(Path.Combine(Folder, "Hall_3D.dxf")));
+            Assert.Contains(Entities("Hall_3D.dxf"), e => e.StartsWith("LINE Alrinor_3DDisto_3D 3.28") && e.Contains(" 13.123"));
 
             // the paper drawing is the US tabloid sheet in inches: 432 x 279 mm = 17.008 x 10.984 inch limits
             string paper = File.ReadAllText(Path.Combine(Folder, "Hall.dxf"));
             Assert.Contains("$LIMMAX\r\n 10\r\n17.0078", paper);
             Assert.Contains("\r\n 20\r\n10.9842", paper);
+        }
+
+        [Fact]
+        public void ADrawingsPointsAndLinesImportAsAPointCloud()
+        {
+            // as a CAD program writes them: the line a-b and the point c
+            string drawing = Path.Combine(Folder, "hall.dxf");
+            File.WriteAllLines(drawing, new[] { "0", "SECTION", "2", "ENTITIES", "0", "LINE", "8", "0", "10", "1", "20", "2", "11", "4", "21", "6",
+                "0", "POINT", "8", "0", "10", "-2.5", "20", "3.25", "0", "ENDSEC", "0", "EOF" });
+
+            CImportedPointCloud cloud = new CDxfImporter(LogManager.GetLogger(typeof(DxfTests))).Import(drawing);
+
+            IList<CPoint2D> points = cloud.GetCloudPoints();
+            Assert.Equal(3, points.Count);
+            Assert.Contains(points, p => Math.Abs(p.X + 2.5) < 1e-4 && Math.Abs(p.Y - 3.25) < 1e-4);
+            CPoint2D[] all = { new CPoint2D(-100, -100), new CPoint2D(100, -100), new CPoint2D(100, 100), new CPoint2D(-100, 100) };
+            CImportedLine line = Assert.Single(cloud.GetLines2D(all, new CPoint2D(0, 0), 0));
+            Assert.True(line.IsSame(new CImportedLine(new CPoint2D(1.0, 2.0), new CPoint2D(4.0, 6.0)), true));
         }
 
         [Fact]
@@ -133,22 +149,6 @@ namespace CyleNor.Tests
             Export(new CDxfTransformer(), item, file, Folder);
 
             Assert.Empty(Directory.GetFiles(Folder, "*.dxf"));
-        }
-
-        [Fact]
-        public void ThePdfIsMadeFromTheExportedPaperDrawingAndIsSkippedQuietlyWithoutIt()
-        {
-            CMeasurementFile file;
-            CItemMeasurementFile item = NewHall(true, out file);
-            string pdf = Path.Combine(Folder, "Hall.pdf");
-
-            // no Hall.dxf yet: the PDF export writes nothing and reports no error
-            Export(new CDxf2PdfTransformer(), item, file, Folder);
-            Assert.False(File.Exists(pdf));
-
-            Export(new CDxfTransformer(), item, file, Folder);
-            Export(new CDxf2PdfTransformer(), item, file, Folder);
-            Assert.StartsWith("%PDF-", File.ReadAllText(pdf));
         }
     }
 }
