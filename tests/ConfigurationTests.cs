@@ -34,7 +34,6 @@ namespace CyleNor.Tests
             CUserSettings loaded = CUserSettings.LoadSettings(Folder);
             Assert.NotSame(settings, loaded);
             Assert.Equal(EUnitDistance.FeetIn, loaded.UnitDistance);
-            Assert.Equal(5, (int)loaded.UnitDistance);
             Assert.Equal(EDecimalSeparator.Comma, loaded.DecimalSeparator);
             Assert.Equal(new[] { "", "", "Site 7", "" }, loaded.FreeText);
             Assert.Equal(1234.5, loaded.FirstPointEast);

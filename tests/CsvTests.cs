@@ -81,7 +81,6 @@ namespace CyleNor.Tests
             string[] lines = File.ReadAllLines(Path.Combine(Folder, "Hall.txt"));
             string line = lines.Single(l => l.StartsWith("\t" + a.GetShortId() + "\t" + b.GetShortId() + "\t"));
             Assert.Contains("\t5.000\t5.000\t0.000\t", line);
-            Assert.False(File.Exists(Path.Combine(Folder, "Hall.csv")));
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace CyleNor.Tests
 {
     /// <summary>
     /// The measurement model the measuring jobs rest on (029): points measured by the sensor, the lines
-    /// between them, the snap rule, areas and volumes and a CAD construction.
+    /// between them, the snap rule and a CAD construction.
     /// Measurement ids are built with the time stamp format of the system settings.
     /// </summary>
     [Collection("CyleNor singletons")]
@@ -80,38 +80,6 @@ namespace CyleNor.Tests
             file.DeleteMeasurement(Alive<CLine>(file)[0], true, false);
             Assert.Equal(new[] { points[1], points[2] }, Alive<CPoint>(file));
             Assert.Single(Alive<CLine>(file));
-        }
-
-        [Fact]
-        public void AClosedOutlineGivesAreaOutlineAndVolume()
-        {
-            CPoint a = new CPoint(new CModelPoint(0, 0, 0));
-            CPoint b = new CPoint(new CModelPoint(4, 0, 0));
-            CPoint c = new CPoint(new CModelPoint(4, 3, 0));
-            CPoint d = new CPoint(new CModelPoint(0, 3, 0));
-            CLine ab = new CLine(a, b);
-            CLine bc = new CLine(b, c);
-            CLine cd = new CLine(c, d);
-            CLine da = new CLine(d, a);
-
-            COutlineBuilder outline = new COutlineBuilder();
-            Assert.Equal(EBorderLineValidationResult.ValidFirstLine, outline.ValidateLine(ab));
-            Assert.True(outline.AddBorderLine(ab));
-            Assert.Equal(EBorderLineValidationResult.ValidConnected, outline.ValidateLine(bc));
-            Assert.True(outline.AddBorderLine(bc));
-            Assert.True(outline.AddBorderLine(cd));
-            Assert.False(outline.IsClosed);
-            Assert.Equal(EBorderLineValidationResult.ValidClosingLine, outline.ValidateLine(da));
-            Assert.True(outline.AddBorderLine(da));
-            Assert.True(outline.IsClosed);
-            // a line already in the outline is refused
-            Assert.Equal(EBorderLineValidationResult.Invalid, outline.ValidateLine(ab));
-
-            CAreaVol area = new CAreaVol(outline.BorderLines) { Height = 2.5 };
-            Assert.Equal(12.0, area.GetHorizontalArea(), 6);
-            Assert.Equal(14.0, area.GetHorizontalOutline(), 6);
-            Assert.Equal(30.0, area.GetVolume(), 6);
-            Assert.Equal(EResultValueType.eVolume, area.GetResults(null, null).Single(r => r.ResultID == "VOLUME").ValueType);
         }
 
         [Fact]

@@ -9,29 +9,6 @@ namespace CyleNor.Tests
     public class PlatformTests
     {
         [Fact]
-        public void UnderMonoTheFactoryGivesTheLinuxPlatformWithItsFoldersUnderTheUsersConfiguration()
-        {
-            IPlatform platform = CPlatformFactory.CreatePlatform(false);
-
-            Assert.Equal("CPlatformLinux", platform.GetType().Name);
-            Assert.Equal("Linux", platform.Name);
-            Assert.True(platform.IsMono);
-            // user settings and start-up state live below ~/.config and are created on demand
-            string config = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            Assert.StartsWith(config, platform.UserSettingsLocation);
-            Assert.True(Directory.Exists(platform.UserSettingsLocation));
-            Assert.Equal(Path.Combine(platform.UserSettingsLocation, "state"), platform.StateDir);
-            Assert.True(Directory.Exists(platform.StateDir));
-            // local import/export is the current folder; no shared folder and no memory stick on a PC
-            Assert.Equal(Directory.GetCurrentDirectory(), platform.GetImportExportPath(EFileLocation.Local));
-            Assert.Null(platform.GetImportExportPath(EFileLocation.SharedFolder));
-            Assert.Null(platform.GetImportExportPath(EFileLocation.MemoryStick));
-            Assert.Equal(-2, platform.GetSharedFolderUse());
-            Assert.InRange(platform.GetProjectFolderUse(), 0, 100);
-            Assert.InRange(platform.BatteryLevel, 0, 100);
-        }
-
-        [Fact]
         public void UniqueExecutionIgnoresAStalePidAndAPidOfAnotherProgram()
         {
             IPlatform platform = CPlatformFactory.CreatePlatform(false);

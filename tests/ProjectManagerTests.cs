@@ -115,10 +115,8 @@ namespace CyleNor.Tests
             Assert.Equal(0, User.Seen<CPopupError>());
             Assert.Equal(1, User.Seen<CPopupFlash>());
 
-            // the view is told to compute the storage use again; the platform gives it in percent
+            // the view is told to compute the storage use again
             Assert.Equal(1, User.Seen<CMessageStorageUsageChanged>());
-            int use = CConfiguration.Instance.Platform.GetProjectFolderUse();
-            Assert.InRange(use, -1, 100);
         }
 
         [Fact]

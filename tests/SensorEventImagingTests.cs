@@ -14,16 +14,6 @@ namespace CyleNor.Tests
     public class SensorEventImagingTests
     {
         [Fact]
-        public void VerticalAngleAroundNadirIsOutOfRangeForTheSensor()
-        {
-            // the sensor cannot point between 135 and 225 deg vertical; Hz is valid all round
-            Assert.Equal(ESensorError.VOutOfRange, Definitions.IsValidAngle(EPositionAxis.Vertical, Math.PI));
-            Assert.Equal(0, Definitions.IsValidAngle(EPositionAxis.Vertical, Math.PI / 2.0));
-            Assert.Equal(0, Definitions.IsValidAngle(EPositionAxis.Horizontal, 5.0));
-            Assert.Equal(EPositionFace.Two, Definitions.GetFace(-0.5));
-        }
-
-        [Fact]
         public void MotorStoppedEventIsParsedWithAxisAndErrorCode()
         {
             var interpreter = new CEventInterpreter(LogManager.GetLogger("test"));

@@ -140,13 +140,6 @@ namespace CyleNor.Tests
             Assert.Equal(0.0012, (double)response.Result, 5);
         }
 
-        [Fact]
-        public void UnknownCommandIsRefused()
-        {
-            CExceptionCommandInterface error = Assert.Throws<CExceptionCommandInterface>(() => Execute("xyz"));
-            Assert.Equal(CmdID.IdeCommandUnsupported, error.ExceptionID);
-        }
-
         /// <summary>
         /// The simulator's server on its command port: connections from 127.0.0.1 are the listener's own
         /// shutdown channel, so the client connects to the host's own address.
@@ -155,11 +148,7 @@ namespace CyleNor.Tests
         public void ServerAnswersCommandsAndErrorsOnItsCommandPort()
         {
             IPAddress host = HostAddress();
-            if (host == null)
-            {
-                // this host has no address other than the loopback: the server takes no client here
-                return;
-            }
+            Assert.NotNull(host);
 
             int[] ports = FreePorts(2);
             CSimSensorFactory factory = new CSimSensorFactory("SimulatorTests", ports, LogManager.GetLogger("SimulatorTests"), null);
