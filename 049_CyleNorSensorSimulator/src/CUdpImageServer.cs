@@ -242,9 +242,9 @@ namespace CyleNor.Sensor.Simulator
 				fullFilePath = Path.Combine("./images/pics", fileName);
 			}
 
-			// no film pictures found: the live image shows the image loader's error image
+			// no film pictures found: the live image is a blank placeholder of the size whose centre (320, 240) is announced
 			if (_filmPics.Count == 0)
-				_filmPics.Add(CImageLoader.ErrorImage());
+				_filmPics.Add(new Bitmap(640, 480));
 		}
 
 		private void DisposeFilmPics()
