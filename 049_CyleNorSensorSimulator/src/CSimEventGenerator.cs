@@ -604,7 +604,7 @@ namespace CyleNor.Sensor.Simulator
 					this._internalClientEndPoint =
 						this._CreateClientSocket(
 						IPAddress.Parse("127.0.0.1"),
-						this._GetInternalPort() );
+						this.GetPort(this._internalServerChannel) );
 
 				signalSocket = this._internalClientEndPoint;
 			}
