@@ -59,6 +59,18 @@ namespace CyleNor.Sensor.Simulator
                         sslPlus32.Append(CConfiguration.Instance.SystemSettings.UdpCmdPort);
                         break;
 
+                    case EDataIdentifier.WlanChn:
+                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
+                        sslPlus32.Append(":");
+                        sslPlus32.Append(CConfiguration.Instance.SystemSettings.WlanChannel);
+                        break;
+
+                    case EDataIdentifier.Hz:
+                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
+                        sslPlus32.Append(":");
+                        sslPlus32.Append(sensorInterface.SensorData.AxisData(EPositionAxis.Horizontal).Angle.ToString("e"));
+                        break;
+
                     case EDataIdentifier.HTime:
                         sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
                         sslPlus32.Append(":");

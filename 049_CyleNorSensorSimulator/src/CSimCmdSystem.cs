@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Communication;
+using CyleNor.Core.Configuration;
 using CyleNor.Sensor.CommandInterface;
 using CyleNor.Sensor.HardwareInterface;
 
@@ -105,8 +106,15 @@ namespace CyleNor.Sensor.Simulator
                     }
                     break;
 
+                case ECommand.SetValue:
+                    // the WLAN channel is kept in the settings, where get reads it; other values are acknowledged only
+                    if (DataParams.ContainsKey(EDataIdentifier.WlanChn))
+                        CConfiguration.Instance.SystemSettings.WlanChannel = DataParams[EDataIdentifier.WlanChn].GetIntValue();
+                    response.Append("!");
+                    break;
+
                 default:
-                    // ping, PUK, set and save values are acknowledged only
+                    // ping, PUK and save values are acknowledged only
                     response.Append("!");
                     break;
             }
