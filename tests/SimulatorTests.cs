@@ -184,5 +184,55 @@ namespace CyleNor.Tests
                 factory.Terminate();
             }
         }
+
+        [Fact]
+        public void HzIsTheAxisPositionAndTheWlanChannelTheOneLastSet()
+        {
+            Execute("pa 21:1.000000e+000 22:1.500000e+000");
+            Assert.Equal(1.0, (double)Translate(Execute("get 21")).Result, 6);
+            Assert.Equal(CConfiguration.Instance.SystemSettings.WlanChannel, (int)Translate(Execute("get 101")).Result);
+            Assert.Equal("set: !", Execute("set 101:11"));
+            Assert.Equal("get: 101:11", Execute("get 101"));
+        }
+
+        /// <summary>
+        /// One client after the other: the first one's session ends when it closes its channels, so the next one gets
+        /// its own, and the live image has the size whose centre (320, 240) the image server announces.
+        /// </summary>
+        [Fact]
+        public void ClientsInTurnGetASessionAndLiveImagesOfTheAnnouncedSize()
+        {
+            IPAddress host = HostAddress();
+            int[] ports = FreePorts(2);
+            CConfiguration.Instance.SystemSettings.UdpCmdPort = ports[0];
+            CSimSensorFactory factory = new CSimSensorFactory("SimulatorTests", ports, LogManager.GetLogger("SimulatorTests"), null);
+            factory.Start();
+            try
+            {
+                for (int client = 0; client < 2; client++)
+                {
+                    using (Socket command = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                    using (Socket events = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                    using (UdpClient image = new UdpClient())
+                    {
+                        command.ReceiveTimeout = image.Client.ReceiveTimeout = 10000;
+                        command.Connect(new IPEndPoint(host, ports[0]));
+                        Assert.Equal("im: !", Ask(command, "im R"));
+                        events.Connect(new IPEndPoint(host, ports[1]));
+                        image.Send(new[] { (byte)'I' }, 1, new IPEndPoint(host, ports[0]));
+                        IPEndPoint sender = null;
+                        byte[] answer = image.Receive(ref sender);
+                        using (System.Drawing.Image picture = System.Drawing.Image.FromStream(new System.IO.MemoryStream(answer, 64, answer.Length - 64)))
+                        {
+                            Assert.Equal(new System.Drawing.Size(640, 480), picture.Size);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                factory.Terminate();
+            }
+        }
     }
 }
