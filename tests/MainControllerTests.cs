@@ -1,5 +1,9 @@
+using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using CyleNor.Application.Common;
 using CyleNor.Application.Disto;
 using CyleNor.Application.MainController;
 using CyleNor.Application.ProjectManager;
@@ -8,6 +12,7 @@ using CyleNor.Core.GeoMath;
 using CyleNor.Core.LicenseManager;
 using CyleNor.Core.Messaging;
 using CyleNor.GeoModel.Common;
+using CyleNor.GeoModel.Persistence;
 using Xunit;
 using static CyleNor.Tests.TestSupport;
 
@@ -17,7 +22,7 @@ namespace CyleNor.Tests
     /// The main controller (009) without a screen or a sensor: its menu as the view shows it, the settings
     /// menu writing the user setting, the licences entered or read from licence files going to the licence manager
     /// (whose stand-in key engine refuses every key), the demo offered once a sensor is known, as coded, and the
-    /// reference height among its special controllers. A fake user answers the popups.
+    /// reference height and the station check among its special controllers. A fake user answers the popups.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class MainControllerTests : CTestEnvironment
@@ -132,6 +137,49 @@ namespace CyleNor.Tests
             Assert.True(height.ProcessDistMeasurement(file, Shot(0.0, 2.0, -0.5), null));
             Assert.Equal(0.75, file.CurrentSensorLocation.Location.H, 6);
             Assert.False(height.IsWaitingForMeasurement);
+        }
+
+        [Fact]
+        public void TheStationCheckTurnsTheSensorToTheSecurePointTheUserPicksAndSwitchesTheLaserOffAtItsEnd()
+        {
+            // the demo unlocks the toolkit's station menu; the fake sensor is the main controller's (until the end)
+            CFakeSensor device = new CFakeSensor { EquipmentNumber = _EquipmentNumber, OperatingHours = 10.0 };
+            CLicenseManager.Instance.OnSensorDataChanged(device.Sensor.SensorData);
+            Item<CMenuCommand>(Applications(), "menu.applications.demo").Callback(null);
+            _Controller.Startup();
+            Drain(_Controller.WorkItemQueue);
+            FieldInfo sensor = typeof(CMainController).GetField("_Sensor", BindingFlags.Instance | BindingFlags.NonPublic);
+            sensor.SetValue(_Controller, device.Sensor);
+
+            // the measurement file: the sensor 1.5 m above the origin, a secure point 5 m away at its height
+            CMeasurementFile file = _Controller.MeasurementFile;
+            file.CurrentSensorLocation = new CSensorLocation(new CModelPoint(0.0, 0.0, 1.5), 0.0);
+            using (Bitmap snapshot = new Bitmap(8, 6))
+            {
+                file.AddMeasurement(new CSecurePoint(new CModelPoint(3.0, 4.0, 1.5), null, snapshot, snapshot, EMeasurementKind.Manual, 0.0));
+            }
+            string id = file.GetFirstMeasurement<CSecurePoint>().Id;
+
+            // the user picks the secure point in the selector while it is open (its OK button calls LocateSP)
+            CPopupSecurePointSelector selector = null;
+            CDispatcher.Instance.MessageSend += (p_Message, p_Result) =>
+            {
+                if (p_Message is CPopupSecurePointSelector)
+                {
+                    selector = (CPopupSecurePointSelector)p_Message;
+                    selector.LocateSP(id);
+                }
+            };
+            CMenuCommand check = Item<CMenuCommand>(Item<CMenu>(Applications(), "menu.applications.station"), "menu.applications.station.check");
+            Assert.True(check.Enabled);
+            check.WorkItemQueue.QueueWorkItem("Menu Command", check.Callback.Invoke, null);
+            Drain(_Controller.WorkItemQueue);
+            sensor.SetValue(_Controller, null);
+
+            Assert.Contains(selector.SecurePointFolder.Items.OfType<CItemSecurePoint>(), i => i.SecurePointId == id);
+            Assert.Equal(Math.Atan2(3.0, 4.0), device.Direction.Hz, 6);
+            Assert.Equal(Math.PI / 2, device.Direction.V, 6);
+            Assert.Equal(new[] { "SetLaserMode Off", "SetLaserMode Point", "SetLaserMode Off" }, device.Calls(3));
         }
     }
 }

@@ -529,6 +529,12 @@ namespace CyleNor.Tests
                     return LaserMode;
                 case "get_ImageZoom":
                     return Zoom;
+                case "get_NetworkAccess":
+                    return ENetworkAccess.Wlan;
+                case "get_LevelSensitivity":
+                    return ETiltSensorMode.Sensitive;
+                case "get_SecurityEnabled":
+                    return false;
                 case "get_SensorDirection":
                     return Direction;
                 case "get_Angle":
