@@ -26,7 +26,7 @@ namespace CyleNor.Tests
         private readonly CSpecialControllerManager _SpecialControllers = new CSpecialControllerManager();
         private CDistoController _Controller;
 
-        public DistoAreaVolTests() : base(ETestSetup.Configuration | ETestSetup.FakeUser)
+        public DistoAreaVolTests() : base(ETestSetup.Configuration | ETestSetup.Localization | ETestSetup.FakeUser | ETestSetup.InBin)
         {
             User.ConfirmDefault = EResultConfirm.eOk;
         }
@@ -137,13 +137,13 @@ namespace CyleNor.Tests
 
         // ---------------------------------------------------------------- AREAVOL
 
-        /// <summary>Opens AREAVOL; the user picks the mode (0 horizontal area, 1 slope area, else cancel).</summary>
+        /// <summary>Opens AREAVOL; the user picks the mode in the list shown (0 horizontal area, 1 slope area, 2 cancel).</summary>
         private CAreaVolController OpenAreaVol(int p_ModeChoice)
         {
             CAreaVolController areaVol = Load(new CAreaVolController());
             ManualResetEvent modeChosen = new ManualResetEvent(false);
             areaVol.ModeChanged += () => modeChosen.Set();
-            User.GListAnswers.Enqueue(p_ModeChoice);
+            User.Choose(CPopupId.GList_ChooseAreVolMode, p_ModeChoice);
             areaVol.Activate(true);
             if (p_ModeChoice == 0 || p_ModeChoice == 1)
             {

@@ -54,7 +54,7 @@ namespace CyleNor.Tests
         /// <summary>The application starts: the user defines a vertical surface (2), the viewfinder opens for it.</summary>
         private void Start()
         {
-            User.GListAnswers.Enqueue(2);
+            User.Choose(CPopupId.GList_ChoosePlaneOrientation, 2);
             _Controller.Activate(true);
             WaitFor(() => User.Seen<CMessageOpenViewfinder>() > 0);
             Drain(_Controller);
@@ -76,11 +76,11 @@ namespace CyleNor.Tests
         private CAlignmentBuilder LayANewGrid(string p_Dx, string p_Dy)
         {
             // a grid (0), a new one, spacings dy and dx, not shifted (0), the grid shown is confirmed (OK)
-            User.GListAnswers.Enqueue(0);
+            User.Choose(CPopupId.GList_ChooseProjMode, 0);
             User.MenuAnswers.Enqueue(CGridSourcePopup.NewGrid);
             User.DataAnswers.Enqueue(p_Dy);
             User.DataAnswers.Enqueue(p_Dx);
-            User.GListAnswers.Enqueue(0);
+            User.Choose(CPopupId.GList_ChooseGridShiftNormal, 0);
             User.ConfirmAnswers[CPopupId.Confirm_Enter_Value] = EResultConfirm.eOk;
             Press(_Controller, _ToolReferenceNext);
             return Assert.Single(Alive<CAlignmentBuilder>(_File));
@@ -178,7 +178,7 @@ namespace CyleNor.Tests
             CProjectionSurface wall = DefineTheWall();
 
             // next: a grid (0), locking onto one that is on the wall already
-            User.GListAnswers.Enqueue(0);
+            User.Choose(CPopupId.GList_ChooseProjMode, 0);
             User.MenuAnswers.Enqueue(CGridSourcePopup.LockOntoExisting);
             Press(_Controller, _ToolReferenceNext);
             ISpecialController analysis = _SpecialControllers.GetControllerWaitingForMeasurement();

@@ -398,6 +398,19 @@ namespace CyleNor.Tests
             return Received().OfType<T>().Count(p_Which ?? (m => true));
         }
 
+        /// <summary>
+        /// Queues the answer to a graphic list: button p_Choice of the list as the program shows it (CPnlPopUpGList
+        /// from the shipped popup table), which must offer it. Needs the localization, with the bin folder current.
+        /// </summary>
+        public void Choose(uint p_GListId, int p_Choice)
+        {
+            using (CyleNor.UserInterface.View.CPnlPopUpGList list = new CyleNor.UserInterface.View.CPnlPopUpGList(p_GListId))
+            {
+                Assert.Single(list.Controls.Find("_Btn" + p_Choice, true));
+            }
+            GListAnswers.Enqueue(p_Choice);
+        }
+
         public void Answer(CDispatcherMessage p_Message, SyncObject<CMessageResult> p_Result)
         {
             CMessageResult result = null;
