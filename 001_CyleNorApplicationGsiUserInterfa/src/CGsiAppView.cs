@@ -79,15 +79,15 @@ namespace CyleNor.Application.Gsi.UserInterface
             // This if has no braces, so the projection check below runs only when the base class
             // returned null. A projection message is applied only when this view's own controller
             // sent it, so messages from other senders leave the plot box unchanged.
-            if(base.OnMessage(p_Message) == null)
+            CMessageResult l_Result = base.OnMessage(p_Message);
+            if(l_Result == null)
             if(p_Message is CMessageProjectionChanged && p_Message.Sender == GetController())
             {
                 CMessageProjectionChanged l_Message = (CMessageProjectionChanged)p_Message;
                 _PlotBox.Projection = l_Message.Projection;
             }
 
-            // The method returns null in every case, whatever the base class returned.
-            return null;
+            return l_Result;
         }
 
         /// <summary>
