@@ -219,7 +219,7 @@ namespace CyleNor.Application.UserCalibration
                     _CrosshairOffset = p_CrosshairOffset;
                 }
 
-                if ((_NewCrosshairPositionSensorPoint != null) && (p_CrosshairOffset != _DummyPoint))
+                if ((_NewCrosshairPositionSensorPoint != null) && (_CrosshairOffset != _DummyPoint))
                 {
 
                     // Are the new data OK with respect to the buffering and state of the CU?
