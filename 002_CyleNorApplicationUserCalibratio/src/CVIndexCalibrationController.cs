@@ -289,6 +289,7 @@ namespace CyleNor.Application.UserCalibration {
         _State = EVIndexCalibrationControllerState.Ready;
       } catch (Exception l_Ex) {
         _Logger.Error("Exception in V Index Calibration Face 2", l_Ex);
+        Abort();
       }
     }
 
@@ -322,6 +323,8 @@ namespace CyleNor.Application.UserCalibration {
 
       } catch (Exception l_Ex) {
         _Logger.Error("Exception Check V index", l_Ex);
+        Abort();
+        return;
       }
       double l_DiffClean = CAngle.NormalRelative(_VInd - _VIndFactorySetting);
       double l_Tolerance = CUnitConverter.GonToRad(CConfiguration.Instance.SystemSettings.VindDiffToFactorySettingTolerance);
