@@ -186,7 +186,7 @@ namespace CyleNor.Sensor.CommandInterface{
             case EDataIdentifier.TILTYPE:
               l_Builder1.Append(ValueParams[0].GetIntValue().ToString());
               l_Builder1.Append(":");
-              int l_TiltType = l_Ran4.Next(1);
+              int l_TiltType = l_Ran4.Next(2);
               l_Builder1.Append(l_TiltType.ToString());
               break;
             case EDataIdentifier.USER_INCLINE_LOW_RANGE:
@@ -215,7 +215,7 @@ namespace CyleNor.Sensor.CommandInterface{
             case EDataIdentifier.MEASURING_METHOD:
               l_Builder1.Append(ValueParams[0].GetIntValue().ToString());
               l_Builder1.Append(":");
-              l_Builder1.Append(l_Ran4.Next(1).ToString());
+              l_Builder1.Append(l_Ran4.Next(2).ToString());
               break;
             case EDataIdentifier.DIST_PPM:
             case EDataIdentifier.MODE_DIST_CHANGE_TIME:
