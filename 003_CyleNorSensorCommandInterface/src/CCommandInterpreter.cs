@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System;
+using System.Globalization;
 using System.Text;
 using log4net;
 using CyleNor.Core.Communication;
@@ -168,7 +169,7 @@ namespace CyleNor.Sensor.CommandInterface
         {
             p_sb.Append(((int)p_eDataIdentifier).ToString());
             p_sb.Append(":");
-            p_sb.Append(p_Value.ToString("e"));
+            p_sb.Append(p_Value.ToString("e", CultureInfo.InvariantCulture));
             if (double.IsNaN(p_Value))
             {
                 string errorMsg = p_sb.ToString();
@@ -607,8 +608,16 @@ namespace CyleNor.Sensor.CommandInterface
         /// </summary>
         public void OnMessageReceived(object p_Sender, CMessage p_Message)
         {
-            CCmd cmd = Translate(p_Message);
-            CMessage response = cmd.Execute(null);
+            CMessage response;
+            try
+            {
+                CCmd cmd = Translate(p_Message);
+                response = cmd.Execute(null);
+            }
+            catch (CExceptionCommandInterface ex)
+            {
+                response = GetErrorResponse(p_Message, ex);
+            }
             response.ChannelName = _ConnectionName;
 
             _Forwarder.SendMsg(_ConnectionName, response);
@@ -805,7 +814,7 @@ namespace CyleNor.Sensor.CommandInterface
                 string errorMsg = stb.ToString();
                 throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, errorMsg, errorMsg.Length);
             }
-            stb.Append(p_Angle.ToString("e"));
+            stb.Append(p_Angle.ToString("e", CultureInfo.InvariantCulture));
 
             return new CMessage(stb.ToString(), _ConnectionName);
         }
@@ -859,7 +868,7 @@ namespace CyleNor.Sensor.CommandInterface
                 string errorMsg = stb.ToString();
                 throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, errorMsg, errorMsg.Length);
             }
-            stb.Append(p_HzAngle.ToString("e"));
+            stb.Append(p_HzAngle.ToString("e", CultureInfo.InvariantCulture));
             stb.Append(" ");
 
             _AppendAngleId(EPositionAxis.Vertical, p_AngleType, stb);
@@ -871,7 +880,7 @@ namespace CyleNor.Sensor.CommandInterface
                 string errorMsg = stb.ToString();
                 throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, errorMsg, errorMsg.Length);
             }
-            stb.Append(p_VAngle.ToString("e"));
+            stb.Append(p_VAngle.ToString("e", CultureInfo.InvariantCulture));
 
             return new CMessage(stb.ToString(), _ConnectionName);
         }
@@ -910,7 +919,7 @@ namespace CyleNor.Sensor.CommandInterface
                     string errorMsg = p_Builder.ToString();
                     throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, errorMsg, errorMsg.Length);
                 }
-                p_Builder.Append(digit.ToString("e"));
+                p_Builder.Append(digit.ToString("e", CultureInfo.InvariantCulture));
             }
             else if (p_Data is string)
             {
