@@ -339,7 +339,7 @@ namespace CyleNor.Sensor.CommandInterface
 					_Index++;
 				}
 			}
-			while (_Index < p_Input.Length && !char.IsWhiteSpace(c));
+			while (_Index < p_Input.Length && char.IsDigit(c));
 			if (errnum.Length == 0)
 			{
 				throw new CExceptionCommandInterface(ID.IdeLexicalError, p_Input, _Index);
