@@ -269,6 +269,10 @@ namespace CyleNor.Application.Toolkit
           UndoPosition();
           ClearProgress();
 
+          ExceptionCore coreError = e as ExceptionCore;
+          if(coreError != null)
+            ShowError(coreError, CPopupId.Error_MeterMarkNotMeasureable);
+
           _State = EMeterMarkControllerState.Ready;
         }
       }
