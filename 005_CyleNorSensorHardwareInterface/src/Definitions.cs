@@ -322,6 +322,7 @@ namespace CyleNor.Sensor.HardwareInterface
     public override string ToString()
     {
       String key = String.Empty;
+      _Init();
       if (_Code == _Dist) { key = " Dist"; }
       else if (_Code == _Up) { key = " Up"; }
       else if (_Code == _Down) { key = " Down"; }
