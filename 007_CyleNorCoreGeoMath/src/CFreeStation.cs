@@ -61,7 +61,10 @@ namespace CyleNor.Core.GeoMath {
                                         out p_HeightResiduals);
                ++i;
             }
-            if (i == p_SecurePoints.Length) {
+            if (HasOutlier(p_DirResiduals) ||
+                HasOutlier(p_DistResiduals) ||
+                HasOutlier(p_HeightResiduals)) {
+               p_UsedMeasurements = CreateAllUsed(p_SecurePoints.Length);
                result = CalcFreeStation(p_SecurePoints,
                                         p_SensorMeasurements,
                                         p_Tolerance,
@@ -110,6 +113,9 @@ namespace CyleNor.Core.GeoMath {
                                         p_Tolerance,
                                         out p_SensorLocation,
                                         out residual);
+               if (result != EStationingResult.OneSolution) {
+                  residual = double.MaxValue;
+               }
                if (residual <= minResidual) {
                   minResidual = residual;
                   minResidualIndex = j;
@@ -463,8 +469,8 @@ namespace CyleNor.Core.GeoMath {
                                               hDone, dSigmaHor, dSigmaHzTot,
                                               dSigmashTot, dPosnTolerance);
                RetVal = GM2_fs_SolvePosnByLSQ(ReducedObs, Targets, ref Easting, ref Northing, ref Ori,
-                                              ref Easting2, ref Northing2, ref Ori2, ref Scale, SSWDirnResid,
-                                              nNoDirnObs, SSWDistResid, nNoDistObs, nNoDirnDistObs,
+                                              ref Easting2, ref Northing2, ref Ori2, ref Scale, DirnResid,
+                                              nNoDirnObs, DistResid, nNoDistObs, nNoDirnDistObs,
                                               ref nWeightingMethodFlag, ParaFlag,
                                               hDone, dSigmaHor, dSigmaHzTot,
                                               dSigmashTot, dPosnTolerance);
@@ -833,7 +839,7 @@ namespace CyleNor.Core.GeoMath {
          double pdSkyDistance, pdSkyHorizvalue;
          for (int i = 0; i < nNoRecs; ++i) {
             if (Obs[i].dZenithDist > Math.PI) {
-               Obs[i].dZenithDist = Obs[i].dZenithDist - Math.PI;
+               Obs[i].dZenithDist = 2.0 * Math.PI - Obs[i].dZenithDist;
             }
             // Apply the ppm corrections to the slope distance
             if (Obs[i].nSlopeDistFlag == 0) {
@@ -1025,11 +1031,11 @@ namespace CyleNor.Core.GeoMath {
                                            dPosnTolerance);
                }
                dMaxDirnOC = 3.0 * dSigmaHzTot;
-               GM2_fs_Analyseb(b, dMaxDirnOC, ref nNoBigOCs, dDirnSigma, 1);
+               GM2_fs_Analyseb(GM2_fs_FirstValues(b, nNoDirnObs), dMaxDirnOC, ref nNoBigOCs, dDirnSigma, 1);
 
                GM2_fs_CompDistb(ReducedObs, Scale.dMeanValue, b, pDist);
                dMaxDistOC = 3.0 * dSigmashTot;
-               GM2_fs_Analyseb(b, dMaxDistOC, ref nNoBigOCs, b, 0);
+               GM2_fs_Analyseb(GM2_fs_FirstValues(b, nNoDistObs), dMaxDistOC, ref nNoBigOCs, b, 0);
                if (nIteratedSeeded == 1) {
                   nMinOCs = nNoBigOCs;
                   dMinNorthing = _SolvePosnByLSQ_N.dMeanValue;
@@ -2153,6 +2159,12 @@ namespace CyleNor.Core.GeoMath {
          if (nNoObs - pnNoLargeOCs > 0)
             return (dSum / (nNoObs - pnNoLargeOCs));
          return (0.0);
+      }
+
+      private double[] GM2_fs_FirstValues(double[] a, int nNoValues) {
+         double[] result = new double[nNoValues];
+         Array.Copy(a, result, nNoValues);
+         return result;
       }
 
       private short GM2_fs_CopyResiduals(ResidualT[] Resid, double[] obs,
