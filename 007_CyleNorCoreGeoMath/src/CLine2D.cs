@@ -163,7 +163,7 @@ namespace CyleNor.Core.GeoMath {
 		}
 
         public bool IsParallel(CLine2D p_Line) {
-            return Math.Abs(_A / _B - p_Line._A / p_Line._B) < 1E-7;
+            return Math.Abs(_A * p_Line._B - p_Line._A * _B) < 1E-7;
         }
 
         public virtual CPoint2D IntersectionWith(CLine2D p_Line) {
@@ -201,7 +201,7 @@ namespace CyleNor.Core.GeoMath {
             } else {
                 double y = GetY(0);
                 double x = GetX(0);
-                rslt = new CVector2D(y, x);
+                rslt = Math.Abs(_C) < 1e-5 ? new CVector2D(_A, _B) : new CVector2D(y, x);
             }
             return rslt;
         }
