@@ -2,8 +2,7 @@
  * Models a directed 2D segment between two points on top of the line from which it inherits. It
  * can classify which side of the segment a point lies on, build a parallel copy shifted sideways,
  * clip line intersections to the segment and test whether two segments cross. StartPoint and
- * EndPoint are mutable state: ChangeLineDirection swaps them, and GetPointLocation may call it, so
- * the segment's direction can change after a query.
+ * EndPoint are mutable state: ChangeLineDirection swaps them.
  */
 using System;
 
@@ -63,11 +62,11 @@ namespace CyleNor.Core.GeoMath
 					return -1;
 				}
 			}
-			// The swap reverses this instance itself, but the coordinates were already copied into
-			// locals above, so the formula still uses the order from before the swap.
-			if (_EndPoint.Y < _StartPoint.Y)
+			// The order is normalised in the locals only, so this instance keeps its direction.
+			if (endY < startY)
 			{
-				ChangeLineDirection();
+				double tempX = startX; startX = endX; endX = tempX;
+				double tempY = startY; startY = endY; endY = tempY;
 			}
 			double lineLength = GetLineSegmentLength();
 			// This is a cross product divided by the squared length. For (0,0)-(0,2), the point
