@@ -344,9 +344,9 @@ namespace CyleNor.Core.GeoMath
 
 			// The numerator is the cross product of the segment vector and the start-to-point
 			// vector, which equals the perpendicular distance times Len, and it is then divided by
-			// Len squared. A zero-length segment gives 0/0 = NaN, the test below fails, and the
+			// Len. A zero-length segment gives 0/0 = NaN, the test below fails, and the
 			// method returns false.
-			double PerpDist = Math.Abs((Y1 - Y) * (X0 - X1) - (X1 - X) * (Y0 - Y1)) / (Len * Len);
+			double PerpDist = Math.Abs((Y1 - Y) * (X0 - X1) - (X1 - X) * (Y0 - Y1)) / Len;
 
 			// Once the point is near the infinite line, a match with either endpoint settles it;
 			// otherwise the segment's bounding rectangle decides whether the point lies between
