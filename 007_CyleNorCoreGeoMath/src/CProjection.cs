@@ -175,9 +175,8 @@ namespace CyleNor.Core.GeoMath
 				if(Math.Abs(planeDirection) > 1e-5)
 				{
 					_Plane.Normal				= _Plane.Normal*planeDirection;
+					_Plane.Distance				= _Plane.Distance * planeDirection;
 				}
-
-				_Plane.Distance					= _Plane.Distance * planeDirection;		
 			}
 
 								
