@@ -116,11 +116,11 @@ namespace CyleNor.Core.GeoMath
 				else //construct an auxiliary plane that mirrors the tilted non-vertical plane
 				{
 					// A tilted plane is unfolded through a vertical plane that passes through the
-					// area's center. Its normal is the tilted normal's horizontal part turned by
-					// 90 degrees: normal (E 1, N 0, H 0.5) gives (0, -1, 0), a plane running
-					// east-west.
+					// area's center. Its normal is the tilted normal's horizontal part:
+					// normal (E 1, N 0, H 0.5) gives (1, 0, 0), a plane running
+					// north-south.
 					CVector vecProjNormal = _Plane.Normal;
-					CVector vecVerticalNormal = new CVector(vecProjNormal.DeltaNorth, -vecProjNormal.DeltaEast, 0.0);
+					CVector vecVerticalNormal = new CVector(vecProjNormal.DeltaEast, vecProjNormal.DeltaNorth, 0.0);
 					CPlane vertProjectionPlane = new CPlane(_Dimension.Center, vecVerticalNormal);
 					_VerticalProjection = CalcUnfoldProjection(vertProjectionPlane);
 					_HorizontalProjection = null;
@@ -242,14 +242,14 @@ namespace CyleNor.Core.GeoMath
 			}
 
 			// The comparison goes to this instance's active inner projection, which receives the
-			// other scan projection as given.
+			// other scan projection's inner projection of the same mode.
 			if (!IsGroundView)
 			{
-				return _VerticalProjection.IsSame(p_Other);
+				return _VerticalProjection.IsSame(scanOther._VerticalProjection);
 			}
 			else
 			{
-				return _HorizontalProjection.IsSame(p_Other);
+				return _HorizontalProjection.IsSame(scanOther._HorizontalProjection);
 			}
 		}
 
