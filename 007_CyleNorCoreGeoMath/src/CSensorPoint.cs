@@ -296,6 +296,9 @@ namespace CyleNor.Core.GeoMath
                                             + p_ModelPoint.North*p_ModelPoint.North );
       _V    = Math.Atan2(projectedDistance, p_ModelPoint.H);
       _Dist = Math.Sqrt(projectedDistance*projectedDistance + p_ModelPoint.H*p_ModelPoint.H);
+
+      _NiHz = Double.NaN;
+      _NiV = Double.NaN;
     }
     #endregion
     
@@ -381,7 +384,7 @@ namespace CyleNor.Core.GeoMath
     /// </summary>
     public virtual CVector GetNiDirectionVector()
     {
-      double VertFac = Math.Abs(Math.Sin(_NiV));
+      double VertFac = Math.Sin(_NiV);
       double V1      = Math.Sin( _NiHz ) * VertFac;
       double V2      = Math.Cos( _NiHz ) * VertFac;
       double V3      = Math.Cos( _NiV );
@@ -493,8 +496,8 @@ namespace CyleNor.Core.GeoMath
       ( Math.Abs(p_SecondPoint._Hz - _Hz) < _MinAngle)
       && ( Math.Abs(p_SecondPoint._V - _V) < _MinAngle)
       && ( Math.Abs(p_SecondPoint._Dist - _Dist) < _MinDist)
-      && ( Math.Abs(p_SecondPoint._NiHz - _NiHz) < _MinAngle)
-      && ( Math.Abs(p_SecondPoint._NiV - _NiV) < _MinAngle);
+      && ( Math.Abs(p_SecondPoint._NiHz - _NiHz) < _MinAngle || (Double.IsNaN(p_SecondPoint._NiHz) && Double.IsNaN(_NiHz)))
+      && ( Math.Abs(p_SecondPoint._NiV - _NiV) < _MinAngle || (Double.IsNaN(p_SecondPoint._NiV) && Double.IsNaN(_NiV)));
     }
 
     /// <summary>
