@@ -163,7 +163,7 @@ namespace CyleNor.Core.GeoMath
 			}
 			else
 			{
-				p_SensorOrientation = System.Math.PI - p_SystemOrientation - lastPoint.Hz;
+				p_SensorOrientation = p_SystemOrientation - lastPoint.Hz;
 			}
 
 			double instrumentX, instrumentY;
