@@ -67,12 +67,17 @@ namespace CyleNor.Gsi.CommandInterface
         {
           current = input[_index];
 
-          if (char.IsWhiteSpace(current))
+          if (char.IsWhiteSpace(current) && current != '\r')
           {
             ++_index;
           }
         }
-        while (_index < input.Length && char.IsWhiteSpace(current));
+        while (_index < input.Length && char.IsWhiteSpace(current) && current != '\r');
+
+        if (_index >= input.Length && current != ' ' && char.IsWhiteSpace(current))
+        {
+          current = '\r';
+        }
 
         switch (current)
         {
