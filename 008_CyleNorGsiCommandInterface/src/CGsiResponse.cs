@@ -108,8 +108,6 @@ namespace CyleNor.Gsi.CommandInterface
             {
                 throw new ArgumentException(String.Format("GSI command {0} does not correspond to a GET response", gsiCommand));
             }
-
-            ResponseCounter++;
         }
 
         public override string ToGSI(EGsiFormat format)
@@ -328,8 +326,6 @@ namespace CyleNor.Gsi.CommandInterface
             {
                 throw new ArgumentException(String.Format("GSI command {0} does not correspond to a CONF response", gsiCommand));
             }
-
-            ResponseCounter++;
         }
 
         public override string ToGSI(EGsiFormat format)
