@@ -55,6 +55,10 @@ namespace CyleNor.Gsi.CommandInterface
             var intValue = GetIntValue();
             try
             {
+                if (!Enum.IsDefined(typeof (EGsiWordIndex), (EGsiWordIndex) intValue))
+                {
+                    throw new CExceptionGsiCommandInterface(11510u, input, _position);
+                }
                 return (EGsiWordIndex) intValue;
             }
             catch
@@ -68,6 +72,10 @@ namespace CyleNor.Gsi.CommandInterface
             var intValue = GetIntValue();
             try
             {
+                if (!Enum.IsDefined(typeof (EGsiUnit), (EGsiUnit) intValue))
+                {
+                    throw new CExceptionGsiCommandInterface(11511u, input, _position);
+                }
                 return (EGsiUnit) intValue;
             }
             catch
