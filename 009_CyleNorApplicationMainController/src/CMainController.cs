@@ -1901,7 +1901,7 @@ namespace CyleNor.Application.MainController
 		/// </summary>
 		private bool CancelStationing()
 		{
-			bool cannotCancel = true;
+			bool cannotCancel = false;
 			uint popupId = 0;
 
             // To have a deterministic behaviour: Stat-Check first, then reloc, then secure in case of multiple flagged controllers exists.
@@ -1929,7 +1929,7 @@ namespace CyleNor.Application.MainController
 
 			
             //no controller to abort
-            if (null != controller)
+            if (0 != popupId)
             {
     			cannotCancel = false;
 
