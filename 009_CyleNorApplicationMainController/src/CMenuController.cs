@@ -272,7 +272,7 @@ namespace CyleNor.Application.MainController
       CMenuOptionGroup unitSlopeMenu = new CMenuOptionGroup("menu.settings.units.slope", true);
       unitSlopeMenu.Options.Add(new CMenuOption("menu.settings.units.slope.percent", unitSlopeMenu, true));
       unitSlopeMenu.Options.Add(new CMenuOption("menu.settings.units.slope.1toN", unitSlopeMenu, true));
-      if (enableImperialUnits) unitSlopeMenu.Options.Add(new CMenuOption("menu.settings.units.slope.in_ft", unitSlopeMenu, true));
+      unitSlopeMenu.Options.Add(new CMenuOption("menu.settings.units.slope.in_ft", unitSlopeMenu, enableImperialUnits));
       unitSlopeMenu.Options.Add(new CMenuOption("menu.settings.units.slope.grad", unitSlopeMenu, true));
       unitSlopeMenu.Options.Add(new CMenuOption("menu.settings.units.slope.grad_min_s", unitSlopeMenu, true));
       if (enableImperialUnits) unitSlopeMenu.Options.Add(new CMenuOption("menu.settings.units.slope.gon", unitSlopeMenu, true));
@@ -353,7 +353,7 @@ namespace CyleNor.Application.MainController
 
       settingsMenu.MenuItems.Add(dateTimeMenu);
 
-      int numberOfLanguagesGroups = CLocalization.Instance.Languages.Count / _MaxLanguagesPerGroup + 1;
+      int numberOfLanguagesGroups = (CLocalization.Instance.Languages.Count + _MaxLanguagesPerGroup - 1) / _MaxLanguagesPerGroup;
       int activeLanguageGlobalIndex = CLocalization.Instance.Languages.IndexOf(CConfiguration.Instance.UserSettings.Language.ToLower());
 
       CMenuOptionGroup languageMenu = new CMenuOptionGroup("menu.settings.language", true);
@@ -378,7 +378,7 @@ namespace CyleNor.Application.MainController
 
           int firstLanguage = currentGroupIndex * _MaxLanguagesPerGroup;
           int lastLanguage = Math.Min((currentGroupIndex + 1) * _MaxLanguagesPerGroup, CLocalization.Instance.Languages.Count);
-          string[] arguments = { (firstLanguage + 1).ToString(), (lastLanguage - 1).ToString() };
+          string[] arguments = { (firstLanguage + 1).ToString(), lastLanguage.ToString() };
           CMenuOptionSubgroup currentLanguageSubGroup = new CMenuOptionSubgroup(
             "menu.settings.language.group" + (currentGroupIndex + 1), arguments, true, languageMenu);
 
