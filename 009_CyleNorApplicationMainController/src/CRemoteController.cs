@@ -26,6 +26,8 @@ namespace CyleNor.Application.MainController
         private readonly Timer _KeyRightPressedTimer;
         private readonly Timer _LaserTimer;
         private bool _LaserTimerRunning;
+        private readonly object _KeyLock = new object();
+        private readonly bool[] _KeysHeld;
 
         internal bool IsMovingContinous
         {
@@ -39,6 +41,7 @@ namespace CyleNor.Application.MainController
             _StartPressTimes = new DateTime[5];
             _AccellerateSents = new bool[5];
             _SpeedIndex = new int[5];
+            _KeysHeld = new bool[5];
 
             _KeyUpPressedTimer = new Timer(OnKeyUpPressedTimerElapsed);
             _KeyDownPressedTimer = new Timer(OnKeyDownPressedTimerElapsed);
@@ -139,13 +142,21 @@ namespace CyleNor.Application.MainController
                 Reset();
             }
 
-            _KeyPressTimers[l_Direction].Change(_MaxTipTime, -1);
+            lock (_KeyLock)
+            {
+                _KeysHeld[l_Direction] = true;
+                _KeyPressTimers[l_Direction].Change(_MaxTipTime, -1);
+            }
         }
 
         private void MovementKeyUp(ISensor p_Sensor, CSensorEventRemoteControlKeyPressed p_Event)
         {
             int l_Direction = (int)GetMovementDirection(p_Event.Key);
-            _KeyPressTimers[l_Direction].Change(-1, -1);
+            lock (_KeyLock)
+            {
+                _KeysHeld[l_Direction] = false;
+                _KeyPressTimers[l_Direction].Change(-1, -1);
+            }
             int l_KeyPressTime = (int)(DateTime.UtcNow - _StartPressTimes[l_Direction]).TotalMilliseconds;
 
             EPositionFace l_PositionFace = p_Sensor.SensorData.Face;
@@ -196,26 +207,54 @@ namespace CyleNor.Application.MainController
 
         private void OnKeyUpPressedTimerElapsed(object p_State)
         {
-            OnKeyPressedTimerElapsed(CRemoteControlKey.Up);
-            _KeyUpPressedTimer.Change(_AccelerationInterval, -1);
+            lock (_KeyLock)
+            {
+                if (!_KeysHeld[(int)ESensorMovementDirection.Up])
+                {
+                    return;
+                }
+                OnKeyPressedTimerElapsed(CRemoteControlKey.Up);
+                _KeyUpPressedTimer.Change(_AccelerationInterval, -1);
+            }
         }
 
         private void OnKeyDownPressedTimerElapsed(object p_State)
         {
-            OnKeyPressedTimerElapsed(CRemoteControlKey.Down);
-            _KeyDownPressedTimer.Change(_AccelerationInterval, -1);
+            lock (_KeyLock)
+            {
+                if (!_KeysHeld[(int)ESensorMovementDirection.Down])
+                {
+                    return;
+                }
+                OnKeyPressedTimerElapsed(CRemoteControlKey.Down);
+                _KeyDownPressedTimer.Change(_AccelerationInterval, -1);
+            }
         }
 
         private void OnKeyLeftPressedTimerElapsed(object p_State)
         {
-            OnKeyPressedTimerElapsed(CRemoteControlKey.Left);
-            _KeyLeftPressedTimer.Change(_AccelerationInterval, -1);
+            lock (_KeyLock)
+            {
+                if (!_KeysHeld[(int)ESensorMovementDirection.Left])
+                {
+                    return;
+                }
+                OnKeyPressedTimerElapsed(CRemoteControlKey.Left);
+                _KeyLeftPressedTimer.Change(_AccelerationInterval, -1);
+            }
         }
 
         private void OnKeyRightPresedTimerElapsed(object p_State)
         {
-            OnKeyPressedTimerElapsed(CRemoteControlKey.Right);
-            _KeyRightPressedTimer.Change(_AccelerationInterval, -1);
+            lock (_KeyLock)
+            {
+                if (!_KeysHeld[(int)ESensorMovementDirection.Right])
+                {
+                    return;
+                }
+                OnKeyPressedTimerElapsed(CRemoteControlKey.Right);
+                _KeyRightPressedTimer.Change(_AccelerationInterval, -1);
+            }
         }
 
         private static void ConvertKeyToAxisDirection(CRemoteControlKey p_Key, EPositionFace p_Face, out EPositionAxis p_Axis, out EPositionDirection p_Direction)
