@@ -313,6 +313,12 @@ namespace CyleNor.Application.MainController
                 _SecurePointFolder.Dispose();
                 _SecurePointFolder = null;
             }
+
+            if (_AllSecurePointFolder != null)
+            {
+                _AllSecurePointFolder.Dispose();
+                _AllSecurePointFolder = null;
+            }
         }
 
         /// <summary>
