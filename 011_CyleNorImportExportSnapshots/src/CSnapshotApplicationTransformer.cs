@@ -62,7 +62,7 @@ namespace CyleNor.ImportExport.Snapshots
                 {
                   string filename = samplePhoto.AssociatedPointId.Replace ('/', '_') + ".jpg";
                   string filePath = Path.Combine(snapshotPath, filename);
-                  newPicture.Save(filePath);
+                  newPicture.Save(filePath, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
               }
               p_Progress.PercentCompleted = progressPercentage + 
@@ -81,7 +81,7 @@ namespace CyleNor.ImportExport.Snapshots
                 {
                   string filename = samplePhoto.Id.Replace ('/', '_') + ".jpg";
                   string filePath = Path.Combine(securepointPath, filename);
-                  newPicture.Save(filePath);
+                  newPicture.Save(filePath, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
               }
               p_Progress.PercentCompleted = progressPercentage + 
