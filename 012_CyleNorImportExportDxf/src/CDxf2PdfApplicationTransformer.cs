@@ -43,6 +43,7 @@ namespace CyleNor.ImportExport.Dxf
             }
 			catch
 			{
+				throw;
 			}
 			finally
 			{
