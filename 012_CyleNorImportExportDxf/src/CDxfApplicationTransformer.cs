@@ -184,6 +184,10 @@ namespace CyleNor.ImportExport.Dxf
                 CProjectedMeasurementCollection measurementsToDraw = GetMeasurementsToDraw(p_MeasurementFile, projectionItem);
 
                 CDimension2D dim2d = measurementsToDraw.GetDimension2D(projectionItem.First, false);
+                if (dim2d == null)
+                {
+                    continue;
+                }
 
                 string id = i.ToString(CultureInfo.InvariantCulture);
                 Block sketch = PaintSketch("2D projection " + id, layers[ELayer2d.Sketch], measurementsToDraw, projectionItem.First);
@@ -224,6 +228,10 @@ namespace CyleNor.ImportExport.Dxf
         {
             foreach (var measurement in p_AllMeasurements)
             {
+                if (measurement.Deleted)
+                {
+                    continue;
+                }
                 CPoint pt = null;
                 if (measurement is CPoint)
                 {
@@ -374,8 +382,7 @@ namespace CyleNor.ImportExport.Dxf
             {
                 if (text.Value.Contains(SUBST_SCALE))
                 {
-                    p_Scale *= GetScalingFactor(_PaperFormat.Format);
-                    text.Value = text.Value.Replace(SUBST_SCALE, p_Scale.ToString("F0"));
+                    text.Value = text.Value.Replace(SUBST_SCALE, (p_Scale * GetScalingFactor(_PaperFormat.Format)).ToString("F0"));
                 }
             }
         }
