@@ -445,7 +445,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 			return min;
 		}
 
-		/// Get the IterationPoint with the smallest distance from the last valid point.
+		/// Get the IterationPoint whose distance from the last valid point is closest to the desired distance.
 		/// 
 		internal CIterationPoint GetClosestToSampleDistance()
 		{
@@ -456,7 +456,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 				min = _IterationPoints[0];
 				for (int i = 1; i < _IterationPoints.Count; i++)
 				{
-					if (Math.Abs(_IterationPoints[i].DistanceFromLastPoint) < Math.Abs(min.DistanceFromLastPoint))
+					if (Math.Abs(_IterationPoints[i].DistanceFromLastPoint - _DesiredDistance) < Math.Abs(min.DistanceFromLastPoint - _DesiredDistance))
 					{
 						min = _IterationPoints[i];
 					}
