@@ -439,6 +439,11 @@ namespace CyleNor.Targeting.RoomScanEngine
                 p_Context.ChangeState(CStateStoppingScan.Instance);
             }
         }
+
+        public override void StopScan(StateMachineContext p_Context)
+        {
+            p_Context.ChangeState(this);
+        }
     }
 
     internal class CStateMeasuringStopped : CStateProcessing
