@@ -31,6 +31,11 @@ namespace CyleNor.Targeting.RoomScanEngine
 		/// </summary>
 		private static CStateSERecordingError _Instance = null;
 
+		/// <summary>
+		/// The error code of the failed measurement being recorded
+		/// </summary>
+		private int _ErrorCode = 0;
+
 
 		/// <summary>
 		/// Accessor for the singleton instance
@@ -71,7 +76,9 @@ namespace CyleNor.Targeting.RoomScanEngine
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CRoomScanEngineImplementation l_Context = (CRoomScanEngineImplementation)p_Context;
-			int l_ErrorCode = (int)p_Parameters[0];
+			if (p_Parameters != null && p_Parameters.Length > 0)
+				_ErrorCode = (int)p_Parameters[0];
+			int l_ErrorCode = _ErrorCode;
 
 			Action l_Action = l_Context.GetAction(2);
 			SyncObject l_ServerSyncObj = l_Action.GetServerSyncObj();
