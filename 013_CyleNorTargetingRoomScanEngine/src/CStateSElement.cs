@@ -102,7 +102,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 						if (newIterationPoint.SensorPoint.Dist > 10)
 						{
 							var davsSinus = 1 / 9000.0;//this is 40 cc / 360
-							e0 = newIterationPoint.SensorPoint.Dist * davsSinus;
+							e0 = Math.Max(e0, newIterationPoint.SensorPoint.Dist * davsSinus);
 						}
 					}
 					var ailfa = rsContext.CalcAngleLaserWall(rsContext.TemporaryAcceptedIteration.ModelPoint);
