@@ -60,6 +60,10 @@ namespace CyleNor.Targeting.RoomScanEngine {
             { // end of circumference reached!
                 p_Context.ChangeState(CStateStoppingScan.Instance);
             }
+            else
+            {
+                p_Context.ChangeState(CStateStoppingScan.Instance);
+            }
         }
     }
 }
