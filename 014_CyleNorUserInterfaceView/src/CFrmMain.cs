@@ -210,7 +210,7 @@ namespace CyleNor.UserInterface.View
 			// First pass: the close is cancelled and the controller is asked to confirm. Its
 			// answer arrives in ExitInstanceCallback, which calls Close again when the exit is
 			// wanted.
-			if (!_ExitConfirmed)
+			if (!_ExitConfirmed && controller != null)
 			{
 				controller.ConfirmBeforeExit(ExitInstanceCallback);
 				p_EventArgs.Cancel = true;
