@@ -22,8 +22,8 @@ namespace CyleNor.UserInterface.View
     #region fields
 
     /// <summary>
-    /// The hosted panel is read by the Shown, Resize and close handlers, so all three need it to be
-    /// non-null.
+    /// The hosted panel is read by the Shown, Resize and close handlers; the close handler needs it
+    /// to be non-null.
     /// </summary>
     private CPnlPopUp _PopUpPanel;
     /// <summary>
@@ -127,7 +127,8 @@ namespace CyleNor.UserInterface.View
     {
       // The panel's OnShown runs after the form appears; in these files only the calculator popup
       // does anything with it.
-      _PopUpPanel.OnShown();
+      if (_PopUpPanel != null)
+        _PopUpPanel.OnShown();
     }
 
     /// <summary>
@@ -138,7 +139,8 @@ namespace CyleNor.UserInterface.View
     private void CFrmPopUp_Resize(object sender, EventArgs e)
     {
       // Any resize is reverted, so the form always stays exactly the size of its panel.
-      Size = _PopUpPanel.Size;
+      if (_PopUpPanel != null)
+        Size = _PopUpPanel.Size;
     }
 
     #endregion
