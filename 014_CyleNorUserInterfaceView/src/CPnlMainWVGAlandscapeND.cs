@@ -88,7 +88,7 @@ namespace CyleNor.UserInterface.View
 
             // application status bar
             AppStatusBar = new CAppStatusBar();
-            AppStatusBar.Width = this.Width - EnvStatusBar.Width - MainOperationBar.Width;
+            AppStatusBar.Width = this.Width - EnvStatusBar.Width - MainOperationBar.Width - _ToolboxWidth;
             AppStatusBar.Height = 46;
             AppStatusBar.Top = this.Height - EnvStatusBar.Height;
             AppStatusBar.Left = MainOperationBar.Width;
