@@ -49,6 +49,7 @@ namespace CyleNor.UserInterface.View
     private int _MenuLength;
     private Font _ItemFont;
     private Font _TitleFont;
+    private Label _TitleLabel;
     private readonly SimpleCommandDelegate _CloseCallback;
     #endregion Private fields
 
@@ -202,9 +203,9 @@ namespace CyleNor.UserInterface.View
       // at `ResumeLayout`.
       flowPanel.SuspendLayout(  );
 
-      foreach ( Control control in flowPanel.Controls )
+      for ( int c = flowPanel.Controls.Count - 1; c >= 0; c-- )
       {
-        control.Dispose(  );
+        flowPanel.Controls[ c ].Dispose(  );
       }
 
       Size ctrlSize = new Size( flowPanel.ClientRectangle.Width - _MarginLeft, indentationHeight - 1 );
@@ -324,6 +325,22 @@ namespace CyleNor.UserInterface.View
 
     private void InitMenu( CMenu p_Menu )
     {
+      for ( int i = _MenuCount; i > 0; i-- )
+      {
+        FlowLayoutPanel oldPanel = this.GetFlowPanel( i );
+
+        if ( oldPanel != null )
+        {
+          oldPanel.Dispose(  );
+        }
+      }
+
+      if ( _TitleLabel != null )
+      {
+        _TitleLabel.Dispose(  );
+        _TitleLabel = null;
+      }
+
       // `GetDepth(0)` counts one level more than the number of columns that hold a list, hence the
       // minus one.
       _MenuCount = p_Menu.GetDepth( 0 ) - 1;
@@ -353,6 +370,7 @@ namespace CyleNor.UserInterface.View
         lbl.Left = 0;
         lbl.AutoSize = false;
         lbl.Dock = DockStyle.Fill;
+        _TitleLabel = lbl;
       }
 
       this.BuildMenuPanels(  );
@@ -541,6 +559,11 @@ namespace CyleNor.UserInterface.View
             itemCtrl.OnLocalizationChanged(  );
           }
         }
+      }
+
+      if ( _TitleLabel != null && _Menu != null )
+      {
+        _TitleLabel.Text = CLocalization.Instance.GetLocalizedText( _Menu[ 0 ].Text );
       }
     }
     #endregion Public event delegates
