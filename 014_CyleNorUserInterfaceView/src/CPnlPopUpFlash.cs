@@ -76,7 +76,10 @@ namespace CyleNor.UserInterface.View
 
         public void StartTimer()
         {
-            _Timer.Start();
+            if (_Duration > 0)
+            {
+                _Timer.Start();
+            }
         }
 
         #endregion
@@ -112,7 +115,10 @@ namespace CyleNor.UserInterface.View
             ClientPanel.Click += OnClose;
 
             _Timer = new Timer();
-            _Timer.Interval = _Duration * 1000;
+            if (_Duration > 0)
+            {
+                _Timer.Interval = _Duration * 1000;
+            }
             _Timer.Tick += OnTimer;
         }
 
