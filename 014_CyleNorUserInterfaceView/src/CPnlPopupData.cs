@@ -100,7 +100,7 @@ namespace CyleNor.UserInterface.View
                 panelOffset = CConfiguration.Instance.Platform.PanelOffset;
             }
 
-		    _PanelKeyboard = new CPnlDataKeyboard(OnButtonClick, CConfiguration.Instance.UserSettings.DecimalSeparator, p_Validator);
+		    _PanelKeyboard = new CPnlDataKeyboard(OnButtonClick, CConfiguration.Instance != null ? CConfiguration.Instance.UserSettings.DecimalSeparator : EDecimalSeparator.Point, p_Validator);
 
 			Caption = p_Description;
 			CustomPanel.Controls.Add(_PanelKeyboard);
