@@ -296,6 +296,7 @@ namespace CyleNor.UserInterface.View
                     _ResWindows[activeResults].Visible = true;
                     _ResWindows[activeResults].BringToFront();
                     _ResWindows[activeResults].UpdateResults();
+                    _ResWindows[activeResults].ResultIconClicked -= OnResultSelectionIconClicked;
                     _ResWindows[activeResults].ResultIconClicked += OnResultSelectionIconClicked;
                     activeResults++;
                 }
@@ -901,17 +902,23 @@ namespace CyleNor.UserInterface.View
         #region private methods
         private void SetAllEventHandlers()
         {
+            MainOperationBar.MainToolClicked -= OnMainToolClicked;
             MainOperationBar.MainToolClicked += OnMainToolClicked;
 
+            HeadlineND.ExitClick -= OnExitClicked;
             HeadlineND.ExitClick += OnExitClicked;
+            HeadlineND.ResultIconClick -= OnResultWindowIconClicked;
             HeadlineND.ResultIconClick += OnResultWindowIconClicked;
+            HeadlineND.ResultValueClick -= OnResultWindowValueClicked;
             HeadlineND.ResultValueClick += OnResultWindowValueClicked;
 
             for (int i = 0; i < ResWindows.Length; i++)
             {
+                ResWindows[i].ResultValueClicked -= OnResultSelectionValueClicked;
                 ResWindows[i].ResultValueClicked += OnResultSelectionValueClicked;
             }
 
+            _Controller.ButtonExitChange -= OnButtonExitChanged;
             _Controller.ButtonExitChange += OnButtonExitChanged;
         }
 
