@@ -113,9 +113,16 @@ namespace CyleNor.UserInterface.View
 
         private void OnButtonClick(object p_Sender, EventArgs p_E)
         {
-            CPnlTaggedValueSlider slider = (CPnlTaggedValueSlider)p_Sender;
+            CPnlTaggedValueSlider slider = p_Sender as CPnlTaggedValueSlider;
 
-            Result = new CMessageResultSlider(slider.SliderValue, slider.IsValid);
+            if (slider != null)
+            {
+                Result = new CMessageResultSlider(slider.SliderValue, slider.IsValid);
+            }
+            else
+            {
+                Result = new CMessageResultSlider(((CPnlSlider)p_Sender).SliderValue, true);
+            }
             ((CFrmPopUp)Parent).CloseAndSignal(Result);
         }
         #endregion
