@@ -41,10 +41,12 @@ namespace CyleNor.Core.Configuration
 
         internal void Save()
         {
-            FileStream stream = new FileStream(_ColorsFileName, FileMode.Create);
-            XmlSerializer serializer = new XmlSerializer(typeof(CXmlSerializableDictionary<int, CPersistentColor>));
-            serializer.Serialize(stream, _ColorTable);
-            stream.Close();
+            using (FileStream stream = new FileStream(_ColorsFileName, FileMode.Create))
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(CXmlSerializableDictionary<int, CPersistentColor>));
+                serializer.Serialize(stream, _ColorTable);
+                stream.Close();
+            }
         }
         #endregion
 
