@@ -1363,11 +1363,15 @@ namespace CyleNor.Core.Configuration
                 FileStream l_TargetStream;
 
                 l_TargetStream = new FileStream(_SettingsFileName, FileMode.Create);
-
-                XmlSerializer l_Serializer = new XmlSerializer(typeof(CSystemSettings));
-                l_Serializer.Serialize(l_TargetStream, this);
-
-                l_TargetStream.Close();
+                try
+                {
+                    XmlSerializer l_Serializer = new XmlSerializer(typeof(CSystemSettings));
+                    l_Serializer.Serialize(l_TargetStream, this);
+                }
+                finally
+                {
+                    l_TargetStream.Close();
+                }
         }
 
         /// <summary>
@@ -1640,6 +1644,12 @@ namespace CyleNor.Core.Configuration
 
                 _MenuFontActive.Dispose();
                 _MenuFontActive = null;
+
+                _ListItemFont.Dispose();
+                _ListItemFont = null;
+
+                _ListTitleFont.Dispose();
+                _ListTitleFont = null;
 
                 _DimensionFont.Dispose();
                 _DimensionFont = null;
