@@ -108,6 +108,9 @@ namespace CyleNor.Application.RoomScan.UserInterface
          // arrived.
          _LiveImageGeometry = new CLiveImageGeometry(new Size(1, 1), true);
 
+         if (CConfiguration.Instance != null) {
+            _SightCircleDia = CConfiguration.Instance.SystemSettings.CrossHairCircleDia;
+         }
          _CrossHairPlotter = new CCrossHairPlotter(_SightCircleDia, false);
          
          // InitControl uses the geometry and the crosshair plotter, so it must run after both are
@@ -175,7 +178,7 @@ namespace CyleNor.Application.RoomScan.UserInterface
       /// <summary>
       /// With a live window the back buffer is cleared to transparent so only the crosshair goes
       /// out. Otherwise the scaled frame is drawn at the geometry offset over the buffer's previous
-      /// content and the crosshair on top. The hand-off happens after the lock is released.
+      /// content and the crosshair on top. The hand-off happens while the lock is held.
       /// </summary>
       private void UpdateOverlay()
       {
@@ -190,12 +193,13 @@ namespace CyleNor.Application.RoomScan.UserInterface
             }
 
             this.DrawOverlay(_BackBufferGraphics);
+
+            if (_Platform.HasLiveWindow) {
+               _Platform.PaintOverlay(_BackBuffer);
+            }
          }
 
-         if (_Platform.HasLiveWindow) {
-            _Platform.PaintOverlay(_BackBuffer);
-         }
-         else {
+         if (!_Platform.HasLiveWindow) {
             this.Invalidate();
          }
       }
@@ -235,18 +239,20 @@ namespace CyleNor.Application.RoomScan.UserInterface
       /// </summary>
       private void InitControl()
       {
-         if (_BackBuffer == null || _BackBuffer.Width != this.Width || _BackBuffer.Height != this.Height) {
-            if (_BackBuffer != null) {
-               _BackBuffer.Dispose();
-               _BackBuffer = null;
-               _BackBufferGraphics.Dispose();
-               _BackBufferGraphics = null;
+         lock (this) {
+            if (_BackBuffer == null || _BackBuffer.Width != this.Width || _BackBuffer.Height != this.Height) {
+               if (_BackBuffer != null) {
+                  _BackBuffer.Dispose();
+                  _BackBuffer = null;
+                  _BackBufferGraphics.Dispose();
+                  _BackBufferGraphics = null;
+               }
+               _BackBuffer = new Bitmap(this.Width, this.Height, _PixelFormat);
+               _BackBufferGraphics = Graphics.FromImage(_BackBuffer);
             }
-            _BackBuffer = new Bitmap(this.Width, this.Height, _PixelFormat);
-            _BackBufferGraphics = Graphics.FromImage(_BackBuffer);
-         }
 
-         this.InitCrosshairPlotter();
+            this.InitCrosshairPlotter();
+         }
       }
 
       private void VideoBoxResize(object p_Sender, EventArgs p_EventArgs)
@@ -299,18 +305,18 @@ namespace CyleNor.Application.RoomScan.UserInterface
             l_Brightness = this.GetBrightness(_SensorImage);
             // The symbols are drawn into the frame bitmap itself, so both output paths show them.
             this.PaintTargetCheck(l_Direction);
-         }
 
-         // Update is the first operand, so it runs for every frame; placed after the brightness
-         // test, it would be skipped whenever the brightness changed.
-         if (_LiveImageGeometry.Update(this.Size, l_DevicePoint) || l_Brightness != _CurrentBrightness) {
-            _CurrentBrightness = l_Brightness;
-            this.InitCrosshairPlotter();
+            // Update is the first operand, so it runs for every frame; placed after the brightness
+            // test, it would be skipped whenever the brightness changed.
+            if (_LiveImageGeometry.Update(this.Size, l_DevicePoint) || l_Brightness != _CurrentBrightness) {
+               _CurrentBrightness = l_Brightness;
+               this.InitCrosshairPlotter();
 
-            // In live-window mode the overlay is refreshed only here, when the crosshair moved or
-            // changed colour.
-            if (_Platform.HasLiveWindow) {
-               this.UpdateOverlay();
+               // In live-window mode the overlay is refreshed only here, when the crosshair moved or
+               // changed colour.
+               if (_Platform.HasLiveWindow) {
+                  this.UpdateOverlay();
+               }
             }
          }
 
@@ -411,6 +417,18 @@ namespace CyleNor.Application.RoomScan.UserInterface
          if (disposing && components != null)
          {
             components.Dispose();
+         }
+         if (disposing)
+         {
+            this.ObservedImage = null;
+            lock (this) {
+               if (_BackBufferGraphics != null) { _BackBufferGraphics.Dispose(); }
+               if (_BackBuffer != null) { _BackBuffer.Dispose(); }
+               if (_SensorImage != null) { _SensorImage.Dispose(); }
+               if (_TargetCheckPoint != null) { _TargetCheckPoint.Dispose(); }
+               if (_TargetCheckActivePoint != null) { _TargetCheckActivePoint.Dispose(); }
+               if (_TextBrush != null) { _TextBrush.Dispose(); }
+            }
          }
          base.Dispose( disposing );
       }
