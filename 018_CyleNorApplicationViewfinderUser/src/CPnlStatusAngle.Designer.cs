@@ -52,7 +52,10 @@ namespace CyleNor.Application.Viewfinder.UserInterface
         /// <param name="e">paint event argument</param>
         protected override void OnPaint(PaintEventArgs e)
         {
-            _LblAngle.Font = Core.Configuration.CConfiguration.Instance.SystemSettings.StatusAngleFont;
+            if (Core.Configuration.CConfiguration.Instance != null)
+            {
+                _LblAngle.Font = Core.Configuration.CConfiguration.Instance.SystemSettings.StatusAngleFont;
+            }
 
             base.OnPaint(e);
         }
