@@ -148,6 +148,10 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
     }
 
     protected override void Dispose(Boolean disposing) {
+      if (disposing && (_ObservedHiddenPointController != null)) {
+        _ObservedHiddenPointController.StateChanged -= OnObservedControllerChanged;
+        _ObservedHiddenPointController = null;
+      }
       if (disposing && (components != null)) {
         components.Dispose();
       }
