@@ -80,7 +80,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
         // BeginInvoke queues the update and returns at once, so the raising thread does not wait
         // for the UI.
         this.BeginInvoke(method, p_Sender, (Object)p_NewState );
-      } else {
+      } else if (_ObservedSensorData != null) {
         _IconZoomFactor.Image = _ZoomFactorIcons[_ZoomList.IndexOf(_ObservedSensorData.ImageZoom)];
       }
     }
@@ -93,6 +93,9 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
     }
 
     protected override void Dispose(Boolean disposing) {
+      if (disposing) {
+        ObservedSensorData = null;
+      }
       if (disposing && (components != null)) {
         components.Dispose();
       }
