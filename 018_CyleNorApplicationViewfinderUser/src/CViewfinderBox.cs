@@ -324,7 +324,6 @@ namespace CyleNor.Application.Viewfinder.UserInterface
             MouseDown += OnMouseDown;
             MouseMove += OnMouseMove;
             MouseUp += OnMouseUp;
-            Click += OnClick;
         }
 
         /// <summary>
@@ -1077,7 +1076,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
         }
 
         /// <summary>
-        /// Handles the OnClick event, for fast targeting.
+        /// Handles a tap passed on from OnMouseUp, for fast targeting.
         /// </summary>
         /// <remarks>Used also to implement fast targeting for multitouch devieces.</remarks>
         private void OnClick(object p_Sender, EventArgs p_EventArgs)
@@ -1447,11 +1446,41 @@ namespace CyleNor.Application.Viewfinder.UserInterface
         protected override void Dispose(bool disposing)
         {
             // Disposing components releases both timers.
-            if (disposing && (components != null))
+            if (disposing)
             {
-                components.Dispose();
+                ObservedImage = null;
+                if (components != null)
+                {
+                    components.Dispose();
+                }
+                lock (this)
+                {
+                    DisposeObject(_BackBufferGraphics);
+                    _BackBufferGraphics = null;
+                    DisposeObject(_BackBuffer);
+                    _BackBuffer = null;
+                    DisposeObject(_SensorImage);
+                    _SensorImage = null;
+                }
+                DisposeObject(_ButtonBrightBrush);
+                DisposeObject(_ArrowBrightBrush);
+                DisposeObject(_ArrowPen);
+                DisposeObject(_TextBrush);
+                DisposeObject(_JoystickBrush);
+                DisposeObject(_TargetCheckPoint);
+                DisposeObject(_TargetCheckActivePoint);
+                DisposeObject(_TargetCheckRefHeight);
+                DisposeObject((object)_TouchHandler as IDisposable);
             }
             base.Dispose(disposing);
+        }
+
+        private static void DisposeObject(IDisposable p_Object)
+        {
+            if (p_Object != null)
+            {
+                p_Object.Dispose();
+            }
         }
 
         /// <summary>
