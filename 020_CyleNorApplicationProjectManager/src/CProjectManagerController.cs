@@ -1175,6 +1175,7 @@ namespace CyleNor.Application.ProjectManager
 			catch(Exception e)
 			{
 				_Logger.Error("Error in deleting measurement files", e);
+				CDispatcher.Instance.SendErrorMessage(CPopupId.Error_SomeFileNotDeleted);
 			}
 			finally
 			{
