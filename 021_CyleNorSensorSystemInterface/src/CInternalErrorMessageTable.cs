@@ -55,7 +55,7 @@ namespace CyleNor.Sensor.SystemInterface
 			array[27] = new CErrorMessage(10428u, "image mode failed", CPopupId.Error_SensorCommandFailed);
 			array[28] = new CErrorMessage(10429u, "image brightness failed", CPopupId.Error_SensorCommandFailed);
 			array[29] = new CErrorMessage(10430u, "image zoom failed", CPopupId.Error_SensorCommandFailed);
-			array[30] = new CErrorMessage(10430u, "image center failed", CPopupId.Error_SensorCommandFailed);
+			array[30] = new CErrorMessage(10431u, "image center failed", CPopupId.Error_SensorCommandFailed);
 			array[31] = new CErrorMessage(10432u, "level mode failed", CPopupId.Error_SensorCommandFailed);
 			array[32] = new CErrorMessage(10433u, "image level failed", CPopupId.Error_SensorCommandFailed);
 			array[33] = new CErrorMessage(10434u, "get motor status failed", CPopupId.Error_SensorCommandFailed);
