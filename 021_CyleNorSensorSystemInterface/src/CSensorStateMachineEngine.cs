@@ -502,6 +502,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         internal void ClearStopSyncObjs(SyncObjArray p_SyncObjArray)
         {
+            lock(this)
             foreach (SyncObject syncObj in p_SyncObjArray)
             {
                 if (syncObj == this._StopBSyncObj)
@@ -521,6 +522,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         internal void ClearLevelChangedSyncObj(SyncObjArray p_SyncObjArray)
         {
+            lock(this)
             foreach (SyncObject syncObj in p_SyncObjArray)
             {
                 if (syncObj == this._LevelChangedSyncObj)
