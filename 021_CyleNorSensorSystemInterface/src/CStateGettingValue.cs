@@ -78,12 +78,14 @@ namespace CyleNor.Sensor.SystemInterface
 			}
 			catch (CExceptionCommandInterface e)
 			{
+				action.Done();
                 throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10424u, e /*p_ExceptionContext*/);
 			}
 			catch (Exception e)
 			{
 				implementation.Logger.Error("get value failed", e);
 				implementation.CommandInterpreter.Abort();
+				action.Done();
 
                 throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10424u, e /*p_ExceptionContext*/);
 			}
