@@ -60,7 +60,7 @@ namespace CyleNor.Sensor.SystemInterface
                     return;
                 }
                 
-                sensor.Logger.Warn(string.Format("position go of axis {0} failed with error @E{1:0000}", action.Axis, response.ErrorCode.ToString()));
+                sensor.Logger.Warn(string.Format("position go of axis {0} failed with error @E{1:0000}", action.Axis, response.ErrorCode));
                 if (sensor.IsAxisInState(EAxisState.Stopping) || sensor.IsAxisInState(EAxisState.Moving))
                 {
                     p_Context.ChangeState(CStatePCMoving.Instance);
