@@ -104,6 +104,10 @@ namespace CyleNor.Sensor.SystemInterface
         throw new ExceptionCleanupStop(ID.Id,
           ID.IdePin, Error);
       }
+      catch (ExceptionCleanupStop)
+      {
+        throw;
+      }
       catch (Exception Error)
       {
         Context.Logger.Error("pin status failed", Error);
