@@ -71,6 +71,7 @@ namespace CyleNor.Sensor.SystemInterface
                     else
                     {
                         l_SensorImplementation.Logger.Warn(String.Format("level mode {0} failed with error @E{1:0000}", l_ActionSetLevelMode.LevelMode.ToString(), l_Response.ErrorCode));
+                        l_CommandSensor.AssembleResult(l_Response);
                         l_SensorImplementation.ChangeState(CStateReady.Instance);
                     }
                 }
