@@ -52,7 +52,7 @@ namespace CyleNor.Sensor.SystemInterface
 	       	    }
 	       	    else
 	       	    {
-					impl.Logger.Warn(string.Format("position velocity {0} to {1} failed with error @E{2:0000}", action.Axis.ToString(), action.Velocity.ToString(), response.ErrorCode.ToString()));
+					impl.Logger.Warn(string.Format("position velocity {0} to {1} failed with error @E{2:0000}", action.Axis.ToString(), action.Velocity.ToString(), response.ErrorCode));
 	       	    }
 	       	    command.AssembleResult(response);
 	       	    action.Done();
