@@ -60,7 +60,7 @@ namespace CyleNor.Sensor.SystemInterface
     public const uint IdeImageMode = 10428;
     public const uint IdeImageBrightness = 10429;
     public const uint IdeImageZoom = 10430;
-    public const uint IdeImageCenter = 10430;
+    public const uint IdeImageCenter = 10431;
     public const uint IdeLevelMode = 10432;
     public const uint IdeImageLevel = 10433;
     public const uint IdeGetMotorStatus = 10434;
