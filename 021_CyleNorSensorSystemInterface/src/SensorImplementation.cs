@@ -84,7 +84,7 @@ internal class CStateCFAccelerating : CStateProcessing
                 else
                 {
                     Impl.Logger.Warn(
-                        String.Format("change face failed with error @E{0:0000}", Response.ErrorCode.ToString())
+                        String.Format("change face failed with error @E{0:0000}", Response.ErrorCode)
                         );
                     Cmd.SignalCompletion();
                     p_Context.ChangeState(CStateReady.Instance);
