@@ -95,6 +95,7 @@ namespace CyleNor.Core.Communication
             DisposeSocket(ref _InternalClientEndPoint, false);
           }
         }
+        Cleanup();
         lock (_MonitoredConnections)
         {
           _MonitoredConnections.Clear();
@@ -294,8 +295,8 @@ namespace CyleNor.Core.Communication
           _InternalClientEndPoint = CreateClientSocket(IPAddress.Parse("127.0.0.1"), _GetInternalPort());
         }
         sd = _InternalClientEndPoint;
+        _SendInternal(sd, p_ToSend);
       }
-      _SendInternal(sd, p_ToSend);
     }
 
     private void RemoveSocket(Socket p_Socket)
@@ -335,7 +336,7 @@ namespace CyleNor.Core.Communication
     {
       var tmp = new[] {
                                 p_ToSend,
-                                UTF8Encoding.UTF8.GetBytes(Environment.NewLine)[0]
+                                (byte)13
                               };
       var tmp1 = tmp;
       p_Sd.Send(tmp1);
@@ -413,7 +414,7 @@ namespace CyleNor.Core.Communication
     {
       var ret = false;
       var ep = (IPEndPoint)p_ReadableClientSocket.RemoteEndPoint;
-      if (ep.Address.ToString().Equals("127.0.0.1"))
+      if (p_ReadableClientSocket == _InternalServerEndPoint)
       { // now handle the received data on the connection
         if (p_ReadableClientSocket.Available > 0)
         {
@@ -431,7 +432,7 @@ namespace CyleNor.Core.Communication
         else
         { //  no data available anymore, but read is flagged for this socket and no exception happened
           // close socket
-          DisposeSocket(ref p_ReadableClientSocket, false);
+          DisposeSocket(ref _InternalServerEndPoint, false);
         }
       }
       else if (p_ReadableClientSocket.Available > 0)
@@ -492,7 +493,7 @@ namespace CyleNor.Core.Communication
           }
           else
           {
-            ret = HandleReadableClientSocket(ref socket);
+            ret = HandleReadableClientSocket(ref socket) || ret;
           }
         }
       }
