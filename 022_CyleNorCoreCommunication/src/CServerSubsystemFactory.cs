@@ -157,8 +157,8 @@ namespace CyleNor.Core.Communication
 				string remote1 = item.Key.RemoteEndPoint.ToString();
 				string remote2 = p_Socket.RemoteEndPoint.ToString();
 				
-				int p1 = remote1.IndexOf( ':' );
-				int p2 = remote2.IndexOf( ':' );
+				int p1 = remote1.LastIndexOf( ':' );
+				int p2 = remote2.LastIndexOf( ':' );
 				
 				if( p1 >= 0 && p1 == p2 && string.Equals( remote1.Substring( 0, p1 ), remote2.Substring( 0, p2 ) ) )
 				{
