@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -18,6 +19,7 @@ namespace CyleNor.Core.Communication
     public class CTcpForwarder : IForwarder
     {
         private SyncObject _SyncObjPending;
+        private readonly List<SyncObject> _SyncObjsOverwritten = new List<SyncObject>();
         private string _Destination;
         private readonly IConnectionManager _ConnectionManager;
         private readonly ILog _Logger;
@@ -83,13 +85,17 @@ namespace CyleNor.Core.Communication
                 _SyncObj = new SyncObject();
 
                 // save the synchronisation object as a property of the forwarder
+                if (_SyncObjPending != null)
+                {
+                    _SyncObjsOverwritten.Add(_SyncObjPending);
+                }
                 _SyncObjPending = _SyncObj;
 
                 Socket _Socket = _ConnectionManager.ClaimConnection(p_Destination);
                 byte[] _Data = Marshal(p_Message);
 
                 _Destination = p_Destination;
-                _Socket.BeginSend(_Data, 0, _Data.Length, SocketFlags.None, new AsyncCallback(CbSent), null);
+                _Socket.BeginSend(_Data, 0, _Data.Length, SocketFlags.None, new AsyncCallback(CbSent), new object[] { _SyncObj, _Socket });
 
                 _Logger.Info(string.Format("async send[{0}]: {1}",p_Message.ChannelName,  p_Message.Payload));
             }
@@ -133,19 +139,22 @@ namespace CyleNor.Core.Communication
 
             lock (this)
             {
-                if (_SyncObjPending != null)
+                object[] _State = (object[])p_AsyncResult.AsyncState;
+                SyncObject _SyncObj = (SyncObject)_State[0];
+                bool _Overwritten = _SyncObjsOverwritten.Remove(_SyncObj);
+                if (_Overwritten || (_SyncObjPending != null && _SyncObjPending == _SyncObj))
                 {
                     try
                     {
-                        Socket _Socket = _ConnectionManager.GetConnection(_Destination);
+                        Socket _Socket = (Socket)_State[1];
                         _Socket.EndSend(p_AsyncResult);
 
-                        CompleteAsncSendMsg();
+                        if (_Overwritten) _SyncObj.SignalCompletion(); else CompleteAsncSendMsg();
                     }
                     catch (Exception _E)
                     {
                         _Logger.Error("error in _cbSent callback!", _E);
-                        CompleteAsncSendMsg(_E);
+                        if (_Overwritten) _SyncObj.AttachException(_E); else CompleteAsncSendMsg(_E);
                     }
                 }
             }
