@@ -231,9 +231,12 @@ namespace CyleNor.Core.Communication
             {
                 _MonitoringSockets.Add(_ServerSocket);
             }
-            foreach (Socket _ClientSocket in _ClientSockets.Values)
+            lock (_Guard)
             {
-                _MonitoringSockets.Add(_ClientSocket);
+                foreach (Socket _ClientSocket in _ClientSockets.Values)
+                {
+                    _MonitoringSockets.Add(_ClientSocket);
+                }
             }
 
             // wait for network events (connection reqeusts, incoming data)
@@ -253,7 +256,7 @@ namespace CyleNor.Core.Communication
                 else
                 {
                     // data received on accepted port        
-                    _Terminate = HandleReadableClientSocket(_ReadableSocket);
+                    _Terminate |= HandleReadableClientSocket(_ReadableSocket);
                 }
             }
 
@@ -367,6 +370,12 @@ namespace CyleNor.Core.Communication
                     {
                         _DataRecv(this, p_ReadableClientSocket);
                     }
+                    else
+                    {
+                        // no data handler installed - discard the pending data
+                        byte[] _Discard = new byte[p_ReadableClientSocket.Available];
+                        p_ReadableClientSocket.Receive(_Discard);
+                    }
                 }
                 else
                 {
@@ -406,12 +415,17 @@ namespace CyleNor.Core.Communication
         {
             bool _StopThread = false;
 
-            while (!_StopThread)
+            try
             {
-                _StopThread = Listen();
+                while (!_StopThread)
+                {
+                    _StopThread = Listen();
+                }
             }
-
-            Cleanup();
+            finally
+            {
+                Cleanup();
+            }
         }
 
         /// <summary>
