@@ -81,7 +81,7 @@ namespace CyleNor.Core.Communication
         {
             Array.Clear(_Buffer, 0, _Buffer.Length);
             int _BytesReceived = p_Socket.Receive(_Buffer, _Buffer.Length, SocketFlags.None);
-            int _FrameSize = GetFrameSize(_Buffer, 0, '\r');
+            int _FrameSize = Math.Min(GetFrameSize(_Buffer, 0, '\r'), _BytesReceived);
             if (_FrameSize + 1 < _BytesReceived)
             {
                 _Logger.Warn("terminator found before the end of the received datagram - discarding received data after the terminator");
@@ -109,6 +109,10 @@ namespace CyleNor.Core.Communication
             {
                 // get the size of the current frame
                 int _FrameSize = GetFrameSize(_Buffer, _StartIndex, '\r');
+                if (_StartIndex + _FrameSize >= _BytesReceived)
+                {
+                    break;
+                }
 
                 // copy the slice from _Buffer to its own byte-array
                 byte[] _Frame = new byte[_FrameSize];
@@ -155,14 +159,21 @@ namespace CyleNor.Core.Communication
         public CMessage[] ReceiveMsgs()
         {
             List<byte[]> _DataFrames;
-            Receive(_ConnectionManager.GetConnection(_ConnectionName), out _DataFrames);
-            CMessage[] _Msg = new CMessage[_DataFrames.Count];
-            for (int i = 0; i < _DataFrames.Count; ++i)
+            CMessage[] _Msg;
+            try
             {
-                _Msg[i] = Unmarshal(_DataFrames[i], 0, _DataFrames[i].Length);
-                _Logger.Info(string.Format("sync recv[{0}]: {1}",_Msg[i].ChannelName, _Msg[i].Payload));
+                Receive(_ConnectionManager.GetConnection(_ConnectionName), out _DataFrames);
+                _Msg = new CMessage[_DataFrames.Count];
+                for (int i = 0; i < _DataFrames.Count; ++i)
+                {
+                    _Msg[i] = Unmarshal(_DataFrames[i], 0, _DataFrames[i].Length);
+                    _Logger.Info(string.Format("sync recv[{0}]: {1}",_Msg[i].ChannelName, _Msg[i].Payload));
+                }
             }
-            _ConnectionManager.ReleaseConnection(_ConnectionName);
+            finally
+            {
+                _ConnectionManager.ReleaseConnection(_ConnectionName);
+            }
 
             return _Msg;
         }
