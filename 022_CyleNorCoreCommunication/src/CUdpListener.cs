@@ -89,7 +89,7 @@ namespace CyleNor.Core.Communication
 
     private int GetInternalServerPort()
     {
-      return GetInternalPort();
+      return _Ports[0];
     }
 
     private int GetInternalPort()
@@ -140,7 +140,16 @@ namespace CyleNor.Core.Communication
       // only bind to interfaces, not ip6 addresses!
       if (p_Addr.AddressFamily != AddressFamily.InterNetworkV6)
       {
-        Socket udpSocket = this.BindUdpSocket(p_Addr, p_Port);
+        Socket udpSocket;
+        try
+        {
+          udpSocket = this.BindUdpSocket(p_Addr, p_Port);
+        }
+        catch
+        {
+          Cleanup();
+          throw;
+        }
 
         _Sockets.Add(udpSocket);
       }
@@ -153,7 +162,15 @@ namespace CyleNor.Core.Communication
         SocketType.Dgram,
         ProtocolType.Udp);
 
-      udpSocket.Bind(new IPEndPoint(p_Addr, p_Port));
+      try
+      {
+        udpSocket.Bind(new IPEndPoint(p_Addr, p_Port));
+      }
+      catch
+      {
+        udpSocket.Close();
+        throw;
+      }
       this._Logger.Info("bind Udp socket to: " + this.Key(udpSocket));
 
       return udpSocket;
@@ -344,13 +361,19 @@ namespace CyleNor.Core.Communication
 
       // send kill signal
       byte[] ack, kill = { (byte)_Kill, (byte)'\r' };
-      udpClient.SendTo(kill, remoteEp);
-      // recv ack
-      ack = new byte[2];
-      udpClient.ReceiveFrom(ack, ref remoteEp);
+      try
+      {
+        udpClient.SendTo(kill, remoteEp);
+        // recv ack
+        ack = new byte[2];
+        udpClient.ReceiveFrom(ack, ref remoteEp);
 
-      base.Terminate();
-      this.DisposeSocket(ref udpClient);
+        base.Terminate();
+      }
+      finally
+      {
+        this.DisposeSocket(ref udpClient);
+      }
     }
 
     public void Join()
@@ -387,6 +410,10 @@ namespace CyleNor.Core.Communication
       // Check to see if Dispose has already been called.
       if (!_Disposed)
       {
+        if (p_Disposing)
+        {
+          Cleanup();
+        }
         _Disposed = true;
       }
     }
