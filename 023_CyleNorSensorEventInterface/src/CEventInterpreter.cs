@@ -56,7 +56,10 @@ namespace CyleNor.Sensor.EventInterface
         }
       }
 
-      _Forwarder.Abort();
+      if (_Forwarder != null)
+      {
+        _Forwarder.Abort();
+      }
       _Logger.Warn("event interpreter aborted");
     }
 
@@ -74,10 +77,25 @@ namespace CyleNor.Sensor.EventInterface
         else
         {
           syncObj.AttachException(new ExceptionInvalidUsage(ID.Id, ID.IdeInvalidUsage));
+          return syncObj;
         }
       }
       String connectionName = p_Command.ChannelName;
-      _Forwarder.SendMsg(connectionName, p_Command);
+      try
+      {
+        _Forwarder.SendMsg(connectionName, p_Command);
+      }
+      catch
+      {
+        lock (_Guard)
+        {
+          if (_SyncObj == syncObj)
+          {
+            _SyncObj = null;
+          }
+        }
+        throw;
+      }
       _Connector.ReleaseConnection(connectionName);
 
       return syncObj;
@@ -90,7 +108,15 @@ namespace CyleNor.Sensor.EventInterface
       CMessage[] events = receiver.ReceiveMsgs();
       for (Int32 n = 0; n < events.Length; n++)
       {
-        ISensorEvent sensorEvent = Translate(events[n]);
+        ISensorEvent sensorEvent = null;
+        try
+        {
+          sensorEvent = Translate(events[n]);
+        }
+        catch (Exception ex)
+        {
+          _Logger.Error("error interpreting event!", ex);
+        }
         if (sensorEvent != null)
         {
           _QueueEvent(sensorEvent);
