@@ -259,6 +259,11 @@ namespace CyleNor.Targeting.PointFinder
                         "CyleNor.Targeting.PointFinder", 11202u);
                 }
             }
+            else
+            {
+                // signal interrupting call
+                p_Context.GetCurrentCommandContext().GetClientSyncObj().SetResult(new CResultUserCancel());
+            }
         }
     }
 
