@@ -469,7 +469,10 @@ namespace CyleNor.Application.AreaVol
                     _AreaBuilder.AddBorderLine(connectionLine);
                 }
 
-                CompleteOutline(newMeasurements);
+                if (_AreaBuilder.IsValid)
+                {
+                    CompleteOutline(newMeasurements);
+                }
 
             }
         }
