@@ -332,8 +332,9 @@ namespace CyleNor.Application.RoomScan
                     _MeasurementFile.SetProjection(_Projection, _LastGroundMeasurement);
                     cp = _MeasurementFile.ProjectedMeasurements;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    _Logger.Warn("GetProjectedMeasurements failed", ex);
                     cp = new CProjectedMeasurementCollection();
                 }
             }
