@@ -625,7 +625,7 @@ namespace CyleNor.Application.RoomScan
             CompleteOutline(this._Outline, new List<CMeasurement>(), false);
 
             var newProjection = _Parent.MeasurementFile.GetLastMeasurement<CProjectionSurface>();
-            newProjection = newProjection.Equals(sameProjection) ? null : newProjection;
+            newProjection = Equals(newProjection, sameProjection) ? null : newProjection;
 
             if (newProjection != null)
             {
@@ -834,7 +834,9 @@ namespace CyleNor.Application.RoomScan
                 if (toKeep.Count < surface.BorderLines.Count)
                 {
                     file.DeleteMeasurement(surface, false, false);
-                    _Outline = new COutlineBuilder() { SensorLocation = file.CurrentSensorLocation.Location };
+                    _Outline = new COutlineBuilder();
+                    if (file.CurrentSensorLocation != null)
+                        _Outline.SensorLocation = file.CurrentSensorLocation.Location;
                     foreach (CLine line in toKeep)
                         _Outline.AddBorderLine(line);
 
