@@ -270,7 +270,7 @@ namespace CyleNor.GeoModel.Common
 			{
 				CProjection projection = ProjectionSurface.Projection;
 				CPoint2D basePoint = BasePoint.ToPoint2D(projection);
-				CModelPoint nextPoint = PointCloud.GetNextGridPoint(basePoint, p_Direction, projection, _CloudPoints2D);
+				CModelPoint nextPoint = PointCloud.GetNextGridPoint(basePoint, p_Direction, projection, GridPoints2D);
 				if (nextPoint != null)
 				{
 					CPoint2D nextPoint2D = nextPoint.ToPoint2D(projection);
@@ -302,6 +302,7 @@ namespace CyleNor.GeoModel.Common
 			CPoint2D rotated = p_NewPoint.Rotate(basePoint, -_Orientation);
 			_PointCloud.MoveOrigin(rotated.X - basePoint.X, rotated.Y - basePoint.Y);
 			_BasePoint = projection.GetPoint3D(p_NewPoint);
+			_CloudPoints2D = null;
 		}
 
 		/// <summary>
