@@ -130,7 +130,7 @@ namespace CyleNor.GeoModel.Common
         #region construction / destruction
         /// <summary>initializes a new instance of CAlignmentBuilder</summary>
         /// <param name="p_PointCloud">the point cloud to be aligned</param>
-        public CAlignmentBuilder(CPointCloud p_PointCloud) : this(p_PointCloud, null, null, 0.0)
+        public CAlignmentBuilder(CPointCloud p_PointCloud) : this(p_PointCloud, null, new CModelPoint(), 0.0)
         {
         }
 
