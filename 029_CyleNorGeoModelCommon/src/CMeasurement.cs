@@ -38,7 +38,7 @@ namespace CyleNor.GeoModel.Common
         protected CMeasurement(DateTime p_CreationTime)
         {
             // truncate milliseconds
-            _TimeStamp = p_CreationTime.Subtract(new TimeSpan(0, 0, 0, 0, p_CreationTime.Millisecond));
+            _TimeStamp = p_CreationTime.AddTicks(-(p_CreationTime.Ticks % TimeSpan.TicksPerSecond));
             _Id = GetID(_TimeStamp, GetTypeSpecificId());
         }
 
