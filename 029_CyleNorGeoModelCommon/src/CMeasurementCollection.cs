@@ -218,6 +218,7 @@ namespace CyleNor.GeoModel.Common
                 if (p_SensorLocation != null)
                     modelPoint = new CModelPoint(p_SensorPoint, p_SensorLocation);
                 Double d;
+                List<Double> distances = new List<Double>();
                 lock (this)
                 {
                     foreach (CPoint item in inSphere)
@@ -227,10 +228,20 @@ namespace CyleNor.GeoModel.Common
                             modelPoint.GetSlopeDist(item.ModelPoint);
 
                         snappedPoints.Add(new CPair<CPoint, Double>(item, d));
+                        distances.Add(d);
                     }
                 }
                 while (snappedPoints.Count > MaxSnappedPointCount)
-                    snappedPoints.RemoveAt(0);
+                {
+                    Int32 farthest = 0;
+                    for (Int32 i = 1; i < distances.Count; i++)
+                    {
+                        if (distances[i] > distances[farthest])
+                            farthest = i;
+                    }
+                    snappedPoints.RemoveAt(farthest);
+                    distances.RemoveAt(farthest);
+                }
             }
             return snappedPoints;
         }
