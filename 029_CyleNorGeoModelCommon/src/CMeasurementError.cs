@@ -84,9 +84,9 @@ namespace CyleNor.GeoModel.Common
 				return false;
 			if (_ErrorId != _Meas._ErrorId)
 				return false;
-			if ((_PersistentImage != null) && (_PersistentImage.Equals(_Meas._PersistentImage) == false))
+			if (object.Equals(_PersistentImage, _Meas._PersistentImage) == false)
 				return false;
-			if ((_SensorDirection != null) && (_SensorDirection.Equals(_Meas._SensorDirection) == false))
+			if (object.Equals(_SensorDirection, _Meas._SensorDirection) == false)
 				return false;
 			if (_SensorErrorId != _Meas._SensorErrorId)
 				return false;
