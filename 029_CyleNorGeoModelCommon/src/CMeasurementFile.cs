@@ -1118,9 +1118,12 @@ namespace CyleNor.GeoModel.Common {
                         if (((CAreaVol) measurement).Height > 0)
                         {
                             measurementFileType = EMeasurementFileType.Volume;
-                            break;
+                            continue;
                         }
-                        measurementFileType = EMeasurementFileType.Area;
+                        if (measurementFileType != EMeasurementFileType.Volume)
+                        {
+                            measurementFileType = EMeasurementFileType.Area;
+                        }
                     }
                     else
                     {
@@ -1204,7 +1207,7 @@ namespace CyleNor.GeoModel.Common {
             foreach (CMeasurement measurement in Measurements)
             {
                 CScan scan = measurement as CScan;
-                if (scan != null)
+                if (scan != null && !scan.Deleted)
                 {
                     double scanProjectionDepth = CConfiguration.Instance.SystemSettings.ScanProjectionDepth;
                     ITransformation3DTo2D transformation = new CScanProjection(scan.Plane,
