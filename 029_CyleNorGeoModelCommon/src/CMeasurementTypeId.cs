@@ -153,7 +153,7 @@ namespace CyleNor.GeoModel.Common
 		public static string GetShortId(string p_MeasurementId)
 		{
 			int index = p_MeasurementId.LastIndexOf('/') + 1;
-			if (index > 0 && index < p_MeasurementId.Length - 1)
+			if (index > 0 && index < p_MeasurementId.Length)
 			{
 				return p_MeasurementId.Substring(index);
 			}
