@@ -319,6 +319,11 @@ namespace CyleNor.GeoModel.Common
 
         public void UpdateActiveElements(CMeasurementFile.IsNotActivable p_IsNotActivable)
         {
+            if (this._ProjectedMeasurements == null)
+            {
+                this.UpdateProjectionMeasurements();
+            }
+
             CProjectedMeasurementCollection lockObject = this._ProjectedMeasurements;
             Monitor.Enter(lockObject);
             try
