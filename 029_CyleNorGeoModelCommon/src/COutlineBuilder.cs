@@ -264,6 +264,8 @@ namespace CyleNor.GeoModel.Common
                                 _RemovedLine = null;
                             }
 
+							if (_RemovedLine != null)
+								_OtherPoint = _OtherPoint.Equals(_RemovedLine.StartPoint) ? _RemovedLine.EndPoint : _RemovedLine.StartPoint;
 							_BorderLines.Remove(_LastRemovedLine);
 						}
 					}
