@@ -209,7 +209,7 @@ namespace CyleNor.GeoModel.Common
 
         public static CPlane GetHorizontalPlane(IList<CLine> p_BorderLines)
         {
-            double meanHeight = p_BorderLines[0].StartPoint.ModelPoint.H;
+            double meanHeight = GetMeanHeight(p_BorderLines);
             return new CPlane(new CVector(0, 0, 1), -meanHeight);
         }
 
@@ -420,7 +420,7 @@ namespace CyleNor.GeoModel.Common
             var verticalPlaneVectorX = new CVector(line.StartPoint.ModelPoint, line.EndPoint.ModelPoint);
             var verticalPlaneVectorY = new CVector(verticalPlaneVectorX.DeltaNorth, -verticalPlaneVectorX.DeltaEast, 0);
 
-            return new CPlane(p_BorderLines[0].EndPoint.ModelPoint, verticalPlaneVectorY);
+            return new CPlane(line.EndPoint.ModelPoint, verticalPlaneVectorY);
         }
 
         public static bool CheckConsistency(IList<CLine> p_BorderLines, bool p_IsClosed, CMeasurementCollection p_Measurements)
