@@ -258,6 +258,7 @@ namespace CyleNor.GeoModel.Common
 				if (GetIncliantionAxisLength(point) > inclinationAxisLength)
 				{
 					result = point;   
+					inclinationAxisLength = GetIncliantionAxisLength(point);
 				}   
 			}   
 			
