@@ -35,6 +35,7 @@ namespace CyleNor.GeoModel.Common
             set
             {
                 _Angle = value;
+                ConstructShiftedPoint();
                 SetModified();
             }
         }
