@@ -342,7 +342,7 @@ namespace CyleNor.GeoModel.Common
                     setOutItemsCount++;
                 }
             }
-            return totalDeviation / setOutItemsCount;
+            return setOutItemsCount == 0 ? 0.0 : totalDeviation / setOutItemsCount;
         }
 
         public override bool Contains(CMeasurement p_Measurement)
