@@ -96,7 +96,11 @@ namespace CyleNor.GeoModel.Common
 		public virtual ESurfaceOrientation Orientation
 		{
 			get { return _Orientation; }
-			set { _Orientation = value; }
+			set
+			{
+				_Orientation = value;
+				_Projection = null;
+			}
 		}
 
 		/// <summary>
@@ -537,7 +541,7 @@ namespace CyleNor.GeoModel.Common
 		/// <returns></returns>
 		public virtual double GetHorizontalOutline()
 		{
-			return COutlineHelper.GetSlopeOutline(_BorderLines);
+			return COutlineHelper.GetHorizontalOutline(_BorderLines);
 		}
 
 		/// <summary>
