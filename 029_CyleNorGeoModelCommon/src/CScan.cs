@@ -29,7 +29,7 @@ namespace CyleNor.GeoModel.Common
         public virtual CMeasurementCollection Items
         {
             get => _Items;
-            set => _Items = value;
+            set { _Items = value; _Area = double.NaN; }
         }
 
         protected CScan()
@@ -54,6 +54,7 @@ namespace CyleNor.GeoModel.Common
                 tempCol.Add(dummy);
             }
             _Items = tempCol;
+            _Area = double.NaN;
         }
 
         public override void SetTypeSpecificCounter(int p_Value)
