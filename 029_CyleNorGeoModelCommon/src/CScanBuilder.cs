@@ -384,8 +384,14 @@ namespace CyleNor.GeoModel.Common
 		public void RemovePoint(CPoint p_Point, CMeasurementFile p_MeasurementFile)
 		{
 			p_MeasurementFile.BeginEditMeasurements();
-			this.RemoveSinglePoint(p_Point, p_MeasurementFile);
-			p_MeasurementFile.EndEditMeasurements();
+			try
+			{
+				this.RemoveSinglePoint(p_Point, p_MeasurementFile);
+			}
+			finally
+			{
+				p_MeasurementFile.EndEditMeasurements();
+			}
 		}
 
 		/// <summary>
@@ -778,7 +784,7 @@ namespace CyleNor.GeoModel.Common
                     foreach (CLine line in result)
                     {
                         double dist = this.GetLineDistance(p_NewPoint, line, p_SensorLocation.Location);
-                        if (dist > distMin)
+                        if (dist < distMin)
                         {
                             resLine = line;
                             distMin = dist;
