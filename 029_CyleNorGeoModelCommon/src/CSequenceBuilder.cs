@@ -125,7 +125,7 @@ namespace CyleNor.GeoModel.Common
             ESequenceOperation operation;
             foreach (CSequenceItem temp in p_Sequence.Items)
             {
-                operation = temp.SequenceOperation == ESequenceOperation.eSubtract ? ESequenceOperation.eSubtract : ESequenceOperation.eAdd;
+                operation = (temp.SequenceOperation == ESequenceOperation.eSubtract) != (p_Operation == ESequenceOperation.eSubtract) ? ESequenceOperation.eSubtract : ESequenceOperation.eAdd;
                 AddLine(temp.LineId, operation);
             }
         }
