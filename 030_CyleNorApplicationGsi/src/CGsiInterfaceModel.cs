@@ -53,7 +53,7 @@ namespace CyleNor.Application.Gsi
       {
          get
          {
-            if(_ActualSensorDirection.CompensatorState != 5)
+            if(_ActualSensorDirection != null && _ActualSensorDirection.CompensatorState != 5)
             {
                return EGsiAutoIndexInfo.Operating;
             }
