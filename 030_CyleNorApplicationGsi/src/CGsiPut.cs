@@ -2,6 +2,7 @@ using CyleNor.Application.Common;
 using CyleNor.Application.Gsi;
 using CyleNor.Core.GeoMath;
 using CyleNor.Gsi.CommandInterface;
+using System;
 
 namespace CyleNor.Application.Gsi
 {
@@ -19,6 +20,10 @@ namespace CyleNor.Application.Gsi
          CSensorLocation current = _Parent.GetCurrentSensorLocation();
          CSensorLocation location = new CSensorLocation(current);
          CSensorDirection direction = GetCurrentDirection();
+         if (direction == null)
+         {
+            throw new InvalidOperationException(string.Format("angle measurement failed: {0}", _Parent.LastError));
+         }
          location.R = p_Orientation - direction.Hz;
          _Parent.SetCurrentSensorLocation(location);
       }
@@ -27,7 +32,10 @@ namespace CyleNor.Application.Gsi
       {
          CSensorDirection direction = null;
          _Parent.LastError = CCommonSensorCommands.MeasureAngle(_Parent.Logger, _Parent.Sensor, false, out direction);
-         _Parent.ProcessMeasurement(direction);
+         if (_Parent.LastMeasurementOk)
+         {
+            _Parent.ProcessMeasurement(direction);
+         }
          return direction;
       }
 
