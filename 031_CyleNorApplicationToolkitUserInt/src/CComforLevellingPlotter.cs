@@ -34,7 +34,8 @@ namespace CyleNor.Application.Toolkit.UserInterface
                     foreach (var line in points)
                         PlotLine(line.StartPt2D, line.EndPt2D, line.EndPt == activePoint);
 
-                    PlotPoint(points[0].StartPt2D, points[0].StartPt == activePoint);
+                    if (points.Count > 0)
+                        PlotPoint(points[0].StartPt2D, points[0].StartPt == activePoint);
 
                     foreach (var line in points)
                         PlotPoint(line.EndPt2D, line.EndPt == activePoint);
