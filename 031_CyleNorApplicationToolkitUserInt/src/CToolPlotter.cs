@@ -288,7 +288,7 @@ namespace CyleNor.Application.Toolkit.UserInterface
 			Point textLocation = GetTextLocation(p_Point, p_XOffset);
 			int textLength = CLocalization.Instance.TextUtility.GetTextWidth(p_Label, _Font);
 			int x = Math.Min(textLocation.X + _TextOffset.X, _PanelSize.Width - textLength);
-			_Graphics.DrawString(p_Label, _Font, _LabelBrush, textLocation.X, textLocation.Y);
+			_Graphics.DrawString(p_Label, _Font, _LabelBrush, x, textLocation.Y);
 		}
 
 		private void DrawArrowText(Point p_Point, string p_Text)
