@@ -250,6 +250,8 @@ namespace CyleNor.Application.Projector
 			_State = EAnalizeGridState.AnalizeGrid;
 
 			bool l_ValidSpacings = EnterDyPointCount();
+			if (!l_ValidSpacings)
+				_State = EAnalizeGridState.Undefined;
 			bool l_AnalizeStarted = AnalizeGrid(l_ValidSpacings);
 			NotifyStateChanged();
 
