@@ -367,7 +367,7 @@ namespace CyleNor.Application.Projector
         {
             if (p_Event.Action == ERemoteControlKeyAction.Down)
             {
-                ThreadPool.QueueUserWorkItem(TryExecuteRemoteKey, p_Event);
+                _WorkItemQueue.QueueWorkItem("Remote Key", TryExecuteRemoteKey, p_Event);
             }
             return true;
         }
@@ -376,8 +376,18 @@ namespace CyleNor.Application.Projector
             CSensorEventRemoteControlKeyPressed pressed = (CSensorEventRemoteControlKeyPressed)p_State;
             if (!CheckExecutingRemote())
             {
-                ExecuteRemoteKey(pressed);
-                ReleaseExecutingRemote();
+                try
+                {
+                    ExecuteRemoteKey(pressed);
+                }
+                catch (Exception exc)
+                {
+                    _Logger.Error("Remote key execution failed", exc);
+                }
+                finally
+                {
+                    ReleaseExecutingRemote();
+                }
             }
         }
         private bool _ExecutingRemoteKey;
