@@ -42,6 +42,7 @@ namespace CyleNor.Application.Projector
         private CPointCloud _PointCloud;
         private bool _Activated = false;
         private CChildControllerBase _LastChildController = null;
+        private bool _ProjectionStarted = false;
         private CAnalizeGridController _AnalizeGridController;
 
         #endregion
@@ -247,7 +248,7 @@ namespace CyleNor.Application.Projector
                         projectionSruface != null && projectionSruface.TimeStamp < measuredAlignment.TimeStamp)
                     {
                         StartProjection();
-                        started = true;
+                        started = _ProjectionStarted;
                     }
                 }
             }
@@ -448,6 +449,7 @@ namespace CyleNor.Application.Projector
         internal void StartProjection()
         {
             _Logger.Debug("ProjectorController.StartProjection started");
+            _ProjectionStarted = false;
             
             ShowBusy();
             
@@ -456,6 +458,7 @@ namespace CyleNor.Application.Projector
                 _GridAlignerController.MakeAlignement();
                 _GridProjectionController.Start();
                 _GridProjectionController.Activate(false);
+                _ProjectionStarted = true;
             }
             catch (Exception exception)
             {
