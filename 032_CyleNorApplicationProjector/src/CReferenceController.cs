@@ -622,6 +622,7 @@ namespace CyleNor.Application.Projector
                     else
                     {
                         _Logger.Warn("Trying to close invalid outline!");
+                        return;
                     }
                 }
                 else
@@ -795,7 +796,10 @@ namespace CyleNor.Application.Projector
                 {
                     vMeasurementFile.DeleteMeasurement(vSurface, false, false);
                     _Outline = new COutlineBuilder();
-                    _Outline.SensorLocation = vMeasurementFile.CurrentSensorLocation.Location;
+                    if (vMeasurementFile.CurrentSensorLocation != null)
+                    {
+                        _Outline.SensorLocation = vMeasurementFile.CurrentSensorLocation.Location;
+                    }
                     foreach (CLine vNewBorderLine in vNewBorderLines)
                     {
                         _Outline.AddBorderLine(vNewBorderLine);
