@@ -782,6 +782,10 @@ namespace CyleNor.Application.Common
       {
         LogSensorError("GetValue", e, p_Logger);
       }
+      catch (InvalidCastException e)
+      {
+        LogSensorError("GetValue", e, p_Logger);
+      }
 
       return returnValue;
     }
