@@ -172,7 +172,7 @@ namespace CyleNor.Application.Common {
 		}
 
 		public static void ShowBetaVersionWarningAsync(IWorkItemQueue p_WorkItemQueue, object p_Sender) {
-			object[] parameter = new object[] {p_Sender };
+			object parameter = p_Sender;
 			p_WorkItemQueue.QueueWorkItem("ShowBetaVersionWarning", new WaitCallback(ShowBetaVersionWarning), parameter);
 		}
 
