@@ -55,7 +55,7 @@ namespace CyleNor.Core.Imaging
 
                 //we cannot make the center circle smaller
                 int offset = (_CenterCircleDia > 0) ? (int)(_PenWidth * 2.0f) : 0;
-                _PenWidth = (_VariableCrosshairStrength) ? Math.Max(_PenWidth * zoomfactor, _PenWidth) : 1.0f;
+                _PenWidth = (_VariableCrosshairStrength) ? Math.Max(1.0f * zoomfactor, 1.0f) : 1.0f;
                 int visibleextend = (int)(100.0f * zoomfactor);
 
                 _PHL1 = new Point(_CrossHairPosition.X - visibleextend, _CrossHairPosition.Y);
