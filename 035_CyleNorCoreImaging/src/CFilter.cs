@@ -90,6 +90,7 @@ namespace CyleNor.Core.Imaging
 
             b.UnlockBits(bmData);
             bSrc.UnlockBits(bmSrc);
+            bSrc.Dispose();
 
             return true;
         }
@@ -261,7 +262,7 @@ namespace CyleNor.Core.Imaging
 
             BitmapData bTempImageData = bTempImage.LockBits(new Rectangle(0, 0, bTempImage.Width, bTempImage.Height), // coordinates of the region to lock
                                             ImageLockMode.ReadWrite,//how the bitmap will be accessed
-                                            PixelFormat.Format32bppPArgb);//Original Pixel Format
+                                            PixelFormat.Format32bppArgb);//Original Pixel Format
 
 
 
@@ -320,7 +321,7 @@ namespace CyleNor.Core.Imaging
 
             BitmapData bTempImageData = bTempImage.LockBits(new Rectangle(0, 0, bTempImage.Width, bTempImage.Height), // coordinates of the region to lock
                                             ImageLockMode.ReadWrite,//how the bitmap will be accessed
-                                            PixelFormat.Format32bppPArgb);//Original Pixel Format
+                                            PixelFormat.Format32bppArgb);//Original Pixel Format
 
             int nStride = bTempImageData.Stride; // length of a line 
             System.IntPtr Scan0 = bTempImageData.Scan0;
