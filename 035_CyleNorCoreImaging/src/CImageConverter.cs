@@ -24,14 +24,16 @@ namespace CyleNor.Core.Imaging
             if (myImageCodecInfo != null && p_Format == ImageFormat.Jpeg)
             {
                 Encoder myEncoder = Encoder.Quality;
-                EncoderParameters myEncoderParameters = new EncoderParameters(1);
-                EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, 80L);
-                myEncoderParameters.Param[0] = myEncoderParameter;
-
-                using (MemoryStream memstream = new MemoryStream())
+                using (EncoderParameters myEncoderParameters = new EncoderParameters(1))
                 {
-                    p_Image.Save(memstream, myImageCodecInfo, myEncoderParameters);
-                    resultByteArr = memstream.ToArray();
+                    EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, 80L);
+                    myEncoderParameters.Param[0] = myEncoderParameter;
+
+                    using (MemoryStream memstream = new MemoryStream())
+                    {
+                        p_Image.Save(memstream, myImageCodecInfo, myEncoderParameters);
+                        resultByteArr = memstream.ToArray();
+                    }
                 }
             }
 
