@@ -157,8 +157,8 @@ namespace CyleNor.Core.Imaging
                     var l_HalfSize = l_Image.Width / 2;
                     var l_Distance = (int)(l_Image.Width * 0.2) + CConfiguration.Instance.Platform.SymbolOffsetX;
                     l_Graphics.DrawLine(l_Pen,
-                                        l_Distance + CConfiguration.Instance.Platform.SymbolOffsetX, l_HalfSize + CConfiguration.Instance.Platform.SymbolOffsetX,
-                                        l_Image.Width - l_Distance + 1 + CConfiguration.Instance.Platform.SymbolOffsetY, l_HalfSize + CConfiguration.Instance.Platform.SymbolOffsetX);
+                                        l_Distance + CConfiguration.Instance.Platform.SymbolOffsetX, l_HalfSize + CConfiguration.Instance.Platform.SymbolOffsetY,
+                                        l_Image.Width - l_Distance + 1 + CConfiguration.Instance.Platform.SymbolOffsetX, l_HalfSize + CConfiguration.Instance.Platform.SymbolOffsetY);
                 }
             }
             return l_Image;
@@ -183,7 +183,7 @@ namespace CyleNor.Core.Imaging
                     var l_Distance = (int)(l_Image.Width * 0.2);
                     l_Graphics.DrawLine(l_Pen,
                                         l_HalfSize + CConfiguration.Instance.Platform.SymbolOffsetX, l_Distance + CConfiguration.Instance.Platform.SymbolOffsetY,
-                                        l_HalfSize + CConfiguration.Instance.Platform.SymbolOffsetX, l_Image.Width - l_Distance + 1 + CConfiguration.Instance.Platform.SymbolOffsetX);
+                                        l_HalfSize + CConfiguration.Instance.Platform.SymbolOffsetX, l_Image.Width - l_Distance + 1 + CConfiguration.Instance.Platform.SymbolOffsetY);
                 }
             }
             return l_Image;
