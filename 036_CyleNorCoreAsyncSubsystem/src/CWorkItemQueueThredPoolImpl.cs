@@ -201,6 +201,7 @@ namespace CyleNor.Core.AsyncSubsystem
                     }
                     else
                     {
+                        _WorkItemRunning = null;
                         _ShutdownSyncObj.SignalCompletion();
                     }
                 }
@@ -310,6 +311,7 @@ namespace CyleNor.Core.AsyncSubsystem
                     }
                     throw new SystemException(msg);
                 }
+                _WaitStarted.Close();
             }
 
             /// <summary>
@@ -345,7 +347,14 @@ namespace CyleNor.Core.AsyncSubsystem
                 }
                 finally
                 {
-                    _TerminateCallback(_Name, exception);
+                    try
+                    {
+                        _TerminateCallback(_Name, exception);
+                    }
+                    catch (Exception e)
+                    {
+                        LogError(String.Format("WorkItem ({0}) {1} - Wait: terminate callback failed", _ItemNumber, _Name), e);
+                    }
                 }
             }
 
