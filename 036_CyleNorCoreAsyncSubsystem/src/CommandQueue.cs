@@ -166,6 +166,7 @@ namespace CyleNor.Core.AsyncSubsystem
             lock (this)
             {
                 _Suspended = true;
+                _QueueEvent.Reset();
             }
         }
     }
