@@ -73,12 +73,13 @@ namespace CyleNor.Core.AsyncSubsystem
             {
                 if (!HandleErrorException(ex))
                 {
-                    _StateMachineEngine.Cleanup();
+                    ExceptionCleanupInitialize cleanupException = new ExceptionCleanupInitialize(Subsystem.GetSubsystemID(), 0);
+                    _StateMachineEngine.Cleanup(cleanupException);
                     CommandCleanupInitialize command = new CommandCleanupInitialize(this, ex);
                     DispatchCommand(command);
                     command.GetClientSyncObj().Synchronize();
 
-                    throw new ExceptionCleanupInitialize(Subsystem.GetSubsystemID(), 0);
+                    throw cleanupException;
                 }
                 else
                 {
@@ -87,12 +88,13 @@ namespace CyleNor.Core.AsyncSubsystem
             }
             catch (Exception ex)
             {
-                _StateMachineEngine.Cleanup();
+                ExceptionCleanupInitialize cleanupException = new ExceptionCleanupInitialize(Subsystem.GetSubsystemID(), 0);
+                _StateMachineEngine.Cleanup(cleanupException);
                 CommandCleanupInitialize command = new CommandCleanupInitialize(this, ex);
                 DispatchCommand(command);
                 command.GetClientSyncObj().Synchronize();
 
-                throw new ExceptionCleanupInitialize(Subsystem.GetSubsystemID(), 0);
+                throw cleanupException;
             }
         }
 
