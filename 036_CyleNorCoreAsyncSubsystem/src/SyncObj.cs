@@ -133,8 +133,9 @@ namespace CyleNor.Core.AsyncSubsystem
                 signalled = true;
                 _Evt.Set();
             }
-            if ( signalledEvent != null )
-                signalledEvent (this,oResult,ex );
+            SignalledHandler handler = signalledEvent;
+            if ( handler != null )
+                handler (this,oResult,ex );
         }
 
         /// <summary>
@@ -146,8 +147,8 @@ namespace CyleNor.Core.AsyncSubsystem
             lock (this)
             {
                 resultObj = result;
-                SignalCompletion();
             }
+            SignalCompletion();
         }
 
         /// <summary>
