@@ -460,8 +460,22 @@ namespace CyleNor.Core.AsyncSubsystem
 		public override object GetResult()
 		{
 			// Returns the typed field boxed as object; it stays default(T) if only the base
-			// SetResult or the base Result setter was used, since those do not update it.
+			// Result setter was used, since that does not update it.
 			return Result;
+		}
+
+
+		/// <summary>
+		/// Method to set an user result object
+		/// </summary>
+		/// <param name="p_Result">Concrete result object</param>
+		public override void SetResult(object p_Result)
+		{
+			lock (this)
+			{
+				_ResultObj = p_Result;
+				_TypedResult = p_Result is T ? (T) p_Result : default(T);
+			}
 		}
 
 
