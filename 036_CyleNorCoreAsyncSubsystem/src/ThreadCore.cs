@@ -124,10 +124,10 @@ namespace CyleNor.Core.AsyncSubsystem
  
 		/// MsgWaitForMultipleObjectsEx:  return value : the zero-based index of the lpHandles array on signalled object
         /// MessageWait methods - wait for one - return wakeup reason instead of signaled object index
-		[DllImport("user32.dll")]
+		[DllImport("user32.dll", SetLastError = true)]
 		private static extern unsafe uint MsgWaitForMultipleObjects(uint nCount, int* pHandles, bool bWaitAll, uint dwMilliseconds, uint dwWakeMask);
 
- 		[DllImport("user32.dll")]
+ 		[DllImport("user32.dll", SetLastError = true)]
 		private static extern unsafe uint MsgWaitForMultipleObjectsEx(uint nCount, int* pHandles, uint dwMilliseconds, uint dwWakeMask, uint dwFlags);
 
 
@@ -156,10 +156,10 @@ namespace CyleNor.Core.AsyncSubsystem
 		private static unsafe WaitExpired MsgWaitAnyUnsafe(WaitHandle[] waitHandles, uint timeout, out int signalledIndex)
 		{
 			int returnValue = 0;
-			uint[] handleArray = new uint[waitHandles.Length];
+			IntPtr[] handleArray = new IntPtr[waitHandles.Length];
 			for(int i = 0; i < waitHandles.Length; i++)
-				handleArray[i] = (uint)(int)waitHandles[i].SafeWaitHandle.DangerousGetHandle();
-			fixed (uint* MsgPtr = handleArray)
+				handleArray[i] = waitHandles[i].SafeWaitHandle.DangerousGetHandle();
+			fixed (IntPtr* MsgPtr = handleArray)
 			{								
                 uint msgTimeout = InfiniteTimeoutValue;
                 // Here 0 means wait forever, unlike WaitHandle, where 0 means poll.
@@ -182,6 +182,16 @@ namespace CyleNor.Core.AsyncSubsystem
 				// A return value equal to the handle count means input arrived in the thread's
 				// message queue rather than a handle firing.
 				return WaitExpired.MsgReceived;
+			}
+			else if (returnValue >= 0x80 && returnValue < 0x80 + handleArray.Length)
+			{
+				// abandoned mutex: ownership is still granted to this thread
+				signalledIndex = returnValue - 0x80;
+				return WaitExpired.HandleSignalled;
+			}
+			else if (returnValue < 0 || returnValue >= handleArray.Length)
+			{
+				throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
 			}
 			else
 			{
@@ -211,17 +221,17 @@ namespace CyleNor.Core.AsyncSubsystem
 	    private static unsafe WaitExpired MsgWaitAllUnsafe(WaitHandle[] waitHandles, uint timeout, out int signalledIndex)
 		{			
 			int returnValue = 0;
-			uint[] handleArray = new uint[waitHandles.Length];
+			IntPtr[] handleArray = new IntPtr[waitHandles.Length];
 		    for(int i = 0; i < waitHandles.Length; i++)
-				handleArray[i] = (uint)(int)waitHandles[i].SafeWaitHandle.DangerousGetHandle();
-			fixed (uint* MsgPtr = handleArray)
+				handleArray[i] = waitHandles[i].SafeWaitHandle.DangerousGetHandle();
+			fixed (IntPtr* MsgPtr = handleArray)
 			{					                             
                 uint msgTimeout = InfiniteTimeoutValue;
                 if (timeout > 0)
                 {
                     msgTimeout = timeout;
                 }				
-                returnValue = (int)MsgWaitForMultipleObjectsEx((uint)handleArray.Length, (int*)MsgPtr, msgTimeout, 1535u, 4u);
+                returnValue = (int)MsgWaitForMultipleObjectsEx((uint)handleArray.Length, (int*)MsgPtr, msgTimeout, 1535u, 5u);
                 }                
 			if (returnValue == 258)
 			{
@@ -234,6 +244,16 @@ namespace CyleNor.Core.AsyncSubsystem
 				// msg
 				signalledIndex = -1;
 				return WaitExpired.MsgReceived;
+			}
+			else if (returnValue >= 0x80 && returnValue < 0x80 + handleArray.Length)
+			{
+				// abandoned mutex: ownership is still granted to this thread
+				signalledIndex = returnValue - 0x80;
+				return WaitExpired.HandleSignalled;
+			}
+			else if (returnValue < 0 || returnValue >= handleArray.Length)
+			{
+				throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
 			}
 			else
 			{
