@@ -143,7 +143,7 @@ namespace CyleNor.GeoModel.Persistence
 				return false;
 			}
 
-			CItemBase t_FileInfo = (CItemBase)obj;
+			CItemBase t_FileInfo = obj as CItemBase;
 			if (t_FileInfo == null)
 			{
 				return false;
