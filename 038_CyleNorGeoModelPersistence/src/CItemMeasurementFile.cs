@@ -124,7 +124,10 @@ namespace CyleNor.GeoModel.Persistence
                 DisplayName = p_DisplayName;
 
             }
-            catch { }
+            catch
+            {
+                throw;
+            }
 
         }
 
