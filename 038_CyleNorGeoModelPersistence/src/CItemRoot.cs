@@ -131,12 +131,13 @@ namespace CyleNor.GeoModel.Persistence
 
         public CItemProjectFolder GetStartProjectFolder()
         {
-            CItemProjectFolder projectFolder = _Items.Count > 0 ? (CItemProjectFolder)_Items[(_Items.Count - 1)] : null;
+            int startIndex = (_Items.Count > 0 && _Items[0] is CItemTemporaryProject) ? 1 : 0;
+            CItemProjectFolder projectFolder = _Items.Count > startIndex ? (CItemProjectFolder)_Items[startIndex] : null;
             if (projectFolder == null || projectFolder.LastWrite < DateTime.Today)
             {
                 AddNewProject(GetNextProjectName(),true);
             }
-            return (CItemProjectFolder)_Items[(_Items.Count - 1)]; //last project folder is the latest time project, that is used for startup or for new files
+            return (CItemProjectFolder)_Items[(_Items[0] is CItemTemporaryProject) ? 1 : 0]; //first project folder is the latest time project, that is used for startup or for new files
         }
 
         public CItemProjectFolder GetProject(string p_Name)
@@ -276,7 +277,7 @@ namespace CyleNor.GeoModel.Persistence
         public override bool MovePrevItem(bool p_IncludeTempFolder)
         {
             //we are at first real project folder (only measurement file is allowed to select to move to)
-            if (!p_IncludeTempFolder && Items[0] is CItemProjectFolder && CurrentItemIndex <= 1)
+            if (!p_IncludeTempFolder && Items[0] is CItemTemporaryProject && CurrentItemIndex <= 1)
             {
                 return false;
             }
