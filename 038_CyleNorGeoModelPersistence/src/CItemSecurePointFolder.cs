@@ -55,6 +55,7 @@ namespace CyleNor.GeoModel.Persistence
                         if (addedSpItem.GetShortId() == spItem.GetShortId()) alreadyExists = true;
                     }
                     if (!alreadyExists) _Items.Add(spItem);
+                    else if (!_Items.Exists(delegate(CItemBase added) { return ReferenceEquals(added, spItem); })) spItem.Dispose();
                 }
             }
         }
