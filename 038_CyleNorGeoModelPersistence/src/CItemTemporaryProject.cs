@@ -115,6 +115,7 @@ namespace CyleNor.GeoModel.Persistence
             }
             else
             {
+                if (_CurrentMeasurementFile != null) { Detach(_CurrentMeasurementFile); }
                 string measurementName = GetNextMeasurementFileName(false);
                 _CurrentMeasurementFile = CreateMeasurementFile(measurementName, measurementName, measurementApplicationId, p_MeasurementFile);
                 _CurrentMeasurementFile.ProjectName = null;
