@@ -511,8 +511,8 @@ namespace CyleNor.GeoModel.Persistence
                 {
                     com.Parameters.Add(new SQLiteParameter("@key", p_Measurement.Id));
 
-                    com.Parameters.Add(new SQLiteParameter("@p1", p_Measurement.StartPoint.Id));
-                    com.Parameters.Add(new SQLiteParameter("@p2", p_Measurement.EndPoint.Id));
+                    com.Parameters.Add(new SQLiteParameter("@p1", p_Measurement.StartPoint != null ? p_Measurement.StartPoint.Id : null));
+                    com.Parameters.Add(new SQLiteParameter("@p2", p_Measurement.EndPoint != null ? p_Measurement.EndPoint.Id : null));
                     com.ExecuteNonQuery();
                 }
             }
@@ -697,8 +697,14 @@ namespace CyleNor.GeoModel.Persistence
 
             if (p_State != EPersistingState.UpToDate)
             {
-                Save(p_Measurement.PersistentImage, p_Connection, p_Context);
-                Save(p_Measurement.Angle, p_Connection, p_Context);
+                if (p_Measurement.PersistentImage != null)
+                {
+                    Save(p_Measurement.PersistentImage, p_Connection, p_Context);
+                }
+                if (p_Measurement.Angle != null)
+                {
+                    Save(p_Measurement.Angle, p_Connection, p_Context);
+                }
 
                 using (SQLiteCommand com = new SQLiteCommand(newCommand, p_Connection))
                 {
@@ -1360,7 +1366,7 @@ namespace CyleNor.GeoModel.Persistence
             }
             else if (p_State == EPersistingState.Modified)
             {
-                newCommand = "UPDATE ProjectionSurface SET SensorLocation=@p1 WHERE ID=@key";
+                newCommand = "UPDATE ProjectionSurface SET SensorLocation=@p1, Orientation=@p2 WHERE ID=@key";
             }
 
             if (p_State != EPersistingState.UpToDate)
@@ -1457,7 +1463,7 @@ namespace CyleNor.GeoModel.Persistence
                 using (SQLiteCommand com = new SQLiteCommand(newCommand, p_Connection))
                 {
                     com.Parameters.Add(new SQLiteParameter("@key", p_Measurement.Id));
-                    com.Parameters.Add(new SQLiteParameter("@p1", p_Measurement.Alignment.Id));
+                    com.Parameters.Add(new SQLiteParameter("@p1", p_Measurement.Alignment != null ? p_Measurement.Alignment.Id : null));
                     com.ExecuteNonQuery();
                 }
 
