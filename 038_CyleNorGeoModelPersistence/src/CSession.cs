@@ -400,7 +400,7 @@ namespace CyleNor.GeoModel.Persistence
                 extrastepIncrement = (measurementCount * 10) / 100;
                 totalSteps = measurementCount + extrastepIncrement;
 
-                p_Progress.PercentCompleted = (initialProgress + (int)(extrastepIncrement * p_ProgressPortion / totalSteps));
+                p_Progress.PercentCompleted = totalSteps > 0 ? (initialProgress + (int)(extrastepIncrement * p_ProgressPortion / totalSteps)) : initialProgress;
             }
             CMeasurementCollection measurements = new CMeasurementCollection();
             String dispatchStatement = "SELECT Measurement.ID, TimeStamp, Deleted, ApplicationID, IsAutomaticMeasurement, MeasurementFileId, MeasurementOrder, ModelPoint, East, North, H, Offset, SensorPoint, Hz, V, Dist, NiHz, NiV, CompensatorState, SensorLocation, StartPointID, EndPointID " +
@@ -431,6 +431,7 @@ namespace CyleNor.GeoModel.Persistence
                 catch (Exception e)
                 {
                     Logger.Error("error getting measurements!", e);
+                    throw;
                 }
             }
             return measurements;
@@ -516,8 +517,10 @@ namespace CyleNor.GeoModel.Persistence
             {
                 foreach (String command in p_SqlCommands)
                 {
-                   SQLiteCommand cmd = new SQLiteCommand(command, _Connection);
-                    cmd.ExecuteNonQuery();
+                    using (SQLiteCommand cmd = new SQLiteCommand(command, _Connection))
+                    {
+                        cmd.ExecuteNonQuery();
+                    }
                 }
                 trans.Commit();
             }
