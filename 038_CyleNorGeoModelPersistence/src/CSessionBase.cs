@@ -122,6 +122,7 @@ namespace CyleNor.GeoModel.Persistence {
                     _SaveOrUpdate(p_MeasurementFile, p_Progress);
                 } catch (Exception ex) {
                     Logger.Error("failed to save or update measurement file", ex);
+                    throw;
                 } finally {
                     _CloseSession();
                 }
