@@ -328,7 +328,7 @@ namespace CyleNor.Core.Localization
             string minusSign = p_AsciiOnly ? "-" : "−";
             string format = "{0:+0.0000;" + minusSign + "0.0000;0.0000}";
 
-            return String.Format(format, gon);
+            return String.Format(GetCultureInfo(), format, gon);
         }
         #endregion
 
