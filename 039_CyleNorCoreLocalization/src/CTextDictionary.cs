@@ -187,7 +187,11 @@ namespace CyleNor.Core.Localization
                 {
                     reader.ReadNextRecord();
                     // first value in the CSV file is the match hash code
-                    if (Int64.TryParse(reader[0], out hash))
+                    if (!Int64.TryParse(reader[0], out hash))
+                    {
+                        hash = -1; // error value
+                    }
+                    else
                     {
                         while (reader.ReadNextRecord())
                         {
