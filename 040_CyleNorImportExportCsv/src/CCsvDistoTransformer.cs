@@ -31,6 +31,7 @@ namespace CyleNor.ImportExport.Csv
 		                                           CDataTransformer.IsCancelledDelegate p_IsCancelled )
 		{
 		    Type oldObjectType = null;
+		    Type oldNonErrorType = null;
 		    var measurements = p_MeasurementFile.Measurements;
 		    float oneMeasurementPortion = p_TransformerPortion;
 
@@ -53,7 +54,7 @@ namespace CyleNor.ImportExport.Csv
 		            var currentObjectType = measurement.GetType();
 		            if ( measurement is CLine )
 		            {
-		                var newHeader = ( ( currentObjectType != oldObjectType ) && ( oldObjectType != typeof( CMeasurementError ) ) );
+		                var newHeader = ( currentObjectType != oldNonErrorType );
 		                WriteStandardMeasurementItem( p_Writer, measurement as CLine, measurements, p_SnapshotIdsAndPoints, newHeader );
 		            }
 		            else if ( measurement is CSequence )
@@ -82,6 +83,7 @@ namespace CyleNor.ImportExport.Csv
                     }
                     
 		            oldObjectType = currentObjectType;
+		            if ( currentObjectType != typeof( CMeasurementError ) ) { oldNonErrorType = currentObjectType; }
 		        }
 				p_Progress.PercentCompleted = currentProgress + ( int )( ( ++i ) * oneMeasurementPortion );
 		    }
