@@ -39,7 +39,12 @@ namespace CyleNor.ImportExport.Csv
             System.Text.StringBuilder ret = new System.Text.StringBuilder();
             for (int i = 0; i < value.Length; i++)
             {
-                ret.Append(Convert.ToString(value[i]) + Delimiter);
+                string field = Convert.ToString(value[i]);
+                if (field.IndexOf(Delimiter) >= 0 || field.IndexOfAny(new char[] { '\r', '\n' }) >= 0)
+                {
+                    field = "\"" + field.Replace("\"", "\"\"") + "\"";
+                }
+                ret.Append(field + Delimiter);
             }            
 
             string ret2 = ret.ToString();
