@@ -403,6 +403,10 @@ namespace CyleNor.UserInterface.Controls
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                RemoveButtonStateChangedHandler();
+            }
             base.Dispose(disposing);
         }
 
