@@ -199,8 +199,8 @@ namespace CyleNor.UserInterface.Controls
       OnLocalizationChanged();
 
       // Load symbols
-      _ImgOpen = null;
-      _ImgClose = null;
+      _ImgOpen = CImageLoader.Load(Path.Combine(IconImagePath, "open.png"));
+      _ImgClose = CImageLoader.Load(Path.Combine(IconImagePath, "close.png"));
       // Loaded per control, and this control disposes them in Dispose.
       _ImgActiveOption = CImageLoader.Load(Path.Combine(IconImagePath, "active.png"));
       _ImgDemoMode = CImageLoader.Load(Path.Combine(IconImagePath, "demo.png"));
