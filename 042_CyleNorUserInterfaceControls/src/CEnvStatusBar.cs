@@ -168,7 +168,7 @@ namespace CyleNor.UserInterface.Controls
 
         private int GetScaledDimension(int p_Dimension)
         {
-            float displayScallingFactor = CConfiguration.Instance.Platform.GetDisplayScalingFactor();
+            float displayScallingFactor = (CConfiguration.Instance != null) ? CConfiguration.Instance.Platform.GetDisplayScalingFactor() : 1.0f;
             // The cast truncates toward zero.
             return (int)(p_Dimension * displayScallingFactor);
         }
