@@ -166,6 +166,12 @@ namespace CyleNor.UserInterface.Controls
         /// </summary>
 		private void OnResize(object p_Sender, EventArgs p_EventArgs)
 		{
+			// Without a configuration instance, the designer layout stays in place.
+			if (CConfiguration.Instance == null)
+			{
+				return;
+			}
+
 			// Worked example at a scale factor of 1 and Height 480: l_Height = 50, l_OffsetBottom
 			// = 215, l_OffsetY = 167, menu Top = 8, target Top = 327.
 			int l_Height = CConfiguration.Instance.Platform.GetScaledDimension(50);
