@@ -883,6 +883,7 @@ namespace CyleNor.UserInterface.Controls
             {
                 // Lecture de la mémoire.
                 _TxtUserInput.Text = _Memory.ToString(_FormatProvider);
+                _valHolder2 = _Memory;
                 this.UpdateMemoryState();
 
                 _InputStatus = false;
@@ -1001,7 +1002,10 @@ namespace CyleNor.UserInterface.Controls
                         this.Calculate(false);
                         _percent = false;
                     }
-                    _calcFunc2 = _calcFunc;
+                    if (_calcFunc != "Percent")
+                    {
+                        _calcFunc2 = _calcFunc;
+                    }
                     _calcFunc = "Percent";
                 }
             }
