@@ -359,7 +359,7 @@ namespace CyleNor.UserInterface.Controls
       {
          // Backspace is routed through the validator here, on KeyDown. The return value is not
          // used to suppress the key.
-         if (p_EventArgs.KeyCode == Keys.Back)
+         if (p_EventArgs.KeyCode == Keys.Back && _Validator != null)
             HandleChar(_Backspace);
       }
 
@@ -401,7 +401,8 @@ namespace CyleNor.UserInterface.Controls
 
       private void CheckAndEndEditorFromInvoke(object sender, EventArgs e)
       {
-         CheckAndEndEditor(false);
+         if (_Callback != null)
+            CheckAndEndEditor(false);
       }
 
       private void CheckAndEndEditor(bool p_CancelEdit)
