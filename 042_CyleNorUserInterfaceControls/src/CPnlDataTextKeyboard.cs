@@ -209,6 +209,7 @@ namespace CyleNor.UserInterface.Controls
 				new KeyLineDescription(106, 53,
 					new KeyDescription[] 
 						{
+							new KeyDescription(0, 53,CAPSKEY,CAPSKEY, false),
 							new KeyDescription(53, 53,"a","A", true),
 							new KeyDescription(106, 53,"s","S", true),
 							new KeyDescription(159, 53,"d","D", true),
