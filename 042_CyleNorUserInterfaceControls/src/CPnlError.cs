@@ -126,9 +126,11 @@ namespace CyleNor.UserInterface.Controls
 
             // The configured font family replaces the designer font at the same 12-point size, so
             // a configuration must exist when this control is created.
+            Font designerFont = _LblName.Font;
             _LblName.Font = new Font
                 (CConfiguration.Instance.SystemSettings.FontFamily,
                 12.0f, FontStyle.Regular, GraphicsUnit.Point, (byte)0);
+            designerFont.Dispose();
         }
 
         #region private methods
@@ -166,6 +168,7 @@ namespace CyleNor.UserInterface.Controls
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            Font nameFont = disposing ? _LblName.Font : null;
             if (disposing)
             {
                 if (components != null)
@@ -174,6 +177,8 @@ namespace CyleNor.UserInterface.Controls
                 }
             }
             base.Dispose(disposing);
+            if (nameFont != null)
+                nameFont.Dispose();
         }
 
         #region Component Designer generated code
