@@ -2,8 +2,8 @@
  * Lists the errors of a CObservedErrors collection as CPnlError tiles in a scrolling flow panel,
  * with an info label above. Assigning CurrentFolder unsubscribes from the old collection, rebuilds
  * the tiles for the new one and then subscribes to it. Every change event from the collection
- * follows the same OnItemChanged path on the UI thread. If the tile count matches the item count,
- * that path only reselects tiles; otherwise it disposes all tiles and builds new ones. Afterwards
+ * follows the same OnItemChanged path on the UI thread. If the tiles already show the items of the
+ * observed collection, that path only reselects tiles; otherwise it disposes all tiles and builds new ones. Afterwards
  * it updates the info label, scrolls the selected tile into view and raises ItemChanged.
  */
 using System;
@@ -139,10 +139,10 @@ namespace CyleNor.UserInterface.Controls
                 // are ignored.
                 if (p_Sender == this || p_Sender == _ObservedErrors)
                 {
-                    // Equal counts are taken to mean the same items in the same order, so only the
-                    // selection flags change. For example, 5 items and 5 tiles just move the
-                    // frame, while 6 items and 5 tiles rebuild everything.
-                    if (_ObservedErrors.Items.Count == _FlowPanel.Controls.Count)
+                    // When the tiles already hold the same items in the same order, only the
+                    // selection flags change. A newly assigned collection or any differing item
+                    // rebuilds everything.
+                    if (p_Sender != this && _ObservedErrors != null && TilesShowItems())
                     {
                         foreach (CPnlError pnlItem in _FlowPanel.Controls)
                         {
@@ -172,6 +172,7 @@ namespace CyleNor.UserInterface.Controls
                         }
                         _FlowPanel.Controls.Clear();
 
+                        if (_ObservedErrors != null)
                         foreach (CItemBase item in _ObservedErrors.Items)
                         {
                             CPnlError pnlItem = new CPnlError();
@@ -195,12 +196,27 @@ namespace CyleNor.UserInterface.Controls
                         }
                     }
                     // With no current item the label keeps its previous text.
-                    UpdateItemInfo(_ObservedErrors.CurrentItem);
+                    UpdateItemInfo(_ObservedErrors != null ? _ObservedErrors.CurrentItem : null);
                     _FlowPanel.ScrollControlIntoView(lastControl);
                     NotifyItemChanged();
                 }
             }
         }
+        /// <summary>
+        /// Returns true if the tiles show exactly the items of the observed collection in order.
+        /// </summary>
+        private bool TilesShowItems()
+        {
+            if (_ObservedErrors.Items.Count != _FlowPanel.Controls.Count) return false;
+            int index = 0;
+            foreach (CItemBase item in _ObservedErrors.Items)
+            {
+                if (!object.ReferenceEquals(((CPnlError)_FlowPanel.Controls[index]).Item, item)) return false;
+                index++;
+            }
+            return true;
+        }
+
         /// <summary>
         /// Updates the item info panel control above the item explorer panel.
         /// </summary>
