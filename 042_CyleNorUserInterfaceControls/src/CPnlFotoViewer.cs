@@ -232,6 +232,8 @@ namespace CyleNor.UserInterface.Controls
                 _Clicked = true;
                 _OldX = e.X;
                 _OldY = e.Y;
+                _CurrentdX = 0;
+                _CurrentdY = 0;
                 Cursor = Cursors.SizeAll;
             }
         }
