@@ -178,39 +178,52 @@ namespace CyleNor.UserInterface.Controls
         {
             // The preview runs off the UI thread so loading and rendering the file does not block
             // the panel.
-            ThreadPool.QueueUserWorkItem(ShowImportFile);
+            ThreadPool.QueueUserWorkItem(ShowImportFile,
+                new object[] { _PnlFolderExplorer.CurrentFolder.CurrentItem, this.ParentForm });
         }
 
         /// <summary>
         /// Loads and shows a preview of the selected import file.
         /// </summary>
-        /// <param name="p_State">Not used.</param>
+        /// <param name="p_State">Current item and parent form, read on the UI thread.</param>
         private void ShowImportFile(object p_State)
         {
+        object[] state = (object[])p_State;
+        Form parentForm = (Form)state[1];
         // The cast assumes every item in the folder is a CItemImportFile; any other item type
         // throws here.
-        CItemImportFile importFile = (CItemImportFile)_PnlFolderExplorer.CurrentFolder.CurrentItem;
+        CItemImportFile importFile = (CItemImportFile)state[0];
         System.Drawing.Size imagePreviewSize = new Size(640, 480);
 
         // The factory picks the importer from the file's type and gives it the "View" logger.
         ImportExport.Common.CImporter importer = CImporterFactory.GetImporter(importFile.FileType, log4net.LogManager.GetLogger("View"));
 
-        Bitmap bmp;
-        string[] errors;
+        Bitmap bmp = null;
+        string[] errors = null;
+        try
+        {
         // The preview is rendered into a 640x480 bitmap; errors collects messages that are passed
         // on to the popup.
         importer.Preview(importFile.FullFileName, imagePreviewSize, out bmp, out errors);
+        }
+        catch (Exception)
+        {
+        bmp = null;
+        }
+        finally
+        {
         // The importer is disposed as soon as the preview exists, since only the bitmap and error
         // list are used afterwards.
         importer.Dispose();
         importer = null;
+        }
 
         // A null bitmap is the only signal of failure checked here; the error list alone does not
         // decide which message is shown.
         if (bmp != null)
         {
           CPopupAdvice popupMessage
-                = new CPopupAdvice(this, this.ParentForm, "popups.import.dxfinfo", errors,
+                = new CPopupAdvice(this, parentForm, "popups.import.dxfinfo", errors,
                                    string.Empty, bmp);
           CDispatcher.Instance.SendMessageAsync(popupMessage).Synchronize();
 
