@@ -47,6 +47,7 @@ namespace CyleNor.UserInterface.Controls
             }
                     
             _BtnOk.Click += OnButtonClick;
+            ButtonClick += p_Callback;
         }
 
         public void SetUpPnl(String p_Text)
