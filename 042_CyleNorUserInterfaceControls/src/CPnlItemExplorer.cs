@@ -93,7 +93,8 @@ namespace CyleNor.UserInterface.Controls
 					}
 
 					_ObservedFolder   = value;
-					_IncludeTempFolder = _ObservedFolder.IncludeTempFolder;
+					_IncludeTempFolder = _ObservedFolder != null && _ObservedFolder.IncludeTempFolder;
+					_ObservedContent   = null;
 					// Refreshes before subscribing, so the tiles match the new folder before its
 					// first change event.
 					OnItemChanged(this);
@@ -174,14 +175,14 @@ namespace CyleNor.UserInterface.Controls
 			Control selctedCtrl = null;
 
 			// Any other sender is ignored.
-			if (p_Sender == this || p_Sender == _ObservedFolder)
+			if (_ObservedFolder != null && (p_Sender == this || p_Sender == _ObservedFolder))
 			{
-				// Since && binds before ||, the in-place path is taken when the folder item and
-				// the item order still match the tiles, or when the panel itself asks and tiles
+				// The in-place path is taken when the folder item still matches the tiles and
+				// either the item order still matches or the panel itself asks and tiles
 				// exist. For example, a folder event after an item was added makes the counts
 				// differ and rebuilds.
-				if (_ObservedFolder.FolderItem.Equals(_ObservedContent) && IsSameContent(_ObservedContent.Items, _FlowPanel.Controls)
-					|| p_Sender == this && _FlowPanel.Controls.Count > 0)
+				if (_ObservedFolder.FolderItem.Equals(_ObservedContent) && (IsSameContent(_ObservedContent.Items, _FlowPanel.Controls)
+					|| p_Sender == this && _FlowPanel.Controls.Count > 0))
 				{
 					// Each tile re-reads its icon, name and colors; the selected tile is
 					// remembered for scrolling.
@@ -334,6 +335,8 @@ namespace CyleNor.UserInterface.Controls
 		/// <param name="p_Ctrl"></param>
 		private void SetupMouseHandling(Control p_Ctrl)
 		{
+			p_Ctrl.MouseDown -= _MouseDown;
+			p_Ctrl.MouseUp   -= _MouseUp;
 			p_Ctrl.MouseDown += _MouseDown;
 			p_Ctrl.MouseUp   += _MouseUp;
 
@@ -404,6 +407,10 @@ namespace CyleNor.UserInterface.Controls
 			if (disposing && (components != null))
 			{
 				components.Dispose();
+			}
+			if (disposing && _ObservedFolder != null)
+			{
+				_ObservedFolder.FolderItemsChanged -= OnItemChanged;
 			}
 			base.Dispose(disposing);
 		}
