@@ -79,6 +79,10 @@ namespace CyleNor.UserInterface.Controls
             }
             if (disposing)
             {
+                if (_Pen != null)
+                {
+                    _Pen.Dispose();
+                }
                 if (components != null)
                 {
                     components.Dispose();
