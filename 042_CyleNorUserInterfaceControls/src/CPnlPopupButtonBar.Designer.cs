@@ -141,7 +141,7 @@ namespace CyleNor.UserInterface.Controls
                 Control ctl = _Table.Controls[i] as Control;
                 ctl.Margin = new Padding(2);
                 int w = bw > _DefaultButtonWidth ? _DefaultButtonWidth : bw;               
-                ctl.Width = config != null ? config.Platform.GetScaledDimension(w) : w;
+                ctl.Width = w;
                 int cell = _Table.Width / _Table.Controls.Count;
                 int margin = (cell - ctl.Width) / 2;
                 Padding p = new Padding(margin, 2, margin, 2);
