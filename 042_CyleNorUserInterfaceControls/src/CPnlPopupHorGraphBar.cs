@@ -74,6 +74,10 @@ namespace CyleNor.UserInterface.Controls
             // Clearing first removes the designer's placeholder button and its four 25 percent
             // columns, so only the new buttons remain. With more than four images the table is
             // left empty.
+            for (int l_Index = _Table.Controls.Count - 1; l_Index >= 0; l_Index--)
+            {
+                _Table.Controls[l_Index].Dispose();
+            }
             _Table.Controls.Clear();
             _Table.ColumnStyles.Clear();
 
