@@ -54,6 +54,10 @@ namespace CyleNor.UserInterface.Controls
         /// angle for busy case
         /// </summary>
         private float _BusyAngle;
+        /// <summary>
+        /// true once busy notifications have been stopped.
+        /// </summary>
+        private bool _Stopped;
         #endregion
         /// <summary>
         /// Getter|setter for ObservedProgress.
@@ -133,6 +137,7 @@ namespace CyleNor.UserInterface.Controls
         /// </summary>
         public void Stop()
         {
+            _Stopped = true;
             _BusyTimer.Enabled = false;
         }
         #region Protected methods area
@@ -177,7 +182,7 @@ namespace CyleNor.UserInterface.Controls
             else
             {
                 //unknown progress                
-                _BusyTimer.Enabled = true;
+                _BusyTimer.Enabled = !_Stopped;
                 PaintBusyPie();
             }
             p_Args.Graphics.DrawImage(_Backbuffer, 0, 0);
@@ -250,6 +255,13 @@ namespace CyleNor.UserInterface.Controls
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                if (_CompletedBrush != null) { _CompletedBrush.Dispose(); _CompletedBrush = null; }
+                if (_RemainingBrush != null) { _RemainingBrush.Dispose(); _RemainingBrush = null; }
+                if (_BackBrush != null) { _BackBrush.Dispose(); _BackBrush = null; }
+                if (_Backbuffer != null) { _Backbuffer.Dispose(); _Backbuffer = null; }
             }
             base.Dispose(disposing);
         }
