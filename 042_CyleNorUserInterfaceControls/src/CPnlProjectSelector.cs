@@ -23,9 +23,9 @@ namespace CyleNor.UserInterface.Controls
         public CObservedFolderItem CurrentFolder
         {
             get { return _PnlFolderExplorer.CurrentFolder; }
-            // The incoming folder's selection is forced to index 1, the second item, before the
-            // explorer gets it; a null value throws here.
-            set { value.CurrentItemIndex = 1; _PnlFolderExplorer.CurrentFolder = value; }
+            // The incoming folder's selection is set to its first project, skipping a leading
+            // temporary project, before the explorer gets it; a null value throws here.
+            set { value.CurrentItemIndex = value.Items.Count > 0 && value.Items[0] is CItemTemporaryProject ? 1 : 0; _PnlFolderExplorer.CurrentFolder = value; }
         }
         public event EventHandler Cancel;
         public event EventHandler Accept;
