@@ -130,9 +130,10 @@ namespace CyleNor.UserInterface.Controls
       CObservedProgress progress = new CObservedProgress(EProgressType.Busy);
       CPopupProgress popup = new CPopupProgress(this, ParentForm, String.Empty, String.Empty,progress);
       SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(popup);
-      // Requires the current item to be a CItemSecurePoint, because the cast is unchecked.
-      CItemSecurePoint targetPoint = (CItemSecurePoint)_PnlFolderExplorer.CurrentFolder.CurrentItem;
-      _TargetSP(targetPoint.SecurePointId);
+      // The callback runs only when the current item is a CItemSecurePoint.
+      CItemSecurePoint targetPoint = _PnlFolderExplorer.CurrentFolder.CurrentItem as CItemSecurePoint;
+      if(targetPoint != null)
+        _TargetSP(targetPoint.SecurePointId);
 
       progress.NotifyCompleted();
 
@@ -173,7 +174,9 @@ namespace CyleNor.UserInterface.Controls
 
     private void ShowSPSnapshot(object p_State)
     {
-      CItemSecurePoint targetPoint = (CItemSecurePoint)_PnlFolderExplorer.CurrentFolder.CurrentItem;
+      CItemSecurePoint targetPoint = _PnlFolderExplorer.CurrentFolder.CurrentItem as CItemSecurePoint;
+      if(targetPoint == null)
+        return;
       // The using block disposes the bitmap only after Synchronize returns, which is after the
       // viewer popup has finished with it.
       using(Bitmap spImage = targetPoint.GetImage())
