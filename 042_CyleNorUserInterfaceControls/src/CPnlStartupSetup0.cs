@@ -371,7 +371,7 @@ namespace CyleNor.UserInterface.Controls
             }
             // If the stored language is not in the list, IndexOf gives -1, which leaves the box
             // with no selection.
-            _Languages.SelectedIndex = CLocalization.Instance.Languages.IndexOf(CConfiguration.Instance.UserSettings.Language.ToLower());
+            _Languages.SelectedIndex = CLocalization.Instance.Languages.IndexOf(CConfiguration.Instance.UserSettings.Language);
             _Languages.Select(0, 0);
             _Languages.ResumeLayout();
             _Languages.Font = CConfiguration.Instance.SystemSettings.SetupPanelFont;
