@@ -112,6 +112,7 @@ namespace CyleNor.UserInterface.Controls
         public void Deactivate()
         {
             _Active = false;
+            _TimerResetTouch.Stop();
 
             Visible = false;
             Enabled = false;
@@ -139,9 +140,12 @@ namespace CyleNor.UserInterface.Controls
         /// </summary>
         public void HandleLanguageChanged()
         {
-            // Reapplies only the fonts, which SetFonts reads from the current system settings;
-            // label texts are not fetched again here.
+            // Reapplies the fonts, which SetFonts reads from the current system settings, and
+            // fetches the label texts again.
             SetFonts();
+            _LblCheckTochCalibration.Text = CLocalization.Instance.GetLocalizedText("startup.touchscreen.check");
+            _LblDrawArea.Text = CLocalization.Instance.GetLocalizedText("startup.touchscreen.draw");
+            UpdateResetTimerLabel(_MaxWaitTime - _TimeElapsed);
         }
 
         /// <summary>
