@@ -120,9 +120,10 @@ namespace CyleNor.UserInterface.Controls
         {
             if (_TaggedValues != null)
             {
-                // Spreads positions over Maximum + 1 slots. For example, width 155, value 2 and
-                // Maximum 4 give 155 * 2 / 5 = 62; value 0 always gives 0.
-                int l_Offset = (int)(_TrackBar.Width * (double)_TrackBar.Value / (_TrackBar.Maximum + 1));
+                // Spreads positions over the thumb's travel, Width less both margins, across Maximum
+                // steps. For example, width 155, value 2 and Maximum 4 give 129 * 2 / 4 = 64; value 0
+                // always gives 0.
+                int l_Offset = (int)((_TrackBar.Width - 2 * _TrackbarMargin) * (double)_TrackBar.Value / Math.Max(_TrackBar.Maximum, 1));
 
                 SetTag(_TaggedValues.TaggedValues[_TrackBar.Value].Tag, l_Offset);
             }
@@ -143,7 +144,7 @@ namespace CyleNor.UserInterface.Controls
             _Tag.Visible = !string.IsNullOrEmpty(p_TagText);
             _Tag.Text = _Tag.Visible ? p_TagText : string.Empty;
             // Text is set before Left is computed, so the auto-sized label width matches the new
-            // text. For example, 40 + 13 + 62 - 43 / 2 = 94.
+            // text. For example, 40 + 13 + 64 - 43 / 2 = 96.
             _Tag.Left = _TrackBar.Left + _TrackbarMargin + p_Offset - _Tag.Width / 2;
         }
 
