@@ -17,7 +17,7 @@ namespace CyleNor.UserInterface.Controls
     {
         #region Private members
 
-        private Color _ButtonColor;
+        private Color _ButtonColor = Color.White;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Label _Label;
 
@@ -76,9 +76,9 @@ namespace CyleNor.UserInterface.Controls
         {
             InitializeComponent();
 
-            // The button takes the configured popup font only when a localization instance exists;
-            // otherwise the Arial Narrow default stays.
-            if (CLocalization.Instance != null)
+            // The button takes the configured popup font only when localization and configuration
+            // instances exist; otherwise the Arial Narrow default stays.
+            if (CLocalization.Instance != null && CConfiguration.Instance != null)
             {
                 this.Font = CConfiguration.Instance.SystemSettings.PopupButtonFont;
             }
