@@ -262,8 +262,8 @@ namespace CyleNor.UserInterface.Controls
 		{
 			if (this.ResultValueClicked != null)
 			{
-				// Passes the result at the stored index.
-				this.ResultValueClicked(this._Results[this._IndexDisplayedRes]);
+				// Passes the displayed result; an out-of-range stored index shows item 0.
+				this.ResultValueClicked(this._Results[(this._IndexDisplayedRes < this._Results.Count) ? this._IndexDisplayedRes : 0]);
 			}
 		}
 
@@ -279,6 +279,10 @@ namespace CyleNor.UserInterface.Controls
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing && this._Results != null)
+			{
+				DeleteAllResultChangedHandler();
+			}
 			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
