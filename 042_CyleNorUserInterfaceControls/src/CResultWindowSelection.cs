@@ -99,8 +99,9 @@ namespace CyleNor.UserInterface.Controls
 		{
 			get
 			{
-				// Reads the ID at the stored index, as set through IndexDisplayedResult.
-				return this._Results[this._IndexDisplayedRes].ResultID;
+				// Reads the ID of the shown result: an out-of-range stored index means item 0.
+				int num = ((this._IndexDisplayedRes < this._Results.Count) ? this._IndexDisplayedRes : 0);
+				return this._Results[num].ResultID;
 			}
 		}
 
@@ -142,7 +143,10 @@ namespace CyleNor.UserInterface.Controls
 		{
 			// The font is set again on every paint, so a changed configuration font shows at the
 			// next repaint.
-			this._PnlResult1.ResultFont = CConfiguration.Instance.SystemSettings.ResultWindowFont;
+			if (CConfiguration.Instance != null)
+			{
+				this._PnlResult1.ResultFont = CConfiguration.Instance.SystemSettings.ResultWindowFont;
+			}
 			base.OnPaint(e);
 		}
 
@@ -234,6 +238,10 @@ namespace CyleNor.UserInterface.Controls
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing && this._Results != null)
+			{
+				DeleteAllResultChangedHandler();
+			}
 			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
