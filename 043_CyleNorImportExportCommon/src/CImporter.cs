@@ -189,6 +189,11 @@ namespace CyleNor.ImportExport.Common
                 BmpPoint.Dispose();
                 BmpPoint = null;
             }
+            if (Pen != null)
+            {
+                Pen.Dispose();
+                Pen = null;
+            }
         }
         #endregion
     }
