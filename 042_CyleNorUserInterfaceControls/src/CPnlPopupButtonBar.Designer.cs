@@ -77,6 +77,10 @@ namespace CyleNor.UserInterface.Controls
             //reset data
             int col = 0;
             int row = 0;
+            for (int i = _Table.Controls.Count - 1; i >= 0; i--)
+            {
+                _Table.Controls[i].Dispose();
+            }
             _Table.Controls.Clear();
             _Table.ColumnStyles.Clear();
             _Table.RowCount = 1;            
