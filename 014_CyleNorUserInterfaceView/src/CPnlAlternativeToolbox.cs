@@ -234,11 +234,14 @@ namespace CyleNor.UserInterface.View
 
         protected override void Dispose(bool disposing)
         {
-            // components is never assigned in the shown code, so this check normally skips and
-            // only the base disposal runs.
+            // components is never assigned in the shown code, so this check normally skips.
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                RemoveButtonStateChangedHandler();
             }
             base.Dispose(disposing);
         }
