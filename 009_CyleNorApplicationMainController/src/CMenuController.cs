@@ -354,7 +354,7 @@ namespace CyleNor.Application.MainController
       settingsMenu.MenuItems.Add(dateTimeMenu);
 
       int numberOfLanguagesGroups = (CLocalization.Instance.Languages.Count + _MaxLanguagesPerGroup - 1) / _MaxLanguagesPerGroup;
-      int activeLanguageGlobalIndex = CLocalization.Instance.Languages.IndexOf(CConfiguration.Instance.UserSettings.Language.ToLower());
+      int activeLanguageGlobalIndex = CLocalization.Instance.Languages.IndexOf(CConfiguration.Instance.UserSettings.Language);
 
       CMenuOptionGroup languageMenu = new CMenuOptionGroup("menu.settings.language", true);
       if (numberOfLanguagesGroups == 1)
