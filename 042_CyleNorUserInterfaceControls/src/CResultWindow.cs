@@ -217,7 +217,10 @@ namespace CyleNor.UserInterface.Controls
 		{
 			// The font is set again on every paint, so a changed headline font setting shows at
 			// the next repaint.
-			this._PnlResult1.ResultFont = CConfiguration.Instance.SystemSettings.HeadlineFont;
+			if (CConfiguration.Instance != null)
+			{
+				this._PnlResult1.ResultFont = CConfiguration.Instance.SystemSettings.HeadlineFont;
+			}
 			base.OnPaint(p_EventArgs);
 		}
 
