@@ -248,6 +248,10 @@ namespace CyleNor.UserInterface.Controls
                 {
                     components.Dispose();
                 }
+                if (_ObservedErrors != null)
+                {
+                    _ObservedErrors.ErrorItemsChanged -= new ErrorsChangedHandler(OnItemChanged);
+                }
             }
             base.Dispose(disposing);
         }
