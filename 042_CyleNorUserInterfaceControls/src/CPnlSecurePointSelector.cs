@@ -109,7 +109,8 @@ namespace CyleNor.UserInterface.Controls
       // The callback takes precedence, so Accept is never raised while TargetSP is set.
       if(_TargetSP != null)
       {
-        ThreadPool.QueueUserWorkItem(ExecuteTargetSP);
+        ThreadPool.QueueUserWorkItem(ExecuteTargetSP,
+          new object[] { _PnlFolderExplorer.CurrentFolder.CurrentItem, ParentForm });
       }
       else
       {
@@ -121,17 +122,18 @@ namespace CyleNor.UserInterface.Controls
     /// <summary>
     /// Ok in "Select" mode. Executes the _TargetSP callback in the background
     /// </summary>
-    /// <param name="p_State">State</param>
+    /// <param name="p_State">Current item and parent form, read on the UI thread.</param>
     private void ExecuteTargetSP(object p_State)
     {
+      object[] state = (object[])p_State;
       // The popup is sent without waiting, so this thread goes on to run the callback while the
       // infinite progress is shown, then marks the progress complete and only then waits for the
       // popup's result.
       CObservedProgress progress = new CObservedProgress(EProgressType.Busy);
-      CPopupProgress popup = new CPopupProgress(this, ParentForm, String.Empty, String.Empty,progress);
+      CPopupProgress popup = new CPopupProgress(this, (Form)state[1], String.Empty, String.Empty,progress);
       SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(popup);
       // The callback runs only when the current item is a CItemSecurePoint.
-      CItemSecurePoint targetPoint = _PnlFolderExplorer.CurrentFolder.CurrentItem as CItemSecurePoint;
+      CItemSecurePoint targetPoint = state[0] as CItemSecurePoint;
       if(targetPoint != null)
         _TargetSP(targetPoint.SecurePointId);
 
@@ -169,19 +171,21 @@ namespace CyleNor.UserInterface.Controls
 
     private void OnPreview(object p_Sender, EventArgs p_EventArgs)
     {
-      ThreadPool.QueueUserWorkItem(ShowSPSnapshot);
+      ThreadPool.QueueUserWorkItem(ShowSPSnapshot,
+        new object[] { _PnlFolderExplorer.CurrentFolder.CurrentItem, ParentForm });
     }
 
     private void ShowSPSnapshot(object p_State)
     {
-      CItemSecurePoint targetPoint = _PnlFolderExplorer.CurrentFolder.CurrentItem as CItemSecurePoint;
+      object[] state = (object[])p_State;
+      CItemSecurePoint targetPoint = state[0] as CItemSecurePoint;
       if(targetPoint == null)
         return;
       // The using block disposes the bitmap only after Synchronize returns, which is after the
       // viewer popup has finished with it.
       using(Bitmap spImage = targetPoint.GetImage())
       {
-        CPopupFotoViewer popupFotoViewer = new CPopupFotoViewer(this, ParentForm, targetPoint.SecurePointId, spImage);
+        CPopupFotoViewer popupFotoViewer = new CPopupFotoViewer(this, (Form)state[1], targetPoint.SecurePointId, spImage);
         SyncObject<CMessageResult> result = CDispatcher.Instance.SendMessageAsync(popupFotoViewer);
         result.Synchronize();
       }
