@@ -55,6 +55,47 @@ namespace CyleNor.Tests
         }
 
         [Fact]
+        public void CalculatorEqualsUsesTheValueRecalledFromMemory()
+        {
+            using (Form form = new Form())
+            {
+                CPnlCalculator calculator = new CPnlCalculator(EDecimalSeparator.Point, null);
+                form.Controls.Add(calculator);
+                form.Show();
+                try
+                {
+                    // memory 7; after 2 + 3 = 5, "+ MR =" adds the recalled 7, not the earlier 3
+                    Press(calculator, "cCmd7", "cCmdMemPlus", "cCmd2", "cCmdAdd", "cCmd3", "cCmdEqual",
+                          "cCmdAdd", "cCmdMemRead", "cCmdEqual");
+                    Assert.Equal(12.0, calculator.UserInput);
+                }
+                finally
+                {
+                    // the memory is shared by every calculator
+                    Press(calculator, "cCmdMemClear");
+                }
+            }
+        }
+
+        [Fact]
+        public void CalculatorSurvivesPercentPressedTwice()
+        {
+            using (Form form = new Form())
+            {
+                CPnlCalculator calculator = new CPnlCalculator(EDecimalSeparator.Point, null);
+                form.Controls.Add(calculator);
+                form.Show();
+
+                // 200 + 10 % % = ends with a number, and the calculator goes on working
+                Press(calculator, "cCmd2", "cCmd0", "cCmd0", "cCmdAdd", "cCmd1", "cCmd0", "cCmdPercent", "cCmdPercent", "cCmdEqual");
+                Control display = calculator.Controls.Find("_TxtUserInput", true)[0];
+                Assert.NotEqual(CLocalization.Instance.GetLocalizedText("calculator.invalidoperation"), display.Text);
+                Press(calculator, "cCmdClearAll", "cCmd2", "cCmdAdd", "cCmd3", "cCmdEqual");
+                Assert.Equal(5.0, calculator.UserInput);
+            }
+        }
+
+        [Fact]
         public void DataKeyboardShowsTheValueWithTheUsersSeparatorAndAcceptsOnlyValidInput()
         {
             CConfiguration.Instance.UserSettings.DecimalSeparator = EDecimalSeparator.Comma;
