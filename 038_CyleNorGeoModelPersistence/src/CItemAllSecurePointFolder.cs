@@ -91,6 +91,7 @@ namespace CyleNor.GeoModel.Persistence
 							if (t_ItemWillBeOverwritten != null)
 							{
 								_Items.Remove(t_ItemWillBeOverwritten);
+								t_ItemWillBeOverwritten.Dispose();
 							}
 
 							_Items.Add(sp);
