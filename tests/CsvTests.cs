@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using CyleNor.Core.Configuration;
 using CyleNor.Core.GeoMath;
+using CyleNor.Core.Localization;
 using CyleNor.GeoModel.Common;
 using CyleNor.GeoModel.Persistence;
 using CyleNor.ImportExport.Csv;
@@ -66,6 +67,30 @@ namespace CyleNor.Tests
             Export(new CCsvTransformer(), item, file, Folder);
             Assert.Contains(File.ReadAllLines(Path.Combine(Folder, "Hall.csv")),
                 l => l.Contains("," + c.GetShortId() + ",-2.500000000000,3.250000000000,1.000000000000,"));
+        }
+
+        [Fact]
+        public void ALineMeasuredAfterAFailedDistIsExportedUnderTheStandardMeasurementTitle()
+        {
+            _Root.AddNewProject("Site A", false);
+            CItemProjectFolder project = _Root.GetProject("Site A");
+            CMeasurementFile file = project.CreateMeasurementFile("MF1", "Hall", "DISTO", null);
+            CPoint a = new CPoint(new CModelPoint(1.0, 2.0, 0.5));
+            CPoint b = new CPoint(new CModelPoint(4.0, 6.0, 0.5));
+            foreach (CMeasurement measurement in new CMeasurement[] { new CMeasurementError(171, 255), a, b, new CLine(a, b) })
+            {
+                file.AddMeasurement(measurement, false, true);
+            }
+            project.SaveMeasurementFile(file, null);
+
+            Export(new CCsvTransformer(), project.GetMeasurementFiles().Single(), file, Folder);
+
+            // the error first, then the title of the standard measurements and the line under it
+            List<string> lines = File.ReadAllLines(Path.Combine(Folder, "Hall.csv")).ToList();
+            int error = lines.FindIndex(l => l.Contains("Error 171"));
+            int line = lines.FindIndex(l => l.Contains(";" + a.GetShortId() + ";" + b.GetShortId() + ";"));
+            string title = CLocalization.Instance.GetLocalizedText("export.text.standard_measurement");
+            Assert.InRange(lines.FindIndex(error + 1, l => l.Contains(title)), error + 1, line - 1);
         }
 
         [Fact]
