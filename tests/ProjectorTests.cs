@@ -173,6 +173,26 @@ namespace CyleNor.Tests
         }
 
         [Fact]
+        public void CancellingTheSpacingCountOfTheThirdGridPointAsksForTheGridSourceAgain()
+        {
+            DefineTheWall();
+            User.Choose(CPopupId.GList_ChooseProjMode, 0);
+            User.MenuAnswers.Enqueue(CGridSourcePopup.LockOntoExisting);
+            Press(_Controller, _ToolReferenceNext);
+            ISpecialController analysis = _SpecialControllers.GetControllerWaitingForMeasurement();
+            Assert.True(analysis.ProcessDistMeasurement(_File, Shot(-1.5, 5, 0.2), null));
+            User.DataAnswers.Enqueue("1");
+            User.MenuAnswers.Enqueue(CGrid3rdPointOptions.MeasurePoint);
+            Assert.True(analysis.ProcessDistMeasurement(_File, Shot(0.5, 5, 0.2), null));
+
+            // no count entered for the third point: the user chooses the grid source again and starts over
+            User.MenuAnswers.Enqueue(CGridSourcePopup.LockOntoExisting);
+            Assert.True(analysis.ProcessDistMeasurement(_File, Shot(-1.5, 5, 1.7), null));
+            Assert.Equal(2, User.Seen<CGridSourcePopup>());
+            Assert.True(analysis.ProcessDistMeasurement(_File, Shot(-1.5, 5, 0.2), null));
+        }
+
+        [Fact]
         public void ThreeMeasuredPointsOfAnExistingGridGiveItsSpacingAndTheProjectionStartsAtTheFirst()
         {
             CProjectionSurface wall = DefineTheWall();
