@@ -274,6 +274,31 @@ namespace CyleNor.Tests
         }
         #endregion
 
+        #region free station
+        [Fact]
+        public void FreeStation_ASecurePointMeasured10cmOffIsTheOnlyOutlier()
+        {
+            CSensorLocation sensor = new CSensorLocation(new CModelPoint(2, 3, 1.5), 0.7);
+            CModelPoint[] securePoints = { new CModelPoint(8, 4, 2), new CModelPoint(3, 10, 0.5), new CModelPoint(-4, 5, 1), new CModelPoint(1, -5, 2.5) };
+            CSensorPoint[] measured = new CSensorPoint[securePoints.Length];
+            for (int i = 0; i < securePoints.Length; i++)
+            {
+                measured[i] = new CSensorPoint(securePoints[i], sensor);
+            }
+            measured[1] = new CSensorPoint(new CModelPoint(3.1, 10, 0.5), sensor);
+
+            CSensorLocation location;
+            ResidualT[] directions, distances, heights;
+            Assert.Equal(EStationingResult.OneSolution,
+                new CFreeStation().CalcFreeStation(securePoints, measured, 0.01, out location, out directions, out distances, out heights));
+            for (int i = 0; i < securePoints.Length; i++)
+            {
+                Assert.Equal(i == 1, directions[i].Outlier || distances[i].Outlier || heights[i].Outlier);
+            }
+            Assert.NotEqual(0.0, directions[1].Value);
+        }
+        #endregion
+
         #region sensor point <-> model point
         [Fact]
         public void SensorPoint_ToModelPoint_HzFromNorthVFromZenith_AndBackThroughTheSensorLocation()
@@ -330,6 +355,20 @@ namespace CyleNor.Tests
             // seen from the north, the same wall runs the other way
             CUnfoldProjection fromNorth = new CUnfoldProjection(new CModelPoint(0, 0, 0), new CModelPoint(10, 0, 0), new CModelPoint(5, 5, 1.5), 0.2, 0.5);
             Assert.Equal(-3.0, fromNorth.Transform(new CModelPoint(3, 0.1, 2)).X, 12);
+        }
+
+        [Fact]
+        public void ScanProjection_TiltedAreaIsUnfoldedAlongItsStrike()
+        {
+            // roof E + H = 0 (45 degrees, running north-south): 4 m apart along the ridge stay 4 m apart
+            CScanProjection projection = new CScanProjection(new CPlane(CModelPoint.Origin, new CVector(1, 0, 1)), new CModelPoint(5, 2, 0),
+                new CDimension3D(-3, 0, 0, 3, 4, 3), 0.05);
+            CPoint2D a = projection.Transform(new CModelPoint(0, 0, 0));
+            CPoint2D b = projection.Transform(new CModelPoint(0, 4, 0));
+            CPoint2D c = projection.Transform(new CModelPoint(-3, 0, 3));
+
+            Assert.Equal(4.0, a.GetDistance(b), 9);
+            Assert.Equal(3.0, c.Y - a.Y, 9);
         }
         #endregion
     }
