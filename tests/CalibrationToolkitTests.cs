@@ -105,6 +105,49 @@ namespace CyleNor.Tests
             Assert.Null(sensor.Saved);
         }
 
+        /// <summary>The tool, a DIST in face 1 (the sensor turns), a DIST in face 2; whether that finished the process.</summary>
+        private bool MeasureBothFaces(CTheodolite p_Theodolite, out ISpecialController p_VIndex)
+        {
+            CUserCalibrationController controller = new CUserCalibrationController();
+            try
+            {
+                controller.SpecialControllerManager = _SpecialControllers;
+                controller.Sensor = p_Theodolite.Sensor;
+                Press(controller, 1);
+                p_VIndex = _SpecialControllers.GetControllerWaitingForMeasurement();
+                Assert.False(p_VIndex.ProcessDistMeasurement(null, Dist(0.5, 1.4, 6.0), p_Theodolite.Sensor));
+                return p_VIndex.ProcessDistMeasurement(null, Dist(0.5 + Math.PI, 2 * Math.PI - 1.4, 6.0), p_Theodolite.Sensor);
+            }
+            finally
+            {
+                controller.ExitInstance();
+            }
+        }
+
+        [Fact]
+        public void VIndexFace2MeasurementFailingEndsTheProcessInFace1()
+        {
+            CTheodolite sensor = new CTheodolite(1.4, 0.002, 0.0015, 0.001) { FailsInFace2 = "MeasureRawAngle" };
+            ISpecialController vindex;
+
+            Assert.True(MeasureBothFaces(sensor, out vindex));
+            Assert.True(vindex.IsReady);
+            Assert.Equal(EPositionFace.One, sensor.Face);
+        }
+
+        [Fact]
+        public void VIndexIsNotOfferedWhenTheIndicesCannotBeRead()
+        {
+            User.MenuAnswers.Enqueue(CCalibrationVindexConfirmOptionsPopup.Set);
+            CTheodolite sensor = new CTheodolite(1.4, 0.002, 0.0015, 0.001) { FailsInFace2 = "GetValue" };
+            ISpecialController vindex;
+
+            Assert.True(MeasureBothFaces(sensor, out vindex));
+            Assert.Equal(0, User.Seen<CCalibrationVindexConfirmOptionsPopup>());
+            Assert.Null(sensor.SetId);
+            Assert.Equal(EPositionFace.One, sensor.Face);
+        }
+
         // ------------------------------------------------------------ TOOLKIT
 
         /// <summary>
@@ -210,6 +253,8 @@ namespace CyleNor.Tests
             public EDataIdentifier? SetId;
             public object SetValue;
             public ESensorSubsystem? Saved;
+            // the command (method name) that fails while the sensor is in face 2
+            public string FailsInFace2;
 
             public CTheodolite(double p_V, double p_IndexError, double p_FactoryIndex, double p_Index) : base(typeof(CSensorInterface))
             {
@@ -229,8 +274,15 @@ namespace CyleNor.Tests
                 IMethodCallMessage call = (IMethodCallMessage)p_Message;
                 object[] args = call.Args;
                 object result;
+                if (call.MethodName == FailsInFace2 && Face == EPositionFace.Two)
+                {
+                    return new ReturnMessage(Respond(new CResponse(ECommand.Invalid, 1)), null, 0, call.LogicalCallContext, call);
+                }
                 switch (call.MethodName)
                 {
+                    case "get_SensorData":
+                        result = new CFakeSensor().Sensor.SensorData;
+                        break;
                     case "MeasureRawAngle":
                         double rawV = (Face == EPositionFace.One ? _V : 2 * Math.PI - _V) + _IndexError;
                         result = Respond(ECommand.MeasureRawAngle, new CSensorRawDirection(0.0, rawV));
