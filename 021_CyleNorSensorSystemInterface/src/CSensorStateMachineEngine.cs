@@ -534,6 +534,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         internal void ClearCalibrationSyncObj(SyncObjArray p_SyncObjArray)
         {
+            lock(this)
             foreach (SyncObject syncObj in p_SyncObjArray)
             {
                 if (syncObj == this._CalibrationSyncObj)
