@@ -65,12 +65,14 @@ namespace CyleNor.Sensor.SystemInterface
 			}
 			catch (CExceptionCommandInterface e)
 			{
+				action.Done();
                 throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10426u, e /*p_ExceptionContext*/);
 			}
 			catch (Exception e)
 			{
 				implementation.Logger.Error("get battery failed", e);
 				implementation.CommandInterpreter.Abort();
+				action.Done();
 
                 throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10426u, e /*p_ExceptionContext*/);
 			}
