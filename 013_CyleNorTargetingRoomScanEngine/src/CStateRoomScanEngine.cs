@@ -578,5 +578,10 @@ namespace CyleNor.Targeting.RoomScanEngine
                 p_Context.ChangeState(CStateStoppingScan.Instance);
             }
         }
+
+        public override void StopScan(StateMachineContext p_Context)
+        {
+            p_Context.ChangeState(this, new object[] { 0 });
+        }
     }
 }
