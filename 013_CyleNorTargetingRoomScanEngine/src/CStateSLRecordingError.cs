@@ -12,6 +12,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 		#region Singleton
 
 		private static CStateSLRecordingError _Instance;
+		private int _ErrorCode;
 		public static CStateSLRecordingError Instance
 		{
 			get
@@ -36,7 +37,9 @@ namespace CyleNor.Targeting.RoomScanEngine
 		{
 			var rsContext = (CRoomScanEngineImplementation)p_Context;
 
-			int errorCode = (int)p_Parameters[0];
+			if (p_Parameters != null && p_Parameters.Length > 0)
+				_ErrorCode = (int)p_Parameters[0];
+			int errorCode = _ErrorCode;
 
 			var currentAction = p_Context.GetAction((uint)EActionIdentifiers.ImageSnap);
 
