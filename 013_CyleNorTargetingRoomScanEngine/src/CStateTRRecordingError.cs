@@ -36,7 +36,6 @@ namespace CyleNor.Targeting.RoomScanEngine {
         public override void Do(Core.AsyncSubsystem.StateMachineContext p_Context, object[] p_Parameters)
         {
             CRoomScanEngineImplementation mySuper = (CRoomScanEngineImplementation)p_Context;
-            int errorCode = (int)p_Parameters[0];
             Action action = ((StateMachineContext)mySuper).GetAction((uint)EActionIdentifiers.ImageSnap);
     
             SyncObject actionSyncObj = action.GetServerSyncObj();
