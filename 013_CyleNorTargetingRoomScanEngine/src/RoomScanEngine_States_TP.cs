@@ -103,6 +103,7 @@ namespace CyleNor.Targeting.RoomScanEngine
         #region Singelton
 
         private static CStateTPRecordingError _Instance = null;
+        private int _ErrorCode;
 
         public static CStateTPRecordingError Instance
         {
@@ -121,7 +122,9 @@ namespace CyleNor.Targeting.RoomScanEngine
             CRoomScanEngineImplementation context = (CRoomScanEngineImplementation)p_Context;
 
             // get parameters
-            int errorCode = (int)p_Parameters[0];
+            if (p_Parameters != null && p_Parameters.Length > 0)
+                _ErrorCode = (int)p_Parameters[0];
+            int errorCode = _ErrorCode;
             Action moveAction = context.GetAction(2);
             SyncObject move = moveAction.GetServerSyncObj();
 
