@@ -386,6 +386,10 @@ namespace CyleNor.Targeting.PointFinder
                     throw new ExceptionCleanupStop("CyleNor.Targeting.PointFinder", 11202u);
                 }
             }
+            else
+            {
+                p_Context.GetCurrentCommandContext().GetClientSyncObj().SetResult(new CResultUserCancel());
+            }
         }
     }
 
