@@ -82,6 +82,11 @@ namespace CyleNor.Targeting.PointFinder
                                                    ID.IdePositionSensor);
                 }
             }
+            // else if it was cancelled by user
+            else
+            {
+                p_Context.GetCurrentCommandContext().GetClientSyncObj().SetResult(new CResultUserCancel());
+            }
         }
 
         #endregion
