@@ -120,6 +120,18 @@ namespace CyleNor.Tests
         }
 
         [Fact]
+        public void AnExportedSnapshotIsAJpegPicture()
+        {
+            CItemProjectFolder siteA = _Root.GetProject("Site A");
+            CItemMeasurementFile hall = siteA.GetMeasurementFiles().Single();
+
+            Export(new CyleNor.ImportExport.Snapshots.CSnapshotTransformer(), hall, siteA.FastLoadMeasurementFile(hall.Name), Folder);
+
+            byte[] picture = File.ReadAllBytes(Assert.Single(Directory.GetFiles(Path.Combine(Folder, "Snapshot"), "*.jpg")));
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, picture.Take(2).ToArray());
+        }
+
+        [Fact]
         public void ASnapshotIsDeletedAndDeletingTheLastFileDeletesItsProjectFolder()
         {
             Open("Site A");
