@@ -159,11 +159,12 @@ namespace CyleNor.Core.AsyncSubsystem
             }
 
             // Handlers run on the signalling thread after the event is set, so a waiter may
-            // already be running; when reached from SignalCompletion(object) or AttachException,
-            // the lock on this is still held while they run.
-            if (signalledEvent != null)
+            // already be running; when reached from AttachException, the lock on this is still
+            // held while they run.
+            SignalledHandler handler = signalledEvent;
+            if (handler != null)
             {
-                signalledEvent(this, o, e);
+                handler(this, o, e);
             }
         }
 
@@ -176,12 +177,9 @@ namespace CyleNor.Core.AsyncSubsystem
 		{
             lock (this)
             {
-                // Storing the result and signalling happen under one hold of the lock, so a waiter
-                // woken by the event sees this result; Monitor is reentrant, so the nested lock in
-                // SignalCompletion does not block.
                 _ResultObj = p_Result;
-                SignalCompletion();
             }
+            SignalCompletion();
         }
 
 
@@ -492,8 +490,8 @@ namespace CyleNor.Core.AsyncSubsystem
 				// and before SignalCompletion runs; null passes only when T is a reference or
 				// nullable type.
 				_TypedResult = (T) p_Result;
-				SignalCompletion();
 			}
+			SignalCompletion();
 		}
 
 
@@ -507,8 +505,8 @@ namespace CyleNor.Core.AsyncSubsystem
 			{
 				_ResultObj = p_Result;
 				_TypedResult = (T) p_Result;
-				SignalCompletion();
 			}
+			SignalCompletion();
 		}
 				
 
