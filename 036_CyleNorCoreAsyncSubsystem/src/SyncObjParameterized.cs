@@ -88,8 +88,8 @@ namespace CyleNor.Core.AsyncSubsystem
             {
                 resultObj = result;
                 typedResult = (T)result;
-                SignalCompletion();
             }
+            SignalCompletion();
         }
 
         /// <summary>
@@ -102,8 +102,8 @@ namespace CyleNor.Core.AsyncSubsystem
             {
                 resultObj = result;
                 typedResult = result;
-                SignalCompletion();
             }
+            SignalCompletion();
         }
         #endregion
 
