@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using CyleNor.Core.Communication;
+using CyleNor.Core.Configuration;
 using log4net;
 using Xunit;
 using static CyleNor.Tests.TestSupport;
@@ -48,6 +49,35 @@ namespace CyleNor.Tests
             {
                 connector.Dispose();
                 listener.Terminate();
+            }
+        }
+    }
+
+    [Collection("CyleNor singletons")]
+    public class ConnectionMonitorTests : CTestEnvironment
+    {
+        public ConnectionMonitorTests() : base(ETestSetup.Configuration)
+        {
+        }
+
+        [Fact]
+        public void MonitoringStopsAndStartsAgainOnTheSameInternalPort()
+        {
+            // the monitor's internal channel listens on TcpCmdPort + 2
+            CConfiguration.Instance.SystemSettings.TcpCmdPort = FreePorts(1)[0] - 2;
+            CConnector connector = new CConnector();
+            try
+            {
+                connector.MonitorConnections();
+                connector.UnmonitorConnections();
+                // a reconnect monitors again: the stopped monitor has to have given its port back
+                connector.MonitorConnections();
+                Assert.True(connector.IsMonitoring);
+                connector.UnmonitorConnections();
+            }
+            finally
+            {
+                connector.Dispose();
             }
         }
     }
