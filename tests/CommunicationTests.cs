@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.Communication;
 using CyleNor.Core.Configuration;
 using log4net;
@@ -44,6 +45,36 @@ namespace CyleNor.Tests
                 serverForwarder.SendMsg(client, new CMessage("get: 12:4711", "cmd"));
                 CMessage answer = new CTcpReceiver(_Logger, "sensor", connector).ReceiveMsg();
                 Assert.Equal("get: 12:4711", answer.Payload);
+            }
+            finally
+            {
+                connector.Dispose();
+                listener.Terminate();
+            }
+        }
+
+        [Fact]
+        public void TwoAsynchronousSendsInARowBothComplete()
+        {
+            int port = FreePorts(1)[0];
+            CTcpListener listener = new CTcpListener("test listener", new[] { port }, _Logger);
+            listener.ConnectionAccept += (p_Listener, p_Socket) => true;
+            listener.Start();
+
+            CConnector connector = new CConnector();
+            try
+            {
+                connector.CreateConnection("sensor", AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, HostAddress().ToString(), port).Synchronize(2000);
+                CTcpForwarder forwarder = new CTcpForwarder(_Logger, connector);
+                SyncObject first, second;
+                // the second send starts before the first send's callback has run
+                lock (forwarder)
+                {
+                    first = forwarder.AsyncSendMsg("sensor", new CMessage("get 12", "sensor"));
+                    second = forwarder.AsyncSendMsg("sensor", new CMessage("get 13", "sensor"));
+                }
+                second.Synchronize(2000);
+                first.Synchronize(2000);
             }
             finally
             {
