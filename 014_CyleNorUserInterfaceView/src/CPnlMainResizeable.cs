@@ -129,7 +129,7 @@ namespace CyleNor.UserInterface.View
             EnvStatusBar.Size = statusBarSize;
             EnvStatusBar.Top = Height - EnvStatusBar.Height;
             EnvStatusBar.Left = Width - EnvStatusBar.Width - _ToolboxWidth;
-            AppStatusBar.Width = Width - EnvStatusBar.Width - MainOperationBar.Width;
+            AppStatusBar.Width = Width - EnvStatusBar.Width - MainOperationBar.Width - _ToolboxWidth;
             AppStatusBar.Height = _StatusbarHeight;
             AppStatusBar.Top = Height - EnvStatusBar.Height;
             AppStatusBar.Left = MainOperationBar.Width;

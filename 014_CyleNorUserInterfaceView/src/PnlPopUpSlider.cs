@@ -121,7 +121,7 @@ namespace CyleNor.UserInterface.View
             }
             else
             {
-                Result = new CMessageResultSlider(((CPnlSlider)p_Sender).SliderValue, true);
+                Result = new CMessageResultSlider(((CPnlSlider)p_Sender).SliderValue, ((CPnlSlider)p_Sender).IsValid);
             }
             ((CFrmPopUp)Parent).CloseAndSignal(Result);
         }

@@ -321,11 +321,15 @@ namespace CyleNor.Core.Configuration
             FileStream l_TargetStream;
 
             l_TargetStream = new FileStream(_SettingsFileName, FileMode.Create);
-
-            XmlSerializer l_Serializer = new XmlSerializer(typeof(CUserSettings));
-            l_Serializer.Serialize(l_TargetStream, this);
-
-            l_TargetStream.Close();
+            try
+            {
+                XmlSerializer l_Serializer = new XmlSerializer(typeof(CUserSettings));
+                l_Serializer.Serialize(l_TargetStream, this);
+            }
+            finally
+            {
+                l_TargetStream.Close();
+            }
         }
 
         /// <summary>

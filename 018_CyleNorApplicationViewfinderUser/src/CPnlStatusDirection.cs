@@ -133,6 +133,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface
         {
             if( disposing )
             {
+                ObservedLiveImage = null;
                 if(null != components)
                 {
                     components.Dispose();
