@@ -923,7 +923,7 @@ namespace CyleNor.Application.Disto
     public virtual CDimension2D GetSketchDimension(CProjectedMeasurementCollection p_ProjectedMeasurements, ITransformation3DTo2D p_Projection, CSensorLocation p_SensorLocation, Boolean p_IsCloudPointSelectable, Boolean p_IncludeAllMeasurements)
     {
       CDimension2D dimension = p_ProjectedMeasurements.GetDimension2D(p_Projection, p_IncludeAllMeasurements);
-      dimension = p_SensorLocation == null ? null : dimension + p_SensorLocation.GetDimension2D(p_Projection);
+      dimension = p_SensorLocation == null ? dimension : dimension + p_SensorLocation.GetDimension2D(p_Projection);
       return dimension;
     }
 
