@@ -329,6 +329,7 @@ namespace CyleNor.Application.Disto.UserInterface
                     p_EventArgs.Graphics.DrawLine(pen, Width - Margin.Right, Height - Margin.Bottom, Margin.Left, Height - Margin.Bottom);
                     p_EventArgs.Graphics.DrawLine(pen, Margin.Left, Height - Margin.Bottom, Margin.Left, Margin.Top);
                 }
+                pen.Dispose();
                 return;
             }
 
@@ -1592,7 +1593,7 @@ namespace CyleNor.Application.Disto.UserInterface
                 {
                     measurement = _ProjectedMeasurements.FindArea(_StartDragLocation, _Projection);
                 }
-                if (controller.IsCircleVisible)
+                if (measurement == null && controller.IsCircleVisible)
                 {
                     measurement = _ProjectedMeasurements.FindCircle(_StartDragLocation, _Plotter.CurrentSnapRadius * GetSnapRadiusFactor(), _Projection);
                 }
@@ -1789,7 +1790,7 @@ namespace CyleNor.Application.Disto.UserInterface
         /// Runs after the configured delay and does nothing while a builder is open. The timer is
         /// stopped so it fires once per press, and a right-click is made at the press position only
         /// if the pointer stayed near it. Example: start (50,50) and current (52,53) give |dx| 2
-        /// &lt; 3 and |dy| 3 ≤ 3, so it fires.
+        /// ≤ 3 and |dy| 3 ≤ 3, so it fires.
         /// </summary>
         private void OnMouseDownTimerTick(object p_Sender, EventArgs p_EventArgs)
         {
@@ -1798,7 +1799,7 @@ namespace CyleNor.Application.Disto.UserInterface
                 _MouseDownTimer.Stop();
                 int deltaX = _MouseDownStartLocation.X - _MouseLocation.X;
                 int deltaY = _MouseDownStartLocation.Y - _MouseLocation.Y;
-                if (Math.Abs(deltaX) < _MaxPointerMove && Math.Abs(deltaY) <= _MaxPointerMove)
+                if (Math.Abs(deltaX) <= _MaxPointerMove && Math.Abs(deltaY) <= _MaxPointerMove)
                 {
                     MouseEventArgs rightClick = new MouseEventArgs(MouseButtons.Right, 1, _MouseDownStartLocation.X, _MouseDownStartLocation.Y, 0);
                     OnClick(this, rightClick);
