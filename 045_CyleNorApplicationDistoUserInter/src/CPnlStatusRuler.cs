@@ -52,14 +52,15 @@ namespace CyleNor.Application.Disto.UserInterface
 
       if (p_ObservedPlotter != null)
       {
-        // Applying the current zoom before subscribing gives the label a first value; the call
-        // does nothing if that zoom equals the starting value of 1.
-        OnZoomFactorChanged(p_ObservedPlotter.CurrentZoomFactor);
+        // Applying the current zoom before subscribing gives the label a first value, whatever
+        // that zoom is.
+        _ZoomFactor = p_ObservedPlotter.CurrentZoomFactor;
+        SetRulerLength();
         p_ObservedPlotter.ZoomFactorChanged += new ZoomFactorChangedHandler(OnZoomFactorChanged);
       }
 
-      // because text is empty it must be inivisisble
-      _Button.Visible = false;
+      // visible only when text is not empty otherwise it must be inivisisble
+      _Button.Visible = !string.IsNullOrEmpty(_Text);
     }
     #endregion Constructor
     #region Private methodes
@@ -215,9 +216,6 @@ namespace CyleNor.Application.Disto.UserInterface
     private readonly Pen _RulerPen;
 
     private int _RulerLength;
-    /// <summary>
-    /// Starts at 1, so OnZoomFactorChanged treats a first zoom of exactly 1 as unchanged.
-    /// </summary>
     private double _ZoomFactor = 1;
     private string _Text = string.Empty;
     #endregion
