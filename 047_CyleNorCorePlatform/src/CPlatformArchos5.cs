@@ -150,7 +150,7 @@ namespace CyleNor.Core.Platform
             set
             {
                 //Translate the input value (which is a number between 0 and 10) to a real brightness value.
-                int lValue = value * 255 / 10;
+                int lValue = value * 180 / 10;
 
                 SetValue(EPlatformValue.DisplayBrightnessWrite, lValue);
             }
@@ -427,14 +427,16 @@ namespace CyleNor.Core.Platform
 
                     // withdraw until some carriers appear
                     int time = 0;
-                    while (!IsRndisUp() && time < _NetworkTimeout)
+                    bool lCarrier = IsRndisUp();
+                    while (!lCarrier && time < _NetworkTimeout)
                     {
                         _Logger.Debug("... waiting for carrier ...");
                         Thread.Sleep(_PollInterval);
                         time += _PollInterval;
+                        lCarrier = IsRndisUp();
                     }
 
-                    if (time < _NetworkTimeout)
+                    if (lCarrier)
                     {
                         _Logger.Debug(" ... carrier found!");
                     }
@@ -443,7 +445,7 @@ namespace CyleNor.Core.Platform
                         _Logger.Debug("... *no* carrier found!");
                         throw new ExceptionManagement.ExceptionTimeout("CyleNor.Core.Platform", 11302);
                     }
-                    ret = time < _NetworkTimeout;
+                    ret = lCarrier;
                 }
                 catch (Exception ex)
                 {
@@ -599,6 +601,7 @@ arg.Append(" -c ");
             catch (Exception ex)
             {
                 _Logger.Error("Getting new platform version failed", ex);
+                lFile = null;
             }
             finally
             {
@@ -615,8 +618,10 @@ arg.Append(" -c ");
         {
             _Logger.Debug(String.Format("Compare platform versions {0} and {1}", p_First, p_Second));
 
-            string pv = p_First.Substring(0, _MinPlatformVersion.Length);
-            string mpv = p_Second.Substring(0, _MinPlatformVersion.Length);
+            string pv = p_First ?? string.Empty;
+            pv = pv.Substring(0, Math.Min(pv.Length, _MinPlatformVersion.Length));
+            string mpv = p_Second ?? string.Empty;
+            mpv = mpv.Substring(0, Math.Min(mpv.Length, _MinPlatformVersion.Length));
 
             return pv.CompareTo(mpv);
         }
