@@ -57,6 +57,11 @@ namespace CyleNor.Core.Platform.Windows
         {
             Logger.Info(p_Title);
 
+            if (p_Items == null)
+            {
+                return;
+            }
+
             foreach (string mask in p_Items)
             {
                 Logger.Info("  " + mask);
@@ -104,8 +109,12 @@ namespace CyleNor.Core.Platform.Windows
 
             try
             {
-                p_WlanAdapter.InvokeMethod("EnableDHCP", new object[] { });
-                return true;
+                uint result = Convert.ToUInt32(p_WlanAdapter.InvokeMethod("EnableDHCP", new object[] { }));
+                if (result <= 1)
+                {
+                    return true;
+                }
+                Logger.Error("Enabling DHCP failed with code " + result);
             }
             catch (Exception ex)
             {
@@ -152,7 +161,12 @@ namespace CyleNor.Core.Platform.Windows
                 var setIP = p_NetworkInterface.GetMethodParameters("EnableStatic");
                 setIP["IPAddress"] = p_IpAddresses;
                 setIP["SubnetMask"] = p_SubnetMasks;
-                p_NetworkInterface.InvokeMethod("EnableStatic", setIP, null);
+                var staticResult = p_NetworkInterface.InvokeMethod("EnableStatic", setIP, null);
+                if (Convert.ToUInt32(staticResult["ReturnValue"]) > 1)
+                {
+                    Logger.Error("EnableStatic failed with code " + staticResult["ReturnValue"]);
+                    return false;
+                }
 
                 if (p_DefaultGateways != null && p_DefaultGateways.Length > 0)
                 {
@@ -161,7 +175,12 @@ namespace CyleNor.Core.Platform.Windows
                     var setGateway = p_NetworkInterface.GetMethodParameters("SetGateways");
                     setGateway["DefaultIPGateway"] = p_DefaultGateways;
                     setGateway["GatewayCostMetric"] = new int[] { 1 };
-                    p_NetworkInterface.InvokeMethod("SetGateways", setGateway, null);
+                    var gatewayResult = p_NetworkInterface.InvokeMethod("SetGateways", setGateway, null);
+                    if (Convert.ToUInt32(gatewayResult["ReturnValue"]) > 1)
+                    {
+                        Logger.Error("SetGateways failed with code " + gatewayResult["ReturnValue"]);
+                        return false;
+                    }
                 }
 
                 Thread.Sleep(2000);
