@@ -108,7 +108,7 @@ namespace CyleNor.Application.Viewfinder
         /// <returns>true if successful</returns>
         public bool AdjustSpeed (double p_Direction, int p_SpeedIndex, EPositionFace p_Face)
         {
-            if (p_SpeedIndex == _SpeedIndex && p_Direction == _Direction)
+            if (!_IsActive || (p_SpeedIndex == _SpeedIndex && p_Direction == _Direction))
             {
                 return false;
             }
