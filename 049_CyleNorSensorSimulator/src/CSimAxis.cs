@@ -53,7 +53,7 @@ namespace CyleNor.Sensor.Simulator
         {
             lock (this)
             {
-                Timer.Change(0, 0);
+                Timer.Change(Timeout.Infinite, Timeout.Infinite);
                 Timer.Dispose();
                 Timer = null;
             }
