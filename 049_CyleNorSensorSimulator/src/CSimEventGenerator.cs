@@ -216,6 +216,7 @@ namespace CyleNor.Sensor.Simulator
 
 		private void _Cleanup()
 		{
+			this._DisposeSocket( ref this._internalServerEndPoint );
 			this._DisposeSocket( ref this._internalServerChannel );
 			this._DisposeSocket( ref this._eventChannel );
 		}
@@ -256,7 +257,7 @@ namespace CyleNor.Sensor.Simulator
 
 			IPEndPoint remoteEndPoint = (IPEndPoint)readableClientSocket.RemoteEndPoint;
 
-			if( remoteEndPoint.Address.ToString().Equals( "127.0.0.1") ) // internal comm.
+			if( readableClientSocket == this._internalServerEndPoint ) // internal comm.
 			{//
 				if( readableClientSocket.Available > 0) // there is something to receive from a simulated sensor!
 				{
@@ -287,7 +288,7 @@ namespace CyleNor.Sensor.Simulator
 				if( this._OnDataReceived != null )
 					this._OnDataReceived(this, readableClientSocket);
 			}
-			else this._DisposeSocket( ref readableClientSocket ); // the remote host closed the socket
+			else lock(this._thisLock) { this._DisposeSocket( ref readableClientSocket ); } // the remote host closed the socket
 
 			return terminate;
 		}
