@@ -62,10 +62,10 @@ namespace CyleNor.Sensor.Simulator
             CModelPoint p5 = new CModelPoint(3, 4, 2.35);
             CModelPoint p6 = new CModelPoint(3.2, 4, 2.35);
             CModelPoint p7 = new CModelPoint(3.2, 4, Height);
-            CModelPoint p8 = new CModelPoint(3, 4, Height);
-            CModelPoint p9 = new CModelPoint(3, 4, 2.35);
-            CModelPoint p10 = new CModelPoint(3.2, 4, 2.35);
-            CModelPoint p11 = new CModelPoint(3.2, 4, Height);
+            CModelPoint p8 = new CModelPoint(3, 3.9, Height);
+            CModelPoint p9 = new CModelPoint(3, 3.9, 2.35);
+            CModelPoint p10 = new CModelPoint(3.2, 3.9, 2.35);
+            CModelPoint p11 = new CModelPoint(3.2, 3.9, Height);
 
             //triangles of wall 4
             Scene.Add(new CTriangle(p4, p5, p8));
