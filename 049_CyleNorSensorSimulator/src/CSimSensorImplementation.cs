@@ -49,8 +49,7 @@ namespace CyleNor.Sensor.Simulator
     {
       get 
       {
-        string event_channel = GetInterface().GetInstanceInfo();
-        return event_channel; 
+        return _commandChannel; 
       }
       set { _commandChannel = value; }
     }
@@ -538,6 +537,7 @@ namespace CyleNor.Sensor.Simulator
         int recvBytes = readableSocket.Receive(recvBuffer);
         if (recvBytes > 0)
         {
+          Array.Resize(ref recvBuffer, recvBytes);
           byte[] responseBuffer = GetResponse(recvBuffer);
           readableSocket.Send(responseBuffer);
         }
