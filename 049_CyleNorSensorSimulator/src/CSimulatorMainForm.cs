@@ -230,14 +230,14 @@ namespace CyleNor.Sensor.Simulator
     {
       // OnSensorStateChanged is handed over as the callback, so all later indicator updates arrive
       // through it.
-      _factory = new CSimSensorFactory( "CSimulatorMainForm", GetPorts(), _logger, OnSensorStateChanged );
+      var factory = new CSimSensorFactory( "CSimulatorMainForm", GetPorts(), _logger, OnSensorStateChanged );
       switch ( scene )
       {
         case ESceneKind.Sphere:
           {
             // double.Parse throws if the radius box holds text that is not an invariant-culture
             // number, such as "10,5", so the server does not start.
-            _factory.SetScene( scene, double.Parse( _TxtRadius.Text, CultureInfo.InvariantCulture ) );
+            factory.SetScene( scene, double.Parse( _TxtRadius.Text, CultureInfo.InvariantCulture ) );
             break;
           }
         case ESceneKind.Room:
@@ -245,12 +245,13 @@ namespace CyleNor.Sensor.Simulator
         case ESceneKind.Room3:
           {
             // Room scenes take no parameter, so null is passed.
-            _factory.SetScene( scene, null );
+            factory.SetScene( scene, null );
             break;
           }
       }
       // Start comes last, after the scene is set, so the factory starts with the chosen scene.
-      _factory.Start();
+      factory.Start();
+      _factory = factory;
     }
 
     private void OnUpdateControls( bool started )
