@@ -124,14 +124,14 @@ namespace CyleNor.Sensor.Simulator
 					{
 						_simSensorImpl.Logger.Info($"recv[{peerEP}]: {(char)readBuffer[0]}");
 						// send back received packet
-						readableSocket.SendTo(readBuffer, peerEP);
+						readableSocket.SendTo(readBuffer, readBytes, SocketFlags.None, peerEP);
 					}
 					else
 					{
-						_simSensorImpl.Logger.Info($"recv[{peerEP}]: {readBuffer}");
+						_simSensorImpl.Logger.Info($"recv[{peerEP}]: {BitConverter.ToString(readBuffer, 0, readBytes)}");
 
 						// send back received packet
-						readableSocket.SendTo(readBuffer, peerEP);
+						readableSocket.SendTo(readBuffer, readBytes, SocketFlags.None, peerEP);
 
 						_simSensorImpl.Logger.Info("echo reply sent");
 					}
