@@ -32,6 +32,7 @@ namespace Skywalker.Core.Windows
 
             if (rk_CompanySubkey == null)
             {
+                rk_Software.Close();
                 return defaultValue;
             }
 
@@ -40,6 +41,8 @@ namespace Skywalker.Core.Windows
             if (rk_CompanyAppSubkey == null)
             {
                 // key does not exist
+                rk_CompanySubkey.Close();
+                rk_Software.Close();
                 return defaultValue;
             }
 
@@ -48,10 +51,17 @@ namespace Skywalker.Core.Windows
             {
                 if (valueName == key)
                 {
-                    return (string)rk_CompanyAppSubkey.GetValue(valueName);
+                    string value = (string)rk_CompanyAppSubkey.GetValue(valueName);
+                    rk_CompanyAppSubkey.Close();
+                    rk_CompanySubkey.Close();
+                    rk_Software.Close();
+                    return value;
                 }
             }
 
+            rk_CompanyAppSubkey.Close();
+            rk_CompanySubkey.Close();
+            rk_Software.Close();
             return defaultValue;
         }
 
@@ -78,8 +88,11 @@ namespace Skywalker.Core.Windows
                 if (rk_CompanyAppSubkey != null)
                 {
                     rk_CompanyAppSubkey.SetValue(key, stringValue);
+                    rk_CompanyAppSubkey.Close();
                 }
+                rk_CompanySubkey.Close();
             }
+            rk_Software.Close();
 
 
         }
