@@ -32,7 +32,8 @@ namespace Skywalker.Core.Windows
             dt.Second = (short)p_NewTime.Second;
             dt.Millisecond = (short)p_NewTime.Millisecond;
 
-            WindowHandles.SetSystemTime(ref dt);
+            if (!WindowHandles.SetSystemTime(ref dt))
+                throw new InvalidOperationException("The system date/time could not be set.");
         }
 
         #endregion
