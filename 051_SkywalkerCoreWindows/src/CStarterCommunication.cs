@@ -96,7 +96,7 @@ namespace Skywalker.Core.Windows
             string percentsString = CRegistryAccess.GetStringRegistryValue(REGVALUE_PB_PERCENTS, "");
             if (percentsString != "")
             {
-                string[] percents = percentsString.Split(null);
+                string[] percents = percentsString.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string percentString in percents)
                 {
                     double percent;
