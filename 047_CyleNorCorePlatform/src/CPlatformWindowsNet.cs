@@ -1057,7 +1057,7 @@ namespace CyleNor.Core.Platform
 
       string progressParameter = CRegistryAccess.GetStringRegistryValue(REGVALUE_PB_PERCENTS, "");
       if(progressParameter != "") {
-        string[] progressValues = progressParameter.Split((char[])null);
+        string[] progressValues = progressParameter.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         foreach(string value in progressValues) {
           double factor;
           if(double.TryParse(value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out factor)) {
