@@ -5,6 +5,7 @@ using System.Threading;
 using CyleNor.Application.AreaVol;
 using CyleNor.Application.Common;
 using CyleNor.Application.Disto;
+using CyleNor.Core.GeoMath;
 using CyleNor.Core.Messaging;
 using CyleNor.GeoModel.Common;
 using Xunit;
@@ -78,6 +79,10 @@ namespace CyleNor.Tests
             // the two lines meet at a right angle in the ground view
             Assert.Equal(Math.PI / 2, Math.Min(Result("ANGLELEFT"), Result("ANGLERIGHT")), 6);
             Assert.Equal(2 * Math.PI, Result("ANGLELEFT") + Result("ANGLERIGHT"), 6);
+            // the plot box's sketch spans the points also where the file has no sensor location
+            _Controller.Projection = CTransformationToGroundView.Default;
+            CDimension2D sketch = _Controller.GetSketchDimension(_Controller.GetProjectedMeasurements(), _Controller.Projection, null, false, true);
+            Assert.Equal(3.0, sketch.Width, 6);
         }
 
         [Fact]
