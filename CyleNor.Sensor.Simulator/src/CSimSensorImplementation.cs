@@ -475,7 +475,7 @@ namespace CyleNor.Sensor.Simulator
       {
         return EPositionAxis.Both;
       }
-      throw new ExceptionInvalidParameter("CyleNor.Sensor.Simulator", (uint)(int)EPackages.SimSensorInterface);
+      throw new ExceptionInvalidParameter("CyleNor.Sensor.Simulator", (uint)EPackages.SimSensorInterface);
     }
 
     // RadHz/2*PI = s
@@ -502,7 +502,7 @@ namespace CyleNor.Sensor.Simulator
       if (CSimSensorFactory.DelayMotion)
       {
         SetEventDelays(relativeAngles);
-        int sim_time = (int)GetFirstEventDelay() + GetNextEventDelay();
+        int sim_time = GetFirstEventDelay() + GetNextEventDelay();
         Thread.Sleep(sim_time);
       }
     }

@@ -96,7 +96,7 @@ namespace CyleNor.Targeting.RoomScanEngine {
                 {
                     p_Context.ChangeState(CStateTRRecordingError.Instance, 
                                           p_Context.GetAction((uint)EActionIdentifiers.ImageSnap),  
-                                          new object[] { (int)0 });
+                                          new object[] { 0 });
                 }
             }
             else
