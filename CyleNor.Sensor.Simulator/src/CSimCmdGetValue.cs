@@ -26,91 +26,91 @@ namespace CyleNor.Sensor.Simulator
 
             if (Command == ECommand.GetValue)
             {
-                EDataIdentifier dataIdentifier32 = (EDataIdentifier)this.ValueParams[0].GetIntValue();
+                EDataIdentifier dataIdentifier = (EDataIdentifier)this.ValueParams[0].GetIntValue();
 
-                StringBuilder sslPlus32 = new StringBuilder("get: ");
+                StringBuilder response = new StringBuilder("get: ");
 
                 DateTime now = DateTime.UtcNow;
                 Random random = new Random((int)now.Ticks);
 
-                switch (dataIdentifier32)
+                switch (dataIdentifier)
                 {
                     case EDataIdentifier.IpAddr:
-                        sslPlus32.Append(ValueParams[0].GetStringValue());
-                        sslPlus32.Append(":#");
-                        sslPlus32.Append(CConfiguration.Instance.SystemSettings.IPAddrEther);
+                        response.Append(ValueParams[0].GetStringValue());
+                        response.Append(":#");
+                        response.Append(CConfiguration.Instance.SystemSettings.IPAddrEther);
                         break;
 
                     case EDataIdentifier.TcpCmdPort:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(CConfiguration.Instance.SystemSettings.TcpCmdPort);
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(CConfiguration.Instance.SystemSettings.TcpCmdPort);
                         break;
 
                     case EDataIdentifier.TcpEvtPort:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(CConfiguration.Instance.SystemSettings.TcpEvtPort);
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(CConfiguration.Instance.SystemSettings.TcpEvtPort);
                         break;
 
                     case EDataIdentifier.UdpCmdPort:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(CConfiguration.Instance.SystemSettings.UdpCmdPort);
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(CConfiguration.Instance.SystemSettings.UdpCmdPort);
                         break;
 
                     case EDataIdentifier.WlanChn:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(CConfiguration.Instance.SystemSettings.WlanChannel);
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(CConfiguration.Instance.SystemSettings.WlanChannel);
                         break;
 
                     case EDataIdentifier.Hz:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(sensorInterface.SensorData.AxisData(EPositionAxis.Horizontal).Angle.ToString("e"));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(sensorInterface.SensorData.AxisData(EPositionAxis.Horizontal).Angle.ToString("e"));
                         break;
 
                     case EDataIdentifier.HTime:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(sensorInterface.SensorData.OperatingHours.ToString("e"));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(sensorInterface.SensorData.OperatingHours.ToString("e"));
                         break;
 
                     case EDataIdentifier.SN:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(Str(sensorInterface.SensorData.SerialNumber));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(Str(sensorInterface.SensorData.SerialNumber));
                         break;
 
                     case EDataIdentifier.Equipment:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(Str(sensorInterface.SensorData.EquipmentNumber));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(Str(sensorInterface.SensorData.EquipmentNumber));
                         break;
 
                     case EDataIdentifier.TiltSensitivityMode:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(Str((int)sensorInterface.SensorData.LevelSensitivity));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(Str((int)sensorInterface.SensorData.LevelSensitivity));
                         break;
 
                     case EDataIdentifier.SysErr:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(Str(((int)sensorInterface.SensorData.GetErrors())));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(Str(((int)sensorInterface.SensorData.GetErrors())));
                         break;
 
                     case EDataIdentifier.SysWarn:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(Str(((int)sensorInterface.SensorData.GetWarnings())));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(Str(((int)sensorInterface.SensorData.GetWarnings())));
                         break;
 
                     case EDataIdentifier.PcbNr:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(random.NextDouble().ToString("e"));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(random.NextDouble().ToString("e"));
                         break;
 
                     case EDataIdentifier.VInd:
@@ -121,25 +121,25 @@ namespace CyleNor.Sensor.Simulator
                     case EDataIdentifier.UsrCamLasX:
                     case EDataIdentifier.UsrCamLasY:
                         // the simulated angles have no index error and the camera no offset to the laser
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":");
-                        sslPlus32.Append(0.0.ToString("e"));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":");
+                        response.Append(0.0.ToString("e"));
                         break;
 
                     case EDataIdentifier.SwVers:
                     case EDataIdentifier.EdmVersion:
                     case EDataIdentifier.Device:
-                        sslPlus32.Append(Str(ValueParams[0].GetIntValue()));
-                        sslPlus32.Append(":#");
-                        sslPlus32.Append(Enum.GetName(typeof(EDataIdentifier), dataIdentifier32));
+                        response.Append(Str(ValueParams[0].GetIntValue()));
+                        response.Append(":#");
+                        response.Append(Enum.GetName(typeof(EDataIdentifier), dataIdentifier));
                         break;
 
                     default:
-                        sslPlus32.Append("@E0997");
-                        return new CMessage(sslPlus32.ToString(), responseStr);
+                        response.Append("@E0997");
+                        return new CMessage(response.ToString(), responseStr);
                 }
 
-                message = new CMessage(sslPlus32.ToString(), responseStr);
+                message = new CMessage(response.ToString(), responseStr);
             }
             else
             {
