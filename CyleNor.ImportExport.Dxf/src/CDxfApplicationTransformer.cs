@@ -630,12 +630,12 @@ namespace CyleNor.ImportExport.Dxf
             float diameter = height / 4;
 
             Block ret = new Block("SP") { Layer = p_Layer };
-            float vaLEs = -0.5f * diameter - 0.5f * (height - diameter);
-            float iconvaLEBottom = vaLEs + p_IconWidth;
-            Vector3f pt1 = new Vector3f(-0.5f * height, vaLEs, 0) * p_Scale;
-            Vector3f pt2 = new Vector3f(0.5f * height, vaLEs, 0) * p_Scale;
-            Vector3f pt3 = new Vector3f(0.5f * height, iconvaLEBottom, 0) * p_Scale;
-            Vector3f pt4 = new Vector3f(-0.5f * height, iconvaLEBottom, 0) * p_Scale;
+            float iconTop = -0.5f * diameter - 0.5f * (height - diameter);
+            float iconBottom = iconTop + p_IconWidth;
+            Vector3f pt1 = new Vector3f(-0.5f * height, iconTop, 0) * p_Scale;
+            Vector3f pt2 = new Vector3f(0.5f * height, iconTop, 0) * p_Scale;
+            Vector3f pt3 = new Vector3f(0.5f * height, iconBottom, 0) * p_Scale;
+            Vector3f pt4 = new Vector3f(-0.5f * height, iconBottom, 0) * p_Scale;
 
             var vertices = new List<Polyline3dVertex>
             {
@@ -656,12 +656,12 @@ namespace CyleNor.ImportExport.Dxf
         private void PaintSecurePoint(ref Block p_Sketch, Layer p_Layer, float p_Scale, Vector3f p_SpLocation,
                                               float p_Width, float p_Height, float p_Diameter)
         {
-            float vaLEs = -0.5f * p_Diameter - 0.5f * (p_Width - p_Diameter);
-            float iconvaLEBottom = vaLEs + p_Height;
-            Vector3f pt1 = new Vector3f(-0.5f * p_Width, vaLEs, 0) * p_Scale;
-            Vector3f pt2 = new Vector3f(0.5f * p_Width, vaLEs, 0) * p_Scale;
-            Vector3f pt3 = new Vector3f(0.5f * p_Width, iconvaLEBottom, 0) * p_Scale;
-            Vector3f pt4 = new Vector3f(-0.5f * p_Width, iconvaLEBottom, 0) * p_Scale;
+            float iconTop = -0.5f * p_Diameter - 0.5f * (p_Width - p_Diameter);
+            float iconBottom = iconTop + p_Height;
+            Vector3f pt1 = new Vector3f(-0.5f * p_Width, iconTop, 0) * p_Scale;
+            Vector3f pt2 = new Vector3f(0.5f * p_Width, iconTop, 0) * p_Scale;
+            Vector3f pt3 = new Vector3f(0.5f * p_Width, iconBottom, 0) * p_Scale;
+            Vector3f pt4 = new Vector3f(-0.5f * p_Width, iconBottom, 0) * p_Scale;
 
             var vertices = new List<Polyline3dVertex> { new Polyline3dVertex(p_SpLocation + pt1), new Polyline3dVertex(p_SpLocation + pt2), new Polyline3dVertex(p_SpLocation + pt3), new Polyline3dVertex(p_SpLocation + pt4) };
             
