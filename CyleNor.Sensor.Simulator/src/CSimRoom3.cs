@@ -40,8 +40,8 @@ namespace CyleNor.Sensor.Simulator
             CModelPoint p2 = new CModelPoint(6, 4, 0);
             CModelPoint p3 = new CModelPoint(0, 4, 0);
             CModelPoint p4 = new CModelPoint(0, 0, Height2);
-            CModelPoint p5 = new CModelPoint(6, 0, 2.4);
-            CModelPoint p6 = new CModelPoint(6, 4, 2.4);
+            CModelPoint p5 = new CModelPoint(6, 0, Height1);
+            CModelPoint p6 = new CModelPoint(6, 4, Height1);
             CModelPoint p7 = new CModelPoint(0, 4, Height2);
 
             //floor
