@@ -583,7 +583,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 
 			if (dot_prod < 0.0)
 			{
-				throw new CExceptionTargetingRoomScan(10902u);
+				throw new CExceptionTargetingRoomScan(ID.IdeWrongDirection);
 			}
 		}
 

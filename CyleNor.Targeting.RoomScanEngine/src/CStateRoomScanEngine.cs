@@ -162,8 +162,8 @@ namespace CyleNor.Targeting.RoomScanEngine
             {
                 if (implementation.Sensor.SensorData.State == CyleNor.Sensor.HardwareInterface.ESensorState.Disconnected)
                 {
-                    Exception innerException = new ExceptionDeviceConnectionLost("CyleNor.Targeting.RoomScanEngine", 10903);
-                    throw new ExceptionCleanupStop("CyleNor.Targeting.RoomScanEngine", 10903, innerException);
+                    Exception innerException = new ExceptionDeviceConnectionLost("CyleNor.Targeting.RoomScanEngine", ID.IdeConnectionLost);
+                    throw new ExceptionCleanupStop("CyleNor.Targeting.RoomScanEngine", ID.IdeConnectionLost, innerException);
                 }
                 else
                 {
