@@ -212,7 +212,7 @@ namespace CyleNor.Targeting.PointFinder
                 else
                 {
                     impl.Logger.Error(String.Format("failed to position sensor: error={0} subsystem={1}", resp.ErrorCode, resp.ErrorSubsystem));
-                    throw new ExceptionCleanupStop("CyleNor.Targeting.PointFinder", 11202u);
+                    throw new ExceptionCleanupStop("CyleNor.Targeting.PointFinder", ID.IdePositionSensor);
                 }
             }
             else
@@ -270,7 +270,7 @@ namespace CyleNor.Targeting.PointFinder
                 else
                 {
                     impl.Logger.Error(String.Format("failed to measure polar: error={0} subsystem={1}", resp.ErrorCode, resp.ErrorSubsystem));
-                    throw new ExceptionCleanupStop("CyleNor.Targeting.PointFinder", 11203u);
+                    throw new ExceptionCleanupStop("CyleNor.Targeting.PointFinder", ID.IdeMeasurePolar);
                 }
             }
             else
@@ -333,7 +333,7 @@ namespace CyleNor.Targeting.PointFinder
                     impl.Logger.Warn(String.Format("aborting find plumbing point iteration(s) after {0} retries", impl.IterationCount));
                     impl.Logger.Info(String.Format("reference: {0}", impl.P1));
                     impl.Logger.Info(String.Format("last targeted point: {0}", impl.P));
-                    throw new ExceptionCleanupStop("CyleNor.Targeting.PointFinder", 11204u);
+                    throw new ExceptionCleanupStop("CyleNor.Targeting.PointFinder", ID.IdePointNotFound);
                 }
             }
             else
@@ -383,7 +383,7 @@ namespace CyleNor.Targeting.PointFinder
                 else
                 {
                     impl.Logger.Error(String.Format("failed to suspend compensator: error={0} subsystem={1}", resp.ErrorCode, resp.ErrorSubsystem));
-                    throw new ExceptionCleanupStop("CyleNor.Targeting.PointFinder", 11202u);
+                    throw new ExceptionCleanupStop("CyleNor.Targeting.PointFinder", ID.IdePositionSensor);
                 }
             }
             else
