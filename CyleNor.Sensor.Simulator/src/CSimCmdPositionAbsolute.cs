@@ -115,7 +115,7 @@ namespace CyleNor.Sensor.Simulator
             CSimSensorInterface simInterface = (CSimSensorInterface)contextImpl.GetInterface();
 
             //Make a result that contains all angles H and V as relative ones
-            Dictionary<EPositionAxis, double> relativeAteliaAxes = new Dictionary<EPositionAxis, double>();
+            Dictionary<EPositionAxis, double> relativeAxisAngles = new Dictionary<EPositionAxis, double>();
 
             List<EPositionAxis> axesToMove = AxesToMove;
 
@@ -123,17 +123,17 @@ namespace CyleNor.Sensor.Simulator
             {
                 double hznAngleIs = simInterface.SensorData.AxisData(EPositionAxis.Horizontal).Angle;
                 double relHorzAngle = CAngle.GetShortest(hznAngleIs, Angle(EPositionAxis.Horizontal)); // RelAngle from ATELIA
-                relativeAteliaAxes.Add(EPositionAxis.Horizontal, relHorzAngle);
+                relativeAxisAngles.Add(EPositionAxis.Horizontal, relHorzAngle);
             }
 
             if (axesToMove.Contains(EPositionAxis.Vertical) || axesToMove.Contains(EPositionAxis.Both))
             {
                 double vertAngleIs = simInterface.SensorData.AxisData(EPositionAxis.Vertical).Angle;
                 double relVertAngle = CAngle.GetShortest(vertAngleIs, Angle(EPositionAxis.Vertical)); // RelAngle from ATELIA
-                relativeAteliaAxes.Add(EPositionAxis.Vertical, relVertAngle);
+                relativeAxisAngles.Add(EPositionAxis.Vertical, relVertAngle);
             }
 
-            return relativeAteliaAxes;
+            return relativeAxisAngles;
         }
  
         /// <summary>

@@ -105,8 +105,8 @@ namespace CyleNor.Targeting.RoomScanEngine
 							e0 = Math.Max(e0, newIterationPoint.SensorPoint.Dist * davsSinus);
 						}
 					}
-					var ailfa = rsContext.CalcAngleLaserWall(rsContext.TemporaryAcceptedIteration.ModelPoint);
-					var d = e0 / Math.Sin(ailfa);
+					var alpha = rsContext.CalcAngleLaserWall(rsContext.TemporaryAcceptedIteration.ModelPoint);
+					var d = e0 / Math.Sin(alpha);
 					var normVector = CVector.CrossProduct(rsContext.TrackedPlane.Normal, rsContext.Plane.Normal);
 					normVector *= 1.0 / normVector.Length * d;
 					var modelPointNormVector = new CModelPoint(newIterationPoint.ModelPoint, normVector);

@@ -41,7 +41,7 @@ namespace CyleNor.Targeting.RoomScanEngine {
                 int iterationCount = mySuper.IterationPoints.Count;
                 mySuper.Logger.Debug(string.Format("TrackingRoom: iterations={0}", iterationCount));
 
-                CModelPoint LastValidModelPointBla = mySuper.LastValidPoint.ModelPoint;
+                CModelPoint lastValidModelPoint = mySuper.LastValidPoint.ModelPoint;
                 CModelPoint target;
                 if (iterationCount == 0)
                 {
@@ -52,7 +52,7 @@ namespace CyleNor.Targeting.RoomScanEngine {
                 {
                     if (iterationCount < 3 && mySuper.FindingPlane == false)
                     {
-                        CVector toPreviousPoint = new CVector(LastValidModelPointBla, mySuper.IterationPoints[iterationCount-1].ModelPoint);
+                        CVector toPreviousPoint = new CVector(lastValidModelPoint, mySuper.IterationPoints[iterationCount-1].ModelPoint);
                         CVector vectorInPlaneAtRightAngle = CVector.CrossProduct(mySuper.Plane.Normal, toPreviousPoint);
                         target = mySuper.CalculateTarget(mySuper.DesiredDistance, vectorInPlaneAtRightAngle);
                     }
