@@ -291,8 +291,8 @@ namespace CyleNor.GeoModel.Common
             CLine l_NextLine = GetLineWithSmallestAngle(p_Line, false, p_Transformation);
             if (l_NextLine != null)
             {
-                CPoint l_StartPoint = (CPoint)p_Line.StartPoint;
-                CPoint l_EndPoint = (CPoint)p_Line.EndPoint;
+                CPoint l_StartPoint = p_Line.StartPoint;
+                CPoint l_EndPoint = p_Line.EndPoint;
                 CPoint l_TransferPoint = (l_StartPoint == l_NextLine.EndPoint) ? l_NextLine.StartPoint : l_NextLine.EndPoint;
                 return l_StartPoint.ModelPoint.GetAngle(l_EndPoint.ModelPoint, l_TransferPoint.ModelPoint, p_Transformation);
             }

@@ -142,7 +142,7 @@ namespace CyleNor.GeoModel.Common
                 CMeasurementCollection list = new CMeasurementCollection();
                 foreach (CMeasurement p in this._Items)
                 {
-                    CMeasurement newP = CMeasurement.FindInList(p.Id, p_Measurements) as CMeasurement;
+                    CMeasurement newP = CMeasurement.FindInList(p.Id, p_Measurements);
                     list.Add(newP);
                 }
                 this._Items = list;
@@ -538,7 +538,7 @@ namespace CyleNor.GeoModel.Common
 			List<CPoint> result = new List<CPoint>();
 			int poinstToCheck = 0;
 			bool breakWhile = false;
-			CPoint point = (CPoint)(object)this._Items.GetFirstMeasurement(typeof(CPoint));
+			CPoint point = (CPoint)this._Items.GetFirstMeasurement(typeof(CPoint));
 			result.Add(point);
 			lookAhead[0] = point;
 			while (!breakWhile)
@@ -632,7 +632,7 @@ namespace CyleNor.GeoModel.Common
 		private List<CPoint> GetAllOrderedVertices()
 		{
 			List<CPoint> allOrderedVertices = new List<CPoint>();
-            CPoint point = (CPoint)(object)_Items.GetFirstMeasurement(typeof(CPoint));
+            CPoint point = (CPoint)_Items.GetFirstMeasurement(typeof(CPoint));
             List<CLine> connectedLines = _Items.GetLinesFromPoint(point, true, false);
 
 			CLine borderLine = connectedLines[0];
@@ -675,7 +675,7 @@ namespace CyleNor.GeoModel.Common
 		private CLine GetNeighbourBorderLine(CLine p_BoderLine, CPoint p_ConnectionPoint)
 		{
 			CLine neighbourLine = null;
-            CLine line = (CLine)(object)_Items.GetFirstMeasurement(typeof(CLine));
+            CLine line = (CLine)_Items.GetFirstMeasurement(typeof(CLine));
             
 			while (line != null)
 			{
@@ -763,7 +763,7 @@ namespace CyleNor.GeoModel.Common
                             result.Add(lastCheckedLine);
                         }
                     }
-                    lastCheckedLine = (CLine)this._Items.GetNeighbourLine(lastCheckedLine, lastVertex);
+                    lastCheckedLine = this._Items.GetNeighbourLine(lastCheckedLine, lastVertex);
                     if (lastCheckedLine != null)
                     {
                         lastVertex = lastCheckedLine.StartPoint == lastVertex ?

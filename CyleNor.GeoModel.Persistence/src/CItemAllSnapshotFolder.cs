@@ -95,7 +95,7 @@ namespace CyleNor.GeoModel.Persistence
 								    _Items.Remove(t_ItemWillBeOverwritten);
 							    }
 
-							    _Items.Add((CItemBase)sec);
+							    _Items.Add(sec);
 						    }					
                         }
 					}

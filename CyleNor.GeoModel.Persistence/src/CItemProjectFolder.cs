@@ -125,7 +125,7 @@ namespace CyleNor.GeoModel.Persistence
             _CurrentMeasurementFile.DisplayName = p_DisplayName;
             _CurrentMeasurementFile.ApplicationId = p_ApplicationId;
 
-            if (((object)this is CItemTemporaryProject) == false)
+            if ((this is CItemTemporaryProject) == false)
             {
                 _CurrentMeasurementFile.ProjectName = Name;
             }
