@@ -213,8 +213,7 @@ namespace CyleNor.GeoModel.Common
 		/// <returns>The measurements dimension</returns>
 		public override CDimension2D GetDimension2D(ITransformation3DTo2D p_Transformation)
 		{
-			CDimension2D res = _ProjectionSurface.GetDimension2D(p_Transformation);
-			return res;
+			return _ProjectionSurface.GetDimension2D(p_Transformation);
 		}
 
 		/// <summary>

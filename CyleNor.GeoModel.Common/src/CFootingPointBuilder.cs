@@ -134,8 +134,7 @@ namespace CyleNor.GeoModel.Common
 
         protected override string GetTypeSpecificId()
         {
-            var selectedIndex = "_FPB_" + (++_FootingPointBuilderCounter).ToString("0000");
-            return selectedIndex;
+            return "_FPB_" + (++_FootingPointBuilderCounter).ToString("0000");
         }
 
         public override bool Contains(CMeasurement p_Measurement)

@@ -177,8 +177,7 @@ namespace CyleNor.GeoModel.Common
 
         protected override string GetTypeSpecificId()
         {
-            var selectedIndex = "_LEB_" + (++_LineExtensionBuilderCounter).ToString("0000");
-            return selectedIndex;
+            return "_LEB_" + (++_LineExtensionBuilderCounter).ToString("0000");
         }
 
         public override void AdjustNestedMeasurements(CMeasurementCollection p_Measurements)

@@ -109,8 +109,7 @@ namespace CyleNor.GeoModel.Common
         ///     </summary>
         protected string GetID(DateTime p_TimeStamp, string p_Specific)
         {
-            var uniqueID = p_TimeStamp.ToString(CConfiguration.Instance.SystemSettings.TimeStampFormat) + p_Specific;
-            return uniqueID;
+            return p_TimeStamp.ToString(CConfiguration.Instance.SystemSettings.TimeStampFormat) + p_Specific;
         }
 
 

@@ -157,8 +157,7 @@ namespace CyleNor.GeoModel.Common
 
         protected override string GetTypeSpecificId()
         {
-            var selectedIndex = "_PS_" + (++_ProjectionSetOutCounter).ToString("0000");
-            return selectedIndex;
+            return "_PS_" + (++_ProjectionSetOutCounter).ToString("0000");
         }
 
         /// <summary>
