@@ -425,32 +425,32 @@ namespace CyleNor.GeoModel.Persistence {
 
         //Helper method to read the latest timestamp of a measurement file
         protected DateTime GetMaxTimeStamp(SQLiteConnection p_Connection, String p_MeasurementFileId) {
-            var repositoryEntrySize = DateTime.MinValue;
+            var timeStamp = DateTime.MinValue;
             var sql = @"SELECT * FROM Measurement WHERE MeasurementFileID=@key ORDER BY TimeStamp DESC";
             using (var cmd = new SQLiteCommand(sql, p_Connection)) {
                 cmd.Parameters.Add(new SQLiteParameter("@key", p_MeasurementFileId));
                 using (SQLiteDataReader ObjReader = cmd.ExecuteReader()) {
                     if (ObjReader.Read()) {
-                        repositoryEntrySize = DateTime.Parse(ObjReader["TimeStamp"].ToString());
+                        timeStamp = DateTime.Parse(ObjReader["TimeStamp"].ToString());
                     }
                 }
             }
-            return repositoryEntrySize;
+            return timeStamp;
         }
 
         //Helper method to read a timestamp from a measurement file
         protected DateTime GetMinTimeStamp(SQLiteConnection p_Connection, String p_MeasurementFileId) {
-            var repositoryEntrySize = DateTime.MinValue;
+            var timeStamp = DateTime.MinValue;
             var sql = @"SELECT * FROM Measurement WHERE MeasurementFileID=@key ORDER BY TimeStamp ASC";
             using (SQLiteCommand cmd = new SQLiteCommand(sql, p_Connection)) {
                 cmd.Parameters.Add(new SQLiteParameter("@key", p_MeasurementFileId));
                 using (SQLiteDataReader ObjReader = cmd.ExecuteReader()) {
                     if (ObjReader.Read()) {
-                        repositoryEntrySize = DateTime.Parse(ObjReader["TimeStamp"].ToString());
+                        timeStamp = DateTime.Parse(ObjReader["TimeStamp"].ToString());
                     }
                 }
             }
-            return repositoryEntrySize;
+            return timeStamp;
         }
 
         #endregion
