@@ -97,7 +97,7 @@ namespace CyleNor.GeoModel.Common
         {
             double l_IsInCircleSquareRadiusSnapSize = p_SnapRadius * p_SnapRadius;
             List<CPoint> l_Points = new List<CPoint>();
-            for (int i = Count - 1; i >= 0 && l_Points.Count < 6; i--)
+            for (int i = Count - 1; i >= 0 && l_Points.Count < MaxSnappedPointCount; i--)
             {
                 CPoint l_PointToProof = this[i] as CPoint;
                 if (l_PointToProof != null && !l_PointToProof.Deleted)
