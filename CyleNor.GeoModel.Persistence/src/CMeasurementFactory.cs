@@ -2321,13 +2321,13 @@ namespace CyleNor.GeoModel.Persistence
 
         private static void SetProperty(Type p_ObjectType, Object p_Instance, string p_PropertyName, Object p_Value)
         {
-            PropertyInfo property = p_ObjectType.GetProperty(p_PropertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);
+            PropertyInfo property = p_ObjectType.GetProperty(p_PropertyName, _BindingFlags);
             property.SetValue(p_Instance, p_Value, null);
         }
 
         private static Object GetProperty(Type p_ObjectType, Object p_Instance, string p_PropertyName)
         {
-            PropertyInfo property = p_ObjectType.GetProperty(p_PropertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);
+            PropertyInfo property = p_ObjectType.GetProperty(p_PropertyName, _BindingFlags);
             return property.GetValue(p_Instance, null);
         }
 
