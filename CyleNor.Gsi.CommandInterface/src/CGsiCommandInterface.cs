@@ -132,13 +132,13 @@ namespace CyleNor.Gsi.CommandInterface
         catch (Exception exception)
         {
           implementation.Logger.Error(string.Format("executing command {0} failed", command), exception);
-          throw new CExceptionGsiCommandFailed(11500u, command);
+          throw new CExceptionGsiCommandFailed(ID.IdeUnexpected, command);
         }
       }
       else
       {
         implementation.Logger.Warn(string.Format("no callback registered handle: {0}", command));
-        throw new CExceptionGsiCommandFailed(11513u, command);
+        throw new CExceptionGsiCommandFailed(ID.IdeNoConsumer, command);
       }
     }
 

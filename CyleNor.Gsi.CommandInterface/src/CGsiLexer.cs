@@ -112,7 +112,7 @@ namespace CyleNor.Gsi.CommandInterface
             }
             else
             {
-              throw new CExceptionGsiCommandInterface(11504u, input, _index);
+              throw new CExceptionGsiCommandInterface(ID.IdeLexicalError, input, _index);
             }
 
             break;
@@ -215,7 +215,7 @@ namespace CyleNor.Gsi.CommandInterface
       }
       else
       {
-        throw new CExceptionGsiCommandInterface(11504u, input, _index);
+        throw new CExceptionGsiCommandInterface(ID.IdeLexicalError, input, _index);
       }
 
       return token;

@@ -48,9 +48,9 @@ namespace CyleNor.Gsi.CommandInterface
                     {
                         return _commandBuilder.CreateCommand(input,token.GetCommandValue());
                     }
-                    throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                    throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
                 }
-                throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
             }
             catch (Exception e)
             {
@@ -91,7 +91,7 @@ namespace CyleNor.Gsi.CommandInterface
                 }
                 else
                 {
-                    throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                    throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
                 }
             }
             else if (token.Kind.Equals(EGsiFSM.Function))
@@ -113,12 +113,12 @@ namespace CyleNor.Gsi.CommandInterface
                 }
                 else
                 {
-                    throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                    throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
                 }
             }
             else
             {
-                throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
             }
             return command;
         }
@@ -140,7 +140,7 @@ namespace CyleNor.Gsi.CommandInterface
                 _lexer.GetToken(input);
                 return Get(input, function, ref wordIndices);
             }
-            throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+            throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
         }
   
         private CGsiCommand Posit(String input, EGsiFunctionKind function)
@@ -158,9 +158,9 @@ namespace CyleNor.Gsi.CommandInterface
                     var value2 = _lexer.CurrToken.GetDoubleValue();
                     return _commandBuilder.CreateCommandPosit(input, function, value1, value2);
                 }
-                throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
             }
-            throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+            throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
         }
 
         private CGsiCommand Set(String input, EGsiWordIndex wordIndex)
@@ -175,7 +175,7 @@ namespace CyleNor.Gsi.CommandInterface
             }
             else
             {
-                throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
             }
             return command;
         }
@@ -201,17 +201,17 @@ namespace CyleNor.Gsi.CommandInterface
                 }
                 else
                 {
-                    throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                    throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
                 }
             }
             else if(_lexer.CurrToken.Kind.Equals(EGsiFSM.NumberParam) &&
                 _lexer.NextToken.Kind.Equals(EGsiFSM.Terminator))
             {
-                throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
             }
             else
             {
-                throw new CExceptionGsiCommandInterface(11503u, input, _lexer.Index);
+                throw new CExceptionGsiCommandInterface(ID.IdeSyntaxError, input, _lexer.Index);
             }
             return command;
         }

@@ -57,13 +57,13 @@ namespace CyleNor.Gsi.CommandInterface
             {
                 if (!Enum.IsDefined(typeof (EGsiWordIndex), (EGsiWordIndex) intValue))
                 {
-                    throw new CExceptionGsiCommandInterface(11510u, input, _position);
+                    throw new CExceptionGsiCommandInterface(ID.IdeInvalidWordIndex, input, _position);
                 }
                 return (EGsiWordIndex) intValue;
             }
             catch
             {
-                throw new CExceptionGsiCommandInterface(11510u, input, _position);
+                throw new CExceptionGsiCommandInterface(ID.IdeInvalidWordIndex, input, _position);
             }
         }
 
@@ -74,13 +74,13 @@ namespace CyleNor.Gsi.CommandInterface
             {
                 if (!Enum.IsDefined(typeof (EGsiUnit), (EGsiUnit) intValue))
                 {
-                    throw new CExceptionGsiCommandInterface(11511u, input, _position);
+                    throw new CExceptionGsiCommandInterface(ID.IdeInvalidUnit, input, _position);
                 }
                 return (EGsiUnit) intValue;
             }
             catch
             {
-                throw new CExceptionGsiCommandInterface(11511u, input, _position);
+                throw new CExceptionGsiCommandInterface(ID.IdeInvalidUnit, input, _position);
             }
         }
 
@@ -104,11 +104,11 @@ namespace CyleNor.Gsi.CommandInterface
             }
             catch
             {
-                throw new CExceptionGsiCommandInterface(11512u, input, _position);
+                throw new CExceptionGsiCommandInterface(ID.IdeInvalidFunction, input, _position);
             }
             if (!found)
             {
-                throw new CExceptionGsiCommandInterface(11512u, input, _position);
+                throw new CExceptionGsiCommandInterface(ID.IdeInvalidFunction, input, _position);
             }
             return function;
         }
@@ -161,7 +161,7 @@ namespace CyleNor.Gsi.CommandInterface
             }
             else
             {
-                throw new CExceptionGsiCommandInterface(11502u, intValue, intValue.Length);
+                throw new CExceptionGsiCommandInterface(ID.IdeCommandUnsupported, intValue, intValue.Length);
             }
             return gsiCommand;
         }

@@ -319,7 +319,7 @@ namespace CyleNor.Gsi.CommandInterface
       {
         command = commandFailedException.CurrentCommand;
 
-        if (commandFailedException.ExceptionID == 11513u)
+        if (commandFailedException.ExceptionID == ID.IdeNoConsumer)
         {
           code = EGsiReturnCode.InstrumentBusy;
           type = ECodeType.Warning;

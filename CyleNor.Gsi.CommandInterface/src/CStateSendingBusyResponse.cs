@@ -57,7 +57,7 @@ namespace CyleNor.Gsi.CommandInterface
             {
                 csubImpl.Logger.Error("StateSendingBusyResponse caught exception", exception);
                 throw new ExceptionCleanupInitialize("CyleNor.Gsi.CommandInterface",
-                    11514u, exception);
+                    ID.IdeSendResponse, exception);
             }
         }
 

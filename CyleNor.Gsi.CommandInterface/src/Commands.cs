@@ -121,7 +121,7 @@ namespace CyleNor.Gsi.CommandInterface
         case EGsiFunctionKind.Measured:
           if (getSpecs.Length <= 0)
           {
-            throw new CExceptionGsiCommandInterface(11506u, string.Empty, 0);
+            throw new CExceptionGsiCommandInterface(ID.IdeInvalidParameterCount, string.Empty, 0);
           }
 
           _functionKind = function;
@@ -129,7 +129,7 @@ namespace CyleNor.Gsi.CommandInterface
           break;
 
         default:
-          throw new CExceptionGsiCommandInterface(11512u, string.Empty, 0);
+          throw new CExceptionGsiCommandInterface(ID.IdeInvalidFunction, string.Empty, 0);
       }
     }
   }
@@ -166,7 +166,7 @@ namespace CyleNor.Gsi.CommandInterface
         }
         else
         {
-          throw new CExceptionGsiCommandInterface(11511u, string.Empty, 0);
+          throw new CExceptionGsiCommandInterface(ID.IdeInvalidUnit, string.Empty, 0);
         }
       }
       else if (_spec == EGsiWordIndex.StationEasting || _spec == EGsiWordIndex.StationNorthing || _spec == EGsiWordIndex.StationElevation)
@@ -181,17 +181,17 @@ namespace CyleNor.Gsi.CommandInterface
         }
         else
         {
-          throw new CExceptionGsiCommandInterface(11511u, string.Empty, 0);
+          throw new CExceptionGsiCommandInterface(ID.IdeInvalidUnit, string.Empty, 0);
         }
       }
       else
       {
-        throw new CExceptionGsiCommandInterface(11510u, string.Empty, 0);
+        throw new CExceptionGsiCommandInterface(ID.IdeInvalidWordIndex, string.Empty, 0);
       }
 
       if (double.IsNaN(_value))
       {
-        throw new CExceptionGsiCommandInterface(11505u, string.Empty, 0);
+        throw new CExceptionGsiCommandInterface(ID.IdeInvalidParameterValue, string.Empty, 0);
       }
     }
   }
@@ -229,7 +229,7 @@ namespace CyleNor.Gsi.CommandInterface
           break;
 
         default:
-          throw new CExceptionGsiCommandInterface(11512u, string.Empty, 0);
+          throw new CExceptionGsiCommandInterface(ID.IdeInvalidFunction, string.Empty, 0);
       }
 
       _functionKind = function;
