@@ -83,7 +83,7 @@ namespace CyleNor.Sensor.SystemInterface
 						"image brightness {0} timed out after {1}ms",
 						aSetImageBrightness.ImageBrightness.ToString(), iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
+					throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
@@ -91,7 +91,7 @@ namespace CyleNor.Sensor.SystemInterface
 				aSetImageBrightness.Done();
 
 				throw new ExceptionCleanupStop(ID.Id,
-					(uint)ID.IdeImageBrightness,
+					ID.IdeImageBrightness,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -104,7 +104,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.CommandInterpreter.Abort();
 
 				throw new ExceptionCleanupInitialize(ID.Id,
-					(uint)ID.IdeImageBrightness,
+					ID.IdeImageBrightness,
 					iException);
 			}
 		}

@@ -83,7 +83,7 @@ namespace CyleNor.Sensor.SystemInterface
 						"image mode {0} timed out after {1}ms",
 						aSetImageMode.ImageMode.ToString(), iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
+					throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
@@ -91,7 +91,7 @@ namespace CyleNor.Sensor.SystemInterface
 				aSetImageMode.Done();
 
 				throw new ExceptionCleanupStop(ID.Id,
-					(uint)ID.IdeImageMode,
+					ID.IdeImageMode,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -104,7 +104,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.CommandInterpreter.Abort();
 
 				throw new ExceptionCleanupInitialize(ID.Id,
-					(uint)ID.IdeImageMode,
+					ID.IdeImageMode,
 					iException);
 			}
 		}

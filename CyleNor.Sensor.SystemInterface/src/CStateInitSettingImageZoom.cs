@@ -92,7 +92,7 @@ namespace CyleNor.Sensor.SystemInterface
 						"image zoom {0} timed out after {1}ms",
 						aSetImageZoom.ImageZoom.ToString(), iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
+					throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
@@ -100,7 +100,7 @@ namespace CyleNor.Sensor.SystemInterface
 				aSetImageZoom.Done();
 
 				throw new ExceptionCleanupStop(ID.Id,
-					(uint)ID.IdeImageZoom,
+					ID.IdeImageZoom,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -113,7 +113,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.CommandInterpreter.Abort();
 
 				throw new ExceptionCleanupInitialize(ID.Id,
-					(uint)ID.IdeImageZoom,
+					ID.IdeImageZoom,
 					iException);
 			}
 		}

@@ -84,7 +84,7 @@ namespace CyleNor.Sensor.SystemInterface
 						"laser mode {0} timed out after {1}ms",
 						aSetLaserMode.LaserMode.ToString(), iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
+					throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
@@ -92,7 +92,7 @@ namespace CyleNor.Sensor.SystemInterface
 				aSetLaserMode.Done();
 
 				throw new ExceptionCleanupStop(ID.Id,
-					(uint)ID.IdeLaserMode,
+					ID.IdeLaserMode,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -105,7 +105,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.CommandInterpreter.Abort();
 
 				throw new ExceptionCleanupInitialize(ID.Id,
-					(uint)ID.IdeLaserMode,
+					ID.IdeLaserMode,
 					iException);
 			}
 		}

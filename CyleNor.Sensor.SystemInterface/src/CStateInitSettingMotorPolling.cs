@@ -75,7 +75,7 @@ namespace CyleNor.Sensor.SystemInterface
 						"set value {0}:{1} timed out after {2}ms",
 						aSetMotorPolling.DataID, aSetMotorPolling.Value, iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
+					throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
@@ -83,7 +83,7 @@ namespace CyleNor.Sensor.SystemInterface
 				aSetMotorPolling.Done();
 
 				throw new ExceptionCleanupStop(ID.Id,
-					(uint)ID.IdeSetValue,
+					ID.IdeSetValue,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -97,7 +97,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.CommandInterpreter.Abort();
 
 				throw new ExceptionCleanupInitialize(ID.Id,
-					(uint)ID.IdeSetValue,
+					ID.IdeSetValue,
 					iException);
 			}
 		}

@@ -81,7 +81,7 @@ namespace CyleNor.Sensor.SystemInterface
 					iImplementation.Logger.Error(string.Format(
 						"measure angle timed out after {0}ms", iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
+					throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
@@ -89,7 +89,7 @@ namespace CyleNor.Sensor.SystemInterface
 				aMeasureAngle.Done();
 
 				throw new ExceptionCleanupStop(ID.Id,
-					(uint)ID.IdeMeasureAngle,
+					ID.IdeMeasureAngle,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -101,7 +101,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.CommandInterpreter.Abort();
 
 				throw new ExceptionCleanupInitialize(ID.Id,
-					(uint)ID.IdeMeasureAngle,
+					ID.IdeMeasureAngle,
 					iException);
 			}
 		}

@@ -75,7 +75,7 @@ namespace CyleNor.Sensor.SystemInterface
 					iImplementation.Logger.Error(string.Format(
 						"measure incline timed out after {0}ms", iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
+					throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
@@ -83,7 +83,7 @@ namespace CyleNor.Sensor.SystemInterface
 				aMeasureIncline.Done();
 
 				throw new ExceptionCleanupStop(ID.Id,
-					(uint)ID.IdeMeasureIncline,
+					ID.IdeMeasureIncline,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -95,7 +95,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.CommandInterpreter.Abort();
 
 				throw new ExceptionCleanupInitialize(ID.Id,
-					(uint)ID.IdeMeasureIncline,
+					ID.IdeMeasureIncline,
 					iException);
 			}
 		}

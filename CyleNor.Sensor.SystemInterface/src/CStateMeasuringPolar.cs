@@ -83,7 +83,7 @@ namespace CyleNor.Sensor.SystemInterface
 					iImplementation.Logger.Error(string.Format(
 						"measure polar timed out after {0}ms", iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
+					throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
@@ -91,7 +91,7 @@ namespace CyleNor.Sensor.SystemInterface
 				aMeasurePolar.Done();
 
 				throw new ExceptionCleanupStop(ID.Id,
-					(uint)ID.IdeMeasurePolar,
+					ID.IdeMeasurePolar,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -103,7 +103,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.CommandInterpreter.Abort();
 
 				throw new ExceptionCleanupInitialize(ID.Id,
-					(uint)ID.IdeMeasurePolar,
+					ID.IdeMeasurePolar,
 					iException);
 			}
 		}

@@ -79,7 +79,7 @@ namespace CyleNor.Sensor.SystemInterface
 					iImplementation.Logger.Error(string.Format(
 						"measure raw angle timed out after {0}ms", iImplementation.TcpTimeout));
 
-					throw new ExceptionTimeout(ID.Id, (uint)ID.IdeTimeout);
+					throw new ExceptionTimeout(ID.Id, ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface iException)
@@ -87,7 +87,7 @@ namespace CyleNor.Sensor.SystemInterface
 				aMeasureRawAngle.Done();
 
 				throw new ExceptionCleanupStop(ID.Id,
-					(uint)ID.IdeMeasureRawAngle,
+					ID.IdeMeasureRawAngle,
 					iException);
 			}
 			catch (System.Exception iException)
@@ -99,7 +99,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.CommandInterpreter.Abort();
 
 				throw new ExceptionCleanupInitialize(ID.Id,
-					(uint)ID.IdeMeasureRawAngle,
+					ID.IdeMeasureRawAngle,
 					iException);
 			}
 		}

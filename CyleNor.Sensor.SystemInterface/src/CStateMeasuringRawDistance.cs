@@ -53,20 +53,20 @@ namespace CyleNor.Sensor.SystemInterface
 				else if (reason == EInterruptReason.Timeout)
 				{
 					impl.Logger.Error(string.Format("measure raw distance timed out after {0}ms", impl.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ID.IdeTimeout);	
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);	
 				}
 			}
 			catch (CExceptionCommandInterface exc)
 			{
 				action.Done();
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ID.IdeMeasureRawDistance, exc);					
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeMeasureRawDistance, exc);					
 			}
 			catch (Exception exc)
 			{
 				impl.Logger.Error("measure raw distance failed", exc);
 				action.Done();
 				impl.CommandInterpreter.Abort();
-				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ID.IdeMeasureRawDistance, exc);					
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeMeasureRawDistance, exc);					
 			}
         }
     }

@@ -66,21 +66,21 @@ namespace CyleNor.Sensor.SystemInterface
 				else if (reason == EInterruptReason.Timeout)
 				{
 					impl.Logger.Error(string.Format("position absolute timed out after {0}ms", impl.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ID.IdeTimeout);	
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);	
 				}
 			}
 			catch (CExceptionCommandInterface exc)
 			{
 				impl.Logger.Error("bad response from sensor", exc);
 				action.Done();
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ID.IdePositionAbsolute, exc);					
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePositionAbsolute, exc);					
 			}
 			catch (Exception exc)
 			{
 				impl.Logger.Error(string.Format("position absolute to Hz={0:e}, V={1:e} failed", action.HzAngle, action.VAngle), exc);
 				action.Done();
 				impl.CommandInterpreter.Abort();
-				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ID.IdePositionAbsolute, exc);			
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdePositionAbsolute, exc);			
 			}
         }
         

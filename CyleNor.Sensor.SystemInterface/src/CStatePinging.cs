@@ -50,21 +50,21 @@ namespace CyleNor.Sensor.SystemInterface
 				else if (reason == EInterruptReason.Timeout)
 				{
 					impl.Logger.Error(string.Format("ping timed out after {0}ms", impl.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ID.IdeTimeout);	
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);	
 				}
 			}
 			catch (CExceptionCommandInterface exc)
 			{
 				impl.Logger.Error("bad response from sensor upon ping", exc);
 				action.Done();
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ID.IdePing, exc);					
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePing, exc);					
 			}
 			catch (Exception exc)
 			{
 				impl.Logger.Error("ping failed", exc);
 				action.Done();
 				impl.CommandInterpreter.Abort();
-				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ID.IdePing, exc);					
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdePing, exc);					
 			}
 		}
 	}

@@ -63,7 +63,7 @@ namespace CyleNor.Sensor.SystemInterface
             CSensorImplementation s_Implementation = (CSensorImplementation) p_Context;
             s_Implementation.Logger.Error (string.Format ("no EvPos event received in {0}ms", s_Implementation.TimerInterval));
             s_Implementation.StopTimer ();
-            throw new ExceptionCleanupStop ("CyleNor.Sensor.SystemInterface", (uint) ID.IdeEventMissing);
+            throw new ExceptionCleanupStop ("CyleNor.Sensor.SystemInterface", ID.IdeEventMissing);
         }
 
         public override void BatteryStateChanged (StateMachineContext p_Context, CSensorEventBatteryStateChanged p_Event)

@@ -62,20 +62,20 @@ namespace CyleNor.Sensor.SystemInterface
                 else if (l_EInterruptReason == EInterruptReason.Timeout)
                 {
                     l_SensorImplementation.Logger.Error(String.Format("image zoom {0} timed out after {1}ms", l_ActionSetImageZoom.ImageZoom.ToString(), l_SensorImplementation.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface l_EInterface)
             {
                 l_ActionSetImageZoom.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageZoom, l_EInterface);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeImageZoom, l_EInterface);
             }
             catch (Exception l_Exception)
             {
                 l_SensorImplementation.Logger.Error("image zoom failed", l_Exception);
                 l_ActionSetImageZoom.Done();
                 l_SensorImplementation.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageZoom, l_Exception);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeImageZoom, l_Exception);
             }
         }
     }

@@ -66,20 +66,20 @@ namespace CyleNor.Sensor.SystemInterface
                 else if (l_EInterruptReason == EInterruptReason.Timeout)
                 {
                     l_SensorImplementation.Logger.Error(String.Format("laser mode {0} timed out after {1}ms", l_ActionSetLaserMode.LaserMode, l_SensorImplementation.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface l_EInterface)
             {
                 l_ActionSetLaserMode.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeLaserMode, l_EInterface);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeLaserMode, l_EInterface);
             }
             catch (Exception l_Exception)
             {
                 l_SensorImplementation.Logger.Error(String.Format("laser mode {0} failed", l_ActionSetLaserMode.LaserMode), l_Exception);
                 l_ActionSetLaserMode.Done();
                 l_SensorImplementation.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeLaserMode, l_Exception);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeLaserMode, l_Exception);
             }
         }
     }

@@ -78,20 +78,20 @@ namespace CyleNor.Sensor.SystemInterface
                 else if (l_EInterruptReason == EInterruptReason.Timeout)
                 {
                     l_SensorImplementation.Logger.Error(String.Format("level mode {0} timed out after {1}ms", l_ActionSetLevelMode.LevelMode.ToString(), l_SensorImplementation.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface l_EInterface)
             {
                 l_ActionSetLevelMode.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeLevelMode, l_EInterface);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeLevelMode, l_EInterface);
             }
             catch (Exception l_Exception)
             {
                 l_SensorImplementation.Logger.Error(String.Format("level mode {0} failed", l_ActionSetLevelMode.LevelMode.ToString()), l_Exception);
                 l_ActionSetLevelMode.Done();
                 l_SensorImplementation.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeLevelMode, l_Exception);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeLevelMode, l_Exception);
             }
         }
     }

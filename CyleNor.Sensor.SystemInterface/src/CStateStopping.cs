@@ -58,20 +58,20 @@ namespace CyleNor.Sensor.SystemInterface
 				else if (reason == EInterruptReason.Timeout)
 				{
 					impl.Logger.Warn(string.Format("position stop {0} timed out after {1}ms", action.Axis.ToString(), impl.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint) ID.IdeTimeout);	
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);	
 				}
 			}
 			catch (CExceptionCommandInterface exc)
 			{
 				action.Done();
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint) ID.IdePositionStop, exc);					
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePositionStop, exc);					
 			}
 			catch (Exception exc)
 			{
 				impl.Logger.Error("position stop failed", exc);
 				action.Done();
 				impl.CommandInterpreter.Abort();
-				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint) ID.IdePositionStop, exc);					
+				throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdePositionStop, exc);					
 			}
        	}
     }

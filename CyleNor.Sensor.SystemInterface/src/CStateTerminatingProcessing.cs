@@ -60,20 +60,20 @@ namespace CyleNor.Sensor.SystemInterface
                 else if (l_EInterruptReason == EInterruptReason.Timeout)
                 {
                     l_SensorImplementation.Logger.Error(String.Format("image mode {0} timed out after {1}ms", l_ActionSetImageMode.ImageMode.ToString(), l_SensorImplementation.TcpTimeout));
-                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                    throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
                 }
             }
             catch (CExceptionCommandInterface l_EInterface)
             {
                 l_ActionSetImageMode.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageMode, l_EInterface);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeImageMode, l_EInterface);
             }
             catch (Exception l_Exception)
             {
                 l_SensorImplementation.Logger.Error(String.Format("image mode {0} failed", l_ActionSetImageMode.ImageMode.ToString()), l_Exception);
                 l_ActionSetImageMode.Done();
                 l_SensorImplementation.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageMode, l_Exception);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeImageMode, l_Exception);
             }
         }
     }

@@ -93,21 +93,21 @@ internal class CStateCFAccelerating : CStateProcessing
             else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("change face timed out after {0}ms", Impl.TcpTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
             }
         }
         catch (CExceptionCommandInterface x)
         {
             Impl.Logger.Error("bad response from sensor", x);
             Action.Done();
-            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeChangeFace, x);
+            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeChangeFace, x);
         }
         catch (Exception x)
         {
             Impl.Logger.Error("change face failed", x);
             Action.Done();
             Impl.CommandInterpreter.Abort();
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeChangeFace, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeChangeFace, x);
         }
     }
 
@@ -191,7 +191,7 @@ internal class CStateConnectingCommandChannel : CStateConfiguring
             else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("... timed out after {0}ms", iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeConnect);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeConnect);
             }
         }
         catch (Exception x)
@@ -199,7 +199,7 @@ internal class CStateConnectingCommandChannel : CStateConfiguring
             Impl.Logger.Info("... failed", x);
             Action.Done();
             Impl.Connector.AbortConnect(Impl.CommandChannel);
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeConnect, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeConnect, x);
         }
     }
 
@@ -293,7 +293,7 @@ internal class CStateConnectingEventChannel : CStateConfiguring
             else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("... timed out after {0}ms", iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeConnect);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeConnect);
             }
         }
         catch (Exception x)
@@ -301,7 +301,7 @@ internal class CStateConnectingEventChannel : CStateConfiguring
             Impl.Logger.Info("... failed", x);
             Action.Done();
             Impl.Connector.AbortConnect(Impl.EventChannel);
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeConnect, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeConnect, x);
         }
     }
 
@@ -550,7 +550,7 @@ internal class CStateDisconnectingCommandChannel : CStateConfiguring
             else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("disconnect of {0} timed out after {1}ms", Impl.CommandChannel, iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
             }
         }
         catch (Exception x)
@@ -641,7 +641,7 @@ internal class CStateDisconnectingEventChannel : CStateConfiguring
             else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("disconnect of {0} timed out after {1}ms", Impl.EventChannel, iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
             }
         }
         catch (Exception x)
@@ -733,20 +733,20 @@ internal class CStateExecutingSrv : CStateProcessing
             else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("service command \"{0}\" timed out after {1}ms", Action.Command, Impl.TcpTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
             }
         }
         catch (CExceptionCommandInterface x)
         {
             Action.Done();
-            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeSrvExec, x);
+            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeSrvExec, x);
         }
         catch (Exception x)
         {
             Impl.Logger.Error(String.Format("service command \"{0}\" failed", Action.Command));
             Action.Done();
             Impl.CommandInterpreter.Abort();
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeSrvExec, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeSrvExec, x);
         }
     }
 
@@ -994,20 +994,20 @@ internal class CStateGettingImageLevel : CStateProcessing
             else if (eEvent == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("\"il {0}\" timed out after {1}ms", (char)Action.ImageResolution, iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
             }
         }
         catch (CExceptionCommandInterface x)
         {
             Action.Done();
-            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageLevel, x);
+            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeImageLevel, x);
         }
         catch (Exception x)
         {
             Impl.Logger.Error(String.Format("\"il {0}\" failed", (char)Action.ImageResolution));
             Action.Done();
             Impl.CommandInterpreter.Abort();
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageLevel, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeImageLevel, x);
         }
     }
 
@@ -1098,20 +1098,20 @@ internal class CStateGettingImageSnap : CStateProcessing
             else if (eReason == EInterruptReason.Timeout)
             {
                 Impl.Logger.Error(String.Format("image snap {0} timed out after {1}ms", Action.ImageResolution.ToString(), iTimeout));
-                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (uint)ID.IdeTimeout);
+                throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
             }
         }
         catch (CExceptionCommandInterface x)
         {
             Action.Done();
-            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageSnap, x);
+            throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeImageSnap, x);
         }
         catch (Exception x)
         {
             Impl.Logger.Error(String.Format("image snap {0} failed", Action.ImageResolution.ToString()));
             Action.Done();
             Impl.CommandInterpreter.Abort();
-            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (uint)ID.IdeImageSnap, x);
+            throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeImageSnap, x);
         }
     }
 

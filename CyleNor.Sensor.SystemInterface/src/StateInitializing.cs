@@ -72,14 +72,14 @@ namespace CyleNor.Sensor.SystemInterface
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -88,7 +88,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -150,14 +150,14 @@ namespace CyleNor.Sensor.SystemInterface
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -166,7 +166,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -226,14 +226,14 @@ namespace CyleNor.Sensor.SystemInterface
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -242,7 +242,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -302,14 +302,14 @@ namespace CyleNor.Sensor.SystemInterface
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -318,7 +318,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -381,14 +381,14 @@ namespace CyleNor.Sensor.SystemInterface
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("get value {0} timed out after {1}ms", t_ActionGetValue.ID.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionGetValue.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -397,7 +397,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeGetValue, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, t_Exception);
       }
     }
   }
@@ -448,13 +448,13 @@ namespace CyleNor.Sensor.SystemInterface
           }
           else
           {
-            throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeInitialisePlatform);
+            throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeInitialisePlatform);
           }
         }
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("initialising platform timed out after {0}ms", t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
         }
       }
       catch (Exception t_Exception)
@@ -502,13 +502,13 @@ namespace CyleNor.Sensor.SystemInterface
         {
           if (!((Boolean)t_ClientSyncObj.Result))
           {
-            throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeUninitialisePlatform);
+            throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeUninitialisePlatform);
           }
         }
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("uninitialising platform {0} timed out after {1}ms", CConfiguration.Instance.Platform.Name, t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
         }
       }
       catch (Exception t_Exception)
@@ -653,14 +653,14 @@ namespace CyleNor.Sensor.SystemInterface
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error("measure angle timed out");
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionMeasureAngle.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeMeasureAngle, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeMeasureAngle, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -669,7 +669,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeMeasureAngle, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeMeasureAngle, t_Exception);
       }
     }
   }
@@ -720,14 +720,14 @@ namespace CyleNor.Sensor.SystemInterface
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
           t_Sensor.Logger.Error(String.Format("level mode {0} timed out after {1}ms", t_ActionSetLevelMode.LevelMode.ToString(), t_Sensor.TcpTimeout));
-          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeTimeout);
+          throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
         }
       }
       catch (CExceptionCommandInterface t_Exception)
       {
         t_ActionSetLevelMode.Done();
 
-        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeSetValue, t_Exception);
+        throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeSetValue, t_Exception);
       }
       catch (Exception t_Exception)
       {
@@ -736,7 +736,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         t_Sensor.CommandInterpreter.Abort();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", (UInt32)ID.IdeSetValue, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeSetValue, t_Exception);
       }
     }
   }
