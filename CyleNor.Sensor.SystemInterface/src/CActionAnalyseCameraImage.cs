@@ -81,7 +81,7 @@ namespace CyleNor.Sensor.SystemInterface
             catch (CExceptionCommandInterface exception)
             {
                 // - create cleanup stop exception
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10425u, exception);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeAnalyseCameraImage, exception);
             } // end of catch
         } // end of method ExecuteAction
 

@@ -124,7 +124,7 @@ namespace CyleNor.Sensor.SystemInterface
             catch (CExceptionCommandInterface exception)
             {
                 // - create cleanup stop exception
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10413u, exception);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeCalcCollimation, exception);
             } // end of catch
         } // end of method ExecuteAction
 

@@ -111,7 +111,7 @@ namespace CyleNor.Sensor.SystemInterface
             catch (CExceptionCommandInterface exception)
             {
                 // - create cleanup stop exception
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10414u, exception);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeCalcHeightIndex, exception);
             } // end of catch
         } // end of method ExecuteAction
 

@@ -153,7 +153,7 @@ namespace CyleNor.Sensor.SystemInterface
             catch (CExceptionCommandInterface exception)
             {
                 // - create cleanup stop exception
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10415u, exception);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeCalcTiltAxis, exception);
             } // end of catch
         } // end of method ExecuteAction
 

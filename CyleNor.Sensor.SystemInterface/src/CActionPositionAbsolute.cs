@@ -60,7 +60,7 @@ namespace CyleNor.Sensor.SystemInterface
 			}
 			catch (CExceptionCommandInterface e)
 			{
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10411u, e);
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePositionAbsolute, e);
 			}
 		}
 	}

@@ -60,7 +60,7 @@ namespace CyleNor.Sensor.SystemInterface
 			}
 			catch (CExceptionCommandInterface e)
 			{
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10410u, e);
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePositionRelative, e);
 			}
 		}
 	}

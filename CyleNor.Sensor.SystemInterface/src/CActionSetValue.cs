@@ -107,7 +107,7 @@ namespace CyleNor.Sensor.SystemInterface
             catch (CExceptionCommandInterface exception)
             {
                 // - create cleanup stop exception
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10412u, exception);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeSetValue, exception);
             } // end of catch
         } // end of method ExecuteAction
 

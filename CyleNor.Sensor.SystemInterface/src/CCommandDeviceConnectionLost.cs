@@ -21,7 +21,7 @@ namespace CyleNor.Sensor.SystemInterface
 			_StatMach.AddLevelChangedSyncObjToSignal(ref _SyncObjArray);
 			_StatMach.AddStopSyncObjsToSignal(EPositionAxis.Both, ref _SyncObjArray);
 
-			throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10403);
+			throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeTcpConnectionLost);
 		}
 	}
 }

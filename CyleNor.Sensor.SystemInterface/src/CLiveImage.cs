@@ -95,7 +95,7 @@ namespace CyleNor.Sensor.SystemInterface
 		{
 			if (p_Datagram == null || p_Size < 64 || p_Size > p_Datagram.Length || p_Size - 64 > 65536)
 			{
-				throw new ExceptionInvalidParameter("CyleNor.Sensor.SystemInterface", 10423u);
+				throw new ExceptionInvalidParameter("CyleNor.Sensor.SystemInterface", ID.IdeUdpDatagram);
 			}
 			int p_Index = 0;
 			double p_Hz = UnmarshalDouble(p_Datagram, ref p_Index);

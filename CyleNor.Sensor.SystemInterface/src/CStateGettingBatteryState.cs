@@ -60,13 +60,13 @@ namespace CyleNor.Sensor.SystemInterface
 				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get battery timed out after {0}ms!", implementation.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface e)
 			{
 				action.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10426u, e /*p_ExceptionContext*/);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeGetBattery, e /*p_ExceptionContext*/);
 			}
 			catch (Exception e)
 			{
@@ -74,7 +74,7 @@ namespace CyleNor.Sensor.SystemInterface
 				implementation.CommandInterpreter.Abort();
 				action.Done();
 
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10426u, e /*p_ExceptionContext*/);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeGetBattery, e /*p_ExceptionContext*/);
 			}
 		}
 	}

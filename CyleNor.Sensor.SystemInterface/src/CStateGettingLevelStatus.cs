@@ -89,7 +89,7 @@ namespace CyleNor.Sensor.SystemInterface
 				}
 				else
 				{
-					throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10443u);
+					throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeEventLevel);
 				}
 			}
 			else if (sensor.SensorData.LevelMode == ELevelMode.Suspend)
@@ -102,12 +102,12 @@ namespace CyleNor.Sensor.SystemInterface
 				}
 				else
 				{
-					throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10443u);
+					throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeEventLevel);
 				}
 			}
 			else
 			{
-				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10443u);
+				throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeEventLevel);
 			}
 
 			return retVal;

@@ -59,14 +59,14 @@ namespace CyleNor.Sensor.SystemInterface
 				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get motor status timed out after {0}ms", implementation.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface e)
 			{
 				action.Done();
 
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10434u, e /*p_ExceptionContext*/);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeGetMotorStatus, e /*p_ExceptionContext*/);
 			}
 			catch (Exception e)
 			{
@@ -74,7 +74,7 @@ namespace CyleNor.Sensor.SystemInterface
 				action.Done();
 				implementation.CommandInterpreter.Abort();
 
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10434u, e /*p_ExceptionContext*/);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeGetMotorStatus, e /*p_ExceptionContext*/);
 			}
 		}
 	}

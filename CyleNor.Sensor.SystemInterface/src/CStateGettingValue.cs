@@ -73,13 +73,13 @@ namespace CyleNor.Sensor.SystemInterface
 				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get value {0} timed out after {1}ms!", action.ID, implementation.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface e)
 			{
 				action.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10424u, e /*p_ExceptionContext*/);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, e /*p_ExceptionContext*/);
 			}
 			catch (Exception e)
 			{
@@ -87,7 +87,7 @@ namespace CyleNor.Sensor.SystemInterface
 				implementation.CommandInterpreter.Abort();
 				action.Done();
 
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10424u, e /*p_ExceptionContext*/);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, e /*p_ExceptionContext*/);
 			}
 		}
 		

@@ -64,13 +64,13 @@ namespace CyleNor.Sensor.SystemInterface
 				else if (interrupt == EInterruptReason.Timeout)
 				{
 					implementation.Logger.Error(string.Format("get value {0} timed out after {1}ms", action.ID.ToString(), implementation.TcpTimeout));
-					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", 10401u);
+					throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
 				}
 			}
 			catch (CExceptionCommandInterface e)
 			{
 				action.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10424u, e /*p_ExceptionContext*/);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, e /*p_ExceptionContext*/);
 			}
 			catch (Exception e)
 			{
@@ -78,7 +78,7 @@ namespace CyleNor.Sensor.SystemInterface
 				action.Done();
 				implementation.CommandInterpreter.Abort();
 
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10424u, e /*p_ExceptionContext*/);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeGetValue, e /*p_ExceptionContext*/);
 			}
 		}
 	}

@@ -80,14 +80,14 @@ namespace CyleNor.Sensor.SystemInterface
             catch (CExceptionCommandInterface p)
             {
                 action.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10417, p);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePositionStop, p);
             }
             catch (Exception p)
             {
                 sensor.Logger.Error("position stop failed", p);
                 action.Done();
                 sensor.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10417, p);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdePositionStop, p);
             }
 
         }

@@ -79,14 +79,14 @@ namespace CyleNor.Sensor.SystemInterface
             {
                 sensor.Logger.Error("bad response from sensor", p);
                 action.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10410, p);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePositionRelative, p);
             }
             catch (Exception p)
             {
                 sensor.Logger.Error(string.Format("position relative to Hz={0:e}, V={1:e} failed", action.HzAngle, action.VAngle), p);
                 action.Done();
                 sensor.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10410, p);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdePositionRelative, p);
             }
         }
         #endregion

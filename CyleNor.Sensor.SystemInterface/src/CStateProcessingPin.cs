@@ -72,14 +72,14 @@ namespace CyleNor.Sensor.SystemInterface
             {
                 sensor.Logger.Error("\"pin\" failed due to bad reply", p);
                 action.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10445, p);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePin, p);
             }
             catch (Exception p)
             {
                 sensor.Logger.Error("\"pin\" failed", p);
                 action.Done();
                 sensor.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10445, p);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdePin, p);
             }
         }
 		#endregion

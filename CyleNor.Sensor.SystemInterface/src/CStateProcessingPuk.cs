@@ -76,14 +76,14 @@ namespace CyleNor.Sensor.SystemInterface
             {
                 sensor.Logger.Error("\"puk\" failed due to bad reply", p);
                 action.Done();
-                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", 10446, p);
+                throw new ExceptionCleanupStop("CyleNor.Sensor.SystemInterface", ID.IdePuk, p);
             }
             catch (Exception p)
             {
                 sensor.Logger.Error("\"puk\" failed", p);
                 action.Done();
                 sensor.CommandInterpreter.Abort();
-                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10446, p);
+                throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdePuk, p);
             }
         }
 		#endregion

@@ -462,7 +462,7 @@ namespace CyleNor.Sensor.SystemInterface
         t_Sensor.Logger.Error(String.Format("initialising platform {0} failed", CConfiguration.Instance.Platform.Name), t_Exception);
         t_Action.Done();
 
-        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", 10402, t_Exception);
+        throw new ExceptionCleanupInitialize("CyleNor.Sensor.SystemInterface", ID.IdeConnect, t_Exception);
       }
     }
   }
