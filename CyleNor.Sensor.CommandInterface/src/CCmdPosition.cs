@@ -59,7 +59,7 @@ namespace CyleNor.Sensor.CommandInterface
 
             if (p_Params.Count > 2 || p_Params.Count < 1)
             {
-                throw new CExceptionCommandInterface(10306u, p_Params.ToString(), 0);
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterCount, p_Params.ToString(), 0);
             }
 
             if (!p_Params.ContainsKey(EDataIdentifier.Hz)
@@ -68,7 +68,7 @@ namespace CyleNor.Sensor.CommandInterface
                 && !p_Params.ContainsKey(EDataIdentifier.NiV)
                 )
             {
-                throw new CExceptionCommandInterface(10308u, p_Params.ToString(), 0);
+                throw new CExceptionCommandInterface(ID.IdeInvalidDataId, p_Params.ToString(), 0);
             }
 
             //type of angle

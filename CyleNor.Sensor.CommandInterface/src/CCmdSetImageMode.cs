@@ -18,14 +18,14 @@ namespace CyleNor.Sensor.CommandInterface
         {
             if (p_Params.Count != 1)
             {
-                throw new CExceptionCommandInterface(10306u, p_Params.ToString(), 0);
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterCount, p_Params.ToString(), 0);
             }
 
             CToken l_Token = p_Params[0];
 
             if (l_Token.Kind != ETokenKind.cmd)
             {
-                throw new CExceptionCommandInterface(10307u, p_Params.ToString(), 0);
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterType, p_Params.ToString(), 0);
             }
 
             if (l_Token.GetStringValue().Equals("S"))
@@ -38,7 +38,7 @@ namespace CyleNor.Sensor.CommandInterface
             }
             else
             {
-                throw new CExceptionCommandInterface(10305u, p_Params.ToString(), 0);
+                throw new CExceptionCommandInterface(ID.IdeInvalidParameterValue, p_Params.ToString(), 0);
             }
         }
 

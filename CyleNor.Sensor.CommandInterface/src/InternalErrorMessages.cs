@@ -71,15 +71,15 @@ namespace CyleNor.Sensor.CommandInterface
 		{
 			CErrorMessage[] result = new CErrorMessage[9]
 			{
-				new CErrorMessage(10301u, "invalid argument passed"),
-				new CErrorMessage(10302u, "command not supported"),
-				new CErrorMessage(10303u, "syntax error"),
-				new CErrorMessage(10304u, "lexical error"),
-				new CErrorMessage(10305u, "invalid parameter value"),
-				new CErrorMessage(10306u, "invalid parameter count"),
-				new CErrorMessage(10307u, "invalid parameter type"),
-				new CErrorMessage(10308u, "invalid data identifier"),
-				new CErrorMessage(10309u, "invalid command")
+				new CErrorMessage(ID.IdeInvalidArgument, "invalid argument passed"),
+				new CErrorMessage(ID.IdeCommandUnsupported, "command not supported"),
+				new CErrorMessage(ID.IdeSyntaxError, "syntax error"),
+				new CErrorMessage(ID.IdeLexicalError, "lexical error"),
+				new CErrorMessage(ID.IdeInvalidParameterValue, "invalid parameter value"),
+				new CErrorMessage(ID.IdeInvalidParameterCount, "invalid parameter count"),
+				new CErrorMessage(ID.IdeInvalidParameterType, "invalid parameter type"),
+				new CErrorMessage(ID.IdeInvalidDataId, "invalid data identifier"),
+				new CErrorMessage(ID.IdeInvalidCommand, "invalid command")
 			};
 			return result;
 		}
