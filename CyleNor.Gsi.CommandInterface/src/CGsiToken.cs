@@ -90,12 +90,12 @@ namespace CyleNor.Gsi.CommandInterface
             var found = false;
             try
             {
-                var doubleValue = Convert.ToChar(_value);
+                var charValue = Convert.ToChar(_value);
                 var values = (EGsiFunctionKind[]) Enum.GetValues(typeof (EGsiFunctionKind));
                 for (var i = 0; (i < values.Length) && (!found); i++)
                 {
-                    var fuct = (char) values[i];
-                    if (fuct == doubleValue)
+                    var functionChar = (char) values[i];
+                    if (functionChar == charValue)
                     {
                         function = values[i];
                         found = true;
@@ -122,46 +122,46 @@ namespace CyleNor.Gsi.CommandInterface
         public EGsiCommand GetCommandValue()
         {
             EGsiCommand gsiCommand;
-            var intValue = Convert.ToString(_value);
-            if (intValue == "a")
+            var commandValue = Convert.ToString(_value);
+            if (commandValue == "a")
             {
                 gsiCommand = EGsiCommand.PowerOn;
             }
-            else if (intValue == "x")
+            else if (commandValue == "x")
             {
                 gsiCommand = EGsiCommand.PowerOnSilent;
             }
-            else if (intValue == "b")
+            else if (commandValue == "b")
             {
                 gsiCommand = EGsiCommand.PowerOff;
             }
-            else if (intValue == "SET")
+            else if (commandValue == "SET")
             {
                 gsiCommand = EGsiCommand.Set;
             }
-            else if (intValue == "CONF")
+            else if (commandValue == "CONF")
             {
                 gsiCommand = EGsiCommand.Conf;
             }
-            else if (intValue == "PUT")
+            else if (commandValue == "PUT")
             {
                 gsiCommand = EGsiCommand.Put;
             }
-            else if (intValue == "GET")
+            else if (commandValue == "GET")
             {
                 gsiCommand = EGsiCommand.Get;
             }
-            else if (intValue == "POSIT")
+            else if (commandValue == "POSIT")
             {
                 gsiCommand = EGsiCommand.Posit;
             }
-            else if (intValue == "CFACE")
+            else if (commandValue == "CFACE")
             {
                 gsiCommand = EGsiCommand.Cface;
             }
             else
             {
-                throw new CExceptionGsiCommandInterface(ID.IdeCommandUnsupported, intValue, intValue.Length);
+                throw new CExceptionGsiCommandInterface(ID.IdeCommandUnsupported, commandValue, commandValue.Length);
             }
             return gsiCommand;
         }
