@@ -32,7 +32,7 @@ namespace CyleNor.Sensor.SystemInterface
 		{
 			CSensorEventBatteryStateChanged changeEvent = (p_Parameters != null ? ((CSensorEventBatteryStateChanged)p_Parameters[0]) : null);
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CyleNor.Core.AsyncSubsystem.Action action = p_Context.GetAction((uint)CActionGetBatteryState.ActionID);
+			CyleNor.Core.AsyncSubsystem.Action action = p_Context.GetAction(CActionGetBatteryState.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			//this is the CommandContext for the Request that led us into the current state (GetBatteryState)
 			CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();

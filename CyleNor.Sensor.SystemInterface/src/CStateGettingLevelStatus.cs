@@ -66,13 +66,13 @@ namespace CyleNor.Sensor.SystemInterface
 				if (p_Event.State == EInclinationPlaneState.Identical)
 				{	// continue measuring angles in live mode
 					retVal = true;
-					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
+					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction(CActionMeasureAngle.ActionID));
 				}
 				else if (p_Event.State == EInclinationPlaneState.Disabled)
 				{	// stop measuring angles in live mode
 					implementation.UpdateLevelMode(ELevelMode.Disabled);
 					retVal = true;
-					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
+					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction(CActionMeasureAngle.ActionID));
 				}
 				else
 				{
@@ -85,7 +85,7 @@ namespace CyleNor.Sensor.SystemInterface
 				if (p_Event.State == EInclinationPlaneState.Disabled)
 				{	// continue measuring angles in live mode
 					retVal = true;
-					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
+					p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction(CActionMeasureAngle.ActionID));
 				}
 				else
 				{
@@ -140,7 +140,7 @@ namespace CyleNor.Sensor.SystemInterface
 					}
 					else
 					{
-						p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
+						p_Context.ChangeState(CStateMeasuringAngle.Instance, p_Context.GetAction(CActionMeasureAngle.ActionID));
 					}
 				}
 				else if (p_Event.GetSystemWarning() == ESystemWarning.LevelSensorInitializing)

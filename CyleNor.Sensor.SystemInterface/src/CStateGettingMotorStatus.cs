@@ -34,7 +34,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CActionGetMotorStatus action = (CActionGetMotorStatus)p_Context.GetAction((uint)CActionGetMotorStatus.ActionID);
+			CActionGetMotorStatus action = (CActionGetMotorStatus)p_Context.GetAction(CActionGetMotorStatus.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			//this is the CommandContext for the Request that led us into the current state (GetMotorStatus)
 			CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();

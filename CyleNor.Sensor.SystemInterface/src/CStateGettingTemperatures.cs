@@ -30,7 +30,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CyleNor.Core.AsyncSubsystem.Action action = p_Context.GetAction((uint)CActionGetTemperature.ActionID);
+			CyleNor.Core.AsyncSubsystem.Action action = p_Context.GetAction(CActionGetTemperature.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			//this is the CommandContext for the Request that led us into the current state (GetTemperatures)
 			CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();

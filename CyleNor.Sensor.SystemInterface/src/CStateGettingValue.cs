@@ -30,7 +30,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CActionGetValue action = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
+			CActionGetValue action = (CActionGetValue)p_Context.GetAction(CActionGetValue.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			//this is the CommandContext for the Request that led us into the current state (GetValue)
 			CCommandSensor command = (CCommandSensor)p_Context.GetCurrentCommandContext();

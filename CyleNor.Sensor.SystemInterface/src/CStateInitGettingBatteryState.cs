@@ -30,7 +30,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public override void Do(StateMachineContext p_Context, object[] p_Parameters)
 		{
 			CSensorImplementation implementation = (CSensorImplementation)p_Context;
-			CActionGetBatteryState action = (CActionGetBatteryState)p_Context.GetAction((uint)CActionGetBatteryState.ActionID);
+			CActionGetBatteryState action = (CActionGetBatteryState)p_Context.GetAction(CActionGetBatteryState.ActionID);
 			SyncObject<CMessage> syncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 
 			try
@@ -54,7 +54,7 @@ namespace CyleNor.Sensor.SystemInterface
 					action.Done();
 					
 					//And go on with created command context, no response is needed
-					CActionSetLaserMode nextAction = (CActionSetLaserMode)p_Context.GetAction((uint)CActionSetLaserMode.ActionID);
+					CActionSetLaserMode nextAction = (CActionSetLaserMode)p_Context.GetAction(CActionSetLaserMode.ActionID);
 					nextAction.LaserMode = ELaserMode.Off;
 					p_Context.ChangeState(CStateInitSettingLaserMode.Instance, nextAction);
 				}

@@ -40,7 +40,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			CActionSetImageBrightness aSetImageBrightness =
 				(CActionSetImageBrightness)p_Context.GetAction(
-				(uint)CActionSetImageBrightness.ActionID);
+				CActionSetImageBrightness.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aSetImageBrightness.GetServerSyncObj());
@@ -72,7 +72,7 @@ namespace CyleNor.Sensor.SystemInterface
 					aSetImageBrightness.Done();
 
 					CActionSetImageZoom aSetImageZoom =
-						(CActionSetImageZoom)p_Context.GetAction((uint)CActionSetImageZoom.ActionID);
+						(CActionSetImageZoom)p_Context.GetAction(CActionSetImageZoom.ActionID);
 					aSetImageZoom.ImageZoom = EImageZoom.Wide;
 					p_Context.ChangeState(
 						CStateInitSettingImageZoom.Instance, aSetImageZoom);

@@ -43,7 +43,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			CActionSetImageMode aSetImageMode =
 				(CActionSetImageMode)p_Context.GetAction(
-				(uint)CActionSetImageMode.ActionID);
+				CActionSetImageMode.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aSetImageMode.GetServerSyncObj());
@@ -72,7 +72,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 					CActionSetImageBrightness aSetImageBrightness =
 						(CActionSetImageBrightness)p_Context.GetAction(
-						(uint)CActionSetImageBrightness.ActionID);
+						CActionSetImageBrightness.ActionID);
 					aSetImageBrightness.ImageBrightness = EImageBrightness.Normal;
 					p_Context.ChangeState(CStateInitSettingImageBrightness.Instance,
 						aSetImageBrightness);

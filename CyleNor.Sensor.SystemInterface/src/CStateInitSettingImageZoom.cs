@@ -43,7 +43,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			CActionSetImageZoom aSetImageZoom =
 				(CActionSetImageZoom)p_Context.GetAction(
-				(uint)CActionSetImageZoom.ActionID);
+				CActionSetImageZoom.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aSetImageZoom.GetServerSyncObj());
@@ -83,7 +83,7 @@ namespace CyleNor.Sensor.SystemInterface
 					{
 						p_Context.ChangeState(
 							CStateInitMeasuringAngle.Instance,
-							p_Context.GetAction((uint)CActionMeasureAngle.ActionID));
+							p_Context.GetAction(CActionMeasureAngle.ActionID));
 					}
 				}
 				else if (iInterrupt == EInterruptReason.Timeout)

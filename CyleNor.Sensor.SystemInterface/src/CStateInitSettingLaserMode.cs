@@ -40,7 +40,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 			CActionSetLaserMode aSetLaserMode =
 				(CActionSetLaserMode)p_Context.GetAction(
-				(uint)CActionSetLaserMode.ActionID);
+				CActionSetLaserMode.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aSetLaserMode.GetServerSyncObj());
@@ -73,7 +73,7 @@ namespace CyleNor.Sensor.SystemInterface
 					}
 
 					CActionSetImageMode aSetImageMode =
-						(CActionSetImageMode)p_Context.GetAction((uint)CActionSetImageMode.ActionID);
+						(CActionSetImageMode)p_Context.GetAction(CActionSetImageMode.ActionID);
 					aSetImageMode.ImageMode = EImageMode.LiveImageDisabled;
 					p_Context.ChangeState(
 						CStateInitSettingImageMode.Instance, aSetImageMode);

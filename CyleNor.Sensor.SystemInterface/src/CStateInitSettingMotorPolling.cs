@@ -64,7 +64,7 @@ namespace CyleNor.Sensor.SystemInterface
 					aSetMotorPolling.Done();
 
 					CActionGetValue aGetValue =
-						(CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
+						(CActionGetValue)p_Context.GetAction(CActionGetValue.ActionID);
 					aGetValue.ID = EDataIdentifier.SN;
 					p_Context.ChangeState(
 						CStateInitGettingSerialNumber.Instance, aGetValue);

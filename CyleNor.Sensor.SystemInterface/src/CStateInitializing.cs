@@ -59,7 +59,7 @@ namespace CyleNor.Sensor.SystemInterface
 			}
 			finally
 			{
-				p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction((uint)CActionDisconnectCommandChannel.ActionID));
+				p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction(CActionDisconnectCommandChannel.ActionID));
 			}
 		}
 		#endregion

@@ -39,7 +39,7 @@ namespace CyleNor.Sensor.SystemInterface
 				(CSensorImplementation)p_Context;
 
 			CActionMeasureAngle aMeasureAngle =
-				(CActionMeasureAngle)p_Context.GetAction((uint)CActionMeasureAngle.ActionID);
+				(CActionMeasureAngle)p_Context.GetAction(CActionMeasureAngle.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aMeasureAngle.GetServerSyncObj());

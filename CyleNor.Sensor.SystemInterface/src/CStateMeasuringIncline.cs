@@ -39,7 +39,7 @@ namespace CyleNor.Sensor.SystemInterface
 				(CSensorImplementation)p_Context;
 
 			CActionMeasureIncline aMeasureIncline =
-				(CActionMeasureIncline)p_Context.GetAction((uint)CActionMeasureIncline.ActionID);
+				(CActionMeasureIncline)p_Context.GetAction(CActionMeasureIncline.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aMeasureIncline.GetServerSyncObj());

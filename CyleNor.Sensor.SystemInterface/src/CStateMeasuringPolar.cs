@@ -42,7 +42,7 @@ namespace CyleNor.Sensor.SystemInterface
 				(CSensorInterface)iImplementation.GetInterface();
 
 			CActionMeasurePolar aMeasurePolar =
-				(CActionMeasurePolar)p_Context.GetAction((uint)CActionMeasurePolar.ActionID);
+				(CActionMeasurePolar)p_Context.GetAction(CActionMeasurePolar.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aMeasurePolar.GetServerSyncObj());

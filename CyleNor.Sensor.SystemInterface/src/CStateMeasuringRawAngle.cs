@@ -39,7 +39,7 @@ namespace CyleNor.Sensor.SystemInterface
 				(CSensorImplementation)p_Context;
 
 			CActionMeasureRawAngle aMeasureRawAngle =
-				(CActionMeasureRawAngle)p_Context.GetAction((uint)CActionMeasureRawAngle.ActionID);
+				(CActionMeasureRawAngle)p_Context.GetAction(CActionMeasureRawAngle.ActionID);
 
 			SyncObject<CMessage> iSyncObject =
 				(SyncObject<CMessage>)(aMeasureRawAngle.GetServerSyncObj());

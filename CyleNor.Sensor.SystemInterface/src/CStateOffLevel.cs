@@ -44,7 +44,7 @@ namespace CyleNor.Sensor.SystemInterface
 				iImplementation.StopUdpClient();
 
 				CActionSetImageMode aSetImageModeOff =
-					(CActionSetImageMode)p_Context.GetAction((uint)CActionSetImageMode.ActionID);
+					(CActionSetImageMode)p_Context.GetAction(CActionSetImageMode.ActionID);
 				aSetImageModeOff.ImageMode = EImageMode.LiveImageDisabled;
 				p_Context.ChangeState(
 					CStateTerminatingProcessing.Instance, aSetImageModeOff);
@@ -53,7 +53,7 @@ namespace CyleNor.Sensor.SystemInterface
 			{
 				p_Context.ChangeState(
 					CStateDisconnectingCommandChannel.Instance,
-					p_Context.GetAction((uint)CActionDisconnectCommandChannel.ActionID));
+					p_Context.GetAction(CActionDisconnectCommandChannel.ActionID));
 			}
 		}
 

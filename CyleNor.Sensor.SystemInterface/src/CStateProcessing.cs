@@ -34,12 +34,12 @@ namespace CyleNor.Sensor.SystemInterface
 
         public override void GetBatteryState (StateMachineContext p_Context)
         {
-            p_Context.ChangeState (CStateGettingBatteryState.Instance, p_Context.GetAction ((uint) CActionGetBatteryState.ActionID));
+            p_Context.ChangeState (CStateGettingBatteryState.Instance, p_Context.GetAction (CActionGetBatteryState.ActionID));
         }
 
         public override void GetValue (StateMachineContext p_Context, EDataIdentifier p_Id)
         {
-            CActionGetValue s_Action = (CActionGetValue) p_Context.GetAction ((uint) CActionGetValue.ActionID);
+            CActionGetValue s_Action = (CActionGetValue) p_Context.GetAction (CActionGetValue.ActionID);
             s_Action.ID = p_Id;
             p_Context.ChangeState (CStateGettingValue.Instance, s_Action);
         }
@@ -51,7 +51,7 @@ namespace CyleNor.Sensor.SystemInterface
             // stop, if running, the position timer
             s_Implementation.StopTimer ();
 
-            CActionPositionStop s_Action = (CActionPositionStop) p_Context.GetAction ((uint) CActionPositionStop.ActionID);
+            CActionPositionStop s_Action = (CActionPositionStop) p_Context.GetAction (CActionPositionStop.ActionID);
             s_Action.Axis = p_Axis;
             p_Context.ChangeState (CStateStopping.Instance, s_Action);
 
@@ -68,7 +68,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         public override void BatteryStateChanged (StateMachineContext p_Context, CSensorEventBatteryStateChanged p_Event)
         {
-            p_Context.ChangeState (CStateGettingBatteryState.Instance, p_Context.GetAction ((uint) CActionGetBatteryState.ActionID), new object[] { p_Event });
+            p_Context.ChangeState (CStateGettingBatteryState.Instance, p_Context.GetAction (CActionGetBatteryState.ActionID), new object[] { p_Event });
         }
 
         public override bool InclinationLevelChanged (StateMachineContext p_Context, CSensorEventInclinationPlaneChanged p_Event)
@@ -165,13 +165,13 @@ namespace CyleNor.Sensor.SystemInterface
             }
             finally
             {
-                p_Context.ChangeState (CStateDisconnectingCommandChannel.Instance, p_Context.GetAction ((uint) CActionDisconnectCommandChannel.ActionID));
+                p_Context.ChangeState (CStateDisconnectingCommandChannel.Instance, p_Context.GetAction (CActionDisconnectCommandChannel.ActionID));
             }
         }
 
         protected void _SetLaserMode (StateMachineContext p_Context, ELaserMode p_LaserMode)
         {
-            CActionSetLaserMode s_Action = (CActionSetLaserMode) p_Context.GetAction ((uint) CActionSetLaserMode.ActionID);
+            CActionSetLaserMode s_Action = (CActionSetLaserMode) p_Context.GetAction (CActionSetLaserMode.ActionID);
             s_Action.LaserMode = p_LaserMode;
 
             p_Context.ChangeState (CStateSettingLaserMode.Instance, s_Action);
@@ -195,7 +195,7 @@ namespace CyleNor.Sensor.SystemInterface
             }
             else
             {
-                CActionSetLevelMode s_Action = (CActionSetLevelMode) p_Context.GetAction ((uint) CActionSetLevelMode.ActionID);
+                CActionSetLevelMode s_Action = (CActionSetLevelMode) p_Context.GetAction (CActionSetLevelMode.ActionID);
                 s_WaitForInclinationEvent = p_LevelMode == ELevelMode.Suspend || p_LevelMode == ELevelMode.Resume;
 
                 s_Action.LevelMode = p_LevelMode;
@@ -209,7 +209,7 @@ namespace CyleNor.Sensor.SystemInterface
         protected void _SetImageMode (StateMachineContext p_Context, EImageMode p_ImageMode)
         {
             CSensorImplementation s_Implementation = (CSensorImplementation) p_Context;
-            CActionSetImageMode s_Action = (CActionSetImageMode) p_Context.GetAction ((uint) CActionSetImageMode.ActionID);
+            CActionSetImageMode s_Action = (CActionSetImageMode) p_Context.GetAction (CActionSetImageMode.ActionID);
             s_Action.ImageMode = p_ImageMode;
 
             if (p_ImageMode == EImageMode.LiveImageDisabled && s_Implementation.IsUdpClientRunning () == true)
@@ -244,7 +244,7 @@ namespace CyleNor.Sensor.SystemInterface
 
         protected void _SetImageZoom (StateMachineContext p_Context, EImageZoom p_ImageZoom)
         {
-            CActionSetImageZoom s_Action = (CActionSetImageZoom) p_Context.GetAction ((uint) CActionSetImageZoom.ActionID);
+            CActionSetImageZoom s_Action = (CActionSetImageZoom) p_Context.GetAction (CActionSetImageZoom.ActionID);
             s_Action.ImageZoom = p_ImageZoom;
 
             p_Context.ChangeState (CStateSettingImageZoom.Instance, s_Action);
@@ -286,7 +286,7 @@ namespace CyleNor.Sensor.SystemInterface
                 s_Implementation.Logger.Warn (string.Format ("[lm C] failed with error @E{0:0000}", p_Event.ErrorCode));
             }
 
-            p_Context.ChangeState (CStateMeasuringAngle.Instance, p_Context.GetAction ((uint) CActionMeasureAngle.ActionID));
+            p_Context.ChangeState (CStateMeasuringAngle.Instance, p_Context.GetAction (CActionMeasureAngle.ActionID));
 
             return s_WaitForInclinationEvent;
         }

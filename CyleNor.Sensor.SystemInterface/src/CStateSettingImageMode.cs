@@ -37,7 +37,7 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
-            CActionSetImageMode l_ActionSetImageMode = (CActionSetImageMode)p_Context.GetAction((uint)CActionSetImageMode.ActionID);
+            CActionSetImageMode l_ActionSetImageMode = (CActionSetImageMode)p_Context.GetAction(CActionSetImageMode.ActionID);
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetImageMode.GetServerSyncObj();
             CCommandSensor l_CommandSensor = (CCommandSensor)p_Context.GetCurrentCommandContext();
             try

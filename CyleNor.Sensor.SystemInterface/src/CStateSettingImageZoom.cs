@@ -37,7 +37,7 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
-            CActionSetImageZoom l_ActionSetImageZoom = (CActionSetImageZoom)p_Context.GetAction((uint)CActionSetImageZoom.ActionID);
+            CActionSetImageZoom l_ActionSetImageZoom = (CActionSetImageZoom)p_Context.GetAction(CActionSetImageZoom.ActionID);
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetImageZoom.GetServerSyncObj();
             CCommandSensor l_CommandSensor = (CCommandSensor)p_Context.GetCurrentCommandContext();
             try

@@ -39,7 +39,7 @@ namespace CyleNor.Sensor.SystemInterface
             CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
             CSensorInterface l_SensorInterface = (CSensorInterface)l_SensorImplementation.GetInterface();
 
-            CActionSetLaserMode l_ActionSetLaserMode = (CActionSetLaserMode)p_Context.GetAction((uint)CActionSetLaserMode.ActionID);
+            CActionSetLaserMode l_ActionSetLaserMode = (CActionSetLaserMode)p_Context.GetAction(CActionSetLaserMode.ActionID);
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetLaserMode.GetServerSyncObj();
 
             CCommandSensor l_CommandSensor = (CCommandSensor)p_Context.GetCurrentCommandContext();

@@ -37,7 +37,7 @@ namespace CyleNor.Sensor.SystemInterface
         {
             CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
 
-            CActionSetLevelMode l_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction((uint)CActionSetLevelMode.ActionID);
+            CActionSetLevelMode l_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction(CActionSetLevelMode.ActionID);
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetLevelMode.GetServerSyncObj();
 
             CCommandSensor l_CommandSensor = (CCommandSensor)p_Context.GetCurrentCommandContext();

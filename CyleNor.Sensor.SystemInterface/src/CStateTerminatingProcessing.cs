@@ -37,7 +37,7 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, object[] p_Parameters)
         {
             CSensorImplementation l_SensorImplementation = (CSensorImplementation)p_Context;
-            CActionSetImageMode l_ActionSetImageMode = (CActionSetImageMode)p_Context.GetAction((uint)CActionSetImageMode.ActionID);
+            CActionSetImageMode l_ActionSetImageMode = (CActionSetImageMode)p_Context.GetAction(CActionSetImageMode.ActionID);
             SyncObject<CMessage> l_SyncObj = (SyncObject<CMessage>)l_ActionSetImageMode.GetServerSyncObj();
             try
             {
@@ -55,7 +55,7 @@ namespace CyleNor.Sensor.SystemInterface
                         l_SensorImplementation.Logger.Warn(String.Format("image mode {0} failed with error @E{1:0000}", l_ActionSetImageMode.ImageMode.ToString(), l_Response.ErrorCode));
                     }
                     l_ActionSetImageMode.Done();
-                    p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction((uint)CActionDisconnectCommandChannel.ActionID));
+                    p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction(CActionDisconnectCommandChannel.ActionID));
                 }
                 else if (l_EInterruptReason == EInterruptReason.Timeout)
                 {

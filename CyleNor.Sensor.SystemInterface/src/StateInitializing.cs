@@ -41,7 +41,7 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction(CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
@@ -118,7 +118,7 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction(CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
@@ -196,7 +196,7 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction(CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
@@ -273,7 +273,7 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction(CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
@@ -297,7 +297,7 @@ namespace CyleNor.Sensor.SystemInterface
           }
           t_ActionGetValue.Done();
 
-          p_Context.ChangeState(CStateInitGettingBatteryState.Instance, p_Context.GetAction((uint)CActionGetBatteryState.ActionID));
+          p_Context.ChangeState(CStateInitGettingBatteryState.Instance, p_Context.GetAction(CActionGetBatteryState.ActionID));
         }
         else if (t_InterruptReason == EInterruptReason.Timeout)
         {
@@ -348,7 +348,7 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction((uint)CActionGetValue.ActionID);
+      CActionGetValue t_ActionGetValue = (CActionGetValue)p_Context.GetAction(CActionGetValue.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionGetValue.GetServerSyncObj();
 
       try
@@ -428,7 +428,7 @@ namespace CyleNor.Sensor.SystemInterface
     {
       ENetworkAccess t_NetworkAccess = (ENetworkAccess)p_Parameters[0];
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      Action t_Action = p_Context.GetAction((uint)CActionInitialisePlatform.ActionID);
+      Action t_Action = p_Context.GetAction(CActionInitialisePlatform.ActionID);
       SyncObject t_ClientSyncObj = t_Action.GetServerSyncObj();
 
       try
@@ -440,7 +440,7 @@ namespace CyleNor.Sensor.SystemInterface
           {
             t_Action.Done();
 
-            CActionConnectCommandChannel t_ActionConnectCommandChannel = (CActionConnectCommandChannel)p_Context.GetAction((UInt32)CActionConnectCommandChannel.ActionID);
+            CActionConnectCommandChannel t_ActionConnectCommandChannel = (CActionConnectCommandChannel)p_Context.GetAction(CActionConnectCommandChannel.ActionID);
             t_ActionConnectCommandChannel.NetworkAccess = t_NetworkAccess;
 
             //  Update context to transit to connecting command channel
@@ -492,7 +492,7 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      Action t_Action = p_Context.GetAction((uint)CActionUninitialisePlatform.ActionID);
+      Action t_Action = p_Context.GetAction(CActionUninitialisePlatform.ActionID);
       SyncObject t_ClientSyncObj = t_Action.GetServerSyncObj();
 
       try
@@ -615,7 +615,7 @@ namespace CyleNor.Sensor.SystemInterface
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
       CSensorInterface t_Interface = (CSensorInterface)t_Sensor.GetInterface();
-      CActionMeasureAngle t_ActionMeasureAngle = (CActionMeasureAngle)p_Context.GetAction((uint)CActionMeasureAngle.ActionID);
+      CActionMeasureAngle t_ActionMeasureAngle = (CActionMeasureAngle)p_Context.GetAction(CActionMeasureAngle.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionMeasureAngle.GetServerSyncObj();
 
       try
@@ -639,7 +639,7 @@ namespace CyleNor.Sensor.SystemInterface
 
           if (t_Interface.SensorData.LevelMode != ELevelMode.Suspend)
           {
-            CActionSetLevelMode t_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction((uint)CActionSetLevelMode.ActionID);
+            CActionSetLevelMode t_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction(CActionSetLevelMode.ActionID);
             t_ActionSetLevelMode.LevelMode = ELevelMode.Resume;
 
             p_Context.ChangeState(CStateInitUnlockingCompensator.Instance, t_ActionSetLevelMode, new object[] { t_Response.ErrorCode });
@@ -699,7 +699,7 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, Object[] p_Parameters)
     {
       CSensorImplementation t_Sensor = (CSensorImplementation)p_Context;
-      CActionSetLevelMode t_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction((uint)CActionSetLevelMode.ActionID);
+      CActionSetLevelMode t_ActionSetLevelMode = (CActionSetLevelMode)p_Context.GetAction(CActionSetLevelMode.ActionID);
       SyncObject<CMessage> t_ClientSyncObj = (SyncObject<CMessage>)t_ActionSetLevelMode.GetServerSyncObj();
 
       try
