@@ -191,7 +191,7 @@ namespace CyleNor.Sensor.CommandInterface
 				{
 					case '\r':
 					case ' ':
-						result = new CToken(ETokenKind.trm, (object)'\r', _Index);
+						result = new CToken(ETokenKind.trm, '\r', _Index);
 						break;
 					case ':':
 						{
