@@ -74,7 +74,7 @@ namespace CyleNor.Sensor.SystemInterface
       }
       finally
       {
-        p_Context.ChangeState(CStateUninitialisingPlatform.Instance, p_Context.GetAction(46u));
+        p_Context.ChangeState(CStateUninitialisingPlatform.Instance, p_Context.GetAction(CActionUninitialisePlatform.ActionID));
       }
     }
   }

@@ -16,7 +16,7 @@ namespace CyleNor.Sensor.SystemInterface
     {
       var Context = (CSensorImplementation)p_Context;
       Context.StopChannelMonitoring();
-      p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction(24u));
+      p_Context.ChangeState(CStateDisconnectingCommandChannel.Instance, p_Context.GetAction(CActionDisconnectCommandChannel.ActionID));
     }
 
     /// <see cref="IStateConfigurable.SystemMessage(StateMachineContext, CSensorEventSystemMessage)"/>
@@ -42,7 +42,7 @@ namespace CyleNor.Sensor.SystemInterface
       var Context = (CSensorImplementation)p_Context;
       if (Context.SensorInitEnabled)
       {
-        var Action = (CActionSetValue<int>)p_Context.GetAction(32u);
+        var Action = (CActionSetValue<int>)p_Context.GetAction((uint)EActionIdentifiers.SetIntegerValue);
         Action.DataID = EDataIdentifier.MotWhile;
         Action.Value = 0;
         p_Context.ChangeState(CStateInitSettingMotorPolling.Instance, Action);

@@ -32,7 +32,7 @@ namespace CyleNor.Sensor.SystemInterface
         public override void Do(StateMachineContext p_Context, System.Object[] p_Parameters)
         {
 			CSensorImplementation impl = (CSensorImplementation)p_Context;
-			CActionMeasureRawIncline action = (CActionMeasureRawIncline)p_Context.GetAction(3);
+			CActionMeasureRawIncline action = (CActionMeasureRawIncline)p_Context.GetAction(CActionMeasureRawIncline.ActionID);
 			SyncObject<CMessage> responseSyncObj = (SyncObject<CMessage>)action.GetServerSyncObj();
 			CCommandSensor command = (CCommandSensor) p_Context.GetCurrentCommandContext();
 			

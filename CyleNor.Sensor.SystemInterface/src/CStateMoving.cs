@@ -77,7 +77,7 @@ namespace CyleNor.Sensor.SystemInterface
 				ret = true;
 				impl.SaveLastError(p_Event.ErrorCode);			
 				command.AssembleResult(new CResponse(ECommand.PositionStop, impl.GetLastError())); //from sensor
-				p_Context.ChangeState(CStateMeasuringAngle.Instance, impl.GetAction(4));
+				p_Context.ChangeState(CStateMeasuringAngle.Instance, impl.GetAction(CActionMeasureAngle.ActionID));
 			}    		
 			return ret;
        	}

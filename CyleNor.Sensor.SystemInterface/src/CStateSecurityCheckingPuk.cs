@@ -40,7 +40,7 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, object[] p_Parameters)
     {
       var Context = (CSensorImplementation)p_Context;
-      var Action = (CActionPuk)p_Context.GetAction(29u);
+      var Action = (CActionPuk)p_Context.GetAction(CActionPuk.ActionID);
       var Response = (SyncObject<CMessage>)Action.GetServerSyncObj();
       try
       {
@@ -55,7 +55,7 @@ namespace CyleNor.Sensor.SystemInterface
             Context.Logger.Warn(
               $"\"puk {(char) Action.PukAction} ********\" failed with error @E{Reply.ErrorCode:0000}");
           }
-          var PinAction = (CActionPin)p_Context.GetAction(28u);
+          var PinAction = (CActionPin)p_Context.GetAction(CActionPin.ActionID);
           PinAction.Pin = -1;
           PinAction.PinAction = EPinAction.Status;
           p_Context.ChangeState(CStateSecurityGettingPinStatus.Instance, PinAction);

@@ -39,7 +39,7 @@ namespace CyleNor.Sensor.SystemInterface
     public override void Do(StateMachineContext p_Context, object[] p_Parameters)
     {
       var Context = (CSensorImplementation)p_Context;
-      var Action = (CActionPin)p_Context.GetAction(28u);
+      var Action = (CActionPin)p_Context.GetAction(CActionPin.ActionID);
       var Response = (SyncObject<CMessage>)Action.GetServerSyncObj();
       var Command = (CCommandSensor)p_Context.GetCurrentCommandContext();
       try

@@ -36,7 +36,7 @@ namespace CyleNor.Sensor.SystemInterface
     {
       if (p_Action == EPinAction.Check && p_Pin > 0 && p_Pin <= 9999)
       {
-        var Action = (CActionPin)p_Context.GetAction(28u);
+        var Action = (CActionPin)p_Context.GetAction(CActionPin.ActionID);
         Action.PinAction = p_Action;
         Action.Pin = p_Pin;
         p_Context.ChangeState(CStateSecurityCheckingPin.Instance, Action);

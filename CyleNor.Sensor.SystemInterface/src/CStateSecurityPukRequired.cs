@@ -35,7 +35,7 @@ namespace CyleNor.Sensor.SystemInterface
     {
       if (p_Action == EPukAction.Check && p_Puk >= 1000000 && p_Puk <= 99999999)
       {
-        var Action = (CActionPuk)p_Context.GetAction(29u);
+        var Action = (CActionPuk)p_Context.GetAction(CActionPuk.ActionID);
         Action.PukAction = p_Action;
         Action.Puk = p_Puk;
         p_Context.ChangeState(CStateSecurityCheckingPuk.Instance, Action);
