@@ -73,7 +73,7 @@ namespace CyleNor.Sensor.HardwareInterface
       switch (axis)
       {
         case EPositionAxis.Horizontal:
-          ret = ((angle >= 0.0) && (angle <= 6.283185307179586)) ? (ret = 0) : (ret = (Int32)ESensorError.HzOutOfRange);
+          ret = ((angle >= 0.0) && (angle <= CMathConstants.Pi2)) ? (ret = 0) : (ret = (Int32)ESensorError.HzOutOfRange);
           break;
 
         case EPositionAxis.Vertical:
