@@ -93,7 +93,7 @@ namespace CyleNor.Sensor.SystemInterface
 
 		private void Unmarshal(byte[] p_Datagram, int p_Size)
 		{
-			if (p_Datagram == null || p_Size < 64 || p_Size > p_Datagram.Length || p_Size - 64 > 65536)
+			if (p_Datagram == null || p_Size < Definitions.UDP_HEADER_SIZE || p_Size > p_Datagram.Length || p_Size - Definitions.UDP_HEADER_SIZE > 65536)
 			{
 				throw new ExceptionInvalidParameter("CyleNor.Sensor.SystemInterface", ID.IdeUdpDatagram);
 			}
@@ -105,7 +105,7 @@ namespace CyleNor.Sensor.SystemInterface
 			short p_X = UnmarshalShort(p_Datagram, ref p_Index);
 			short p_Y = UnmarshalShort(p_Datagram, ref p_Index);
 			short p_Orientation = UnmarshalShort(p_Datagram, ref p_Index);
-			Set(p_Hz, p_V, p_NiHz, p_NiV, p_X, p_Y, p_Orientation, p_Datagram, 64, p_Size - 64);
+			Set(p_Hz, p_V, p_NiHz, p_NiV, p_X, p_Y, p_Orientation, p_Datagram, Definitions.UDP_HEADER_SIZE, p_Size - Definitions.UDP_HEADER_SIZE);
 		}
 
 		private double UnmarshalDouble(byte[] p_Datagram, ref int p_Index)
