@@ -8,7 +8,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public const uint ActionID = 20u;
 
 		public CActionGetMotorStatus(StateMachineContext p_Context)
-			: base(20u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

@@ -22,7 +22,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionImageLevel(StateMachineContext p_Context)
-			: base(12u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

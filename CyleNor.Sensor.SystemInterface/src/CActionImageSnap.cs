@@ -22,7 +22,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionImageSnap(StateMachineContext p_Context)
-			: base(13u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

@@ -7,7 +7,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public const uint ActionID = 4u;
 
 		public CActionMeasureAngle(StateMachineContext p_Context)
-			: base(4u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

@@ -7,7 +7,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public const uint ActionID = 2u;
 
 		public CActionMeasureIncline(StateMachineContext p_Context)
-			: base(2u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

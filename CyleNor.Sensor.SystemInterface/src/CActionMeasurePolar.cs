@@ -7,7 +7,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public const uint ActionID = 6u;
 
 		public CActionMeasurePolar(StateMachineContext p_Context)
-			: base(6u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

@@ -7,7 +7,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public const uint ActionID = 5u;
 
 		public CActionMeasureRawAngle(StateMachineContext p_Context)
-			: base(5u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

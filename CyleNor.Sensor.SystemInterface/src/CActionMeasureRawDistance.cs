@@ -7,7 +7,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public const uint ActionID = 7u;
 
 		public CActionMeasureRawDistance(StateMachineContext p_Context)
-			: base(7u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

@@ -22,7 +22,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionMeasureRawIncline(StateMachineContext p_Context)
-			: base(3u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

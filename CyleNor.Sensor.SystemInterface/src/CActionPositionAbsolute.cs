@@ -39,7 +39,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionPositionAbsolute(StateMachineContext p_Context)
-			: base(17u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

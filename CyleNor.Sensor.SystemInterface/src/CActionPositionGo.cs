@@ -8,7 +8,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public const uint ActionID = 18u;
 
 		public CActionPositionGo(StateMachineContext p_Context)
-			: base(18u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

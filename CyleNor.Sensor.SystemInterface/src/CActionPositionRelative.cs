@@ -39,7 +39,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionPositionRelative(StateMachineContext p_Context)
-			: base(16u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

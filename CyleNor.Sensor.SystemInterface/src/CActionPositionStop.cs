@@ -8,7 +8,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public const uint ActionID = 19u;
 
 		public CActionPositionStop(StateMachineContext p_Context)
-			: base(19u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

@@ -7,7 +7,7 @@ namespace CyleNor.Sensor.SystemInterface
 		public const uint ActionID = 21u;
 
 		public CActionPowerOff(StateMachineContext p_Context)
-			: base(21u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

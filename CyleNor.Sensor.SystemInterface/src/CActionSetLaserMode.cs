@@ -22,7 +22,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionSetLaserMode(StateMachineContext p_Context)
-			: base(1u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

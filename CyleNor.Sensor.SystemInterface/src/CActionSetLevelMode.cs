@@ -22,7 +22,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionSetLevelMode(StateMachineContext p_Context)
-			: base(0u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

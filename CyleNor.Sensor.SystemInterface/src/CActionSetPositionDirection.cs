@@ -22,7 +22,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionSetPositionDirection(StateMachineContext p_Context)
-			: base(15u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

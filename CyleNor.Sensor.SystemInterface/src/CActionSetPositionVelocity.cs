@@ -21,7 +21,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionSetPositionVelocity(StateMachineContext p_Context)
-			: base(14u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 

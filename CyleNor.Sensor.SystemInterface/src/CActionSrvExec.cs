@@ -21,7 +21,7 @@ namespace CyleNor.Sensor.SystemInterface
 		}
 
 		public CActionSrvExec(StateMachineContext p_Context)
-			: base(22u, p_Context)
+			: base(ActionID, p_Context)
 		{
 		}
 
