@@ -38,7 +38,7 @@ namespace CyleNor.Sensor.SystemInterface
 			
 			try
 			{
-				EInterruptReason reason = p_Context.WaitOnActionDone(responseSyncObj, 67u, impl.TcpTimeout);
+				EInterruptReason reason = p_Context.WaitOnActionDone(responseSyncObj, InterruptReasonMask.WakeMaskDefault, impl.TcpTimeout);
 				if (reason == EInterruptReason.ActionsDone)
 				{
 					CResponse response = impl.CommandInterpreter.Translate(responseSyncObj);

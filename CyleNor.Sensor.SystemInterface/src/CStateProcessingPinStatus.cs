@@ -55,7 +55,7 @@ namespace CyleNor.Sensor.SystemInterface
             SyncObject<CMessage> serverSync = (SyncObject<CMessage>) actionPin.GetServerSyncObj();
             try
             {
-                switch (p_Context.WaitOnActionDone(serverSync, 67u, sensor.TcpTimeout))
+                switch (p_Context.WaitOnActionDone(serverSync, InterruptReasonMask.WakeMaskDefault, sensor.TcpTimeout))
                 {
                     case EInterruptReason.ActionsDone:
                         //extract response (aka reply)

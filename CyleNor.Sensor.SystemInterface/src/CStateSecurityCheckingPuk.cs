@@ -44,7 +44,7 @@ namespace CyleNor.Sensor.SystemInterface
       var Response = (SyncObject<CMessage>)Action.GetServerSyncObj();
       try
       {
-        var Result = p_Context.WaitOnActionDone(Response, 67u,
+        var Result = p_Context.WaitOnActionDone(Response, InterruptReasonMask.WakeMaskDefault,
           Context.TcpTimeout);
         if (Result == EInterruptReason.ActionsDone)
         {

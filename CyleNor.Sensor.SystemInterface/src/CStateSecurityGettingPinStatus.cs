@@ -45,7 +45,7 @@ namespace CyleNor.Sensor.SystemInterface
       try
       {
 
-        var Result = p_Context.WaitOnActionDone(Response, 67u,
+        var Result = p_Context.WaitOnActionDone(Response, InterruptReasonMask.WakeMaskDefault,
           Context.TcpTimeout);
         if (Result == EInterruptReason.ActionsDone)
         {
