@@ -33,11 +33,11 @@ namespace CyleNor.Sensor.SystemInterface
 			CSensorImplementation impl = (CSensorImplementation)p_Context;
 			if (impl.IsAxisInState(EAxisState.Moving))
 			{
-				impl.StartTimer(20000d);	// drives have the next command to process which results in return message
+				impl.StartTimer(Definitions.MAX_TIME_MOVING);	// drives have the next command to process which results in return message
 			}
 			else
 			{
-				impl.StartTimer(2000d);	// wait for the return message from stop command
+				impl.StartTimer(Definitions.MAX_TIME_STOPPING);	// wait for the return message from stop command
 			}
 		}
 		

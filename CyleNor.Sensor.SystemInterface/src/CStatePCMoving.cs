@@ -48,7 +48,7 @@ namespace CyleNor.Sensor.SystemInterface
             CSensorImplementation sensor = (CSensorImplementation)p_Context;
             if (sensor.IsAxisInState(EAxisState.Stopping))
             {
-                sensor.StartTimer(2000);
+                sensor.StartTimer(Definitions.MAX_TIME_STOPPING);
             }
         }
 		#endregion
