@@ -196,7 +196,7 @@ namespace CyleNor.Sensor.SystemInterface
 					_VAxisData.Angle,
 					_HAxisData.NiAngle,
 					_VAxisData.NiAngle,
-					LevelMode == ELevelMode.Enabled ? 5 : 1);
+					LevelMode == ELevelMode.Enabled ? (int)CSensorDirection.EInclinedMode.Dual : (int)CSensorDirection.EInclinedMode.Single);
 			}
 		}
 
