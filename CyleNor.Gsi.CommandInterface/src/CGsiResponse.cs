@@ -253,11 +253,11 @@ namespace CyleNor.Gsi.CommandInterface
             {
                 case EUnitDistance.Foot:
                 case EUnitDistance.FeetIn:
-                    unit = 1;
+                    unit = (int)EGsiUnit.Feet;
                     break;
                 case EUnitDistance.Meter:
                 default:
-                    unit = 0;
+                    unit = (int)EGsiUnit.Meter;
                     break;
             }
             return unit;
@@ -299,12 +299,12 @@ namespace CyleNor.Gsi.CommandInterface
             switch (selectedUnit)
             {
                 case EUnitAngle.GRADIAN:
-                    unit = 2;
+                    unit = (int)EGsiUnit.Gon;
                     break;
                 case EUnitAngle.BACON:
                 case EUnitAngle.DMS:
                 default:
-                    unit = 3;
+                    unit = (int)EGsiUnit.DegreeDecimal;
                     break;
             }
             return unit;
