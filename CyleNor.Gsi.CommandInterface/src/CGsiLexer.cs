@@ -243,14 +243,12 @@ namespace CyleNor.Gsi.CommandInterface
 
     private int Integer(string valueStr)
     {
-      int value = Int32.Parse(valueStr);
-      return value;
+      return Int32.Parse(valueStr);
     }
 
     private double Real(string valueStr)
     {
-      double value = Double.Parse(valueStr, _gsiFormatProvider);
-      return value;
+      return Double.Parse(valueStr, _gsiFormatProvider);
     }
   }
 }

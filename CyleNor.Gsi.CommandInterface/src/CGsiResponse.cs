@@ -19,8 +19,7 @@ namespace CyleNor.Gsi.CommandInterface
 
         public CMessage CreateResponse(CGsiResponse reply)
         {
-            var response = new CMessage(reply.ToGSI(_format), String.Empty);
-            return response;
+            return new CMessage(reply.ToGSI(_format), String.Empty);
         }
     }
 
@@ -241,8 +240,7 @@ namespace CyleNor.Gsi.CommandInterface
                     break;
             }
             gsiDistanceUnit = gsiDistanceUnit * 1000.0;            
-            var gsiDistance = (int)Math.Round(gsiDistanceUnit, 0, MidpointRounding.AwayFromZero);
-            return gsiDistance;
+            return (int)Math.Round(gsiDistanceUnit, 0, MidpointRounding.AwayFromZero);
         }
 
         private int GetGsiDistanceUnit()
@@ -288,8 +286,7 @@ namespace CyleNor.Gsi.CommandInterface
                     break;
             }
             convertedAngle = convertedAngle * 100000.0;
-            var converted = (int)Math.Round(convertedAngle, 0, MidpointRounding.AwayFromZero);
-            return converted;
+            return (int)Math.Round(convertedAngle, 0, MidpointRounding.AwayFromZero);
         }
 
         private int GetGsiAngleUnit()

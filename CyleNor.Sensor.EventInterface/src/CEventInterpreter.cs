@@ -41,8 +41,7 @@ namespace CyleNor.Sensor.EventInterface
     public SyncObject<CMessage> Ping(String p_ConnectionName)
     {
       CMessage cmd = new CMessage("a", p_ConnectionName);
-      SyncObject<CMessage> msg = Exec(cmd);
-      return msg;
+      return Exec(cmd);
     }
 
     public void Abort()

@@ -93,8 +93,7 @@ namespace CyleNor.Sensor.SystemInterface
 		#region Subsystem Commands
 		public SyncObject Connect(ENetworkAccess p_NetworkAccess)
 		{
-			SyncObject l_SyncObject = base.Execute(new CCommandConnect(this._Implementation, p_NetworkAccess));
-			return l_SyncObject;
+			return base.Execute(new CCommandConnect(this._Implementation, p_NetworkAccess));
 		}
 
 		public SyncObject Disconnect()
