@@ -1721,7 +1721,7 @@ namespace CyleNor.Application.Disto.UserInterface
                         case EDragMode.PointDrag:
                             // Commits only when the dragged point is still the controller's active
                             // point; the whole candidate list is handed over.
-                            if (_DraggingMeasurement.Equals((CMeasurement)GetController().ActivePoint))
+                            if (_DraggingMeasurement.Equals(GetController().ActivePoint))
                             {
                                 GetController().AddLineFromActivePoint(_SnapPoints);
                             }
@@ -1885,7 +1885,7 @@ namespace CyleNor.Application.Disto.UserInterface
                 {
                     return;
                 }
-                if (activePoint != null && _ProjectedMeasurements.Find((CMeasurement)activePoint) == null)
+                if (activePoint != null && _ProjectedMeasurements.Find(activePoint) == null)
                 {
                     return;
                 }

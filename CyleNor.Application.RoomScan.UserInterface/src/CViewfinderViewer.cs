@@ -374,7 +374,7 @@ namespace CyleNor.Application.RoomScan.UserInterface
          }
 
 
-         _Controller = (CRoomScanController)GetController();         
+         _Controller = GetController();         
       }
 
       /// <summary>

@@ -115,7 +115,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
       // the UI thread, so the raiser waits until the icon is updated.
       if (this.InvokeRequired) {
         CHiddenPointController.StateChangedHandler method = new CHiddenPointController.StateChangedHandler(OnObservedControllerChanged);
-        Invoke(method, p_Sender, (Object)p_State, (Object)p_Mode);
+        Invoke(method, p_Sender, p_State, p_Mode);
       } else {
         _State = p_State;
         _Mode = p_Mode;

@@ -79,7 +79,7 @@ namespace CyleNor.Application.Viewfinder.UserInterface {
         SensorDataChangedHandler method = new SensorDataChangedHandler(OnSensorDataChanged);
         // BeginInvoke queues the update and returns at once, so the raising thread does not wait
         // for the UI.
-        this.BeginInvoke(method, p_Sender, (Object)p_NewState );
+        this.BeginInvoke(method, p_Sender, p_NewState );
       } else if (_ObservedSensorData != null) {
         _IconZoomFactor.Image = _ZoomFactorIcons[_ZoomList.IndexOf(_ObservedSensorData.ImageZoom)];
       }

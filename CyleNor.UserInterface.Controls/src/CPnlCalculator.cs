@@ -196,10 +196,10 @@ namespace CyleNor.UserInterface.Controls
             _FormatProvider.NumberFormat.NumberDecimalSeparator = _DecimalSeparator;
 
             // Couleur de fond.
-            this.BackColor = CConfiguration.Instance.GetColor((int)CColorID.PopupBackground);
+            this.BackColor = CConfiguration.Instance.GetColor(CColorID.PopupBackground);
 
             // Couleur des boutons digits.
-            Color roundedButtonBackColor = CConfiguration.Instance.GetColor((int)CColorID.KeyboardButtonNormal);
+            Color roundedButtonBackColor = CConfiguration.Instance.GetColor(CColorID.KeyboardButtonNormal);
 
             // Dimensionnement des boutons.
             this.Size = CConfiguration.Instance.Platform.GetScaledSize(this.Size);

@@ -178,11 +178,11 @@ namespace CyleNor.UserInterface.Controls
 				{
 					// The visible phase shows index 3 and the other phase index 4, the reverse of
 					// the order used for the control unit battery.
-					_Icon.Image=(Image)_Images[3];
+					_Icon.Image=_Images[3];
 				}
 				else
 				{
-					_Icon.Image=(Image)_Images[4];
+					_Icon.Image=_Images[4];
 				}
 			}
 		}

@@ -70,18 +70,18 @@ namespace CyleNor.UserInterface.Controls
             
             //local
             _LblCheckTochCalibration.Text = CLocalization.Instance.GetLocalizedText("startup.touchscreen.check");
-            _LblCheckTochCalibration.ForeColor = CConfiguration.Instance.GetColor((int)CColorID.FontInfo);
+            _LblCheckTochCalibration.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
             
             _LblDrawArea.Text = CLocalization.Instance.GetLocalizedText("startup.touchscreen.draw");
-            _LblDrawArea.ForeColor = CConfiguration.Instance.GetColor((int)CColorID.FontInfo);
+            _LblDrawArea.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
 
-            _LblResetTimer.ForeColor = CConfiguration.Instance.GetColor((int)CColorID.FontInfo);
+            _LblResetTimer.ForeColor = CConfiguration.Instance.GetColor(CColorID.FontInfo);
             UpdateResetTimerLabel(_MaxWaitTime);
 
             // background
             if (CConfiguration.Instance != null)
             {
-                BackColor = CConfiguration.Instance.GetColor((int)CColorID.DayBackground);
+                BackColor = CConfiguration.Instance.GetColor(CColorID.DayBackground);
                 _MaxWaitTime = CConfiguration.Instance.SystemSettings.CheckTouchScreenTime;
                 UpdateResetTimerLabel(_MaxWaitTime);
             }

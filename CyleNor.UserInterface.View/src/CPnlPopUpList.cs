@@ -32,7 +32,7 @@ namespace CyleNor.UserInterface.View
             int panelOffset = 0;
             if (CConfiguration.Instance != null)
             {
-                CConfiguration configuration = CConfiguration.Instance as CConfiguration;
+                CConfiguration configuration = CConfiguration.Instance;
                 _ItemFont = configuration.SystemSettings.ListItemFont;
                 _TitleFont = configuration.SystemSettings.ListTitleFont;
                 int itemWdith = 0;

@@ -441,7 +441,7 @@ namespace CyleNor.UserInterface.View
                 _HeadlineND.ResultWindow.IndexDisplayedResult = 0;
             }
 
-            _AppController = (IAppController)((IView)_ApplicationViews.GetApplicationBox(p_NewApplicationId)).GetController();
+            _AppController = (IAppController)_ApplicationViews.GetApplicationBox(p_NewApplicationId).GetController();
             _AppController.MeasurementFile = _Controller.MeasurementFile;
             AppToolbox.Tools = _AppController.GetAppTools();
             SetAppStatus((_ApplicationViews.GetApplicationBox(p_NewApplicationId)).GetAppStatusControls());
@@ -925,7 +925,7 @@ namespace CyleNor.UserInterface.View
         public void CloseApplicationView()
         {
             IApplicationView applicationView = (_ApplicationViews.GetApplicationBox(_Controller.CurrentApplication.ApplicationID));
-            ((IView)applicationView).DeactivateView();
+            applicationView.DeactivateView();
         }
 
         private void ShowAlternativeToolbox(CToolCase p_Tools, bool p_DisableMainOperations, bool p_DisableHeadline)
