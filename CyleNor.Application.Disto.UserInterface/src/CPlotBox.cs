@@ -1816,7 +1816,7 @@ namespace CyleNor.Application.Disto.UserInterface
             if (!DesignMode)
             {
                 _Plotter = new CPlotter();
-                BackColor = CConfiguration.Instance.GetColor(60);
+                BackColor = CConfiguration.Instance.GetColor(CColorID.OutputBackground);
             }
         }
 

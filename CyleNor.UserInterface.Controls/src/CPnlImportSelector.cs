@@ -99,8 +99,8 @@ namespace CyleNor.UserInterface.Controls
             if (CConfiguration.Instance != null)
             {
                 _PnlFolderExplorer.ActiveItemBackColor =
-                    CConfiguration.Instance.GetColor(101);
-                _PnlFolderExplorer.BackColor = CConfiguration.Instance.GetColor(100);
+                    CConfiguration.Instance.GetColor(CColorID.Selection_Active);
+                _PnlFolderExplorer.BackColor = CConfiguration.Instance.GetColor(CColorID.Selection_Background);
                 _PnlFolderExplorer.ItemChanged += OnItemChanged;
             }
         }
