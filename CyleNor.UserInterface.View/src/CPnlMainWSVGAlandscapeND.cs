@@ -64,7 +64,7 @@ namespace CyleNor.UserInterface.View
             // operation headline
             HeadlineND = new CHeadlineND();
             HeadlineND.Top = 0;
-            HeadlineND.Left = 142;
+            HeadlineND.Left = _MainOperationBarWidth;
             HeadlineND.Width = this.Width - HeadlineND.Left;
             HeadlineND.Height = _HeadlineHeight;
             HeadlineND.ButtonExitWidth = _ToolboxWidth;
@@ -101,7 +101,7 @@ namespace CyleNor.UserInterface.View
             // menu panel
             PnlMenu = new CPnlMenu(menuFont, new SimpleCommandDelegate(CloseMenu));
             PnlMenu.Visible = false;
-            PnlMenu.Left = 142;
+            PnlMenu.Left = _MainOperationBarWidth;
             PnlMenu.Top = _HeadlineHeight;
             PnlMenu.Height = Height - _HeadlineHeight - _StatusbarHeight - _BaseLineHeight;
             PnlMenu.Width = this.Width - _MainOperationBarWidth;

@@ -57,12 +57,12 @@ namespace CyleNor.UserInterface.View
             MainOperationBar = new CMainOperationBar();
             MainOperationBar.Top = 0;
             MainOperationBar.Left = 0;
-            MainOperationBar.Width = 111;
+            MainOperationBar.Width = _MainOperationBarWidth;
 
             // operation headline
             HeadlineND = new CHeadlineND();
             HeadlineND.Top = 0;
-            HeadlineND.Left = 111;
+            HeadlineND.Left = _MainOperationBarWidth;
             HeadlineND.Width = this.Width - HeadlineND.Left;
             HeadlineND.Height = _HeadlineHeight;
             HeadlineND.ResultWindow.IconBtnWidth = _HeadlineHeight;
@@ -81,7 +81,7 @@ namespace CyleNor.UserInterface.View
 
             // environment status bar
             EnvStatusBar = new CEnvStatusBar();
-            System.Drawing.Size statusBarSize = new System.Drawing.Size(170, 46);
+            System.Drawing.Size statusBarSize = new System.Drawing.Size(_EnvStatusBarWidth, _StatusbarHeight);
             EnvStatusBar.Size = statusBarSize;
             EnvStatusBar.Top = Height - EnvStatusBar.Height;  // move status bar to the bottom
             EnvStatusBar.Left = Width - EnvStatusBar.Width - _ToolboxWidth;
@@ -89,7 +89,7 @@ namespace CyleNor.UserInterface.View
             // application status bar
             AppStatusBar = new CAppStatusBar();
             AppStatusBar.Width = this.Width - EnvStatusBar.Width - MainOperationBar.Width - _ToolboxWidth;
-            AppStatusBar.Height = 46;
+            AppStatusBar.Height = _StatusbarHeight;
             AppStatusBar.Top = this.Height - EnvStatusBar.Height;
             AppStatusBar.Left = MainOperationBar.Width;
             Font menuFont = CConfiguration.Instance.SystemSettings.MenuFont;
@@ -97,8 +97,8 @@ namespace CyleNor.UserInterface.View
             // menu panel
             PnlMenu = new CPnlMenu(menuFont, new SimpleCommandDelegate(CloseMenu));
             PnlMenu.Visible = false;
-            PnlMenu.Left = 111;
-            PnlMenu.Top = 50;
+            PnlMenu.Left = _MainOperationBarWidth;
+            PnlMenu.Top = _HeadlineHeight;
             PnlMenu.Height = Height - _HeadlineHeight - _StatusbarHeight - _BaseLineHeight;
             PnlMenu.Width = this.Width - _MainOperationBarWidth;
             
@@ -120,9 +120,9 @@ namespace CyleNor.UserInterface.View
             BaseLine.Vertical = false;
             BaseLine.Color1 = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_1);
             BaseLine.Color2 = CConfiguration.Instance.GetColor(CColorID.POPUP_LINE_COLOR_2);
-            BaseLine.Left = 111;
-            BaseLine.Top = this.Height - EnvStatusBar.Height - 4;
-            BaseLine.Height = 4;
+            BaseLine.Left = _MainOperationBarWidth;
+            BaseLine.Top = this.Height - EnvStatusBar.Height - _BaseLineHeight;
+            BaseLine.Height = _BaseLineHeight;
             BaseLine.Width = this.Width - _MainOperationBarWidth - _ToolboxWidth;
 
             // setup panel
