@@ -137,7 +137,7 @@ namespace CyleNor.Application.RoomScan
             if (p_MeasurementApplicationChanged  &&  _MeasurementFile != null)
             {
                 _MeasurementFile.ApplicationId = ApplicationID;
-                Tools[(int)CToolOffsetRoomScan.MeasureLinePoint].Locked = false;
+                Tools[CToolOffsetRoomScan.MeasureLinePoint].Locked = false;
             }
             base.Activate(p_MeasurementApplicationChanged);
         }
@@ -174,7 +174,7 @@ namespace CyleNor.Application.RoomScan
 
         public override bool ProcessDistResponse(IResponse p_Response)
         {
-            if (Tools[(int)CToolOffsetRoomScan.MeasureLinePoint].Locked)
+            if (Tools[CToolOffsetRoomScan.MeasureLinePoint].Locked)
             {
                 CSensorPoint sensorPoint = (CSensorPoint)p_Response.Result;
                 AddSensorPointWithoutLine(sensorPoint, EMeasurementKind.Manual, 0.0);
@@ -189,7 +189,7 @@ namespace CyleNor.Application.RoomScan
 
         public override bool ProcessBuilderCompleted(CMeasurementBuilder p_Builder)
         {
-            if (Tools[(int)CToolOffsetRoomScan.MeasureLinePoint].Locked)
+            if (Tools[CToolOffsetRoomScan.MeasureLinePoint].Locked)
             {
                 bool ret = false;
                 CHiddenPointBuilder hiddenpoint = p_Builder as CHiddenPointBuilder;
@@ -216,28 +216,28 @@ namespace CyleNor.Application.RoomScan
         {
             if (ChildController != null) 
             {
-                Tools[(int)CToolOffsetRoomScan.Autoscan].Locked = GetIsLockedAutoscan();
-                Tools[(int)CToolOffsetRoomScan.Autoscan].Enabled = GetEnableAutoscan();
+                Tools[CToolOffsetRoomScan.Autoscan].Locked = GetIsLockedAutoscan();
+                Tools[CToolOffsetRoomScan.Autoscan].Enabled = GetEnableAutoscan();
                 ChildController.UpdateToolState();
                 return;
             }
 
-            Tools[(int)CToolOffsetRoomScan.Autoscan].Locked = GetIsLockedAutoscan();
-            Tools[(int)CToolOffsetRoomScan.Autoscan].Enabled = GetEnableAutoscan();
+            Tools[CToolOffsetRoomScan.Autoscan].Locked = GetIsLockedAutoscan();
+            Tools[CToolOffsetRoomScan.Autoscan].Enabled = GetEnableAutoscan();
             
-            Tools[(int)CToolOffsetRoomScan.Unfold].Locked = GetIsLockedUnfold();
-            Tools[(int)CToolOffsetRoomScan.Unfold].Enabled = GetEnableUnfold();
+            Tools[CToolOffsetRoomScan.Unfold].Locked = GetIsLockedUnfold();
+            Tools[CToolOffsetRoomScan.Unfold].Enabled = GetEnableUnfold();
 
-            Tools[(int)CToolOffsetRoomScan.MeasureLinePoint].Enabled = GetEnableMeasureLinePoint();
+            Tools[CToolOffsetRoomScan.MeasureLinePoint].Enabled = GetEnableMeasureLinePoint();
             
-            Tools[(int)CToolOffsetRoomScan.Prev].Enabled = GetEnablePrev();
-            Tools[(int)CToolOffsetRoomScan.Next].Enabled = GetEnableNext();
-            Tools[(int)CToolOffsetRoomScan.Generate].Enabled = GetEnableGenerateResult();
+            Tools[CToolOffsetRoomScan.Prev].Enabled = GetEnablePrev();
+            Tools[CToolOffsetRoomScan.Next].Enabled = GetEnableNext();
+            Tools[CToolOffsetRoomScan.Generate].Enabled = GetEnableGenerateResult();
             
-            Tools[(int)CToolOffsetRoomScan.UndoRedo].Locked = GetIsLockedUndoRedo();
-            Tools[(int)CToolOffsetRoomScan.UndoRedo].Enabled = GetEnableUndoRedo();
+            Tools[CToolOffsetRoomScan.UndoRedo].Locked = GetIsLockedUndoRedo();
+            Tools[CToolOffsetRoomScan.UndoRedo].Enabled = GetEnableUndoRedo();
 
-            Tools[(int)CToolOffsetRoomScan.Clear].Enabled = GetEnableClear();
+            Tools[CToolOffsetRoomScan.Clear].Enabled = GetEnableClear();
         }
 
         internal CSpecialControllerManager GetSpecialControllerManager()
@@ -424,7 +424,7 @@ namespace CyleNor.Application.RoomScan
         {
             CreateAutoscanController();
 
-            if(Tools[(int)CToolOffsetRoomScan.Autoscan].Locked) 
+            if(Tools[CToolOffsetRoomScan.Autoscan].Locked) 
             {
                 CancelAutoscan(false);
             }
@@ -439,20 +439,20 @@ namespace CyleNor.Application.RoomScan
         {
             if (GetEnableUnfold())
             {
-                ChangeProjection(!Tools[(int)CToolOffsetRoomScan.Unfold].Locked);
+                ChangeProjection(!Tools[CToolOffsetRoomScan.Unfold].Locked);
                 UpdateToolState();
             }
         }
         
         private void ToolMeasureLinePoint()
         {
-            if (Tools[(int)CToolOffsetRoomScan.MeasureLinePoint].Locked)
+            if (Tools[CToolOffsetRoomScan.MeasureLinePoint].Locked)
             {
-                Tools[(int)CToolOffsetRoomScan.MeasureLinePoint].Locked = false;
+                Tools[CToolOffsetRoomScan.MeasureLinePoint].Locked = false;
             }
             else
             {
-                Tools[(int)CToolOffsetRoomScan.MeasureLinePoint].Locked = true;
+                Tools[CToolOffsetRoomScan.MeasureLinePoint].Locked = true;
             }
         }
 
@@ -682,7 +682,7 @@ namespace CyleNor.Application.RoomScan
 
         private bool GetEnableUnfold()
         {
-            if (ActiveMeasurement is CLine || Tools[(int)CToolOffsetRoomScan.Unfold].Locked)
+            if (ActiveMeasurement is CLine || Tools[CToolOffsetRoomScan.Unfold].Locked)
             {
                 return true;
             }
@@ -706,16 +706,16 @@ namespace CyleNor.Application.RoomScan
         {
             this.Tools = new CAppTool[10];
 
-            this.Tools[(int)CToolOffsetRoomScan.Autoscan] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan0.png"),new ToolFunction(ToolAutoscan), CImageLoader.Load(ToolImagePath, "roomscan0lock.png"), this.WorkItemQueue);
-            this.Tools[(int)CToolOffsetRoomScan.Unfold] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan1.png"),new ToolFunction(ToolUnfold), CImageLoader.Load(ToolImagePath, "roomscan1lock.png"), this.WorkItemQueue);
-            this.Tools[(int)CToolOffsetRoomScan.MeasureLinePoint] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan2.png"),new ToolFunction(ToolMeasureLinePoint), CImageLoader.Load(ToolImagePath, "roomscan2lock.png"), this.WorkItemQueue);
-            this.Tools[(int)CToolOffsetRoomScan.Prev] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan3.png"), new ToolFunction(ToolMovePrev),this.WorkItemQueue);
-            this.Tools[(int)CToolOffsetRoomScan.Next] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan4.png"), new ToolFunction(ToolMoveNext),this.WorkItemQueue);
+            this.Tools[CToolOffsetRoomScan.Autoscan] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan0.png"),new ToolFunction(ToolAutoscan), CImageLoader.Load(ToolImagePath, "roomscan0lock.png"), this.WorkItemQueue);
+            this.Tools[CToolOffsetRoomScan.Unfold] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan1.png"),new ToolFunction(ToolUnfold), CImageLoader.Load(ToolImagePath, "roomscan1lock.png"), this.WorkItemQueue);
+            this.Tools[CToolOffsetRoomScan.MeasureLinePoint] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan2.png"),new ToolFunction(ToolMeasureLinePoint), CImageLoader.Load(ToolImagePath, "roomscan2lock.png"), this.WorkItemQueue);
+            this.Tools[CToolOffsetRoomScan.Prev] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan3.png"), new ToolFunction(ToolMovePrev),this.WorkItemQueue);
+            this.Tools[CToolOffsetRoomScan.Next] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan4.png"), new ToolFunction(ToolMoveNext),this.WorkItemQueue);
             this.Tools[5] = null;
             this.Tools[6] = null;
-            this.Tools[(int)CToolOffsetRoomScan.Generate] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan7.png"),new ToolFunction(ToolGenerateResult),this.WorkItemQueue);
-            this.Tools[(int)CToolOffsetRoomScan.UndoRedo] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan8.png"),new ToolFunction(ToolUndoRedo), CImageLoader.Load(ToolImagePath, "roomscan8lock.png"), this.WorkItemQueue);
-            this.Tools[(int)CToolOffsetRoomScan.Clear] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan9.png"),new ToolFunction(ToolClear),this.WorkItemQueue);
+            this.Tools[CToolOffsetRoomScan.Generate] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan7.png"),new ToolFunction(ToolGenerateResult),this.WorkItemQueue);
+            this.Tools[CToolOffsetRoomScan.UndoRedo] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan8.png"),new ToolFunction(ToolUndoRedo), CImageLoader.Load(ToolImagePath, "roomscan8lock.png"), this.WorkItemQueue);
+            this.Tools[CToolOffsetRoomScan.Clear] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan9.png"),new ToolFunction(ToolClear),this.WorkItemQueue);
         }
 
         internal void BaseShowProgress() 
@@ -729,12 +729,12 @@ namespace CyleNor.Application.RoomScan
 
         internal void ResetProjection()
         {
-            if (Tools[(int)CToolOffsetRoomScan.Unfold].Locked)
+            if (Tools[CToolOffsetRoomScan.Unfold].Locked)
             {
                 Projection = CTransformationToGroundView.Default;
                 var m = new CMessageProjectionChanged(this, Projection);
                 CDispatcher.Instance.SendMessageAsync(m).Synchronize();
-                Tools[(int)CToolOffsetRoomScan.Unfold].Locked = false;
+                Tools[CToolOffsetRoomScan.Unfold].Locked = false;
             }
         }
     }
