@@ -118,8 +118,7 @@ namespace CyleNor.Application.Common {
 			SyncObject<CMessageResult> sync = CDispatcher.Instance.SendMessageAsync(message);
 			sync.Synchronize();
 
-			CMessageResultGList result = ((CMessageResultGList)(sync.Result));
-			return result;
+			return (CMessageResultGList)sync.Result;
 		}
 
 		#endregion
