@@ -25,14 +25,14 @@ namespace CyleNor.Application.Gsi
 
       private int PositionAbsolute(double p_Hz, double p_V)
       {
-         int p_ErrorCode = CCommonSensorCommands.MoveAbsolute(_Parent.Logger, _Parent.Sensor, p_Hz, p_V, false);
-         return p_ErrorCode;
+         int errorCode = CCommonSensorCommands.MoveAbsolute(_Parent.Logger, _Parent.Sensor, p_Hz, p_V, false);
+         return errorCode;
       }
 
       internal CGsiResponse PositionRelative(CGsiCommandPosit p_Command)
       {
-         int p_ErrorCode = CCommonSensorCommands.MoveRelative(_Parent.Logger, _Parent.Sensor, p_Command.First, p_Command.Second, false);
-         CGsiResponse response = CreateResponse(p_Command, p_ErrorCode);
+         int errorCode = CCommonSensorCommands.MoveRelative(_Parent.Logger, _Parent.Sensor, p_Command.First, p_Command.Second, false);
+         CGsiResponse response = CreateResponse(p_Command, errorCode);
          return response;
       }
 
@@ -40,8 +40,8 @@ namespace CyleNor.Application.Gsi
       {
          double hz = p_Model.LastSensorPoint.Hz + p_Command.First;
          double v = p_Model.LastSensorPoint.V + p_Command.Second;
-         int p_ErrorCode = PositionAbsolute(hz, v);
-         CGsiResponse response = CreateResponse(p_Command, p_ErrorCode);
+         int errorCode = PositionAbsolute(hz, v);
+         CGsiResponse response = CreateResponse(p_Command, errorCode);
          return response;
       }
 
