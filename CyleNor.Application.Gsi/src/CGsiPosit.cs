@@ -25,15 +25,13 @@ namespace CyleNor.Application.Gsi
 
       private int PositionAbsolute(double p_Hz, double p_V)
       {
-         int errorCode = CCommonSensorCommands.MoveAbsolute(_Parent.Logger, _Parent.Sensor, p_Hz, p_V, false);
-         return errorCode;
+         return CCommonSensorCommands.MoveAbsolute(_Parent.Logger, _Parent.Sensor, p_Hz, p_V, false);
       }
 
       internal CGsiResponse PositionRelative(CGsiCommandPosit p_Command)
       {
          int errorCode = CCommonSensorCommands.MoveRelative(_Parent.Logger, _Parent.Sensor, p_Command.First, p_Command.Second, false);
-         CGsiResponse response = CreateResponse(p_Command, errorCode);
-         return response;
+         return CreateResponse(p_Command, errorCode);
       }
 
       internal CGsiResponse PositionRelativeToLastMeasurement(CGsiCommandPosit p_Command, CGsiInterfaceModel p_Model)
@@ -41,8 +39,7 @@ namespace CyleNor.Application.Gsi
          double hz = p_Model.LastSensorPoint.Hz + p_Command.First;
          double v = p_Model.LastSensorPoint.V + p_Command.Second;
          int errorCode = PositionAbsolute(hz, v);
-         CGsiResponse response = CreateResponse(p_Command, errorCode);
-         return response;
+         return CreateResponse(p_Command, errorCode);
       }
 
       internal CGsiResponse PositionRelativeModel(CGsiCommandPosit p_GsiPosit)
