@@ -1604,14 +1604,14 @@ namespace CyleNor.Application.MainController
             {
 				//interactive controllers
 				ISpecialController stationCheckController = _SpecialControllerManager.GetController("STATIONCHECK");
-				bool masmPointCollecting = (null != stationCheckController) && stationCheckController.IsWaitingForMeasurement;
+				bool stationCheckCollecting = (null != stationCheckController) && stationCheckController.IsWaitingForMeasurement;
 				ISpecialController stationRelocationController = _SpecialControllerManager.GetController("STATIONRELOCATION");
 				bool relocCollecting = (null != stationRelocationController)  && stationRelocationController.IsWaitingForMeasurement;
 				ISpecialController secureStationController =_SpecialControllerManager.GetController("SECURESTATION");
 				bool secureStationCollecting = (null != secureStationController)  && secureStationController.IsWaitingForMeasurement;
 
 				CSavePopup popupMessage = new CSavePopup(this, "popups.4200.list_save_measurement",
-                    firstSave, preventSave, secureStationCollecting, masmPointCollecting, relocCollecting);
+                    firstSave, preventSave, secureStationCollecting, stationCheckCollecting, relocCollecting);
                 SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(popupMessage);
                 syncResult.Synchronize();
 
@@ -1757,7 +1757,7 @@ namespace CyleNor.Application.MainController
 				{
                     //interactive controllers
                     ISpecialController stationCheckController = _SpecialControllerManager.GetController("STATIONCHECK");
-                    bool masmPointCollecting = (null != stationCheckController) && stationCheckController.IsWaitingForMeasurement;
+                    bool stationCheckCollecting = (null != stationCheckController) && stationCheckController.IsWaitingForMeasurement;
                     ISpecialController stationRelocationController = _SpecialControllerManager.GetController("STATIONRELOCATION");
                     bool relocCollecting = (null != stationRelocationController) && stationRelocationController.IsWaitingForMeasurement;
                     ISpecialController secureStationController = _SpecialControllerManager.GetController("SECURESTATION");
@@ -1766,7 +1766,7 @@ namespace CyleNor.Application.MainController
 
 
 					CCloseApplicationPopup popupMessage = new CCloseApplicationPopup(this, "popups.4205.list_close_application",
-                        secureStationCollecting, masmPointCollecting, relocCollecting);
+                        secureStationCollecting, stationCheckCollecting, relocCollecting);
 					SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(popupMessage);
 					syncResult.Synchronize();
 					CMessageResultList result = (CMessageResultList)syncResult.Result;
