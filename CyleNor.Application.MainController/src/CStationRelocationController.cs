@@ -261,7 +261,7 @@ namespace CyleNor.Application.MainController
 
 					CSensorLocation newLocation = null;
 					ResidualT[] spResiduals = null;
-					ResidualT[] cyeResiduals = null;
+					ResidualT[] distResiduals = null;
 					ResidualT[] cpResiduals = null;
 
 					EStationingResult newValidationResult = _FreeStation.CalcFreeStation( selectedSPs
@@ -269,7 +269,7 @@ namespace CyleNor.Application.MainController
 																						, _Tolerance
 																						, out newLocation
 																						, out spResiduals
-																						, out cyeResiduals
+																						, out distResiduals
 																						, out cpResiduals );
 
 					if( newValidationResult == EStationingResult.OneSolution )
