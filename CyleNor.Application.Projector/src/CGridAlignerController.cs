@@ -267,7 +267,7 @@ namespace CyleNor.Application.Projector
             _Builder = _Parent.MeasurementFile.GetLastMeasurement<CAlignmentBuilder>();
 
             // get active model
-            CPoint point = _Parent.ActivePoint as CPoint;
+            CPoint point = _Parent.ActivePoint;
             // rotate the builder, builder will call grid rotate
             if (_Builder != null && point != null)
             {
