@@ -921,7 +921,7 @@ namespace CyleNor.Application.Viewfinder
 
       private void TakeSnapshot( object p_State )
       {
-         CPoint uploadToCts1 = (CPoint)p_State;
+         CPoint selectedPoint = (CPoint)p_State;
          
          CObservedProgress observedProgress = new CObservedProgress(EProgressType.Busy);
          CPopupProgress dispatch = new CPopupProgress(this, string.Empty, string.Empty, observedProgress);
@@ -940,15 +940,15 @@ namespace CyleNor.Application.Viewfinder
                   imageGeometry.Update(fullImage.Size, snapImage.Crosshair);
                   Point activePoint = Point.Empty;
                   string activePointNumber = string.Empty;
-                  bool newMeasurementPoint = uploadToCts1 == null || uploadToCts1.SensorPoint == null || 
-                     Math.Abs(uploadToCts1.SensorPoint.Hz - snapImage.Direction.Hz) > maxAngleDifference ||
-                     Math.Abs(uploadToCts1.SensorPoint.V - snapImage.Direction.V) > maxAngleDifference;
-                  bool measureAlreadyWithSnapshot = uploadToCts1 != null && 
-                     (_MeasurementFile.FindPointsSnapshot(uploadToCts1.Id) != null);
+                  bool newMeasurementPoint = selectedPoint == null || selectedPoint.SensorPoint == null || 
+                     Math.Abs(selectedPoint.SensorPoint.Hz - snapImage.Direction.Hz) > maxAngleDifference ||
+                     Math.Abs(selectedPoint.SensorPoint.V - snapImage.Direction.V) > maxAngleDifference;
+                  bool measureAlreadyWithSnapshot = selectedPoint != null && 
+                     (_MeasurementFile.FindPointsSnapshot(selectedPoint.Id) != null);
                   if ( newMeasurementPoint || measureAlreadyWithSnapshot )
                   {
-                     uploadToCts1 = CPoint.DummyPoint();
-                     _MeasurementFile.AddMeasurement(uploadToCts1, false, true); 
+                     selectedPoint = CPoint.DummyPoint();
+                     _MeasurementFile.AddMeasurement(selectedPoint, false, true); 
                   }
                   else
                   {
@@ -958,8 +958,8 @@ namespace CyleNor.Application.Viewfinder
                         _Sensor.SensorData.AxisData( EPositionAxis.Horizontal ).NiAngle,
                         _Sensor.SensorData.AxisData( EPositionAxis.Vertical ).NiAngle,
                         _Sensor.SensorData.LevelMode == ELevelMode.Enabled ? 5 : 0);
-                     activePoint = GetTargetCheckPoint( sensorDirection, imageGeometry, 0, uploadToCts1 );
-                     activePointNumber = uploadToCts1.GetMeasurementNumber();
+                     activePoint = GetTargetCheckPoint( sensorDirection, imageGeometry, 0, selectedPoint );
+                     activePointNumber = selectedPoint.GetMeasurementNumber();
                   }
 
                   DateTime date = CConfiguration.Instance.Platform.GetDateTime();
@@ -970,12 +970,12 @@ namespace CyleNor.Application.Viewfinder
                   List<Point> targetPoints;
                   Point activeTargetPoint;
                   TargetCheckHelper.GetTargetCheckPoints( 0, imageGeometry, face, _SensorDirection, _MeasurementFile, IsTargetCheckActive,
-                                                          uploadToCts1, out targetPoints, out activeTargetPoint );
+                                                          selectedPoint, out targetPoints, out activeTargetPoint );
 
                   using (System.Drawing.Bitmap imageReworked = CSnapshotReworker.Prepare(
                      fullImage, targetPoints, activePoint, activePointNumber, snapImage.Crosshair, footer, dateTime, _Logger))
                   {
-                     CSnapshot selectedSnapshot = new CSnapshot(uploadToCts1.Id, imageReworked, snapImage.Direction);
+                     CSnapshot selectedSnapshot = new CSnapshot(selectedPoint.Id, imageReworked, snapImage.Direction);
                      fullImageResponse.Result = null; // save memory: delete image result
                      CUndoableMeasurementAdd addCommand = new CUndoableMeasurementAdd(_MeasurementFile, selectedSnapshot);
                      _UndoController.Execute(addCommand, true);  
