@@ -171,7 +171,7 @@ namespace CyleNor.Application.MainController
 				if( result == EStationingResult.OneSolution )
 				{
 					// Blendet bei einer Datenbank mit mehr unbenutzten SP den dritten Dialog aus
-					if( _MeasuredPoints.Count < 3 )
+					if( _MeasuredPoints.Count < _MinMeasurementCount )
 					{
 						_PopupTerminator = new CObservedTerminator();
 						CMessageResultConfirm measMore = CPopupHelper.ConfirmSync( this, CPopupId.Confirm_MeasureSecurePoint, _PopupTerminator );
@@ -191,7 +191,7 @@ namespace CyleNor.Application.MainController
 							return;						
 						}
 					}
-					else if( _MeasuredPoints.Count < 5 && _AllUnusedSecurePointFolder.Items.Count > 0)
+					else if( _MeasuredPoints.Count < _MaxMeasurementCount && _AllUnusedSecurePointFolder.Items.Count > 0)
 					{
 						CMessageResultConfirm measMore = CPopupHelper.ConfirmSync( this, CPopupId.Confirm_AccuracyOkMeasureMore, _PopupTerminator );
 										
