@@ -2,6 +2,7 @@ using CyleNor.Application.Common;
 using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.GeoMath;
 using CyleNor.Gsi.CommandInterface;
+using CyleNor.Sensor.HardwareInterface;
 using System;
 
 namespace CyleNor.Application.Gsi
@@ -90,7 +91,7 @@ namespace CyleNor.Application.Gsi
          {
             response = new CGsiResponse(p_Command);
          }
-         else if(p_ErrorCode == 2153 || p_ErrorCode == 3153)
+         else if(p_ErrorCode == ESensorError.HzOutOfRange || p_ErrorCode == ESensorError.VOutOfRange)
          {
             response = new CGsiResponse(EGsiReturnCode.PositionOutOfRange, ECodeType.Error, p_Command);
          }

@@ -215,7 +215,7 @@ namespace CyleNor.Application.Viewfinder
                 SyncObject<IResponse> _SyncResult = _Sensor.PositionAccelerate(_Axis, _Speed, _Direction);
                 IResponse _Response = _SyncResult.Synchronize();
 
-                if (_Response.IsError && _Response.ErrorCode != 3153)
+                if (_Response.IsError && _Response.ErrorCode != ESensorError.VOutOfRange)
                 {
                     Stop();
                 }
