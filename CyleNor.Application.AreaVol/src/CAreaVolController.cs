@@ -640,7 +640,7 @@ namespace CyleNor.Application.AreaVol
         #region Tool Initialization
         private void InitTools()
         {
-            Tools = new CAppTool[10];
+            Tools = new CAppTool[CAppTool.MaxTools];
 
             // Area Outline
             // IMPORTANT: The order of the icons must correspond to the values of the EToolID enum.

@@ -1568,7 +1568,7 @@ namespace CyleNor.Application.Disto
     //***********************************************************************
     private void InitTools()
     {
-      Tools = new CAppTool[10];
+      Tools = new CAppTool[CAppTool.MaxTools];
       Tools[0] = new CAppTool(CImageLoader.Load(_ToolImagePath, "disto0.png"), ToolAdd, WorkItemQueue);
       Tools[1] = new CAppTool(CImageLoader.Load(_ToolImagePath, "disto1.png"), ToolSubtract, WorkItemQueue);
       Tools[2] = new CAppTool(CImageLoader.Load(_ToolImagePath, "disto2.png"), ToolGenerateResult, WorkItemQueue);

@@ -272,7 +272,7 @@ namespace CyleNor.Application.Gsi
 
         private void InitTools()
         {
-            this.Tools = new CAppTool[10];
+            this.Tools = new CAppTool[CAppTool.MaxTools];
             this.Tools[0] = new CAppTool(CImageLoader.Load(_ToolImagePath, @"gsi0.png"), ToolAdd, WorkItemQueue);
             this.Tools[1] = new CAppTool(CImageLoader.Load(_ToolImagePath, @"gsi1.png"), ToolSubtract, WorkItemQueue);
             this.Tools[2] = new CAppTool(CImageLoader.Load(_ToolImagePath, @"gsi2.png"), ToolGenerateResult, WorkItemQueue);

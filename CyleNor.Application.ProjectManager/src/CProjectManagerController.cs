@@ -1424,7 +1424,7 @@ namespace CyleNor.Application.ProjectManager
 		//##ModelId=4222A3C3005F
 		private void InitTools()
 		{
-			_Tools = new CAppTool[10];
+			_Tools = new CAppTool[CAppTool.MaxTools];
 			_Tools[0] = new CAppTool(	CImageLoader.Load(_ToolImagePath, "project0.png"),
 										new ToolFunction(ToolExitFolder),
                                         _WorkItemQueue );

@@ -401,7 +401,7 @@ namespace CyleNor.Application.Projector
         /// </summary>
         protected override void InitTools()
         {
-            base._Tools = new CAppTool[10];
+            base._Tools = new CAppTool[CAppTool.MaxTools];
             base._Tools[0] = new CAppTool(CImageLoader.Load("./images/app/projector/tool","aligner_0.png"), ToolUp, _WorkItemQueue);
             base._Tools[1] = new CAppTool(CImageLoader.Load("./images/app/projector/tool","aligner_1.png"), ToolDown, _WorkItemQueue);
             base._Tools[2] = new CAppTool(CImageLoader.Load("./images/app/projector/tool","aligner_2.png"), ToolLeft, _WorkItemQueue);

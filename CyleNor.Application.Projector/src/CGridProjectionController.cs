@@ -308,7 +308,7 @@ namespace CyleNor.Application.Projector
 
         protected override void InitTools()
         {
-            _Tools = new CAppTool[10];
+            _Tools = new CAppTool[CAppTool.MaxTools];
 
             _Tools[0] = new CAppTool(CImageLoader.Load(@"./images/app/projector/tool", @"setout0.png"), ToolBackToAligner, _WorkItemQueue);
             _Tools[1] = new CAppTool(CImageLoader.Load(@"./images/app/projector/tool", @"setout1.png"), ToolUp, _WorkItemQueue);

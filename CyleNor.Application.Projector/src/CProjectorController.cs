@@ -797,7 +797,7 @@ namespace CyleNor.Application.Projector
                 return currentChildController.GetTools();
             }
 
-            return new CAppTool[10];
+            return new CAppTool[CAppTool.MaxTools];
         }
 
         private CChildControllerBase GetCurrentChildController()

@@ -707,7 +707,7 @@ namespace CyleNor.Application.Projector
 
         protected override void InitTools()
         {
-            _Tools = new CAppTool[10];
+            _Tools = new CAppTool[CAppTool.MaxTools];
 
             _Tools[1] = new CAppTool(CImageLoader.Load("./images/app/projector/tool", "projector_1.png"), ToolCloseOutline, _WorkItemQueue);
             _Tools[2] = new CAppTool(CImageLoader.Load("./images/app/projector/tool", "projector_2.png"), _Parent.ToolBaseMovePrev, _WorkItemQueue);

@@ -1582,7 +1582,7 @@ namespace CyleNor.Application.RoomScan
         /// </summary>
         private void InitScanEditTools()
         {
-            _ScanEditTools = new CAppTool[10];
+            _ScanEditTools = new CAppTool[CAppTool.MaxTools];
             _ScanEditTools[0] = new CAppTool(CImageLoader.Load(_ToolImagePath, "roomscan0.png"), ToolEditScanComplete, CImageLoader.Load(_ToolImagePath, "roomscan0lock.png"), _WorkItemQueue);
             _ScanEditTools[1] = new CAppTool(CImageLoader.Load(_ToolImagePath, "roomscan1.png"), ToolEditScanUnfold, CImageLoader.Load(_ToolImagePath, "roomscan1lock.png"), _WorkItemQueue);
             _ScanEditTools[2] = new CAppTool(CImageLoader.Load(_ToolImagePath, "roomscan3.png"), _Parent.ToolBaseMovePrev, _WorkItemQueue);

@@ -479,7 +479,7 @@ namespace CyleNor.Application.RoomScan
 
 		private void InitTools()
 		{
-			_Tools = new CAppTool[10];
+			_Tools = new CAppTool[CAppTool.MaxTools];
 			_Tools[2] = new CAppTool(CImageLoader.Load(CRoomScanController.ToolImagePath, "cadkit_2.png"), _Parent.ToolBaseMovePrev, _WorkItemQueue);
 			_Tools[3] = new CAppTool(CImageLoader.Load(CRoomScanController.ToolImagePath, "cadkit_3.png"), _Parent.ToolBaseMoveNext, _WorkItemQueue);
 			_Tools[4] = new CAppTool(CImageLoader.Load(CRoomScanController.ToolImagePath, "cadkit_4.png"), ToolOk, _WorkItemQueue);

@@ -704,7 +704,7 @@ namespace CyleNor.Application.RoomScan
 
         private void InitTools()
         {
-            this.Tools = new CAppTool[10];
+            this.Tools = new CAppTool[CAppTool.MaxTools];
 
             this.Tools[CToolOffsetRoomScan.Autoscan] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan0.png"),new ToolFunction(ToolAutoscan), CImageLoader.Load(ToolImagePath, "roomscan0lock.png"), this.WorkItemQueue);
             this.Tools[CToolOffsetRoomScan.Unfold] = new CAppTool( CImageLoader.Load(ToolImagePath, "roomscan1.png"),new ToolFunction(ToolUnfold), CImageLoader.Load(ToolImagePath, "roomscan1lock.png"), this.WorkItemQueue);

@@ -700,7 +700,7 @@ namespace CyleNor.Application.RoomScan
 
         private void InitTools()
         {
-            _Tools = new CAppTool[10] { null,  
+            _Tools = new CAppTool[CAppTool.MaxTools] { null,  
                                         new CAppTool(CImageLoader.Load("./images/app/roomscan/tool", "surfaceref_1.png"),    ToolCloseSlopeOutline, _WorkItemQueue), 
                                         new CAppTool(CImageLoader.Load("./images/app/roomscan/tool", "surfaceref_2.png"),    ToolMovePrev, _WorkItemQueue),
                                         new CAppTool(CImageLoader.Load("./images/app/roomscan/tool", "surfaceref_3.png"),    ToolMoveNext, _WorkItemQueue),

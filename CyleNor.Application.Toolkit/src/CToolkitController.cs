@@ -729,7 +729,7 @@ namespace CyleNor.Application.Toolkit
 
 		private void InitTools()
 		{
-			_Tools = new CAppTool[10];
+			_Tools = new CAppTool[CAppTool.MaxTools];
 			_Tools[0] = new CAppTool(CImageLoader.Load(_ToolImagePath, "toolkit0.png"), new ToolFunction(this.ToolComfortPlumbing), CImageLoader.Load(_ToolImagePath, "toolkit0_lock.png"));
 			_Tools[1] = new CAppTool(CImageLoader.Load(_ToolImagePath, "toolkit1.png"), new ToolFunction(this.ToolComfortTargeting), CImageLoader.Load(_ToolImagePath, "toolkit1_lock.png"));
 			_Tools[2] = new CAppTool(CImageLoader.Load(_ToolImagePath, "toolkit2.png"), new ToolFunction(this.ToolComfortLevelling), CImageLoader.Load(_ToolImagePath, "toolkit2_lock.png"));

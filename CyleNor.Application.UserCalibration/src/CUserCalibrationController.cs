@@ -466,7 +466,7 @@ namespace CyleNor.Application.UserCalibration
 
         private void InitTools()
         {
-            _Tools = new CAppTool[10];
+            _Tools = new CAppTool[CAppTool.MaxTools];
 
             _Tools[0] = new CAppTool(CImageLoader.Load(_ToolImagePath, "calib0.png"),
                                      this.ToolCrosshairOffset,
