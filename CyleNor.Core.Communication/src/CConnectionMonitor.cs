@@ -338,8 +338,7 @@ namespace CyleNor.Core.Communication
                                 p_ToSend,
                                 (byte)13
                               };
-      var tmp1 = tmp;
-      p_Sd.Send(tmp1);
+      p_Sd.Send(tmp);
       
       var irecv = new byte[10];
       p_Sd.Receive(irecv);
