@@ -91,7 +91,7 @@ namespace CyleNor.Core.Imaging
                 byte* start = (byte*)(void*)Scan0 + tline;
                 for (int x = fx; x < end; x++)
                 {
-                    int total = (start[2] + start[2] + start[2] + start[0] + start[1] + start[1] + start[1] + start[1]);
+                    int total = (start[COLORCHANNEL_RED] + start[COLORCHANNEL_RED] + start[COLORCHANNEL_RED] + start[COLORCHANNEL_BLUE] + start[COLORCHANNEL_GREEN] + start[COLORCHANNEL_GREEN] + start[COLORCHANNEL_GREEN] + start[COLORCHANNEL_GREEN]);
                     //average, for whatever reason this gives the best approximated result
                     //here we spare away 25% of the processing time
                     lPixel += (total >> 3);
