@@ -124,7 +124,7 @@ namespace CyleNor.Core.Imaging
 
         private static Point PointToScreen(int p_X, int p_Y)
         {
-            return new Point(margin + p_X, _Height - 50 - p_Y);
+            return new Point(margin + p_X, _Height - margin - p_Y);
         }
     }
 }
