@@ -33,36 +33,36 @@ namespace CyleNor.Core.Messaging
 		public override int GetDepth(int p_CurrentDepth)
 		{
 			p_CurrentDepth++;
-			int item = p_CurrentDepth;
+			int maxDepth = p_CurrentDepth;
 
 			foreach (CMenuItem menuItem in _MenuItems)
 			{
 				int depth = menuItem.GetDepth(p_CurrentDepth);
-				item = depth > item ? depth : item;
+				maxDepth = depth > maxDepth ? depth : maxDepth;
 			}
 
-			return item;
+			return maxDepth;
 		}
 
 		public int GetMaxMenuLenght()
 		{
-			int num = MenuItems.Count;
+			int maxLength = MenuItems.Count;
 
 			foreach (CMenuItem menuItem in MenuItems)
 			{
 				if (menuItem is CMenu)
 				{
 					int maxMenuLenght = ((CMenu)menuItem).GetMaxMenuLenght();
-					num = num <= maxMenuLenght ? maxMenuLenght : num;
+					maxLength = maxLength <= maxMenuLenght ? maxMenuLenght : maxLength;
 				}
 				else if (menuItem is CMenuOptionGroup)
 				{
 					int count = ((CMenuOptionGroup)menuItem).Options.Count;
-					num = num <= count ? count : num;
+					maxLength = maxLength <= count ? count : maxLength;
 				}
 			}
 
-			return num;
+			return maxLength;
 		}
 	}
 }

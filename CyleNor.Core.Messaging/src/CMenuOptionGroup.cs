@@ -71,11 +71,11 @@ namespace CyleNor.Core.Messaging {
         }
 
         private void SetOption(object p_NewOption) {
-            CMenuOption cMenuOption = (CMenuOption)p_NewOption;
-            int optionIndex = GetOptionIndex(cMenuOption);
-            int optionIndex2 = GetOptionIndex(_ActiveOption);
-            if (OnOptionChange(optionIndex, optionIndex2)) {
-                _ActiveOption = cMenuOption;
+            CMenuOption newOption = (CMenuOption)p_NewOption;
+            int newOptionIndex = GetOptionIndex(newOption);
+            int oldOptionIndex = GetOptionIndex(_ActiveOption);
+            if (OnOptionChange(newOptionIndex, oldOptionIndex)) {
+                _ActiveOption = newOption;
                 NotifyOptionChanged();
             }
         }
@@ -98,19 +98,19 @@ namespace CyleNor.Core.Messaging {
         }
 
         private int GetOptionIndex(CMenuOption p_Option) {
-            int num = 0;
+            int offset = 0;
             if (HasSubgroups) {
                 foreach (CMenuOptionSubgroup subgroup in _Subgroups) {
                     int optionIndex = subgroup.GetOptionIndex(p_Option);
                     if (optionIndex >= 0) {
-                        return num + optionIndex;
+                        return offset + optionIndex;
                     }
-                    num += subgroup.Options.Count;
+                    offset += subgroup.Options.Count;
                 }
             }
             for (int i = 0; i < _Options.Count; i++) {
                 if (_Options[i] == p_Option) {
-                    return num + i;
+                    return offset + i;
                 }
             }
             return -1;
@@ -130,15 +130,15 @@ namespace CyleNor.Core.Messaging {
         }
 
         public int GetMaxOptionWidth(Font p_Font) {
-            int num = 0;
+            int maxWidth = 0;
             foreach (CMenuOptionSubgroup subgroup in _Subgroups) {
-                num = Math.Max(num, subgroup.GetMaxOptionWidth(p_Font));
+                maxWidth = Math.Max(maxWidth, subgroup.GetMaxOptionWidth(p_Font));
             }
             foreach (CMenuOption option in Options) {
                 SizeF sizeF = _StringMeasuringGx.MeasureString(option.Text, p_Font);
-                num = Math.Max(num, (int)sizeF.Width);
+                maxWidth = Math.Max(maxWidth, (int)sizeF.Width);
             }
-            return num;
+            return maxWidth;
         }
     }
 }

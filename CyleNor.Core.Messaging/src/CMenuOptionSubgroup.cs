@@ -47,12 +47,12 @@ namespace CyleNor.Core.Messaging
         }
 
         public int GetMaxOptionWidth(Font p_Font) {
-            int num = 0;
+            int maxWidth = 0;
             foreach (CMenuOption option in Options) {
                 SizeF sizeF = _StringMeasuringGx.MeasureString(option.Text, p_Font);
-                num = Math.Max(num, (int)sizeF.Width);
+                maxWidth = Math.Max(maxWidth, (int)sizeF.Width);
             }
-            return num;
+            return maxWidth;
         }
     }
 }
