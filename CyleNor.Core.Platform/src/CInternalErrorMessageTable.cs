@@ -10,12 +10,12 @@ namespace CyleNor.Core.Platform
         
         public const uint IdeSystemInterfaceBase = 11300;
 
-        public const uint IdeUnknownError = (uint)(IdeSystemInterfaceBase + 0);       //  unknown error
-        public const uint IdeTimeout = (uint)(IdeSystemInterfaceBase + 1);            //  timeout occured
-        public const uint IdeRndisFailed = (uint)(IdeSystemInterfaceBase + 2);        //  rndis setup failed
-        public const uint IdeWlanFailed = (uint)(IdeSystemInterfaceBase + 3);         //  wlan setup failed
-        public const uint IdeOSCommandFailed = (uint)(IdeSystemInterfaceBase + 4);    //  command executed on Operating System failed
-        public const uint IdeFormatUsbShareFailed = (uint)(IdeSystemInterfaceBase + 5);    //  formating usb share failed
+        public const uint IdeUnknownError = IdeSystemInterfaceBase + 0;       //  unknown error
+        public const uint IdeTimeout = IdeSystemInterfaceBase + 1;            //  timeout occured
+        public const uint IdeRndisFailed = IdeSystemInterfaceBase + 2;        //  rndis setup failed
+        public const uint IdeWlanFailed = IdeSystemInterfaceBase + 3;         //  wlan setup failed
+        public const uint IdeOSCommandFailed = IdeSystemInterfaceBase + 4;    //  command executed on Operating System failed
+        public const uint IdeFormatUsbShareFailed = IdeSystemInterfaceBase + 5;    //  formating usb share failed
     }
     public class InternalErrorMessages
     {
