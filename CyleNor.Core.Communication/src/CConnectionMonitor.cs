@@ -334,11 +334,11 @@ namespace CyleNor.Core.Communication
 
     private void _SendInternal(Socket p_Sd, byte p_ToSend)
     {
-      var tmp = new[] {
+      var signal = new[] {
                                 p_ToSend,
                                 (byte)13
                               };
-      p_Sd.Send(tmp);
+      p_Sd.Send(signal);
       
       var irecv = new byte[10];
       p_Sd.Receive(irecv);
@@ -390,15 +390,15 @@ namespace CyleNor.Core.Communication
     {
       if (p_Socket != null)
       {
-        var se = (int)p_Socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
-        var pom = p_Socket.LocalEndPoint.ToString();
+        var socketError = (int)p_Socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
+        var localEndPoint = p_Socket.LocalEndPoint.ToString();
         if ((p_GracefulShutdown) && p_Socket.Connected)
         {
           p_Socket.Shutdown(SocketShutdown.Both);
         }
         p_Socket.Close();
         p_Socket = null;
-        _Logger.Debug(string.Format("closed socket {0} with error-code: {1}", pom, se));
+        _Logger.Debug(string.Format("closed socket {0} with error-code: {1}", localEndPoint, socketError));
       }
     }
 
