@@ -228,8 +228,7 @@ namespace CyleNor.Core.AsyncSubsystem
 
         public virtual Action GetAction(uint p_Id)
         {
-            Action action = (Action)_Actions[p_Id];
-            return action;
+            return (Action)_Actions[p_Id];
         }
 
         public virtual void NextStep()

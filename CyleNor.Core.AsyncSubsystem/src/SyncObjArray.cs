@@ -219,8 +219,7 @@ namespace CyleNor.Core.AsyncSubsystem
 		{
 			get 
 			{
-				SyncObject o = (SyncObject)base[p_Index];
-				return o;
+				return (SyncObject)base[p_Index];
 			}
 			
 			set

@@ -404,9 +404,7 @@ namespace CyleNor.Core.Communication
 
     private static int _GetInternalPort()
     {
-      var ret = Configuration.CConfiguration.Instance.SystemSettings.TcpCmdPort + 2;
-
-      return ret;
+      return Configuration.CConfiguration.Instance.SystemSettings.TcpCmdPort + 2;
     }
 
     private bool HandleReadableClientSocket(ref Socket p_ReadableClientSocket)

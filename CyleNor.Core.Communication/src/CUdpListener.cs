@@ -40,9 +40,7 @@ namespace CyleNor.Core.Communication
     public EndPoint RemoteEndPoint(int p_PortIndex)
     {
       IPAddress addr = IPAddress.Parse(_IPAddress);
-      EndPoint remoteEp = new IPEndPoint(addr, _Ports[p_PortIndex]);
-
-      return remoteEp;
+      return new IPEndPoint(addr, _Ports[p_PortIndex]);
     }
 
     public int[] Ports { get { return _Ports; } }

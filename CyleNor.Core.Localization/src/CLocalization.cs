@@ -285,8 +285,7 @@ namespace CyleNor.Core.Localization
             string unit = _Instance.Units.GetLocalizedUnit(EResultValueType.eDistance, true, false);
 
             // ruler value with unit sign e.g. 1.000 m
-            string formattedValue = p_RulerValue.ToString(GetCultureInfo()) + " " + unit;
-            return formattedValue;
+            return p_RulerValue.ToString(GetCultureInfo()) + " " + unit;
         }
                
         /// <summary>
@@ -681,8 +680,7 @@ namespace CyleNor.Core.Localization
         /// <returns></returns>
         public string GetLocalizedDate(DateTime p_Date)
         {
-            string dateStr = p_Date.ToString(_DateFormat, DateTimeFormatInfo.InvariantInfo);
-            return dateStr;
+            return p_Date.ToString(_DateFormat, DateTimeFormatInfo.InvariantInfo);
         }
 
         /// <summary>
@@ -706,8 +704,7 @@ namespace CyleNor.Core.Localization
                     break;
             }
 
-            string timeStr = p_Time.ToString(timeFormat, DateTimeFormatInfo.InvariantInfo);
-            return timeStr;
+            return p_Time.ToString(timeFormat, DateTimeFormatInfo.InvariantInfo);
         }
         #endregion
 

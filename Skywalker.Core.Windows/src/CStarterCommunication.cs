@@ -58,8 +58,7 @@ namespace Skywalker.Core.Windows
         public static EStartState GetState()
         {
             string valueStr = CRegistryAccess.GetStringRegistryValue(REGVALUE_PB_CURRENT, EStartState.Initialization.ToString());
-            EStartState value = (EStartState)Enum.Parse(typeof(EStartState), valueStr);
-            return value;
+            return (EStartState)Enum.Parse(typeof(EStartState), valueStr);
         }
 
         /// <summary>
@@ -69,8 +68,7 @@ namespace Skywalker.Core.Windows
         {
           string nowStr = DateTime.UtcNow.ToString(DateTimeFormatInfo.InvariantInfo);
           string timeStr = CRegistryAccess.GetStringRegistryValue(REGVALUE_PB_LAUNCH, nowStr);
-          DateTime time = DateTime.Parse(timeStr, DateTimeFormatInfo.InvariantInfo);
-          return time;
+          return DateTime.Parse(timeStr, DateTimeFormatInfo.InvariantInfo);
         }
 
         /// <summary>
