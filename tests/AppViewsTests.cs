@@ -9,7 +9,7 @@ using Xunit;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// Rules of the application views (024 PROJECTMANAGER, 031 TOOLKIT): the storage usage panel's
+    /// Rules of the application views (PROJECTMANAGER, TOOLKIT): the storage usage panel's
     /// icon ranges and the toolkit plotter's world-to-panel transform. WinForms: run under xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]

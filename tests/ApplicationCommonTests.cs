@@ -5,7 +5,8 @@ using Xunit;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The sensor commands the measuring applications share (033): the axis and direction of a step move.
+    /// The sensor commands the measuring applications share (CyleNor.Application.Common): the axis and direction of a
+    /// step move.
     /// </summary>
     public class ApplicationCommonTests
     {

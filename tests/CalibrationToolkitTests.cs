@@ -17,10 +17,11 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// USERCALIBRATION (002) and TOOLKIT (004) driven through their controllers as the main controller and
-    /// the view drive them: the tools are pressed, DIST responses go to the special controller waiting for a
-    /// measurement, and a fake user answers the popups sent through the dispatcher. The toolkit is licensed:
-    /// the main menu (009) checks the licence before it loads it; these tests call its controller directly.
+    /// USERCALIBRATION (CyleNor.Application.UserCalibration) and TOOLKIT (CyleNor.Application.Toolkit) driven through
+    /// their controllers as the main controller and the view drive them: the tools are pressed, DIST responses go to
+    /// the special controller waiting for a measurement, and a fake user answers the popups sent through the
+    /// dispatcher. The toolkit is licensed: the main menu (CyleNor.Application.MainController) checks the licence
+    /// before it loads it; these tests call its controller directly.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class CalibrationToolkitTests : CTestEnvironment

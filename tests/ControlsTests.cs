@@ -11,8 +11,8 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The program's controls (042): the calculator, the numeric data keyboard and the simulator's
-    /// console-to-text-box writer. WinForms: run under xvfb-run.
+    /// The program's controls (CyleNor.UserInterface.Controls): the calculator, the numeric data keyboard and the
+    /// simulator's console-to-text-box writer. WinForms: run under xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class ControlsTests : CTestEnvironment

@@ -18,7 +18,8 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// CSV and TXT export of measurement files (040, 019), CSV point import (040) and the importer choice (041).
+    /// CSV and TXT export of measurement files (CyleNor.ImportExport.Csv, CyleNor.ImportExport.Txt), CSV point import
+    /// (CyleNor.ImportExport.Csv) and the importer choice (CyleNor.ImportExport.Interface).
     /// </summary>
     [Collection("CyleNor singletons")]
     public class CsvTests : CTestEnvironment

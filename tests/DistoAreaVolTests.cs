@@ -14,10 +14,10 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The DISTO and AREAVOL applications (044, 026) driven through their controllers as the main controller
-    /// and the view drive them: measurements come in as DIST responses of the sensor, the tools are pressed,
-    /// and a fake user answers the popups the controllers send through the dispatcher.
-    /// Sensor frame: East, North, Height from the sensor; the sensor stands at the origin.
+    /// The DISTO and AREAVOL applications (CyleNor.Application.Disto, CyleNor.Application.AreaVol) driven through
+    /// their controllers as the main controller and the view drive them: measurements come in as DIST responses of
+    /// the sensor, the tools are pressed, and a fake user answers the popups the controllers send through the
+    /// dispatcher. Sensor frame: East, North, Height from the sensor; the sensor stands at the origin.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class DistoAreaVolTests : CTestEnvironment

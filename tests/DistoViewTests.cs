@@ -9,9 +9,9 @@ using Xunit;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The DISTO view (045): the plotter's mapping between the sketch (metres) and the plot box
-    /// (pixels) under zoom and panning, and the status ruler's length for a zoom factor.
-    /// WinForms: run under xvfb-run.
+    /// The DISTO view (CyleNor.Application.Disto.UserInterface): the plotter's mapping between the sketch (metres)
+    /// and the plot box (pixels) under zoom and panning, and the status ruler's length for a zoom factor. WinForms:
+    /// run under xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class DistoViewTests : CTestEnvironment

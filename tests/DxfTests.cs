@@ -14,8 +14,8 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// DXF export of a measurement file (012): what the transformer puts into the drawings; the point cloud import
-    /// of a DXF drawing.
+    /// DXF export of a measurement file (CyleNor.ImportExport.Dxf): what the transformer puts into the drawings; the
+    /// point cloud import of a DXF drawing.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class DxfTests : CTestEnvironment

@@ -11,9 +11,9 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The measurement model the measuring jobs rest on (029): points measured by the sensor, the lines
-    /// between them, the snap rule and a CAD construction.
-    /// Measurement ids are built with the time stamp format of the system settings.
+    /// The measurement model the measuring jobs rest on (CyleNor.GeoModel.Common): points measured by the sensor, the
+    /// lines between them, the snap rule and a CAD construction. Measurement ids are built with the time stamp format
+    /// of the system settings.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class GeoModelTests : CTestEnvironment

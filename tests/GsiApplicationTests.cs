@@ -16,9 +16,9 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The GSI application (030): GSI request lines, parsed as the GSI command interface (008) parses them, handed
-    /// to the command callback the GSI controller sets on the interface, handled against a sensor, and answered with
-    /// the line the GSI sender writes back (GSI16).
+    /// The GSI application (CyleNor.Application.Gsi): GSI request lines, parsed as the GSI command interface
+    /// (CyleNor.Gsi.CommandInterface) parses them, handed to the command callback the GSI controller sets on the
+    /// interface, handled against a sensor, and answered with the line the GSI sender writes back (GSI16).
     /// </summary>
     [Collection("CyleNor singletons")]
     public class GsiApplicationTests : CTestEnvironment

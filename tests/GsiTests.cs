@@ -6,7 +6,7 @@ using Xunit;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// GSI protocol of the serial command interface (part 008): request lines parsed into commands,
+    /// GSI protocol of the serial command interface (CyleNor.Gsi.CommandInterface): request lines parsed into commands,
     /// responses formatted as GSI16 words, malformed lines answered with the invalid command warning.
     /// </summary>
     public class GsiTests

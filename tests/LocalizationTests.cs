@@ -12,7 +12,7 @@ namespace CyleNor.Tests
     [Collection("CyleNor singletons")]
     public class LocalizationTests
     {
-        // the build copies 039's popups folder next to the test assembly
+        // the build copies CyleNor.Core.Localization's popups folder next to the test assembly
         private static string TextsFile
         {
             get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "popups", CTextDictionary.TextsFileName); }

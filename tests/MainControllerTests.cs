@@ -19,10 +19,11 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The main controller (009) without a screen or a sensor: its menu as the view shows it, the settings
-    /// menu writing the user setting, the licences entered or read from licence files going to the licence manager
-    /// (whose stand-in key engine refuses every key), the demo offered once a sensor is known, as coded, and the
-    /// reference height and the station check among its special controllers. A fake user answers the popups.
+    /// The main controller (CyleNor.Application.MainController) without a screen or a sensor: its menu as the view
+    /// shows it, the settings menu writing the user setting, the licences entered or read from licence files going to
+    /// the licence manager (whose stand-in key engine refuses every key), the demo offered once a sensor is known, as
+    /// coded, and the reference height and the station check among its special controllers. A fake user answers the
+    /// popups.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class MainControllerTests : CTestEnvironment

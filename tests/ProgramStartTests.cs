@@ -19,9 +19,10 @@ using Xunit;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The program start (006) as Main joins it: CSubsystemStarter.Start, the main window CFrmMain with its main
-    /// panel, the startup setup panels, the main controller's start and the DISTO view; then the window closes as
-    /// the user closes it (the quit confirm answered yes) and the subsystems stop. WinForms: run under xvfb-run.
+    /// The program start (CyleNor.Program.Main) as Main joins it: CSubsystemStarter.Start, the main window CFrmMain
+    /// with its main panel, the startup setup panels, the main controller's start and the DISTO view; then the window
+    /// closes as the user closes it (the quit confirm answered yes) and the subsystems stop. WinForms: run under
+    /// xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class ProgramStartTests

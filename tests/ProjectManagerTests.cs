@@ -15,10 +15,11 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The PROJECTMANAGER job (020) through its controller's tools: a new project folder, the measurement
-    /// files and snapshots listed in a project, the export of a file (041) to CSV and DXF and of its snapshot
-    /// (011) in the export folder of the current location, a snapshot deleted, and the last measurement file
-    /// deleted with its project.
+    /// The PROJECTMANAGER job (CyleNor.Application.ProjectManager) through its controller's tools: a new project
+    /// folder, the measurement files and snapshots listed in a project, the export of a file
+    /// (CyleNor.ImportExport.Interface) to CSV and DXF and of its snapshot (CyleNor.ImportExport.Snapshots) in the
+    /// export folder of the current location, a snapshot deleted, and the last measurement file deleted with its
+    /// project.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class ProjectManagerTests : CTestEnvironment

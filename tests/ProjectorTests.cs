@@ -14,11 +14,11 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The PROJECTOR application (032) driven through its controller as the main controller and the view drive it.
-    /// PROJECTOR is licensed: its licence is checked by the main controller's menu before the application is opened
-    /// (CMenuController.MenuActivateProjector); these tests create the controller directly, behind that check.
-    /// The sensor stands 5 m in front of an upright wall (North = 5 in the sensor's frame); measurements come in as
-    /// DIST responses, tools are pressed, and a fake user answers the popups.
+    /// The PROJECTOR application (CyleNor.Application.Projector) driven through its controller as the main controller
+    /// and the view drive it. PROJECTOR is licensed: its licence is checked by the main controller's menu before the
+    /// application is opened (CMenuController.MenuActivateProjector); these tests create the controller directly,
+    /// behind that check. The sensor stands 5 m in front of an upright wall (North = 5 in the sensor's frame);
+    /// measurements come in as DIST responses, tools are pressed, and a fake user answers the popups.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class ProjectorTests : CTestEnvironment

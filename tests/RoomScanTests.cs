@@ -12,11 +12,11 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The ROOMSCAN application (027) driven through its controller as the main controller and the view drive it.
-    /// ROOMSCAN is licensed: its licence is checked by the main controller's menu before the application is opened
-    /// (CMenuController.MenuActivateRoomscan); these tests create the controller directly, behind that check.
-    /// Measurements come in as DIST responses of the sensor, tools are pressed, and a fake user answers the popups.
-    /// Sensor frame: East, North, Height from the sensor; the sensor stands at the origin.
+    /// The ROOMSCAN application (CyleNor.Application.RoomScan) driven through its controller as the main controller
+    /// and the view drive it. ROOMSCAN is licensed: its licence is checked by the main controller's menu before the
+    /// application is opened (CMenuController.MenuActivateRoomscan); these tests create the controller directly,
+    /// behind that check. Measurements come in as DIST responses of the sensor, tools are pressed, and a fake user
+    /// answers the popups. Sensor frame: East, North, Height from the sensor; the sensor stands at the origin.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class RoomScanTests : CTestEnvironment

@@ -15,7 +15,8 @@ using CmdID = CyleNor.Sensor.CommandInterface.ID;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The sensor simulator (049) answers the sensor protocol the way the client (003, 021) reads it.
+    /// The sensor simulator (CyleNor.Sensor.Simulator) answers the sensor protocol the way the client
+    /// (CyleNor.Sensor.CommandInterface, CyleNor.Sensor.SystemInterface) reads it.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class SimulatorTests : CTestEnvironment

@@ -19,9 +19,9 @@ using static CyleNor.Tests.TestSupport;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The main window (014): it shows a confirm in a popup window that answers what the popup data offers, the main
-    /// panel steps through the startup setup panels of startupSetup.xml and makes the application
-    /// views by name from the bin folder. WinForms: run under xvfb-run.
+    /// The main window (CyleNor.UserInterface.View): it shows a confirm in a popup window that answers what the popup
+    /// data offers, the main panel steps through the startup setup panels of startupSetup.xml and makes the
+    /// application views by name from the bin folder. WinForms: run under xvfb-run.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class ViewTests

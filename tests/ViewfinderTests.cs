@@ -11,8 +11,8 @@ using Xunit;
 namespace CyleNor.Tests
 {
     /// <summary>
-    /// The VIEWFINDER job (048): step moves by the step of the zoom, a click on the live image turned into
-    /// an absolute position, and the hidden point built from two marks measured on a ruler.
+    /// The VIEWFINDER job (CyleNor.Application.Viewfinder): step moves by the step of the zoom, a click on the live
+    /// image turned into an absolute position, and the hidden point built from two marks measured on a ruler.
     /// </summary>
     [Collection("CyleNor singletons")]
     public class ViewfinderTests : CTestEnvironment
