@@ -4,7 +4,7 @@ namespace CyleNor.Core.GeoMath
 {
 	/// <summary>
 	/// Rounds drawing scales and ruler lengths to values of the 1-2-5 series (1, 2, 5, 10, 20, 50, ...).
-	/// Callers: 012 CDxfApplicationTransformer.GetMaxScale (NormedScale), 045 CPnlStatusRuler.SetRulerLength (RulerValue).
+	/// Callers: CDxfApplicationTransformer.GetMaxScale (NormedScale), CPnlStatusRuler.SetRulerLength (RulerValue).
 	/// </summary>
 	public static class CScalingHelper
 	{
