@@ -533,31 +533,31 @@ namespace CyleNor.Application.AreaVol
 
             CMessageResultList result = (CMessageResultList)syncObject.Result;
 
-            if (((CMenuItem)result.Result).Text == "popups.4100.list_clear_line")
+            if (result.Result.Text == "popups.4100.list_clear_line")
             {
                 ToolRemoveLine();
             }
 
-            else if (((CMenuItem)result.Result).Text == "popups.4100.list_clear_point")
+            else if (result.Result.Text == "popups.4100.list_clear_point")
             {
                 ClearPoint();
             }
 
-            else if (((CMenuItem)result.Result).Text == "popups.4100.list_clear_sequence" && ActiveMeasurement is CSequence)
+            else if (result.Result.Text == "popups.4100.list_clear_sequence" && ActiveMeasurement is CSequence)
             {
                 _MeasurementFile.DeleteMeasurement(ActiveMeasurement, false);
                 _MeasurementFile.ActivatePrev(IsNotActivable);
                 UpdateActiveElements();
             }
 
-            else if (((CMenuItem)result.Result).Text == "popups.4100.list_clear_area" && ActiveMeasurement is CAreaVol)
+            else if (result.Result.Text == "popups.4100.list_clear_area" && ActiveMeasurement is CAreaVol)
             {
                 _MeasurementFile.DeleteMeasurement(ActiveMeasurement, false);
                 _MeasurementFile.ActivatePrev(IsNotActivable);
                 UpdateActiveElements();
             }
 
-            else if (((CMenuItem)result.Result).Text == "popups.4100.list_clear_volume" && ActiveMeasurement is CAreaVol)
+            else if (result.Result.Text == "popups.4100.list_clear_volume" && ActiveMeasurement is CAreaVol)
             {
                 SetVolumeHeight(0.0, _Mode == EAreaVolMode.HorizontalArea);
             }
@@ -807,15 +807,15 @@ namespace CyleNor.Application.AreaVol
 
             CMessageResultList result = (CMessageResultList)syncObject.Result;
 
-            if (((CMenuItem)result.Result).Text == "popups.4211.list_cancel")
+            if (result.Result.Text == "popups.4211.list_cancel")
             {
                 return;
             }
-            else if (((CMenuItem)result.Result).Text == "popups.4211.list_enter")
+            else if (result.Result.Text == "popups.4211.list_enter")
             {
                 EnterVolumeHeight();
             }
-            else if (((CMenuItem)result.Result).Text == "popups.4211.list_measure")
+            else if (result.Result.Text == "popups.4211.list_measure")
             {
                 CreateVolHeightController();
                 _VolHeightController.IsHorizontalMode = _Mode == EAreaVolMode.HorizontalArea;

@@ -27,14 +27,14 @@ namespace CyleNor.Application.Common {
         public override CErrorMessage[] GetErrorMessages() {
 
             CErrorMessage[] m_ErrorMessages = new CErrorMessage[]{
-                    new CErrorMessage((uint)ID.IdeUnexpected,InternalErrorMessages.Unexpected),
-                    new CErrorMessage((uint)ID.IdeNativeException,InternalErrorMessages.Native),
-                    new CErrorMessage((uint)ID.IdeTimeout,InternalErrorMessages.Timeout),
-                    new CErrorMessage((uint)ID.IdeSystemStartupFailed,InternalErrorMessages.SystemStartupFailed),
-                    new CErrorMessage((uint)ID.IdeConnectFailed,InternalErrorMessages.ConnectFailed),
-                    new CErrorMessage((uint)ID.IdeBadBase,InternalErrorMessages.BadBase),
-                    new CErrorMessage((uint)ID.IdeSensorCommandFailed,InternalErrorMessages.SensorCommandFailed),
-                    new CErrorMessage((uint)ID.IdeNotImplemented,InternalErrorMessages.NotImplemented)
+                    new CErrorMessage(ID.IdeUnexpected,InternalErrorMessages.Unexpected),
+                    new CErrorMessage(ID.IdeNativeException,InternalErrorMessages.Native),
+                    new CErrorMessage(ID.IdeTimeout,InternalErrorMessages.Timeout),
+                    new CErrorMessage(ID.IdeSystemStartupFailed,InternalErrorMessages.SystemStartupFailed),
+                    new CErrorMessage(ID.IdeConnectFailed,InternalErrorMessages.ConnectFailed),
+                    new CErrorMessage(ID.IdeBadBase,InternalErrorMessages.BadBase),
+                    new CErrorMessage(ID.IdeSensorCommandFailed,InternalErrorMessages.SensorCommandFailed),
+                    new CErrorMessage(ID.IdeNotImplemented,InternalErrorMessages.NotImplemented)
                 };
             return m_ErrorMessages;
         }

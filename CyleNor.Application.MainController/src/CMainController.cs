@@ -1617,7 +1617,7 @@ namespace CyleNor.Application.MainController
 
                 CMessageResultList result = (CMessageResultList)syncResult.Result;
                 
-				string selectedItem = ((CMenuItem)result.Result).Text;
+				string selectedItem = result.Result.Text;
 
 				if (selectedItem == "popups.4200.list_save")
 				{
@@ -1771,7 +1771,7 @@ namespace CyleNor.Application.MainController
 					syncResult.Synchronize();
 					CMessageResultList result = (CMessageResultList)syncResult.Result;
 
-					string selectedItem = ((CMenuItem)result.Result).Text;
+					string selectedItem = result.Result.Text;
 					if (selectedItem == "popups.4205.list_close")
 					{
 						GetCurrentMeasurementApplicationController().Close();

@@ -138,7 +138,7 @@ namespace CyleNor.Application.MainController
 
             if (_AccellerateSents[l_Direction])
             {
-                CCommonSensorCommands.MovementStop(_Parent.Logger, (ISensor)_Parent.Sensor, EPositionAxis.Both);
+                CCommonSensorCommands.MovementStop(_Parent.Logger, _Parent.Sensor, EPositionAxis.Both);
                 Reset();
             }
 
@@ -166,7 +166,7 @@ namespace CyleNor.Application.MainController
 
             if (_AccellerateSents[l_Direction])
             {
-                CCommonSensorCommands.MovementStop(_Parent.Logger, (ISensor)_Parent.Sensor, l_Axis);
+                CCommonSensorCommands.MovementStop(_Parent.Logger, _Parent.Sensor, l_Axis);
                 Reset();
                 CheckLaser(p_Event.Action);
             }
@@ -183,7 +183,7 @@ namespace CyleNor.Application.MainController
             {
                 l_NiRotation = -l_NiRotation;
             }
-            CCommonSensorCommands.MoveRelativeNi(_Parent.Logger, (ISensor)_Parent.Sensor, p_Axis, l_NiRotation, false);
+            CCommonSensorCommands.MoveRelativeNi(_Parent.Logger, _Parent.Sensor, p_Axis, l_NiRotation, false);
         }
 
         private void OnKeyPressedTimerElapsed(int p_KeyCode)
@@ -201,7 +201,7 @@ namespace CyleNor.Application.MainController
                 ConvertKeyToAxisDirection(l_Key, _Parent.Sensor.SensorData.Face, out l_Axis, out l_PositionDirection);
 
                 _AccellerateSents[l_Direction] = true;
-                CCommonSensorCommands.MovementAccellerate(_Parent.Logger, (ISensor)_Parent.Sensor, l_Axis, l_PositionDirection, l_Posspeed, null, false);
+                CCommonSensorCommands.MovementAccellerate(_Parent.Logger, _Parent.Sensor, l_Axis, l_PositionDirection, l_Posspeed, null, false);
             }
         }
 
@@ -294,7 +294,7 @@ namespace CyleNor.Application.MainController
 
             if (p_Action == ERemoteControlKeyAction.Down && l_LaserMode != ELaserMode.Continuous)
             {
-                CCommonSensorCommands.SetLaserMode(_Parent.Logger, (ISensor)_Parent.Sensor, ELaserMode.Continuous);
+                CCommonSensorCommands.SetLaserMode(_Parent.Logger, _Parent.Sensor, ELaserMode.Continuous);
                 l_Processed = true;
             }
 
@@ -318,7 +318,7 @@ namespace CyleNor.Application.MainController
             {
                 if (_Parent.Sensor.SensorData.LaserMode != ELaserMode.Blink)
                 {
-                    CCommonSensorCommands.SetLaserMode(_Parent.Logger, (ISensor)_Parent.Sensor, ELaserMode.Point);
+                    CCommonSensorCommands.SetLaserMode(_Parent.Logger, _Parent.Sensor, ELaserMode.Point);
                 }
                 _LaserTimerRunning = false;
             }

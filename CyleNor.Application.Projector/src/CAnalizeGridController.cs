@@ -267,7 +267,7 @@ namespace CyleNor.Application.Projector
 			l_SyncObject.Synchronize();
 
 			CMessageResultList l_Result = (CMessageResultList)l_SyncObject.Result;
-			switch (((CMenuItem)l_Result.Result).Text)
+			switch (l_Result.Result.Text)
 			{
 				case "popups.4351.list_define_spacing_input":
 					_Point3 = null;

@@ -1464,7 +1464,7 @@ namespace CyleNor.Application.RoomScan
                     var messageResult = (CMessageResultList)synResult.Result;
                     bKeepRunning = false;
 
-                    switch (((CMenuItem)messageResult.Result).Text)
+                    switch (messageResult.Result.Text)
                     {
                         case "popups.4304.list_change_interval":
                             double newInterval = SamplingDistanceSlider.GetSampleDistance(this, CPopupId.Slider_AutoscanSpacing);

@@ -94,7 +94,7 @@ namespace CyleNor.Application.RoomScan
 			SyncObject<CMessageResult> syncObj = CDispatcher.Instance.SendMessageAsync(msg);
 			syncObj.Synchronize();
 			CMessageResultList res = (CMessageResultList)syncObj.Result;
-			switch(((CMenuItem)res.Result).Text)
+			switch(res.Result.Text)
 			{
 				case "popups.4305.list_cad_circle":
                     _ActiveTool = ECadTools.CircleTool;

@@ -580,7 +580,7 @@ namespace CyleNor.Application.RoomScan
             message.Synchronize();
 
             CMessageResultList result = (CMessageResultList)message.Result;
-            string text = ((CMenuItem)result.Result).Text;
+            string text = result.Result.Text;
 
             if (text == "popups.4100.list_clear_line")
             {

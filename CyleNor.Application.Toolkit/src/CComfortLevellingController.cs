@@ -348,7 +348,7 @@ namespace CyleNor.Application.Toolkit
             SyncObject<CMessageResult> syncObj = CDispatcher.Instance.SendMessageAsync(listPopup);
             syncObj.Synchronize();
             CMessageResultList resultList = (CMessageResultList) syncObj.Result;
-			return ((CMenuItem) resultList.Result).Text;
+			return resultList.Result.Text;
 		}
 
 		/// <summary>

@@ -182,7 +182,7 @@ namespace CyleNor.Application.Toolkit
       var SO = CDispatcher.Instance.SendMessageAsync(plumbingLoopPopup);
       SO.Synchronize();
       var res = (CMessageResultList)SO.Result;
-      return ((CMenuItem)res.Result).Text;
+      return res.Result.Text;
     }
 
     private EResultConfirm ShowConfirm(uint p_PopupId)

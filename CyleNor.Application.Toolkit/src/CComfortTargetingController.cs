@@ -104,7 +104,7 @@ namespace CyleNor.Application.Toolkit
       var SO = CDispatcher.Instance.SendMessageAsync(angleLoopPopup);
       SO.Synchronize();
       var res = (CMessageResultList)SO.Result;
-      return ((CMenuItem)res.Result).Text;
+      return res.Result.Text;
     }
 
     private void MeasureNewBasepoint()

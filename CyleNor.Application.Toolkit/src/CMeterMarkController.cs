@@ -231,7 +231,7 @@ namespace CyleNor.Application.Toolkit
       SyncObject<CMessageResult> syncResult = CDispatcher.Instance.SendMessageAsync(popup);
       syncResult.Synchronize();
       CMessageResultList resultList = (CMessageResultList) syncResult.Result;
-      return ((CMenuItem)resultList.Result).Text;
+      return resultList.Result.Text;
     }
 
     private void StartSearchTarget(CSensorPoint p_Basepoint)

@@ -347,7 +347,7 @@ namespace CyleNor.Application.Toolkit
             syncObj.Synchronize();
 
             CMessageResultList msgResultList = (CMessageResultList)syncObj.Result;
-            CMenuItem item = (CMenuItem)msgResultList.Result;
+            CMenuItem item = msgResultList.Result;
             return item.Text;
         }
 

@@ -273,7 +273,7 @@ namespace CyleNor.Application.UserCalibration
             resultSync.Synchronize();
             CMessageResultList result = (CMessageResultList)resultSync.Result;
 
-            return ((CMenuItem)result.Result).Text;
+            return result.Result.Text;
         }
 
 

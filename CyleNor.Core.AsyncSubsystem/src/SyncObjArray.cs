@@ -52,7 +52,7 @@ namespace CyleNor.Core.AsyncSubsystem
 			{
 				// Every element must be a SyncObject; anything else stored through Add makes this
 				// cast throw InvalidCastException.
-				SyncObject obj = (SyncObject)this[i];
+				SyncObject obj = this[i];
 				obj.SignalCompletion();
 			}
 		}
@@ -67,7 +67,7 @@ namespace CyleNor.Core.AsyncSubsystem
 			// holding one ends the loop and later items keep theirs for a later call.
 			for (int i=0; i<this.Count; i++)
 			{
-				SyncObject obj = (SyncObject)this[i];
+				SyncObject obj = this[i];
 				obj.HasException();
 			}
 		}
@@ -81,7 +81,7 @@ namespace CyleNor.Core.AsyncSubsystem
 		{
 			for (int i=0; i<this.Count; i++)
 			{
-				SyncObject obj = (SyncObject)this[i];
+				SyncObject obj = this[i];
 				obj.AttachException(p_Ex);
 			}
 		}

@@ -33,17 +33,17 @@ namespace CyleNor.Sensor.Simulator
             CErrorMessage[] errorMessages =
             {
                 new CErrorMessage( /* 15.000 */
-                    (uint)ID.IdeUnexpected, InternalErrorMessages.Unexpected),
+                    ID.IdeUnexpected, InternalErrorMessages.Unexpected),
                 new CErrorMessage( /* 15.001 */
-                    (uint)ID.IdeTimeout, InternalErrorMessages.Timeout),
+                    ID.IdeTimeout, InternalErrorMessages.Timeout),
                 new CErrorMessage( /* 15.002 */
-                    (uint)ID.IdeCommandUnsupported, InternalErrorMessages.CommandUnsupported),
+                    ID.IdeCommandUnsupported, InternalErrorMessages.CommandUnsupported),
                 new CErrorMessage( /* 15.003 */
-                    (uint)ID.IdeInvalidParameterCount, InternalErrorMessages.InvalidParameterCount),
+                    ID.IdeInvalidParameterCount, InternalErrorMessages.InvalidParameterCount),
                 new CErrorMessage( /* 15.004 */
-                    (uint)ID.IdeInvalidParameter, InternalErrorMessages.InvalidParameter),
+                    ID.IdeInvalidParameter, InternalErrorMessages.InvalidParameter),
                 new CErrorMessage( /* 15.005 */
-                    (uint)ID.IdeSocketDisposed, InternalErrorMessages.SocketDispose)
+                    ID.IdeSocketDisposed, InternalErrorMessages.SocketDispose)
             };
 
             return errorMessages;

@@ -111,7 +111,7 @@ namespace CyleNor.Sensor.Simulator
 					if( _eventChannel != null )
 						return _eventChannel;
 
-					throw new CExceptionCommunication( (uint)ID.IdeSocketDisposed );
+					throw new CExceptionCommunication(ID.IdeSocketDisposed);
 				}
 			}
 		}//p EventChannel
@@ -519,7 +519,7 @@ namespace CyleNor.Sensor.Simulator
 				if( this._eventChannel != null )
 					destination = CTcpListener.Key(this._eventChannel);
 				else
-					throw new CExceptionCommunication((uint)ID.IdeSocketDisposed);
+					throw new CExceptionCommunication(ID.IdeSocketDisposed);
 			}
 
 			return _forwarder.AsyncSendMsg(destination, new CMessage(sendEvent, "EventGenerator"));

@@ -31,11 +31,11 @@ namespace CyleNor.Targeting.PointFinder
 			
 			ce_Result = new CErrorMessage[]
 						{
-							new CErrorMessage((uint)ID.IdeTimeout					,InternalErrorMessages.TimeoutError)
-						   ,new CErrorMessage((uint)ID.IdePositionSensor			,InternalErrorMessages.PositionSensorError)
-						   ,new CErrorMessage((uint)ID.IdeMeasurePolar				,InternalErrorMessages.MeasurePolarError)
-						   ,new CErrorMessage((uint)ID.IdePointNotFound				,InternalErrorMessages.PointNotFoundError)
-						   ,new CErrorMessage((uint)ID.IdeSlopeTooSmall				,InternalErrorMessages.SlopeTooSmallError)
+							new CErrorMessage(ID.IdeTimeout                   ,InternalErrorMessages.TimeoutError)
+						   ,new CErrorMessage(ID.IdePositionSensor            ,InternalErrorMessages.PositionSensorError)
+						   ,new CErrorMessage(ID.IdeMeasurePolar              ,InternalErrorMessages.MeasurePolarError)
+						   ,new CErrorMessage(ID.IdePointNotFound             ,InternalErrorMessages.PointNotFoundError)
+						   ,new CErrorMessage(ID.IdeSlopeTooSmall             ,InternalErrorMessages.SlopeTooSmallError)
 						};
 			
 			return ce_Result;
