@@ -121,6 +121,40 @@ namespace CyleNor.Tests
         }
 
         [Fact]
+        public void DistoSequenceAppendedAfterSubtractTakesEachItemsOwnInvertedSign()
+        {
+            Load(new CDistoController());
+            _Controller.ProcessDistResponse(Shot(0, 3, 0));
+            _Controller.ProcessDistResponse(Shot(4, 3, 0));   // 4 m
+            _Controller.ProcessDistResponse(Shot(4, 6, 0));   // 3 m
+            _Controller.ProcessDistResponse(Shot(2, 6, 0));   // 2 m
+            _Controller.ProcessDistResponse(Shot(2, 7, 0));   // 1 m
+            _Controller.ProcessDistResponse(Shot(2, 9, 0));   // 2 m
+            List<CPoint> p = Alive<CPoint>(_File);
+
+            // S = 4 m + 3 m - 2 m
+            _Controller.MeasurementSelected(LineBetween(p[0], p[1]));
+            Press(_Controller, 0);
+            _Controller.MeasurementSelected(LineBetween(p[1], p[2]));
+            Press(_Controller, 1);
+            _Controller.MeasurementSelected(LineBetween(p[2], p[3]));
+            Press(_Controller, 2);
+            CSequence s = Assert.Single(Alive<CSequence>(_File));
+
+            // 1 m - S + 2 m = 1 - 4 - 3 + 2 + 2
+            _Controller.MeasurementSelected(LineBetween(p[3], p[4]));
+            Press(_Controller, 1);
+            _Controller.SequenceController.AddSequenceAndContinue(s, ESequenceOperation.eAdd);
+            _Controller.MeasurementSelected(LineBetween(p[4], p[5]));
+            Press(_Controller, 2);
+
+            CSequence sequence = Alive<CSequence>(_File).Single(q => q != s);
+            Assert.Equal(new[] { ESequenceOperation.eNone, ESequenceOperation.eSubtract, ESequenceOperation.eSubtract, ESequenceOperation.eAdd, ESequenceOperation.eAdd },
+                sequence.Items.Select(i => i.SequenceOperation).ToArray());
+            Assert.Equal(-2.0, Result("DISTHOR"), 6);
+        }
+
+        [Fact]
         public void DistoClearingPointAfterPointEmptiesTheMeasurements()
         {
             Load(new CDistoController());

@@ -130,14 +130,16 @@ namespace CyleNor.Application.Disto
         /// </summary>
         public void AddSequenceAndContinue(CSequence p_Sequence, ESequenceOperation p_NextOperation)
         {
+            ESequenceOperation l_PendingOperation = this.NextOperation;
             foreach (CSequenceItem item in p_Sequence.Items)
             {
-                ESequenceOperation l_Operation = item.SequenceOperation;
-                if (this.NextOperation == ESequenceOperation.eSubtract)
+                ESequenceOperation l_Operation = item.SequenceOperation == ESequenceOperation.eNone ? ESequenceOperation.eAdd : item.SequenceOperation;
+                if (l_PendingOperation == ESequenceOperation.eSubtract)
                 {
                     l_Operation = l_Operation == ESequenceOperation.eSubtract ? ESequenceOperation.eAdd : ESequenceOperation.eSubtract;
                 }
                 CLine l_Line = (CLine)this.MeasurementFile.FindInCurrentMemento(item.LineId);
+                this.NextOperation = l_Operation;
                 this.AddLineAndContinue(l_Line, l_Operation);
             }
             this.NextOperation = p_NextOperation;
