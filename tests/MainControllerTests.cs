@@ -182,5 +182,29 @@ namespace CyleNor.Tests
             Assert.Equal(Math.PI / 2, device.Direction.V, 6);
             Assert.Equal(new[] { "SetLaserMode Off", "SetLaserMode Point", "SetLaserMode Off" }, device.Calls(3));
         }
+
+        [Fact]
+        public void ARelocationRefusedForTooFewSecurePointsCanBeStartedAgain()
+        {
+            // the demo unlocks the toolkit's station menu; the fake sensor is the main controller's (until the end)
+            CFakeSensor device = new CFakeSensor { EquipmentNumber = _EquipmentNumber, OperatingHours = 10.0 };
+            CLicenseManager.Instance.OnSensorDataChanged(device.Sensor.SensorData);
+            Item<CMenuCommand>(Applications(), "menu.applications.demo").Callback(null);
+            _Controller.Startup();
+            Drain(_Controller.WorkItemQueue);
+            FieldInfo sensor = typeof(CMainController).GetField("_Sensor", BindingFlags.Instance | BindingFlags.NonPublic);
+            sensor.SetValue(_Controller, device.Sensor);
+
+            // no secure point in the project: each start is refused with the advice, and the menu offers it again
+            for (int i = 1; i <= 2; i++)
+            {
+                CMenuCommand reloc = Item<CMenuCommand>(Item<CMenu>(Applications(), "menu.applications.station"), "menu.applications.station.reloc");
+                Assert.True(reloc.Enabled);
+                reloc.WorkItemQueue.QueueWorkItem("Menu Command", reloc.Callback.Invoke, null);
+                Drain(_Controller.WorkItemQueue);
+                Assert.Equal(i, User.Seen<CPopupAdvice>(a => a.AdviceId == CPopupId.Advice_NoSecurePoints));
+            }
+            sensor.SetValue(_Controller, null);
+        }
     }
 }

@@ -65,6 +65,7 @@ namespace CyleNor.Application.MainController
 				if (length < RequiredSpCount) 
 				{
 					CPopupHelper.ShowAdviceSync(this, CPopupId.Advice_NoSecurePoints);
+					Abort();
 					return;
 				}
 
