@@ -13,6 +13,9 @@ using CyleNor.Core.LicenseManager;
 using CyleNor.Core.Messaging;
 using CyleNor.GeoModel.Common;
 using CyleNor.GeoModel.Persistence;
+using CyleNor.Sensor.EventInterface;
+using CyleNor.Sensor.HardwareInterface;
+using CyleNor.Sensor.SystemInterface;
 using Xunit;
 using static CyleNor.Tests.TestSupport;
 
@@ -205,6 +208,27 @@ namespace CyleNor.Tests
                 Assert.Equal(i, User.Seen<CPopupAdvice>(a => a.AdviceId == CPopupId.Advice_NoSecurePoints));
             }
             sensor.SetValue(_Controller, null);
+        }
+
+        [Fact]
+        public void TheLevellingProgressClosedByTheUserIsShownAgainForTheNextLevelling()
+        {
+            // a sensor that is neither levelling nor calibrating once the warning is off
+            _Controller.Startup();
+            Drain(_Controller.WorkItemQueue);
+            CSensorInterface device = new CSensorInterface("CyleNor.Sensor.SystemInterface");
+            FieldInfo sensor = typeof(CMainController).GetField("_Sensor", BindingFlags.Instance | BindingFlags.NonPublic);
+            sensor.SetValue(_Controller, device);
+
+            // levelling on, off and on again (bit 2: LevelSensorInitializing); the fake user closes each progress at once
+            MethodInfo onMessage = typeof(CCompensatorController).GetMethod("OnSystemMessage", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (bool set in new[] { true, false, true })
+            {
+                onMessage.Invoke(_Controller.Compensator, new object[] { device, new CSensorEventSystemMessage(ESystemMessage.Warning, 2, set, ESensorState.Initializing) });
+            }
+            sensor.SetValue(_Controller, null);
+
+            Assert.Equal(2, User.Seen<CPopupProgress>(p => p.Sender == _Controller.Compensator));
         }
     }
 }

@@ -273,10 +273,12 @@ namespace CyleNor.Application.MainController
                     !sensorData.IsSet(ESystemWarning.LevelSensorCalibrating) && !sensorData.IsSet(ESystemWarning.LevelSensorInitializing))
                 {
                     // close progress dialog
-                    if ((_ProgressSyncObj != null) &&
-                        (!_ProgressSyncObj.IsSignalled))
+                    if (_ProgressSyncObj != null)
                     {
-                        _Progress.NotifyCompleted();
+                        if (!_ProgressSyncObj.IsSignalled)
+                        {
+                            _Progress.NotifyCompleted();
+                        }
                         _ProgressSyncObj.Synchronize();
                         _Progress.Cancelled -= OnInitializationCancel;
                         _Progress = null;
