@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using CyleNor.Core.AsyncSubsystem;
 using CyleNor.Core.GeoMath;
 using CyleNor.GeoModel.Common;
 using CyleNor.Targeting.RoomScanEngine;
@@ -83,6 +85,39 @@ namespace CyleNor.Tests
             // atan(0.5 / 2) * 1.1 = 15.4 degrees are added when asked for
             Assert.True(IsScanFinished(impl, 350.0, true));
             Assert.False(IsScanFinished(impl, 340.0, true));
+        }
+
+        [Fact]
+        public void SearchingTheEdge_TurnsTheSensorToTheTargetItCalculated()
+        {
+            // sensor at the origin, last point 2 m north on the wall y = 2 (normal towards the sensor), step 0.25
+            CFakeSensor device = new CFakeSensor();
+            object impl = Activator.CreateInstance(_ImplType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                null, new object[] { null, device.Sensor }, null);
+            CSensorLocation location = new CSensorLocation(new CModelPoint(0, 0, 0), 0.0);
+            _ImplType.GetProperty("Plane").SetValue(impl, new CPlane(new CModelPoint(0, 0, 0), new CVector(0, 0, 1)));
+            _ImplType.GetProperty("SensorOnPlane").SetValue(impl, new CModelPoint(0, 0, 0));
+            _ImplType.GetProperty("LastValidPoint").SetValue(impl, new CPoint(new CModelPoint(0, 2, 0)));
+            _ImplType.GetProperty("TargetedDistance").SetValue(impl, 0.25);
+            _ImplType.GetProperty("CurrentSensorLocation").SetValue(impl, location);
+            _ImplType.GetProperty("MeasurementFile").SetValue(impl, new CMeasurementFile("ROOMSCAN") { CurrentSensorLocation = location });
+            BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+            _ImplType.GetField("_IterationPoints", field).SetValue(impl, new List<CIterationPoint>());
+            _ImplType.GetField("_TrackedPlane", field).SetValue(impl, new CPlane(new CModelPoint(0, 2, 0), new CVector(0, -1, 0)));
+            // the engine's state machine with its actions, as InitInstance makes it (without its thread)
+            StateMachineEngine engine = (StateMachineEngine)Activator.CreateInstance(_ImplType.Assembly.GetType("CyleNor.Targeting.RoomScanEngine.CRoomScanEngineStateMachineEngine", true),
+                BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { impl }, null);
+            engine.Create();
+            typeof(StateMachineContext).GetField("_StateMachineEngine", field).SetValue(impl, engine);
+            State state = (State)Activator.CreateInstance(_ImplType.Assembly.GetType("CyleNor.Targeting.RoomScanEngine.CStateSECalculatingTarget", true), true);
+
+            state.Do((StateMachineContext)impl, null);
+
+            // one step west along the wall: the sensor turns to (-0.25, 2, 0)
+            CSensorPoint target = new CSensorPoint(new CModelPoint(-0.25, 2.0, 0.0), location);
+            Assert.Equal(1, device.Moves);
+            Assert.Equal(target.Hz, device.Direction.Hz, 9);
+            Assert.Equal(target.V, device.Direction.V, 9);
         }
 
         [Fact]

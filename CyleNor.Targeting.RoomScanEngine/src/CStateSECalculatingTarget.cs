@@ -102,6 +102,7 @@ namespace CyleNor.Targeting.RoomScanEngine
 			CModelPoint l_TargetPointInModelSpace = new CModelPoint(l_LastAcceptedPointInModelSpace, l_DirectionOfDisplacement);
 
 			CSensorPoint l_TargetPointInSensorSpace = new CSensorPoint(l_TargetPointInModelSpace, l_Context.CurrentSensorLocation);
+			l_Context.SetTarget(l_TargetPointInModelSpace);
 
 			p_Context.ChangeState( CStateSEMoving.Instance, p_Context.GetAction(0));
 		}
