@@ -128,6 +128,60 @@ namespace CyleNor.Tests
         }
 
         [Fact]
+        public void UdpClientDropsAnImageThatArrivesAfterItsRequestTimedOut()
+        {
+            // the stand-in image server answers the first request only after the client's timeout (Hz 0.25),
+            // every later request at once (Hz 0.5)
+            using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                int port = ((IPEndPoint)server.Client.LocalEndPoint).Port;
+                Thread serverThread = new Thread(() =>
+                {
+                    try
+                    {
+                        IPEndPoint client = new IPEndPoint(IPAddress.Any, 0);
+                        server.Receive(ref client);
+                        Thread.Sleep(1500);
+                        byte[] late = Datagram(0.25, 1.0, 10, 20, 0, new byte[100]);
+                        server.Send(late, late.Length, client);
+                        byte[] answer = Datagram(0.5, 1.0, 10, 20, 0, new byte[100]);
+                        while (true)
+                        {
+                            server.Receive(ref client);
+                            server.Send(answer, answer.Length, client);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // the server is closed at the end of the test
+                    }
+                });
+                serverThread.IsBackground = true;
+                serverThread.Start();
+
+                ILiveImage image = NewLiveImage();
+                CSensorDirection first = null;
+                ManualResetEvent changed = new ManualResetEvent(false);
+                image.LiveImageChanged += (p_Sender, p_Direction) => { if (first == null) { first = p_Direction; changed.Set(); } };
+
+                Type senderType = SystemInterface.GetType("CyleNor.Sensor.SystemInterface.CUdpSender", true);
+                object sender = Activator.CreateInstance(senderType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+                    new object[] { "test.UdpSender", LogManager.GetLogger("test"), image, "127.0.0.1", port, 100, 1000 }, null);
+                senderType.GetMethod("Start", Type.EmptyTypes).Invoke(sender, null);
+                try
+                {
+                    Assert.True(changed.WaitOne(5000));
+                }
+                finally
+                {
+                    senderType.GetMethod("Terminate", Type.EmptyTypes).Invoke(sender, null);
+                }
+                // the second request is answered with its own image, not with the late one of the first
+                Assert.Equal(0.5, first.Hz);
+            }
+        }
+
+        [Fact]
         public void SensorDirectionTakesCompensatorStateAndFaceFromSensorData()
         {
             CSensorData data = new CSensorData();

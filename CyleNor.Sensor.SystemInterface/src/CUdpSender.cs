@@ -206,6 +206,9 @@ namespace CyleNor.Sensor.SystemInterface
 				{
 					_SyncObj = null;
 					p_Exception = null;
+					// cancel the outstanding receive: a late datagram must not complete the next request
+					DisposeSocket(ref _Sock);
+					_Sock = CreateUdpSocket(IPAddress.Any, 0);
 				}
 			}
 		}
@@ -347,7 +350,7 @@ namespace CyleNor.Sensor.SystemInterface
 				_BytesReceived = 0;
 				try
 				{
-					_Sock.BeginReceiveFrom(_RecvBuffer, 0, _RecvBuffer.Length, SocketFlags.None, ref emptyRemoteEp, new AsyncCallback(OnDataRecv), null);
+					_Sock.BeginReceiveFrom(_RecvBuffer, 0, _RecvBuffer.Length, SocketFlags.None, ref emptyRemoteEp, new AsyncCallback(OnDataRecv), syncObj);
 					_SyncObj = syncObj;
 				}
 				catch (Exception e)
@@ -371,7 +374,7 @@ namespace CyleNor.Sensor.SystemInterface
 			{
 				if (_Sock != null)
 				{
-					if (_SyncObj != null)
+					if (_SyncObj == p_AsyncResult.AsyncState)
 					{
 						try
 						{
