@@ -906,9 +906,9 @@ namespace CyleNor.Core.Platform
 
     private string SetNextIpAddress(string p_Address, ManagementObject p_WlanAdapter, string p_WlanSensorIp)
     {
-      string address;
+      string address = p_Address;
       do {
-        address = TcpConfig.GetNextIp(p_Address, p_WlanSensorIp);
+        address = TcpConfig.GetNextIp(address, p_WlanSensorIp);
       } while(!TcpConfig.SetIp(p_WlanAdapter, new[] { address }, new[] { "255.255.255.0" }, null));
       return address;
     }
