@@ -109,6 +109,38 @@ namespace CyleNor.Tests
             Assert.Contains("\t5.000\t5.000\t0.000\t", line);
         }
 
+        [Theory]
+        [InlineData("PROJECTOR")]
+        public void TheGridOfAnAlignmentIsExportedAsDxDyShiftXShiftYUnderTheirHeaders(string p_ApplicationId)
+        {
+            CConfiguration.Instance.UserSettings.ImpExpSeparator = EImpExpSeparator.Semicolon;
+            CConfiguration.Instance.UserSettings.DecimalSeparator = EDecimalSeparator.Point;
+            _Root.AddNewProject("Site A", false);
+            CItemProjectFolder project = _Root.GetProject("Site A");
+            CMeasurementFile file = project.CreateMeasurementFile("MF1", "Floor", p_ApplicationId, null);
+            file.CurrentSensorLocation = new CSensorLocation(new CModelPoint(2, 1.5, 1.5), 0.0);
+            // a floor of 4 m x 3 m, a grid on it with dx 0.5, dy 2, shifted by 0.25 in x; one grid point set out
+            CPoint[] corners = { new CPoint(new CModelPoint(0, 0, 0)), new CPoint(new CModelPoint(4, 0, 0)),
+                new CPoint(new CModelPoint(4, 3, 0)), new CPoint(new CModelPoint(0, 3, 0)) };
+            List<CLine> border = Enumerable.Range(0, 4).Select(i => new CLine(corners[i], corners[(i + 1) % 4])).ToList();
+            CProjectionSurface floor = new CProjectionSurface(border, file.CurrentSensorLocation.Location, ESurfaceOrientation.Horizontal);
+            CGrid grid = new CGrid { Dx = 0.5, Dy = 2.0, Shiftx = 0.25, Shifty = 0.0 };
+            CAlignment alignment = new CAlignment(floor, grid, corners[0].ModelPoint, 0.0);
+            CPoint measured = new CPoint(new CModelPoint(2, 0.5, 0.01));
+            CProjectionSetOut setOut = new CProjectionSetOut(alignment, new List<CProjectionSetOutItem> { new CProjectionSetOutItem(new CPoint2D(2, 0.5), measured.Id) });
+            foreach (CMeasurement measurement in corners.Concat<CMeasurement>(border).Concat(new CMeasurement[] { floor, alignment, measured, setOut }))
+            {
+                file.AddMeasurement(measurement, false, true);
+            }
+            project.SaveMeasurementFile(file, null);
+
+            Export(new CCsvTransformer(), project.GetMeasurementFiles().Single(), file, Folder);
+
+            List<string> lines = File.ReadAllLines(Path.Combine(Folder, "Floor.csv")).ToList();
+            int header = lines.FindIndex(l => l.Contains(";dx;dy;Shift x;Shift y"));
+            Assert.StartsWith(";0.500000000000;2.000000000000;0.250000000000;0.000000000000;", lines[header + 1]);
+        }
+
         [Fact]
         public void TheImporterIsChosenByTheExtensionAndCsvPointsTakeTheUsersSeparatorAndColumnOrderAndABadNumberFailsTheImport()
         {

@@ -266,10 +266,10 @@ namespace CyleNor.ImportExport.Csv {
 
     private void WriteGridDefinitionValues(CCsvWriter p_Writer, CGrid p_Grid) {
       p_Writer.Write(string.Empty);
-      WriteSingleResult(p_Writer, p_Grid.Dy, EResultValueType.eDistance);
       WriteSingleResult(p_Writer, p_Grid.Dx, EResultValueType.eDistance);
-      WriteSingleResult(p_Writer, p_Grid.Shifty, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Dy, EResultValueType.eDistance);
       WriteSingleResult(p_Writer, p_Grid.Shiftx, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Shifty, EResultValueType.eDistance);
       p_Writer.WriteLine(string.Empty);
     }
     #endregion
