@@ -111,6 +111,7 @@ namespace CyleNor.Tests
 
         [Theory]
         [InlineData("PROJECTOR")]
+        [InlineData("ROOMSCAN")]
         public void TheGridOfAnAlignmentIsExportedAsDxDyShiftXShiftYUnderTheirHeaders(string p_ApplicationId)
         {
             CConfiguration.Instance.UserSettings.ImpExpSeparator = EImpExpSeparator.Semicolon;

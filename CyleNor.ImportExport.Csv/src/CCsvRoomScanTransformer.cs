@@ -278,10 +278,10 @@ namespace CyleNor.ImportExport.Csv
     {
       p_Writer.Write(String.Empty);
 
-      WriteSingleResult(p_Writer, p_Grid.Dy, EResultValueType.eDistance);
       WriteSingleResult(p_Writer, p_Grid.Dx, EResultValueType.eDistance);
-      WriteSingleResult(p_Writer, p_Grid.Shifty, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Dy, EResultValueType.eDistance);
       WriteSingleResult(p_Writer, p_Grid.Shiftx, EResultValueType.eDistance);
+      WriteSingleResult(p_Writer, p_Grid.Shifty, EResultValueType.eDistance);
 
       p_Writer.WriteLine(String.Empty);
     }
