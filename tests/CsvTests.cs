@@ -109,6 +109,23 @@ namespace CyleNor.Tests
             Assert.Contains("\t5.000\t5.000\t0.000\t", line);
         }
 
+        [Fact]
+        public void TheTxtExportOfAProjectSkipsAFileOfAnApplicationItHasNoTransformerFor()
+        {
+            CMeasurementFile file;
+            CPoint a, b, c;
+            NewHall(_Root, "DISTO", true, out file, out a, out b, out c);
+            CItemProjectFolder project = _Root.GetProject("Site A");
+            CMeasurementFile gsi = project.CreateMeasurementFile("MF0", "Gsi", "GSI", null);
+            gsi.AddMeasurement(new CPoint(new CModelPoint(1.0, 1.0, 1.0)), false, true);
+            project.SaveMeasurementFile(gsi, null);
+
+            new CTxtTransformer().Transform(project, Folder, () => false);
+
+            Assert.True(File.Exists(Path.Combine(Folder, "Hall.txt")));
+            Assert.False(File.Exists(Path.Combine(Folder, "Gsi.txt")));
+        }
+
         [Theory]
         [InlineData("PROJECTOR")]
         [InlineData("ROOMSCAN")]

@@ -45,10 +45,12 @@ namespace CyleNor.ImportExport.Common
                 try
                 {
                     var transformer = CreateApplicationTransformer(measurementFileItem.ApplicationID);
+                    if (transformer != null)
+                    {
+                        var measurementFile = projectFolder.FastLoadMeasurementFile(measurementFileItem.Name);
 
-                    var measurementFile = projectFolder.FastLoadMeasurementFile(measurementFileItem.Name);
-
-                    transformer.TransformMeasurementFile(snapshotIdAndPoint, measurementFileItem, measurementFile, outputPath, new CObservedProgress(EProgressType.Busy), 100, isCancelled);
+                        transformer.TransformMeasurementFile(snapshotIdAndPoint, measurementFileItem, measurementFile, outputPath, new CObservedProgress(EProgressType.Busy), 100, isCancelled);
+                    }
                 }
                 catch (Exception excep)
                 {
