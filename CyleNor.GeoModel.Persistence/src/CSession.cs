@@ -120,13 +120,12 @@ namespace CyleNor.GeoModel.Persistence
                 try
                 {
                     _ExecuteNonQueries(updateSqlStatements);
+                    CMeasurementFactory.SetSoftwareVersion(_Connection, CurrentAssemblyVersion);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn("Project database update failed!", ex);
                 }
-
-                CMeasurementFactory.SetSoftwareVersion(_Connection, CurrentAssemblyVersion);
             }
         }
 
