@@ -71,7 +71,7 @@ namespace CyleNor.Sensor.SystemInterface
                         p_Context.ChangeState(CStateReady.Instance);
                     }
                 }
-                else if (interrupt_reason == EInterruptReason.Timeout) // action usurped
+                else if (interrupt_reason == EInterruptReason.Timeout) // timed out
                 {
                     sensor.Logger.Warn(string.Format("position stop {0} timed out after {1}ms", action.Axis, sensor.TcpTimeout));
                     throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);

@@ -69,7 +69,7 @@ namespace CyleNor.Sensor.SystemInterface
                         p_Context.ChangeState(CStateReady.Instance);
                     }
                 }
-                else if (interrupt_reason == EInterruptReason.Timeout) // action usurped
+                else if (interrupt_reason == EInterruptReason.Timeout) // timed out
                 {
                     sensor.Logger.Error(string.Format("position relative timed out after {0}ms", sensor.TcpTimeout));
                     throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);

@@ -62,7 +62,7 @@ namespace CyleNor.Sensor.SystemInterface
                     action.PinAction = EPinAction.Status;
                     p_Context.ChangeState(CStateProcessingPinStatus.Instance, action);
                 }
-                else if (interrupt_reason == EInterruptReason.Timeout) // action usurped
+                else if (interrupt_reason == EInterruptReason.Timeout) // timed out
                 {
                     sensor.Logger.Error(string.Format("\"pin {0} {1}\" timed out after {2}ms", (char)action.PinAction, action.Pin, sensor.TcpTimeout));
                     throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);

@@ -66,7 +66,7 @@ namespace CyleNor.Sensor.SystemInterface
                     pin_action.PinAction = EPinAction.Status;
                     p_Context.ChangeState(CStateProcessingPinStatus.Instance, pin_action);
                 }
-                else if (interrupt_reason == EInterruptReason.Timeout) // action usurped
+                else if (interrupt_reason == EInterruptReason.Timeout) // timed out
                 {
                     sensor.Logger.Error(string.Format("\"puk {0} {1}\" timed out after {2}ms", (char)action.PukAction, action.Puk, sensor.TcpTimeout));
                     throw new ExceptionTimeout("CyleNor.Sensor.SystemInterface", ID.IdeTimeout);
