@@ -98,6 +98,8 @@ namespace CyleNor.Tests
                 settings.UnitDistance = EUnitDistance.FeetIn;
                 Assert.Equal("3'03\"3/8", units.GetFormattedValue(1.0, EResultValueType.eDistance));
                 Assert.Equal(CUnitConverter.FtToMeter(3 + 3.375 / 12), units.GetDelocalizedValue("3'03\"3/8", EResultValueType.eDistance), 9);
+                // a whole inch stays whole, though (p - ft) * 12 falls just below it in doubles
+                Assert.Equal("1'01\"", units.GetFormattedValue(CUnitConverter.FtToMeter(1 + 1.0 / 12), EResultValueType.eDistance));
 
                 // decimal feet with the decimal point
                 settings.UnitDistance = EUnitDistance.Foot;

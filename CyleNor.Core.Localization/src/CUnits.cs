@@ -1259,7 +1259,7 @@ namespace CyleNor.Core.Localization
             double tmp = Math.Truncate(p_Value);
             sb.Append(tmp.ToString());
             sb.Append("'");
-            double inch = (p_Value - tmp) * 12;
+            double inch = Math.Round((p_Value - tmp) * 12 * 16) / 16;
             tmp = Math.Truncate(inch);
             sb.Append(tmp.ToString("00"));
             sb.Append("\"");
