@@ -107,5 +107,27 @@ namespace CyleNor.Tests
             Assert.All(built, m => Assert.Equal(EMeasurementKind.Cad, m.MeasurementKind));
             Assert.Contains(built.OfType<CLine>(), l => l.StartPoint.Equals(start) && Math.Abs(l.GetHorDist() - 4.0) < 1e-6);
         }
+
+        [Fact]
+        public void TheEndPointOfAnOpenScanIsRemovedWithItsOnlyLine()
+        {
+            CMeasurementFile file = new CMeasurementFile("ROOMSCAN");
+            CPoint p0 = new CPoint(new CModelPoint(0, 0, 0));
+            CPoint p1 = new CPoint(new CModelPoint(1, 0, 0));
+            CPoint p2 = new CPoint(new CModelPoint(2, 0, 0));
+            CLine l01 = new CLine(p0, p1);
+            CLine l12 = new CLine(p1, p2);
+            file.AddMeasurements(new List<CMeasurement> { p0, p1, l01, p2, l12 }, false, true);
+            CScanBuilder scan = new CScanBuilder(new CPlane(), p0);
+            scan.AddMeasurement(p1, l01);
+            scan.AddMeasurement(p2, l12);
+
+            // an open scan ends in p2, which hangs on one line only
+            scan.RemovePoint(p2, file);
+
+            Assert.Equal(new CMeasurement[] { p0, p1, l01 }, scan.Items.Cast<CMeasurement>());
+            Assert.Equal(new[] { p0, p1 }, Alive<CPoint>(file));
+            Assert.Equal(new[] { l01 }, Alive<CLine>(file));
+        }
     }
 }

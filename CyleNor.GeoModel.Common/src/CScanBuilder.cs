@@ -407,8 +407,7 @@ namespace CyleNor.GeoModel.Common
                 List<CLine> connectedLines = _Items.GetLinesFromPoint(p_Point, true, true);
                 if (connectedLines.Count != 2)
                     _Logger.Warn(string.Format("connectedLines.Count=={0} (should be 2)!!!", connectedLines.Count));
-
-                if (connectedLines[0].EndPoint.Equals(p_Point))
+                else if (connectedLines[0].EndPoint.Equals(p_Point))
                 {
                     connectedLines[1].StartPoint = connectedLines[0].StartPoint;
                 }
