@@ -37,6 +37,10 @@ namespace CyleNor.Tests
             try
             {
                 connector.CreateConnection("sensor", AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, host, port).Synchronize(2000);
+                // a second connection under the same name fails and leaves the first one working
+                SyncObject again = connector.CreateConnection("sensor", AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, host, port);
+                Assert.ThrowsAny<System.Exception>(() => again.Synchronize(2000));
+                Assert.True(connector.HasConnection("sensor"));
                 new CTcpForwarder(_Logger, connector).SendMsg("sensor", new CMessage("get 12", "sensor"));
 
                 Assert.True(gotMessage.WaitOne(2000));
@@ -105,6 +109,13 @@ namespace CyleNor.Tests
                 connector.MonitorConnections();
                 Assert.True(connector.IsMonitoring);
                 connector.UnmonitorConnections();
+                // disposing a monitoring connector stops its monitor, which gives the port back
+                connector.MonitorConnections();
+                connector.Dispose();
+                CConnector next = new CConnector();
+                next.MonitorConnections();
+                Assert.True(next.IsMonitoring);
+                next.Dispose();
             }
             finally
             {

@@ -253,9 +253,10 @@ namespace CyleNor.Core.Communication
 			
 			lock (_Guard)
 			{
+				Socket socket = null;
 				try
 				{
-					Socket socket = new Socket( p_AddressFamily, p_SocketType, p_ProtocolType );
+					socket = new Socket( p_AddressFamily, p_SocketType, p_ProtocolType );
 					SetRecvBufferSize( socket, 131072 );
 
 					IPAddress ipadd = IPAddress.Parse( p_IpAddress ) ;
@@ -275,7 +276,16 @@ namespace CyleNor.Core.Communication
 					_SyncObjPending = null;
 					_AsyncResult = null;
 					
-					RemoveConnection( p_Destination, false );
+					// a connection already managed under this key stays, the new socket is closed
+					Socket managed;
+					if( _Connections.TryGetValue( p_Destination, out managed ) && managed == socket )
+					{
+						RemoveConnection( p_Destination, false );
+					}
+					else
+					{
+						DisposeSocket( ref socket, false );
+					}
 					
 					// attach exception to sync object
 					rv.AttachException( e );
@@ -780,6 +790,7 @@ namespace CyleNor.Core.Communication
 			{
 				if( p_Disposing )
 				{
+					UnmonitorConnections();
 					lock (_Guard)
 					{
 						_Claimed.Clear();
