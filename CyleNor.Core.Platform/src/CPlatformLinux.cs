@@ -238,12 +238,11 @@ namespace CyleNor.Core.Platform
         public Bitmap JpgDecode(byte[] p_Buffer, int p_DataLength)
         {
             Bitmap lJpegImage;
-            using (MemoryStream lJpgStream = new MemoryStream())
-            {
-                lJpgStream.Write(p_Buffer, 0, p_DataLength);
-                lJpgStream.Seek(0, SeekOrigin.Begin);
-                lJpegImage = new Bitmap(lJpgStream);
-            }
+            // not disposed: the bitmap reads from its stream for its whole life
+            MemoryStream lJpgStream = new MemoryStream();
+            lJpgStream.Write(p_Buffer, 0, p_DataLength);
+            lJpgStream.Seek(0, SeekOrigin.Begin);
+            lJpegImage = new Bitmap(lJpgStream);
             return lJpegImage;
         }
 

@@ -547,7 +547,7 @@ namespace CyleNor.Core.Platform
 
     private void SaveWlanConnectionSettings(WlanClient.WlanInterface p_WlanInterface)
     {
-      if(_WlanClient != null) {
+      if(_WlanClient != null && p_WlanInterface != null) {
         _WlanWasConnected = p_WlanInterface.InterfaceState == Wlan.WlanInterfaceState.Connected;
         _WlanPreviousConnection = _WlanWasConnected ? p_WlanInterface.CurrentConnection : new Wlan.WlanConnectionAttributes();
       }
@@ -813,11 +813,11 @@ namespace CyleNor.Core.Platform
     public Bitmap JpgDecode(byte[] p_Buffer, int p_DataLength)
     {
       Bitmap jpegImage;
-      using(MemoryStream jpgStream = new MemoryStream()) {
-        jpgStream.Write(p_Buffer, 0, p_DataLength);
-        jpgStream.Seek(0, SeekOrigin.Begin);
-        jpegImage = new Bitmap(jpgStream);
-      }
+      // not disposed: the bitmap reads from its stream for its whole life
+      MemoryStream jpgStream = new MemoryStream();
+      jpgStream.Write(p_Buffer, 0, p_DataLength);
+      jpgStream.Seek(0, SeekOrigin.Begin);
+      jpegImage = new Bitmap(jpgStream);
       return jpegImage;
     }
     public byte[] JpgEncode(Image p_Image)
