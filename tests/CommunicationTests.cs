@@ -109,13 +109,13 @@ namespace CyleNor.Tests
                 connector.MonitorConnections();
                 Assert.True(connector.IsMonitoring);
                 connector.UnmonitorConnections();
-                // disposing a monitoring connector stops its monitor, which gives the port back
+                // disposing a monitoring connector stops its monitor, which closes its internal channel
                 connector.MonitorConnections();
                 connector.Dispose();
-                CConnector next = new CConnector();
-                next.MonitorConnections();
-                Assert.True(next.IsMonitoring);
-                next.Dispose();
+                using (Socket probe = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    Assert.Throws<SocketException>(() => probe.Connect(IPAddress.Loopback, CConfiguration.Instance.SystemSettings.TcpCmdPort + 2));
+                }
             }
             finally
             {
